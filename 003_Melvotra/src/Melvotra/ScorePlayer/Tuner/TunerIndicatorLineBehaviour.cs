@@ -1,0 +1,13 @@
+using Melvotra.Enums;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Melvotra.ScorePlayer.Tuner
+{
+    /// <summary>
+    /// Empty component.
+    /// </summary>
+    public class TunerIndicatorLineBehaviour : MonoBehaviour
+    {
+    }
+}

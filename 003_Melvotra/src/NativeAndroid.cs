@@ -1,0 +1,9 @@
+using AOT;
+using UnityEngine;
+
+/// <summary>
+/// Holds no members, so adding platform code here needs no change to callers of NativeMacOS.
+/// </summary>
+public class NativeAndroid
+{
+}

@@ -1,0 +1,16 @@
+using TMPro;
+using Melvotra.Framework;
+using Melvotra.Model.Config;
+using UnityEngine;
+using UnityEngine.UI;
+
+
+
+/// <summary>
+/// Empty component with no fields or callbacks, so attaching it to a GameObject has no effect.
+/// </summary>
+public class NewLanguageFillerBehaviour : MonoBehaviour
+{
+
+
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Collections comes first and so is the default value.
+/// </summary>
+public enum SHOP_SECTION
+{
+    Collections,
+    All,
+}
