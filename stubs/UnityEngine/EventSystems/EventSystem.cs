@@ -1,0 +1,39 @@
+// Stand-in for uGUI's EventSystem; plain: holds the selection (sending OnSelect/OnDeselect) and hits nothing (nothing is drawn).
+using System.Collections.Generic;
+
+namespace UnityEngine.EventSystems
+{
+    public class EventSystem : UIBehaviour
+    {
+        private static EventSystem s_Current;
+        private GameObject m_CurrentSelected;
+
+        // Every Unity scene holds one; a scene built without it gets one on first use.
+        public static EventSystem current
+        {
+            get
+            {
+                if (s_Current == null) s_Current = FindObjectOfType<EventSystem>();
+                if (s_Current == null) s_Current = new GameObject("EventSystem").AddComponent<EventSystem>();
+                return s_Current;
+            }
+        }
+
+        public GameObject currentSelectedGameObject => m_CurrentSelected;
+
+        protected override void OnEnable() { if (s_Current == null) s_Current = this; }
+        protected override void OnDisable() { if (s_Current == this) s_Current = null; }
+
+        public void SetSelectedGameObject(GameObject selected)
+        {
+            if (selected == m_CurrentSelected) return;
+            var pointer = new BaseEventData(this);
+            var old = m_CurrentSelected;
+            m_CurrentSelected = selected;
+            if (old != null) ExecuteEvents.Execute(old, pointer, ExecuteEvents.deselectHandler);
+            if (selected != null) ExecuteEvents.Execute(selected, pointer, ExecuteEvents.selectHandler);
+        }
+
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) => raycastResults.Clear();
+    }
+}

@@ -1,0 +1,85 @@
+// Stand-in web service: subscription status, owned purchases and the import of new purchases and folders.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace WebService
+{
+	public partial class DesktopService
+	{
+		void RegisterPurchaseActions()
+		{
+			On("iGetQuickAllPurchases", (s, r) => User(s, r) is Account a ? A(1, L(Owned(a))) : Error("Unknown user"));
+			On("iGetFullSubscriptionStatus", FullSubscriptionStatus);
+			On("iCheckNewPurchases", CheckNewPurchases);
+			On("iGetFullFolders", GetFullFolders);
+			On("iGetSongs", GetSongs);
+		}
+
+		static IEnumerable<int> Owned(Account a) => a.Purchases.Where(p => !p.Deleted && !p.BySubscription).Select(p => p.SongId).Distinct();
+
+		static bool PaidActive(Subscription sub) => Store.ParseDate(sub.Expires) > DateTime.UtcNow;
+
+		static bool PromoActive(Subscription sub) => sub.Promos.Any(p => Store.ParseDate(p.Expires) > DateTime.UtcNow);
+
+		// Read by index and passed to AccessManager.SubscriptionState: [0] active, [1] free trial, [2] music-theory expiry, [3] promos [[name, expiry]],
+		// [4] been subscribed, [5] subscription platform, [6] cancellation pending, [7] seconds until the subscription ends.
+		JsonNode FullSubscriptionStatus(State s, Req r)
+		{
+			var a = User(s, r);
+			if (a == null) return A(false, false, "", new JsonArray(), false, "", false, 0);
+			var sub = a.Subscription;
+			bool paid = PaidActive(sub);
+			bool cancelling = paid && !sub.AutoRenew;
+			int secondsLeft = cancelling ? (int)Math.Min(int.MaxValue, (Store.ParseDate(sub.Expires).Value - DateTime.UtcNow).TotalSeconds) : 0;
+			return A(paid || PromoActive(sub), paid && sub.FreeTrial, sub.MusicTheoryExpires, L(sub.Promos.Select(p => A(p.Name, p.Expires))),
+				sub.BeenSubscribed || paid, paid ? sub.Platform : "", cancelling, secondsLeft);
+		}
+
+		// [status, count, [song ids as strings], [{folderId: name}], has more]: purchases and root folders added after lastCheckDate, oldest first, at most take songs.
+		JsonNode CheckNewPurchases(State s, Req r)
+		{
+			var a = User(s, r);
+			if (a == null) return Error("Unknown user");
+			var since = Store.ParseDate(r["lastCheckDate"]) ?? DateTime.MinValue;
+			int take = r.Int("take", 20);
+			var songs = a.Purchases.Where(p => !p.Deleted && (Store.ParseDate(p.Date) ?? DateTime.MinValue) > since)
+				.OrderBy(p => Store.ParseDate(p.Date)).Select(p => p.SongId).Distinct().ToList();
+			var folders = r.Bool("includeFolders")
+				? s.Folders.Where(f => f.Owner == a.Email && !f.Deleted && f.ParentId == 0 && (Store.ParseDate(f.Created) ?? DateTime.MinValue) > since).ToList()
+				: new List<Folder>();
+			return A(1, songs.Count, L(songs.Take(take).Select(Str)), L(folders.Select(f => O(Str(f.Id), f.Name))), songs.Count > take);
+		}
+
+		// [status, [[id, name, [[songId]], [subfolders…]]]] for the account's folders among folderIds.
+		JsonNode GetFullFolders(State s, Req r)
+		{
+			var a = User(s, r);
+			if (a == null) return Error("Unknown user");
+			var ids = r.Ids("folderIds");
+			return A(1, L(s.Folders.Where(f => ids.Contains(f.Id) && f.Owner == a.Email && !f.Deleted).Select(f => FolderTree(s, f))));
+		}
+
+		static JsonArray FolderTree(State s, Folder f) =>
+			A(Str(f.Id), f.Name, L(f.ScoreIds.Select(id => A(Str(id)))), L(s.Folders.Where(c => c.ParentId == f.Id && !c.Deleted).Select(c => FolderTree(s, c))));
+
+		// [status, [song]] for the catalogue scores among ids; each song is read by index (see Song) plus bySubscription/printingBlocked keys.
+		JsonNode GetSongs(State s, Req r)
+		{
+			var a = User(s, r);
+			var ids = r.Ids("ids");
+			return A(1, L(ids.Select(id => s.Scores.FirstOrDefault(x => x.Id == id)).Where(x => x != null).Select(x => Song(r, x, a))));
+		}
+
+		static JsonArray Term(string text) => L(Enumerable.Repeat(text ?? "", 9));
+
+		// [0] id, [1] title, [2] composer, [3] arranger, [4] lyricist, [5] genre, [6] style (terms: 9 languages), [7] cover URL, [8] date, [9] instrument,
+		// [10] singer, [11] duet, [12] tracks, [13] states; then bySubscription, printingBlocked, data (score file URL), audio.
+		static JsonObject Song(Req r, Score x, Account a) => O(
+			"id", Str(x.Id), "title", x.Title, "composer", Term(x.Composer), "arranger", Term(x.Arranger), "lyricist", Term(""), "genre", Term(x.Style), "style", Term(x.Style),
+			"cover", FileUrl(r, x.Cover), "date", x.Date, "instrumentId", x.InstrumentId, "singer", Term(""), "duet", Term(""), "tracks", x.Tracks, "states", new JsonArray(),
+			"bySubscription", !x.Free && (a == null || !Owned(a).Contains(x.Id)), "printingBlocked", x.PrintingBlocked,
+			"data", FileUrl(r, x.DataFile), "audio", FileUrl(r, x.Audio));
+	}
+}
