@@ -401,7 +401,7 @@ public class AllPurchasesPanelBehaviour : PanelBase
 
         // 40-second timeout, much longer than the delete request, because the whole catalogue is
         // returned.
-        MelvotraRequest tr = new MelvotraRequest(this, tform.Form, "", 40f, "iGetAllPurchases", log: true);
+        MelvotraRequest tr = new MelvotraRequest(this, tform.Form, "", 40f, "iGetAllPurchases");
         yield return tr.coroutine;
 
         yield return null;

@@ -297,7 +297,7 @@ public class AutoSynchManagerBehaviour : MonoBehaviour
             Debug.Log(tform.Serialize());
         }
 
-        MelvotraRequest tr = new MelvotraRequest(this, tform.Form, "", 15f, tform.ActionName, isManageTimeOut: true);
+        MelvotraRequest tr = new MelvotraRequest(this, tform.Form, "", 15f, tform.ActionName);
         yield return tr.coroutine;
 
         var response = ProductDownloaderBehaviour.GetJSONObjectIfNoErrors(tr, out var responseText, isVerbose: debug.IsVerbose, saveTodiskIfSuccess: false);

@@ -188,7 +188,7 @@ public class BackgroundCoroutinesBehaviour : MonoBehaviour
     /// isUpdatingPurchasesOnReturn is not read here; every redirect sets the waiting flag, so every
     /// return refreshes subscriptions and purchases.
     /// </summary>
-    public void RedirectToWeb(string url, bool isUpdatingPurchasesOnReturn)
+    public void RedirectToWeb(string url, bool isUpdatingPurchasesOnReturn = true)
     {
         IsWaitingForReturnFromWeb = true;
         // Stored so the return handler can report how long the app was out of focus.

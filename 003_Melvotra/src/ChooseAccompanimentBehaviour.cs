@@ -1,5 +1,6 @@
 using UnityEngine;
 using Melvotra;
+using Melvotra.Framework;
 using UnityEngine.UI;
 
 /// <summary>

@@ -85,7 +85,7 @@ public class ChooseLevelControllerBehaviour : MonoBehaviour
         if (ProductDownloader == null)
         {
             // Start the scene from this state
-            SceneManager.LoadScene(((SCENE_NAMES)(SETTINGS.PhoneMode ? SCENE_NAMES.startPhone : SCENE_NAMES.startTablet)).ToString());
+            SceneManager.LoadScene(((SCENE_NAMES)(SETTINGS.PhoneMode ? SCENE_NAMES.ShopPhone : SCENE_NAMES.ShopRedesign)).ToString());
             return;
         }
 

@@ -135,7 +135,7 @@ public class CompleteRegistrationBehaviour : MonoBehaviour
             BasicObjects.Instance.BannerManager.Clear();
             PersistentSingletonPrefab<ProductDownloaderBehaviour>.Instance.OnClearLocalStorageButtonClick(true);
             AccessManager.Instance.UserType = userLevelId == -1
-                ? AccessManager.UserTypes.SelectedDemiGod
+                ? AccessManager.UserTypes.TeacherNonVerified
                 : AccessManager.UserTypes.Student;
 
             // These flags are saved at once so setup is not shown again on the next launch.
@@ -152,16 +152,16 @@ public class CompleteRegistrationBehaviour : MonoBehaviour
             }
 
             // Awaited so the shop and library refreshes below see the final user type.
-            yield return StartCoroutine(FindObjectOfType<ShopBehaviour>().CheckUserInfoCoroutine(suppressChanges: false, FROM_POP_UP: true));
+            yield return StartCoroutine(FindObjectOfType<ShopBehaviour>().CheckUserInfoCoroutine(true, true));
             // ↑only for changing AccessManager.Instance.UserType, since it's different in registration process:
-            // userLevelId == -1 means AccessManager.Instance.UserType = AccessManager.UserTypes.SelectedDemiGod;
+            // userLevelId == -1 means AccessManager.Instance.UserType = AccessManager.UserTypes.TeacherNonVerified;
 
             BasicObjects.Instance.ScreenManager.Scores.CheckForPoster();
             BasicObjects.Instance.BannerManager.UpdateBannerData();
             BasicObjects.Instance.ScreenManager.Search.UpdateGoPremiumButtonVisibility();
             BasicObjects.Instance.ScreenManager.Search.UpdateStorePrices();
             BasicObjects.Instance.ScreenManager.Search.ReloadShop(true);
-            BasicObjects.Instance.ScreenManager.Scores.AddMissingFreeScores(suppressChanges: false);
+            BasicObjects.Instance.ScreenManager.Scores.AddMissingFreeScores(false);
             BasicObjects.Instance.ScreenManager.Scores.Reload();
             BasicObjects.Instance.ScreenManager.ClosePanel(BasicObjects.Instance.ScreenManager.MainPreloader);
 

@@ -429,7 +429,7 @@ public class CopyToFolderPanelBehaviour : PanelBase
     public void OnCreateFolderClick()
     {
         CloseMyself();
-        BasicObjects.Instance.FoldersManager.OpenFolderCreationPanel(true, StudioDataHolderBehaviour.Instance.MoveNotCopy ? FoldersManagerBehaviour.FolderCreationLocation.CopyMove : FoldersManagerBehaviour.FolderCreationLocation.Copy);
+        BasicObjects.Instance.FoldersManager.OpenFolderCreationPanel(true, StudioDataHolderBehaviour.Instance.MoveNotCopy ? FoldersManagerBehaviour.FolderCreationLocation.MoveTo : FoldersManagerBehaviour.FolderCreationLocation.CopyTo);
     }
 
     public void CloseMyself()

@@ -485,7 +485,7 @@ public class CountdownBannerBehaviour : MonoBehaviour
                     redirectType = "GoPremium";
                     BasicObjects.Instance.ScreenManager.Scores.OnGoPremiumClick();
                 }
-                else if (PersistentSingletonPrefab<IAPManager>.Instance.StoreInitState < IAPManager.IAPStoreInitState.InitializedWithProductsInfo)
+                else if (PersistentSingletonPrefab<IAPManager>.Instance.StoreInitState < STORE_INITIALIZATION_STATE.Ready)
                 {
                     redirectType = "IAP Manager is not ready";
                 }

@@ -8,7 +8,7 @@ using System.IO;
 using System.Text;
 
 using UnityEngine.SceneManagement;
-using MelvoTra.Utils;
+using Melvotra.Utils;
 
 
 public class DataSavingTest : MonoBehaviour
@@ -127,7 +127,7 @@ public class DataSavingTest : MonoBehaviour
     // The public methods that I use for testing instead of a slider for now:
     public void OnReturnHomeClick()
     {
-        SceneManager.LoadScene(((SCENE_NAMES)(SETTINGS.PhoneMode ? SCENE_NAMES.startPhone : SCENE_NAMES.startTablet)).ToString());
+        SceneManager.LoadScene(((SCENE_NAMES)(SETTINGS.PhoneMode ? SCENE_NAMES.ShopPhone : SCENE_NAMES.ShopRedesign)).ToString());
 
     }
 

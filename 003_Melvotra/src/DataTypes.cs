@@ -308,6 +308,8 @@ public enum MIXPANEL_TOKEN
     Android,
     PC,
     Mac,
+    Students,
+    NOT_IN_USE,
 }
 
 public enum JUSTTRACK_CATEGORY

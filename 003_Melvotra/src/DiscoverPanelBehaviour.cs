@@ -29,6 +29,8 @@ public class DiscoverPanelBehaviour : PanelBase, IGoToTop, IInternetSensible
 		Masterpieces,
 		FreeScores,
 		Unknown,
+		Searched,
+		Melvotra_Collection,
 	}
 
 	#region Attributes

@@ -1,4 +1,5 @@
 using Melvotra;
+using Melvotra.Framework;
 using UnityEngine;
 
 public class FolderSettingsMenuBehaviour : PanelBase

@@ -197,7 +197,7 @@ public class FoldersManagerBehaviour : MonoBehaviour
         BasicObjects.Instance.ScreenManager.ClosePanel(RenameFolderPanel);
     }
 
-    public void OnOpenFolderCreationClick(bool isFromCabinet)
+    public void OnOpenFolderCreationClick(bool isFromCabinet = false)
     {
         SelectCabinetSongsButton.SetEditMode(false);
         OpenFolderCreationPanel(false, isFromCabinet ? FolderCreationLocation.MyScores : FolderCreationLocation.Folder);
@@ -1118,7 +1118,7 @@ public class FoldersManagerBehaviour : MonoBehaviour
             if (foldersName[i] == folderName)
             {
                 if (i >= foldersSort.Length)
-                    EnlargeArray(ref foldersSort, i, ((int)CABINET_SORTING.DEFAULT).ToString());
+                    EnlargeArray(ref foldersSort, i, ((int)CABINET_SORTING.CUSTOM).ToString());
                 if (int.TryParse(foldersSort[i], out int result))
                     return (CABINET_SORTING)result;
             }
@@ -1133,7 +1133,7 @@ public class FoldersManagerBehaviour : MonoBehaviour
             if (foldersName[i] == folderName)
             {
                 if (i >= foldersSort.Length)
-                    EnlargeArray(ref foldersSort, foldersName.Length, ((int)CABINET_SORTING.DEFAULT).ToString());
+                    EnlargeArray(ref foldersSort, foldersName.Length, ((int)CABINET_SORTING.CUSTOM).ToString());
                 foldersSort[i] = ((int)sorting).ToString();
             }
 

@@ -32,7 +32,7 @@ public class FrameRateManagerBehaviour : MonoBehaviour
         MyIndicator = GetComponent<RawImage>();
         MyIndicator.enabled = true;
 
-        if (MixPanelManagerBehaviour.MixpanelTokenType != MixPanelManagerBehaviour.MixpanelTokenTypes.TEST)
+        if (MixPanelManagerBehaviour.MixpanelTokenType != MIXPANEL_TOKEN.Test)
         {
           // Outside test builds the indicator stays enabled but fully transparent.
           MyIndicator.color = new Color(0, 0, 0, 0);

@@ -114,9 +114,9 @@ public class GoPremiumBehaviour : MonoBehaviour
         yield return StartCoroutine(PersistentSingletonPrefab<IAPManager>.Instance.CheckSubscriptionStatusCoroutine(false));
         // Alert shows once, then the loop polls each frame until the store finishes initializing;
         // prices read earlier would not be available.
-        if (PersistentSingletonPrefab<IAPManager>.Instance.StoreInitState < IAPManager.InitializationState.StoreControllerInitFinished)
+        if (PersistentSingletonPrefab<IAPManager>.Instance.StoreInitState < STORE_INITIALIZATION_STATE.Ready)
             NativeWrapper.ShowAlert(VOCABULARY.PleaseWait.Get(), VOCABULARY.StoreNotInitialized.Get());
-        while (PersistentSingletonPrefab<IAPManager>.Instance.StoreInitState < IAPManager.InitializationState.StoreControllerInitFinished)
+        while (PersistentSingletonPrefab<IAPManager>.Instance.StoreInitState < STORE_INITIALIZATION_STATE.Ready)
         {
             yield return new WaitForEndOfFrame();
         }
@@ -148,9 +148,9 @@ public class GoPremiumBehaviour : MonoBehaviour
             }
             else
             {
-                // Undefined and non-verified teacher accounts buy at the regular price; every
+                // Unknown and non-verified teacher accounts buy at the regular price; every
                 // other type passes true to the purchase call.
-                if (CurrentPopupType == AccessManager.UserTypes.Undefined || CurrentPopupType == AccessManager.UserTypes.TeacherNonVerified)
+                if (CurrentPopupType == AccessManager.UserTypes.Unknown || CurrentPopupType == AccessManager.UserTypes.TeacherNonVerified)
                     PersistentSingletonPrefab<IAPManager>.Instance.BuySubscription(monthly, false, IsTrialAvailable, GoPremiumPanelBehaviour.Source);
                 else
                     PersistentSingletonPrefab<IAPManager>.Instance.BuySubscription(monthly, true, IsTrialAvailable, GoPremiumPanelBehaviour.Source);

@@ -1,5 +1,6 @@
 using TMPro;
 using UnityEngine;
+using Melvotra.Framework;
 
 public class GoPremiumViewPlansContainerBehaviour : MonoBehaviour
 {

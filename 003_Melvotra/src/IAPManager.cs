@@ -1012,7 +1012,7 @@ public class IAPManager : PersistentSingletonPrefab<IAPManager>, IStoreListener
             w.AddField("price", args.purchasedProduct.metadata.localizedPrice.ToString(CultureInfo.InvariantCulture));
             w.AddField("currency", args.purchasedProduct.metadata.isoCurrencyCode);
             // Sends 1 when analytics are off, as a test-build marker for the backend.
-            w.AddField("testFlight", MixPanelManagerBehaviour.MixpanelTokenType == MixpanelTokenTypes.NOT_IN_USE ? 1 : 0);
+            w.AddField("testFlight", MixPanelManagerBehaviour.MixpanelTokenType == MIXPANEL_TOKEN.NOT_IN_USE ? 1 : 0);
             w.AddField("store", store);
             w.AddField("transactionID", transactionID);
             w.AddField("payload", payload);
@@ -1191,7 +1191,7 @@ public class IAPManager : PersistentSingletonPrefab<IAPManager>, IStoreListener
             w.AddField("payload", payload);
             // Version 2 tells the backend which receipt format to expect.
             w.AddField("version", 2);
-            w.AddField("testFlight", MixPanelManagerBehaviour.MixpanelTokenType == MixpanelTokenTypes.NOT_IN_USE ? 1 : 0);
+            w.AddField("testFlight", MixPanelManagerBehaviour.MixpanelTokenType == MIXPANEL_TOKEN.NOT_IN_USE ? 1 : 0);
 
             if (debug.IsVerbose)
             {
@@ -1203,7 +1203,7 @@ public class IAPManager : PersistentSingletonPrefab<IAPManager>, IStoreListener
                     "transactionID " + transactionID + "\n" +
                     "payload " + payload + "\n" +
                     "version " + 2 + "\n" +
-                    "testFlight " + (MixPanelManagerBehaviour.MixpanelTokenType == MixpanelTokenTypes.NOT_IN_USE ? 1 : 0));
+                    "testFlight " + (MixPanelManagerBehaviour.MixpanelTokenType == MIXPANEL_TOKEN.NOT_IN_USE ? 1 : 0));
             }
 
             tr = new MelvotraRequest(this, w, "", 15f, "iSetSubscriptionReceipt");

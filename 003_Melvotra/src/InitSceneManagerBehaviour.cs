@@ -32,6 +32,6 @@ public class InitSceneManagerBehaviour : MonoBehaviour
     }
     void Start()
     {
-        SceneManager.LoadScene((SETTINGS.PhoneMode ? SCENE_NAMES.MainMenuPhone : SCENE_NAMES.MainMenu).ToString(CultureInfo.InvariantCulture));
+        SceneManager.LoadScene((SETTINGS.PhoneMode ? SCENE_NAMES.ShopPhone : SCENE_NAMES.ShopRedesign).ToString(CultureInfo.InvariantCulture));
     }
 }

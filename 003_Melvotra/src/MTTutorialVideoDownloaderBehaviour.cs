@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using Melvotra.Framework;
-using MelvoTra.Utils;
+using Melvotra.Utils;
 using UnityEngine;
 using UnityEngine.Networking;
 

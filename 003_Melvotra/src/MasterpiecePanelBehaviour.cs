@@ -586,7 +586,7 @@ public class MasterpiecePanelBehaviour : PanelBase
             {
                 string message = $"Preselected Score ID {PreselectedScoreId} was not found in the Masterpiece ID {MasterItem.MasterpieceId}";
                 Debug.LogError(message);
-                if (MixPanelManagerBehaviour.MixpanelTokenType == MixPanelManagerBehaviour.TokenType.QA)
+                if (MixPanelManagerBehaviour.MixpanelTokenType == MIXPANEL_TOKEN.Test)
                 {
                     NativeWrapper.ShowAlert("Debug Message", message);
                 }
@@ -869,7 +869,7 @@ public class MasterpiecePanelBehaviour : PanelBase
         {
             string message = $"Masterpiese ID: {MasterItem.MasterpieceId}\nSelected few songs {string.Join(", ", songIds)}\nat {debugParams}";
             Debug.LogError(message);
-            if (MixPanelManagerBehaviour.MixpanelTokenType == MixPanelManagerBehaviour.TokenType.QA)
+            if (MixPanelManagerBehaviour.MixpanelTokenType == MIXPANEL_TOKEN.Test)
             {
                 NativeWrapper.ShowAlert("Debug Message", message);
             }
@@ -881,7 +881,7 @@ public class MasterpiecePanelBehaviour : PanelBase
         {
             string message = "Masterpiese ID: " + MasterItem.MasterpieceId + "\nCan't select any song at " + debugParams;
             Debug.LogError(message);
-            if (MixPanelManagerBehaviour.MixpanelTokenType == MixPanelManagerBehaviour.TokenType.QA)
+            if (MixPanelManagerBehaviour.MixpanelTokenType == MIXPANEL_TOKEN.Test)
             {
                 NativeWrapper.ShowAlert("Debug Message", message);
             }

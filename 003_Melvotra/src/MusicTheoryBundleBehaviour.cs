@@ -108,7 +108,7 @@ public class MusicTheoryBundleBehaviour : MonoBehaviour
 				}
 				else
 				{
-					if (PersistentSingletonPrefab<IAPManager>.Instance.StoreInitState < StoreInitState.Done)
+					if (PersistentSingletonPrefab<IAPManager>.Instance.StoreInitState < STORE_INITIALIZATION_STATE.Ready)
 					{
 						NativeWrapper.ShowAlert(VOCABULARY.PleaseWait.Get(), VOCABULARY.StoreNotInitialized.Get());
 					}

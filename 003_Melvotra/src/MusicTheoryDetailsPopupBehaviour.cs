@@ -179,9 +179,9 @@ public class MusicTheoryDetailsPopupBehaviour : PanelBase
             }
             else
             {
-                // Purchases are refused until the store reaches JUST_INITIALIZED or a later state.
+                // Purchases are refused until the store reaches Ready.
                 // The enum is compared by order, so states declared after it also pass.
-                if (IAPManager.Instance.StoreInitState < IAPInitializationState.JUST_INITIALIZED)
+                if (IAPManager.Instance.StoreInitState < STORE_INITIALIZATION_STATE.Ready)
                 {
                     NativeWrapper.ShowAlert(VOCABULARY.PleaseWait.Get(), VOCABULARY.StoreNotInitialized.Get());
                     return;

@@ -42,6 +42,11 @@ public class MusicTheoryPanelBehaviour : PanelBase, IGoToTop, IInternetSensible
     /// Only -1 lets a load start, so every failure path must put it back to -1 or the panel never
     /// retries.
     /// </summary>
+    public static class MusicTheoryLoadingStates
+    {
+        public const int NotRequested = -1, Pending = 0, WebDataReady = 1;
+    }
+
     public int MusicTheoryLoadingState = -1;    // -1 = not requested, 0 = pending, 1 = received data, user can access content
     bool MusicTheoryResolutionIsPortrait = true;
 

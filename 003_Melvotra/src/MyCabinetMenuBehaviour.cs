@@ -177,7 +177,7 @@ public class MyCabinetMenuBehaviour : PanelBase, IGoToTop
         form.AddField("email", BasicObjects.Instance.SettingsManager.GetUserEmail());
         form.AddField("subscriptionActive", AccessManager.Instance.Subscription.IsSubscriptionActive ? 1 : 0);
         form.AddField("includeHidden", SearchPanelBehaviour.IncludeHidden ? 1 : 0);
-        form.AddField("testFlight", (MixPanelManagerBehaviour.MixpanelTokenType == MixPanelManagerBehaviour.MixPanelTokenTypes.PRODUCTION) ? 0 : 1);
+        form.AddField("testFlight", (MixPanelManagerBehaviour.MixpanelTokenType == MIXPANEL_TOKEN.PC) ? 0 : 1);
         if (debug.IsVerbose)
         {
             string log = "";
@@ -188,11 +188,11 @@ public class MyCabinetMenuBehaviour : PanelBase, IGoToTop
             log += "email: " + BasicObjects.Instance.SettingsManager.GetUserEmail() + "\n";
             log += "subscriptionActive: " + (AccessManager.Instance.Subscription.IsSubscriptionActive ? 1 : 0) + "\n";
             log += "includeHidden: " + (SearchPanelBehaviour.IncludeHidden ? 1 : 0) + "\n";
-            log += "testFlight: " + ((MixPanelManagerBehaviour.MixpanelTokenType == MixPanelManagerBehaviour.MixPanelTokenTypes.PRODUCTION) ? 0 : 1) + "\n";
+            log += "testFlight: " + ((MixPanelManagerBehaviour.MixpanelTokenType == MIXPANEL_TOKEN.PC) ? 0 : 1) + "\n";
             Debug.Log(log);
         }
 
-	    var tr = new MelvotraRequest(this, form, "", priority: "iGetLastPoster");
+	    var tr = new MelvotraRequest(this, form, "", "iGetLastPoster");
 	    yield return tr.coroutine;
 	    if (ProductDownloaderBehaviour.WWWRHasError(tr, debug.IsVerbose))
 		    yield break;
@@ -541,7 +541,7 @@ public class MyCabinetMenuBehaviour : PanelBase, IGoToTop
         form.AddField("email", BasicObjects.Instance.SettingsManager.GetUserEmail());
         form.AddField("sender", sender);
 
-	    var tr = new MelvotraRequest(this, form, "", priority: "iGetLastShareDate");
+	    var tr = new MelvotraRequest(this, form, "", "iGetLastShareDate");
 	    yield return tr.coroutine;
 	    if (tr.Result == UnityWebRequest.Result.Success)
 	    {
@@ -986,9 +986,9 @@ public class MyCabinetMenuBehaviour : PanelBase, IGoToTop
             return;
         }
 
-        // Any store init state at or below InitFailed blocks the restore. The restore itself runs
+        // A store that is not initialized (None) blocks the restore. The restore itself runs
         // only on iOS.
-        if (Melvotra.Framework.PersistentSingletonPrefab<IAPManager>.Instance.StoreInitState <= IAPManager.InitStateType.InitFailed)
+        if (Melvotra.Framework.PersistentSingletonPrefab<IAPManager>.Instance.StoreInitState <= STORE_INITIALIZATION_STATE.None)
         {
             NativeWrapper.ShowAlert(VOCABULARY.PleaseWait.Get(), VOCABULARY.StoreNotInitialized.Get());
             return;
@@ -1035,10 +1035,10 @@ public class MyCabinetMenuBehaviour : PanelBase, IGoToTop
         form.AddField("email", BasicObjects.Instance.SettingsManager.GetUserEmail());
         form.AddField("songIds", idsToRestore);
         form.AddField("store", "Apple");
-		form.AddField("testFlight", (MixPanelManagerBehaviour.MixpanelTokenType == MixPanelManagerBehaviour.MixPanelTokenTypes.PRODUCTION) ? 0 : 1);
+		form.AddField("testFlight", (MixPanelManagerBehaviour.MixpanelTokenType == MIXPANEL_TOKEN.PC) ? 0 : 1);
 
 		
-		var tr = new MelvotraRequest(this, form, "", priority: "iRestoreTomProducts");
+		var tr = new MelvotraRequest(this, form, "", "iRestoreTomProducts");
 		yield return tr.coroutine;
 
 		if (tr.Result == UnityWebRequest.Result.Success)
@@ -1233,7 +1233,7 @@ public class MyCabinetMenuBehaviour : PanelBase, IGoToTop
         form.AddField("action", "iDeleteUser");
         form.AddField("data", Encrypted);
 
-	    var tr = new MelvotraRequest(this, form, "", priority: "iDeleteUser");
+	    var tr = new MelvotraRequest(this, form, "", "iDeleteUser");
 	    yield return tr.coroutine;
 	    // The preloader is closed before the result is checked, so both the failure and the
 	    // success path leave it closed.

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using ShowIfAttribute;
 using Melvotra.Framework;
 using UnityEngine;
 using UnityEngine.UI;

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Melvotra.Framework;
 using Melvotra.Model.Studio;
-using MelvoTra.Utils;
+using Melvotra.Utils;
 
 public class PrintContainerBehaviour : MonoBehaviour
 {

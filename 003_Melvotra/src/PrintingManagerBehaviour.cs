@@ -169,7 +169,7 @@ public class PrintingManagerBehaviour : MonoBehaviour
             // cannot start a second check while one is pending.
             PrintingValidationInProgress = true;
             PrintContainerBehaviour.NeedPreloader = true;
-            MelvotraRequest tr = new MelvotraRequest(this, wwwForm, "", tag: "iCheckPrintings", staticTag: true);
+            MelvotraRequest tr = new MelvotraRequest(this, wwwForm, "", "iCheckPrintings");
             yield return tr.coroutine;
             PrintContainerBehaviour.NeedPreloader = true;
             // Cleared before the error check so a failed request does not leave the print button
@@ -296,7 +296,7 @@ public class PrintingManagerBehaviour : MonoBehaviour
                 wwwForm.AddField("setId", PersistentSingletonPrefab<StudioDataHolderBehaviour>.Instance.CurrentScore.ScoreId);
             }
 
-            MelvotraRequest tr = new MelvotraRequest(this, wwwForm, "", tag: "iCheckPrintings", staticTag: true);
+            MelvotraRequest tr = new MelvotraRequest(this, wwwForm, "", "iCheckPrintings");
             yield return tr.coroutine;
         }
     }
@@ -356,7 +356,7 @@ public class PrintingManagerBehaviour : MonoBehaviour
 
         PrintingValidationInProgress = true;
         PrintContainerBehaviour.NeedPreloader = true;
-        MelvotraRequest tr = new MelvotraRequest(this, wwwForm, "", tag: "iCanPrint", staticTag: true);
+        MelvotraRequest tr = new MelvotraRequest(this, wwwForm, "", "iCanPrint");
         yield return tr.coroutine;
         PrintingValidationInProgress = false;
         PrintContainerBehaviour.NeedPreloader = false;

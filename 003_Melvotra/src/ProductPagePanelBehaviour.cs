@@ -1067,7 +1067,7 @@ public class ProductPagePanelBehaviour : PanelBase
         if(MyPlatform.PC || MyPlatform.MAC || MyPlatform.EDITOR)
         {
             var url = $"https://sheetmusic.example/{VOCABULARY.GetCurrentWebLangCode()}/desktop/login/?token={PlayerPrefs.GetString("AuthToken", "")}&platform={MyPlatform.GetCurrentPlatformString().ToLower()}&redirectUrl=premium";
-            BasicObjects.Instance.BackgroundCoroutines.RedirectToWeb(url, useADState: true);
+            BasicObjects.Instance.BackgroundCoroutines.RedirectToWeb(url, true);
             return;
         }
         Melvotra.Framework.PersistentSingletonPrefab<IAPManager>.Instance.PanelToCloseAfterPurchase = this;
@@ -1208,7 +1208,7 @@ public class ProductPagePanelBehaviour : PanelBase
             form.AddField("price", "0");
             form.AddField("currency", "000");
             form.AddField("store", MyPlatform.GetCurrentPlatformString());
-            form.AddField("testFlight", MixPanelManagerBehaviour.MixpanelTokenType == MixPanelManagerBehaviour.TokenType.Production ? 0 : 1);
+            form.AddField("testFlight", MixPanelManagerBehaviour.MixpanelTokenType == MIXPANEL_TOKEN.PC ? 0 : 1);
             MelvotraRequest tr = new MelvotraRequest(this, form, "", 15, "iSetTomProductPurchase", true);
             yield return tr.coroutine;
         }

@@ -326,7 +326,9 @@ public class PurchaseSource
         FreeTrial,
         Countdown,
         Transactional,
-        Editorial
+        Editorial,
+        Orange,
+        Pink
     }
 
     #endregion

@@ -6,6 +6,7 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UnityEngine.Video;
 using Melvotra.Studio.StudioPanels;
+using Melvotra.Framework;
 using Object = UnityEngine.Object;
 /// <summary>
 /// Preview popup shown after a recording: plays back audio (and video if recorded), sets mix

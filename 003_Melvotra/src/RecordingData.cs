@@ -1,5 +1,5 @@
 using System.Xml.Serialization;
-using MelvoTra.Utils;
+using Melvotra.Utils;
 using System.IO;
 
 /// <summary>

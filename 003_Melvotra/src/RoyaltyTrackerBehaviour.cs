@@ -69,7 +69,7 @@ public class RoyaltyTrackerBehaviour : PersistentSingletonPrefab<RoyaltyTrackerB
 
   private IEnumerator SubmitScoreOpenCoroutine(MelvotraWWWForm form, string requestDebug)
   {
-    var tr = new MelvotraRequest(this, form.Form, "", 15f, debugInfo: requestDebug, debug: true);
+    var tr = new MelvotraRequest(this, form.Form, "", 15f, requestDebug);
     yield return tr.coroutine;
 
     var jsonObject = ProductDownloaderBehaviour.GetJSONObjectIfNoErrors(tr);
@@ -191,6 +191,6 @@ public class RoyaltyTrackerBehaviour : PersistentSingletonPrefab<RoyaltyTrackerB
     form.AddField("sessionPlayTime", Mathf.CeilToInt(rtsd.SessionPlayTime));
 
     MelvotraRequest tr; 
-    tr = new MelvotraRequest(this, form.Form, "", 15f, debugInfo: "iLogOpenSession", debug: true);
+    tr = new MelvotraRequest(this, form.Form, "", 15f, "iLogOpenSession");
   }
 }

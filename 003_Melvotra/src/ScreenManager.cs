@@ -62,7 +62,7 @@ public class ScreenManager : MonoBehaviour {
 	//non-redesigned
 	public PanelBase ContactUsPanel;
 	public PanelBase NoInternetBlocker;
-	public ForceUpdatePanelBehaviour ForceUpdateBlocker;
+	public ForcedUpdateShopBlockerBehaviour ForceUpdateBlocker;
 
 	[Obsolete("Use MainPreloader with blur instead")]
 	public Animator CabinetBlockingPreloader;
@@ -277,13 +277,13 @@ public class ScreenManager : MonoBehaviour {
 		SetPanelActive(animator, false);
 	}
 
-	public void ReOpenPanel(PanelBase panel, bool doCloseOthers, bool doSetBlur = false) {
+	public void ReOpenPanel(PanelBase panel, bool doCloseOthers = false, bool doSetBlur = false, bool animate = true, bool add = true) {
 		if(IsOpened(panel)) {
 			panel.OnOpened();
 			return;
 		}
 
-		this.OpenPanel(panel, doCloseOthers, doSetBlur);
+		this.OpenPanel(panel, doCloseOthers, doSetBlur, animate, add);
 	}
 
 	public void OpenPanelAsSecond(PanelBase panel, bool doSetBlur = false) {
@@ -292,14 +292,15 @@ public class ScreenManager : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// With doCloseOthers the whole stack is emptied, the base included. A panel already open is
-	/// not pushed a second time, but blur can still be moved under it.
+	/// With doCloseOthers (or add false) the whole stack is emptied, the base included. A panel
+	/// already open is not pushed a second time, but blur can still be moved under it, and
+	/// _bringToFront draws it above its siblings. Without animate the animator jumps to the end.
 	/// </summary>
-	public void OpenPanel(PanelBase panel, bool doCloseOthers, bool doSetBlur = false) {
+	public void OpenPanel(PanelBase panel, bool doCloseOthers = false, bool doSetBlur = false, bool animate = true, bool add = true, bool _bringToFront = false) {
 		if(panel == null)
 			throw new ArgumentNullException(nameof(panel));
 		
-		if(doCloseOthers) {
+		if(doCloseOthers || !add) {
 			while(this.openedPanelsStack.Count > 0)
 				this.CloseTopPanel();
 		}
@@ -307,8 +308,11 @@ public class ScreenManager : MonoBehaviour {
 		if(!IsOpened(panel)) {
 			this.SetPanelActive(panel, true);
 
-			if(panel.GetAnimator() != null)
+			if(panel.GetAnimator() != null) {
 				panel.GetAnimator().SetBool(IsOpenedKey, true);
+				if(!animate)
+					panel.GetAnimator().Update(1f);
+			}
 
 			// Exceptions in OnOpened are logged so the panel is still pushed and the stack stays
 			// consistent.
@@ -322,6 +326,9 @@ public class ScreenManager : MonoBehaviour {
 			this.openedPanelsStack.Push(entry);
 		}
 		
+		if(_bringToFront)
+			panel.transform.SetAsLastSibling();
+
 		if(doSetBlur) 
 			this.SetBlurUnderPanel(panel);
 	}

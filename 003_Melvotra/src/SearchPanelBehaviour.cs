@@ -303,7 +303,7 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 					form.AddField("email", PlayerPrefs.GetString("UserEmail"));
 					form.AddField("langCode", VOCABULARY.GetCurrentWebLangCode());
 
-					MelvotraRequest tr = new MelvotraRequest(this, form, _timeout: 35, _tag: "iGetWishlist", skipUX: true);
+					MelvotraRequest tr = new MelvotraRequest(this, form, "", 35, "iGetWishlist");
 					yield return tr.coroutine;
 
 					if (tr.Result != UnityWebRequest.Result.Success)
@@ -488,7 +488,7 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 	IEnumerator GetTabItemsCoroutine(int pagesNumber = 1, bool isIgnoringFilter = false)
 	{
 		state = SearchState.GettingRequest;
-		SearchTab tab = CollectionsOnlyToggle.IsOn ? SearchTab.CollectionsOnly : SearchTab.AllMasterpieces;
+		SearchTab tab = CollectionsOnlyToggle.IsOn ? SearchTab.CollectionsOnly : SearchTab.All;
 
 		// Without an auth token nothing is requested. The state stays GettingRequest, which also
 		// blocks paging in Update.
@@ -617,7 +617,7 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 		// Send request
 
 		var state = GetFilterState(ignoreFilter);
-		PersistentSingletonPrefab<ShopStateBehaviour>.Instance.CheckIfCacheIsValid(state, CollectionsOnlyToggle.IsOn ? SearchTab.CollectionsOnly : SearchTab.AllMasterpieces, false);
+		PersistentSingletonPrefab<ShopStateBehaviour>.Instance.CheckIfCacheIsValid(state, CollectionsOnlyToggle.IsOn ? SearchTab.CollectionsOnly : SearchTab.All, false);
 
 		string action;
 		// Instrument id 0 selects the cross-instrument search. Otherwise the collections toggle
@@ -657,7 +657,7 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 		form.AddField("time", Time.time.ToString(CultureInfo.InvariantCulture));
 		form.AddField("page", currentPage);
 
-		if (MixPanelManagerBehaviour.MixpanelTokenType == MixpanelTokenType.TestFlightToken)
+		if (MixPanelManagerBehaviour.MixpanelTokenType == MIXPANEL_TOKEN.Test)
 		{
 			form.AddField("testFlight", 1);
 		}
@@ -696,7 +696,7 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 		if (debug.IsVerbose)
 			Debug.Log(form.Serialize());
 
-		return new MelvotraRequest(this, form.Form, _timeout: 25, _tag: "Search request");
+		return new MelvotraRequest(this, form.Form, "", 25, "Search request");
 	}
 
 	void ExtractShoppingItems(string json, bool isIgnoringFilters, string instrumentId)
@@ -1419,7 +1419,7 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 		if (IncludeHidden)
 			tform.AddField("includeHidden", 1);
 
-		MelvotraRequest tr = new MelvotraRequest(this, tform.Form, _timeout: 15, _tag: "GetBanners", skipUX: true);
+		MelvotraRequest tr = new MelvotraRequest(this, tform.Form, "", 15, "GetBanners");
 		yield return tr.coroutine;
 
 		if (debug.IsVerbose)
@@ -1612,7 +1612,7 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 
 	public void SaveShopState()
 	{
-		SaveShopState(CollectionsOnlyToggle.IsOn ? SearchTab.CollectionsOnly : SearchTab.AllMasterpieces);
+		SaveShopState(CollectionsOnlyToggle.IsOn ? SearchTab.CollectionsOnly : SearchTab.All);
 	}
 
 	void SaveShopState(SearchTab tab)

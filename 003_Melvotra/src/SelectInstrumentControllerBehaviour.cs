@@ -217,7 +217,7 @@ public class SelectInstrumentControllerBehaviour : MonoBehaviour, ISelectButtonC
 		selectedSubInstrumentId = subInstrumentId;
 		foreach (InstrumentOptionBehaviour button in buttons)
 		{
-			button.MyState = ((button.Id != instrumentId) ? VisualButtonBehaviour.State.Deselected : VisualButtonBehaviour.State.Selected);
+			button.MyState = ((button.Id != instrumentId) ? VisualButtonBehaviour.State.NotSelected : VisualButtonBehaviour.State.Selected);
 			if (button.Id == instrumentId)
 			{
 				button.SetSubInstrument(subInstrumentId);

@@ -45,7 +45,7 @@ public class SelectUserLevelControllerBehaviour : MonoBehaviour, ISelectButtonCo
         {
             // All non-matching buttons go to Deselected, and Next is shown even when no button
             // matches the id.
-            button.MyState = ((button.Id != userLevelId) ? VisualButtonBehaviour.State.Deselected : VisualButtonBehaviour.State.Selected);
+            button.MyState = ((button.Id != userLevelId) ? VisualButtonBehaviour.State.NotSelected : VisualButtonBehaviour.State.Selected);
         }
         if (NextButton != null)
         {

@@ -83,7 +83,7 @@ public class SelectUserLevelOnBoardingPanelBehaviour : PanelBase
 
 			// Dev builds show the raw data, the request and the response; other builds show only a
 			// generic connection alert.
-			if (MixPanelManagerBehaviour.MixpanelTokenType == MixpanelTokenType.Dev)
+			if (MixPanelManagerBehaviour.MixpanelTokenType == MIXPANEL_TOKEN.Test)
 			{
 				string message = string.Format("data: \"{0}\"\n\nrequest:\n{1}\n\nresponse: {2}", rawData, tform.Serialize(), result);
 				if (!string.IsNullOrWhiteSpace(tr.Error))

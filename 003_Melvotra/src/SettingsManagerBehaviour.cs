@@ -67,7 +67,7 @@ public class SettingsManagerBehaviour : MonoBehaviour
             string debugString = tform.Serialize();
             // The raw unencrypted payload is added to the log only when the Students Mixpanel
             // token is active.
-            if (MixPanelManagerBehaviour.MixpanelTokenType == MyMixpanelToken.Students)
+            if (MixPanelManagerBehaviour.MixpanelTokenType == MIXPANEL_TOKEN.Students)
                 debugString = "raw data: " + raw + "\n\n" + debugString;
             Debug.Log(debugString);
         }
@@ -392,8 +392,8 @@ public class SettingsManagerBehaviour : MonoBehaviour
                         // Apple subscriptions opened from a non-iOS device fall back to the
                         // Android store action.
                         action = (MyPlatform.IOS)
-                            ? ProfileSubscriptionButtonAction.iOSAppStoreManageSubs
-                            : ProfileSubscriptionButtonAction.AndroidPhoneGoogleSubsAppStore;
+                            ? ProfileSubscriptionButtonAction.Settings
+                            : ProfileSubscriptionButtonAction.Settings;
 
                         status = VOCABULARY.ActiveViaApple.Get() + "\n" +
                                  string.Format(VOCABULARY.ValidUntil.Get(), ends_at);
@@ -433,16 +433,16 @@ public class SettingsManagerBehaviour : MonoBehaviour
                     {
                         actionButtonName = VOCABULARY.UpgradeSubscription.Get();
                         action = (MyPlatform.IOS)
-                            ? ProfileSubscriptionButtonAction.iOSAppStoreManageSubs
-                            : ProfileSubscriptionButtonAction.AndroidPhoneGoogleSubsAppStore;
+                            ? ProfileSubscriptionButtonAction.Settings
+                            : ProfileSubscriptionButtonAction.Settings;
                         status = isFromAppStore ? string.Format(VOCABULARY.UpgradeToAuualAndSave.Get(), GetYearlySaveString()) : "";
                     }
                     else
                     {
                         actionButtonName = VOCABULARY.ManageSubscription.Get();
                         action = (MyPlatform.IOS)
-                            ? ProfileSubscriptionButtonAction.iOSAppStoreManageSubs
-                            : ProfileSubscriptionButtonAction.AndroidPhoneGoogleSubsAppStore;
+                            ? ProfileSubscriptionButtonAction.Settings
+                            : ProfileSubscriptionButtonAction.Settings;
                         if (!string.IsNullOrEmpty(ends_at))
                         {
                             status = string.Format(VOCABULARY.ValidUntil.Get(), ends_at);
@@ -465,8 +465,8 @@ public class SettingsManagerBehaviour : MonoBehaviour
                     status = VOCABULARY.PaymentFailed.Get();
                     actionButtonName = VOCABULARY.ManageSubscription.Get();
                     action = (MyPlatform.IOS)
-                        ? ProfileSubscriptionButtonAction.iOSAppStoreManageSubs
-                        : ProfileSubscriptionButtonAction.AndroidPhoneGoogleSubsAppStore;
+                        ? ProfileSubscriptionButtonAction.Settings
+                        : ProfileSubscriptionButtonAction.Settings;
                 }
             }
             else if (prov == "google")
@@ -515,8 +515,8 @@ public class SettingsManagerBehaviour : MonoBehaviour
                         // Google subscriptions opened from a non-Android device use the Google
                         // Play URL action instead of the in-app store screen.
                         action = (MyPlatform.ANDROID)
-                            ? ProfileSubscriptionButtonAction.AndroidPhoneGoogleSubsAppStore
-                            : ProfileSubscriptionButtonAction.GooglePlayAppURL;
+                            ? ProfileSubscriptionButtonAction.Settings
+                            : ProfileSubscriptionButtonAction.GooglePlayWebsite;
 
                         status = VOCABULARY.ActiveViaGoogle.Get() + "\n" +
                                  string.Format(VOCABULARY.ValidUntil.Get(), ends_at);
@@ -556,16 +556,16 @@ public class SettingsManagerBehaviour : MonoBehaviour
                     {
                         actionButtonName = VOCABULARY.UpgradeSubscription.Get();
                         action = (MyPlatform.ANDROID)
-                            ? ProfileSubscriptionButtonAction.AndroidPhoneGoogleSubsAppStore
-                            : ProfileSubscriptionButtonAction.GooglePlayAppURL;
+                            ? ProfileSubscriptionButtonAction.Settings
+                            : ProfileSubscriptionButtonAction.GooglePlayWebsite;
                         status = isFromAppStore ? string.Format(VOCABULARY.UpgradeToAuualAndSave.Get(), GetYearlySaveString()) : "";
                     }
                     else
                     {
                         actionButtonName = VOCABULARY.ManageSubscription.Get();
                         action = (MyPlatform.ANDROID)
-                            ? ProfileSubscriptionButtonAction.AndroidPhoneGoogleSubsAppStore
-                            : ProfileSubscriptionButtonAction.GooglePlayAppURL;
+                            ? ProfileSubscriptionButtonAction.Settings
+                            : ProfileSubscriptionButtonAction.GooglePlayWebsite;
                         if (!string.IsNullOrEmpty(ends_at))
                         {
                             status = string.Format(VOCABULARY.ValidUntil.Get(), ends_at);
@@ -588,8 +588,8 @@ public class SettingsManagerBehaviour : MonoBehaviour
                     status = VOCABULARY.PaymentFailed.Get();
                     actionButtonName = VOCABULARY.ManageSubscription.Get();
                     action = (MyPlatform.ANDROID)
-                        ? ProfileSubscriptionButtonAction.AndroidPhoneGoogleSubsAppStore
-                        : ProfileSubscriptionButtonAction.GooglePlayAppURL;
+                        ? ProfileSubscriptionButtonAction.Settings
+                        : ProfileSubscriptionButtonAction.GooglePlayWebsite;
                 }
             }
 
@@ -765,7 +765,7 @@ public class SettingsManagerBehaviour : MonoBehaviour
             }
         }
     }
-    public void SetUserInstrumentWithoutRequest(int instrumentId, int subInstrumentId, UILocation location)
+    public void SetUserInstrumentWithoutRequest(int instrumentId, int subInstrumentId, UILocation location = UILocation.None)
     {
         // Verify shop sub intrument is valid for saved shop instrument 
         if (!InstrumentDataConverter.TryGetSubInstrumentData(out var subInstrumentData, instrumentId,

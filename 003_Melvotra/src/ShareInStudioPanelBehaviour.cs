@@ -1,7 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using MelvoTra.Utils;
+using Melvotra.Utils;
 using Melvotra.Framework;
 using UnityEngine;
 using UnityEngine.UI;
@@ -151,7 +151,7 @@ public class ShareInStudioPanelBehaviour : MonoBehaviour
 
                     // Debug builds show the raw failure; other builds show the generic network
                     // alert.
-                    if (MixPanelManagerBehaviour.MixpanelTokenType == MixpanelTokenTypes.Debug)
+                    if (MixPanelManagerBehaviour.MixpanelTokenType == MIXPANEL_TOKEN.Test)
                     {
                         NativeWrapper.ShowAlert("Amazon S3 Initialization Failed", "IsAWSS3ManagerInitialized=" + IsAWSS3ManagerInitialized);
                     }

@@ -66,7 +66,7 @@ public class ShopBehaviour : MonoBehaviour {
             Application.targetFrameRate = 60; //To make sure that the game runs at 60 FPS when the iPhone 12 and iPad Pro 11-inch are put in low power mode
         }
 
-        if (MixPanelManagerBehaviour.MixpanelTokenType == SETTINGS.MixpanelToken.Release)
+        if (MixPanelManagerBehaviour.MixpanelTokenType == MIXPANEL_TOKEN.PC)
         {
             LongSessionDuration = 15;
             StudioRatePopupCooldown = new TimeSpan(0, 15, 0);

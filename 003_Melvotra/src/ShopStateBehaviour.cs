@@ -23,7 +23,7 @@ public class ShopStateBehaviour : PersistentSingletonPrefab<ShopStateBehaviour>
     private int userLevel;
     private LANGUAGE_CODE language;
     public ShopPage RedirectPage = ShopPage.None;
-    public SearchTab RedirectShopTab = SearchTab.Unknown;
+    public SearchTab RedirectShopTab = SearchTab.None;
     public int RedirectScoreId;
     public ScoreType RedirectScoreType = ScoreType.Unknown;
     public string RedirectDiscoverSectionId = "";
@@ -54,7 +54,7 @@ public class ShopStateBehaviour : PersistentSingletonPrefab<ShopStateBehaviour>
     public ShopFilterState? SavedFilters = null;
     public bool HasPrimarySearchCache = false;
 
-    private SearchTab CachedTabCollectionsOnly = SearchTab.Unknown;
+    private SearchTab CachedTabCollectionsOnly = SearchTab.None;
     public float SavedScrollProgress;
     public int NumberOfCachedPages
     {

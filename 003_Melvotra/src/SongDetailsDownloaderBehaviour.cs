@@ -38,7 +38,7 @@ public class SongDetailsDownloaderBehaviour: MonoBehaviour
       form.AddField("langCode"           , VOCABULARY.GetCurrentWebLangCode());
       form.AddField("email"              , BasicObjects.Instance.SettingsManager.GetUserEmail());
 
-      if ( MixPanelManagerBehaviour.MixpanelTokenType == MixPanelManagerBehaviour.MixpanelTokenTypes.TEST ) form.AddField("testFlight", 1);
+      if ( MixPanelManagerBehaviour.MixpanelTokenType == MIXPANEL_TOKEN.Test ) form.AddField("testFlight", 1);
 
       form.AddField("includeBundles", 1);
 
@@ -47,7 +47,7 @@ public class SongDetailsDownloaderBehaviour: MonoBehaviour
 
       if(debug.IsVerbose) Debug.Log(form.Serialize());
 
-      var tr = new MelvotraRequest(this, form.Form, debugInfo: $"iGetQuickSongs with post id");
+      var tr = new MelvotraRequest(this, form.Form, _extraDebug: $"iGetQuickSongs with post id");
       yield return tr.coroutine;
 
       // Null means the request or the response failed, so the callback receives null to let
@@ -96,8 +96,7 @@ public class SongDetailsDownloaderBehaviour: MonoBehaviour
       form.AddField("lang", VOCABULARY.GetCurrentWebLangCode());
       form.AddField("isBundle", shoppingItem.IsBundle.ToString(CultureInfo.InvariantCulture));
 
-      var SongDetailsRequest = new MelvotraRequest(this, form.Form, "", 10f, debugInfo: action,
-        debug: true);
+      var SongDetailsRequest = new MelvotraRequest(this, form.Form, "", 10f, action);
 
       if(debug.IsVerbose) Debug.Log(form.Serialize());
 

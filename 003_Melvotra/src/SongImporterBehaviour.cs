@@ -31,7 +31,7 @@ public class SongImporterBehaviour : PersistentSingletonPrefab<SongImporterBehav
     /// Mutates both caller lists: songs already in the cabinet and folders already known locally
     /// are removed before the server is asked about the rest.
     /// </summary>
-    public void ImportToCabinet(List<int> songIDs, List<int> folderIDs, ImportCallback dataImportedcallback, ImportCallback coversLoadedCallback) {
+    public void ImportToCabinet(List<int> songIDs, List<int> folderIDs, ImportCallback dataImportedcallback, ImportCallback coversLoadedCallback = null) {
         for (int id = 0; id < songIDs.Count; id++) {
             if (ProductDownloaderBehaviour.Instance.CurrentShoppingItems.ContainsKey(songIDs[id])) {
                 ShoppingItem item = ProductDownloaderBehaviour.Instance.CurrentShoppingItems[songIDs[id]];

@@ -101,7 +101,7 @@ public class StudioInitializerBehaviour : MonoBehaviour
         if (StudioDataHolderBehaviour.Instance.CurrentScore == null)
         {
             Debug.Log("StudioInitializerBehaviour: No CurrentScore selected");
-            SceneManager.LoadScene(SETTINGS.PhoneMode ? SCENE_NAMES.Studio_Phone.ToString(CultureInfo.InvariantCulture) : SCENE_NAMES.Studio.ToString(CultureInfo.InvariantCulture));
+            SceneManager.LoadScene(SETTINGS.PhoneMode ? SCENE_NAMES.StudioPhoneNew.ToString(CultureInfo.InvariantCulture) : SCENE_NAMES.Studio.ToString(CultureInfo.InvariantCulture));
             return;
         }
 

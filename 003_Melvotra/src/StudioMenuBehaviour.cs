@@ -193,7 +193,7 @@ public class StudioMenuBehaviour : MonoBehaviour {
                 CommentBoxPanel.GetComponent<CommentBoxPanelBehaviour>().OnOpened();
                 break;
 
-            case (int)STUDIO_MENUS.Eraser:
+            case (int)STUDIO_MENUS.Erase:
                 AnnotationManager.FreezeAnnotations(false);
                 AnnotationManager.SetCommentBoxEditable(false);
                 VectorDrawer.EndDrawing();

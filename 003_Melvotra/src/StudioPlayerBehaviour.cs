@@ -239,7 +239,7 @@ public class StudioPlayerBehaviour : SingletonMonoBehavior<StudioPlayerBehaviour
             // skipped.
             if (PersistentSingletonPrefab<StudioDataHolderBehaviour>.Instance.CurrentScore == null) {
                 Debug.Log("StudioPlayerBehaviour: No CurrentScore selected");
-                SceneManager.LoadScene((SETTINGS.PhoneMode ? SCENE_NAMES.PhoneStudio : SCENE_NAMES.TabletStudio).ToString(CultureInfo.InvariantCulture));
+                SceneManager.LoadScene((SETTINGS.PhoneMode ? SCENE_NAMES.StudioPhoneNew : SCENE_NAMES.Studio).ToString(CultureInfo.InvariantCulture));
                 return;
             }
 
@@ -456,7 +456,7 @@ public class StudioPlayerBehaviour : SingletonMonoBehavior<StudioPlayerBehaviour
         /// </summary>
         public void OnShowHidePanelButtonClick()
         {
-            if (StudioMenu.CurrentState != STUDIO_MENUS.StudioMenu)
+            if (StudioMenu.CurrentState != STUDIO_MENUS.Main)
                 return;
             HideMainPanel(StudioMainPanel.anchoredPosition.y < 1f);
         }
@@ -824,7 +824,7 @@ public class StudioPlayerBehaviour : SingletonMonoBehavior<StudioPlayerBehaviour
             METRONOME_STATE metronomeState = Metronome.GetMetronomeState();
             // The first two conditions are implied by the last. This branch runs only in metronome
             // loop mode.
-            if (metronomeState != METRONOME_STATE.NONE && metronomeState != METRONOME_STATE.COUNTDOWN && metronomeState == METRONOME_STATE.LOOP)
+            if (metronomeState != METRONOME_STATE.OFF && metronomeState != METRONOME_STATE.COUNTDOWN && metronomeState == METRONOME_STATE.LOOP)
             {
 
                 NativeWrapper.AudioSetLatency(GetOutputAudioLatency());
@@ -1526,7 +1526,7 @@ public class StudioPlayerBehaviour : SingletonMonoBehavior<StudioPlayerBehaviour
         }
         public void OnGuideButtonClick()
         {
-            if (StudioDataHolder.MusicTheoryRythmsType != GuideType.None || StudioDataHolderBehaviour.Instance.InstrumentId == 287) //progressive touch doesn't inherit the guide anymore
+            if (StudioDataHolder.MusicTheoryRythmsType != MT_SONG_TYPE.None || StudioDataHolderBehaviour.Instance.InstrumentId == 287) //progressive touch doesn't inherit the guide anymore
             {
                 BasicObjects.Instance.PopupInitializer.OpenPopup(IntermediateMTGuidePopUp);
             }
@@ -3682,7 +3682,7 @@ public class StudioPlayerBehaviour : SingletonMonoBehavior<StudioPlayerBehaviour
                 && StudioMenu.CurrentState != STUDIO_MENUS.Text
                 && StudioMenu.CurrentState != STUDIO_MENUS.CommentBox) {
 
-                if (StudioMenu.CurrentState == STUDIO_MENUS.StudioMenu) {
+                if (StudioMenu.CurrentState == STUDIO_MENUS.Main) {
                     if (Input.GetKeyUp(KeyCode.Space)) {
                         OnSpacePressed();
                     }

@@ -17,5 +17,6 @@ public enum UILocation
     WebShop,
     MusicTheory,
     AppStart,
-    Studio
+    Studio,
+    Shopping
 }

@@ -8,5 +8,7 @@ public enum UserLevel
 	Beginner = 0,
 	Intermediate = 1,
 	Advanced = 2,
-    Virtuoso = 3
+    Virtuoso = 3,
+	Amateur = 4,
+	Professional = 5
 };

@@ -81,7 +81,7 @@ public class UserToShareLineBehaviour : MonoBehaviour
 
         // Named plain users show only the name; the email text is cleared and, on phones, the name
         // box is resized to fill the freed space.
-        if (userType == ManagedUserType.User && !string.IsNullOrEmpty(name))
+        if (userType == ManagedUserType.Teacher && !string.IsNullOrEmpty(name))
         {
             EmailText.text = "";
             if (SETTINGS.PhoneMode)
@@ -126,7 +126,7 @@ public class UserToShareLineBehaviour : MonoBehaviour
             }
         }
 
-        if( UserType == ManagedUserType.User )
+        if( UserType == ManagedUserType.Teacher )
         {
             // The indicator is only hidden here; for other types the sprite is set but the object
             // is not reactivated, so a reused row hidden before stays hidden.

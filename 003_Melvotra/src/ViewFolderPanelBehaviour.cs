@@ -145,7 +145,7 @@ public class
     {
         // A pending shop redirect overrides normal back navigation.
         if (Melvotra.Framework.PersistentSingletonPrefab<ShopStateBehaviour>.Instance.RedirectPage !=
-            RedirectPages.NoRedirect)
+            ShopStateBehaviour.ShopPage.None)
         {
             BasicObjects.Instance.Shop.HandleShopRedirect();
             return;
@@ -997,8 +997,8 @@ public class
         for (var i = 0; i < DraggableItems.Count; i++)
         {
             var tmp = DraggableItems[i] == Selected
-                ? DraggableItemBehaviour.DragState.Selected
-                : DraggableItemBehaviour.DragState.Inactive;
+                ? DraggableItemBehaviour.DragState.Dragging
+                : DraggableItemBehaviour.DragState.Under;
             DraggableItems[i].SetState(tmp, BorderIncrease, ItemUpscale);
         }
 

@@ -405,7 +405,7 @@ public class VisualGuitarBehaviour : MonoBehaviour
 
         // Ukulele falls into the 4-string count alongside bass. gString is 1-based, and 0 passes
         // the lower check but would index -1 below.
-        int NumberOfStrings = GuitarType == GUITAR_TYPE.Guitar ? NumberOfGuitarStrings : NumberOfBassStrings;
+        int NumberOfStrings = GuitarType == GUITAR_TYPE.Classic ? NumberOfGuitarStrings : NumberOfBassStrings;
         if (gString > NumberOfStrings || gString < 0)
         {
             Debug.LogError("Cannot display string " + gString);

@@ -91,7 +91,7 @@ public class WishlistMenuBehaviour : MonoBehaviour
         form.AddField("email", PlayerPrefs.GetString("UserEmail"));
         form.AddField("langCode", VOCABULARY.GetCurrentWebLangCode());
 
-        MelvotraRequest tr = new MelvotraRequest(this, form, throwErrorDialogBox: true, operationTimeout: 35, operationTag: "iGetWishlist");
+        MelvotraRequest tr = new MelvotraRequest(this, form, "", 35, "iGetWishlist");
         yield return tr.coroutine;
 
         BasicObjects.Instance.ScreenManager.ClosePanel(BasicObjects.Instance.ScreenManager.MainPreloader);
@@ -291,7 +291,7 @@ public class WishlistMenuBehaviour : MonoBehaviour
         form.AddField("email", PlayerPrefs.GetString("UserEmail"));
         form.AddField("scoreId", item.SongId);
 
-        MelvotraRequest tr = new MelvotraRequest(this, form, throwErrorDialogBox: true, operationTimeout: 5, operationTag: method);
+        MelvotraRequest tr = new MelvotraRequest(this, form, "", 5, method);
         yield return tr.coroutine;
 
         bool success = true;

@@ -29,7 +29,7 @@ public class LauncherJobTests
 		Assert.Contains("Chargement 97%", progress);
 		Assert.Equal("installer 5.1.14.0", File.ReadAllText(Path.Combine(run.Root, "tmp", "MelvotraInstall.exe")));
 		// A Windows installer can't run here: the Documents fallback is written and tried too.
-		Assert.Equal("installer 5.1.14.0", File.ReadAllText(Path.Combine(run.Root, "user", "MelvotraInstall", "MelvotraInstall.exe")));
+		Assert.Equal("installer 5.1.14.0", File.ReadAllText(Path.Combine(run.Root, "user", "Documents", "MelvotraInstall", "MelvotraInstall.exe")));
 		Assert.Contains(run.Log, line => line.StartsWith("Cannot run installer from Documents folder"));
 	}
 
@@ -107,7 +107,8 @@ public class LauncherJobTests
 	public void NewVersionAvailableComparesTheFourPartsWithTheLaunchersOwnVersion(string serverVersion, bool newer)
 	{
 		using LauncherRun run = new LauncherRun(server: false);
-		LauncherManagerBehaviour manager = new GameObject("Manager").AddComponent<LauncherManagerBehaviour>();
+		LauncherManagerBehaviour manager = run.Start();
+		EngineLoop.Step();
 		MethodInfo compare = typeof(LauncherManagerBehaviour).GetMethod("NewVersionAvailable", BindingFlags.NonPublic | BindingFlags.Instance);
 		Assert.Equal(newer, (bool)compare.Invoke(manager, new object[] { serverVersion }));
 	}

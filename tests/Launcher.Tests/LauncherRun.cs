@@ -25,13 +25,14 @@ public sealed class LauncherRun : IDisposable
 		int port = FreePort();
 		if (server)
 		{
-			this.server = WebServiceHost.StartAsync(ServerData, "http://127.0.0.1:" + port).GetAwaiter().GetResult();
+			this.server = System.Threading.Tasks.Task.Run(() => WebServiceHost.StartAsync(ServerData, "http://127.0.0.1:" + port)).GetAwaiter().GetResult();
 		}
 		Environment.SetEnvironmentVariable("MELVOTRA_SERVER", "http://127.0.0.1:" + port);
 		Environment.SetEnvironmentVariable("MELVOTRA_HOME", Path.Combine(Root, "home"));
 		Environment.SetEnvironmentVariable("TMPDIR", Path.Combine(Root, "tmp"));
 		Environment.SetEnvironmentVariable("HOME", Path.Combine(Root, "user"));
 		Directory.CreateDirectory(Path.Combine(Root, "tmp"));
+		Directory.CreateDirectory(Path.Combine(Root, "user", "Documents"));
 		EngineLoop.Reset();
 		Application.logMessageReceived += OnLog;
 	}
@@ -72,7 +73,10 @@ public sealed class LauncherRun : IDisposable
 	{
 		Application.logMessageReceived -= OnLog;
 		EngineLoop.Reset();
-		server?.StopAsync().GetAwaiter().GetResult();
+		if (server != null)
+		{
+			System.Threading.Tasks.Task.Run(() => server.StopAsync()).GetAwaiter().GetResult();
+		}
 		Environment.SetEnvironmentVariable("TMPDIR", oldTemp);
 		Environment.SetEnvironmentVariable("HOME", oldHome);
 		Directory.Delete(Root, true);

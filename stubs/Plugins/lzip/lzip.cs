@@ -29,10 +29,10 @@ public static class lzip
         }
     }
 
-    // Returns 0 on success, -1 when the path is missing or the mode cannot be set.
+    // Returns 0 on success, -1 when the path is missing or the mode cannot be set (also on Windows, which has no Unix modes).
     public static int setFilePermissions(string filePath, string user, string group, string other)
     {
-        if (!File.Exists(filePath) && !Directory.Exists(filePath)) return -1;
+        if (OperatingSystem.IsWindows() || (!File.Exists(filePath) && !Directory.Exists(filePath))) return -1;
         UnixFileMode mode = UnixFileMode.None;
         if (user.Contains('r')) mode |= UnixFileMode.UserRead;
         if (user.Contains('w')) mode |= UnixFileMode.UserWrite;
@@ -48,7 +48,7 @@ public static class lzip
             File.SetUnixFileMode(filePath, mode);
             return 0;
         }
-        catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is PlatformNotSupportedException)
+        catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
         {
             return -1;
         }

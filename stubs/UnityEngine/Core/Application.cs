@@ -174,8 +174,21 @@ namespace UnityEngine
 
         public static void Unload() => Quit();
 
+        private static System.Threading.CancellationTokenSource s_ExitCts = new System.Threading.CancellationTokenSource();
+
+        /// <summary>Cancelled when the application quits (and, in the stand-in, at EngineLoop.Reset).</summary>
+        public static System.Threading.CancellationToken exitCancellationToken => s_ExitCts.Token;
+
+        internal static void CancelExitToken()
+        {
+            var old = s_ExitCts;
+            s_ExitCts = new System.Threading.CancellationTokenSource();
+            try { old.Cancel(); } catch (Exception e) { Debug.LogException(e); }
+        }
+
         internal static void RaiseQuitting()
         {
+            try { s_ExitCts.Cancel(); } catch (Exception e) { Debug.LogException(e); }
             try { quitting?.Invoke(); } catch (Exception e) { Debug.LogException(e); }
         }
 

@@ -166,6 +166,8 @@ namespace UnityEngine
         public string sortingLayerName { get => SortingLayer.IDToName(sortingLayerID); set => sortingLayerID = SortingLayer.NameToID(value); }
         public int sortingOrder { get; set; }
         public bool receiveShadows { get; set; }
+        public void ResetBounds() { }
+        public void ResetLocalBounds() { }
         public int rendererPriority { get; set; }
     }
 

@@ -101,6 +101,30 @@ namespace UnityEngine
 
         internal MessageTable Messages => m_Table ??= MessageTable.Get(GetType());
 
+        private System.Threading.CancellationTokenSource m_CancellationTokenSource;
+
+        /// <summary>Cancelled when this behaviour is destroyed.</summary>
+        public System.Threading.CancellationToken destroyCancellationToken
+        {
+            get
+            {
+                if (m_CancellationTokenSource == null)
+                {
+                    m_CancellationTokenSource = new System.Threading.CancellationTokenSource();
+                    if (m_Destroyed) m_CancellationTokenSource.Cancel();
+                }
+                return m_CancellationTokenSource.Token;
+            }
+        }
+
+        internal void CancelDestroyToken()
+        {
+            var cts = m_CancellationTokenSource;
+            if (cts == null || cts.IsCancellationRequested) return;
+            try { cts.Cancel(); }
+            catch (System.Exception e) { Debug.LogException(e); }
+        }
+
         public bool useGUILayout { get; set; } = true;
         public bool runInEditMode { get; set; }
 

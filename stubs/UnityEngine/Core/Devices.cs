@@ -99,6 +99,7 @@ namespace UnityEngine
         public static Vector2 GUIToScreenPoint(Vector2 guiPoint) => guiPoint;
         public static Vector2 ScreenToGUIPoint(Vector2 screenPoint) => screenPoint;
         public static void ExitGUI() { }
+        internal static void ResetState() { s_CopyBuffer = ""; hotControl = 0; keyboardControl = 0; }
     }
 
     /// <summary>Immediate-mode GUI: nothing is drawn and no button is ever pressed.</summary>

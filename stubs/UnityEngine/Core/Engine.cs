@@ -282,6 +282,7 @@ namespace UnityEngine
             if (c is MonoBehaviour mb) { StopAllCoroutinesOf(mb); CancelInvoke(mb, null); }
             c.m_GameObject?.m_Components.Remove(c);
             c.m_Destroyed = true;
+            if (c is MonoBehaviour mb2) mb2.CancelDestroyToken();
             s_RegistryDirty = true;
         }
 
@@ -320,6 +321,8 @@ namespace UnityEngine
             }
             go.m_Destroyed = true;
             s_RegistryDirty = true;
+            foreach (var c in go.m_Components)
+                if (c is MonoBehaviour mb) mb.CancelDestroyToken();
         }
 
         private static void ProcessPendingDestroy()
@@ -672,6 +675,8 @@ namespace UnityEngine
                 }
                 go.m_Destroyed = true;
             }
+            foreach (var mb in s_Behaviours.ToArray()) mb.CancelDestroyToken();
+            Application.CancelExitToken();
             s_GameObjects.Clear();
             s_Behaviours.Clear();
             s_Ticks.Clear();
@@ -691,6 +696,8 @@ namespace UnityEngine
             Application.ResetState();
             PlayerPrefs.ResetCache();
             Screen.ResetState();
+            GUIUtility.ResetState();
+            UnityEngine.Rendering.OnDemandRendering.renderFrameInterval = 1;
             SceneManagement.SceneManager.ResetState();
         }
     }

@@ -160,7 +160,7 @@ namespace UnityEngine.Networking
                     case Result.ProtocolError:
                         string reason = WebRequestCore.StatusText(m_Transfer.Status);
                         if (string.IsNullOrEmpty(reason)) reason = m_Transfer.Reason;
-                        return "HTTP/" + m_Transfer.HttpVersion + " " + m_Transfer.Status + " " + reason;
+                        return "HTTP/1.1 " + m_Transfer.Status + " " + reason;
                     case Result.DataProcessingError: return downloadHandler?.error;
                     default: return null;
                 }

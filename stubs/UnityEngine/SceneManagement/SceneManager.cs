@@ -131,7 +131,7 @@ namespace UnityEngine.SceneManagement
         {
             if (s_Pending == null) return;
             var (name, op) = s_Pending.Value;
-            if (!op.allowSceneActivation) return;
+            if (!op.allowSceneActivation) { op.m_Progress = 0.9f; return; }
             s_Pending = null;
             Load(name);
             op.m_Done = true;

@@ -13,8 +13,13 @@ namespace UnityEngine.UI
         [SerializeField] private Graphic m_TargetGraphic;
 
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
-        public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
-        public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
+        // Unset, it is the object's own Graphic, as the editor wires it when the component is added.
+        public Graphic targetGraphic
+        {
+            get { if (m_TargetGraphic == null) m_TargetGraphic = GetComponent<Graphic>(); return m_TargetGraphic; }
+            set => m_TargetGraphic = value;
+        }
+        public Image image => targetGraphic as Image;
 
         public virtual bool IsInteractable() => m_Interactable;
         public virtual void Select() => EventSystem.current.SetSelectedGameObject(gameObject);

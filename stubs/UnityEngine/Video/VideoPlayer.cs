@@ -115,9 +115,14 @@ namespace UnityEngine.Video
 
         private double Now => timeUpdateMode == VideoTimeUpdateMode.UnscaledGameTime ? Time.unscaledTimeAsDouble : Time.timeAsDouble;
 
+        /// <summary>Seconds played since Play: game time, or externalReferenceTime with VideoTimeReference.ExternalTime.</summary>
+        private double Elapsed => timeReference == VideoTimeReference.ExternalTime
+            ? externalReferenceTime
+            : (Now - m_StartGameTime) * playbackSpeed;
+
         public double time
         {
-            get => m_Playing ? Math.Min((Now - m_StartGameTime) * playbackSpeed, isLooping || length <= 0 ? double.MaxValue : length) : m_Time;
+            get => m_Playing ? Math.Min(Elapsed, isLooping || length <= 0 ? double.MaxValue : length) : m_Time;
             set
             {
                 m_Time = Math.Max(0, value);
@@ -132,7 +137,7 @@ namespace UnityEngine.Video
             set => time = value / frameRate;
         }
 
-        public bool isPlaying => m_Playing && (isLooping || (Now - m_StartGameTime) * playbackSpeed < length);
+        public bool isPlaying => m_Playing && (isLooping || Elapsed < length);
 
         public void Prepare()
         {
@@ -207,7 +212,7 @@ namespace UnityEngine.Video
             if (m_PendingStarted) { m_PendingStarted = false; started?.Invoke(this); }
             if (m_PendingSeek) { m_PendingSeek = false; seekCompleted?.Invoke(this); }
             if (!m_Playing) return;
-            double elapsed = (Now - m_StartGameTime) * playbackSpeed;
+            double elapsed = Elapsed;
             if (sendFrameReadyEvents)
             {
                 long f = (long)Math.Floor(Math.Min(elapsed, Math.Max(0, length)) * frameRate);
@@ -217,7 +222,7 @@ namespace UnityEngine.Video
             {
                 if (isLooping)
                 {
-                    m_StartGameTime += length / Math.Max(1e-6, playbackSpeed);
+                    if (timeReference != VideoTimeReference.ExternalTime) m_StartGameTime += length / Math.Max(1e-6, playbackSpeed);
                     loopPointReached?.Invoke(this);
                 }
                 else

@@ -90,11 +90,11 @@ namespace Melvotra.ScorePlayer
 
             // Annotation drawings are rendered only in edit mode.
             var renderAnnotationTypes = IsInEditMode
-                ? AnnotationTypeFlags.AnnotationsDrawing | AnnotationTypeFlags.Notes | AnnotationTypeFlags.Text
-                : AnnotationTypeFlags.Notes | AnnotationTypeFlags.Text;
+                ? AnnotationTypeFlags.All
+                : AnnotationTypeFlags.ShowWithBaked;
 
-            var renderMode = IsInEditMode ? DisplayMode.Edit : DisplayMode.Play;
-            var pageLayoutType = IsInPageMode ? PageLayoutType.Conventional : PageLayoutType.Contiguous;
+            var renderMode = IsInEditMode ? DisplayMode.EditMode : DisplayMode.BakedMode;
+            var pageLayoutType = IsInPageMode ? PageLayoutType.PageByPage : PageLayoutType.VerticalScroll;
 
             await ScoreRenderer.ShowScore(CurrentPlayScoreData.Score, CurrentPlayScoreData.AnnotationIndex,
                 CurrentPage, renderAnnotationTypes,

@@ -1,10 +1,13 @@
 using System;
 using Melvotra.Model.Studio;
+using Melvotra.ScorePlayer.Drawing;
 using Melvotra.ScorePlayer.Drawing.Annotations;
 using UnityEngine;
 
 namespace Melvotra.ScorePlayer.Editing
 {
+    using Debug = UnityEngine.Debug;
+
     /// <summary>
     /// Records one annotation change as a before and after state: a null before means a creation, a
     /// null after means a deletion, and both set means an edit.

@@ -130,7 +130,7 @@ namespace Melvotra.ScorePlayer.Editing
         {
             // Leaving edit mode switches off marker and highlighter; the eraser toggle is not
             // reset here.
-            if (editingMode == EditingMode.Off) StopAllEditing();
+            if (editingMode == EditingMode.Disabled) StopAllEditing();
 
             _allEditingBlocker.SetActive(!ScorePlayerManager.Instance.IsInEditMode);
         }

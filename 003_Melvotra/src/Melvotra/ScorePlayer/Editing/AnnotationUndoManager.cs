@@ -7,6 +7,8 @@ using UnityEngine;
 
 namespace Melvotra.ScorePlayer.Editing
 {
+    using Debug = UnityEngine.Debug;
+
     /// <summary>
     /// Keeps two stacks of diffs; any new edit clears redo, undo moves a diff to redo and redo
     /// moves it back.

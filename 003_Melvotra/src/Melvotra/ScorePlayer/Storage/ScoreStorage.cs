@@ -2,9 +2,10 @@ using System;
 using System.IO;
 using System.Threading;
 using Cysharp.Threading.Tasks;
+using Melvotra.ScorePlayer.Drawing;
 using Melvotra.ScorePlayer.Drawing.Annotations;
 using Melvotra.ScorePlayer.Rendering;
-using MelvoTra.Utils;
+using Melvotra.Utils;
 using Unity.Collections;
 using UnityEngine;
 using UnityEngine.Experimental.Rendering;
@@ -12,6 +13,8 @@ using Debug = UnityEngine.Debug;
 
 namespace Melvotra.ScorePlayer.Storage
 {
+    using Debug = UnityEngine.Debug;
+
     // ReSharper disable once InconsistentNaming
     public static class ScoreStorage
     {

@@ -19,6 +19,8 @@ using Melvotra.ScorePlayer.Tuner;
 
 namespace Melvotra.ScorePlayer.WaitMode
 {
+    using Debug = UnityEngine.Debug;
+
   /// <summary>
   /// Practice screen that follows the score: builds one recognizer event per playable note, then
   /// moves the cursor and note markers as the recognizer advances through them.
@@ -55,7 +57,7 @@ namespace Melvotra.ScorePlayer.WaitMode
       // scene before any setup runs.
       if (StudioDataHolderBehaviour.Instance.CurrentScore == null)
       {
-        SceneManager.LoadScene((SETTINGS.PhoneMode ? SCENE_NAMES.StudioPhone : SCENE_NAMES.Studio).ToString(CultureInfo.InvariantCulture));
+        SceneManager.LoadScene((SETTINGS.PhoneMode ? SCENE_NAMES.StudioPhoneNew : SCENE_NAMES.Studio).ToString(CultureInfo.InvariantCulture));
         return;
       }
       CurrentScore = StudioDataHolder.CurrentScore;
@@ -320,7 +322,7 @@ namespace Melvotra.ScorePlayer.WaitMode
       {
         OnStartStopAnalysisClick();
       }
-      SceneManager.LoadScene((SETTINGS.PhoneMode ? SCENE_NAMES.StudioPhone : SCENE_NAMES.Studio).ToString(CultureInfo.InvariantCulture));
+      SceneManager.LoadScene((SETTINGS.PhoneMode ? SCENE_NAMES.StudioPhoneNew : SCENE_NAMES.Studio).ToString(CultureInfo.InvariantCulture));
     }
 
     private void Update()

@@ -79,7 +79,7 @@ namespace Melvotra.Studio.StudioPanels.MusicTheory
                 return;
             }
 
-            if (PersistentSingletonPrefab<StudioDataHolderBehaviour>.Instance.MusicTheoryRythmsType == MT_SONG_TYPE.NONE)
+            if (PersistentSingletonPrefab<StudioDataHolderBehaviour>.Instance.MusicTheoryRythmsType == MT_SONG_TYPE.None)
             {
                 return;
             }

@@ -1,0 +1,7 @@
+using System;
+using UnityEngine.Events;
+
+[Serializable]
+public class IntUnityEvent : UnityEvent<int>
+{
+}
