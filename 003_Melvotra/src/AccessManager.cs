@@ -558,7 +558,7 @@ public class AccessManager
 
     public static DateTime? ParseDate(string date)
     {
-        DateTime d;
+        DateTime d = default;
         bool ok = !String.IsNullOrWhiteSpace(date) &&
                   DateTime.TryParseExact(date, SETTINGS.DATE_FORMAT, new CultureInfo("en-us"), DateTimeStyles.None, out d);
         return ok ? (DateTime?)d : null;

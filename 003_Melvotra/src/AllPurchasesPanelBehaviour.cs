@@ -7,8 +7,6 @@ using System.IO;
 using System;
 using System.Globalization;
 using System.Xml.Serialization;
-using Melvotra.Services;
-using Melvotra.AbTesting;
 
 
 public class AllPurchasesPanelBehaviour : PanelBase

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using TMPro;
-using Melvotra.Model.Config;
 using Melvotra.Model.Studio;
-using UI.EventParsing;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Networking;

@@ -783,7 +783,7 @@ public class AnnotationSynchronizerBehaviour : PersistentSingletonPrefab<Annotat
     /// lines, 5 text annotations, 6 date, 7 share email, 8 share name, 9 comment boxes (optional),
     /// 10 sharing status.
     /// </summary>
-    public AnnotationSheet ExtractOneAnnotationSheet(JSONObject sheet, bool defaultCommentBoxHighlight)
+    public AnnotationSheet ExtractOneAnnotationSheet(JSONObject sheet, bool defaultCommentBoxHighlight = false)
     {
         string sheetShareEmail = sheet.list[7].str.Trim();
         string sheetShareName = sheet.list[8].str.Trim();

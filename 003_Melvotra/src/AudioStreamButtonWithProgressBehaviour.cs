@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Melvotra.Framework;
-using Melvotra.Framework.Utils;
-using Melvotra.UI.Framework;
 
 /// <summary>
 /// Progress-ring button for the streamed preview; the preview player drives its state through the
@@ -55,7 +53,7 @@ public class AudioStreamButtonWithProgressBehaviour : MonoBehaviour, IPreviewPla
     #endregion
 
     #region Functions
-    public void SetAudioURL(string url, bool playInstantly)
+    public void SetAudioURL(string url, bool playInstantly = false)
     {
         MyUrl = url;
         if (playInstantly)

@@ -2,11 +2,8 @@ using System;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
-using UI;
 using UnityEngine;
 using UnityEngine.Networking;
-using MelvotraDto;
-using MelvotraAWS;
 using System.Globalization;
 using UnityEngine.Events;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Melvotra.Framework;
-using Melvotra.Layout;
 
 /// <summary>
 /// Shows either the icon or a tinted background. The state is applied only once, in Start, so

@@ -1,9 +1,6 @@
 using System;
 using TMPro;
 using Melvotra.Framework;
-using Melvotra.Framework.Serializable;
-using Melvotra.Framework.Utils;
-using Melvotra.UI.Framework;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

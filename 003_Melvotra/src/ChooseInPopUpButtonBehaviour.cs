@@ -1,5 +1,4 @@
 using DG.Tweening;
-using MatchaTools.ExtendedCoroutines;
 using Melvotra.Framework;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using Melvotra.Exceptions;
 using Melvotra.Framework;
 using Melvotra.Model.Studio;
 using UnityEngine;
@@ -7,7 +6,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System;
 using TMPro;
-using Melvotra.Tools;
 
 
 /// <summary>

@@ -211,12 +211,12 @@ public class ConnectionDetailsPanelBehaviour : PanelBase
             if(int.TryParse(item.list[0].str, out tmpInt))
             {
                 SharedFolders.Add(new SharedFolderData(
-                    id: tmpInt,
-                    name: name,
-                    note: note,
-                    parts: parts,
-                    notes: notes,
-                    serialisedSheetIds: serialisedSheetIds
+                    tmpInt,
+                    name,
+                    note,
+                    parts,
+                    notes,
+                    serialisedSheetIds
                     ));
             }
         }

@@ -1,5 +1,4 @@
 using DG.Tweening;
-using UI;
 using UnityEngine;
 using UnityEngine.UI;
 

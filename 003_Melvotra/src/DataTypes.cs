@@ -80,21 +80,6 @@ public enum MIC_ACCESS_STATE
     NO_ACCESS
 }
 
-/// <summary>
-/// Member order gives each language its integer value; add new codes at the end.
-/// </summary>
-public enum LANGUAGE_CODE
-{
-    En,
-    Fr,
-    De,
-    Ja,
-    Zh,
-    Es,
-    Pt,
-    It,
-    Ko,
-}
 
 
 

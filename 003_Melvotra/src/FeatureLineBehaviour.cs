@@ -1,5 +1,4 @@
 using TMPro;
-using Melvotra.UI.Framework;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -50,6 +50,9 @@ public class FoldersManagerBehaviour : MonoBehaviour
 
     public DebugConfig debug = new DebugConfig(DebugConfig.VerboseMode.Enabled);
 
+    // Where the folder and data actions are posted; empty is MelvotraRequest's web service.
+    private readonly (string FoldersEndpoint, string DataEndpoint) serverConfig = ("", "");
+
     public enum FolderCreationLocation
     {
         None,

@@ -1,6 +1,5 @@
 using System.Xml.Serialization;
 using UnityEngine;
-using PropertyChanged;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

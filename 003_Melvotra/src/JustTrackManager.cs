@@ -1,27 +1,22 @@
 using System.Net.Mail;
-using AppsFlyerSDK;
-using MelvoTra;
-using MelvoTra.Common;
-using MelvoTra.Debugg;
-using MelvoTra.Management;
-using MelvoTra.Management.Account;
-using MelvoTra.Management.Exercises;
 using UnityEngine;
 using UnityEngine.UI;
 
-/// <summary>
-/// Category tag that callers pass to LogEvent2 together with an event name and an element name.
-/// </summary>
-public enum JUSTTRACK_CATEGORY
-{
-    none,
-    specific,
-    game
-};
+
 
 
 public class JustTrackManagerBehaviour : MonoBehaviour
 {
+    /// <summary>
+    /// Category tag that callers pass to LogEvent2 together with an event name and an element name.
+    /// </summary>
+    public enum JUSTTRACK_CATEGORY
+    {
+        none,
+        specific,
+        game
+    };
+
     void Awake()
     {
     }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using MelvotraUiModule;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;

@@ -7,10 +7,7 @@ using UnityEngine.UI;
 using UnityEngine;
 
 using Melvotra.Utils;
-using Melvotra.PreviewPlayer;
-using Melvotra.Props;
 using Melvotra.Framework;
-using Melvotra.GUI.Rtl;
 
 
 /// <summary>

@@ -5,7 +5,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
-using MusicStore;
 using System.Collections.Generic;
 
 public class MasterpieceProductPanelBehaviour : PanelBase {

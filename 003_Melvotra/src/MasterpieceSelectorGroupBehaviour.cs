@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Melvotra;
 using Melvotra.Framework;
-using MelvotraUiModule;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
@@ -145,7 +144,7 @@ public class MasterpieceSelectorGroupBehaviour : MonoBehaviour
     {
         RectTransform lrt = Layout.GetRectTransform();
 
-        GetRectTransform().SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical,
+        this.GetRectTransform().SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical,
             -lrt.anchoredPosition.y + lrt.rect.height);
     }
 

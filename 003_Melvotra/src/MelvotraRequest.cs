@@ -33,6 +33,9 @@ public class MelvotraRequest
 	/// </summary>
 	public static int TokenUpdateState = -1;
 
+	// TokenUpdateState values: an error leaves it as before any refresh, so the next request retries.
+	public const int STATE_ERROR_UPDATING_TOKEN = -1, STATE_TOKEN_UPDATED = 1;
+
 	/// <summary>
 	/// The www request object
 	/// </summary>

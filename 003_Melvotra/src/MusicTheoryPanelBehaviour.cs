@@ -259,8 +259,7 @@ public class MusicTheoryPanelBehaviour : PanelBase, IGoToTop, IInternetSensible
 
                         string InstrumentName = InstrumentDataConverter.GetInstrumentName(selectedInstrument, VOCABULARY.GetCurrentLangCode());
                         var NewShopingItem = new ShoppingItem(SongId, MemberSongId, ArtistName, song.list[2].str, song.list[3].str, song.list[4].str, song.list[5].str,
-                            song.list[6].str, "", "", "", InstrumentName, false, int.Parse(song.list[10].str), BuySeparatelyEnabled, false, IsHidden, BundleSongs, SaleBundlePrice, "", BundlePrice,
-                           isSingle: false);
+                            song.list[6].str, "", "", "", InstrumentName, false, int.Parse(song.list[10].str), BuySeparatelyEnabled, false, IsHidden, BundleSongs, SaleBundlePrice, "", BundlePrice);
 
                         NewShopingItem.DownloadId = -1;
                         parsedShoppingItems.Add(NewShopingItem);

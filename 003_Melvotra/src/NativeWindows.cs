@@ -4,7 +4,6 @@ using UnityEngine;
 using Newtonsoft.Json.Linq;
  
  #if WIN32 || WIN64 ||UNITY_STANDALONE_WIN
- using MelvotraServer;
 
 public class NativeWindows
 {

@@ -6,14 +6,10 @@ using UnityEngine;
 
 
 
-using Melvotra.Analytics.Model;
 using Melvotra.Audio;
 using Melvotra.Framework;
-using Melvotra.Model.Config;
-using Melvotra.Model.User;
 using Debug = UnityEngine.Debug;
 using Melvotra.Utils;
-using Melvotra.IAP;
 using TMPro;
 
 
@@ -120,7 +116,7 @@ public class NativeWrapper
         if (BasicObjects.Instance.ScreenManager != null)
         {
             BasicObjects.Instance.ScreenManager.OpenPanel(BasicObjects.Instance.ScreenManager.UniversalPopup, false, true);
-            BasicObjects.Instance.ScreenManager.UniversalPopup.SetData(title, message, null);
+            BasicObjects.Instance.ScreenManager.UniversalPopup.SetData(title, message);
         }
         else if (BasicObjects.Instance.PopupInitializer != null)
         {

@@ -1,6 +1,5 @@
 using TMPro;
 using Melvotra.Framework;
-using Melvotra.Model.Config;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -6,9 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Melvotra;
-using Melvotra.DataStructures;
 using Melvotra.Framework;
-using Melvotra.Purchase;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -300,7 +298,7 @@ public class OpenedBundlePopupBehaviour : MonoBehaviour
 
         PriceWithSubTxt.text = currentShoppingItem.PriceTxt.text;
 
-        PriceTxt.text = string.Format(Melvotra.VOCABULARY.SinglePurchase.Get(), currentShoppingItem.PriceTxt.text);
+        PriceTxt.text = string.Format(VOCABULARY.SinglePurchase.Get(), currentShoppingItem.PriceTxt.text);
 
         if (AccessManager.Instance.Subscription.IsFreeTrialAvailable())
         {

@@ -1,8 +1,6 @@
 using System.Globalization;
 using System.Linq;
 using Melvotra.Framework;
-using Melvotra.Framework.Utils;
-using Melvotra.UI.Framework;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

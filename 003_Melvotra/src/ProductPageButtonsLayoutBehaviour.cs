@@ -1,4 +1,3 @@
-using Melvotra.Framework.Utils;
 using UnityEngine;
 
 /// <summary>

@@ -1,9 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using TMPro;
-using Melvotra.Framework.Utils;
-using Melvotra.Games.TomGuitar.Fretboard;
-using Melvotra.UI.Framework;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -6,7 +6,6 @@ using UnityEngine.UI;
 
 using TMPro;
 
-using MusicStore;
 
 /// <summary>
 /// Fills the product page details group with level, arrangement, features, information and tags

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using Melvotra;
-using Melvotra.Data;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Networking;
@@ -372,7 +371,7 @@ public class ProductPagePanelBehaviour : PanelBase
 
             // Cached shop pages and the Discover wishlist section hold wishlist state, so they are
             // refreshed after a successful change.
-            Melvotra.Framework.PersistentSingletonPrefab<Melvotra.ShopStateBehaviour>.Instance.ClearPages();
+            Melvotra.Framework.PersistentSingletonPrefab<ShopStateBehaviour>.Instance.ClearPages();
             BasicObjects.Instance.ScreenManager.Discover.UpdateWishlistSection();
             Melvotra.Framework.PersistentSingletonPrefab<MixPanelManagerBehaviour>.Instance.TrackEvent(
             isAdding ? MixPanelEvents.AddedToWishlist : MixPanelEvents.RemovedFromWishlist,
@@ -455,7 +454,7 @@ public class ProductPagePanelBehaviour : PanelBase
         {
             InitHeader();
 
-            var currentPosition = -HeaderTopPart.Paddings.top;
+            float currentPosition = -HeaderTopPart.Paddings.top;
 
             if (CombinedName != null && CombinedName.gameObject.activeSelf)
             {

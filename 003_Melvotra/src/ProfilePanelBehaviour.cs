@@ -2,11 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
-using Assets.Scripts.Data;
-using DataConverters;
 using TMPro;
-using Melvotra.Users.Interfaces;
-using Melvotra.Users.Models;
 using UnityEngine;
 using UnityEngine.UI;
 

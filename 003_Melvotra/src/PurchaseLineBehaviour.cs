@@ -1,7 +1,4 @@
 using System;
-using DTLocalization;
-using DTLocalization.Modules;
-using Melvotra.Models.DbModels;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;

@@ -1,4 +1,3 @@
-using Nidavellir.UI;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using DG.Tweening;
-using Melvotra.Avatar;
 using Melvotra.Framework;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,4 @@
 using System.Collections;
-using DTLocalization;
-using DTLocalization.Modules;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

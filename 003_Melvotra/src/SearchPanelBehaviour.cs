@@ -1295,6 +1295,14 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 		OnGoPremiumClick(displayFreeTrialIfAvailable, null);
 	}
 
+	public void OnGoPremiumClick(bool displayFreeTrialIfAvailable, PurchaseSource source)
+	{
+		if (displayFreeTrialIfAvailable && AccessManager.Instance.Subscription.IsFreeTrialAvailable())
+			BasicObjects.Instance.ScreenManager.OpenPanel(FreeTrialPopup);
+		else
+			BasicObjects.Instance.ScreenManager.Scores.OnGoPremiumClick(source ?? new PurchaseSource());
+	}
+
 	#region Extended list, banners, instruments
 
 	public bool IsDownloadingExtra;

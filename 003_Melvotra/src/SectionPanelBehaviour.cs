@@ -7,7 +7,6 @@ using Newtonsoft.Json;
 using TMPro;
 using Melvotra;
 using Melvotra.Framework;
-using MelvotraUiModule;
 using UnityEngine;
 using UnityEngine.UI;
 

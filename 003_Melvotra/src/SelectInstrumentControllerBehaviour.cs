@@ -70,7 +70,7 @@ public class SelectInstrumentControllerBehaviour : MonoBehaviour, ISelectButtonC
 		TransformUtils.DestroyChildren(Grid.transform);
 		buttons.Clear();
 		bool selectedHasSubInstrument = InstrumentDataConverter.InstrumentHasSubInstrument(selectedInstrumentId);
-		int[] allInstrumentIds = InstrumentDataConverter.GetAllInstrumentIds();
+		int[] allInstrumentIds = InstrumentDataConverter.GetAllInstrumentIds().ToArray();
 		foreach (int instrumentId in allInstrumentIds)
 		{
 			// Profile mode drops ids 0 and 298; Search mode keeps every instrument.

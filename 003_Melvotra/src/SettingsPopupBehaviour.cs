@@ -6,7 +6,6 @@ using UnityEngine.UI;
 using TMPro;
 using System.Xml.Serialization;
 using System.Globalization;
-using Melvotra.BusinessLogicLayer.DataRelated;
 using UnityEngine.Serialization;
 
 /// <summary>

@@ -1,7 +1,5 @@
 using System;
 using System.Globalization;
-using Assets.Scripts;
-using AWSSDK.Demo;
 using TMPro;
 using Melvotra.Framework;
 using UnityEngine;
@@ -28,7 +26,7 @@ public class SharedRecordingLineBehaviour : MonoBehaviour, IPreviewPlayerClient
     public void Set(
         SharedRecordingData myData,
         ConnectionDetailsPanelBehaviour connectionDetailsPanel,
-        StudioInitializerBehaviour studioInitializer)
+        StudioInitializerBehaviour studioInitializer = null)
     {
         MyData = myData;
         ConnectionDetailsPanel = connectionDetailsPanel;

@@ -7,13 +7,9 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Networking;
 
-using VirtuosityGameEngine.Common;
 
 using Melvotra;
 using Melvotra.Framework;
-using VirtuosityGameEngine.Timeline;
-using VirtuosityGameEngine.Timeline.Notes;
-using VirtuosityGameEngine.Timeline.Notes.SVM;
 using DG.Tweening;
 
 public class ShopBehaviour : MonoBehaviour {

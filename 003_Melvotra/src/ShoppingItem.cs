@@ -4,8 +4,6 @@ using System.Linq;
 using DG.Tweening;
 using Newtonsoft.Json;
 using Melvotra.Audio;
-using Melvotra.BaseScripts;
-using Melvotra.BaseScripts.PlayWarnerRestart;
 using Melvotra.Framework;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using packag;
 using UnityEngine;
 
 /// <summary>

@@ -14,8 +14,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using Nobi.UiRoundedCorners;
-using Melvotra.Studio.SharedRecording;
-using Melvotra.VideoRecording;
 
 
 

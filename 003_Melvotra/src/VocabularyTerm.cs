@@ -121,7 +121,7 @@ public class VocabularyTerm {
 	/// two elements. Missing later slots copy English, e.g. a 3-element list leaves Japanese
 	/// through Korean as English.
 	/// </summary>
-	public VocabularyTerm(List<JSONObject> list, bool isEnFirst)
+	public VocabularyTerm(List<JSONObject> list, bool isEnFirst = true)
 	: this(isEnFirst ? list[0].str : list[1].str, 
 		  isEnFirst ? list[1].str : list[0].str, 
 		   list.Count > 2 ? list[2].str : isEnFirst ? list[0].str : list[1].str, 

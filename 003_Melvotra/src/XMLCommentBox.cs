@@ -1,7 +1,6 @@
 using System.Xml.Serialization;
 using UnityEngine;
 using UnityEngine.UI;
-using MelvoTra;
 using Melvotra.Model.Studio;
 
 /// <summary>

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using UnityEngine;
 using UnityEngine.UI;
-using MelvoTra;
 using Melvotra.Model.Studio;
 
 /// <summary>

@@ -6,8 +6,6 @@ using Melvotra.Framework;
 using Melvotra.Model.Studio;
 using Melvotra.ScorePlayer.Drawing.Annotations;
 using Melvotra.ScorePlayer.Editing;
-using Melvotra.ScorePlayer.Memory;
-using Melvotra.ScorePlayer.Meta;
 using Melvotra.ScorePlayer.Rendering;
 using UnityEngine;
 using UnityEngine.Events;

@@ -1,6 +1,5 @@
 using Cysharp.Threading.Tasks;
 using Melvotra.Framework;
-using Melvotra.Model.Requests;
 using Melvotra.Model.Studio;
 using Melvotra.UI;
 using Melvotra.ScorePlayer.Baking;

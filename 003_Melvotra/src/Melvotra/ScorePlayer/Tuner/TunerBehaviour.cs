@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Melvotra.Framework;
-using Melvotra.Globals;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

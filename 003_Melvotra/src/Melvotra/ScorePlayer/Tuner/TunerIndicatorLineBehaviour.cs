@@ -1,4 +1,3 @@
-using Melvotra.Enums;
 using UnityEngine;
 using UnityEngine.UI;
 

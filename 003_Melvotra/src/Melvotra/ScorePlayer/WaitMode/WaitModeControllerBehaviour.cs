@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Globalization;
-using Melvotra.Model.Library;
 using Melvotra.Model.Studio;
 using Melvotra.Framework;
 using Melvotra.ScorePlayer.Drawing;
@@ -12,7 +11,6 @@ using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using System.Net.NetworkInformation;
 using UnityEngine.UIElements;
-using Melvotra.Globals;
 using System;
 using Newtonsoft.Json.Converters;
 using Melvotra.ScorePlayer.Tuner;
