@@ -1,11 +1,26 @@
+extern alias launcher;
 using System.Xml.Serialization;
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 
 
 
 public static partial class VOCABULARY {
+	/// <summary>
+	/// The terms are declared without texts: each takes the launcher's four languages where the
+	/// launcher holds the same term, else its own name as its English text.
+	/// </summary>
+	static VOCABULARY() {
+		foreach (FieldInfo field in typeof(VOCABULARY).GetFields(BindingFlags.Public | BindingFlags.Static)) {
+			if (field.FieldType != typeof(VocabularyTerm) || field.GetValue(null) != null)
+				continue;
+			launcher::VocabularyTerm known = typeof(launcher::VOCABULARY).GetField(field.Name)?.GetValue(null) as launcher::VocabularyTerm;
+			field.SetValue(null, known != null ? new VocabularyTerm(known.English, known.French, known.German, known.Japanese) : new VocabularyTerm(field.Name));
+		}
+	}
+
 	/// <summary>
 	/// With no saved choice, the device language decides; a saved code wins over it. Any other
 	/// device language, Korean included, becomes English.
