@@ -42,29 +42,10 @@ public class BannerBehaviour : MonoBehaviour, IView<Melvotra.Discover.BannerData
     }
 
 
-    /// <summary>
-    /// Discover rows give a banner or category by id, title and image only.
-    /// </summary>
-    public Melvotra.Discover.BannerData DiscoverData;
-
     public void Set(Melvotra.Discover.BannerData data)
     {
-        DiscoverData = data;
         int.TryParse(data.Id, out int id);
         Set(id, data.ImageUrl, null, "0", null, "");
-    }
-
-    /// <summary>
-    /// A discover banner or category opens its content in the section panel.
-    /// </summary>
-    public void OnDiscoverClick()
-    {
-        PersistentSingletonPrefab<MixPanelManagerBehaviour>.Instance.TrackEvent(DiscoverData.IsCategory ? MixPanelEvents.DiscoverCategory : MixPanelEvents.DiscoverBanner,
-            new Dictionary<string, string> { { "Id", DiscoverData.Id }, { "Title", DiscoverData.Title } });
-
-        var sectionPanel = BasicObjects.Instance.ScreenManager.Discover.SectionPanel;
-        BasicObjects.Instance.ScreenManager.OpenPanel(sectionPanel);
-        sectionPanel.SetData(DiscoverData.Id, DiscoverData.Title, DiscoverData.IsCategory ? DiscoverPanelBehaviour.SectionType.Categories : DiscoverPanelBehaviour.SectionType.Banners);
     }
 
     public void DownloadBannerImage()
