@@ -73,11 +73,26 @@ namespace UnityEngine
                     try { cb(condition, stackTrace, type); } catch (Exception) { }
                 }
             var handler = s_LogHandler;
-            if (handler != null)
-                foreach (LogCallback cb in handler.GetInvocationList())
-                {
-                    try { cb(condition, stackTrace, type); } catch (Exception) { }
-                }
+            if (handler == null) return;
+            // As in Unity, logMessageReceived is raised on the main (loop) thread only: a log written on
+            // another thread reaches it at the start of the next frame.
+            var loop = Engine.s_LoopThread;
+            if (loop != null && loop != System.Threading.Thread.CurrentThread)
+            {
+                Engine.s_Context.Post(_ => RaiseMain(condition, stackTrace, type), null);
+                return;
+            }
+            RaiseMain(condition, stackTrace, type);
+        }
+
+        private static void RaiseMain(string condition, string stackTrace, LogType type)
+        {
+            var handler = s_LogHandler;
+            if (handler == null) return;
+            foreach (LogCallback cb in handler.GetInvocationList())
+            {
+                try { cb(condition, stackTrace, type); } catch (Exception) { }
+            }
         }
 
         // ---- paths ----

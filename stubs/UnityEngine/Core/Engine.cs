@@ -686,6 +686,7 @@ namespace UnityEngine
             s_Invokes.Clear();
             s_Operations.Clear();
             s_Context.Clear();
+            s_LoopThread = Thread.CurrentThread;
             s_CaptureAdded = null;
             s_DeferActivation = false;
             s_QuitRequested = false;

@@ -54,9 +54,13 @@ namespace UnityEngine.SceneManagement
     /// Blank stand-ins for the references a scene file would have wired. For each behaviour added by a scene
     /// builder, every serialized field (public or [SerializeField], non-static) that is null gets:
     /// - Component/GameObject types: an existing instance of that product (non-engine) behaviour type in the
-    ///   scene when there is one (never the behaviour itself); otherwise a new inactive GameObject named after
-    ///   the field, holding that component (engine types such as RectTransform, Text or GameObject always get
-    ///   a new one, so no two fields share a blank by accident). Placeholders are filled the same way, to depth 3.
+    ///   scene when there is one (never the behaviour itself) and no product class derives from that type (a
+    ///   field of a base type such as PanelBase names one particular object); otherwise a new inactive
+    ///   GameObject (with a RectTransform, as UI objects have) named after the field, holding that component
+    ///   (engine types such as RectTransform, Text or GameObject always get a new one, so no two fields share a
+    ///   blank by accident). An abstract Graphic/TMP_Text gets an Image/TextMeshProUGUI; a Selectable's target
+    ///   graphic is an Image on its own object; a ScrollRect's viewport is its child and its content the
+    ///   viewport's child. Placeholders are filled the same way, to depth 3.
     /// - List&lt;T&gt;/arrays: a new empty collection; [Serializable] classes (UnityEvents too): a new instance,
     ///   as Unity's deserialization gives.
     /// </summary>
@@ -107,25 +111,51 @@ namespace UnityEngine.SceneManagement
 
         private static object Reference(MonoBehaviour owner, FieldInfo f, Type type, int depth)
         {
-            if (type != typeof(GameObject) && !SerializedState.IsEngineType(type))
+            if (type != typeof(GameObject) && !SerializedState.IsEngineType(type) && !HasSubclasses(type))
             {
                 foreach (var o in Engine.FindAll(type, true))
                     if (!ReferenceEquals(o, owner)) return o;
             }
+            if (owner is UnityEngine.UI.Selectable && f.Name == "m_TargetGraphic")
+                return owner.GetComponent<UnityEngine.UI.Graphic>() ?? owner.gameObject.AddComponent<UnityEngine.UI.Image>();
             if (depth > MaxDepth) return null;
+            if (type.IsAbstract && type.IsAssignableFrom(typeof(UnityEngine.UI.Image))) type = typeof(UnityEngine.UI.Image);
+            else if (type.IsAbstract && type.IsAssignableFrom(typeof(TMPro.TextMeshProUGUI))) type = typeof(TMPro.TextMeshProUGUI);
             if (type != typeof(GameObject) && (type.IsAbstract || type.IsInterface)) return null;
 
             var go = new GameObject(f.Name);
             go.m_ActiveSelf = false;
             if (owner.m_GameObject != null && owner.m_GameObject.Root.m_DontDestroyOnLoad) go.m_DontDestroyOnLoad = true;
+            var rect = go.ConvertToRectTransform();
+            if (owner is UnityEngine.UI.ScrollRect scroll && (f.Name == "m_Viewport" || f.Name == "m_Content"))
+            {
+                go.m_ActiveSelf = true;
+                if (f.Name == "m_Content" && scroll.viewport == null)
+                    scroll.viewport = (RectTransform)Reference(owner, typeof(UnityEngine.UI.ScrollRect).GetField("m_Viewport", BindingFlags.Instance | BindingFlags.NonPublic), typeof(RectTransform), depth);
+                rect.SetParent(f.Name == "m_Content" ? scroll.viewport : scroll.transform, false);
+            }
             if (type == typeof(GameObject)) return go;
-            if (type == typeof(Transform)) return go.m_Transform;
-            if (type == typeof(RectTransform)) return go.ConvertToRectTransform();
+            if (type == typeof(Transform) || type == typeof(RectTransform)) return rect;
             var c = go.AddComponent(type);
             if (c == null) { Object.DestroyImmediate(go); return null; }
             foreach (var extra in go.m_Components.ToArray())
                 if (extra is MonoBehaviour mb) FillOne(mb, depth + 1);
             return c;
+        }
+
+        private static readonly Dictionary<Type, bool> s_HasSubclasses = new Dictionary<Type, bool>();
+
+        private static bool HasSubclasses(Type type)
+        {
+            if (!s_HasSubclasses.TryGetValue(type, out bool has))
+            {
+                Type[] types;
+                try { types = type.Assembly.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types; }
+                foreach (var t in types)
+                    if (t != null && t != type && type.IsAssignableFrom(t)) { has = true; break; }
+                s_HasSubclasses[type] = has;
+            }
+            return has;
         }
     }
 }
