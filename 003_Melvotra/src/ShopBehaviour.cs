@@ -56,6 +56,8 @@ public class ShopBehaviour : MonoBehaviour {
     void Awake()
     {
         CustomDebug.Initialize();
+        // MyCabinetCanvas is not serialized and nothing else sets it: it is the scene's My Scores panel.
+        MyCabinetCanvas = BasicObjects.Instance.ScreenManager.Scores;
 
         if (SETTINGS.IOS_DEVICE_NEW)
         {

@@ -279,7 +279,7 @@ public class ShoppingItem : IComparable<ShoppingItem>, IData {
 
     /// <summary>
     /// Keyed by the English full arrangement name as sent by the server. The same English text
-    /// under different instruments maps to a single entry per key.
+    /// under different instruments maps to a single entry per key, the first instrument's.
     /// </summary>
     public static Dictionary<string, VocabularyTerm> ArrangemenrShortNames = new Dictionary<string, VocabularyTerm>
     {
@@ -303,7 +303,6 @@ public class ShoppingItem : IComparable<ShoppingItem>, IData {
         { "Duet (Flute-Piano)", VOCABULARY.ArrangementShort_44_7_DuetFlutePiano },
         { "Duet (2 flutes)", VOCABULARY.ArrangementShort_44_10_Duet2Flutes },
         { "Duet (Flute-Harp)", VOCABULARY.ArrangementShort_44_13_DuetFluteHarp },
-        { "Duet (Flute-Cello)", VOCABULARY.ArrangementShort_44_21_DuetFluteCello },
         { "Oboe with orchestral accomp.", VOCABULARY.ArrangementShort_45_2_OboeWithOrchestralAccomp },
         { "Oboe with piano accompaniment", VOCABULARY.ArrangementShort_45_3_OboeWithPianoAccompaniment },
         { "Duet (Oboe-Piano)", VOCABULARY.ArrangementShort_45_7_DuetOboePiano },
@@ -336,7 +335,6 @@ public class ShoppingItem : IComparable<ShoppingItem>, IData {
         { "Duet (Cello-Guitar)", VOCABULARY.ArrangementShort_100_21_DuetCelloGuitar },
         { "Duet (Cello-Harp)", VOCABULARY.ArrangementShort_100_34_DuetCelloHarp },
         { "Duet (Cello-Viola)", VOCABULARY.ArrangementShort_100_35_DuetCelloViola },
-        { "Duet (Cello-Flute)", VOCABULARY.ArrangementShort_100_44_DuetCelloFlute },
         { "Melodic Guitar with Band/Orchestra", VOCABULARY.ArrangementShort_185_2_MelodicGuitarWithBandOrchestra },
         { "Guitar with piano accompaniment", VOCABULARY.ArrangementShort_185_3_GuitarWithPianoAccompaniment },
         { "Duet (Guitar-Piano)", VOCABULARY.ArrangementShort_185_7_DuetGuitarPiano },
@@ -352,7 +350,6 @@ public class ShoppingItem : IComparable<ShoppingItem>, IData {
         { "With piano accompaniment", VOCABULARY.ArrangementShort_191_5_WithPianoAccompaniment },
         { "Duet (2 singers)", VOCABULARY.ArrangementShort_191_10_Duet2Singers },
         { "With accompaniment piano + orchestra", VOCABULARY.ArrangementShort_191_12_WithAccompanimentPianoOrchestra },
-        { "Accompaniment Guitar", VOCABULARY.ArrangementShort_191_14_AccompanimentGuitar },
         { "A cappella", VOCABULARY.ArrangementShort_191_16_ACappella },
         { "Trumpet with band accompaniment", VOCABULARY.ArrangementShort_198_0_TrumpetWithBandAccompaniment },
         { "Trumpet with orchestral accomp.", VOCABULARY.ArrangementShort_198_2_TrumpetWithOrchestralAccomp },
@@ -385,7 +382,6 @@ public class ShoppingItem : IComparable<ShoppingItem>, IData {
         { "Double bass with piano accompaniment", VOCABULARY.ArrangementShort_290_3_DoubleBassWithPianoAccompaniment },
         { "Duet (Double bass-Piano)", VOCABULARY.ArrangementShort_290_7_DuetDoubleBassPiano },
         { "Duet (2 double basses)", VOCABULARY.ArrangementShort_290_10_Duet2DoubleBasses },
-        { "With orchestral accompaniment", VOCABULARY.ArrangementShort_291_2_WithOrchestralAccompaniment },
         { "French horn with orchestral accomp.", VOCABULARY.ArrangementShort_292_2_FrenchHornWithOrchestralAccomp },
         { "French horn with piano accompaniment", VOCABULARY.ArrangementShort_292_3_FrenchHornWithPianoAccompaniment },
         { "Duet (French horn-Piano)", VOCABULARY.ArrangementShort_292_7_DuetFrenchHornPiano },
@@ -402,18 +398,12 @@ public class ShoppingItem : IComparable<ShoppingItem>, IData {
         { "Recorder with piano accompaniment", VOCABULARY.ArrangementShort_295_3_RecorderWithPianoAccompaniment },
         { "Duet (Recorder-Piano)", VOCABULARY.ArrangementShort_295_7_DuetRecorderPiano },
         { "Duet (2 recorders)", VOCABULARY.ArrangementShort_295_10_Duet2Recorders },
-        { "Without accompaniment", VOCABULARY.ArrangementShort_296_1_WithoutAccompaniment },
-        { "With orchestral accompaniment", VOCABULARY.ArrangementShort_296_2_WithOrchestralAccompaniment },
-        { "With accompaniment (duet)", VOCABULARY.ArrangementShort_296_3_WithAccompanimentDuet },
         { "Bass with Band accompaniment", VOCABULARY.ArrangementShort_297_2_BassWithBandAccompaniment },
-        { "With orchestral accompaniment", VOCABULARY.ArrangementShort_298_2_WithOrchestralAccompaniment },
-        { "Duet", VOCABULARY.ArrangementShort_298_7_Duet },
         { "Large Ensemble", VOCABULARY.ArrangementShort_298_25_LargeEnsemble },
         { "Accordion with orchestral accomp.", VOCABULARY.ArrangementShort_299_2_AccordionWithOrchestralAccomp },
         { "Accordion with piano accompaniment", VOCABULARY.ArrangementShort_299_3_AccordionWithPianoAccompaniment },
         { "Duet (Accordion-Piano)", VOCABULARY.ArrangementShort_299_7_DuetAccordionPiano },
         { "Duet (2 accordions)", VOCABULARY.ArrangementShort_299_10_Duet2Accordions },
-        { "With orchestral accompaniment", VOCABULARY.ArrangementShort_300_2_WithOrchestralAccompaniment },
         { "Ukulele accompaniment", VOCABULARY.ArrangementShort_300_26_UkuleleAccompaniment },
     };
 

@@ -35,6 +35,7 @@ namespace WebService
 			var form = c.HasFormContentType ? await c.ReadFormAsync() : null;
 			var req = new Req(form, c.Scheme + "://" + c.Host);
 			string action = req["action"];
+			c.HttpContext.Items["action"] = action;
 			JsonNode reply;
 			if (!actions.TryGetValue(action, out var a))
 			{

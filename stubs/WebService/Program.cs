@@ -55,6 +55,15 @@ namespace WebService
 			var app = builder.Build();
 			var log = app.Services.GetRequiredService<ILoggerFactory>().CreateLogger("WebService");
 			var desktop = new DesktopService(store, log);
+			// Every request answered, as "METHOD host/path action -> status" (for analytics: the event), in the log and in store.Requests.
+			app.Use(async (c, next) =>
+			{
+				await next();
+				string host = c.Request.Headers["X-Original-Host"].ToString();
+				string line = c.Request.Method + " " + (host == "" ? c.Request.Host.ToString() : host) + c.Request.Path + (c.Items["action"] is string action ? " " + action : "") + " -> " + c.Response.StatusCode;
+				store.Requests.Enqueue(line);
+				log.LogInformation("{Request}", line);
+			});
 			app.MapPost("/ims/desktop/index.php", (HttpRequest r) => Launcher.Handle(r, store));
 			app.MapPost("/desktop/index.php", (HttpRequest r) => desktop.Handle(r));
 			app.MapGet("/files/{**path}", (string path) => ServeFile(store, path));
@@ -120,6 +129,7 @@ namespace WebService
 			var form = c.HasFormContentType ? await c.ReadFormAsync() : null;
 			string data = form != null ? form["data"].ToString() : await new StreamReader(c.Body).ReadToEndAsync();
 			store.AppendAnalytics(kind, data);
+			try { c.HttpContext.Items["action"] = System.Text.Json.Nodes.JsonNode.Parse(Convert.FromBase64String(data))?["event"]?.ToString(); } catch (Exception) { }
 			return form != null && form["verbose"] == "1" ? Results.Text("{\"status\":1,\"error\":\"\"}", "application/json") : Results.Text("1");
 		}
 

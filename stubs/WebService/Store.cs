@@ -244,6 +244,8 @@ namespace WebService
 		public string DataDir { get; }
 		string StatePath => Path.Combine(DataDir, "state.json");
 		readonly object gate = new object();
+		// The requests answered since the start (see WebServiceHost.Build), oldest first.
+		public readonly System.Collections.Concurrent.ConcurrentQueue<string> Requests = new System.Collections.Concurrent.ConcurrentQueue<string>();
 		State state;
 
 		Store(string dir) { DataDir = Path.GetFullPath(dir); }

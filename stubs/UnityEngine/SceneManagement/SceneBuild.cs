@@ -60,13 +60,13 @@ namespace UnityEngine.SceneManagement
     ///   (engine types such as RectTransform, Text or GameObject always get a new one, so no two fields share a
     ///   blank by accident). An abstract Graphic/TMP_Text gets an Image/TextMeshProUGUI; a Selectable's target
     ///   graphic is an Image on its own object; a ScrollRect's viewport is its child and its content the
-    ///   viewport's child. Placeholders are filled the same way, to depth 3.
+    ///   viewport's child. Placeholders are filled the same way, to depth 6.
     /// - List&lt;T&gt;/arrays: a new empty collection; [Serializable] classes (UnityEvents too): a new instance,
     ///   as Unity's deserialization gives.
     /// </summary>
     internal static class Placeholders
     {
-        internal const int MaxDepth = 3;
+        internal const int MaxDepth = 6;
 
         internal static void Fill(List<Component> added)
         {

@@ -1,0 +1,106 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Runtime.Loader;
+using Microsoft.AspNetCore.Builder;
+using UnityEngine;
+using WebService;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+// One Melvotra start as start/Melvotra makes it, with its own folders, against the web service stand-in
+// on a free loopback port. Use it inside FreshApp.Run, so that each start has the static state of a new process.
+public sealed class MelvotraRun : IDisposable
+{
+	public readonly string Root = Directory.CreateTempSubdirectory("melvotra-test-").FullName;
+	public readonly List<string> Log = new List<string>();
+	public readonly List<string> Exceptions = new List<string>();
+	public string ServerData => Path.Combine(Root, "server");
+	public Store Store => WebServiceHost.StoreOf(server);
+	private readonly WebApplication server;
+	private readonly string oldTemp = Environment.GetEnvironmentVariable("TMPDIR"), oldHome = Environment.GetEnvironmentVariable("HOME");
+
+	public MelvotraRun()
+	{
+		int port = FreePort();
+		server = System.Threading.Tasks.Task.Run(() => WebServiceHost.StartAsync(ServerData, "http://127.0.0.1:" + port)).GetAwaiter().GetResult();
+		Environment.SetEnvironmentVariable("MELVOTRA_SERVER", "http://127.0.0.1:" + port);
+		Environment.SetEnvironmentVariable("MELVOTRA_HOME", Path.Combine(Root, "home"));
+		Environment.SetEnvironmentVariable("TMPDIR", Path.Combine(Root, "tmp"));
+		Environment.SetEnvironmentVariable("HOME", Path.Combine(Root, "user"));
+		Directory.CreateDirectory(Path.Combine(Root, "tmp"));
+		Directory.CreateDirectory(Path.Combine(Root, "user", "Documents"));
+		EngineLoop.Reset();
+		Application.logMessageReceived += OnLog;
+	}
+
+	public void Start() => MelvotraScenes.Start();
+
+	public bool RunUntil(Func<bool> done, double seconds = 30) => EngineLoop.RunUntil(done, seconds);
+
+	/// <summary>Runs the loop for the given game seconds.</summary>
+	public void RunFor(float seconds)
+	{
+		float end = Time.time + seconds;
+		EngineLoop.RunUntil(() => Time.time >= end, 60);
+	}
+
+	public string[] Requests => Store.Requests.ToArray();
+
+	private void OnLog(string condition, string stackTrace, LogType type)
+	{
+		Log.Add(condition);
+		if (type == LogType.Exception) Exceptions.Add(condition + "\n" + stackTrace);
+	}
+
+	private static int FreePort()
+	{
+		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+		listener.Stop();
+		return port;
+	}
+
+	public void Dispose()
+	{
+		Application.logMessageReceived -= OnLog;
+		EngineLoop.Reset();
+		System.Threading.Tasks.Task.Run(() => server.StopAsync()).GetAwaiter().GetResult();
+		Environment.SetEnvironmentVariable("TMPDIR", oldTemp);
+		Environment.SetEnvironmentVariable("HOME", oldHome);
+		Directory.Delete(Root, true);
+	}
+}
+
+// Runs a test body (a static method of this assembly) in a fresh copy of the app's assemblies (product,
+// stand-ins, start, this one) in their own AssemblyLoadContext: the classes' static state is that of a new process.
+public static class FreshApp
+{
+	public static void Run(Type type, string bodyName)
+	{
+		Assembly tests = new Context().LoadFromAssemblyPath(typeof(FreshApp).Assembly.Location);
+		try
+		{
+			tests.GetType(type.FullName).GetMethod(bodyName, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, null);
+		}
+		catch (TargetInvocationException e)
+		{
+			ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+		}
+	}
+
+	private sealed class Context : AssemblyLoadContext
+	{
+		protected override Assembly Load(AssemblyName name)
+		{
+			string path = Path.Combine(AppContext.BaseDirectory, name.Name + ".dll");
+			return File.Exists(path) ? LoadFromAssemblyPath(path) : null;
+		}
+	}
+}
