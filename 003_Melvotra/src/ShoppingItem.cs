@@ -739,7 +739,7 @@ public class ShoppingItem : IComparable<ShoppingItem>, IData {
 
         var isInWishlist = song.list[16].b;
         
-        ShoppingItem shoppingItem = new ShoppingItem(songId, durationStr, previewUrl, songName, composerName, accompanimentName.Get(),
+        ShoppingItem shoppingItem = new ShoppingItem(songId, priceCode, previewUrl, songName, composerName, accompanimentName.Get(),
             musictStyle, difficultyLevelName.Get(), "", "",
             "", instrumentName, false, partnershipName, false,
             hasDetails, isBundle, bundleItemsData, priceCode, "", price, false);
@@ -1047,7 +1047,7 @@ public class ShoppingItem : IComparable<ShoppingItem>, IData {
 	    int partnership = -1;
 		Int32.TryParse(partnershipStr, out partnership);
 
-		ShoppingItem shoppingItem = new ShoppingItem(int.Parse(songId), durationStr, imageUrl, songName, composerName, accompanimentName, musicStyles,
+		ShoppingItem shoppingItem = new ShoppingItem(int.Parse(songId), priceCode, imageUrl, songName, composerName, accompanimentName, musicStyles,
 			instrument, audioPreviewUrl, scoreImageUrl, credits, masterpieceInstrumentName, false, partnership,
 			false, hasDetails, isBundle, bundleItemsData, priceCode, information, price, false)
 		{

@@ -43,11 +43,14 @@ public static class MelvotraScenes
 	public static void Shop()
 	{
 		Root<BasicObjects>();
-		Root<ScreenManager>();
+		Root<ScreenManager>().TunerPanel = Gauge(Blank<TunerControllerBehaviour>());
 		Root<ShopBehaviour>().WelcomeRegisterPanel = WelcomePanel();
 		Root<SettingsManagerBehaviour>();
 		Root<PopupInitializerBehaviour>();
 		Root<FrameRateManagerBehaviour>(typeof(RawImage));
+		// The folder view (the cabinet and the folders manager share it): its score rows, a prefab, are dragged to reorder the folder.
+		Blank<ViewFolderPanelBehaviour>().CabinetItemInFolderPrefab = Blank<CabinetItemBehaviour>(typeof(DraggableItemBehaviour));
+		Shown<SelectCabinetSongsButtonBehaviour>(null); // the header's select button, which the edit bar's actions look up
 		Root<FoldersManagerBehaviour>();
 		BlankTextures(Root<IconsManagerBehaviour>(), InstrumentDataConverter.GetAllInstrumentIds().Count);
 		Root<BackgroundCoroutinesBehaviour>();
@@ -64,16 +67,95 @@ public static class MelvotraScenes
 
 	public static void ChooseLevel()
 	{
-		Root<ChooseLevelControllerBehaviour>();
+		Root<BasicObjects>();
+		With(Root<ChooseLevelControllerBehaviour>(), c =>
+		{
+			// The levels' buttons (a prefab with its number and name) are laid out in a grid.
+			c.ScrollViewContent = Shown<GridLayoutGroup>(null).GetComponent<RectTransform>();
+			c.ScoreButtonPrefab = Blank<ChooseLevelButtonBehaviour>();
+			c.ScoreButtonPrefab.NumberTextField = Shown<Text>(c.ScoreButtonPrefab.transform);
+			c.ScoreButtonPrefab.NameTextField = Shown<Text>(c.ScoreButtonPrefab.transform);
+		});
 	}
 
 	/// <summary>The studio (Studio, StudioPhoneNew and the page mode StudioPage).</summary>
 	public static void Studio()
 	{
 		Root<BasicObjects>();
-		Root<StudioInitializerBehaviour>();
-		Root<StudioPlayerBehaviour>();
-		Root<VisualInstrumentsManagerBehaviour>();
+		// The score view: a scroller whose content holds the score lines, with the cursor and the loop brackets drawn over them.
+		ScrollRect scroller = Shown<ScrollRect>(null);
+		RectTransform scores = scroller.content = Shown<RectTransform>(scroller.transform);
+		RectTransform cursor = Shown<RectTransform>(scores);
+		LoopBracketBehaviour loopOpen = Shown<LoopBracketBehaviour>(scores), loopClose = Shown<LoopBracketBehaviour>(scores);
+		// In scroll mode (the Studio scene) the score lines are loaded as they scroll into view.
+		PagingImageLoaderBehaviour lines = SceneManager.GetActiveScene().name == "StudioPage" ? null : scores.gameObject.AddComponent<PagingImageLoaderBehaviour>();
+		if (lines != null)
+		{
+			lines.ScoresScroller = scroller;
+			lines.ScoresScrollerTransform = scroller.GetComponent<RectTransform>();
+			lines.ScoresContainerTransform = scores;
+			lines.ScoreLineImagePrefab = Blank<RawImage>().rectTransform;
+			lines.MeasureButtonPrefab = Blank<Button>(typeof(MeasureButtonBehaviour), typeof(CanvasGroup));
+		}
+		// The page mode's scroller and its cursor.
+		PScrollerBehaviour pages = Root<PScrollerBehaviour>();
+		pages.PCursor = Shown<PCursorBehaviour>(null).GetComponent<RectTransform>();
+		pages.LoopBracketOpen = loopOpen;
+		pages.LoopBracketClose = loopClose;
+		pages.PPageMask = Blank<PPageMaskBehaviour>();
+		pages.PPageMask.LineMask = Blank<PLineMaskBehaviour>();
+		pages.PPageMask.LineMask.EdgeTexture = Blank<RawImage>().rectTransform;
+		With(Root<StudioInitializerBehaviour>(), s =>
+		{
+			s.AnnotationManager = Root<AnnotationsManagerBehaviour>();
+			s.ScoresScroller = scroller.GetComponent<RectTransform>();
+			s.ScoresContainer = scores;
+			s.Cursor = cursor;
+			s.LoopBracketOpen = loopOpen.GetComponent<RectTransform>();
+			s.LoopBracketClose = loopClose.GetComponent<RectTransform>();
+			s.PScroller = pages;
+			s.PagingImageLoader = lines;
+			s.ChooseAnnotationsScrollView = Blank<ScrollRect>().GetComponent<RectTransform>();
+			s.ChooseAccompanimentScrollView = Shown<ScrollRect>(null).gameObject.AddComponent<ScrollViewRenderRequesterBehaviour>().GetComponent<RectTransform>();
+			// The popups' rows (a prefab with its label) go into their shown containers.
+			s.ChooseInPopUpButtonPrefab = Shown<Button>(null);
+			s.ChooseInPopUpButtonPrefab.gameObject.AddComponent<ChooseInPopUpButtonBehaviour>();
+			Shown<Text>(s.ChooseInPopUpButtonPrefab.transform);
+			s.ChooseAccompanimentContainer = Shown<RectTransform>(null);
+			s.ChooseAnnotationsContainer = Shown<RectTransform>(null);
+			s.SongRatingPopUpCanvas = Blank<Canvas>(typeof(SongReviewPopUpBehaviour));
+		});
+		With(Root<StudioPlayerBehaviour>(), p =>
+		{
+			p.ScoresScroller = scroller;
+			p.ScoresContainer = scores;
+			p.Cursor = cursor;
+			p.LoopBracketOpen = loopOpen.GetComponent<RectTransform>();
+			p.LoopBracketClose = loopClose.GetComponent<RectTransform>();
+			p.PScroller = pages;
+			// The accompaniment button shows the chosen accompaniment's name on its label.
+			Shown<Text>((p.ChooseAccompanimentButton = Shown<Button>(null)).transform);
+			(p.TempoSlider = Blank<Slider>()).onValueChanged.AddListener(_ => p.OnTempoSliderValueChanged());
+			// The play guide: a page per pin, slid sideways in its slider (a page wide).
+			GuidePlayPhoneBehaviour guide = (p.GuidePopUp = Blank<Canvas>(typeof(GuidePlayPhoneBehaviour))).GetComponent<GuidePlayPhoneBehaviour>();
+			guide.Pins = Enumerable.Range(0, 3).Select(i => Shown<Image>(guide.transform)).ToArray();
+			guide.ActivePin = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero);
+			guide.InactivePin = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero);
+			guide.TabletExtraStuff = Shown<RectTransform>(guide.transform).gameObject;
+			(guide.Slider = Shown<RectTransform>(guide.transform)).sizeDelta = new Vector2(800, 600);
+		});
+		With(Root<VisualInstrumentsManagerBehaviour>(), v =>
+		{
+			BlankTextures(v, 12);
+			v.RecordButtonText = Blank<Text>().rectTransform;
+			// The visual piano (a prefab): its keyboard pictures and its white and black key prefabs.
+			VisualPianoBehaviour piano = v.VisualPianoPrefab = Blank<VisualPianoBehaviour>();
+			piano.VisualKeyboardEasy = new Texture2D(1496, 200);
+			piano.VisualKeyboardNormal = new Texture2D(1496, 200);
+			piano.VisualKeyboardFull = new Texture2D(1496, 200);
+			piano.KeyPrefab = Blank<VisualPianoKeyBehaviour>().GetComponent<RectTransform>();
+			piano.BlackKeyPrefab = Blank<VisualPianoKeyBehaviour>().GetComponent<RectTransform>();
+		});
 		Root<StudioMenuBehaviour>();
 		Root<PopupInitializerBehaviour>();
 		Root<PrintingManagerBehaviour>();
@@ -88,12 +170,33 @@ public static class MelvotraScenes
 
 	public static void WaitMode()
 	{
-		Root<WaitModeControllerBehaviour>();
+		With(Root<WaitModeControllerBehaviour>(), w =>
+		{
+			// The score lines and the note markers (a prefab with its note name) placed on the stage; the tuner's gauge.
+			w.ScoreLinePrefab = Blank<RawImage>().rectTransform;
+			w.NoteVisualIndicatorPrefab = Shown<RawImage>(null).rectTransform;
+			Shown<TMPro.TextMeshProUGUI>(w.NoteVisualIndicatorPrefab);
+			w.Tuner = Gauge(Shown<TunerBehaviour>(w.transform));
+		});
 	}
 
 	public static void Tuner()
 	{
-		Root<TunerControllerBehaviour>();
+		Gauge(Root<TunerControllerBehaviour>());
+	}
+
+	/// <summary>The tuner panel's gauge: its centre line and 50 lines a side, with a caption for the centre and each tenth line.</summary>
+	private static TunerControllerBehaviour Gauge(TunerControllerBehaviour panel)
+	{
+		panel.Tuner = Gauge(Shown<TunerBehaviour>(panel.transform));
+		return panel;
+	}
+
+	private static TunerBehaviour Gauge(TunerBehaviour tuner)
+	{
+		tuner.ScaleLines = Enumerable.Range(0, 101).Select(i => Shown<Image>(tuner.transform)).ToList();
+		tuner.ScaleTexts = Enumerable.Range(0, 11).Select(i => (TMPro.TMP_Text)Shown<TMPro.TextMeshProUGUI>(tuner.transform)).ToList();
+		return tuner;
 	}
 
 	public static void NewSheetRendering()
@@ -115,6 +218,14 @@ public static class MelvotraScenes
 		GameObject blank = new GameObject(typeof(T).Name, others.Prepend(typeof(T)).Prepend(typeof(RectTransform)).ToArray());
 		blank.SetActive(false);
 		return blank.GetComponent<T>();
+	}
+
+	/// <summary>A shown scene object holding T, under the parent (a scene root without one).</summary>
+	private static T Shown<T>(Transform parent) where T : Component
+	{
+		GameObject shown = new GameObject(typeof(T).Name, typeof(T) == typeof(RectTransform) ? new[] { typeof(RectTransform) } : new[] { typeof(RectTransform), typeof(T) });
+		shown.transform.SetParent(parent, false);
+		return shown.GetComponent<T>();
 	}
 
 	/// <summary>The welcome panel (register or sign in): its opening is reported as the welcome screen.</summary>

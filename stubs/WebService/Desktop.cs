@@ -23,8 +23,14 @@ namespace WebService
 			this.store = store;
 			this.log = log;
 			RegisterAccountActions();
+			RegisterAccount2Actions();
 			RegisterPurchaseActions();
 			RegisterShopActions();
+			RegisterMyScoresActions();
+			RegisterStudioActions();
+			RegisterStoreActions();
+			RegisterAnnotationsActions();
+			RegisterSharingActions();
 		}
 
 		void On(string action, Func<State, Req, JsonNode> run) => actions[action] = (false, run);

@@ -74,11 +74,14 @@ namespace WebService
 
 		static JsonArray Term(string text) => L(Enumerable.Repeat(text ?? "", 9));
 
-		// [0] id, [1] title, [2] composer, [3] arranger, [4] lyricist, [5] genre, [6] style (terms: 9 languages), [7] cover URL, [8] date, [9] instrument,
-		// [10] singer, [11] duet, [12] tracks, [13] states; then bySubscription, printingBlocked, data (score file URL), audio.
+		// Read by index as SongImporterBehaviour passes them to XMLShoppingItem: [0] id, [1] cover URL, [2] song name, [3] composer, [4] accompaniment,
+		// [5] music style, [6] difficulty (terms: 9 languages), [7] date, [8] instrument id, [9] tracks, [10] credits, [11] instrument (term), [12] partnership,
+		// [13] sub-instrument ids; then bySubscription, printingBlocked, data (score file URL), audio.
 		static JsonObject Song(Req r, Score x, Account a) => O(
-			"id", Str(x.Id), "title", x.Title, "composer", Term(x.Composer), "arranger", Term(x.Arranger), "lyricist", Term(""), "genre", Term(x.Style), "style", Term(x.Style),
-			"cover", FileUrl(r, x.Cover), "date", x.Date, "instrumentId", x.InstrumentId, "singer", Term(""), "duet", Term(""), "tracks", x.Tracks, "states", new JsonArray(),
+			"id", Str(x.Id), "cover", FileUrl(r, x.Cover), "title", Term(x.Title), "composer", Term(x.Composer), "accompaniment", Term(x.Accompaniment), "style", Term(x.Style),
+			"difficulty", Term(x.LevelId >= 0 && x.LevelId < LevelNames.Length ? LevelNames[x.LevelId] : ""), "date", x.Date, "instrumentId", x.InstrumentId, "tracks", x.Tracks,
+			"credits", Term(x.Arranger), "instrument", Term(InstrumentNames.TryGetValue(x.InstrumentId, out var name) ? name : ""), "partnership", "0",
+			"subInstruments", x.SubInstrumentId > 0 ? A(x.SubInstrumentId) : new JsonArray(),
 			"bySubscription", !x.Free && (a == null || !Owned(a).Contains(x.Id)), "printingBlocked", x.PrintingBlocked,
 			"data", FileUrl(r, x.DataFile), "audio", FileUrl(r, x.Audio));
 	}

@@ -149,7 +149,7 @@ namespace WebService
 			bool Any(string field, string value) => Keys(field).Length == 0 || Keys(field).Any(k => k.Equals(value, StringComparison.OrdinalIgnoreCase));
 			string keywords = r["keywords"].Trim();
 			var scores = s.Scores.Where(x => (!x.Hidden || r.Bool("includeHidden")) && !collectionsOnly && ForInstrument(x.InstrumentId, instrument)
-				&& (r["postId"] == "" || Str(x.PostId) == r["postId"])
+				&& (r.Int("postId") <= 0 || x.PostId == r.Int("postId"))
 				&& (keywords == "" || (x.Title + " " + x.Composer).Contains(keywords, StringComparison.OrdinalIgnoreCase))
 				&& Any("composer", x.Composer) && Any("style", x.Style) && Any("level", Str(x.LevelId)) && Any("type", x.Accompaniment))
 				.OrderByDescending(x => Store.ParseDate(x.Date)).Skip((page - 1) * take).Take(take);

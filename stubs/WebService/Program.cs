@@ -76,9 +76,13 @@ namespace WebService
 			app.MapFallback("{**path}", async (HttpContext c) =>
 			{
 				string host = c.Request.Headers["X-Original-Host"].ToString().Split(':')[0];
+				// The recordings bucket reached straight by the AWS SDK (MELVOTRA_S3_ENDPOINT, path style) is kept where its public address serves it.
+				if (host == "" && c.Request.Path.StartsWithSegments("/melvotra-recordings")) host = "s3.eu-central-1.amazonaws.com";
 				string rel = host == "" ? null : "hosts/" + host + c.Request.Path.Value;
 				if (rel != null && c.Request.Method == "GET" && store.FilePath(rel) is string f && File.Exists(f)) { await ServeFile(store, rel).ExecuteAsync(c); return; }
 				if (rel != null && c.Request.Method == "PUT") { await (await SaveFile(c.Request, store, rel)).ExecuteAsync(c); return; }
+				// The team's automation web hooks (https://hooks.sheetmusic.example/<name>): their fields go to analytics.jsonl as "hook <name>".
+				if (host == "hooks.sheetmusic.example" && c.Request.HasFormContentType) { store.AppendAnalytics("hook" + c.Request.Path.Value.Replace('/', ' '), System.Text.Json.JsonSerializer.Serialize((await c.Request.ReadFormAsync()).ToDictionary(f => f.Key, f => f.Value.ToString()))); await c.Response.WriteAsync("1"); return; }
 				log.LogWarning("Unknown route {Method} {Host}{Path}", c.Request.Method, host, c.Request.Path);
 				c.Response.StatusCode = c.Request.Method == "GET" ? 404 : 200;
 				await c.Response.WriteAsync(c.Request.Method == "GET" ? "" : "[]");

@@ -24,6 +24,12 @@ namespace WebService
 		public List<Rating> Ratings { get; set; } = new List<Rating>();
 		public Dictionary<string, string> MailList { get; set; } = new Dictionary<string, string>();
 		public int NextId { get; set; } = 1000;
+		public List<ScoreOpen> ScoreOpens { get; set; } = new List<ScoreOpen>();
+		public List<PromoCode> PromoCodes { get; set; } = new List<PromoCode>();
+		public List<Printing> Printings { get; set; } = new List<Printing>();
+		public Dictionary<string, int> ExtraPrintings { get; set; } = new Dictionary<string, int>();
+		public int MonthlyPrintings { get; set; } = 4;
+		public string ExtraPrintingsPrice { get; set; } = "4.99";
 	}
 
 	public class Settings
@@ -226,6 +232,8 @@ namespace WebService
 		public string Url { get; set; } = "";
 		public string Date { get; set; } = "";
 		public bool Deleted { get; set; }
+		public int SongId { get; set; }
+		public int ScoreId { get; set; }
 	}
 
 	public class Rating

@@ -75,7 +75,7 @@ public sealed class LauncherRun : IDisposable
 		EngineLoop.Reset();
 		if (server != null)
 		{
-			System.Threading.Tasks.Task.Run(() => server.StopAsync()).GetAwaiter().GetResult();
+			System.Threading.Tasks.Task.Run(async () => { await server.StopAsync(); await server.DisposeAsync(); }).GetAwaiter().GetResult();
 		}
 		Environment.SetEnvironmentVariable("TMPDIR", oldTemp);
 		Environment.SetEnvironmentVariable("HOME", oldHome);

@@ -71,7 +71,7 @@ public sealed class MelvotraRun : IDisposable
 	{
 		Application.logMessageReceived -= OnLog;
 		EngineLoop.Reset();
-		System.Threading.Tasks.Task.Run(() => server.StopAsync()).GetAwaiter().GetResult();
+		System.Threading.Tasks.Task.Run(async () => { await server.StopAsync(); await server.DisposeAsync(); }).GetAwaiter().GetResult();
 		Environment.SetEnvironmentVariable("TMPDIR", oldTemp);
 		Environment.SetEnvironmentVariable("HOME", oldHome);
 		Directory.Delete(Root, true);

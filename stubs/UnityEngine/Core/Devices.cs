@@ -71,20 +71,25 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>An ICMP ping stand-in: done after a frame with a time of 1 ms (no packet is sent).</summary>
+    /// <summary>An ICMP ping stand-in: done after a frame with a time of 1 ms (no packet is sent); with MELVOTRA_SERVER set,
+    /// where every request goes, only once that server accepts a connection (a ping that gets no reply is never done).</summary>
     public sealed class Ping
     {
         private readonly int m_Frame;
         private bool m_Destroyed;
+        private readonly System.Threading.Tasks.Task<bool> m_Reached;
 
         public Ping(string address)
         {
             ip = address;
             m_Frame = Time.frameCount;
+            string server = Environment.GetEnvironmentVariable("MELVOTRA_SERVER");
+            m_Reached = !Uri.TryCreate(server?.Trim() ?? "", UriKind.Absolute, out Uri uri) ? System.Threading.Tasks.Task.FromResult(true)
+                : System.Threading.Tasks.Task.Run(async () => { try { using var tcp = new System.Net.Sockets.TcpClient(); await tcp.ConnectAsync(uri.Host, uri.Port); return true; } catch (Exception) { return false; } });
         }
 
         public string ip { get; }
-        public bool isDone => !m_Destroyed && Time.frameCount > m_Frame;
+        public bool isDone => !m_Destroyed && Time.frameCount > m_Frame && m_Reached.IsCompleted && m_Reached.Result;
         public int time => isDone ? 1 : -1;
         public void DestroyPing() => m_Destroyed = true;
     }

@@ -61,8 +61,8 @@ namespace UnityEngine.SceneManagement
     ///   blank by accident). An abstract Graphic/TMP_Text gets an Image/TextMeshProUGUI; a Selectable's target
     ///   graphic is an Image on its own object; a ScrollRect's viewport is its child and its content the
     ///   viewport's child. Placeholders are filled the same way, to depth 6.
-    /// - List&lt;T&gt;/arrays: a new empty collection; [Serializable] classes (UnityEvents too): a new instance,
-    ///   as Unity's deserialization gives.
+    /// - strings: ""; List&lt;T&gt;/arrays: a new empty collection; [Serializable] classes (UnityEvents too): a new
+    ///   instance, as Unity's deserialization gives.
     /// </summary>
     internal static class Placeholders
     {
@@ -89,6 +89,10 @@ namespace UnityEngine.SceneManagement
                 if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))
                 {
                     filled = Reference(target, f, ft, depth);
+                }
+                else if (ft == typeof(string))
+                {
+                    filled = "";
                 }
                 else if (ft.IsArray)
                 {

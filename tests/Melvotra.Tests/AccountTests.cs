@@ -1,0 +1,665 @@
+using System;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using WebService;
+using Xunit;
+
+// Account and onboarding (jobs B1-B11): sign-up, sign-in, profile, devices, log-out and deletion.
+public class AccountTests
+{
+	[Fact]
+	public void RegisteringWithEmailCreatesTheAccountSignsInAndOpensOnboarding() => FreshApp.Run(GetType(), nameof(RegisterWithEmail));
+
+	[Fact]
+	public void SigningInWithEmailTakesTheServerTokenAndTheAccountsInstrumentAndLevel() => FreshApp.Run(GetType(), nameof(SignInWithEmail));
+
+	[Fact]
+	public void SocialSignInOnDesktopSendsEachPlatformToTheWebSignInPage() => FreshApp.Run(GetType(), nameof(SocialSignInOnDesktop));
+
+	[Fact]
+	public void WebSignInCompletesWhenTheAppRegainsFocus() => FreshApp.Run(GetType(), nameof(WebSignIn));
+
+	[Fact]
+	public void PullingTheProfileAppliesTheServersInstrumentLevelAndTeacherStatus() => FreshApp.Run(GetType(), nameof(PullProfile));
+
+	[Fact]
+	public void OnboardingStoresInstrumentLevelAndStylesAndOpensDiscover() => FreshApp.Run(GetType(), nameof(Onboarding));
+
+	[Fact]
+	public void ChangingInstrumentAndLevelFromTheProfileUpdatesTheAccount() => FreshApp.Run(GetType(), nameof(ChangeInstrumentAndLevel));
+
+	[Fact]
+	public void TheProfileShowsTheAccountsDevicesAndRemovesOne() => FreshApp.Run(GetType(), nameof(AccountDataAndDevices));
+
+	[Fact]
+	public void DeletingTheAccountRemovesItFromTheServerAndSignsOut() => FreshApp.Run(GetType(), nameof(DeleteAccount));
+
+	[Fact]
+	public void TeacherVerificationMarksTheTeacherVerified() => FreshApp.Run(GetType(), nameof(TeacherVerification));
+
+	[Fact]
+	public void ChoosingALanguageSavesItAndReloadsTheShopAndProfileLinksOpenTheirPages() => FreshApp.Run(GetType(), nameof(LanguageAndLinks));
+
+	// Rules and error paths
+
+	[Fact]
+	public void AWrongPasswordIsRefusedWithTheServersMessage() => FreshApp.Run(GetType(), nameof(WrongPassword));
+
+	[Fact]
+	public void RegisteringATakenEmailIsRefusedWithTheServersMessage() => FreshApp.Run(GetType(), nameof(TakenEmail));
+
+	[Fact]
+	public void SigningInToAnotherAccountClearsThePreviousUsersSettings() => FreshApp.Run(GetType(), nameof(AnotherAccount));
+
+	[Fact]
+	public void SigningInOnOneDeviceTooManyListsTheDevicesAndRemovingOneSignsIn() => FreshApp.Run(GetType(), nameof(DeviceLimitAtSignIn));
+
+	[Fact]
+	public void AtStartTheDeviceLimitOpensTheDevicesAndDecliningSignsOut() => FreshApp.Run(GetType(), nameof(DeviceLimitAtStart));
+
+	[Fact]
+	public void ABlockedAccountIsSignedOutWithTheServersAlert() => FreshApp.Run(GetType(), nameof(BlockedAtStart));
+
+	[Fact]
+	public void TheCheaterFlagSignsOutWithAnAlert() => FreshApp.Run(GetType(), nameof(Cheater));
+
+	[Fact]
+	public void APaidSubscriberCannotDeleteTheAccount() => FreshApp.Run(GetType(), nameof(SubscriberDelete));
+
+	[Fact]
+	public void LoggingOutAsksFirstThenOpensTheSignInPanel() => FreshApp.Run(GetType(), nameof(LogOut));
+
+	[Fact]
+	public void AVerificationRequestFromANonTeacherChangesNothing() => FreshApp.Run(GetType(), nameof(NonTeacherVerification));
+
+	private const string Email = "ann@example.com", Password = "piano forte";
+
+	// ---------- jobs ----------
+
+	private static void RegisterWithEmail()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		StartShop(run);
+		AuthenticationPanelBehaviour auth = Auth();
+		BasicObjects.Instance.ScreenManager.OpenPanel(auth);
+		auth.CreateEmail.text = "Nina@Example.com";
+		auth.CreatePassword.text = "s3cret pass";
+		auth.OnCreateButtonClick();
+		Assert.True(run.RunUntil(() => auth.RegistrationInstrumentPanel.IsOpened));
+
+		Account account = run.Store.Read(s => s.Accounts.Single(a => a.Email == "nina@example.com"));
+		Assert.Equal(Hash("nina@example.com", "s3cret pass"), account.PasswordHash);
+		Assert.Equal(SystemInfo.deviceUniqueIdentifier, account.Devices.Single().UniqueId);
+		Assert.Equal("nina@example.com", run.Store.Read(s => s.Tokens[PlayerPrefs.GetString(PlayerPrefsKeys.AuthToken)].Email));
+		Assert.Equal("nina@example.com", PlayerPrefs.GetString(PlayerPrefsKeys.UserEmail));
+		Assert.Equal(1, PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn));
+		Assert.Equal(1, PlayerPrefs.GetInt(PlayerPrefsKeys.IsConfigurationInProcess));
+		Assert.False(auth.IsOpened);
+		NoExceptions(run);
+	}
+
+	private static void SignInWithEmail()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		AddAccount(run, a => { a.InstrumentId = 43; a.LevelId = 2; });
+		LoggedOutBefore();
+		StartShop(run);
+		AuthenticationPanelBehaviour auth = Auth();
+		Assert.True(auth.IsOpened); // a known user who signed out meets the sign-in panel
+		auth.LoginEmail.text = Email;
+		auth.LoginPassword.text = Password;
+		auth.OnLoginButtonClick();
+		Assert.True(run.RunUntil(() => PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn) == 1 && !auth.IsOpened && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened));
+
+		Assert.Equal(Email, run.Store.Read(s => s.Tokens[PlayerPrefs.GetString(PlayerPrefsKeys.AuthToken)].Email));
+		Assert.Equal("43", PlayerPrefs.GetString(PlayerPrefsKeys.UserInstrumentId));
+		Assert.Equal("2", PlayerPrefs.GetString(PlayerPrefsKeys.UserLevelId));
+		Assert.Equal(0, PlayerPrefs.GetInt(PlayerPrefsKeys.IsConfigurationInProcess));
+		Assert.Equal(1, PlayerPrefs.GetInt(PlayerPrefsKeys.ForceRegisterPopupPassed));
+		Assert.True(BasicObjects.Instance.ScreenManager.Scores.IsOpened);
+		Assert.Equal(SystemInfo.deviceUniqueIdentifier, run.Store.Read(s => s.Accounts.Single().Devices.Single().UniqueId));
+		NoExceptions(run);
+	}
+
+	private static void SocialSignInOnDesktop()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		LoggedOutBefore();
+		StartShop(run);
+		AuthenticationPanelBehaviour auth = Auth();
+		foreach ((string platform, Action click) in new (string, Action)[] { ("google", () => auth.OnLoginByGoogle()), ("facebook", () => auth.OnLoginWithFacebook()), ("apple", () => auth.OnLoginByApple(false)) })
+		{
+			click();
+			string url = Application.OpenedURLs.Last();
+			string prefix = "https://musicapp.example/en/login/desktop/social-authentication?platform=" + platform + "&is_registration=0&login_id=";
+			Assert.StartsWith(prefix, url);
+			Assert.Equal(PlayerPrefs.GetString("WebLoginGuid"), DesktopService.DecryptRJ128(Uri.UnescapeDataString(url.Substring(prefix.Length))));
+			Assert.True(BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened);
+			run.RunFor(1);
+		}
+		// No SDK sign-in on this build: nothing was sent to the server yet.
+		Assert.DoesNotContain(run.Requests, r => r.Contains(" iLogin ") || r.Contains(" iPlatformRegister ") || r.Contains(" iCheckSocialLogin "));
+		Assert.Equal(0, PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn));
+		NoExceptions(run);
+	}
+
+	private static void WebSignIn()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		AddAccount(run, a => { a.InstrumentId = 43; a.LevelId = 0; });
+		LoggedOutBefore();
+		StartShop(run);
+		AuthenticationPanelBehaviour auth = Auth();
+		auth.OnLoginByGoogle();
+		string guid = PlayerPrefs.GetString("WebLoginGuid");
+		run.Store.Update(s => s.WebLogins[guid] = Email); // the user signed in on the web page
+		EngineLoop.SendApplicationFocus(true);
+		Assert.True(run.RunUntil(() => PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn) == 1 && !auth.IsOpened && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened));
+
+		Assert.Contains(run.Requests, r => r.Contains(" iCheckSocialLogin -> 200"));
+		Assert.Equal(Email, run.Store.Read(s => s.Tokens[PlayerPrefs.GetString(PlayerPrefsKeys.AuthToken)].Email));
+		Assert.Empty(run.Store.Read(s => s.WebLogins));
+		Assert.False(PlayerPrefs.HasKey("WebLoginGuid"));
+		Assert.Equal("43", PlayerPrefs.GetString(PlayerPrefsKeys.UserInstrumentId));
+		Assert.Equal(AuthenticationPanelBehaviour.SocialPlatform.Google, AuthenticationPanelBehaviour.CurrentSocialPlatform);
+		NoExceptions(run);
+	}
+
+	private static void PullProfile()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		AddAccount(run);
+		SignedInBefore(run);
+		StartShop(run);
+		Assert.True(run.RunUntil(() => run.Requests.Any(r => r.Contains(" iGetUserInfo -> 200"))));
+		run.RunFor(1);
+		run.Store.Update(s => { Account a = s.Accounts.Single(); a.InstrumentId = 43; a.LevelId = -1; a.VerifiedTeacher = true; });
+		BasicObjects.Instance.Shop.UpdateLocalUserInfo();
+		Assert.True(run.RunUntil(() => PlayerPrefs.GetString(PlayerPrefsKeys.UserInstrumentId) == "43"));
+		run.RunFor(1);
+
+		Assert.Equal("-1", PlayerPrefs.GetString(PlayerPrefsKeys.UserLevelId));
+		Assert.Equal("43", PlayerPrefs.GetString("InstrumentId"));
+		Assert.Equal(1, PlayerPrefs.GetInt("UserIsVerifiedTeacher"));
+		Assert.Equal(AccessManager.UserTypes.TeacherVerified, AccessManager.Instance.UserType);
+		Assert.Equal(1, PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn));
+		NoExceptions(run);
+	}
+
+	private static void Onboarding()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		AddAccount(run, a => { a.InstrumentId = 0; a.LevelId = -2; });
+		SignedInBefore(run);
+		StartShop(run);
+		// Signed up, not configured yet: the onboarding starts with the instrument.
+		PlayerPrefs.SetInt(PlayerPrefsKeys.IsConfigurationInProcess, 1);
+		var instrumentPanel = (SelectInstrumentOnBoardingPanelBehaviour)Auth().RegistrationInstrumentPanel;
+		BasicObjects.Instance.ScreenManager.OpenPanel(instrumentPanel);
+		instrumentPanel.UpdateSubInstrument(43, 0, true);
+		instrumentPanel.OnNextClicked();
+		var levelPanel = (SelectUserLevelOnBoardingPanelBehaviour)instrumentPanel.SelectUserLevel;
+		Assert.True(levelPanel.IsOpened);
+		levelPanel.OnUselLevelChanged(2);
+		levelPanel.OnNextClicked();
+		SelectStylesPanelBehaviour stylesPanel = levelPanel.SelectStylesPanel;
+		Assert.True(run.RunUntil(() => stylesPanel.IsOpened));
+		SelectOptionButtonBehaviour[] styles = stylesPanel.Scroll.content.GetComponentsInChildren<SelectOptionButtonBehaviour>(true);
+		Assert.Equal(new[] { 1, 2, 3 }, styles.Select(b => b.Id)); // Baroque, Classical, Folk
+		stylesPanel.OnButtonSelected(styles[2]);
+		stylesPanel.OnDoneClick();
+		Assert.True(run.RunUntil(() => PlayerPrefs.GetInt(PlayerPrefsKeys.IsConfigurationInProcess) == 0 && BasicObjects.Instance.ScreenManager.Discover.IsOpened
+			&& !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened));
+
+		Account account = run.Store.Read(s => s.Accounts.Single());
+		Assert.Equal((43, 2), (account.InstrumentId, account.LevelId));
+		Assert.Equal(new[] { "Folk" }, account.Styles);
+		Assert.Equal("43", PlayerPrefs.GetString(PlayerPrefsKeys.UserInstrumentId));
+		Assert.Equal("2", PlayerPrefs.GetString(PlayerPrefsKeys.UserLevelId));
+		Assert.Equal(1, PlayerPrefs.GetInt(PlayerPrefsKeys.ForceRegisterPopupPassed));
+		NoExceptions(run);
+	}
+
+	private static void ChangeInstrumentAndLevel()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		AddAccount(run);
+		SignedInBefore(run);
+		StartShop(run);
+		ProfilePanelBehaviour profile = OpenProfile(run);
+		profile.OnChangeInstrumentClick();
+		var instrumentPanel = (SelectInstrumentPanelBehaviour)profile.SelectInstruemntPanel;
+		Assert.True(instrumentPanel.IsOpened);
+		instrumentPanel.UpdateSubInstrument(43, 0, false);
+		instrumentPanel.OnNextClicked();
+		profile.OnChangeLevelClick();
+		var levelPanel = (SelectUserLevelProfilePanelBehaviour)profile.SelectUserLevelPanel;
+		Assert.True(levelPanel.IsOpened);
+		levelPanel.SelectLevelController.SelectLevel(3);
+		levelPanel.OnNextClicked();
+		Assert.True(run.RunUntil(() => run.Store.Read(s => s.Accounts.Single().InstrumentId == 43 && s.Accounts.Single().LevelId == 3)));
+		run.RunFor(1);
+
+		Assert.False(instrumentPanel.IsOpened || levelPanel.IsOpened);
+		Assert.Equal("43", PlayerPrefs.GetString(PlayerPrefsKeys.UserInstrumentId));
+		Assert.Equal("43", PlayerPrefs.GetString("InstrumentId"));
+		Assert.Equal("3", PlayerPrefs.GetString(PlayerPrefsKeys.UserLevelId));
+		Assert.Equal(AccessManager.UserTypes.Regular, AccessManager.Instance.UserType);
+		NoExceptions(run);
+	}
+
+	private static void AccountDataAndDevices()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		AddAccount(run, a =>
+		{
+			a.Devices.Add(new Device { Id = 5, Name = "Studio PC", UniqueId = SystemInfo.deviceUniqueIdentifier });
+			a.Devices.Add(new Device { Id = 6, Name = "Old laptop", UniqueId = "old-laptop" });
+			a.Subscription = MonthlySubscription();
+		});
+		SignedInBefore(run);
+		StartShop(run);
+		ProfilePanelBehaviour profile = OpenProfile(run);
+		Assert.Equal(Email, profile.UserEmailText.text);
+		Assert.Equal(new[] { "Studio PC", "Old laptop" }, BasicObjects.Instance.SettingsManager.Devices.Select(d => d.DeviceName));
+		Assert.True(profile.SubscriptionContainer.activeSelf);
+		Assert.Contains(Term("MonthlySubscription"), profile.SubscriptionMainText.text);
+		profile.OnEditActiveDevicesClick();
+		Assert.True(profile.ActiveDevicesPanel.IsOpened);
+		profile.ActiveDevicesPanel.OnRemoveDeviceClick(BasicObjects.Instance.SettingsManager.Devices.Single(d => d.ServerId == "6"));
+		Assert.True(run.RunUntil(() => BasicObjects.Instance.SettingsManager.Devices.Count == 1));
+
+		Assert.Equal(new[] { SystemInfo.deviceUniqueIdentifier }, run.Store.Read(s => s.Accounts.Single().Devices.Select(d => d.UniqueId).ToArray()));
+		Assert.True(profile.ActiveDevicesPanel.IsOpened);
+		NoExceptions(run);
+	}
+
+	private static void DeleteAccount()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		AddAccount(run);
+		SignedInBefore(run);
+		StartShop(run);
+		ProfilePanelBehaviour profile = OpenProfile(run);
+		profile.OnDeleteAccountClick();
+		UniversalPopupBehaviour popup = BasicObjects.Instance.ScreenManager.UniversalPopup;
+		Assert.True(popup.IsOpened);
+		popup.OnButton1Click(); // DELETE
+		Assert.True(run.RunUntil(() => PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn) == 0 && popup.IsOpened));
+
+		Assert.Empty(run.Store.Read(s => s.Accounts));
+		Assert.Empty(run.Store.Read(s => s.Tokens));
+		Assert.True(Auth().IsOpened);
+		Assert.Equal(Term("AccountSuccessfullyDeleted"), popup.Message.text);
+		NoExceptions(run);
+	}
+
+	private static void TeacherVerification()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		AddAccount(run, a => a.LevelId = -1);
+		SignedInBefore(run);
+		StartShop(run);
+		ProfilePanelBehaviour profile = OpenProfile(run);
+		profile.OnTeacherVerificationClick();
+		var verification = (TeacherVerificatorBehaviour)profile.TeacherVerificationPanel;
+		Assert.True(verification.IsOpened);
+		verification.FirstNameIF.text = "Mary Ann";
+		verification.LastNameIF.text = "Smith";
+		verification.DescriptionIF.text = "Piano teacher at the city school";
+		verification.SubmitTeacherVerification();
+		Assert.True(run.RunUntil(() => PlayerPrefs.GetString("TecherVerificationStatus") == "1" && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened));
+		run.RunFor(1);
+
+		Account account = run.Store.Read(s => s.Accounts.Single());
+		Assert.True(account.VerifiedTeacher);
+		Assert.Equal("Mary Ann Smith", account.Name);
+		Assert.Equal("Mary_Ann Smith", PlayerPrefs.GetString(PlayerPrefsKeys.TeacherName));
+		Assert.Equal(AccessManager.UserTypes.TeacherVerified, AccessManager.Instance.UserType);
+		Assert.True(profile.IsOpened);
+		NoExceptions(run);
+	}
+
+	private static void LanguageAndLinks()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		AddAccount(run);
+		SignedInBefore(run);
+		StartShop(run);
+		ProfilePanelBehaviour profile = OpenProfile(run);
+		foreach ((Action click, string term) in new (Action, string)[] { (profile.OnFAQClick, "FAQUrl"), (profile.OnGiftCardClick, "GiftCardUrl"), (profile.OnPrivacyButtonClick, "PrivacyLink"), (profile.OnTermsButtonClick, "TermsUrl"), (profile.OnResetPasswordClick, "ResetPasswordLink") })
+		{
+			click();
+			Assert.Equal(Term(term), Application.OpenedURLs.Last());
+		}
+		profile.OnContactUsClick();
+		Assert.True(profile.ContactUsForm.IsOpened);
+		int mailListUpdates = run.Requests.Count(r => r.StartsWith("PUT us10.api.mailchimp.com/"));
+		profile.OnChangeLanguageClick();
+		Assert.True(profile.ChangeLanguagePanel.IsOpened);
+		profile.ChangeLanguagePanel.OnButtonSelected(profile.ChangeLanguagePanel.Content.GetComponentsInChildren<SelectOptionButtonBehaviour>(true).Single(b => b.Id == German));
+		Assert.True(run.RunUntil(() => run.Log.Count(l => l == "Scene loaded: ShopRedesign") == 2));
+		run.RunFor(2);
+
+		Assert.Equal("de", PlayerPrefs.GetString(PlayerPrefsKeys.Language));
+		Assert.True(run.Requests.Count(r => r.StartsWith("PUT us10.api.mailchimp.com/")) > mailListUpdates);
+		Assert.True(BasicObjects.Instance.Shop != null && BasicObjects.Instance.Shop.isActiveAndEnabled);
+		NoExceptions(run);
+	}
+
+	// ---------- rules and error paths ----------
+
+	private static void WrongPassword()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		AddAccount(run);
+		LoggedOutBefore();
+		StartShop(run);
+		AuthenticationPanelBehaviour auth = Auth();
+		auth.LoginEmail.text = Email;
+		auth.LoginPassword.text = "forte piano";
+		auth.OnLoginButtonClick();
+		Assert.True(run.RunUntil(() => auth.WarningStripe.activeSelf && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened));
+
+		Assert.EndsWith("Wrong email or password", auth.WarningText.text);
+		Assert.True(auth.IsOpened);
+		Assert.Equal(0, PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn));
+		Assert.False(PlayerPrefs.HasKey(PlayerPrefsKeys.AuthToken));
+		Assert.Empty(run.Store.Read(s => s.Tokens));
+		NoExceptions(run);
+	}
+
+	private static void TakenEmail()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		AddAccount(run);
+		StartShop(run);
+		AuthenticationPanelBehaviour auth = Auth();
+		BasicObjects.Instance.ScreenManager.OpenPanel(auth);
+		auth.CreateEmail.text = Email;
+		auth.CreatePassword.text = "another one";
+		auth.OnCreateButtonClick();
+		Assert.True(run.RunUntil(() => auth.WarningStripe.activeSelf && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened));
+
+		Assert.EndsWith("This email is already registered", auth.WarningText.text);
+		Assert.Equal(Hash(Email, Password), run.Store.Read(s => s.Accounts.Single().PasswordHash));
+		Assert.Equal(0, PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn));
+		NoExceptions(run);
+	}
+
+	private static void AnotherAccount()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		AddAccount(run);
+		LoggedOutBefore();
+		PlayerPrefs.SetString(PlayerPrefsKeys.UserEmail, "bob@example.com");
+		PlayerPrefs.SetInt("LoopDoNotShow2", 1);
+		PlayerPrefs.Save();
+		StartShop(run);
+		AuthenticationPanelBehaviour auth = Auth();
+		auth.LoginEmail.text = Email;
+		auth.LoginPassword.text = Password;
+		auth.OnLoginButtonClick();
+		Assert.True(run.RunUntil(() => PlayerPrefs.GetString(PlayerPrefsKeys.UserEmail) == Email && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened));
+
+		Assert.False(PlayerPrefs.HasKey("LoopDoNotShow2"));
+		Assert.Equal(Email, PlayerPrefs.GetString("DistinctId"));
+		NoExceptions(run);
+	}
+
+	private static void DeviceLimitAtSignIn()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		AddAccount(run, a => a.Devices.AddRange(Enumerable.Range(1, 3).Select(i => new Device { Id = i, Name = "Tablet " + i, UniqueId = "tablet-" + i })));
+		LoggedOutBefore();
+		StartShop(run);
+		AuthenticationPanelBehaviour auth = Auth();
+		auth.LoginEmail.text = Email;
+		auth.LoginPassword.text = Password;
+		auth.OnLoginButtonClick();
+		Assert.True(run.RunUntil(() => auth.ActiveDevicesPanel.IsOpened));
+		Assert.Equal(0, PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn));
+		Assert.Equal(new[] { "Tablet 1", "Tablet 2", "Tablet 3" }, auth.ActiveDevicesPanel.Content.GetComponentsInChildren<TextWrapperBehaviour>(true).Select(t => t.ButtonText.text));
+
+		auth.ActiveDevicesPanel.OnRemoveDeviceClick(new UserActiveDeviceData("Tablet 2", "2", "tablet-2"));
+		Assert.True(run.RunUntil(() => PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn) == 1 && !auth.IsOpened && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened));
+		Assert.Equal(new[] { "tablet-1", "tablet-3", SystemInfo.deviceUniqueIdentifier }, run.Store.Read(s => s.Accounts.Single().Devices.Select(d => d.UniqueId).ToArray()));
+		Assert.False(auth.ActiveDevicesPanel.IsOpened);
+		NoExceptions(run);
+	}
+
+	private static void DeviceLimitAtStart()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		AddAccount(run, a => a.Devices.AddRange(Enumerable.Range(1, 3).Select(i => new Device { Id = i, Name = "Tablet " + i, UniqueId = "tablet-" + i })));
+		SignedInBefore(run);
+		StartShop(run);
+		BasicObjects.Instance.BackgroundCoroutines.CheckForNewPurchasesAndDeviceLimitation();
+		ActiveDevicesPanelBehaviour devices = BasicObjects.Instance.BackgroundCoroutines.ActiveDevicesPanel;
+		Assert.True(run.RunUntil(() => devices.IsOpened));
+		Assert.Equal(1, PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn));
+		devices.OnCloseClick(); // keep the other devices
+		run.RunFor(1);
+
+		Assert.Equal(0, PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn));
+		Assert.True(Auth().IsOpened);
+		Assert.Equal(3, run.Store.Read(s => s.Accounts.Single().Devices.Count));
+		NoExceptions(run);
+	}
+
+	private static void BlockedAtStart()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		AddAccount(run);
+		SignedInBefore(run);
+		StartShop(run);
+		run.Store.Update(s => { s.Accounts.Single().Blocked = true; s.Accounts.Single().BlockedMessage = "Refund requested"; });
+		BasicObjects.Instance.BackgroundCoroutines.CheckForNewPurchasesAndDeviceLimitation();
+		UniversalPopupBehaviour popup = BasicObjects.Instance.ScreenManager.UniversalPopup;
+		Assert.True(run.RunUntil(() => PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn) == 0 && popup.IsOpened));
+
+		Assert.Equal("Account blocked", popup.Title.text);
+		Assert.Equal("Refund requested", popup.Message.text);
+		Assert.True(Auth().IsOpened);
+		NoExceptions(run);
+	}
+
+	private static void Cheater()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		AddAccount(run, a => a.Cheater = true);
+		SignedInBefore(run);
+		StartShop(run);
+		UniversalPopupBehaviour popup = BasicObjects.Instance.ScreenManager.UniversalPopup;
+		Assert.True(run.RunUntil(() => PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn) == 0 && popup.IsOpened));
+
+		Assert.Equal("Suspicious activity detected", popup.Title.text);
+		Assert.True(Auth().IsOpened);
+		NoExceptions(run);
+	}
+
+	private static void SubscriberDelete()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		AddAccount(run, a => a.Subscription = MonthlySubscription());
+		SignedInBefore(run);
+		StartShop(run);
+		ProfilePanelBehaviour profile = OpenProfile(run);
+		profile.OnDeleteAccountClick();
+		UniversalPopupBehaviour popup = BasicObjects.Instance.ScreenManager.UniversalPopup;
+		popup.OnButton1Click(); // DELETE
+		run.RunFor(2);
+
+		Assert.True(popup.IsOpened);
+		Assert.Equal(Term("CannotDeleteAccount"), popup.Message.text);
+		Assert.DoesNotContain(run.Requests, r => r.Contains(" iDeleteUser "));
+		Assert.Single(run.Store.Read(s => s.Accounts));
+		Assert.Equal(1, PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn));
+		NoExceptions(run);
+	}
+
+	private static void LogOut()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		AddAccount(run);
+		SignedInBefore(run);
+		PlayerPrefs.SetInt("SubscriptionActive", 1);
+		StartShop(run);
+		ProfilePanelBehaviour profile = OpenProfile(run);
+		profile.OnLogOutClick();
+		UniversalPopupBehaviour popup = BasicObjects.Instance.ScreenManager.UniversalPopup;
+		Assert.True(popup.IsOpened);
+		Assert.Equal(1, PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn));
+		popup.OnButton1Click(); // Yes
+		run.RunFor(1);
+
+		Assert.Equal(0, PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn));
+		Assert.Equal(0, PlayerPrefs.GetInt("SubscriptionActive"));
+		Assert.True(Auth().IsOpened);
+		Assert.Equal(Email, Auth().LoginEmail.text);
+		Assert.Single(run.Store.Read(s => s.Accounts));
+		NoExceptions(run);
+	}
+
+	private static void NonTeacherVerification()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		AddAccount(run, a => a.LevelId = 2);
+		SignedInBefore(run);
+		StartShop(run);
+		ProfilePanelBehaviour profile = OpenProfile(run);
+		profile.OnTeacherVerificationClick();
+		var verification = (TeacherVerificatorBehaviour)profile.TeacherVerificationPanel;
+		verification.FirstNameIF.text = "Ann";
+		verification.LastNameIF.text = "Player";
+		verification.DescriptionIF.text = "I teach my sister";
+		verification.SubmitTeacherVerification();
+		Assert.True(run.RunUntil(() => run.Requests.Any(r => r.Contains(" iVerifyTeacherStatus -> 200")) && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened));
+		run.RunFor(1);
+
+		Assert.False(run.Store.Read(s => s.Accounts.Single().VerifiedTeacher));
+		Assert.False(PlayerPrefs.HasKey("TecherVerificationStatus"));
+		Assert.NotEqual(AccessManager.UserTypes.TeacherVerified, AccessManager.Instance.UserType);
+		NoExceptions(run);
+	}
+
+	// ---------- helpers ----------
+
+	/// <summary>Starts the app; its shop scene also holds the account panels that scene has (sign-in, onboarding, profile pages).</summary>
+	private static void StartShop(MelvotraRun run)
+	{
+		run.Start();
+		SceneManager.RegisterScene(nameof(SCENE_NAMES.ShopRedesign), () => { MelvotraScenes.Shop(); AccountPanels(); });
+		Assert.True(run.RunUntil(() => run.Requests.Any(r => r.Contains(" iGetAppSettings ")) && run.Requests.Any(r => r.StartsWith("GET google.com/"))));
+		run.RunFor(2);
+	}
+
+	private static void AccountPanels()
+	{
+		ShopBehaviour shop = UnityEngine.Object.FindObjectOfType<ShopBehaviour>();
+		ScreenManager screens = UnityEngine.Object.FindObjectOfType<ScreenManager>();
+		SettingsManagerBehaviour settings = UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>();
+		AuthenticationPanelBehaviour auth = Blank<AuthenticationPanelBehaviour>();
+		shop.LoginPanel = screens.LoginPanel = auth;
+		auth.MessageText = Blank<UnityEngine.UI.Text>();
+		auth.MessageText.gameObject.AddComponent(typeof(AuthenticationPanelBehaviour).Assembly.GetType("TranslateBehaviour")); // the panel's translated hint
+		SelectInstrumentOnBoardingPanelBehaviour onboarding = Blank<SelectInstrumentOnBoardingPanelBehaviour>();
+		auth.RegistrationInstrumentPanel = onboarding;
+		onboarding.SelectUserLevel = Blank<SelectUserLevelOnBoardingPanelBehaviour>();
+		Blank<SelectStylesPanelBehaviour>();
+		new GameObject(nameof(CompleteRegistrationBehaviour), typeof(RectTransform)).AddComponent<CompleteRegistrationBehaviour>();
+		ActiveDevicesPanelBehaviour devices = Blank<ActiveDevicesPanelBehaviour>();
+		devices.DeviceLinePrefab = Blank<TextWrapperBehaviour>();
+		devices.DeviceLinePrefab.gameObject.AddComponent<UnityEngine.UI.Button>(); // a device's line is its remove button, with its label
+		GameObject label = new GameObject("Label", typeof(RectTransform));
+		label.transform.SetParent(devices.DeviceLinePrefab.transform, false);
+		devices.DeviceLinePrefab.ButtonText = label.AddComponent<TMPro.TextMeshProUGUI>();
+		if (screens.UniversalPopup == null)
+		{
+			// The alert popup lies on the screen's canvas (its layout fits it into its parent's height).
+			RectTransform canvas = new GameObject("Canvas", typeof(RectTransform)).GetComponent<RectTransform>();
+			canvas.sizeDelta = new Vector2(2048, 1536);
+			screens.UniversalPopup = Blank<UniversalPopupBehaviour>();
+			screens.UniversalPopup.transform.SetParent(canvas, false);
+		}
+		ProfilePanelBehaviour profile = screens.Profile = Blank<ProfilePanelBehaviour>();
+		profile.SubscriptionContainer = Blank<SoloChildContentFitter>().gameObject; // the subscription block fits its text
+		SelectInstrumentPanelBehaviour selectInstrument = Blank<SelectInstrumentPanelBehaviour>();
+		selectInstrument.Controller = Blank<SelectInstrumentControllerBehaviour>();
+		selectInstrument.Controller.InstrumentType = SelectInstrumentControllerBehaviour.InstrumentSelectType.Profile;
+		profile.SelectInstruemntPanel = selectInstrument;
+		profile.SelectUserLevelPanel = Blank<SelectUserLevelProfilePanelBehaviour>();
+		profile.TeacherVerificationPanel = settings.TeacherVerificationPanel = Blank<TeacherVerificatorBehaviour>();
+	}
+
+	private static T Blank<T>() where T : Component
+	{
+		GameObject blank = new GameObject(typeof(T).Name, typeof(RectTransform));
+		blank.SetActive(false);
+		return blank.AddComponent<T>();
+	}
+
+	/// <summary>Opens the profile tab and waits until it shows the account data.</summary>
+	private static ProfilePanelBehaviour OpenProfile(MelvotraRun run)
+	{
+		ProfilePanelBehaviour profile = BasicObjects.Instance.ScreenManager.Profile;
+		BasicObjects.Instance.ScreenManager.OpenPanel(profile);
+		Assert.True(run.RunUntil(() => run.Requests.Any(r => r.Contains(" iGetAccountData -> 200")) && !profile.GettingDataInProgress));
+		run.RunFor(1);
+		return profile;
+	}
+
+	/// <summary>Melvotra's LANGUAGE_CODE.De (the launcher has an enum of that name too).</summary>
+	private static int German => (int)Enum.Parse(typeof(ShopBehaviour).Assembly.GetType("LANGUAGE_CODE"), "De");
+
+	/// <summary>A text of Melvotra's VOCABULARY (the launcher has a class of that name too).</summary>
+	private static string Term(string name)
+	{
+		object term = typeof(ShopBehaviour).Assembly.GetType("VOCABULARY").GetField(name).GetValue(null);
+		return (string)term.GetType().GetMethod("Get", Type.EmptyTypes).Invoke(term, null);
+	}
+
+	private static void NoExceptions(MelvotraRun run) => Assert.True(run.Exceptions.Count == 0, string.Join("\n", run.Exceptions));
+
+	private static AuthenticationPanelBehaviour Auth() => (AuthenticationPanelBehaviour)BasicObjects.Instance.Shop.LoginPanel;
+
+	private static string Hash(string email, string secret) => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(email.ToLowerInvariant() + ":" + secret)));
+
+	private static Account AddAccount(MelvotraRun run, Action<Account> setUp = null)
+	{
+		Account account = new Account { Id = 77, Email = Email, Name = "Ann", PasswordHash = Hash(Email, Password), InstrumentId = 42, LevelId = 1, Created = Store.Now };
+		setUp?.Invoke(account);
+		run.Store.Update(s => s.Accounts.Add(account));
+		return account;
+	}
+
+	private static Subscription MonthlySubscription() => new Subscription { Expires = DateTime.UtcNow.AddDays(20).ToString(Store.DateFormat), Platform = "web", Period = "monthly", BeenSubscribed = true };
+
+	/// <summary>PlayerPrefs of an app that went through the welcome and was signed out.</summary>
+	private static void LoggedOutBefore()
+	{
+		PlayerPrefs.SetInt(PlayerPrefsKeys.AppOpenedFirstTime, 1);
+		PlayerPrefs.SetInt(PlayerPrefsKeys.ForceRegisterPopupPassed, 1);
+		PlayerPrefs.SetString(PlayerPrefsKeys.UserEmail, Email);
+		PlayerPrefs.Save();
+	}
+
+	/// <summary>PlayerPrefs and server token of an app signed in to the account.</summary>
+	private static void SignedInBefore(MelvotraRun run)
+	{
+		string token = "0123456789abcdef0123456789abcdef01234567";
+		run.Store.Update(s => s.Tokens[token] = new Token { Email = Email, Expires = DateTime.UtcNow.AddDays(10).ToString(Store.DateFormat) });
+		Account account = run.Store.Read(s => s.Accounts.Single(a => a.Email == Email));
+		PlayerPrefs.SetString(PlayerPrefsKeys.AuthToken, token);
+		PlayerPrefs.SetInt(PlayerPrefsKeys.UserLoggedIn, 1);
+		PlayerPrefs.SetString(PlayerPrefsKeys.UserEmail, Email);
+		PlayerPrefs.SetString(PlayerPrefsKeys.UserInstrumentId, account.InstrumentId.ToString());
+		PlayerPrefs.SetString(PlayerPrefsKeys.UserLevelId, account.LevelId.ToString());
+		PlayerPrefs.SetInt(PlayerPrefsKeys.AppOpenedFirstTime, 1);
+		PlayerPrefs.SetInt(PlayerPrefsKeys.ForceRegisterPopupPassed, 1);
+		PlayerPrefs.Save();
+	}
+}

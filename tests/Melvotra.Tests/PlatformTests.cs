@@ -1,0 +1,296 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
+using System.Text.Json.Nodes;
+using System.Xml.Linq;
+using Melvotra.Framework;
+using Melvotra.Utils;
+using UnityEngine;
+using WebService;
+using Xunit;
+
+public class PlatformTests
+{
+	// A3: a deep link from a desktop user without a subscription goes to the web shop, signed in with the user's token.
+	[Fact]
+	public void DeepLinkOfANonSubscriberOnDesktopOpensTheWebShopForItsInstrument() => FreshApp.Run(GetType(), nameof(DeepLinkToWebShop));
+
+	// A3: with an active subscription the same kind of link stays in the app: search with its text, and a post id opens its score page.
+	[Fact]
+	public void DeepLinksOfASubscriberOpenTheInAppSearchAndTheScorePage() => FreshApp.Run(GetType(), nameof(DeepLinksOfASubscriber));
+
+	// A3 rule: a link that arrived before the shop existed (parked by the link callback) is handled once when the shop starts.
+	[Fact]
+	public void ADeepLinkParkedBeforeTheShopIsHandledOnceWhenTheShopStarts() => FreshApp.Run(GetType(), nameof(ParkedDeepLink));
+
+	// A4: a profile change made offline is pushed at the next start to the mail list and to the analytics profile.
+	[Fact]
+	public void PendingOfflineProfileChangeReachesTheMailListAndTheAnalyticsProfileAtStart() => FreshApp.Run(GetType(), nameof(PendingProfileChange));
+
+	// A5: opening a score from My Scores logs the open; the session a previous run backed up is reported to its open.
+	[Fact]
+	public void OpeningAScoreLogsTheOpenAndReportsThePreviousRunsBackedUpSession() => FreshApp.Run(GetType(), nameof(ScoreOpenLog));
+
+	// A2 error path: a token the server refuses logs the user out.
+	[Fact]
+	public void ATokenTheServerRefusesLogsTheUserOutAtStart() => FreshApp.Run(GetType(), nameof(RefusedToken));
+
+	// A2 error path: without internet (the connectivity check fails twice) the app tells its panels and opens the no-internet blocker.
+	[Fact]
+	public void WithoutInternetTheShopOpensTheNoInternetBlocker() => FreshApp.Run(GetType(), nameof(NoInternet));
+
+	private const string Email = "ann@example.com";
+	private const string Ws = "POST ws.sheetmusic.example/desktop/index.php ";
+
+	private static void DeepLinkToWebShop()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		SignedIn(run, subscribed: false);
+		StartInShop(run);
+		ShopBehaviour shop = BasicObjects.Instance.Shop;
+		string token = PlayerPrefs.GetString(PlayerPrefsKeys.AuthToken);
+
+		shop.HandleDeepLinkString("instrumentId>43|search-string>Greensleeves|composer>12");
+		run.RunFor(1);
+
+		Assert.Equal(new[] { "https://webshop.example/en/desktop/login/?token=" + token + "&platform=pc&instrumentId=43" }, Application.OpenedURLs);
+		Assert.Equal(Email, run.Store.Read(s => s.Tokens[token].Email));
+		Assert.True(BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened);
+		Assert.False(BasicObjects.Instance.ScreenManager.Search.IsOpened);
+		Assert.True(BasicObjects.Instance.BackgroundCoroutines.IsWaitingForReturnFromWeb);
+		Assert.Empty(run.Exceptions);
+	}
+
+	private static void DeepLinksOfASubscriber()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		SignedIn(run, subscribed: true);
+		StartInShop(run);
+		Assert.True(AccessManager.Instance.Subscription.IsSubscriptionActive);
+		ShopBehaviour shop = BasicObjects.Instance.Shop;
+		ScreenManager screens = BasicObjects.Instance.ScreenManager;
+
+		shop.HandleDeepLinkString("instrumentId>43|search-string>Greensleeves");
+		Assert.True(run.RunUntil(() => screens.Search.IsOpened && SearchResults(screens.Search).Count > 0, 10));
+		run.RunFor(2);
+		Assert.Equal(new[] { 80102 }, SearchResults(screens.Search).Select(i => i.SongId));
+		Assert.Equal(43, BasicObjects.Instance.SettingsManager.GetShopInstrumentId());
+		Assert.Empty(Application.OpenedURLs);
+
+		shop.HandleDeepLinkString("instrumentId>42|postId>80101");
+		Assert.True(run.RunUntil(() => screens.ScoreMasterpieceProductPage.IsOpened, 10));
+		run.RunFor(1);
+		Assert.Equal(UILocation.DeepLink, screens.ScoreMasterpieceProductPage.Source.Location);
+		Assert.Empty(Application.OpenedURLs);
+		// The search panel's wishlist check (job C6) reads iGetWishlist, which the web service stand-in does not answer yet.
+		Assert.True(run.Exceptions.All(e => e.Contains("SearchPanelBehaviour.UpdateWishlistVisibility")), string.Join("\n", run.Exceptions));
+	}
+
+	private static void ParkedDeepLink()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		SignedIn(run, subscribed: false);
+		Melvotra.FirebaseInitBehaviour.DeepLinkDataDictionary = new Dictionary<string, string> { { "instrumentId", "42" }, { "discover", "1" } };
+		StartInShop(run);
+
+		Assert.Null(Melvotra.FirebaseInitBehaviour.DeepLinkDataDictionary);
+		Assert.True(BasicObjects.Instance.ScreenManager.Discover.IsOpened);
+		// The shop shows the link's instrument; the user's own instrument is unchanged. Discover is open to non-subscribers.
+		Assert.Equal(42, BasicObjects.Instance.SettingsManager.GetShopInstrumentId());
+		Assert.Equal(43, BasicObjects.Instance.SettingsManager.GetUserInstrumentId());
+		Assert.Empty(Application.OpenedURLs);
+		Assert.Empty(run.Exceptions);
+	}
+
+	private static void PendingProfileChange()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		SignedIn(run, subscribed: false);
+		// Offline, Ann changed her level from 1 to 2: the server still has 1.
+		run.Store.Update(s => s.Accounts[0].LevelId = 1);
+		PlayerPrefs.SetInt(PlayerPrefsKeys.InformationUpdatePending, 1);
+		PlayerPrefs.Save();
+		string member = "7beb58ac62/" + Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(Email))).ToLowerInvariant();
+		run.Start();
+		Assert.True(run.RunUntil(() => run.Store.Read(s => s.MailList.ContainsKey(member)) && PlayerPrefs.GetInt(PlayerPrefsKeys.InformationUpdatePending) == 0, 20));
+		run.RunFor(2);
+
+		// The list member: subscribed, with exactly the user's language, platform, level and instrument ticked.
+		JsonNode body = JsonNode.Parse(run.Store.Read(s => s.MailList[member]));
+		Assert.Equal(Email, (string)body["email_address"]);
+		Assert.Equal("subscribed", (string)body["status"]);
+		string[] ticked = body["interests"].AsObject().Where(kv => (bool)kv.Value).Select(kv => kv.Key).OrderBy(k => k).ToArray();
+		Assert.Equal(new[] { "909517438e" /* en */, "66bdfe1202" /* PC */, "1772b306db" /* level 2 */, "a78fb2e434" /* violin */ }.OrderBy(k => k), ticked);
+		// The local change reached the account instead of being overwritten by the server's.
+		Assert.True(run.RunUntil(() => run.Store.Read(s => s.Accounts[0].LevelId) == 2, 10));
+		Assert.Equal("2", PlayerPrefs.GetString(PlayerPrefsKeys.UserLevelId));
+
+		// Analytics: the app's own distinct id, the app open, and the pushed instrument and level on the profile.
+		string distinctId = PlayerPrefs.GetString("DistinctId");
+		List<JsonNode> events = Analytics(run);
+		Assert.Contains(events, e => (string)e["event"] == MixPanelEvents.AppOpen && (string)e["properties"]["distinct_id"] == distinctId && (string)e["properties"]["Device type"] == "Standalone");
+		Assert.Contains(events, e => (string)e["event"] == MixPanelEvents.MailchimpRequestSuccess && (string)e["properties"]["email"] == Email);
+		Assert.Contains(events, e => (string)e["$distinct_id"] == distinctId && (string)e["$set"]?["$instrument"] == "43" && (string)e["$set"]["$level"] == "2");
+		Assert.Empty(run.Exceptions);
+	}
+
+	private static void ScoreOpenLog()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		SignedIn(run, subscribed: false);
+		// The previous run left the backup of its last session, whose open the server had logged.
+		run.Store.Update(s =>
+		{
+			s.ScoreOpens.Add(new ScoreOpen { Id = 555, Email = Email, SongId = 80101, Date = Store.Now });
+			s.Accounts[0].Purchases.Add(new Purchase { SongId = 80101, Date = Store.Now, Price = "2.99", Currency = "USD", Store = "web" });
+		});
+		PlayerPrefs.SetString("RoyaltyTrackerData", "555|40|25");
+		PlayerPrefs.Save();
+		StoreScore(run, 80101);
+		StartInShop(run);
+
+		// The score has two levels: its play button logs the open and goes on to choosing the level.
+		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(80101);
+		Assert.True(run.RunUntil(() => run.Log.Contains("Scene loaded: ChooseLevel") && run.Store.Read(s => s.ScoreOpens.Count == 2 && s.ScoreOpens[0].Duration > 0), 20),
+			string.Join("\n", run.Exceptions));
+		run.RunFor(2);
+
+		ScoreOpen open = run.Store.Read(s => s.ScoreOpens[1]);
+		Assert.Equal((Email, 80101, false, false), (open.Email, open.SongId, open.BySubscription, open.FromFolder));
+		Assert.Equal(1, run.Requests.Count(r => r == Ws + "iLogScoreOpen -> 200"));
+		// The previous run's session reached its own open, with its backed-up duration and play time.
+		Assert.Equal((40.0, 25.0), run.Store.Read(s => (s.ScoreOpens[0].Duration, s.ScoreOpens[0].PlayTime)));
+		Assert.Equal(1, run.Requests.Count(r => r == Ws + "iLogOpenSession -> 200"));
+		Assert.True(run.Exceptions.Count == 0, string.Join("\n", run.Exceptions));
+	}
+
+	private static void RefusedToken()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		string token = SignedIn(run, subscribed: false);
+		// The stored token has expired on the server.
+		run.Store.Update(s => s.Tokens[token].Expires = DateTime.UtcNow.AddDays(-1).ToString(Store.DateFormat, CultureInfo.InvariantCulture));
+		run.Start();
+		Assert.True(run.RunUntil(() => run.Requests.Contains("POST api.mixpanel.com/track/ " + MixPanelEvents.LogOut + " -> 200") && PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn) == 0, 20));
+		run.RunFor(2);
+
+		Assert.Contains(Ws + "RefreshToken -> 200", run.Requests);
+		Assert.Equal(0, PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn));
+		Assert.Equal(0, PlayerPrefs.GetInt("SubscriptionActive"));
+		// The server issued no new token for the account.
+		Assert.Equal(new[] { token }, run.Store.Read(s => s.Tokens.Keys.ToArray()));
+		Assert.Empty(run.Exceptions);
+	}
+
+	private static void NoInternet()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		SignedIn(run, subscribed: false);
+		// Nothing answers on this machine's port 9: every request fails to connect.
+		Environment.SetEnvironmentVariable("MELVOTRA_SERVER", "http://127.0.0.1:9");
+		run.Start();
+		Assert.True(run.RunUntil(() => NetworkManagerBehaviour.Instance != null && !NetworkManagerBehaviour.Instance.IsInternetAvailable
+			&& BasicObjects.Instance?.ScreenManager?.NoInternetBlocker != null && BasicObjects.Instance.ScreenManager.NoInternetBlocker.IsOpened, 30), string.Join("\n", run.Exceptions));
+		run.RunFor(3);
+
+		Assert.True(BasicObjects.Instance.ScreenManager.NoInternetBlocker.IsOpened);
+		Assert.Empty(run.Requests);
+		// Still signed in: a failed connection is not a refused token.
+		Assert.Equal(1, PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn));
+		Assert.Empty(run.Exceptions);
+	}
+
+	// ---- helpers ----
+
+	/// <summary>Ann's account on the server (violin, level 2), signed in on this machine as a previous run left it; returns her token.</summary>
+	private static string SignedIn(MelvotraRun run, bool subscribed)
+	{
+		string token = "0123456789abcdef0123456789abcdef01234567";
+		run.Store.Update(s =>
+		{
+			Account a = new Account { Id = 77, Email = Email, Name = "Ann", InstrumentId = 43, LevelId = 2, Created = Store.Now };
+			if (subscribed) a.Subscription = new Subscription { Expires = DateTime.UtcNow.AddDays(20).ToString(Store.DateFormat, CultureInfo.InvariantCulture), Platform = "web", BeenSubscribed = true };
+			s.Accounts.Add(a);
+			s.Tokens[token] = new Token { Email = Email, Expires = DateTime.UtcNow.AddDays(10).ToString(Store.DateFormat, CultureInfo.InvariantCulture) };
+		});
+		PlayerPrefs.SetString(PlayerPrefsKeys.AuthToken, token);
+		PlayerPrefs.SetInt(PlayerPrefsKeys.UserLoggedIn, 1);
+		PlayerPrefs.SetString(PlayerPrefsKeys.UserEmail, Email);
+		PlayerPrefs.SetString(PlayerPrefsKeys.UserInstrumentId, "43");
+		PlayerPrefs.SetString(PlayerPrefsKeys.UserLevelId, "2");
+		PlayerPrefs.SetInt(PlayerPrefsKeys.AppOpenedFirstTime, 1);
+		PlayerPrefs.SetInt(PlayerPrefsKeys.ForceRegisterPopupPassed, 1);
+		PlayerPrefs.Save();
+		return token;
+	}
+
+	/// <summary>Starts the app and runs it until the shop has its start requests answered.</summary>
+	private static void StartInShop(MelvotraRun run)
+	{
+		run.Start();
+		Assert.True(run.RunUntil(() => run.Requests.Contains(Ws + "iGetFullSubscriptionStatus -> 200") && run.Requests.Contains(Ws + "iGetUserInfo -> 200")
+			&& BasicObjects.Instance?.ScreenManager?.Scores != null));
+		run.RunFor(3);
+	}
+
+	/// <summary>The scores the search panel lists.</summary>
+	private static List<ShoppingItem> SearchResults(SearchPanelBehaviour search) =>
+		(List<ShoppingItem>)typeof(SearchPanelBehaviour).GetField("shoppingItems", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(search);
+
+	/// <summary>The analytics events and profile updates the server received, decoded.</summary>
+	private static List<JsonNode> Analytics(MelvotraRun run) =>
+		File.ReadAllLines(Path.Combine(run.ServerData, "analytics.jsonl"))
+			.Select(l => JsonNode.Parse(Encoding.UTF8.GetString(Convert.FromBase64String((string)JsonNode.Parse(l)["data"])))).ToList();
+
+	/// <summary>A downloaded score in My Scores as the downloader keeps it: its record in Cabinet.xml and &lt;songId&gt;/StudioData.xml
+	/// with two levels sharing one timing file (the catalogue's MusicXML, four measures of four beats at 120 a minute) and its accompaniment.</summary>
+	private static void StoreScore(MelvotraRun run, int songId)
+	{
+		Score score = run.Store.Read(s => s.Scores.Single(x => x.Id == songId));
+		string root = FileUtils.GetRootAddress(), file = songId + "/" + songId + "0";
+		Directory.CreateDirectory(Path.Combine(root, songId.ToString(CultureInfo.InvariantCulture)));
+		File.WriteAllText(Path.Combine(root, file + ".xml"), TimingXml());
+		File.WriteAllBytes(Path.Combine(root, file + ".mp3"), new byte[1024]);
+		new XElement("XMLStudioData", Term("SongName", score.Title), Term("ComposerName", score.Composer), Enumerable.Range(1, 2).Select(level =>
+			new XElement("Scores", new XElement("ScoreId", songId + "" + (level - 1)), Term("Name", "Level " + level), new XElement("NumberOfBeatsPerMeasure", 4), new XElement("PreMeasureTimeInBeats", 0),
+				new XElement("NumberOfMeasuresBeforeStart", 1), new XElement("TimingXML", file + ".xml"), new XElement("ScoreOnScreenWidth", 1024), new XElement("ScoreOnScreenHeight", 300),
+				new XElement("ScoreLineName", file + "_0.png"), new XElement("Accompaniments", Term("Name", score.Accompaniment), new XElement("Audio100Address", file + ".mp3"),
+					new XElement("TimingXMLAddress", file + ".xml"), new XElement("DefaultVolume", 1)), new XElement("MultiTrack", 0),
+				new XElement("ScoreParts", new XElement("Part", new XAttribute("id", 1), new XAttribute("name", "Part 1"), new XAttribute("showVisualPiano", 1))),
+				new XElement("NumberOfMeasuresBeforeStartNormal", 1), new XElement("NumberOfMeasuresBeforeStartFast", 1))),
+			new XElement("PitchScore", ""), new XElement("MusicTheoryRythmsNumber", -1)).Save(Path.Combine(root, songId.ToString(CultureInfo.InvariantCulture), "StudioData.xml"));
+		new XElement("XMLCabinetData", new XElement("ShoppingItems", new XElement("SongId", songId), new XElement("ProductId", ""), new XElement("ImageAddress", songId + ".png"),
+			Term("SongName", score.Title), Term("ComposerName", score.Composer), Term("AccompanimentName", score.Accompaniment), Term("AccompanimentNameShort", score.Accompaniment),
+			Term("MusicStyle", score.Style), Term("DifficultyLevel", "Beginner"), Term("DifficultyLevelShort", "Beg"), Term("Credits", ""),
+			new XElement("IsProductDownloaded", "true"), new XElement("IsDownloadingNow", "false"), new XElement("DownloadDate", DateTime.Now.ToString(SETTINGS.DATE_FORMAT, CultureInfo.InvariantCulture)),
+			Term("Instrument", "Piano"), new XElement("IsTrial", "false"), new XElement("Partnership", "0"), new XElement("BySubscription", "false"),
+			new XElement("IsPrintingBlocked", "false"), new XElement("ProtectionState", 0), new XElement("Folders", new XElement("FolderName", ""), new XElement("PositionInFolder", 0))))
+			.Save(Path.Combine(root, "Cabinet.xml"));
+	}
+
+	/// <summary>Four measures of four quarter notes (E4 E4 F4 G4) at 120 beats a minute, on one line.</summary>
+	private static string TimingXml()
+	{
+		XElement timing = new XElement("score", new XAttribute("tempo", "120"), new XElement("parts", new XElement("score-part", new XAttribute("id", 1), new XAttribute("name", "Part 1"))));
+		for (int measure = 0; measure < 4; measure++)
+		{
+			XElement m = new XElement("measure", new XElement("attributes", new XAttribute("part", 1), new XAttribute("beats", 4), new XAttribute("beatType", 4)));
+			for (int beat = 0; beat < 4; beat++)
+			{
+				string time = ((measure * 4 + beat) * 0.5f).ToString(CultureInfo.InvariantCulture), x = (measure * 200 + beat * 40 + 10).ToString(CultureInfo.InvariantCulture);
+				m.Add(new XElement("note", new XAttribute("timing", time), new XAttribute("pos", x)),
+					new XElement("visualNote", new XAttribute("part", 1), new XAttribute("staff", 1), new XAttribute("keyCode", new[] { 64, 64, 65, 67 }[beat]), new XAttribute("step", "EEFG"[beat].ToString()),
+						new XAttribute("octave", 4), new XAttribute("pos", x), new XAttribute("timing", time), new XAttribute("duration", "0.5"), new XAttribute("voice", 1), new XAttribute("tied", 0)));
+			}
+			m.Add(new XAttribute("begin", measure * 2), new XAttribute("end", measure * 2 + 2), new XAttribute("beginX", measure * 200), new XAttribute("width", 200));
+			timing.Add(m);
+		}
+		return timing.ToString();
+	}
+
+	private static XElement Term(string name, string english) => new XElement(name, new XElement("English", english));
+}

@@ -1,0 +1,650 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using WebService;
+using Xunit;
+
+public class SharingTests
+{
+	[Fact]
+	public void TeacherListsStudentsOpensOneAndRenamesIt() => FreshApp.Run(GetType(), nameof(ManageConnections));
+
+	[Fact]
+	public void TeacherInvitesAStudentWhoThenAppearsInTheList() => FreshApp.Run(GetType(), nameof(InviteStudent));
+
+	[Fact]
+	public void StudentSeesWhatTheTeacherSharedAndWithdrawsARecording() => FreshApp.Run(GetType(), nameof(SharedWithMe));
+
+	[Fact]
+	public void InvitationsThatCannotBeSentAreRefusedWithAnAlert() => FreshApp.Run(GetType(), nameof(RefusedInvitations));
+
+	[Fact]
+	public void TeacherSharesALocalRecordingWhichIsUploadedToTheBucketFirst() => FreshApp.Run(GetType(), nameof(ShareRecording));
+
+	[Fact]
+	public void AFailedUploadSharesNothing() => FreshApp.Run(GetType(), nameof(FailedUpload));
+
+	[Fact]
+	public void RecordingATakeAndSavingItKeepsItsWavWithTheScore() => FreshApp.Run(GetType(), nameof(RecordAndSave));
+
+	[Fact]
+	public void WithTheMicrophoneRefusedNothingIsRecorded() => FreshApp.Run(GetType(), nameof(MicrophoneDenied));
+
+	[Fact]
+	public void TeacherSharesAnAnnotationSheetFromTheStudio() => FreshApp.Run(GetType(), nameof(ShareSheet));
+
+	[Fact]
+	public void OpeningAScoreShowsTheRecordingsSharedForIt() => FreshApp.Run(GetType(), nameof(SharedInStudio));
+
+	private const string TeacherEmail = "tom@example.com", StudentEmail = "ann@example.com";
+
+	// I1: My Students lists the teacher's students by name; a student opens with what was shared, and renaming it is stored.
+	private static void ManageConnections()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		StartSignedIn(run, Teacher(), s =>
+		{
+			Account tom = s.Accounts.Single(a => a.Email == TeacherEmail);
+			tom.Connections.Add(new Connection { Email = StudentEmail, Name = "Ann", Kind = "student" });
+			tom.Connections.Add(new Connection { Email = "bob@example.com", Name = "Bob", Kind = "student" });
+			tom.Connections.Add(new Connection { Email = "cara@example.com", Name = "Cara", Kind = "friend" });
+			s.Accounts.Add(Student());
+			s.Shares.Add(new Share { Id = 5001, Kind = "recording", From = StudentEmail, To = TeacherEmail, Sender = "student", Name = "My_take", Url = "https://x.example/rec.wav", Date = Store.Now, SongId = 76489, ScoreId = 764890 });
+		});
+		MyConnectionsPanelBehaviour connections = BasicObjects.Instance.ScreenManager.Profile.MyConnectionsPanel;
+		Wire(connections);
+
+		BasicObjects.Instance.ScreenManager.Profile.OnMyStudentsClick();
+		Until(run, () => Lines(connections).Length == 2);
+		Assert.Equal(new[] { "Ann", "Bob" }, Lines(connections).Select(l => l.ButtonText.text).OrderBy(t => t));
+		Assert.True(connections.IsOpened);
+
+		Lines(connections).Single(l => l.ButtonText.text == "Ann").GetComponent<Button>().onClick.Invoke();
+		ConnectionDetailsPanelBehaviour details = connections.ConnectionDetailsPanel;
+		Until(run, () => details.SharedRecordingLines.Count == 1);
+		Assert.True(details.IsOpened);
+		Assert.Equal("My take", details.SharedRecordingLines[0].RecordingNameText.text);
+
+		details.OnEditModeClick();
+		details.EditNameIF.Input.text = "Annie";
+		details.OnRenameIFEndEdit();
+		Until(run, () => details.NameText.text == "Annie");
+		Assert.Equal("Annie", run.Store.Read(s => s.Accounts.Single(a => a.Email == TeacherEmail).Connections.Single(c => c.Email == StudentEmail).Name));
+		Assert.Contains(Lines(connections), l => l.ButtonText.text == "Annie");
+		NoExceptions(run);
+	}
+
+	// I2: the invite panel sends the invitation, the server keeps it, the automation hook hears of it and the list shows the new student.
+	private static void InviteStudent()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		StartSignedIn(run, Teacher());
+		MyConnectionsPanelBehaviour connections = BasicObjects.Instance.ScreenManager.Profile.MyConnectionsPanel;
+		Wire(connections);
+		BasicObjects.Instance.ScreenManager.Profile.OnMyStudentsClick();
+		Until(run, () => connections.NoConnectionsView.activeSelf);
+
+		connections.OnInviteClick();
+		InvitationsPanelBehaviour invite = connections.InvitationsPanel;
+		Assert.True(invite.IsOpened);
+		invite.NameIF.Input.text = "Dan";
+		invite.EmailIF.Input.text = "dan@example.com";
+		invite.OnSendInvitationButtonClick();
+
+		Until(run, () => Lines(connections).Length == 1 && !invite.IsOpened);
+		Assert.Equal("Dan", Lines(connections)[0].ButtonText.text);
+		Assert.Equal(("Dan", "student"), run.Store.Read(s => s.Accounts.Single(a => a.Email == TeacherEmail).Connections.Select(c => (c.Name, c.Kind)).Single()));
+		Assert.Equal((Text("InvSuccessTitle"), Text("InvSuccessText")), Alert());
+		Until(run, () => Hooks(run).Any(h => h.Contains("\"hook student-invitation\"") && h.Contains("dan@example.com")));
+		Assert.Contains("POST api.mixpanel.com/track/ " + MixPanelEvents.StudentInvited + " -> 200", run.Requests);
+		NoExceptions(run);
+	}
+
+	// I5: a student's teacher list opens the teacher with the recording and sheet shared; withdrawing the recording is stored.
+	private static void SharedWithMe()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		StartSignedIn(run, Student(), s =>
+		{
+			Account tom = Teacher();
+			tom.Connections.Add(new Connection { Email = StudentEmail, Name = "Ann", Kind = "student" });
+			s.Accounts.Add(tom);
+			s.AnnotationSheets.Add(new AnnotationSheet { Id = 6001, Owner = TeacherEmail, ScoreId = 764890, Name = "Fingering", Data = "{\"name\":\"Fingering\"}", LastSynchDate = Store.Now });
+			s.Shares.Add(new Share { Id = 6002, Kind = "annotation", From = TeacherEmail, To = StudentEmail, Sender = "teacher", ItemId = 6001, Name = "Fingering", Date = Store.Now, SongId = 76489, ScoreId = 764890 });
+			s.Shares.Add(new Share { Id = 6003, Kind = "recording", From = TeacherEmail, To = StudentEmail, Sender = "teacher", ItemId = 6003, Name = "Listen", Url = "https://x.example/l.wav", Date = Store.Now, SongId = 76489, ScoreId = 764890 });
+		});
+		MyConnectionsPanelBehaviour connections = BasicObjects.Instance.ScreenManager.Profile.MyConnectionsPanel;
+		Wire(connections);
+
+		BasicObjects.Instance.ScreenManager.Profile.OnMyTeachersClick();
+		Until(run, () => Lines(connections).Length == 1);
+		Assert.Equal("Tom", Lines(connections)[0].ButtonText.text);
+		Assert.False(connections.InviteButton.activeSelf);
+		Lines(connections)[0].GetComponent<Button>().onClick.Invoke();
+
+		ConnectionDetailsPanelBehaviour details = connections.ConnectionDetailsPanel;
+		Until(run, () => details.SharedRecordingLines.Count == 1 && details.SharedAnnotationSheetLines.Count == 1);
+		Assert.Equal("Tom", details.NameText.text);
+		Assert.Equal(6001, details.SharedAnnotationSheets.Single().SheetId);
+		Assert.NotEqual("", PlayerPrefs.GetString("LastShareLoadWith" + TeacherEmail.Replace("@", "_")));
+
+		details.SharedRecordingLines[0].OnDeleteClick();
+		Until(run, () => details.SharedRecordings.Count == 0);
+		Assert.True(run.Store.Read(s => s.Shares.Single(x => x.Id == 6003).Deleted));
+		Assert.False(run.Store.Read(s => s.Shares.Single(x => x.Id == 6002).Deleted));
+		NoExceptions(run);
+	}
+
+	// I2 rules: a malformed email or one's own is refused before any request; a colleague request the server refuses ends in the failure alert.
+	private static void RefusedInvitations()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		StartSignedIn(run, Teacher());
+		MyConnectionsPanelBehaviour connections = BasicObjects.Instance.ScreenManager.Profile.MyConnectionsPanel;
+		Wire(connections);
+		BasicObjects.Instance.ScreenManager.Profile.OnMyColleaguesClick();
+		Until(run, () => connections.NoConnectionsView.activeSelf);
+		connections.OnInviteClick();
+		InvitationsPanelBehaviour invite = connections.InvitationsPanel;
+
+		foreach (string email in new[] { "dan.example.com", TeacherEmail })
+		{
+			invite.NameIF.Input.text = "Dan";
+			invite.EmailIF.Input.text = email;
+			invite.OnSendInvitationButtonClick();
+			Assert.Equal((Text("IncorrectData"), Text("EnterValidEmail")), Alert());
+		}
+		invite.NameIF.Input.text = "  ";
+		invite.EmailIF.Input.text = "dan@example.com";
+		invite.OnSendInvitationButtonClick();
+		Assert.Equal((Text("IncorrectData"), Text("EnterValidName")), Alert());
+		run.RunFor(1);
+		Assert.DoesNotContain(run.Requests, r => r.Contains("iSendFriendRequest"));
+
+		// The server refuses a request whose token is not the sender's.
+		PlayerPrefs.SetString(PlayerPrefsKeys.AuthToken, "expired");
+		invite.NameIF.Input.text = "Dan";
+		invite.EmailIF.Input.text = "dan@example.com";
+		invite.OnSendInvitationButtonClick();
+		Until(run, () => !invite.IsOpened);
+		Assert.Equal((Text("NoInternetConnection"), Text("CannotPerformAction")), Alert());
+		Assert.Empty(run.Store.Read(s => s.Accounts.Single(a => a.Email == TeacherEmail).Connections));
+		Assert.DoesNotContain(Hooks(run), h => h.Contains("colleague-invitation"));
+		NoExceptions(run);
+	}
+
+	// I3: a take kept only on this device is uploaded to the recordings bucket, then shared with a student and a colleague.
+	private static void ShareRecording()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		StartSignedIn(run, Teacher(), ConnectedTeacher);
+		ShareInStudioPanelBehaviour panel = StudioSharePanel(run);
+		byte[] take = TakeFile(out string address);
+		WithBucket(Environment.GetEnvironmentVariable("MELVOTRA_SERVER"), () =>
+		{
+			// As StudioInitializerBehaviour.OnShareLocalRecording opens it for the take of song 76489, score 764890.
+			BasicObjects.Instance.PopupInitializer.OpenPopup(panel.GetComponent<Canvas>());
+			panel.SetData(false, "Evening_take", 1, address, 76489, 764890, "");
+			Until(run, () => panel.UserLines.Count == 2);
+			Assert.Equal(new[] { "Ann", "Cara" }, panel.UserLines.Select(l => l.NameText.text));
+			panel.UserLines.ForEach(l => l.OnCheckboxClick());
+			panel.OnShareClick();
+			Until(run, () => !panel.gameObject.activeSelf);
+		});
+
+		Share[] shares = run.Store.Read(s => s.Shares.Where(x => x.Kind == "recording").ToArray());
+		Assert.Equal(new[] { (StudentEmail, "teacher"), ("cara@example.com", "friend") }, shares.Select(x => (x.To, x.Sender)));
+		Assert.All(shares, x => Assert.Equal(("Evening_take", 76489, 764890, TeacherEmail), (x.Name, x.SongId, x.ScoreId, x.From)));
+		string url = shares[0].Url;
+		Assert.Matches(@"^https://s3\.eu-central-1\.amazonaws\.com/melvotra-recordings/shared-recordings/(\d+)/rec-\1-76489-\d+\.wav$", url);
+		Assert.Equal(url, shares[1].Url);
+		Assert.Equal(take, File.ReadAllBytes(Path.Combine(run.ServerData, "hosts", "s3.eu-central-1.amazonaws.com", new Uri(url).AbsolutePath.TrimStart('/'))));
+		Assert.Equal(url, panel.RecServerURL);
+		Assert.Equal((Text("UploadSuccessfulTitle"), Text("RecordingUploadSuccessfulText")), StudioAlert());
+		Assert.Contains("POST api.mixpanel.com/track/ " + MixPanelEvents.RecordingShared + " -> 200", run.Requests);
+		NoExceptions(run);
+	}
+
+	// I3 error path: when the bucket cannot be reached the take is not shared, and the user is told.
+	private static void FailedUpload()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		StartSignedIn(run, Teacher(), ConnectedTeacher);
+		ShareInStudioPanelBehaviour panel = StudioSharePanel(run);
+		TakeFile(out string address);
+		WithBucket("http://127.0.0.1:9", () =>
+		{
+			BasicObjects.Instance.PopupInitializer.OpenPopup(panel.GetComponent<Canvas>());
+			panel.SetData(false, "Evening_take", 1, address, 76489, 764890, "");
+			Until(run, () => panel.UserLines.Count == 2);
+			panel.UserLines[0].OnCheckboxClick();
+			panel.OnShareClick();
+			Until(run, () => !panel.gameObject.activeSelf);
+		});
+
+		Assert.Equal((Text("NetworkError"), Text("NoInternetConnection")), StudioAlert());
+		Assert.Equal("", panel.RecServerURL);
+		Assert.DoesNotContain(run.Requests, r => r.Contains("iShareRecording"));
+		Assert.Empty(run.Store.Read(s => s.Shares));
+		NoExceptions(run);
+	}
+
+	// H1, H2, H3: in the studio the record button records a take after the count-in; the review popup saves it as a WAV with the score,
+	// the take is listed, and deleting it removes the file.
+	private static void RecordAndSave()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		StudioPlayerBehaviour player = InStudio(run);
+		RecordingManagerBehaviour recorder = player.RecordingManager;
+
+		player.OnRecordButtonClick();
+		RecordingSettingsBehaviour settings = recorder.RecordingSettings;
+		Until(run, () => settings.AudioIsInitialized == 1 && settings.VideoIsInitialized == -1);
+		Assert.False(RecordingSettingsBehaviour.VideoRecordingOn);
+		settings.OnStartRecordingClick();
+		Until(run, () => recorder.IsRecording);
+		run.RunFor(3);
+		player.OnRecordButtonClick();
+		Until(run, () => recorder.RecordFinishPopup.gameObject.activeSelf);
+		Assert.False(recorder.IsRecording);
+
+		recorder.RecordFinishPopup.Name.text = "First take";
+		recorder.RecordFinishPopup.OnSaveButtonClick();
+		string wav = Path.Combine(Melvotra.Utils.FileUtils.GetRootAddress(), "Recordings", "76489_764890_1.wav");
+		Until(run, () => File.Exists(wav));
+		Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(wav), 0, 4));
+		StudioInitializerBehaviour studio = UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>();
+		RecordingData saved = studio.LocalRecordings.Single();
+		Assert.Equal(("First_take", 764890), (saved.Name, saved.ScoreId));
+		Assert.Contains("First_take", File.ReadAllText(Path.Combine(Melvotra.Utils.FileUtils.GetRootAddress(), "Cabinet.xml")));
+		Assert.Contains("POST api.mixpanel.com/track/ " + MixPanelEvents.RecordingSaved + " -> 200", run.Requests);
+
+		RecordingBehaviour line = studio.LocalRecBehaviours.Single();
+		line.OnPlayClick();
+		Until(run, () => line.MyPlayingState == global::PlayingState.Playing);
+		line.OnDeleteClick();
+		run.RunFor(1);
+		Assert.False(File.Exists(wav));
+		Assert.Empty(studio.LocalRecordings);
+		Assert.DoesNotContain("First_take", File.ReadAllText(Path.Combine(Melvotra.Utils.FileUtils.GetRootAddress(), "Cabinet.xml")));
+		NoExceptions(run);
+	}
+
+	// I4: the teacher shares a sheet of the open score with a student; the server keeps the share and the studio lists the sheet as shared.
+	private static void ShareSheet()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		InStudio(run, ConnectedTeacher);
+		// The sheet made on this score and kept on the server (G1, G5).
+		run.Store.Update(s => s.AnnotationSheets.Add(new AnnotationSheet { Id = 6001, Owner = TeacherEmail, ScoreId = 764890, Name = "Fingering", Data = "{\"name\":\"Fingering\"}", LastSynchDate = Store.Now }));
+		StudioInitializerBehaviour studio = UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>();
+		ChooseInPopUpButtonBehaviour row = studio.ChooseInPopUpButtonPrefab.GetComponent<ChooseInPopUpButtonBehaviour>();
+		foreach (GameObject button in new[] { row.DeleteButton, row.CopyButton, row.ShareButton })
+			if (button.GetComponent<Button>() == null) button.AddComponent<Button>();
+		Own(row);
+		Canvas canvas = studio.ShareInStudioPopUpCanvas;
+		ShareInStudioPanelBehaviour panel = canvas.GetComponent<ShareInStudioPanelBehaviour>() ?? canvas.gameObject.AddComponent<ShareInStudioPanelBehaviour>();
+		WireSharePanel(panel);
+		int sheets = StudioDataHolderBehaviour.Instance.CurrentScore.AnnotationSheets.Count;
+
+		// As the annotation popup's share button of the sheet opens it.
+		BasicObjects.Instance.PopupInitializer.OpenPopup(canvas);
+		panel.SetData(true, "Fingering", 6001, "", 76489, 764890, "");
+		Until(run, () => panel.UserLines.Count == 2);
+		panel.UserLines.Single(l => l.Email == StudentEmail).OnCheckboxClick();
+		panel.OnShareClick();
+		Until(run, () => !canvas.gameObject.activeSelf);
+
+		Share share = run.Store.Read(s => s.Shares.Single());
+		Assert.Equal(("annotation", 6001, TeacherEmail, StudentEmail, "teacher"), (share.Kind, share.ItemId, share.From, share.To, share.Sender));
+		var added = StudioDataHolderBehaviour.Instance.CurrentScore.AnnotationSheets.Last();
+		Assert.Equal(sheets + 1, StudioDataHolderBehaviour.Instance.CurrentScore.AnnotationSheets.Count);
+		Assert.Equal((6001, "Fingering", 1), (added.ServerId, added.Name.Get(), added.SharingStatus));
+		Assert.Equal((Text("UploadSuccessfulTitle"), Text("AnnotationSheetUploadSuccessfulText")), StudioAlert());
+		Assert.DoesNotContain(run.Requests, r => r.Contains("iShareAnnotationSheet") && !r.EndsWith("200"));
+		NoExceptions(run);
+	}
+
+	// I5 in the studio: the score opens with the recording the teacher shared for it, marked as fetched; one for another score is not listed.
+	private static void SharedInStudio()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		InStudio(run, s =>
+		{
+			Account tom = Teacher();
+			tom.Connections.Add(new Connection { Email = StudentEmail, Name = "Ann", Kind = "student" });
+			s.Accounts.Add(tom);
+			s.Shares.Add(new Share { Id = 6003, Kind = "recording", From = TeacherEmail, To = StudentEmail, Sender = "teacher", ItemId = 6003, Name = "Listen", Url = "https://x.example/l.wav", Date = Store.Now, SongId = 76489, ScoreId = 764890 });
+			s.Shares.Add(new Share { Id = 6004, Kind = "recording", From = TeacherEmail, To = StudentEmail, Sender = "teacher", ItemId = 6004, Name = "Other", Url = "https://x.example/o.wav", Date = Store.Now, SongId = 80101, ScoreId = 801010 });
+		}, Student());
+		StudioInitializerBehaviour studio = UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>();
+		Until(run, () => studio.SharedRecordings.Count == 1);
+		SharedRecordingData shared = studio.SharedRecordings[0];
+		Assert.Equal((6003, "Listen", "https://x.example/l.wav", TeacherEmail, 764890), (shared.RecordingId, shared.RecordingTitle, shared.StreamURL, shared.ShareEmail, shared.ScoreId));
+		Assert.Equal(1, PlayerPrefs.GetInt("RecordingFetchedWithId6003"));
+		Assert.True(BasicObjects.Instance.PopupInitializer.DefaultStudioPopup.gameObject.activeSelf);
+		Assert.Equal(Text("NewRecTitle"), StudioAlert().Item1);
+		Assert.Contains(TeacherEmail + Text("NewRecText1") + "Listen", StudioAlert().Item2);
+		NoExceptions(run);
+	}
+
+	// H1 rule: with the microphone refused, the record button leads to the permission popup and records nothing.
+	private static void MicrophoneDenied()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		setenv("MELVOTRA_MICROPHONE", "denied", 1);
+		try
+		{
+			StudioPlayerBehaviour player = InStudio(run);
+			RecordingManagerBehaviour recorder = player.RecordingManager;
+			player.OnRecordButtonClick();
+			Until(run, () => BasicObjects.Instance.PopupInitializer.DefaultStudioPopup.gameObject.activeSelf && !recorder.RecordingSettings.gameObject.activeSelf);
+			Assert.Equal((Text("MicorphoneAccessRequired"), Text("AllowMicrophoneInSettings")), StudioAlert());
+			run.RunFor(2);
+			Assert.False(recorder.IsRecording || player.IsPlaying);
+			Assert.Equal(0f, NativeWrapper.NativeAudioRecordingGetRecordingDurationMs());
+			Assert.Contains(run.Requests, r => r.StartsWith("POST api.mixpanel.com/track/ " + MixPanelEvents.PermissionRequired));
+			NoExceptions(run);
+		}
+		finally { unsetenv("MELVOTRA_MICROPHONE"); }
+	}
+
+	// ---- helpers ----
+
+	// The native audio stand-in reads its settings from the process environment, which Environment.SetEnvironmentVariable does not change on Linux.
+	[System.Runtime.InteropServices.DllImport("libc")] private static extern int setenv(string name, string value, int overwrite);
+	[System.Runtime.InteropServices.DllImport("libc")] private static extern int unsetenv(string name);
+
+	/// <summary>A signed-in teacher's (or the given user's) stored score 76489 opened in the studio from My Scores, with the recorder's popups as the studio holds them.</summary>
+	private static StudioPlayerBehaviour InStudio(MelvotraRun run, Action<State> seed = null, Account user = null)
+	{
+		StoreScore(run, 76489);
+		StartSignedIn(run, user ?? Teacher(), seed);
+		// The studio has no shop screens (its alerts use its own popup), and its shared recording row shows the sharer, not a date.
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
+		{
+			if (UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>() is StudioInitializerBehaviour studio)
+			{
+				BasicObjects.Instance.ScreenManager = null;
+				Canvas popup = BasicObjects.Instance.PopupInitializer.DefaultStudioPopup;
+				WireAlert(popup.GetComponent<DefaultStudioPopupBehaviour>() ?? popup.gameObject.AddComponent<DefaultStudioPopupBehaviour>());
+				Own(studio.SharedRecPrefab);
+				studio.SharedRecPrefab.DateText = null;
+			}
+		};
+		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(76489);
+		Until(run, () => StudioPlayerBehaviour.Instance != null && run.Log.Any(l => l.StartsWith("Scene loaded: Studio")), 20);
+		run.RunFor(2);
+		NoExceptions(run);
+		StudioPlayerBehaviour player = StudioPlayerBehaviour.Instance;
+		RecordingManagerBehaviour recorder = player.RecordingManager;
+		recorder.StudioPlayer = player;
+		recorder.RecordingSettings.RecordingManager = recorder;
+		Canvas settings = recorder.RecordingSettings.GetComponent<Canvas>() ?? recorder.RecordingSettings.gameObject.AddComponent<Canvas>();
+		player.RecordingSettingsPopUp = settings;
+		if (recorder.RecordFinishPopup.GetComponent<Canvas>() == null) recorder.RecordFinishPopup.gameObject.AddComponent<Canvas>();
+		recorder.gameObject.SetActive(true);
+		return player;
+	}
+
+	/// <summary>
+	/// A downloaded score in My Scores as ProductDownloaderBehaviour keeps it (as StudioTests stores it): its record in Cabinet.xml and, under the root folder,
+	/// &lt;songId&gt;/StudioData.xml with one level (score id songId*10), its timing file made from the catalogue's MusicXML and an accompaniment.
+	/// </summary>
+	private static void StoreScore(MelvotraRun run, int songId)
+	{
+		Score score = run.Store.Read(s => s.Scores.Single(x => x.Id == songId));
+		string root = Melvotra.Utils.FileUtils.GetRootAddress(), file = songId + "/" + songId * 10;
+		Directory.CreateDirectory(Path.Combine(root, songId.ToString()));
+		File.WriteAllText(Path.Combine(root, file + ".xml"), TimingXml(File.ReadAllText(Path.Combine(run.ServerData, score.DataFile))));
+		File.WriteAllBytes(Path.Combine(root, file + ".mp3"), new byte[16000 * 8]);
+		new XElement("XMLStudioData", Term("SongName", score.Title), Term("ComposerName", score.Composer),
+			new XElement("Scores", new XElement("ScoreId", songId * 10), Term("Name", "Level 1"),
+				new XElement("NumberOfBeatsPerMeasure", 4), new XElement("PreMeasureTimeInBeats", 0), new XElement("NumberOfMeasuresBeforeStart", 1),
+				new XElement("TimingXML", file + ".xml"), new XElement("ScoreOnScreenWidth", 1024), new XElement("ScoreOnScreenHeight", 300), new XElement("ScoreLineName", file + "_0.png"),
+				new XElement("Accompaniments", Term("Name", score.Accompaniment), new XElement("Audio100Address", file + ".mp3"), new XElement("TimingXMLAddress", file + ".xml"), new XElement("DefaultVolume", 1)),
+				new XElement("MultiTrack", 0), new XElement("ScoreParts", new XElement("Part", new XAttribute("id", 1), new XAttribute("name", "Part 1"), new XAttribute("showVisualPiano", 0))),
+				new XElement("NumberOfMeasuresBeforeStartNormal", 1), new XElement("NumberOfMeasuresBeforeStartFast", 1)),
+			new XElement("PitchScore", ""), new XElement("MusicTheoryRythmsNumber", -1)).Save(Path.Combine(root, songId.ToString(), "StudioData.xml"));
+		new XElement("XMLCabinetData", new XElement("ShoppingItems", new XElement("SongId", songId), new XElement("ProductId", ""), new XElement("ImageAddress", songId + ".png"),
+			Term("SongName", score.Title), Term("ComposerName", score.Composer), Term("AccompanimentName", score.Accompaniment), Term("AccompanimentNameShort", score.Accompaniment),
+			Term("MusicStyle", score.Style), Term("DifficultyLevel", "Beginner"), Term("DifficultyLevelShort", "Beg"), Term("Credits", ""),
+			new XElement("IsProductDownloaded", "true"), new XElement("IsDownloadingNow", "false"), new XElement("DownloadDate", DateTime.Now.ToString(SETTINGS.DATE_FORMAT, CultureInfo.InvariantCulture)),
+			Term("Instrument", score.InstrumentId == 43 ? "Violin" : "Piano"), new XElement("IsTrial", "false"), new XElement("Partnership", "0"),
+			new XElement("BySubscription", "false"), new XElement("IsPrintingBlocked", "false"), new XElement("ProtectionState", 0),
+			new XElement("Folders", new XElement("FolderName", ""), new XElement("PositionInFolder", 0)))).Save(Path.Combine(root, "Cabinet.xml"));
+	}
+
+	private static XElement Term(string name, string english) => new XElement(name, new XElement("English", english));
+
+	/// <summary>The studio's timing file for a MusicXML score played through four times: at 120 beats a minute, the measures on one line, their notes timed and placed.</summary>
+	private static string TimingXml(string musicXml)
+	{
+		XElement part = XDocument.Parse(musicXml).Root.Element("part");
+		XElement timing = new XElement("score", new XAttribute("tempo", "120"), new XElement("parts", new XElement("score-part", new XAttribute("id", 1), new XAttribute("name", "Part 1"))));
+		float time = 0, x = 0;
+		int divisions = 1;
+		string[] steps = { "C", "D", "E", "F", "G", "A", "B" };
+		int[] semitones = { 0, 2, 4, 5, 7, 9, 11 };
+		foreach (XElement measure in Enumerable.Repeat(part.Elements("measure"), 4).SelectMany(m => m))
+		{
+			divisions = (int?)measure.Element("attributes")?.Element("divisions") ?? divisions;
+			XElement m = new XElement("measure");
+			float begin = time, noteX = x;
+			foreach (XElement note in measure.Elements("note"))
+			{
+				float seconds = (float)(int)note.Element("duration") / divisions * 0.5f;
+				if (note.Element("pitch") is XElement pitch)
+				{
+					string step = (string)pitch.Element("step");
+					int octave = (int)pitch.Element("octave"), key = 12 * (octave + 1) + semitones[Array.IndexOf(steps, step)];
+					m.Add(new XElement("note", new XAttribute("timing", F(time)), new XAttribute("pos", F(noteX + 10))));
+					m.Add(new XElement("visualNote", new XAttribute("part", 1), new XAttribute("staff", 1), new XAttribute("keyCode", key), new XAttribute("step", step),
+						new XAttribute("octave", octave), new XAttribute("pos", F(noteX + 10)), new XAttribute("timing", F(time)), new XAttribute("duration", F(seconds)),
+						new XAttribute("voice", 1), new XAttribute("tied", 0)));
+				}
+				time += seconds;
+				noteX += 40;
+			}
+			m.Add(new XAttribute("begin", F(begin)), new XAttribute("end", F(time)), new XAttribute("beginX", F(x)), new XAttribute("width", F(200)));
+			m.AddFirst(new XElement("attributes", new XAttribute("part", 1), new XAttribute("beats", 4), new XAttribute("beatType", 4)));
+			timing.Add(m);
+			x += 200;
+		}
+		return timing.ToString();
+	}
+
+	private static string F(float v) => v.ToString(CultureInfo.InvariantCulture);
+
+	/// <summary>Tom teaches Ann and works with Cara (both registered).</summary>
+	private static void ConnectedTeacher(State s)
+	{
+		Account tom = s.Accounts.Single(a => a.Email == TeacherEmail);
+		tom.Connections.Add(new Connection { Email = StudentEmail, Name = "Ann", Kind = "student" });
+		tom.Connections.Add(new Connection { Email = "cara@example.com", Name = "Cara", Kind = "friend" });
+		s.Accounts.Add(Student());
+		s.Accounts.Add(new Account { Id = 73, Email = "cara@example.com", Name = "Cara", LevelId = -1, VerifiedTeacher = true, Created = Store.Now });
+	}
+
+	/// <summary>A recorded take as RecordingManagerBehaviour saves it (Recordings/&lt;song&gt;_&lt;score&gt;_&lt;id&gt;.wav under the root folder).</summary>
+	private static byte[] TakeFile(out string address)
+	{
+		address = Path.Combine("Recordings", "76489_764890_1.wav");
+		byte[] take = Enumerable.Range(0, 4096).Select(i => (byte)(i * 7)).ToArray();
+		Directory.CreateDirectory(Path.Combine(Melvotra.Utils.FileUtils.GetRootAddress(), "Recordings"));
+		File.WriteAllBytes(Path.Combine(Melvotra.Utils.FileUtils.GetRootAddress(), address), take);
+		return take;
+	}
+
+	/// <summary>Runs body with the AWS SDK's S3 endpoint set to the given address.</summary>
+	private static void WithBucket(string endpoint, Action body)
+	{
+		string old = Environment.GetEnvironmentVariable("MELVOTRA_S3_ENDPOINT");
+		Environment.SetEnvironmentVariable("MELVOTRA_S3_ENDPOINT", endpoint);
+		try { body(); }
+		finally { Environment.SetEnvironmentVariable("MELVOTRA_S3_ENDPOINT", old); }
+	}
+
+	/// <summary>
+	/// The studio's share popup with what it needs around it (the studio's hub and popup initializer), loaded as a scene of its own:
+	/// its user line and role title prefabs, its list inside a scroll view, its upload circle inside the uploader, and the studio alert popup with its translated button captions.
+	/// </summary>
+	private static ShareInStudioPanelBehaviour StudioSharePanel(MelvotraRun run)
+	{
+		UnityEngine.SceneManagement.SceneManager.RegisterScene("StudioSharing", () =>
+		{
+			new GameObject("BasicObjects", typeof(RectTransform)).AddComponent<BasicObjects>();
+			new GameObject("PopupInitializer", typeof(RectTransform)).AddComponent<PopupInitializerBehaviour>();
+			new GameObject("ShareInStudioPopUp", typeof(RectTransform), typeof(Canvas)).AddComponent<ShareInStudioPanelBehaviour>();
+		});
+		UnityEngine.SceneManagement.SceneManager.LoadScene("StudioSharing");
+		Until(run, () => UnityEngine.Object.FindObjectOfType<ShareInStudioPanelBehaviour>() != null && run.Log.Contains("Scene loaded: StudioSharing"));
+		ShareInStudioPanelBehaviour panel = UnityEngine.Object.FindObjectOfType<ShareInStudioPanelBehaviour>();
+		BasicObjects.Instance.ScreenManager = null;
+		panel.gameObject.SetActive(false);
+
+		WireSharePanel(panel);
+		Canvas popup = BasicObjects.Instance.PopupInitializer.DefaultStudioPopup;
+		WireAlert(popup.GetComponent<DefaultStudioPopupBehaviour>() ?? popup.gameObject.AddComponent<DefaultStudioPopupBehaviour>());
+		return panel;
+	}
+
+	/// <summary>The share popup's user line and role title prefabs, its list inside a scroll view, its upload circle inside the uploader.</summary>
+	private static void WireSharePanel(ShareInStudioPanelBehaviour panel)
+	{
+		Own(panel);
+		if (panel.CircleUploadPreloader == null)
+		{
+			GameObject circle = new GameObject("Circle", typeof(RectTransform));
+			circle.SetActive(false);
+			panel.CircleUploadPreloader = circle.AddComponent<CirclePreloaderBehaviour>();
+		}
+		Own(panel.CircleUploadPreloader);
+		GameObject line = panel.UserToSharePrefab.gameObject;
+		Own(line.GetComponent<UserToShareLineBehaviour>() ?? line.AddComponent<UserToShareLineBehaviour>());
+		line.SetActive(true);
+		GameObject title = panel.RoleTitlePrefab.gameObject;
+		new GameObject("Icon", typeof(RectTransform), typeof(Image)).transform.SetParent(title.transform);
+		new GameObject("Text", typeof(RectTransform), typeof(Text)).transform.SetParent(title.transform);
+		title.SetActive(true);
+		ScrollRect scroll = new GameObject("Scroll", typeof(RectTransform)).AddComponent<ScrollRect>();
+		Transform viewport = new GameObject("Viewport", typeof(RectTransform)).transform;
+		viewport.SetParent(scroll.transform);
+		panel.Content.SetParent(viewport);
+		panel.Content.gameObject.SetActive(true);
+		panel.CircleUploadPreloader.transform.SetParent(panel.Uploader.transform);
+		panel.CircleUploadPreloader.gameObject.SetActive(true);
+	}
+
+	/// <summary>The studio alert popup with its own texts and translated button captions.</summary>
+	private static void WireAlert(DefaultStudioPopupBehaviour alert)
+	{
+		Own(alert);
+		Type translate = typeof(ShopBehaviour).Assembly.GetType("TranslateBehaviour");
+		foreach (Text caption in new[] { alert.ButtonWhiteCaption, alert.ButtonPinkCaption })
+			if (caption.GetComponent(translate) == null) ((dynamic)caption.gameObject.AddComponent(translate)).Eng = "OK";
+	}
+
+	private static (string, string) StudioAlert()
+	{
+		DefaultStudioPopupBehaviour popup = BasicObjects.Instance.PopupInitializer.DefaultStudioPopup.GetComponent<DefaultStudioPopupBehaviour>();
+		return (popup.Title.text, popup.MainText.text);
+	}
+
+	private static Account Teacher() => new Account { Id = 71, Email = TeacherEmail, Name = "Tom", InstrumentId = 43, LevelId = -1, VerifiedTeacher = true, Created = Store.Now };
+
+	private static Account Student() => new Account { Id = 72, Email = StudentEmail, Name = "Ann", InstrumentId = 43, LevelId = 1, VerifiedStudent = true, Created = Store.Now };
+
+	/// <summary>Starts the app signed in as the account (with the server's state set by seed) and runs it until the shop knows the user type.</summary>
+	private static void StartSignedIn(MelvotraRun run, Account account, Action<State> seed = null)
+	{
+		const string token = "5a17e0c3d6b84f2e9a1c7d3b5e8f0a2c4e6b8d01";
+		run.Store.Update(s =>
+		{
+			s.Accounts.Add(account);
+			s.Tokens[token] = new Token { Email = account.Email, Expires = DateTime.UtcNow.AddDays(10).ToString(Store.DateFormat) };
+			seed?.Invoke(s);
+		});
+		PlayerPrefs.SetString(PlayerPrefsKeys.AuthToken, token);
+		PlayerPrefs.SetInt(PlayerPrefsKeys.UserLoggedIn, 1);
+		PlayerPrefs.SetString(PlayerPrefsKeys.UserEmail, account.Email);
+		PlayerPrefs.SetInt(PlayerPrefsKeys.AppOpenedFirstTime, 1);
+		PlayerPrefs.SetInt(PlayerPrefsKeys.ForceRegisterPopupPassed, 1);
+		PlayerPrefs.Save();
+		AccessManager.UserTypes type = account.VerifiedTeacher ? AccessManager.UserTypes.TeacherVerified : AccessManager.UserTypes.Student;
+		run.Start();
+		Until(run, () => run.Requests.Any(r => r.EndsWith("iGetUserInfo -> 200")) && AccessManager.Instance.UserType == type && BasicObjects.Instance?.ScreenManager?.Profile != null);
+		run.RunFor(3);
+	}
+
+	private static void NoExceptions(MelvotraRun run) => Assert.True(run.Exceptions.Count == 0, string.Join("\n----\n", run.Exceptions));
+
+	/// <summary>Runs the loop until done, else fails with the log's end.</summary>
+	private static void Until(MelvotraRun run, Func<bool> done, double seconds = 30) =>
+		Assert.True(run.RunUntil(done, seconds), string.Join("\n", run.Log.TakeLast(40).Concat(run.Exceptions)));
+
+	/// <summary>
+	/// The connections panels as the scene holds them: line prefabs that own their texts and images (so each line has its own),
+	/// the connection line a button, the invitation's two fields, and the alert popup inside its canvas.
+	/// </summary>
+	private static void Wire(MyConnectionsPanelBehaviour connections)
+	{
+		TextWrapperBehaviour line = connections.ConnectionLinePrefab;
+		if (line.GetComponent<Button>() == null) line.gameObject.AddComponent<Button>();
+		Own(line);
+		Own(connections.ConnectionDetailsPanel.SharedRecordingLinePrefab);
+		Own(connections.ConnectionDetailsPanel.SharedAnnotationSheetLinePrefab);
+		Own(connections.ConnectionDetailsPanel.SharedFolderLinePrefab);
+		InvitationsPanelBehaviour invite = connections.InvitationsPanel;
+		if (invite.EmailIF == invite.NameIF)
+		{
+			invite.EmailIF = UnityEngine.Object.Instantiate(invite.NameIF);
+			invite.EmailIF.Input = new GameObject("Input", typeof(RectTransform)).AddComponent<InputField>();
+		}
+		Transform popup = BasicObjects.Instance.ScreenManager.UniversalPopup.transform;
+		if (popup.parent == null) popup.SetParent(new GameObject("Canvas", typeof(RectTransform)).transform);
+	}
+
+	/// <summary>Makes the prefab's engine-type references (texts, images, objects) its own children, created where missing.</summary>
+	private static void Own(Component prefab)
+	{
+		foreach (FieldInfo f in prefab.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+		{
+			Type type = f.FieldType;
+			if (type.Assembly != typeof(GameObject).Assembly || !(type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))) continue;
+			object value = f.GetValue(prefab);
+			GameObject part = value is Component c && c != null ? c.gameObject : value as GameObject;
+			if (part == null)
+			{
+				part = new GameObject(f.Name, typeof(RectTransform));
+				Type add = type == typeof(TMPro.TMP_Text) ? typeof(TMPro.TextMeshProUGUI) : type == typeof(Graphic) ? typeof(Image) : type;
+				object made = type == typeof(GameObject) ? part : typeof(Transform).IsAssignableFrom(type) ? part.transform : part.AddComponent(add);
+				f.SetValue(prefab, made);
+			}
+			if (part.transform != prefab.transform && part.transform.parent == null) part.transform.SetParent(prefab.transform);
+		}
+	}
+
+	private static TextWrapperBehaviour[] Lines(MyConnectionsPanelBehaviour connections) =>
+		connections.Content.GetComponentsInChildren<TextWrapperBehaviour>(true).Where(l => l != null && l.gameObject != null).ToArray();
+
+	private static (string, string) Alert()
+	{
+		UniversalPopupBehaviour popup = BasicObjects.Instance.ScreenManager.UniversalPopup;
+		return (popup.Title.text, popup.Message.text);
+	}
+
+	/// <summary>The app's text of a VOCABULARY term (the launcher holds a class of the same name).</summary>
+	private static string Text(string term) => (string)((dynamic)typeof(ShopBehaviour).Assembly.GetType("VOCABULARY").GetField(term).GetValue(null)).Get();
+
+	private static string[] Hooks(MelvotraRun run)
+	{
+		string file = Path.Combine(run.Store.DataDir, "analytics.jsonl");
+		return File.Exists(file) ? File.ReadAllLines(file).Where(l => l.Contains("\"hook ")).ToArray() : new string[0];
+	}
+}
