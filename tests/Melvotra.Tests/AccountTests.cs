@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using WebService;
 using Xunit;
+using static MelvotraRun;
 
 // Account and onboarding (jobs B1-B11): sign-up, sign-in, profile, devices, log-out and deletion.
 public class AccountTests
@@ -622,8 +623,6 @@ public class AccountTests
 		return (string)term.GetType().GetMethod("Get", Type.EmptyTypes).Invoke(term, null);
 	}
 
-	private static void NoExceptions(MelvotraRun run) => Assert.True(run.Exceptions.Count == 0, string.Join("\n", run.Exceptions));
-
 	private static AuthenticationPanelBehaviour Auth() => (AuthenticationPanelBehaviour)BasicObjects.Instance.Shop.LoginPanel;
 
 	private static string Hash(string email, string secret) => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(email.ToLowerInvariant() + ":" + secret)));
@@ -648,18 +647,5 @@ public class AccountTests
 	}
 
 	/// <summary>PlayerPrefs and server token of an app signed in to the account.</summary>
-	private static void SignedInBefore(MelvotraRun run)
-	{
-		string token = "0123456789abcdef0123456789abcdef01234567";
-		run.Store.Update(s => s.Tokens[token] = new Token { Email = Email, Expires = DateTime.UtcNow.AddDays(10).ToString(Store.DateFormat) });
-		Account account = run.Store.Read(s => s.Accounts.Single(a => a.Email == Email));
-		PlayerPrefs.SetString(PlayerPrefsKeys.AuthToken, token);
-		PlayerPrefs.SetInt(PlayerPrefsKeys.UserLoggedIn, 1);
-		PlayerPrefs.SetString(PlayerPrefsKeys.UserEmail, Email);
-		PlayerPrefs.SetString(PlayerPrefsKeys.UserInstrumentId, account.InstrumentId.ToString());
-		PlayerPrefs.SetString(PlayerPrefsKeys.UserLevelId, account.LevelId.ToString());
-		PlayerPrefs.SetInt(PlayerPrefsKeys.AppOpenedFirstTime, 1);
-		PlayerPrefs.SetInt(PlayerPrefsKeys.ForceRegisterPopupPassed, 1);
-		PlayerPrefs.Save();
-	}
+	private static void SignedInBefore(MelvotraRun run) => SignIn(run, run.Store.Read(s => s.Accounts.Single(a => a.Email == Email)), withProfile: true);
 }

@@ -11,6 +11,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using WebService;
 using Xunit;
+using static MelvotraRun;
 using Sheet = Melvotra.Model.Studio.AnnotationSheet;
 
 public class AnnotationsTests
@@ -235,25 +236,12 @@ public class AnnotationsTests
 	private static MelvotraRun SignedIn(bool subscribed)
 	{
 		MelvotraRun run = new MelvotraRun();
-		const string token = "0123456789abcdef0123456789abcdef01234567";
-		run.Store.Update(s =>
-		{
-			Account a = new Account { Id = 77, Email = Email, Name = "Ann", InstrumentId = 42, LevelId = 2, Created = Store.Now };
-			if (subscribed) a.Subscription = new Subscription { Expires = DateTime.UtcNow.AddDays(20).ToString(Store.DateFormat), Platform = "stripe", BeenSubscribed = true };
-			a.Purchases.Add(new Purchase { SongId = SongId, Date = Store.Now, BySubscription = subscribed });
-			s.Accounts.Add(a);
-			s.Tokens[token] = new Token { Email = Email, Expires = DateTime.UtcNow.AddDays(10).ToString(Store.DateFormat) };
-		});
-		PlayerPrefs.SetString(PlayerPrefsKeys.AuthToken, token);
-		PlayerPrefs.SetInt(PlayerPrefsKeys.UserLoggedIn, 1);
-		PlayerPrefs.SetString(PlayerPrefsKeys.UserEmail, Email);
-		PlayerPrefs.SetInt(PlayerPrefsKeys.AppOpenedFirstTime, 1);
-		PlayerPrefs.SetInt(PlayerPrefsKeys.ForceRegisterPopupPassed, 1);
-		PlayerPrefs.Save();
-		run.Start();
-		Until(run, () => run.Requests.Contains("POST ws.sheetmusic.example/desktop/index.php iGetFullSubscriptionStatus -> 200")
+		Account a = new Account { Id = 77, Email = Email, Name = "Ann", InstrumentId = 42, LevelId = 2, Created = Store.Now };
+		if (subscribed) a.Subscription = new Subscription { Expires = DateTime.UtcNow.AddDays(20).ToString(Store.DateFormat), Platform = "stripe", BeenSubscribed = true };
+		a.Purchases.Add(new Purchase { SongId = SongId, Date = Store.Now, BySubscription = subscribed });
+		SignIn(run, a);
+		StartInShop(run, () => run.Requests.Contains("POST ws.sheetmusic.example/desktop/index.php iGetFullSubscriptionStatus -> 200")
 			&& NetworkManagerBehaviour.Instance.IsInternetAvailable);
-		run.RunFor(2);
 		return run;
 	}
 
@@ -336,10 +324,6 @@ public class AnnotationsTests
 	/// <summary>A VocabularyTerm of Melvotra's (the test project also sees the launcher's class of that name).</summary>
 	private static dynamic Term(string text) => Activator.CreateInstance(typeof(XMLStudioData).GetField(nameof(XMLStudioData.SongName)).FieldType, text);
 
-	/// <summary>Runs the loop until done; a timeout reports the exceptions logged meanwhile.</summary>
-	private static void Until(MelvotraRun run, Func<bool> done, double seconds = 30) =>
-		Assert.True(run.RunUntil(done, seconds), "Timed out; exceptions:\n" + string.Join("\n", run.Exceptions) + "\nlog tail:\n" + string.Join("\n", run.Log.TakeLast(15)));
-
 	private static Text Label(string english)
 	{
 		Type translate = typeof(ShopBehaviour).Assembly.GetType("TranslateBehaviour"); // Melvotra's (the launcher has one too)
@@ -347,8 +331,6 @@ public class AnnotationsTests
 		translate.GetField("Eng").SetValue(text.GetComponent(translate), english);
 		return text;
 	}
-
-	private static void NoExceptions(MelvotraRun run) => Assert.True(run.Exceptions.Count == 0, string.Join("\n", run.Exceptions));
 
 	private static IEnumerator Then(IEnumerator routine, Action done)
 	{

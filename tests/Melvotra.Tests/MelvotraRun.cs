@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -10,6 +11,7 @@ using System.Runtime.Loader;
 using Microsoft.AspNetCore.Builder;
 using UnityEngine;
 using WebService;
+using Xunit;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -51,6 +53,53 @@ public sealed class MelvotraRun : IDisposable
 	}
 
 	public string[] Requests => Store.Requests.ToArray();
+
+	// ---- helpers the job tests share (import them with `using static MelvotraRun;`) ----
+
+	/// <summary>The token the signed-in accounts hold.</summary>
+	public const string SignedInToken = "0123456789abcdef0123456789abcdef01234567";
+
+	/// <summary>
+	/// The account on the server (unless it has one of that email already), the rest of the server's state set by seed, and signed in on this device
+	/// as a previous run left it: its token in PlayerPrefs, past the welcome and the forced registration; withProfile also keeps its instrument and level there.
+	/// </summary>
+	public static void SignIn(MelvotraRun run, Account account, Action<State> seed = null, bool withProfile = false)
+	{
+		run.Store.Update(s =>
+		{
+			if (!s.Accounts.Any(a => a.Email == account.Email)) s.Accounts.Add(account);
+			s.Tokens[SignedInToken] = new Token { Email = account.Email, Expires = DateTime.UtcNow.AddDays(10).ToString(Store.DateFormat, CultureInfo.InvariantCulture) };
+			seed?.Invoke(s);
+		});
+		PlayerPrefs.SetString(PlayerPrefsKeys.AuthToken, SignedInToken);
+		PlayerPrefs.SetInt(PlayerPrefsKeys.UserLoggedIn, 1);
+		PlayerPrefs.SetString(PlayerPrefsKeys.UserEmail, account.Email);
+		if (withProfile)
+		{
+			PlayerPrefs.SetString(PlayerPrefsKeys.UserInstrumentId, account.InstrumentId.ToString(CultureInfo.InvariantCulture));
+			PlayerPrefs.SetString(PlayerPrefsKeys.UserLevelId, account.LevelId.ToString(CultureInfo.InvariantCulture));
+		}
+		PlayerPrefs.SetInt(PlayerPrefsKeys.AppOpenedFirstTime, 1);
+		PlayerPrefs.SetInt(PlayerPrefsKeys.ForceRegisterPopupPassed, 1);
+		PlayerPrefs.Save();
+	}
+
+	/// <summary>The shop scene is loaded and its screens are there.</summary>
+	public bool ShopIsUp => Log.Contains("Scene loaded: ShopRedesign") && BasicObjects.Instance?.ScreenManager?.Scores != null;
+
+	/// <summary>Starts the app, runs it until ready (by default: until the shop is up), then the given seconds more.</summary>
+	public static void StartInShop(MelvotraRun run, Func<bool> ready = null, float settle = 2)
+	{
+		run.Start();
+		Until(run, ready ?? (() => run.ShopIsUp));
+		run.RunFor(settle);
+	}
+
+	/// <summary>Runs the loop until done, else fails with the exceptions and the log's end.</summary>
+	public static void Until(MelvotraRun run, Func<bool> done, double seconds = 30) =>
+		Assert.True(run.RunUntil(done, seconds), "Timed out; exceptions:\n" + string.Join("\n----\n", run.Exceptions) + "\nlog tail:\n" + string.Join("\n", run.Log.TakeLast(40)));
+
+	public static void NoExceptions(MelvotraRun run) => Assert.True(run.Exceptions.Count == 0, string.Join("\n----\n", run.Exceptions));
 
 	private void OnLog(string condition, string stackTrace, LogType type)
 	{

@@ -9,6 +9,7 @@ using Melvotra.Utils;
 using UnityEngine;
 using WebService;
 using Xunit;
+using static MelvotraRun;
 
 public class MyScoresTests
 {
@@ -291,39 +292,24 @@ public class MyScoresTests
 	/// <summary>A signed-in account (as StartTests makes it) with its purchases and, when named, one root folder holding the given scores; returns the folder's id.</summary>
 	private static int SignedIn(MelvotraRun run, Action<Account> purchases, string folder = null, params int[] folderScores)
 	{
-		const string token = "0123456789abcdef0123456789abcdef01234567";
 		int folderId = 0;
-		run.Store.Update(s =>
+		Account a = new Account { Id = 77, Email = Email, Name = "Ann", InstrumentId = 42, LevelId = 1, Created = Store.Now };
+		purchases(a);
+		SignIn(run, a, s =>
 		{
-			Account a = new Account { Id = 77, Email = Email, Name = "Ann", InstrumentId = 42, LevelId = 1, Created = Store.Now };
-			purchases(a);
-			s.Accounts.Add(a);
-			s.Tokens[token] = new Token { Email = Email, Expires = DateTime.UtcNow.AddDays(10).ToString(Store.DateFormat) };
-			if (folder != null)
-			{
-				folderId = s.NextId++;
-				s.Folders.Add(new Folder { Id = folderId, Owner = Email, Name = folder, ScoreIds = folderScores.ToList(), Created = Store.Now, EditDate = Store.Now });
-			}
+			if (folder == null) return;
+			folderId = s.NextId++;
+			s.Folders.Add(new Folder { Id = folderId, Owner = Email, Name = folder, ScoreIds = folderScores.ToList(), Created = Store.Now, EditDate = Store.Now });
 		});
-		PlayerPrefs.SetString(PlayerPrefsKeys.AuthToken, token);
-		PlayerPrefs.SetInt(PlayerPrefsKeys.UserLoggedIn, 1);
-		PlayerPrefs.SetString(PlayerPrefsKeys.UserEmail, Email);
-		PlayerPrefs.SetInt(PlayerPrefsKeys.AppOpenedFirstTime, 1);
-		PlayerPrefs.SetInt(PlayerPrefsKeys.ForceRegisterPopupPassed, 1);
-		PlayerPrefs.Save();
 		return folderId;
 	}
 
 	private static void Buy(Account a, int songId) =>
 		a.Purchases.Add(new Purchase { SongId = songId, Date = DateTime.UtcNow.AddHours(-1).ToString(Store.DateFormat), Price = "499", Currency = "USD", Store = "web" });
 
-	private static void StartInShop(MelvotraRun run)
-	{
-		run.Start();
-		Assert.True(run.RunUntil(() => run.Log.Contains("Scene loaded: ShopRedesign") && BasicObjects.Instance?.ScreenManager?.Scores != null
-			&& run.Requests.Contains("POST ws.sheetmusic.example/desktop/index.php iGetFullSubscriptionStatus -> 200")));
-		run.RunFor(2);
-	}
+	/// <summary>Starts the app and runs it until the shop is up and has the subscription status.</summary>
+	private static void StartInShop(MelvotraRun run) =>
+		MelvotraRun.StartInShop(run, () => run.ShopIsUp && run.Requests.Contains("POST ws.sheetmusic.example/desktop/index.php iGetFullSubscriptionStatus -> 200"));
 
 	/// <summary>Brings the account's new purchases into My Scores as the auto-sync does.</summary>
 	private static void Sync(MelvotraRun run, params int[] songIds)

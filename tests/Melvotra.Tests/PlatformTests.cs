@@ -6,12 +6,12 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
-using System.Xml.Linq;
 using Melvotra.Framework;
-using Melvotra.Utils;
 using UnityEngine;
 using WebService;
 using Xunit;
+using static MelvotraRun;
+using static StoredScores;
 
 public class PlatformTests
 {
@@ -150,7 +150,7 @@ public class PlatformTests
 		});
 		PlayerPrefs.SetString("RoyaltyTrackerData", "555|40|25");
 		PlayerPrefs.Save();
-		StoreScore(run, 80101);
+		StoreScore(run, 80101, levels: 2);
 		StartInShop(run);
 
 		// The score has two levels: its play button logs the open and goes on to choosing the level.
@@ -209,33 +209,16 @@ public class PlatformTests
 	/// <summary>Ann's account on the server (violin, level 2), signed in on this machine as a previous run left it; returns her token.</summary>
 	private static string SignedIn(MelvotraRun run, bool subscribed)
 	{
-		string token = "0123456789abcdef0123456789abcdef01234567";
-		run.Store.Update(s =>
-		{
-			Account a = new Account { Id = 77, Email = Email, Name = "Ann", InstrumentId = 43, LevelId = 2, Created = Store.Now };
-			if (subscribed) a.Subscription = new Subscription { Expires = DateTime.UtcNow.AddDays(20).ToString(Store.DateFormat, CultureInfo.InvariantCulture), Platform = "web", BeenSubscribed = true };
-			s.Accounts.Add(a);
-			s.Tokens[token] = new Token { Email = Email, Expires = DateTime.UtcNow.AddDays(10).ToString(Store.DateFormat, CultureInfo.InvariantCulture) };
-		});
-		PlayerPrefs.SetString(PlayerPrefsKeys.AuthToken, token);
-		PlayerPrefs.SetInt(PlayerPrefsKeys.UserLoggedIn, 1);
-		PlayerPrefs.SetString(PlayerPrefsKeys.UserEmail, Email);
-		PlayerPrefs.SetString(PlayerPrefsKeys.UserInstrumentId, "43");
-		PlayerPrefs.SetString(PlayerPrefsKeys.UserLevelId, "2");
-		PlayerPrefs.SetInt(PlayerPrefsKeys.AppOpenedFirstTime, 1);
-		PlayerPrefs.SetInt(PlayerPrefsKeys.ForceRegisterPopupPassed, 1);
-		PlayerPrefs.Save();
-		return token;
+		Account a = new Account { Id = 77, Email = Email, Name = "Ann", InstrumentId = 43, LevelId = 2, Created = Store.Now };
+		if (subscribed) a.Subscription = new Subscription { Expires = DateTime.UtcNow.AddDays(20).ToString(Store.DateFormat, CultureInfo.InvariantCulture), Platform = "web", BeenSubscribed = true };
+		SignIn(run, a, withProfile: true);
+		return SignedInToken;
 	}
 
 	/// <summary>Starts the app and runs it until the shop has its start requests answered.</summary>
-	private static void StartInShop(MelvotraRun run)
-	{
-		run.Start();
-		Assert.True(run.RunUntil(() => run.Requests.Contains(Ws + "iGetFullSubscriptionStatus -> 200") && run.Requests.Contains(Ws + "iGetUserInfo -> 200")
-			&& BasicObjects.Instance?.ScreenManager?.Scores != null));
-		run.RunFor(3);
-	}
+	private static void StartInShop(MelvotraRun run) =>
+		MelvotraRun.StartInShop(run, () => run.Requests.Contains(Ws + "iGetFullSubscriptionStatus -> 200") && run.Requests.Contains(Ws + "iGetUserInfo -> 200")
+			&& BasicObjects.Instance?.ScreenManager?.Scores != null, settle: 3);
 
 	/// <summary>The scores the search panel lists.</summary>
 	private static List<ShoppingItem> SearchResults(SearchPanelBehaviour search) =>
@@ -245,52 +228,4 @@ public class PlatformTests
 	private static List<JsonNode> Analytics(MelvotraRun run) =>
 		File.ReadAllLines(Path.Combine(run.ServerData, "analytics.jsonl"))
 			.Select(l => JsonNode.Parse(Encoding.UTF8.GetString(Convert.FromBase64String((string)JsonNode.Parse(l)["data"])))).ToList();
-
-	/// <summary>A downloaded score in My Scores as the downloader keeps it: its record in Cabinet.xml and &lt;songId&gt;/StudioData.xml
-	/// with two levels sharing one timing file (the catalogue's MusicXML, four measures of four beats at 120 a minute) and its accompaniment.</summary>
-	private static void StoreScore(MelvotraRun run, int songId)
-	{
-		Score score = run.Store.Read(s => s.Scores.Single(x => x.Id == songId));
-		string root = FileUtils.GetRootAddress(), file = songId + "/" + songId + "0";
-		Directory.CreateDirectory(Path.Combine(root, songId.ToString(CultureInfo.InvariantCulture)));
-		File.WriteAllText(Path.Combine(root, file + ".xml"), TimingXml());
-		File.WriteAllBytes(Path.Combine(root, file + ".mp3"), new byte[1024]);
-		new XElement("XMLStudioData", Term("SongName", score.Title), Term("ComposerName", score.Composer), Enumerable.Range(1, 2).Select(level =>
-			new XElement("Scores", new XElement("ScoreId", songId + "" + (level - 1)), Term("Name", "Level " + level), new XElement("NumberOfBeatsPerMeasure", 4), new XElement("PreMeasureTimeInBeats", 0),
-				new XElement("NumberOfMeasuresBeforeStart", 1), new XElement("TimingXML", file + ".xml"), new XElement("ScoreOnScreenWidth", 1024), new XElement("ScoreOnScreenHeight", 300),
-				new XElement("ScoreLineName", file + "_0.png"), new XElement("Accompaniments", Term("Name", score.Accompaniment), new XElement("Audio100Address", file + ".mp3"),
-					new XElement("TimingXMLAddress", file + ".xml"), new XElement("DefaultVolume", 1)), new XElement("MultiTrack", 0),
-				new XElement("ScoreParts", new XElement("Part", new XAttribute("id", 1), new XAttribute("name", "Part 1"), new XAttribute("showVisualPiano", 1))),
-				new XElement("NumberOfMeasuresBeforeStartNormal", 1), new XElement("NumberOfMeasuresBeforeStartFast", 1))),
-			new XElement("PitchScore", ""), new XElement("MusicTheoryRythmsNumber", -1)).Save(Path.Combine(root, songId.ToString(CultureInfo.InvariantCulture), "StudioData.xml"));
-		new XElement("XMLCabinetData", new XElement("ShoppingItems", new XElement("SongId", songId), new XElement("ProductId", ""), new XElement("ImageAddress", songId + ".png"),
-			Term("SongName", score.Title), Term("ComposerName", score.Composer), Term("AccompanimentName", score.Accompaniment), Term("AccompanimentNameShort", score.Accompaniment),
-			Term("MusicStyle", score.Style), Term("DifficultyLevel", "Beginner"), Term("DifficultyLevelShort", "Beg"), Term("Credits", ""),
-			new XElement("IsProductDownloaded", "true"), new XElement("IsDownloadingNow", "false"), new XElement("DownloadDate", DateTime.Now.ToString(SETTINGS.DATE_FORMAT, CultureInfo.InvariantCulture)),
-			Term("Instrument", "Piano"), new XElement("IsTrial", "false"), new XElement("Partnership", "0"), new XElement("BySubscription", "false"),
-			new XElement("IsPrintingBlocked", "false"), new XElement("ProtectionState", 0), new XElement("Folders", new XElement("FolderName", ""), new XElement("PositionInFolder", 0))))
-			.Save(Path.Combine(root, "Cabinet.xml"));
-	}
-
-	/// <summary>Four measures of four quarter notes (E4 E4 F4 G4) at 120 beats a minute, on one line.</summary>
-	private static string TimingXml()
-	{
-		XElement timing = new XElement("score", new XAttribute("tempo", "120"), new XElement("parts", new XElement("score-part", new XAttribute("id", 1), new XAttribute("name", "Part 1"))));
-		for (int measure = 0; measure < 4; measure++)
-		{
-			XElement m = new XElement("measure", new XElement("attributes", new XAttribute("part", 1), new XAttribute("beats", 4), new XAttribute("beatType", 4)));
-			for (int beat = 0; beat < 4; beat++)
-			{
-				string time = ((measure * 4 + beat) * 0.5f).ToString(CultureInfo.InvariantCulture), x = (measure * 200 + beat * 40 + 10).ToString(CultureInfo.InvariantCulture);
-				m.Add(new XElement("note", new XAttribute("timing", time), new XAttribute("pos", x)),
-					new XElement("visualNote", new XAttribute("part", 1), new XAttribute("staff", 1), new XAttribute("keyCode", new[] { 64, 64, 65, 67 }[beat]), new XAttribute("step", "EEFG"[beat].ToString()),
-						new XAttribute("octave", 4), new XAttribute("pos", x), new XAttribute("timing", time), new XAttribute("duration", "0.5"), new XAttribute("voice", 1), new XAttribute("tied", 0)));
-			}
-			m.Add(new XAttribute("begin", measure * 2), new XAttribute("end", measure * 2 + 2), new XAttribute("beginX", measure * 200), new XAttribute("width", 200));
-			timing.Add(m);
-		}
-		return timing.ToString();
-	}
-
-	private static XElement Term(string name, string english) => new XElement(name, new XElement("English", english));
 }

@@ -1,13 +1,13 @@
 using System;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Xml.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using WebService;
 using Xunit;
+using static MelvotraRun;
+using static StoredScores;
 
 public class SharingTests
 {
@@ -392,75 +392,6 @@ public class SharingTests
 		return player;
 	}
 
-	/// <summary>
-	/// A downloaded score in My Scores as ProductDownloaderBehaviour keeps it (as StudioTests stores it): its record in Cabinet.xml and, under the root folder,
-	/// &lt;songId&gt;/StudioData.xml with one level (score id songId*10), its timing file made from the catalogue's MusicXML and an accompaniment.
-	/// </summary>
-	private static void StoreScore(MelvotraRun run, int songId)
-	{
-		Score score = run.Store.Read(s => s.Scores.Single(x => x.Id == songId));
-		string root = Melvotra.Utils.FileUtils.GetRootAddress(), file = songId + "/" + songId * 10;
-		Directory.CreateDirectory(Path.Combine(root, songId.ToString()));
-		File.WriteAllText(Path.Combine(root, file + ".xml"), TimingXml(File.ReadAllText(Path.Combine(run.ServerData, score.DataFile))));
-		File.WriteAllBytes(Path.Combine(root, file + ".mp3"), new byte[16000 * 8]);
-		new XElement("XMLStudioData", Term("SongName", score.Title), Term("ComposerName", score.Composer),
-			new XElement("Scores", new XElement("ScoreId", songId * 10), Term("Name", "Level 1"),
-				new XElement("NumberOfBeatsPerMeasure", 4), new XElement("PreMeasureTimeInBeats", 0), new XElement("NumberOfMeasuresBeforeStart", 1),
-				new XElement("TimingXML", file + ".xml"), new XElement("ScoreOnScreenWidth", 1024), new XElement("ScoreOnScreenHeight", 300), new XElement("ScoreLineName", file + "_0.png"),
-				new XElement("Accompaniments", Term("Name", score.Accompaniment), new XElement("Audio100Address", file + ".mp3"), new XElement("TimingXMLAddress", file + ".xml"), new XElement("DefaultVolume", 1)),
-				new XElement("MultiTrack", 0), new XElement("ScoreParts", new XElement("Part", new XAttribute("id", 1), new XAttribute("name", "Part 1"), new XAttribute("showVisualPiano", 0))),
-				new XElement("NumberOfMeasuresBeforeStartNormal", 1), new XElement("NumberOfMeasuresBeforeStartFast", 1)),
-			new XElement("PitchScore", ""), new XElement("MusicTheoryRythmsNumber", -1)).Save(Path.Combine(root, songId.ToString(), "StudioData.xml"));
-		new XElement("XMLCabinetData", new XElement("ShoppingItems", new XElement("SongId", songId), new XElement("ProductId", ""), new XElement("ImageAddress", songId + ".png"),
-			Term("SongName", score.Title), Term("ComposerName", score.Composer), Term("AccompanimentName", score.Accompaniment), Term("AccompanimentNameShort", score.Accompaniment),
-			Term("MusicStyle", score.Style), Term("DifficultyLevel", "Beginner"), Term("DifficultyLevelShort", "Beg"), Term("Credits", ""),
-			new XElement("IsProductDownloaded", "true"), new XElement("IsDownloadingNow", "false"), new XElement("DownloadDate", DateTime.Now.ToString(SETTINGS.DATE_FORMAT, CultureInfo.InvariantCulture)),
-			Term("Instrument", score.InstrumentId == 43 ? "Violin" : "Piano"), new XElement("IsTrial", "false"), new XElement("Partnership", "0"),
-			new XElement("BySubscription", "false"), new XElement("IsPrintingBlocked", "false"), new XElement("ProtectionState", 0),
-			new XElement("Folders", new XElement("FolderName", ""), new XElement("PositionInFolder", 0)))).Save(Path.Combine(root, "Cabinet.xml"));
-	}
-
-	private static XElement Term(string name, string english) => new XElement(name, new XElement("English", english));
-
-	/// <summary>The studio's timing file for a MusicXML score played through four times: at 120 beats a minute, the measures on one line, their notes timed and placed.</summary>
-	private static string TimingXml(string musicXml)
-	{
-		XElement part = XDocument.Parse(musicXml).Root.Element("part");
-		XElement timing = new XElement("score", new XAttribute("tempo", "120"), new XElement("parts", new XElement("score-part", new XAttribute("id", 1), new XAttribute("name", "Part 1"))));
-		float time = 0, x = 0;
-		int divisions = 1;
-		string[] steps = { "C", "D", "E", "F", "G", "A", "B" };
-		int[] semitones = { 0, 2, 4, 5, 7, 9, 11 };
-		foreach (XElement measure in Enumerable.Repeat(part.Elements("measure"), 4).SelectMany(m => m))
-		{
-			divisions = (int?)measure.Element("attributes")?.Element("divisions") ?? divisions;
-			XElement m = new XElement("measure");
-			float begin = time, noteX = x;
-			foreach (XElement note in measure.Elements("note"))
-			{
-				float seconds = (float)(int)note.Element("duration") / divisions * 0.5f;
-				if (note.Element("pitch") is XElement pitch)
-				{
-					string step = (string)pitch.Element("step");
-					int octave = (int)pitch.Element("octave"), key = 12 * (octave + 1) + semitones[Array.IndexOf(steps, step)];
-					m.Add(new XElement("note", new XAttribute("timing", F(time)), new XAttribute("pos", F(noteX + 10))));
-					m.Add(new XElement("visualNote", new XAttribute("part", 1), new XAttribute("staff", 1), new XAttribute("keyCode", key), new XAttribute("step", step),
-						new XAttribute("octave", octave), new XAttribute("pos", F(noteX + 10)), new XAttribute("timing", F(time)), new XAttribute("duration", F(seconds)),
-						new XAttribute("voice", 1), new XAttribute("tied", 0)));
-				}
-				time += seconds;
-				noteX += 40;
-			}
-			m.Add(new XAttribute("begin", F(begin)), new XAttribute("end", F(time)), new XAttribute("beginX", F(x)), new XAttribute("width", F(200)));
-			m.AddFirst(new XElement("attributes", new XAttribute("part", 1), new XAttribute("beats", 4), new XAttribute("beatType", 4)));
-			timing.Add(m);
-			x += 200;
-		}
-		return timing.ToString();
-	}
-
-	private static string F(float v) => v.ToString(CultureInfo.InvariantCulture);
-
 	/// <summary>Tom teaches Ann and works with Cara (both registered).</summary>
 	private static void ConnectedTeacher(State s)
 	{
@@ -563,30 +494,10 @@ public class SharingTests
 	/// <summary>Starts the app signed in as the account (with the server's state set by seed) and runs it until the shop knows the user type.</summary>
 	private static void StartSignedIn(MelvotraRun run, Account account, Action<State> seed = null)
 	{
-		const string token = "5a17e0c3d6b84f2e9a1c7d3b5e8f0a2c4e6b8d01";
-		run.Store.Update(s =>
-		{
-			s.Accounts.Add(account);
-			s.Tokens[token] = new Token { Email = account.Email, Expires = DateTime.UtcNow.AddDays(10).ToString(Store.DateFormat) };
-			seed?.Invoke(s);
-		});
-		PlayerPrefs.SetString(PlayerPrefsKeys.AuthToken, token);
-		PlayerPrefs.SetInt(PlayerPrefsKeys.UserLoggedIn, 1);
-		PlayerPrefs.SetString(PlayerPrefsKeys.UserEmail, account.Email);
-		PlayerPrefs.SetInt(PlayerPrefsKeys.AppOpenedFirstTime, 1);
-		PlayerPrefs.SetInt(PlayerPrefsKeys.ForceRegisterPopupPassed, 1);
-		PlayerPrefs.Save();
+		SignIn(run, account, seed);
 		AccessManager.UserTypes type = account.VerifiedTeacher ? AccessManager.UserTypes.TeacherVerified : AccessManager.UserTypes.Student;
-		run.Start();
-		Until(run, () => run.Requests.Any(r => r.EndsWith("iGetUserInfo -> 200")) && AccessManager.Instance.UserType == type && BasicObjects.Instance?.ScreenManager?.Profile != null);
-		run.RunFor(3);
+		StartInShop(run, () => run.Requests.Any(r => r.EndsWith("iGetUserInfo -> 200")) && AccessManager.Instance.UserType == type && BasicObjects.Instance?.ScreenManager?.Profile != null, settle: 3);
 	}
-
-	private static void NoExceptions(MelvotraRun run) => Assert.True(run.Exceptions.Count == 0, string.Join("\n----\n", run.Exceptions));
-
-	/// <summary>Runs the loop until done, else fails with the log's end.</summary>
-	private static void Until(MelvotraRun run, Func<bool> done, double seconds = 30) =>
-		Assert.True(run.RunUntil(done, seconds), string.Join("\n", run.Log.TakeLast(40).Concat(run.Exceptions)));
 
 	/// <summary>
 	/// The connections panels as the scene holds them: line prefabs that own their texts and images (so each line has its own),

@@ -6,6 +6,7 @@ using System.Reflection;
 using UnityEngine;
 using WebService;
 using Xunit;
+using static MelvotraRun;
 
 // The shop (jobs C1-C7) and purchases (D1-D8) on the desktop build, against the web service stand-in.
 public class ShopTests
@@ -36,24 +37,10 @@ public class ShopTests
 	static MelvotraRun SignedIn(Action<Account> account = null, Action<State> state = null)
 	{
 		MelvotraRun run = new MelvotraRun();
-		const string token = "0123456789abcdef0123456789abcdef01234567";
-		run.Store.Update(s =>
-		{
-			var a = new Account { Id = 77, Email = Email, Name = "Ann", InstrumentId = 42, LevelId = 1, Created = Store.Now };
-			account?.Invoke(a);
-			s.Accounts.Add(a);
-			s.Tokens[token] = new Token { Email = Email, Expires = DateTime.UtcNow.AddDays(10).ToString(Store.DateFormat) };
-			state?.Invoke(s);
-		});
-		PlayerPrefs.SetString(PlayerPrefsKeys.AuthToken, token);
-		PlayerPrefs.SetInt(PlayerPrefsKeys.UserLoggedIn, 1);
-		PlayerPrefs.SetString(PlayerPrefsKeys.UserEmail, Email);
-		PlayerPrefs.SetInt(PlayerPrefsKeys.AppOpenedFirstTime, 1);
-		PlayerPrefs.SetInt(PlayerPrefsKeys.ForceRegisterPopupPassed, 1);
-		PlayerPrefs.Save();
-		run.Start();
-		Assert.True(run.RunUntil(() => Sent(run, "iGetFullSubscriptionStatus") && Sent(run, "iGetQuickSections") && BasicObjects.Instance?.ScreenManager != null));
-		run.RunFor(3);
+		var a = new Account { Id = 77, Email = Email, Name = "Ann", InstrumentId = 42, LevelId = 1, Created = Store.Now };
+		account?.Invoke(a);
+		SignIn(run, a, state);
+		StartInShop(run, () => Sent(run, "iGetFullSubscriptionStatus") && Sent(run, "iGetQuickSections") && BasicObjects.Instance?.ScreenManager != null, settle: 3);
 		Screens.ClosePanel(Screens.PosterPanel);
 		// The popup lies on the shop's canvas in the scene (its layout reads its parent's size).
 		if (Screens.UniversalPopup.transform.parent == null) Screens.UniversalPopup.transform.SetParent(Screens.transform, false);

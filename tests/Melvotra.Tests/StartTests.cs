@@ -3,6 +3,7 @@ using System.Linq;
 using UnityEngine;
 using WebService;
 using Xunit;
+using static MelvotraRun;
 
 public class StartTests
 {
@@ -41,18 +42,8 @@ public class StartTests
 	private static void SignedInStart()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		const string email = "ann@example.com", oldToken = "0123456789abcdef0123456789abcdef01234567";
-		run.Store.Update(s =>
-		{
-			s.Accounts.Add(new Account { Id = 77, Email = email, Name = "Ann", InstrumentId = 43, LevelId = 2, VerifiedStudent = true, Created = Store.Now });
-			s.Tokens[oldToken] = new Token { Email = email, Expires = DateTime.UtcNow.AddDays(10).ToString(Store.DateFormat) };
-		});
-		PlayerPrefs.SetString(PlayerPrefsKeys.AuthToken, oldToken);
-		PlayerPrefs.SetInt(PlayerPrefsKeys.UserLoggedIn, 1);
-		PlayerPrefs.SetString(PlayerPrefsKeys.UserEmail, email);
-		PlayerPrefs.SetInt(PlayerPrefsKeys.AppOpenedFirstTime, 1);
-		PlayerPrefs.SetInt(PlayerPrefsKeys.ForceRegisterPopupPassed, 1);
-		PlayerPrefs.Save();
+		const string email = "ann@example.com", oldToken = SignedInToken;
+		SignIn(run, new Account { Id = 77, Email = email, Name = "Ann", InstrumentId = 43, LevelId = 2, VerifiedStudent = true, Created = Store.Now });
 		string[] startActions = { "RefreshToken", "iGetUserInfo", "iGetAppSettings", "iGetFullSubscriptionStatus", "iGetQuickAllPurchases", "iGetBottomBanner", "iGetLastPoster", "iGetQuickSections" };
 		run.Start();
 		Assert.True(run.RunUntil(() => startActions.All(a => run.Requests.Contains("POST ws.sheetmusic.example/desktop/index.php " + a + " -> 200"))
