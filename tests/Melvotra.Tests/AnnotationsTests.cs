@@ -37,6 +37,15 @@ public class AnnotationsTests
 	[Fact]
 	public void EditsAndDeletionsMadeOfflineAreQueuedAndReachTheServerAtTheNextOpen() => FreshApp.Run(GetType(), nameof(OfflineEditsReplayed));
 
+	[Fact]
+	public void DrawingAStrokeWithThePointerAddsALineThatEraseRemovesAndUndoBringsBack() => FreshApp.Run(GetType(), nameof(DrawEraseAndUndo));
+
+	[Fact]
+	public void ClickingTheScoreInTextModeAndSavingTheTypedTextAddsATextAnnotation() => FreshApp.Run(GetType(), nameof(AddTextAnnotation));
+
+	[Fact]
+	public void AddingANoteInCommentBoxModeAddsTheNextNumberedCommentBox() => FreshApp.Run(GetType(), nameof(AddCommentBox));
+
 	const string Email = "ann@example.com";
 	const int SongId = 76489, ScoreId = 5001;
 
@@ -230,7 +239,164 @@ public class AnnotationsTests
 		NoExceptions(run);
 	}
 
+	private static void DrawEraseAndUndo()
+	{
+		using MelvotraRun run = SignedIn(subscribed: false);
+		AnnotationsManagerBehaviour manager = EditingBench(run);
+		StudioMenuBehaviour menu = manager.StudioMenu;
+		menu.DrawToggleGroup = ColorToggles(Color.red);
+		menu.DrawWidthSlider = Blank<Slider>();
+		(menu.DrawWidthSlider.maxValue, menu.DrawWidthSlider.value) = (20, 6);
+		menu.OnSelectMenu((int)STUDIO_MENUS.Draw);
+
+		// A stroke: press, drag right, release.
+		VectorDrawerBehaviour drawer = menu.VectorDrawer;
+		Input.mousePosition = new Vector3(100, 300);
+		Input.PressMouseButton(0);
+		drawer.OnPointerDown();
+		run.RunFor(0.1f);
+		foreach (float x in new[] { 140f, 180f })
+		{
+			Input.mousePosition = new Vector3(x, 300);
+			drawer.OnDrad();
+			run.RunFor(0.1f);
+		}
+		Input.ReleaseMouseButton(0);
+		drawer.OnPointerUp();
+		run.RunFor(0.5f);
+
+		Melvotra.Model.Studio.Line line = manager.currentLines.Single();
+		Assert.Equal((Color.red, 6f, 4), (line.LineColor, line.LineWidth, line.Points.Count));
+		Assert.True(line.Points.Last().x > line.Points.First().x);
+
+		// Erase: the score view (a viewport of 1080) is swiped as StudioPlayerBehaviour's swipe does, which shows the line's object,
+		// and the pointer held down passes over it.
+		menu.OnStartErase();
+		manager.ScoresScroller.sizeDelta = new Vector2(1920, 1080);
+		manager.UpdateAnnotationsForSwipe();
+		Until(run, () => manager.currentLineBehaviours.Single() != null);
+		Input.PressMouseButton(0);
+		manager.currentLineBehaviours.Single().OnPointerEnter();
+		Input.ReleaseMouseButton(0);
+		run.RunFor(0.1f);
+		Assert.Empty(manager.currentLines);
+
+		// Undo brings the erased line back, and the sheet keeps it.
+		menu.OnUndoButtonClick();
+		manager.SaveAnnotationChanges();
+		Melvotra.Model.Studio.Line kept = manager.CurrentScore.AnnotationSheets[0].Lines.Single();
+		Assert.Equal((line.Position, Color.red, 6f, line.Points), (kept.Position, kept.LineColor, kept.LineWidth, kept.Points));
+		NoExceptions(run);
+	}
+
+	private static void AddTextAnnotation()
+	{
+		using MelvotraRun run = SignedIn(subscribed: false);
+		AnnotationsManagerBehaviour manager = EditingBench(run);
+		StudioMenuBehaviour menu = manager.StudioMenu;
+		menu.TextToggleGroup = ColorToggles(Color.blue);
+		menu.TextFontSizeSlider = Blank<Slider>();
+		(menu.TextFontSizeSlider.maxValue, menu.TextFontSizeSlider.value) = (60, 30);
+		menu.OnSelectMenu((int)STUDIO_MENUS.Text);
+
+		// A click on the score opens the text field there; the text is typed and saved.
+		TextAnnotationCreatorBehaviour creator = menu.TextAnnotationCreator;
+		Input.mousePosition = new Vector3(200, 400);
+		Input.PressMouseButton(0);
+		creator.OnPointerDown();
+		run.RunFor(0.1f);
+		Input.ReleaseMouseButton(0);
+		creator.OnPointerUp();
+		run.RunFor(0.1f);
+		TextAnnotationCreationBehaviour field = creator.GetComponentInChildren<TextAnnotationCreationBehaviour>(true);
+		field.MyInputField.text = "dolce";
+		field.OnInputFieldValueChanged();
+		run.RunFor(0.1f);
+		field.OnSaveButtonClick();
+		run.RunFor(0.5f);
+
+		TextAnnotation text = manager.currentTextAnnotations.Single();
+		Assert.Equal(("dolce", 30, Color.blue), (text.Text, text.FontSize, text.TextColor));
+		manager.SaveAnnotationChanges();
+		Assert.Equal("dolce", manager.CurrentScore.AnnotationSheets[0].TextAnnotations.Single().Text);
+		NoExceptions(run);
+	}
+
+	private static void AddCommentBox()
+	{
+		using MelvotraRun run = SignedIn(subscribed: false);
+		AnnotationsManagerBehaviour manager = EditingBench(run);
+		StudioMenuBehaviour menu = manager.StudioMenu;
+		CommentBoxPanelBehaviour panel = menu.CommentBoxPanel.GetComponent<CommentBoxPanelBehaviour>();
+		menu.OnSelectMenu((int)STUDIO_MENUS.CommentBox);
+
+		panel.OnAddNoteButtonClick();
+		panel.OnAddNoteButtonClick();
+		run.RunFor(0.5f);
+
+		Assert.Equal(new[] { 1, 2 }, manager.currentCommentBoxes.Select(c => c.NumericTitle));
+		CommentBox box = manager.currentCommentBoxes[0];
+		Assert.Equal((panel.GetTitleFS(), panel.GetDescriptionFS(), Color.black, Color.gray), (box.TitleFontSize, box.FontSize, box.TitleTextColor, box.TextColor));
+		manager.SaveAnnotationChanges();
+		Assert.Equal(new[] { 1, 2 }, manager.CurrentScore.AnnotationSheets[0].CommentBoxes.Select(c => c.NumericTitle));
+		NoExceptions(run);
+	}
+
 	// ----- helpers -----
+
+	/// <summary>The bench in the studio's scroll mode, with an empty sheet of Ann's selected and the annotation menu open.</summary>
+	private static AnnotationsManagerBehaviour EditingBench(MelvotraRun run)
+	{
+		AnnotationsManagerBehaviour manager = OpenBench(run, bySubscription: false);
+		StudioInitializerBehaviour.PPagingOn = false;
+		manager.CurrentScore.AnnotationSheets.Add(new Sheet(0, Term("Mine"), false, "", "", 0, "2026-01-01 10:00:00"));
+		manager.CurrentAnnotationSheetId = 0;
+		BasicObjects.Instance.StudioMenu = manager.StudioMenu;
+		// The studio's player under the score, there for the tools to find (its accompaniment button has a caption; playback is not run),
+		// and the drawing and text surfaces, shown.
+		StudioPlayerBehaviour player = manager.StudioInitializer.StudioPlayer;
+		Text caption = Root<Text>();
+		caption.transform.SetParent(player.ChooseAccompanimentButton.transform, false);
+		player.ChooseAccompanimentButton.gameObject.SetActive(true);
+		player.enabled = false;
+		player.gameObject.SetActive(true);
+		manager.StudioMenu.VectorDrawer.gameObject.SetActive(true);
+		manager.StudioMenu.TextAnnotationCreator.gameObject.SetActive(true);
+		// The studio's prefabs of a stroke (its line and hit area) and of the text field, and its event system.
+		LineBehaviour line = new GameObject("Line", typeof(RectTransform), typeof(LineRenderer), typeof(RawImage)).AddComponent<LineBehaviour>();
+		line.transform.SetParent(Blank<RawImage>().transform, false);
+		VectorDrawerBehaviour drawer = manager.StudioMenu.VectorDrawer;
+		(drawer.StudioMenu, drawer.AnnotationManager, drawer.LinePrefab, manager.LinePrefab) = (manager.StudioMenu, manager, line, line);
+		TextAnnotationCreationBehaviour field = Blank<TextAnnotationCreationBehaviour>();
+		(field.MyInputField, field.MyVisibleText) = (Child<InputField>(field.transform).GetComponent<InputField>(), Child<Text>(field.transform).GetComponent<Text>());
+		TextAnnotationCreatorBehaviour creator = manager.StudioMenu.TextAnnotationCreator;
+		(creator.AnnotationsManager, creator.StudioMenu, creator.TextAnnotationCreationPrefab) = (manager, manager.StudioMenu, field);
+		new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+		// The comment box panel: font sizes, colours (black titles, grey descriptions) and its font holders.
+		CommentBoxPanelBehaviour panel = Blank<CommentBoxPanelBehaviour>();
+		(panel.StudioMenu, panel.TextAnnotationCreator, panel.TitleFS, panel.DescriptionFS) = (manager.StudioMenu, creator, Blank<Slider>(), Blank<Slider>());
+		(panel.TitleFontHolder, panel.DescriptionFontHolder) = (Blank<RawImage>().GetComponent<RectTransform>(), Blank<RawImage>().GetComponent<RectTransform>());
+		(panel.TitleC, panel.DescriptionC) = (ColorToggles(Color.black), ColorToggles(Color.gray));
+		(panel.TitleColorToggles, panel.DescriptionColorToggles) = (panel.TitleC.ActiveToggles().ToArray(), panel.DescriptionC.ActiveToggles().ToArray());
+		manager.StudioMenu.CommentBoxPanel = panel.GetComponent<RectTransform>();
+		creator.CommentBoxPanel = panel;
+		manager.StudioMenu.OnSelectMenu((int)STUDIO_MENUS.Main);
+		run.RunFor(0.5f);
+		return manager;
+	}
+
+	/// <summary>A toggle group with one colour toggle on.</summary>
+	private static ToggleGroup ColorToggles(Color color)
+	{
+		ToggleGroup group = Root<ToggleGroup>();
+		Toggle toggle = Root<Toggle>();
+		toggle.gameObject.AddComponent<ColorToggleBehaviour>();
+		toggle.GetComponent<ColorToggleBehaviour>().Image = Blank<Image>();
+		toggle.GetComponent<ColorToggleBehaviour>().Image.color = color;
+		toggle.group = group;
+		toggle.isOn = true;
+		return group;
+	}
 
 	/// <summary>Starts the app signed in as Email (with an active paid subscription or none) and waits for the shop.</summary>
 	private static MelvotraRun SignedIn(bool subscribed)

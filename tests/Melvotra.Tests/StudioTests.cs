@@ -33,6 +33,13 @@ public class StudioTests
 	[Fact]
 	public void ASongAlreadyRatedOnTheServerIsMarkedRatedWithoutThePopup() => FreshApp.Run(GetType(), nameof(AlreadyRated));
 
+	[Fact]
+	public void TheNextScoreButtonOfAScoreOpenedFromAFolderOpensTheFoldersNextScore() => FreshApp.Run(GetType(), nameof(NextInFolder));
+
+	// Rules the jobs rest on.
+	[Fact]
+	public void ASubscriptionScoreWithoutAnActiveSubscriptionIsNotOpenedAsTheNextInAFolder() => FreshApp.Run(GetType(), nameof(NextInFolderNeedsSubscription));
+
 
 
 	private static void OpenAndPlay()
@@ -210,7 +217,84 @@ public class StudioTests
 		NoExceptions(run);
 	}
 
+	private static void NextInFolder()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		StudioInitializerBehaviour studio = OpenFromFolder(run, subscriptionNeighbour: false);
+		// The first score of the folder: a next button and no previous one.
+		Assert.True(studio.FolderScrollNextButton.activeSelf);
+		Assert.False(studio.FolderScrollPrevButton.activeSelf);
+
+		// Next: the server logs the open of the second score, and the studio holds it.
+		int studios = run.Log.Count(l => l.StartsWith("Scene loaded: Studio"));
+		studio.OnFolderScrollButtonClick(true);
+		Assert.True(run.RunUntil(() => run.Log.Count(l => l.StartsWith("Scene loaded: Studio")) > studios && StudioPlayerBehaviour.Instance != null, 20), string.Join("\n", run.Exceptions));
+		run.RunFor(2);
+		Assert.Equal(801010, StudioDataHolderBehaviour.Instance.CurrentScore.ScoreId);
+		Assert.Equal("Lessons", StudioDataHolderBehaviour.Instance.StartingSongFromFolderName);
+		Assert.True(run.RunUntil(() => run.Store.Read(s => s.ScoreOpens.Any(o => o.SongId == 80101))));
+		NoExceptions(run);
+	}
+
+	private static void NextInFolderNeedsSubscription()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		StudioInitializerBehaviour studio = OpenFromFolder(run, subscriptionNeighbour: true);
+		// Minuet is the only neighbour and it is not playable: no next button.
+		Assert.False(studio.FolderScrollNextButton.activeSelf);
+
+		// A click anyway opens nothing and logs nothing.
+		int requests = run.Requests.Length;
+		studio.OnFolderScrollButtonClick(true);
+		run.RunFor(3);
+		Assert.Equal(764890, StudioDataHolderBehaviour.Instance.CurrentScore.ScoreId);
+		Assert.DoesNotContain(run.Requests.Skip(requests), r => r.Contains("ScoreOpen"));
+		Assert.Equal(0, run.Store.Read(s => s.ScoreOpens.Count(o => o.SongId == 80101)));
+		NoExceptions(run);
+	}
+
 	// ---- helpers ----
+
+	/// <summary>
+	/// Rita signed in with the folder Lessons (on the server and on this device) holding Ode to Joy (free) then Minuet in G, both stored; Minuet bought,
+	/// or (subscriptionNeighbour) by subscription without one; opens Ode to Joy from the open folder as its row's play button does, and runs the app until the studio is up.
+	/// </summary>
+	private static StudioInitializerBehaviour OpenFromFolder(MelvotraRun run, bool subscriptionNeighbour)
+	{
+		int folderId = 0;
+		SignIn(run, Rita(), s =>
+		{
+			folderId = s.NextId++;
+			s.Folders.Add(new Folder { Id = folderId, Owner = "rita@example.com", Name = "Lessons", ScoreIds = { 76489, 80101 }, Created = Store.Now, EditDate = Store.Now });
+			if (!subscriptionNeighbour) s.Accounts.Single(a => a.Email == "rita@example.com").Purchases.Add(new Purchase { SongId = 80101, Date = Store.Now, Price = "499", Currency = "USD", Store = "web" });
+		});
+		StoreScore(run, 76489, levels: 1);
+		StoreScore(run, 80101, levels: 1, bySubscription: subscriptionNeighbour);
+		string cabinet = System.IO.Path.Combine(Melvotra.Utils.FileUtils.GetRootAddress(), "Cabinet.xml");
+		System.Xml.Linq.XElement data = System.Xml.Linq.XElement.Load(cabinet);
+		int position = 0;
+		foreach (System.Xml.Linq.XElement folder in data.Elements("ShoppingItems").Select(i => i.Element("Folders")))
+		{
+			folder.Element("FolderName").Value = "Lessons";
+			folder.Element("PositionInFolder").Value = (position++).ToString();
+		}
+		data.Save(cabinet);
+		PlayerPrefs.SetString("FoldersName", "Lessons");
+		PlayerPrefs.SetString("FoldersId", folderId.ToString(System.Globalization.CultureInfo.InvariantCulture));
+		PlayerPrefs.Save();
+
+		StartInShop(run);
+		BasicObjects.Instance.FoldersManager.OpenFolder("Lessons");
+		CabinetItemBehaviour Row() => UnityEngine.Object.FindObjectsOfType<CabinetItemBehaviour>(true).FirstOrDefault(c => c.IsInFolder && c.Item?.SongId == 76489);
+		Until(run, () => Row() != null, 10);
+		Row().OnPlayClick();
+		Assert.True(run.RunUntil(() => StudioPlayerBehaviour.Instance != null && run.Log.Any(l => l.StartsWith("Scene loaded: Studio")), 20), string.Join("\n", run.Exceptions));
+		run.RunFor(2);
+		Assert.Equal(764890, StudioDataHolderBehaviour.Instance.CurrentScore.ScoreId);
+		Assert.Equal("Lessons", StudioDataHolderBehaviour.Instance.StartingSongFromFolderName);
+		NoExceptions(run);
+		return UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>();
+	}
 
 	/// <summary>Rita's account (instrument 42, level 1), for SignIn.</summary>
 	private static Account Rita() => new Account { Id = 90, Email = "rita@example.com", Name = "Rita", InstrumentId = 42, LevelId = 1, Created = Store.Now };

@@ -78,10 +78,18 @@ namespace UnityEngine
         public float deltaTime => 0f;
     }
 
-    /// <summary>Nothing is ever pressed or touched: a mouse is present, at the origin.</summary>
+    /// <summary>
+    /// Nothing is touched and no key is pressed: a mouse is present, at the origin with no button held, unless a test
+    /// (stand-in only) sets mousePosition and calls PressMouseButton/ReleaseMouseButton, which GetMouseButtonDown/Up report in that frame.
+    /// </summary>
     public static class Input
     {
-        public static Vector3 mousePosition => Vector3.zero;
+        public static Vector3 mousePosition { get; set; } = Vector3.zero;
+        private static readonly System.Collections.Generic.Dictionary<int, (bool held, int frame)> s_Mouse = new System.Collections.Generic.Dictionary<int, (bool held, int frame)>();
+        /// <summary>Stand-in only: the button goes down now (GetMouseButtonDown answers during this frame).</summary>
+        public static void PressMouseButton(int button) => s_Mouse[button] = (true, Time.frameCount);
+        /// <summary>Stand-in only: the button goes up now (GetMouseButtonUp answers during this frame).</summary>
+        public static void ReleaseMouseButton(int button) => s_Mouse[button] = (false, Time.frameCount);
         public static Vector2 mouseScrollDelta => Vector2.zero;
         public static bool mousePresent => true;
         public static bool anyKey => false;
@@ -112,9 +120,9 @@ namespace UnityEngine
         public static bool GetKeyDown(string name) => false;
         public static bool GetKeyUp(KeyCode key) => false;
         public static bool GetKeyUp(string name) => false;
-        public static bool GetMouseButton(int button) => false;
-        public static bool GetMouseButtonDown(int button) => false;
-        public static bool GetMouseButtonUp(int button) => false;
+        public static bool GetMouseButton(int button) => s_Mouse.TryGetValue(button, out var m) && m.held;
+        public static bool GetMouseButtonDown(int button) => s_Mouse.TryGetValue(button, out var m) && m.held && m.frame == Time.frameCount;
+        public static bool GetMouseButtonUp(int button) => s_Mouse.TryGetValue(button, out var m) && !m.held && m.frame == Time.frameCount;
         public static bool GetButton(string buttonName) => false;
         public static bool GetButtonDown(string buttonName) => false;
         public static bool GetButtonUp(string buttonName) => false;
