@@ -17,12 +17,10 @@ namespace UnityEngine
     internal sealed class EngineSyncContext : SynchronizationContext
     {
         internal readonly ConcurrentQueue<(SendOrPostCallback, object)> m_Queue = new ConcurrentQueue<(SendOrPostCallback, object)>();
-        internal readonly AutoResetEvent m_Signal = new AutoResetEvent(false);
 
         public override void Post(SendOrPostCallback d, object state)
         {
             m_Queue.Enqueue((d, state));
-            m_Signal.Set();
         }
 
         public override void Send(SendOrPostCallback d, object state)
@@ -650,12 +648,6 @@ namespace UnityEngine
                 if (m == null) continue;
                 InvokeMessage(mb, m, m.GetParameters().Length == 0 ? null : args);
             }
-        }
-
-        internal static void WaitIdle(int milliseconds)
-        {
-            if (!s_Context.m_Queue.IsEmpty) return;
-            s_Context.m_Signal.WaitOne(milliseconds);
         }
 
         internal static void RequestQuit()

@@ -36,12 +36,12 @@ namespace UnityEngine
         {
             if (done == null) throw new ArgumentNullException(nameof(done));
             var sw = Stopwatch.StartNew();
-            while (true)
+            for (long frames = 1; ; frames++)
             {
                 Engine.Step();
                 if (done()) return true;
                 if (sw.Elapsed.TotalSeconds >= timeoutSeconds) return done();
-                Engine.WaitIdle(1);
+                Pace(sw, frames);
             }
         }
 
@@ -49,13 +49,21 @@ namespace UnityEngine
         public static void Run(double timeoutSeconds = double.PositiveInfinity)
         {
             var sw = Stopwatch.StartNew();
-            while (!Engine.s_QuitRequested)
+            for (long frames = 1; !Engine.s_QuitRequested; frames++)
             {
                 Engine.Step();
                 if (Engine.s_QuitRequested) break;
                 if (sw.Elapsed.TotalSeconds >= timeoutSeconds) break;
-                Engine.WaitIdle(1);
+                Pace(sw, frames);
             }
+        }
+
+        // Frames keep to real time, as in Unity: a frame starts no sooner than FrameStep after the one before,
+        // so game-time waits and timeouts last as long as they say.
+        private static void Pace(Stopwatch sw, long frames)
+        {
+            double ahead = frames * FrameStep - sw.Elapsed.TotalSeconds;
+            if (ahead > 0) System.Threading.Thread.Sleep(TimeSpan.FromSeconds(ahead));
         }
 
         /// <summary>
