@@ -139,6 +139,7 @@ public class ShopBehaviour : MonoBehaviour {
                     {
                         PersistentSingletonPrefab<NetworkManagerBehaviour>.Instance.UpdateInformationAfterOfflineChange();
                     }
+                    BasicObjects.Instance.BackgroundCoroutines.CheckForNewPurchasesAndDeviceLimitation();
                 }
                 else
                 {

@@ -17,14 +17,26 @@ public static class LauncherScene
 		preloader.Cursor = (RectTransform)Child(preloaderObject, "Cursor").transform;
 		preloader.ProgressText = Child(preloaderObject, "ProgressText").AddComponent<Text>();
 		preloader.ExtraText = Child(preloaderObject, "ExtraText").AddComponent<Text>();
+		// The blocker shown to a launcher that is too old: its message and its update button, each labelled in the four languages.
 		GameObject blocker = Child(canvas, "FullScreenLauncherBlocker");
-		Child(blocker, "Text").AddComponent<Text>();
+		Label(Child(blocker, "Text"), "This launcher is out of date. Please install the new one to go on.", "Ce lanceur n'est plus à jour. Installez le nouveau pour continuer.",
+			"Dieser Launcher ist veraltet. Bitte installieren Sie den neuen, um fortzufahren.", "このランチャーは古くなっています。続けるには新しいランチャーをインストールしてください。");
+		GameObject button = Child(blocker, "UpdateButton");
+		Label(Child(button, "Text"), "Update", "Mettre à jour", "Aktualisieren", "アップデート");
 		LauncherManagerBehaviour manager = new GameObject("LauncherManager").AddComponent<LauncherManagerBehaviour>();
+		button.AddComponent<Button>().onClick.AddListener(manager.OnLauncherUpdateClick);
 		manager.Preloader = preloader;
 		manager.MainCanvas = canvas.GetComponent<Canvas>();
 		manager.IntroVideo = new GameObject("IntroVideo").AddComponent<VideoPlayer>();
 		manager.FullScreenLauncherBlocker = blocker;
 		return manager;
+	}
+
+	private static void Label(GameObject label, string english, string french, string german, string japanese)
+	{
+		label.AddComponent<Text>();
+		TranslateBehaviour translate = label.AddComponent<TranslateBehaviour>();
+		(translate.Eng, translate.Fr, translate.De, translate.Jp) = (english, french, german, japanese);
 	}
 
 	private static GameObject Child(GameObject parent, string name)

@@ -43,7 +43,12 @@ public static class MelvotraScenes
 	public static void Shop()
 	{
 		Root<BasicObjects>();
-		Root<ScreenManager>().TunerPanel = Gauge(Blank<TunerControllerBehaviour>());
+		RectTransform canvas = SceneCanvas();
+		With(Root<ScreenManager>(), m =>
+		{
+			m.TunerPanel = Gauge(Blank<TunerControllerBehaviour>());
+			m.UniversalPopup = Popup<UniversalPopupBehaviour>(canvas);
+		});
 		Root<ShopBehaviour>().WelcomeRegisterPanel = WelcomePanel();
 		Root<SettingsManagerBehaviour>();
 		Root<PopupInitializerBehaviour>();
@@ -157,7 +162,7 @@ public static class MelvotraScenes
 			piano.BlackKeyPrefab = Blank<VisualPianoKeyBehaviour>().GetComponent<RectTransform>();
 		});
 		Root<StudioMenuBehaviour>();
-		Root<PopupInitializerBehaviour>();
+		Root<PopupInitializerBehaviour>().DefaultStudioPopup = Popup<Canvas>(SceneCanvas(), typeof(DefaultStudioPopupBehaviour));
 		Root<PrintingManagerBehaviour>();
 		Root<WebCameraManagerBehaviour>();
 		Root<TomContestControllerBehaviour>();
@@ -218,6 +223,22 @@ public static class MelvotraScenes
 		GameObject blank = new GameObject(typeof(T).Name, others.Prepend(typeof(T)).Prepend(typeof(RectTransform)).ToArray());
 		blank.SetActive(false);
 		return blank.GetComponent<T>();
+	}
+
+	/// <summary>The scene's canvas, a screen in size, that its popups sit under.</summary>
+	private static RectTransform SceneCanvas()
+	{
+		RectTransform canvas = Root<Canvas>().GetComponent<RectTransform>();
+		canvas.sizeDelta = new Vector2(1920, 1080);
+		return canvas;
+	}
+
+	/// <summary>A popup holding T and the other components under the scene's canvas: closed until the code opens it.</summary>
+	private static T Popup<T>(Transform canvas, params Type[] others) where T : Component
+	{
+		T popup = Blank<T>(others);
+		popup.transform.SetParent(canvas, false);
+		return popup;
 	}
 
 	/// <summary>A shown scene object holding T, under the parent (a scene root without one).</summary>

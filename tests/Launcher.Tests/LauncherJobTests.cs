@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -67,7 +68,7 @@ public class LauncherJobTests
 		Assert.True(run.RunUntil(() => run.Manager.FullScreenLauncherBlocker.activeSelf));
 		Assert.False(run.Preloader.ProgressText.enabled);
 		Assert.False(EngineLoop.QuitRequested);
-		run.Manager.OnLauncherUpdateClick();
+		run.Manager.FullScreenLauncherBlocker.GetComponentInChildren<Button>().onClick.Invoke();
 		Assert.True(EngineLoop.QuitRequested);
 		Assert.EndsWith("/files/launcher/update.html", Assert.Single(Application.OpenedURLs));
 	}
@@ -84,18 +85,15 @@ public class LauncherJobTests
 	}
 
 	[Fact]
-	public void TranslatedTextsFollowTheSystemLanguage()
+	public void TheBlockersTextsFollowTheSystemLanguage()
 	{
 		using LauncherRun run = new LauncherRun();
-		GameObject label = new GameObject("Label", typeof(RectTransform));
-		Text text = label.AddComponent<Text>();
-		TranslateBehaviour translate = label.AddComponent<TranslateBehaviour>();
-		translate.Eng = "Update";
-		translate.Fr = "Mettre|||à jour";
+		run.SetMinLauncherVersion(9);
+		run.Start();
+		Assert.True(run.RunUntil(() => run.Manager.FullScreenLauncherBlocker.activeSelf));
 		EngineLoop.Step();
-		Assert.Equal("Mettre\nà jour", text.text);
-		translate.Fr = "";
-		Assert.Equal("Update", translate.GetLocalizedText());
+		Text[] texts = run.Manager.FullScreenLauncherBlocker.GetComponentsInChildren<Text>();
+		Assert.Equal(new[] { "Ce lanceur n'est plus à jour. Installez le nouveau pour continuer.", "Mettre à jour" }, texts.Select(t => t.text));
 	}
 
 	[Theory]

@@ -53,20 +53,25 @@ namespace UnityEngine.SceneManagement
     /// <summary>
     /// Blank stand-ins for the references a scene file would have wired. For each behaviour added by a scene
     /// builder, every serialized field (public or [SerializeField], non-static) that is null gets:
-    /// - Component/GameObject types: an existing instance of that product (non-engine) behaviour type in the
-    ///   scene when there is one (never the behaviour itself) and no product class derives from that type (a
-    ///   field of a base type such as PanelBase names one particular object); otherwise a new inactive
-    ///   GameObject (with a RectTransform, as UI objects have) named after the field, holding that component
-    ///   (engine types such as RectTransform, Text or GameObject always get a new one, so no two fields share a
-    ///   blank by accident). An abstract Graphic/TMP_Text gets an Image/TextMeshProUGUI; a Selectable's target
-    ///   graphic is an Image on its own object; a ScrollRect's viewport is its child and its content the
-    ///   viewport's child. Placeholders are filled the same way, to depth 6.
+    /// - nothing, when the product's code assigns the field itself (outside constructors): it is filled at run time;
+    /// - Component/GameObject types: an object the builder made (not a placeholder) of that product type, when
+    ///   there is one (never the behaviour itself) and no product class derives from that type; otherwise a new
+    ///   GameObject of its own named after the field, holding that component (with a RectTransform, as UI objects
+    ///   have). What the code opens (a PanelBase, or a field named as a panel or popup) starts closed at the
+    ///   scene's root; a prefab (a field named so) is shown, kept under an inactive holder as an asset is, so its
+    ///   copies run; every other placeholder is a shown part under its owner, so a prefab's copies carry their own.
+    ///   An abstract type gets its one concrete product subclass (else stays null); an abstract Graphic/TMP_Text
+    ///   gets an Image/TextMeshProUGUI; a Selectable's target graphic is an Image on its own object; a ScrollRect's
+    ///   viewport is its child and its content the viewport's child. Placeholders are filled the same way, to depth 6.
     /// - strings: ""; List&lt;T&gt;/arrays: a new empty collection; [Serializable] classes (UnityEvents too): a new
     ///   instance, as Unity's deserialization gives.
     /// </summary>
     internal static class Placeholders
     {
         internal const int MaxDepth = 6;
+
+        private static readonly HashSet<GameObject> s_Made = new HashSet<GameObject>();
+        private static GameObject s_Assets, s_KeptAssets;
 
         internal static void Fill(List<Component> added)
         {
@@ -88,6 +93,7 @@ namespace UnityEngine.SceneManagement
                 object filled = null;
                 if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))
                 {
+                    if (!SerializedState.IsEngineType(f.DeclaringType) && AssignedByCode(f)) continue;
                     filled = Reference(target, f, ft, depth);
                 }
                 else if (ft == typeof(string))
@@ -118,25 +124,39 @@ namespace UnityEngine.SceneManagement
             if (type != typeof(GameObject) && !SerializedState.IsEngineType(type) && !HasSubclasses(type))
             {
                 foreach (var o in Engine.FindAll(type, true))
-                    if (!ReferenceEquals(o, owner)) return o;
+                    if (!ReferenceEquals(o, owner) && o is Component oc && !s_Made.Contains(oc.m_GameObject)) return o;
             }
             if (owner is UnityEngine.UI.Selectable && f.Name == "m_TargetGraphic")
                 return owner.GetComponent<UnityEngine.UI.Graphic>() ?? owner.gameObject.AddComponent<UnityEngine.UI.Image>();
             if (depth > MaxDepth) return null;
             if (type.IsAbstract && type.IsAssignableFrom(typeof(UnityEngine.UI.Image))) type = typeof(UnityEngine.UI.Image);
             else if (type.IsAbstract && type.IsAssignableFrom(typeof(TMPro.TextMeshProUGUI))) type = typeof(TMPro.TextMeshProUGUI);
-            if (type != typeof(GameObject) && (type.IsAbstract || type.IsInterface)) return null;
+            else if (type.IsAbstract && !SerializedState.IsEngineType(type)) type = OnlySubclass(type);
+            if (type == null || (type != typeof(GameObject) && (type.IsAbstract || type.IsInterface))) return null;
 
             var go = new GameObject(f.Name);
-            go.m_ActiveSelf = false;
-            if (owner.m_GameObject != null && owner.m_GameObject.Root.m_DontDestroyOnLoad) go.m_DontDestroyOnLoad = true;
+            s_Made.Add(go);
             var rect = go.ConvertToRectTransform();
+            string name = f.Name.ToLowerInvariant();
+            bool kept = owner.m_GameObject != null && owner.m_GameObject.Root.m_DontDestroyOnLoad;
             if (owner is UnityEngine.UI.ScrollRect scroll && (f.Name == "m_Viewport" || f.Name == "m_Content"))
             {
-                go.m_ActiveSelf = true;
                 if (f.Name == "m_Content" && scroll.viewport == null)
                     scroll.viewport = (RectTransform)Reference(owner, typeof(UnityEngine.UI.ScrollRect).GetField("m_Viewport", BindingFlags.Instance | BindingFlags.NonPublic), typeof(RectTransform), depth);
                 rect.SetParent(f.Name == "m_Content" ? scroll.viewport : scroll.transform, false);
+            }
+            else if (name.Contains("prefab"))
+            {
+                rect.SetParent(Assets(kept).transform, false);
+            }
+            else if (IsPanel(type) || name.Contains("panel") || name.Contains("popup"))
+            {
+                go.m_ActiveSelf = false;
+                go.m_DontDestroyOnLoad = kept;
+            }
+            else if (owner.m_GameObject != null)
+            {
+                rect.SetParent(owner.transform, false);
             }
             if (type == typeof(GameObject)) return go;
             if (type == typeof(Transform) || type == typeof(RectTransform)) return rect;
@@ -147,19 +167,106 @@ namespace UnityEngine.SceneManagement
             return c;
         }
 
+        /// <summary>The inactive holder of the scene's (or the kept objects') prefab placeholders.</summary>
+        private static GameObject Assets(bool kept)
+        {
+            ref GameObject holder = ref (kept ? ref s_KeptAssets : ref s_Assets);
+            if (holder == null || holder.m_Destroyed)
+            {
+                holder = new GameObject(kept ? "Kept prefabs" : "Prefabs") { m_ActiveSelf = false, m_DontDestroyOnLoad = kept };
+                s_Made.Add(holder);
+            }
+            return holder;
+        }
+
+        private static bool IsPanel(Type type)
+        {
+            for (Type t = type; t != null; t = t.BaseType)
+                if (t.Name == "PanelBase") return true;
+            return false;
+        }
+
+        private static Type OnlySubclass(Type type)
+        {
+            Type only = null;
+            foreach (var t in AssemblyTypes(type.Assembly))
+            {
+                if (t == null || t.IsAbstract || !type.IsAssignableFrom(t)) continue;
+                if (only != null) return null;
+                only = t;
+            }
+            return only;
+        }
+
         private static readonly Dictionary<Type, bool> s_HasSubclasses = new Dictionary<Type, bool>();
 
         private static bool HasSubclasses(Type type)
         {
             if (!s_HasSubclasses.TryGetValue(type, out bool has))
             {
-                Type[] types;
-                try { types = type.Assembly.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types; }
-                foreach (var t in types)
+                foreach (var t in AssemblyTypes(type.Assembly))
                     if (t != null && t != type && type.IsAssignableFrom(t)) { has = true; break; }
                 s_HasSubclasses[type] = has;
             }
             return has;
+        }
+
+        private static Type[] AssemblyTypes(Assembly assembly)
+        {
+            try { return assembly.GetTypes(); } catch (ReflectionTypeLoadException e) { return e.Types; }
+        }
+
+        private static readonly Dictionary<Assembly, HashSet<FieldInfo>> s_Assigned = new Dictionary<Assembly, HashSet<FieldInfo>>();
+
+        /// <summary>Whether a method of the product (not a constructor) stores into the field: the code fills it at run time.</summary>
+        private static bool AssignedByCode(FieldInfo field)
+        {
+            Assembly assembly = field.DeclaringType.Assembly;
+            if (!s_Assigned.TryGetValue(assembly, out var assigned))
+            {
+                s_Assigned[assembly] = assigned = new HashSet<FieldInfo>();
+                foreach (var t in AssemblyTypes(assembly))
+                {
+                    if (t == null) continue;
+                    foreach (var m in t.GetMethods(BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        foreach (var stored in StoredFields(m)) assigned.Add(stored);
+                }
+            }
+            return assigned.Contains(field);
+        }
+
+        private static readonly Dictionary<short, System.Reflection.Emit.OpCode> s_OpCodes = new Dictionary<short, System.Reflection.Emit.OpCode>();
+
+        private static IEnumerable<FieldInfo> StoredFields(MethodInfo method)
+        {
+            byte[] il;
+            try { il = method.GetMethodBody()?.GetILAsByteArray(); } catch (Exception) { il = null; }
+            if (il == null) yield break;
+            if (s_OpCodes.Count == 0)
+                foreach (var f in typeof(System.Reflection.Emit.OpCodes).GetFields(BindingFlags.Public | BindingFlags.Static))
+                    if (f.GetValue(null) is System.Reflection.Emit.OpCode op) s_OpCodes[op.Value] = op;
+            for (int i = 0; i < il.Length;)
+            {
+                short value = il[i] == 0xFE && i + 1 < il.Length ? (short)(0xFE00 | il[++i]) : il[i];
+                i++;
+                if (!s_OpCodes.TryGetValue(value, out var code)) yield break;
+                int size = code.OperandType switch
+                {
+                    System.Reflection.Emit.OperandType.InlineNone => 0,
+                    System.Reflection.Emit.OperandType.ShortInlineBrTarget or System.Reflection.Emit.OperandType.ShortInlineI or System.Reflection.Emit.OperandType.ShortInlineVar => 1,
+                    System.Reflection.Emit.OperandType.InlineVar => 2,
+                    System.Reflection.Emit.OperandType.InlineI8 or System.Reflection.Emit.OperandType.InlineR => 8,
+                    System.Reflection.Emit.OperandType.InlineSwitch => 4 + 4 * BitConverter.ToInt32(il, i),
+                    _ => 4,
+                };
+                if (code.Value == System.Reflection.Emit.OpCodes.Stfld.Value)
+                {
+                    FieldInfo stored = null;
+                    try { stored = method.Module.ResolveField(BitConverter.ToInt32(il, i), method.DeclaringType?.GetGenericArguments(), null); } catch (Exception) { }
+                    if (stored != null) yield return stored;
+                }
+                i += size;
+            }
         }
     }
 }
