@@ -48,6 +48,9 @@ public static class MelvotraScenes
 		{
 			m.TunerPanel = Gauge(Blank<TunerControllerBehaviour>());
 			m.UniversalPopup = Popup<UniversalPopupBehaviour>(canvas);
+			// The fixed-width and the expanding canvas keep their content in the screen's safe zone.
+			m.FixedWidthCanvasSafeZone = SceneCanvas().gameObject.AddComponent<SafeZoneBehaviour>();
+			m.ExpandCanvasSafeZone = canvas.gameObject.AddComponent<SafeZoneBehaviour>();
 		});
 		Root<ShopBehaviour>().WelcomeRegisterPanel = WelcomePanel();
 		Root<SettingsManagerBehaviour>();

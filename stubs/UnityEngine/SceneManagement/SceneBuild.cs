@@ -57,9 +57,11 @@ namespace UnityEngine.SceneManagement
     /// - Component/GameObject types: an object the builder made (not a placeholder) of that product type, when
     ///   there is one (never the behaviour itself) and no product class derives from that type; otherwise a new
     ///   GameObject of its own named after the field, holding that component (with a RectTransform, as UI objects
-    ///   have). What the code opens (a PanelBase, or a field named as a panel or popup) starts closed at the
-    ///   scene's root; a prefab (a field named so) is shown, kept under an inactive holder as an asset is, so its
-    ///   copies run; every other placeholder is a shown part under its owner, so a prefab's copies carry their own.
+    ///   have). A prefab (a field named so) is shown, kept under an inactive holder as an asset is, so its copies
+    ///   run. What the code opens (a PanelBase, or a field named as a panel or popup) and, outside a prefab, any
+    ///   other product behaviour (it may be another scene's manager) starts closed at the scene's root. Every other
+    ///   placeholder (engine parts: labels, buttons, images, layouts; a prefab's own behaviours) is a shown part
+    ///   under its owner, so a prefab's copies carry their own.
     ///   An abstract type gets its one concrete product subclass (else stays null); an abstract Graphic/TMP_Text
     ///   gets an Image/TextMeshProUGUI; a Selectable's target graphic is an Image on its own object; a ScrollRect's
     ///   viewport is its child and its content the viewport's child. Placeholders are filled the same way, to depth 6.
@@ -149,7 +151,8 @@ namespace UnityEngine.SceneManagement
             {
                 rect.SetParent(Assets(kept).transform, false);
             }
-            else if (IsPanel(type) || name.Contains("panel") || name.Contains("popup"))
+            else if (IsPanel(type) || name.Contains("panel") || name.Contains("popup")
+                     || (type != typeof(GameObject) && !SerializedState.IsEngineType(type) && !InPrefab(owner)))
             {
                 go.m_ActiveSelf = false;
                 go.m_DontDestroyOnLoad = kept;
@@ -177,6 +180,12 @@ namespace UnityEngine.SceneManagement
                 s_Made.Add(holder);
             }
             return holder;
+        }
+
+        private static bool InPrefab(Component owner)
+        {
+            GameObject root = owner.m_GameObject?.Root;
+            return root != null && (root == s_Assets || root == s_KeptAssets);
         }
 
         private static bool IsPanel(Type type)
