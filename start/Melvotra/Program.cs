@@ -57,7 +57,7 @@ public static class MelvotraScenes
 		Root<PopupInitializerBehaviour>();
 		Root<FrameRateManagerBehaviour>(typeof(RawImage));
 		// The folder view (the cabinet and the folders manager share it): its score rows, a prefab, are dragged to reorder the folder.
-		Blank<ViewFolderPanelBehaviour>().CabinetItemInFolderPrefab = Blank<CabinetItemBehaviour>(typeof(DraggableItemBehaviour));
+		Blank<ViewFolderPanelBehaviour>().CabinetItemInFolderPrefab = Prefab<CabinetItemBehaviour>(typeof(DraggableItemBehaviour));
 		Shown<SelectCabinetSongsButtonBehaviour>(null); // the header's select button, which the edit bar's actions look up
 		Root<FoldersManagerBehaviour>();
 		BlankTextures(Root<IconsManagerBehaviour>(), InstrumentDataConverter.GetAllInstrumentIds().Count);
@@ -67,9 +67,9 @@ public static class MelvotraScenes
 		Root<SongDetailsDownloaderBehaviour>();
 		Root<CoverImageLoaderBehaviour>();
 		Root<MyCabinetMenuBehaviour>().IsAlwaysActive = true; // the poster check and cabinet reloads run on it while another tab is open
-		Root<SearchPanelBehaviour>().DownloadMoreTxtPrefab = Blank<Text>().gameObject;
+		Root<SearchPanelBehaviour>().DownloadMoreTxtPrefab = Prefab<Text>().gameObject;
 		Root<FiltersManagerBehaviour>();
-		With(Root<DiscoverPanelBehaviour>(), d => { d.CategorySectionPrefab = Blank<CategorySectionBehaviour>(); d.ScrollManager = Blank<DisablingScrollBehaviour>(); });
+		With(Root<DiscoverPanelBehaviour>(), d => { d.CategorySectionPrefab = Prefab<CategorySectionBehaviour>(); d.ScrollManager = Blank<DisablingScrollBehaviour>(); });
 		Root<NavigationBarBehaviour>();
 	}
 
@@ -80,7 +80,7 @@ public static class MelvotraScenes
 		{
 			// The levels' buttons (a prefab with its number and name) are laid out in a grid.
 			c.ScrollViewContent = Shown<GridLayoutGroup>(null).GetComponent<RectTransform>();
-			c.ScoreButtonPrefab = Blank<ChooseLevelButtonBehaviour>();
+			c.ScoreButtonPrefab = Prefab<ChooseLevelButtonBehaviour>();
 			c.ScoreButtonPrefab.NumberTextField = Shown<Text>(c.ScoreButtonPrefab.transform);
 			c.ScoreButtonPrefab.NameTextField = Shown<Text>(c.ScoreButtonPrefab.transform);
 		});
@@ -102,8 +102,8 @@ public static class MelvotraScenes
 			lines.ScoresScroller = scroller;
 			lines.ScoresScrollerTransform = scroller.GetComponent<RectTransform>();
 			lines.ScoresContainerTransform = scores;
-			lines.ScoreLineImagePrefab = Blank<RawImage>().rectTransform;
-			lines.MeasureButtonPrefab = Blank<Button>(typeof(MeasureButtonBehaviour), typeof(CanvasGroup));
+			lines.ScoreLineImagePrefab = Prefab<RawImage>().rectTransform;
+			lines.MeasureButtonPrefab = Prefab<Button>(typeof(MeasureButtonBehaviour), typeof(CanvasGroup));
 		}
 		// The page mode's scroller and its cursor.
 		PScrollerBehaviour pages = Root<PScrollerBehaviour>();
@@ -126,8 +126,7 @@ public static class MelvotraScenes
 			s.ChooseAnnotationsScrollView = Blank<ScrollRect>().GetComponent<RectTransform>();
 			s.ChooseAccompanimentScrollView = Shown<ScrollRect>(null).gameObject.AddComponent<ScrollViewRenderRequesterBehaviour>().GetComponent<RectTransform>();
 			// The popups' rows (a prefab with its label) go into their shown containers.
-			s.ChooseInPopUpButtonPrefab = Shown<Button>(null);
-			s.ChooseInPopUpButtonPrefab.gameObject.AddComponent<ChooseInPopUpButtonBehaviour>();
+			s.ChooseInPopUpButtonPrefab = Prefab<Button>(typeof(ChooseInPopUpButtonBehaviour));
 			Shown<Text>(s.ChooseInPopUpButtonPrefab.transform);
 			s.ChooseAccompanimentContainer = Shown<RectTransform>(null);
 			s.ChooseAnnotationsContainer = Shown<RectTransform>(null);
@@ -157,12 +156,12 @@ public static class MelvotraScenes
 			BlankTextures(v, 12);
 			v.RecordButtonText = Blank<Text>().rectTransform;
 			// The visual piano (a prefab): its keyboard pictures and its white and black key prefabs.
-			VisualPianoBehaviour piano = v.VisualPianoPrefab = Blank<VisualPianoBehaviour>();
+			VisualPianoBehaviour piano = v.VisualPianoPrefab = Prefab<VisualPianoBehaviour>();
 			piano.VisualKeyboardEasy = new Texture2D(1496, 200);
 			piano.VisualKeyboardNormal = new Texture2D(1496, 200);
 			piano.VisualKeyboardFull = new Texture2D(1496, 200);
-			piano.KeyPrefab = Blank<VisualPianoKeyBehaviour>().GetComponent<RectTransform>();
-			piano.BlackKeyPrefab = Blank<VisualPianoKeyBehaviour>().GetComponent<RectTransform>();
+			piano.KeyPrefab = Prefab<VisualPianoKeyBehaviour>().GetComponent<RectTransform>();
+			piano.BlackKeyPrefab = Prefab<VisualPianoKeyBehaviour>().GetComponent<RectTransform>();
 		});
 		Root<StudioMenuBehaviour>();
 		Root<PopupInitializerBehaviour>().DefaultStudioPopup = Popup<Canvas>(SceneCanvas(), typeof(DefaultStudioPopupBehaviour));
@@ -181,8 +180,8 @@ public static class MelvotraScenes
 		With(Root<WaitModeControllerBehaviour>(), w =>
 		{
 			// The score lines and the note markers (a prefab with its note name) placed on the stage; the tuner's gauge.
-			w.ScoreLinePrefab = Blank<RawImage>().rectTransform;
-			w.NoteVisualIndicatorPrefab = Shown<RawImage>(null).rectTransform;
+			w.ScoreLinePrefab = Prefab<RawImage>().rectTransform;
+			w.NoteVisualIndicatorPrefab = Prefab<RawImage>().rectTransform;
 			Shown<TMPro.TextMeshProUGUI>(w.NoteVisualIndicatorPrefab);
 			w.Tuner = Gauge(Shown<TunerBehaviour>(w.transform));
 		});
@@ -226,6 +225,21 @@ public static class MelvotraScenes
 		GameObject blank = new GameObject(typeof(T).Name, others.Prepend(typeof(T)).Prepend(typeof(RectTransform)).ToArray());
 		blank.SetActive(false);
 		return blank.GetComponent<T>();
+	}
+
+	private static GameObject prefabs;
+
+	/// <summary>A prefab holding T and the other components: shown, kept under an inactive holder as an asset is, so that its copies run.</summary>
+	private static T Prefab<T>(params Type[] others) where T : Component
+	{
+		if (prefabs == null)
+		{
+			prefabs = new GameObject("Prefabs");
+			prefabs.SetActive(false);
+		}
+		GameObject prefab = new GameObject(typeof(T).Name, others.Prepend(typeof(T)).Prepend(typeof(RectTransform)).ToArray());
+		prefab.transform.SetParent(prefabs.transform, false);
+		return prefab.GetComponent<T>();
 	}
 
 	/// <summary>The scene's canvas, a screen in size, that its popups sit under.</summary>
