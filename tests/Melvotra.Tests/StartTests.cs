@@ -44,7 +44,8 @@ public class StartTests
 		using MelvotraRun run = new MelvotraRun();
 		const string email = "ann@example.com", oldToken = SignedInToken;
 		SignIn(run, new Account { Id = 77, Email = email, Name = "Ann", InstrumentId = 43, LevelId = 2, VerifiedStudent = true, Created = Store.Now });
-		string[] startActions = { "RefreshToken", "iGetUserInfo", "iGetAppSettings", "iGetFullSubscriptionStatus", "iGetQuickAllPurchases", "iGetBottomBanner", "iGetLastPoster", "iGetQuickSections" };
+		string[] startActions = { "RefreshToken", "iGetUserInfo", "iGetAppSettings", "iGetFullSubscriptionStatus", "iGetQuickAllPurchases", "iGetBottomBanner", "iGetLastPoster", "iGetQuickSections",
+			"iCheckDeviceLimitationWithMessage", "iCheckNewPurchases" };
 		run.Start();
 		Assert.True(run.RunUntil(() => startActions.All(a => run.Requests.Contains("POST ws.sheetmusic.example/desktop/index.php " + a + " -> 200"))
 			&& BasicObjects.Instance.ScreenManager.PosterPanel.IsOpened));
