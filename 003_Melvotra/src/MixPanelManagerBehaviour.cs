@@ -280,7 +280,7 @@ public class MixPanelManagerBehaviour : PersistentSingletonPrefab<MixPanelManage
 			else
 				isFirstValue = false;
 
-			newJson += "\"" + value + "\"";
+			newJson += Newtonsoft.Json.JsonConvert.ToString(value);
 		}
 
 		newJson += "]}}";
@@ -303,8 +303,8 @@ public class MixPanelManagerBehaviour : PersistentSingletonPrefab<MixPanelManage
 			return;
 		}
 
-		// Keys and values go into the JSON exactly as passed, so they must not contain quotes or
-		// backslashes.
+		// Keys go into the JSON exactly as passed, so they must not contain quotes or backslashes;
+		// values are escaped.
 		string newJson = "{\"$token\": \"" + ProjectToken + "\", \"$distinct_id\": \"" +
 							  PlayerPrefs.GetString("DistinctId") + "\", \"$" + actionName + "\": {";
 
@@ -316,7 +316,7 @@ public class MixPanelManagerBehaviour : PersistentSingletonPrefab<MixPanelManage
 			else
 				isFirstParameter = false;
 
-			newJson += "\"" + parameter.Key + "\": \"" + parameter.Value + "\"";
+			newJson += "\"" + parameter.Key + "\": " + Newtonsoft.Json.JsonConvert.ToString(parameter.Value);
 		}
 
 		newJson += "}}";
@@ -395,7 +395,7 @@ public class MixPanelManagerBehaviour : PersistentSingletonPrefab<MixPanelManage
 		{
 			foreach(KeyValuePair<string, string> parameter in parameters)
 			{
-				json += ", \"" + parameter.Key + "\": \"" + parameter.Value + "\"";
+				json += ", \"" + parameter.Key + "\": " + Newtonsoft.Json.JsonConvert.ToString(parameter.Value);
 			}
 		}
 

@@ -33,6 +33,9 @@ namespace WebService
 			RegisterSharingActions();
 		}
 
+		// Actions whose text reply the app reads as it is, not as JSON.
+		static readonly HashSet<string> PlainText = new HashSet<string> { "iSetTomProductPurchase" };
+
 		void On(string action, Func<State, Req, JsonNode> run) => actions[action] = (false, run);
 		void OnWrite(string action, Func<State, Req, JsonNode> run) => actions[action] = (true, run);
 
@@ -49,7 +52,8 @@ namespace WebService
 				reply = new JsonArray();
 			}
 			else reply = a.write ? store.Update(s => a.run(s, req)) : store.Read(s => a.run(s, req));
-			return Results.Text(reply?.ToJsonString(Store.Wire) ?? "[]", "application/json");
+			string text = PlainText.Contains(action) && reply is JsonValue v && v.TryGetValue(out string plain) ? plain : reply?.ToJsonString(Store.Wire) ?? "[]";
+			return Results.Text(text, "application/json");
 		}
 
 		// The account a request acts for: the one its token names, or (when it sends no token) the one its email field names.

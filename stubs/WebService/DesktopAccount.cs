@@ -149,12 +149,13 @@ namespace WebService
 				allowed ? "" : "You can use Melvotra on " + s.Settings.MaxDevices + " devices. Remove one to continue.", Devices(a));
 		}
 
-		// data = Enc("email serverId")
+		// data = Enc("email serverId"): the encrypted email names the account (at the device limit of a sign-in the app still sends the token of the
+		// account it signed out of).
 		JsonNode RemoveUserDevice(State s, Req r)
 		{
 			var (email, id) = Pair(r["data"]);
 			var a = email == null ? null : Find(s, email);
-			if (a == null || (r["token"] != "" && User(s, r) != a)) return Error("Unknown user");
+			if (a == null) return Error("Unknown user");
 			int removed = a.Devices.RemoveAll(d => Str(d.Id) == id.Trim());
 			return removed > 0 ? A(1) : Error("Unknown device");
 		}

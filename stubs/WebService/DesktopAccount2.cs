@@ -76,14 +76,15 @@ namespace WebService
 			return A(1);
 		}
 
-		// {email, firstName, lastName, description}: 1 when a teacher's request is accepted, else 0.
+		// {email, firstName, lastName, description}: a teacher's request is stored for a person to review; [2] while it waits, [1] once the server's
+		// data marks the account verified, [0] for a request that is not a teacher's or lacks a field.
 		JsonNode VerifyTeacherStatus(State s, Req r)
 		{
 			var a = User(s, r);
 			if (a == null || a.LevelId != -1 || r["firstName"] == "" || r["lastName"] == "" || r["description"] == "") return A(0);
 			a.Name = (r["firstName"] + " " + r["lastName"]).Replace('_', ' ');
-			a.VerifiedTeacher = true;
-			return A(1);
+			a.TeacherRequest = new TeacherRequest { FirstName = r["firstName"], LastName = r["lastName"], Description = r["description"], Date = Store.Now };
+			return A(a.VerifiedTeacher ? 1 : 2);
 		}
 
 		// data = Enc(email): the account and its tokens go.

@@ -19,6 +19,9 @@ namespace WebService
 			OnWrite("iCopyFolder", CopyFolder);
 			OnWrite("iMarkAsDeleted", MarkAsDeleted);
 			On("iGetUpdatedFolder", GetUpdatedFolder);
+			// {folderName "parent>child", parentFolderId}: [1, id as text] of the owner's folder of that name under the parent, [0, message] when there is none.
+			On("iGetFolderIdByName", (s, r) => User(s, r) is Account a && s.Folders.FirstOrDefault(f => f.Owner == a.Email && !f.Deleted && f.ParentId == r.Int("parentFolderId")
+				&& f.Name == r["folderName"].Split('>')[^1]) is Folder f ? A(1, Str(f.Id)) : A(0, "Unknown folder"));
 			On("iGetAllPurchases", GetAllPurchases);
 		}
 

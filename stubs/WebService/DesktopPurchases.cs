@@ -37,15 +37,16 @@ namespace WebService
 				sub.BeenSubscribed || paid, paid ? sub.Platform : "", cancelling, secondsLeft);
 		}
 
-		// [status, count, [song ids as strings], [{folderId: name}], has more]: purchases and root folders added after lastCheckDate, oldest first, at most take songs.
+		// [status, count, [song ids as strings], [{folderId: name}], has more]: purchases (a bundle's scores, not the bundle) and root folders added after
+		// lastCheckDate, oldest first, at most take songs (nothing, in that shape, for an unknown user).
 		JsonNode CheckNewPurchases(State s, Req r)
 		{
 			var a = User(s, r);
-			if (a == null) return Error("Unknown user");
+			if (a == null) return A(0, 0, new JsonArray(), new JsonArray(), false);
 			var since = Store.ParseDate(r["lastCheckDate"]) ?? DateTime.MinValue;
 			int take = r.Int("take", 20);
 			var songs = a.Purchases.Where(p => !p.Deleted && (Store.ParseDate(p.Date) ?? DateTime.MinValue) > since)
-				.OrderBy(p => Store.ParseDate(p.Date)).Select(p => p.SongId).Distinct().ToList();
+				.OrderBy(p => Store.ParseDate(p.Date)).Select(p => p.SongId).Distinct().Where(id => !s.Scores.Any(x => x.Id == id && x.BundleIds.Count > 0)).ToList();
 			var folders = r.Bool("includeFolders")
 				? s.Folders.Where(f => f.Owner == a.Email && !f.Deleted && f.ParentId == 0 && (Store.ParseDate(f.Created) ?? DateTime.MinValue) > since).ToList()
 				: new List<Folder>();
@@ -79,8 +80,8 @@ namespace WebService
 		// [13] sub-instrument ids; then bySubscription, printingBlocked, data (score file URL), audio.
 		static JsonObject Song(Req r, Score x, Account a) => O(
 			"id", Str(x.Id), "cover", FileUrl(r, x.Cover), "title", Term(x.Title), "composer", Term(x.Composer), "accompaniment", Term(x.Accompaniment), "style", Term(x.Style),
-			"difficulty", Term(x.LevelId >= 0 && x.LevelId < LevelNames.Length ? LevelNames[x.LevelId] : ""), "date", x.Date, "instrumentId", x.InstrumentId, "tracks", x.Tracks,
-			"credits", Term(x.Arranger), "instrument", Term(InstrumentNames.TryGetValue(x.InstrumentId, out var name) ? name : ""), "partnership", "0",
+			"difficulty", Term(LevelName(x.LevelId)), "date", x.Date, "instrumentId", x.InstrumentId, "tracks", x.Tracks,
+			"credits", Term(x.Arranger), "instrument", Term(InstrumentName(x.InstrumentId)), "partnership", "0",
 			"subInstruments", x.SubInstrumentId > 0 ? A(x.SubInstrumentId) : new JsonArray(),
 			"bySubscription", !x.Free && (a == null || !Owned(a).Contains(x.Id)), "printingBlocked", x.PrintingBlocked,
 			"data", FileUrl(r, x.DataFile), "audio", FileUrl(r, x.Audio));

@@ -124,31 +124,34 @@ namespace WebService
 			_ => true
 		});
 
-		static JsonObject Level(int id) => O("id", Str(id), "name", id >= 0 && id < LevelNames.Length ? LevelNames[id] : "", "short", id >= 0 && id < LevelNames.Length ? LevelNames[id].Substring(0, 3) : "");
+		static string LevelName(int id) => id >= 0 && id < LevelNames.Length ? LevelNames[id] : "";
+
+		static JsonObject Level(int id) => O("id", Str(id), "name", LevelName(id), "short", LevelName(id) is string n && n != "" ? n.Substring(0, 3) : "");
 
 		// ShoppingItem.FromIGetQuickSongs, by index: [0] id, [1] image, [2] title, [3] composer, [4] accompaniment, [5] style, [6] difficulty {id, name, short}, [7] post id,
 		// [8] bundle, [9] price code, [10] partner, [11] price, [12] bundle ids, [13] duration, [14] date, [15] has details, [16] in wishlist, [17] instrument; sub_instrument_id.
 		static JsonObject QuickSong(Req r, Score x, Account a) => O("id", Str(x.Id), "image", FileUrl(r, x.Cover), "title", x.Title, "composer", x.Composer,
-			"accompaniment", x.Accompaniment, "style", x.Style, "difficulty", Level(x.LevelId), "postId", Str(x.PostId), "isBundle", false, "priceCode", x.PriceCode,
-			"partner", "0", "price", x.Price, "bundleIds", new JsonArray(), "duration", x.Duration, "date", x.Date, "hasDetails", true,
+			"accompaniment", x.Accompaniment, "style", x.Style, "difficulty", Level(x.LevelId), "postId", Str(x.PostId), "isBundle", x.BundleIds.Count > 0, "priceCode", x.PriceCode,
+			"partner", "0", "price", x.Price, "bundleIds", L(x.BundleIds.Select(Str)), "duration", x.Duration, "date", x.Date, "hasDetails", true,
 			"inWishlist", a != null && a.Wishlist.Contains(x.Id), "instrumentId", x.InstrumentId, "sub_instrument_id", x.SubInstrumentId);
 
 		// ShoppingItem.FromIQuickMasterpiece, by index: [0] id, [1] title, [2] composer, [3] image, [4] sub-instruments, [5] levels [[id, name, short]],
 		// [6] arrangements, [7] features, [8] arrangement count; then song_id, is_bundle, selected_score, free, publishers, instruments {instrument: [sub]}.
 		static JsonObject Masterpiece(Req r, Score x) => O("id", Str(x.Id), "title", x.Title, "composer", x.Composer, "image", FileUrl(r, x.Cover),
 			"subInstruments", x.SubInstrumentId > 0 ? A(Str(x.SubInstrumentId)) : new JsonArray(),
-			"levels", A(A(Str(x.LevelId), x.LevelId >= 0 && x.LevelId < LevelNames.Length ? LevelNames[x.LevelId] : "", x.LevelId >= 0 && x.LevelId < LevelNames.Length ? LevelNames[x.LevelId].Substring(0, 3) : "")),
+			"levels", A(A(Str(x.LevelId), LevelName(x.LevelId), LevelName(x.LevelId) is string n && n != "" ? n.Substring(0, 3) : "")),
 			"arrangements", A(x.Accompaniment), "features", new JsonArray(), "arrangementCount", 1, "song_id", Str(x.Id), "is_bundle", false, "selected_score", Str(x.Id),
 			"free", x.Free, "publishers", new JsonArray(), "instruments", O(Str(x.InstrumentId), x.SubInstrumentId > 0 ? A(x.SubInstrumentId) : new JsonArray()));
 
-		// {status, items: [masterpiece]}: the catalogue's visible scores for the instrument (all instruments when none is sent) that match the filters, one page.
+		// {status, items: [masterpiece]}: the catalogue's visible scores (not bundles: a masterpiece is one piece) for the instrument (all instruments
+		// when none is sent) that match the filters, one page.
 		JsonNode Search(State s, Req r, bool collectionsOnly)
 		{
 			int instrument = r.Int("instrument"), take = r.Int("take", 20), page = Math.Max(1, r.Int("page", 1));
 			string[] Keys(string field) => r[field].Split(new[] { '|', ',' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 			bool Any(string field, string value) => Keys(field).Length == 0 || Keys(field).Any(k => k.Equals(value, StringComparison.OrdinalIgnoreCase));
 			string keywords = r["keywords"].Trim();
-			var scores = s.Scores.Where(x => (!x.Hidden || r.Bool("includeHidden")) && !collectionsOnly && ForInstrument(x.InstrumentId, instrument)
+			var scores = s.Scores.Where(x => (!x.Hidden || r.Bool("includeHidden")) && !collectionsOnly && x.BundleIds.Count == 0 && ForInstrument(x.InstrumentId, instrument)
 				&& (r.Int("postId") <= 0 || x.PostId == r.Int("postId"))
 				&& (keywords == "" || (x.Title + " " + x.Composer).Contains(keywords, StringComparison.OrdinalIgnoreCase))
 				&& Any("composer", x.Composer) && Any("style", x.Style) && Any("level", Str(x.LevelId)) && Any("type", x.Accompaniment))
@@ -156,19 +159,24 @@ namespace WebService
 			return O("status", 1, "items", L(scores.Select(x => Masterpiece(r, x))));
 		}
 
-		static readonly Dictionary<int, string> InstrumentNames = new Dictionary<int, string> { { 42, "Piano" }, { 43, "Violin" }, { 44, "Flute" }, { 46, "Clarinet" }, { 97, "Saxophone" }, { 185, "Guitar" }, { 287, "Drums" } };
+		// The instruments' English names as the app knows them (InstrumentDataConverter matches an instrument by its name).
+		static readonly Dictionary<int, string> InstrumentNames = new Dictionary<int, string> { { 42, "Piano" }, { 43, "Violin" }, { 44, "Flute" }, { 46, "Clarinet" }, { 97, "Saxophone" },
+			{ 185, "Guitar" }, { 287, "Drums" }, { 291, "MusicTheory" } };
 
-		// [status, {composer, style, level, type, instruments: [[key, label(, parent)]]}]: the values the visible catalogue scores of the instrument have.
+		static string InstrumentName(int id) => InstrumentNames.TryGetValue(id, out var n) ? n : "";
+
+		// [status, {composer, style, level, type, instruments: [[key, label(, parent)]]}]: the values the visible catalogue scores of the instrument
+		// have (as the search finds them: without bundles).
 		JsonNode Filters(State s, Req r)
 		{
 			int instrument = r.Int("instrument");
-			var scores = s.Scores.Where(x => !x.Hidden && ForInstrument(x.InstrumentId, instrument)).ToList();
+			var scores = s.Scores.Where(x => !x.Hidden && x.BundleIds.Count == 0 && ForInstrument(x.InstrumentId, instrument)).ToList();
 			JsonArray Rows(IEnumerable<string> values) => L(values.Where(v => v != "").Distinct().OrderBy(v => v).Select(v => A(v, v)));
 			return A(1, O("composer", Rows(scores.Select(x => x.Composer)), "style", Rows(scores.Select(x => x.Style)),
 				"level", L(scores.Select(x => x.LevelId).Distinct().OrderBy(l => l).Select(l => A(Str(l), l >= 0 && l < LevelNames.Length ? LevelNames[l] : Str(l)))),
 				"type", Rows(scores.Select(x => x.Accompaniment)),
 				"instruments", L(s.Scores.Where(x => !x.Hidden).Select(x => x.InstrumentId).Distinct().OrderBy(i => i)
-					.Select(i => A(Str(i), InstrumentNames.TryGetValue(i, out var n) ? n : "Instrument " + i, "")))));
+					.Select(i => A(Str(i), InstrumentName(i) is string n && n != "" ? n : "Instrument " + i, "")))));
 		}
 
 		// The newest date of content shared with the user: a quoted date, or [from teachers/students, from friends] when includeFriends=1; "" when none.

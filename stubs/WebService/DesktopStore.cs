@@ -1,4 +1,5 @@
-// Stand-in web service: product pages, masterpieces, wishlist, free and subscription takes, share links, promo codes and referral links.
+// Stand-in web service: product pages, bundles, masterpieces, wishlist, free and subscription takes, store receipts (scores, subscriptions,
+// printings), share links, promo codes and referral links.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,26 +23,54 @@ namespace WebService
 		{
 			On("iGetQuickSongs", StoreQuickSongs);
 			On("iGetQuickSongDetails", StoreSongDetails);
-			On("iGetSongBundles", (s, r) => A(1, new JsonArray())); // [status, [quick song]]: the bundles holding the song; the catalogue has none
+			// [status, [quick song]]: the visible bundles holding the song.
+			On("iGetSongBundles", (s, r) => A(1, L(s.Scores.Where(x => !x.Hidden && x.BundleIds.Contains(r.Int("id"))).Select(x => QuickSong(r, x, User(s, r))))));
+			// [status, is a bundle, [song ids as strings]]: a bundle's scores, or the score itself.
+			On("iCheckForBundle", (s, r) => s.Scores.FirstOrDefault(x => x.Id == r.Int("id")) is Score sc
+				? A(1, sc.BundleIds.Count > 0, L((sc.BundleIds.Count > 0 ? sc.BundleIds : new List<int> { sc.Id }).Select(Str))) : Error("Unknown score"));
 			On("iGetSongMaster", (s, r) => s.Scores.FirstOrDefault(x => x.Id == r.Int("songId") && !x.Hidden) is Score sc ? Masterpiece(r, sc) : Error("Unknown score"));
 			On("iGetMaster", StoreMaster);
 			OnWrite("iAddToWishlist", (s, r) => StoreWishlist(s, r, true));
 			OnWrite("iRemoveFromWishlist", (s, r) => StoreWishlist(s, r, false));
+			On("iGetWishlist", (s, r) => User(s, r) is Account a ? A(1, L(a.Wishlist.Select(id => s.Scores.FirstOrDefault(x => x.Id == id)).Where(x => x != null).Select(x => WishlistRow(s, r, x))))
+				: A(0, new JsonArray()));
 			OnWrite("iSetTomProductPurchase", StoreSetPurchase);
 			OnWrite("iLogSubscriptionScoreDownload", StoreSubscriptionDownload);
+			OnWrite("iSetSubscriptionReceipt", StoreSubscriptionReceipt);
+			OnWrite("iAddExtraPrintings", StoreExtraPrintings);
+			OnWrite("iSkipWebFreeTrial", StoreSkipTrial);
 			On("iGetPostUrl", (s, r) => s.Scores.FirstOrDefault(x => x.PostId == r.Int("postId")) is Score sc
 				? JsonValue.Create("https://webshop.example/" + (r["lang"] == "" ? "en" : r["lang"]) + "/score/" + sc.PostId) : Error("Unknown post"));
 			OnWrite("iActivatePromoCode", StoreActivatePromo);
 			On("iGetReferralLink", (s, r) => User(s, r) is Account a ? A(1, "https://scores.example/r/" + a.Id) : Error("Unknown user"));
 		}
 
-		// [status, [quick song]]: the visible scores of the post (bundlesOnly: none, the catalogue holds no bundles).
+		// {status, items: [quick song]}: the visible scores of the post (bundles with includeBundles); bundlesOnly (the music theory panel): the
+		// instrument's bundles as that panel reads them.
 		JsonNode StoreQuickSongs(State s, Req r)
 		{
 			var a = User(s, r);
-			var scores = s.Scores.Where(x => (!x.Hidden || r.Bool("includeHidden")) && !r.Bool("bundlesOnly") && (r["postId"] == "" || Str(x.PostId) == r["postId"]));
-			return A(1, L(scores.Select(x => QuickSong(r, x, a))));
+			bool bundlesOnly = r.Bool("bundlesOnly");
+			var scores = s.Scores.Where(x => (!x.Hidden || r.Bool("includeHidden")) && (x.BundleIds.Count > 0 ? r.Bool("includeBundles") : !bundlesOnly)
+				&& (r["postId"] == "" || Str(x.PostId) == r["postId"]) && (!bundlesOnly || ForInstrument(x.InstrumentId, r.Int("instrument"))));
+			return O("status", 1, "items", L(scores.Select(x => bundlesOnly ? (JsonNode)MusicTheoryBundle(s, r, x) : QuickSong(r, x, a))));
 		}
+
+		// MusicTheoryPanelBehaviour.ExtractMusicTheoryBundles, by index: [0] id, [1] image, [2] title, [3] composer, [4] accompaniment, [5] style,
+		// [6] level name, [7] post id, [8] bundle, [9] price code, [10] partner, [11] price, [12] its scores' ids, [13] price code of one of its
+		// scores, [14] "1" when its scores are also sold alone.
+		static JsonArray MusicTheoryBundle(State s, Req r, Score x)
+		{
+			var members = x.BundleIds.Select(id => s.Scores.FirstOrDefault(m => m.Id == id)).ToList();
+			return A(Str(x.Id), FileUrl(r, x.Cover), x.Title, x.Composer, x.Accompaniment, x.Style, LevelName(x.LevelId), Str(x.PostId), true, x.PriceCode, "0", x.Price,
+				L(x.BundleIds.Select(Str)), members.FirstOrDefault()?.PriceCode ?? "-1", members.All(m => m != null && !m.Hidden) ? "1" : "0");
+		}
+
+		// WishlistMenuBehaviour reads a row by index into ShoppingItem(id, price code, image, title, composer, accompaniment, style, level, …):
+		// [0] id, [1] image, [2] title, [3] instrument name, [4] category, [5] composer, [6] accompaniment, [7] style, [8] level name, [9] "1" bundle,
+		// [10] its scores' ids "a,b", [11] price, [12] price code, [13] partner, [14] "1" free trial, [15] "1" coming soon.
+		static JsonArray WishlistRow(State s, Req r, Score x) => A(Str(x.Id), FileUrl(r, x.Cover), x.Title, InstrumentName(x.InstrumentId), "0", x.Composer,
+			x.Accompaniment, x.Style, LevelName(x.LevelId), x.BundleIds.Count > 0 ? "1" : "0", string.Join(",", x.BundleIds), x.Price, x.PriceCode, "0", "0", "0");
 
 		// ShoppingItem.ParseDetails, by index: [0] audio URL, [1] score image, [2] credits, [3] bundle items, [4] information, [5] features, [6] duration,
 		// [7] key, [8] range, [9] key range, [10] tags {key: value}.
@@ -68,7 +97,7 @@ namespace WebService
 
 		static JsonObject StoreMasterChild(Req r, Score x, Account a) => O(
 			"id", Str(x.Id), "image", FileUrl(r, x.Cover), "audio", FileUrl(r, x.Audio), "scoreImage", FileUrl(r, x.Cover), "title", x.Title, "composer", x.Composer,
-			"styles", A(A(x.Style)), "instruments", A(O(Str(x.SubInstrumentId), "")), "levels", A(O(Str(x.LevelId), x.LevelId >= 0 && x.LevelId < LevelNames.Length ? LevelNames[x.LevelId] : "")),
+			"styles", A(A(x.Style)), "instruments", A(O(Str(x.SubInstrumentId), "")), "levels", A(O(Str(x.LevelId), LevelName(x.LevelId))),
 			"accompaniment", x.Accompaniment, "arrangement", "", "duration", x.Duration, "price", x.Price, "isBundle", false, "priceCode", x.PriceCode,
 			"hasDetails", true, "bundleIds", new JsonArray(), "partner", "0", "credits", x.Arranger, "information", x.Title + " by " + x.Composer, "features", "",
 			"durationValue", x.Duration, "key", "", "range", "", "keyRange", "", "tags", O("style", x.Style), "inWishlist", a != null && a.Wishlist.Contains(x.Id),
@@ -88,20 +117,72 @@ namespace WebService
 
 		static bool IsFreeScore(Score x) => x.Free || x.PriceCode == "0";
 
-		// [status, valid, already processed]: a free score is taken at price 0; a paid one needs a store receipt (transaction and payload), which a desktop build never has.
+		// A store receipt (transactionID) is paid only when a test's own call has marked its transaction paid (State.PaidTransactions) and no other
+		// account has used it: (paid, this account used it before). Its first use takes it.
+		static (bool paid, bool again) Receipt(State s, Account a, Req r)
+		{
+			string tid = r["transactionID"];
+			if (a == null || tid == "" || !s.PaidTransactions.TryGetValue(tid, out var usedBy) || usedBy != "" && !Same(usedBy, a.Email)) return (false, false);
+			s.PaidTransactions[tid] = a.Email;
+			return (true, usedBy != "");
+		}
+
+		// A free score is taken at price 0; a paid one (a bundle with its scores) needs a paid receipt. Replied as IAPManager reads it: the date of the
+		// purchase (the app's next check for new purchases starts there), or false when refused.
 		JsonNode StoreSetPurchase(State s, Req r)
 		{
 			var a = User(s, r);
 			var x = s.Scores.FirstOrDefault(v => v.Id == r.Int("songId"));
-			if (a == null || x == null) return A(0, false, false);
-			bool free = IsFreeScore(x) && r["price"] == "0";
-			if (!free && (r["transactionID"] == "" || r["payload"] == "")) return A(1, false, false);
-			string tid = r["transactionID"];
-			if (tid != "" && a.Purchases.Any(p => p.TransactionId == tid)) return A(1, true, true);
-			if (a.Purchases.Any(p => p.SongId == x.Id && !p.Deleted && !p.BySubscription)) return A(1, true, true);
-			a.Purchases.RemoveAll(p => p.SongId == x.Id && p.BySubscription);
-			a.Purchases.Add(new Purchase { SongId = x.Id, Date = Store.Now, Price = free ? "0" : r["price"], Currency = r["currency"], Store = r["store"], TransactionId = tid });
-			return A(1, true, false);
+			bool free = x != null && IsFreeScore(x) && r["price"] == "0";
+			if (a == null || x == null || !free && !Receipt(s, a, r).paid) return JsonValue.Create(false);
+			Purchase first = null;
+			foreach (int id in x.BundleIds.Prepend(x.Id))
+			{
+				var owned = a.Purchases.FirstOrDefault(p => p.SongId == id && !p.Deleted && !p.BySubscription);
+				if (owned == null)
+				{
+					a.Purchases.RemoveAll(p => p.SongId == id && p.BySubscription);
+					a.Purchases.Add(owned = new Purchase { SongId = id, Date = Store.Now, Price = free ? "0" : r["price"], Currency = r["currency"], Store = r["store"], TransactionId = r["transactionID"] });
+				}
+				first ??= owned;
+			}
+			return JsonValue.Create(first.Date);
+		}
+
+		// [subscription end (Unix seconds), valid, processed before]: a paid receipt gives a month of Premium from the current end (or now), once.
+		JsonNode StoreSubscriptionReceipt(State s, Req r)
+		{
+			var a = User(s, r);
+			var (paid, again) = Receipt(s, a, r);
+			if (!paid) return A(0, false, false);
+			var sub = a.Subscription;
+			if (!again)
+			{
+				var from = PaidActive(sub) ? Store.ParseDate(sub.Expires).Value : DateTime.UtcNow;
+				(sub.Expires, sub.Platform, sub.Period, sub.FreeTrial, sub.AutoRenew, sub.BeenSubscribed) = (from.AddMonths(1).ToString(Store.DateFormat), r["store"], "monthly", false, true, true);
+			}
+			return A(new DateTimeOffset(Store.ParseDate(sub.Expires).Value).ToUnixTimeSeconds(), true, again);
+		}
+
+		// [status]: a paid receipt adds its printings (num) to the account's extra printings, once.
+		JsonNode StoreExtraPrintings(State s, Req r)
+		{
+			var a = User(s, r);
+			var (paid, again) = Receipt(s, a, r);
+			if (!paid) return A(0);
+			if (!again) s.ExtraPrintings[a.Email] = s.ExtraPrintings.GetValueOrDefault(a.Email) + Math.Max(0, r.Int("num"));
+			return A(1);
+		}
+
+		// data = Enc("email stripe"); [status, skipped]: a Stripe free trial ends at once when the web store holds the subscription's card (charged);
+		// [1, false] when it has none (the app sends the user to the site to pay); [0, false] when there is no Stripe trial.
+		JsonNode StoreSkipTrial(State s, Req r)
+		{
+			var sub = Owner(s, r).a?.Subscription;
+			if (sub == null || !PaidActive(sub) || !sub.FreeTrial || sub.Platform != "stripe") return A(0, false);
+			if (!sub.CardOnFile) return A(1, false);
+			sub.FreeTrial = false;
+			return A(1, true);
 		}
 
 		// [status, message]: a score taken with the subscription is recorded while the subscription (or a promo) is active.

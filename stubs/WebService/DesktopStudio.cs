@@ -48,13 +48,15 @@ namespace WebService
 			return A(1, Str(open.Id));
 		}
 
-		// [status]: the session's duration and play time stored on its open.
+		// [status]: the session's duration and play time stored on its open. A report can come twice (the app resends its last backup at the next
+		// start, which may be older than the report that ended the session): the longer figures stay.
 		static JsonNode LogOpenSession(State s, Req r)
 		{
 			var open = s.ScoreOpens.FirstOrDefault(o => o.Id == r.Int("openId"));
 			if (open == null) return Error("Unknown session");
-			open.Duration = double.TryParse(r["sessionDuration"], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var d) ? d : 0;
-			open.PlayTime = double.TryParse(r["sessionPlayTime"], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var p) ? p : 0;
+			double Seconds(string field) => double.TryParse(r[field], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : 0;
+			open.Duration = Math.Max(open.Duration, Seconds("sessionDuration"));
+			open.PlayTime = Math.Max(open.PlayTime, Seconds("sessionPlayTime"));
 			return A(1);
 		}
 	}

@@ -127,14 +127,23 @@ namespace WebService
 			return Results.Text("1");
 		}
 
-		// MixPanel track/engage: base64 "data" field; "1" accepted, or {status, error} in verbose mode.
+		// MixPanel track/engage: base64 "data" field holding a JSON object; "1" accepted, "0" refused (not base64 or not JSON), or {status, error} in verbose mode.
+		// Only accepted payloads are kept (analytics.jsonl).
 		static async Task<IResult> Analytics(HttpRequest c, Store store, string kind)
 		{
 			var form = c.HasFormContentType ? await c.ReadFormAsync() : null;
 			string data = form != null ? form["data"].ToString() : await new StreamReader(c.Body).ReadToEndAsync();
-			store.AppendAnalytics(kind, data);
-			try { c.HttpContext.Items["action"] = System.Text.Json.Nodes.JsonNode.Parse(Convert.FromBase64String(data))?["event"]?.ToString(); } catch (Exception) { }
-			return form != null && form["verbose"] == "1" ? Results.Text("{\"status\":1,\"error\":\"\"}", "application/json") : Results.Text("1");
+			string error = "";
+			try
+			{
+				var payload = System.Text.Json.Nodes.JsonNode.Parse(Convert.FromBase64String(data)) as System.Text.Json.Nodes.JsonObject ?? throw new FormatException("not a JSON object");
+				c.HttpContext.Items["action"] = payload["event"]?.ToString();
+				store.AppendAnalytics(kind, data);
+			}
+			catch (Exception e) when (e is FormatException || e is System.Text.Json.JsonException) { error = "data, missing or invalid: " + e.Message; }
+			if (form != null && form["verbose"] == "1")
+				return Results.Text(System.Text.Json.JsonSerializer.Serialize(new { status = error == "" ? 1 : 0, error }), "application/json");
+			return Results.Text(error == "" ? "1" : "0");
 		}
 
 		// MailChimp member upsert: stores the member JSON under list/hash and echoes it.

@@ -28,6 +28,9 @@ namespace WebService
 		public List<PromoCode> PromoCodes { get; set; } = new List<PromoCode>();
 		public List<Printing> Printings { get; set; } = new List<Printing>();
 		public Dictionary<string, int> ExtraPrintings { get; set; } = new Dictionary<string, int>();
+		// Store transactions that a test's own call has marked paid (there is no store to ask here): transaction id -> the email of the account
+		// whose receipt has used it, "" while unused. A receipt whose transaction is not here is refused.
+		public Dictionary<string, string> PaidTransactions { get; set; } = new Dictionary<string, string>();
 		public int MonthlyPrintings { get; set; } = 4;
 		public string ExtraPrintingsPrice { get; set; } = "4.99";
 	}
@@ -63,6 +66,8 @@ namespace WebService
 		public string Cover { get; set; } = "";
 		public string Audio { get; set; } = "";
 		public string Date { get; set; } = "";
+		// A bundle holds these catalogue scores (it has no files of its own).
+		public List<int> BundleIds { get; set; } = new List<int>();
 	}
 
 	public class Banner
@@ -137,6 +142,8 @@ namespace WebService
 		public int LevelId { get; set; } = -2;
 		public List<string> Styles { get; set; } = new List<string>();
 		public bool VerifiedTeacher { get; set; }
+		// The last teacher verification request, waiting for a person to review it (only they set VerifiedTeacher).
+		public TeacherRequest TeacherRequest { get; set; }
 		public bool VerifiedStudent { get; set; }
 		public bool Cheater { get; set; }
 		public bool Blocked { get; set; }
@@ -148,6 +155,14 @@ namespace WebService
 		public List<int> Wishlist { get; set; } = new List<int>();
 		public List<Connection> Connections { get; set; } = new List<Connection>();
 		public string InvitedBy { get; set; } = "";
+	}
+
+	public class TeacherRequest
+	{
+		public string FirstName { get; set; } = "";
+		public string LastName { get; set; } = "";
+		public string Description { get; set; } = "";
+		public string Date { get; set; } = "";
 	}
 
 	public class Connection
@@ -187,6 +202,8 @@ namespace WebService
 		public string Period { get; set; } = "monthly";
 		public bool BeenSubscribed { get; set; }
 		public string MusicTheoryExpires { get; set; } = "";
+		// The web store holds a card for this subscription: skipping its free trial charges it at once.
+		public bool CardOnFile { get; set; }
 		public List<PromoEntry> Promos { get; set; } = new List<PromoEntry>();
 	}
 

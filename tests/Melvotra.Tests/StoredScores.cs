@@ -10,30 +10,26 @@ using WebService;
 public static class StoredScores
 {
 	/// <summary>
-	/// A downloaded score in My Scores as ProductDownloaderBehaviour keeps it: its record in Cabinet.xml and, under the root folder,
-	/// &lt;songId&gt;/StudioData.xml with one score per level (score ids songId*10 + level), each with its timing file (made from the catalogue's MusicXML) and an accompaniment.
+	/// A downloaded score in My Scores as ProductDownloaderBehaviour keeps it: its record in Cabinet.xml and, under the root folder, the files of its
+	/// catalogue folder (as iGetSongFiles lists them), its StudioData.xml holding one score per level (score ids songId*10 + level) on the catalogue's files.
 	/// </summary>
 	public static void StoreScore(MelvotraRun run, int songId, int levels = 1, bool bySubscription = false, string pitchScore = "")
 	{
 		Score score = run.Store.Read(s => s.Scores.Single(x => x.Id == songId));
 		string root = FileUtils.GetRootAddress(), folder = Path.Combine(root, songId.ToString(CultureInfo.InvariantCulture));
 		Directory.CreateDirectory(folder);
-		string timing = TimingXml(File.ReadAllText(Path.Combine(run.ServerData, score.DataFile)));
-		XElement data = new XElement("XMLStudioData", Term("SongName", score.Title), Term("ComposerName", score.Composer));
+		foreach (string file in Directory.GetFiles(Path.GetDirectoryName(Path.Combine(run.ServerData, score.DataFile))))
+			File.Copy(file, Path.Combine(folder, Path.GetFileName(file)), true);
+		XElement data = XElement.Load(Path.Combine(folder, "StudioData.xml")), catalogued = data.Element("Scores");
+		catalogued.Remove();
 		for (int level = 0; level < levels; level++)
 		{
-			string scoreId = (songId * 10 + level).ToString(CultureInfo.InvariantCulture), file = songId + "/" + scoreId;
-			File.WriteAllText(Path.Combine(root, file + ".xml"), timing);
-			File.WriteAllBytes(Path.Combine(root, file + ".mp3"), new byte[16000 * 8]); // 8 s at 128 kbit/s
-			data.Add(new XElement("Scores", new XElement("ScoreId", scoreId), Term("Name", pitchScore == "" ? "Level " + (level + 1) : level + "|0|" + pitchScore + "|Level " + (level + 1)),
-				new XElement("NumberOfBeatsPerMeasure", 4), new XElement("PreMeasureTimeInBeats", 0), new XElement("NumberOfMeasuresBeforeStart", 1),
-				new XElement("TimingXML", file + ".xml"), new XElement("ScoreOnScreenWidth", 1024), new XElement("ScoreOnScreenHeight", 300), new XElement("ScoreLineName", file + "_0.png"),
-				new XElement("Accompaniments", Term("Name", score.Accompaniment), new XElement("Audio100Address", file + ".mp3"), new XElement("TimingXMLAddress", file + ".xml"),
-					new XElement("DefaultVolume", 1)),
-				new XElement("MultiTrack", 0), new XElement("ScoreParts", new XElement("Part", new XAttribute("id", 1), new XAttribute("name", "Part 1"), new XAttribute("showVisualPiano", 0))),
-				new XElement("NumberOfMeasuresBeforeStartNormal", 1), new XElement("NumberOfMeasuresBeforeStartFast", 1)));
+			XElement scoreOfLevel = new XElement(catalogued);
+			scoreOfLevel.Element("ScoreId").Value = (songId * 10 + level).ToString(CultureInfo.InvariantCulture);
+			scoreOfLevel.Element("Name").ReplaceWith(Term("Name", pitchScore == "" ? "Level " + (level + 1) : level + "|0|" + pitchScore + "|Level " + (level + 1)));
+			data.Element("PitchScore").AddBeforeSelf(scoreOfLevel);
 		}
-		data.Add(new XElement("PitchScore", pitchScore), new XElement("MusicTheoryRythmsNumber", -1));
+		data.Element("PitchScore").Value = pitchScore;
 		data.Save(Path.Combine(folder, "StudioData.xml"));
 
 		string cabinet = Path.Combine(root, "Cabinet.xml");
@@ -48,46 +44,5 @@ public static class StoredScores
 		cabinetData.Save(cabinet);
 	}
 
-	/// <summary>The studio's timing file for a MusicXML score played through four times (the catalogue's scores are one measure long): at 120 beats a minute,
-	/// the measures on one line one after the other, their notes timed and placed.</summary>
-	public static string TimingXml(string musicXml)
-	{
-		XElement part = XDocument.Parse(musicXml).Root.Element("part");
-		const float secondsPerBeat = 0.5f, width = 200;
-		XElement timing = new XElement("score", new XAttribute("tempo", "120"), new XElement("parts", new XElement("score-part", new XAttribute("id", 1), new XAttribute("name", "Part 1"))));
-		float time = 0, x = 0;
-		int divisions = 1;
-		string[] steps = { "C", "D", "E", "F", "G", "A", "B" };
-		int[] semitones = { 0, 2, 4, 5, 7, 9, 11 };
-		foreach (XElement measure in Enumerable.Repeat(part.Elements("measure"), 4).SelectMany(m => m))
-		{
-			divisions = (int?)measure.Element("attributes")?.Element("divisions") ?? divisions;
-			XElement m = new XElement("measure");
-			float begin = time, noteX = x;
-			foreach (XElement note in measure.Elements("note"))
-			{
-				float seconds = (float)(int)note.Element("duration") / divisions * secondsPerBeat;
-				if (note.Element("pitch") is XElement pitch)
-				{
-					string step = (string)pitch.Element("step");
-					int octave = (int)pitch.Element("octave"), key = 12 * (octave + 1) + semitones[Array.IndexOf(steps, step)] - 21; // the app's key codes start at A0
-					m.Add(new XElement("note", new XAttribute("timing", F(time)), new XAttribute("pos", F(noteX + 10))));
-					m.Add(new XElement("visualNote", new XAttribute("part", 1), new XAttribute("staff", 1), new XAttribute("keyCode", key), new XAttribute("step", step),
-						new XAttribute("octave", octave), new XAttribute("pos", F(noteX + 10)), new XAttribute("timing", F(time)), new XAttribute("duration", F(seconds)),
-						new XAttribute("voice", 1), new XAttribute("tied", 0)));
-				}
-				time += seconds;
-				noteX += 40;
-			}
-			m.Add(new XAttribute("begin", F(begin)), new XAttribute("end", F(time)), new XAttribute("beginX", F(x)), new XAttribute("width", F(width)));
-			m.AddFirst(new XElement("attributes", new XAttribute("part", 1), new XAttribute("beats", 4), new XAttribute("beatType", 4)));
-			timing.Add(m);
-			x += width;
-		}
-		return timing.ToString();
-	}
-
 	private static XElement Term(string name, string english) => new XElement(name, new XElement("English", english));
-
-	private static string F(float v) => v.ToString(CultureInfo.InvariantCulture);
 }
