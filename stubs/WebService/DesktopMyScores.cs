@@ -45,15 +45,18 @@ namespace WebService
 
 		static bool SubscriptionActive(Account a) => PaidActive(a.Subscription) || PromoActive(a.Subscription);
 
+		// The subscription covers the score: Premium covers every score, the music theory subscription the music theory scores (instrument 291).
+		static bool Covered(Account a, Score score) => SubscriptionActive(a) || score.InstrumentId == 291 && Store.ParseDate(a.Subscription.MusicTheoryExpires) > DateTime.UtcNow;
+
 		// [1, [[path under the app's root folder, URL]]]: the files of the score's catalogue folder, for a score the account owns, gets free
-		// or has by an active subscription; [0, message] otherwise.
+		// or has by an active subscription that covers it; [0, message] otherwise.
 		JsonNode GetSongFiles(State s, Req r)
 		{
 			var a = User(s, r);
 			if (a == null) return A(0, "Unknown user");
 			var score = s.Scores.FirstOrDefault(x => x.Id == r.Int("songId", -1));
 			if (score == null || score.DataFile == "") return A(0, "Unknown song");
-			if (!score.Free && !Owned(a).Contains(score.Id) && !SubscriptionActive(a)) return A(0, "This score is not in your account");
+			if (!score.Free && !Owned(a).Contains(score.Id) && !Covered(a, score)) return A(0, "This score is not in your account");
 			string folder = Path.GetDirectoryName(score.DataFile.TrimStart('/')).Replace('\\', '/');
 			string dir = store.FilePath(folder);
 			var files = dir != null && Directory.Exists(dir) ? Directory.GetFiles(dir).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal) : Enumerable.Empty<string>();

@@ -185,15 +185,15 @@ namespace WebService
 			return A(1, true);
 		}
 
-		// [status, message]: a score taken with the subscription is recorded while the subscription (or a promo) is active.
+		// [status, message]: a score (a bundle with its scores) taken with the subscription is recorded while a subscription (or a promo) that covers it is active.
 		JsonNode StoreSubscriptionDownload(State s, Req r)
 		{
 			var a = User(s, r);
 			var x = s.Scores.FirstOrDefault(v => v.Id == r.Int("songId"));
 			if (a == null || x == null) return A(0, "Unknown user or score");
-			if (!PaidActive(a.Subscription) && !PromoActive(a.Subscription)) return A(0, "No active subscription");
-			if (!a.Purchases.Any(p => p.SongId == x.Id && !p.Deleted))
-				a.Purchases.Add(new Purchase { SongId = x.Id, Date = Store.Now, Store = r["platform"], BySubscription = true });
+			if (!Covered(a, x)) return A(0, "No active subscription");
+			foreach (int id in x.BundleIds.Prepend(x.Id).Where(id => !a.Purchases.Any(p => p.SongId == id && !p.Deleted)))
+				a.Purchases.Add(new Purchase { SongId = id, Date = Store.Now, Store = r["platform"], BySubscription = true });
 			return A(1, "Logged");
 		}
 

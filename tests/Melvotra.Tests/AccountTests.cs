@@ -39,7 +39,7 @@ public class AccountTests
 	public void DeletingTheAccountRemovesItFromTheServerAndSignsOut() => FreshApp.Run(GetType(), nameof(DeleteAccount));
 
 	[Fact]
-	public void TeacherVerificationMarksTheTeacherVerified() => FreshApp.Run(GetType(), nameof(TeacherVerification));
+	public void ATeacherVerificationRequestIsStoredAndWaitsForAPerson() => FreshApp.Run(GetType(), nameof(TeacherVerification));
 
 	[Fact]
 	public void ChoosingALanguageSavesItAndReloadsTheShopAndProfileLinksOpenTheirPages() => FreshApp.Run(GetType(), nameof(LanguageAndLinks));
@@ -57,6 +57,9 @@ public class AccountTests
 
 	[Fact]
 	public void SigningInOnOneDeviceTooManyListsTheDevicesAndRemovingOneSignsIn() => FreshApp.Run(GetType(), nameof(DeviceLimitAtSignIn));
+
+	[Fact]
+	public void AfterLoggingOutSigningInToAnotherAccountAtItsDeviceLimitRemovesADeviceAndSignsIn() => FreshApp.Run(GetType(), nameof(DeviceLimitAfterLogOut));
 
 	[Fact]
 	public void AtStartTheDeviceLimitOpensTheDevicesAndDecliningSignsOut() => FreshApp.Run(GetType(), nameof(DeviceLimitAtStart));
@@ -312,15 +315,17 @@ public class AccountTests
 		verification.LastNameIF.text = "Smith";
 		verification.DescriptionIF.text = "Piano teacher at the city school";
 		verification.SubmitTeacherVerification();
-		Assert.True(run.RunUntil(() => PlayerPrefs.GetString("TecherVerificationStatus") == "1" && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened));
+		Assert.True(run.RunUntil(() => profile.IsOpened && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened));
 		run.RunFor(1);
 
+		// A person reviews the request: until the server's data says so, the teacher is not verified (no teacher prices).
 		Account account = run.Store.Read(s => s.Accounts.Single());
-		Assert.True(account.VerifiedTeacher);
+		Assert.Equal(("Mary_Ann", "Smith", "Piano teacher at the city school"), (account.TeacherRequest.FirstName, account.TeacherRequest.LastName, account.TeacherRequest.Description));
+		Assert.False(account.VerifiedTeacher);
 		Assert.Equal("Mary Ann Smith", account.Name);
 		Assert.Equal("Mary_Ann Smith", PlayerPrefs.GetString(PlayerPrefsKeys.TeacherName));
-		Assert.Equal(AccessManager.UserTypes.TeacherVerified, AccessManager.Instance.UserType);
-		Assert.True(profile.IsOpened);
+		Assert.False(PlayerPrefs.HasKey("TecherVerificationStatus"));
+		Assert.Equal(AccessManager.UserTypes.TeacherNonVerified, AccessManager.Instance.UserType);
 		NoExceptions(run);
 	}
 
@@ -429,6 +434,31 @@ public class AccountTests
 		Assert.True(run.RunUntil(() => PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn) == 1 && !auth.IsOpened && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened));
 		Assert.Equal(new[] { "tablet-1", "tablet-3", SystemInfo.deviceUniqueIdentifier }, run.Store.Read(s => s.Accounts.Single().Devices.Select(d => d.UniqueId).ToArray()));
 		Assert.False(auth.ActiveDevicesPanel.IsOpened);
+		NoExceptions(run);
+	}
+
+	private static void DeviceLimitAfterLogOut()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		AddAccount(run);
+		run.Store.Update(s => s.Accounts.Add(new Account { Id = 78, Email = "bob@example.com", PasswordHash = Hash("bob@example.com", Password), InstrumentId = 42, LevelId = 1,
+			Devices = Enumerable.Range(1, 3).Select(i => new Device { Id = i, Name = "Tablet " + i, UniqueId = "tablet-" + i }).ToList() }));
+		SignedInBefore(run);
+		StartShop(run);
+		OpenProfile(run).OnLogOutClick();
+		BasicObjects.Instance.ScreenManager.UniversalPopup.OnButton1Click(); // Yes
+		run.RunFor(1);
+		// Ann's token stays in the app; Bob signs in on this device, one too many for his account.
+		AuthenticationPanelBehaviour auth = Auth();
+		auth.LoginEmail.text = "bob@example.com";
+		auth.LoginPassword.text = Password;
+		auth.OnLoginButtonClick();
+		Assert.True(run.RunUntil(() => auth.ActiveDevicesPanel.IsOpened));
+		auth.ActiveDevicesPanel.OnRemoveDeviceClick(new UserActiveDeviceData("Tablet 1", "1", "tablet-1"));
+		Assert.True(run.RunUntil(() => PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn) == 1 && !auth.IsOpened && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened));
+
+		Assert.Equal(new[] { "tablet-2", "tablet-3", SystemInfo.deviceUniqueIdentifier }, run.Store.Read(s => s.Accounts.Single(a => a.Id == 78).Devices.Select(d => d.UniqueId).ToArray()));
+		Assert.Equal("bob@example.com", run.Store.Read(s => s.Tokens[PlayerPrefs.GetString(PlayerPrefsKeys.AuthToken)].Email));
 		NoExceptions(run);
 	}
 

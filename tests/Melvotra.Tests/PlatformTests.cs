@@ -35,9 +35,17 @@ public class PlatformTests
 	[Fact]
 	public void OpeningAScoreLogsTheOpenAndReportsThePreviousRunsBackedUpSession() => FreshApp.Run(GetType(), nameof(ScoreOpenLog));
 
+	// A5 rule: the backup a previous run resends is older than the report that ended its session: it does not shorten the stored figures.
+	[Fact]
+	public void AResentSessionReportDoesNotShortenTheStoredSession() => FreshApp.Run(GetType(), nameof(ResentSessionReport));
+
 	// A2 error path: a token the server refuses logs the user out.
 	[Fact]
 	public void ATokenTheServerRefusesLogsTheUserOutAtStart() => FreshApp.Run(GetType(), nameof(RefusedToken));
+
+	// A2 error path: signed out by a refused token, a return from the web imports nothing and the app goes on.
+	[Fact]
+	public void AReturnFromTheWebWhileSignedOutImportsNothing() => FreshApp.Run(GetType(), nameof(ReturnFromWebSignedOut));
 
 	// A2 error path: without internet (the connectivity check fails twice) the app tells its panels and opens the no-internet blocker.
 	[Fact]
@@ -141,17 +149,8 @@ public class PlatformTests
 	private static void ScoreOpenLog()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		SignedIn(run, subscribed: false);
 		// The previous run left the backup of its last session, whose open the server had logged.
-		run.Store.Update(s =>
-		{
-			s.ScoreOpens.Add(new ScoreOpen { Id = 555, Email = Email, SongId = 80101, Date = Store.Now });
-			s.Accounts[0].Purchases.Add(new Purchase { SongId = 80101, Date = Store.Now, Price = "2.99", Currency = "USD", Store = "web" });
-		});
-		PlayerPrefs.SetString("RoyaltyTrackerData", "555|40|25");
-		PlayerPrefs.Save();
-		StoreScore(run, 80101, levels: 2);
-		StartInShop(run);
+		PreviousSession(run, 0, 0, "555|40|25");
 
 		// The score has two levels: its play button logs the open and goes on to choosing the level.
 		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(80101);
@@ -168,21 +167,46 @@ public class PlatformTests
 		Assert.True(run.Exceptions.Count == 0, string.Join("\n", run.Exceptions));
 	}
 
+	private static void ResentSessionReport()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		// The session ended with 8 s (5 s playing) reported; the last backup, 3 s (2 s), is still there.
+		PreviousSession(run, 8, 5, "555|3|2");
+		// The royalty tracker starts with the next score opened and resends the backup.
+		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(80101);
+		Assert.True(run.RunUntil(() => run.Requests.Contains(Ws + "iLogOpenSession -> 200"), 20));
+		run.RunFor(1);
+
+		Assert.Equal((8.0, 5.0), run.Store.Read(s => (s.ScoreOpens[0].Duration, s.ScoreOpens[0].PlayTime)));
+		Assert.Empty(run.Exceptions);
+	}
+
 	private static void RefusedToken()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		string token = SignedIn(run, subscribed: false);
-		// The stored token has expired on the server.
-		run.Store.Update(s => s.Tokens[token].Expires = DateTime.UtcNow.AddDays(-1).ToString(Store.DateFormat, CultureInfo.InvariantCulture));
-		run.Start();
-		Assert.True(run.RunUntil(() => run.Requests.Contains("POST api.mixpanel.com/track/ " + MixPanelEvents.LogOut + " -> 200") && PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn) == 0, 20));
-		run.RunFor(2);
+		string token = StartWithExpiredToken(run);
 
 		Assert.Contains(Ws + "RefreshToken -> 200", run.Requests);
 		Assert.Equal(0, PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn));
 		Assert.Equal(0, PlayerPrefs.GetInt("SubscriptionActive"));
 		// The server issued no new token for the account.
 		Assert.Equal(new[] { token }, run.Store.Read(s => s.Tokens.Keys.ToArray()));
+		// The analytics event carries the server's answer, quotes and all, as valid JSON (the analytics service refuses any other).
+		Assert.Contains(Analytics(run), e => (string)e["event"] == MixPanelEvents.LogOutWrongToken && (string)e["properties"]["Answer"] == "[0,\"\"]");
+		Assert.Empty(run.Exceptions);
+	}
+
+	private static void ReturnFromWebSignedOut()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		StartWithExpiredToken(run);
+		// The web shop opened (as a buy button does on the desktop build) and the app gets the focus back.
+		BasicObjects.Instance.BackgroundCoroutines.RedirectToWebShop();
+		EngineLoop.SendApplicationFocus(true);
+		Assert.True(run.RunUntil(() => run.Requests.Contains(Ws + "iCheckNewPurchases -> 200") && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened, 20));
+		run.RunFor(1);
+
+		Assert.Equal(0, PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn));
 		Assert.Empty(run.Exceptions);
 	}
 
@@ -213,6 +237,36 @@ public class PlatformTests
 		if (subscribed) a.Subscription = new Subscription { Expires = DateTime.UtcNow.AddDays(20).ToString(Store.DateFormat, CultureInfo.InvariantCulture), Platform = "web", BeenSubscribed = true };
 		SignIn(run, a, withProfile: true);
 		return SignedInToken;
+	}
+
+	/// <summary>
+	/// Ann signed in, owning score 80101 (two levels, stored in My Scores), whose open 555 the server logged with the given figures, and the backup
+	/// of that session a previous run left; then the app started.
+	/// </summary>
+	private static void PreviousSession(MelvotraRun run, double duration, double playTime, string backup)
+	{
+		SignedIn(run, subscribed: false);
+		run.Store.Update(s =>
+		{
+			s.ScoreOpens.Add(new ScoreOpen { Id = 555, Email = Email, SongId = 80101, Date = Store.Now, Duration = duration, PlayTime = playTime });
+			s.Accounts[0].Purchases.Add(new Purchase { SongId = 80101, Date = Store.Now, Price = "2.99", Currency = "USD", Store = "web" });
+		});
+		PlayerPrefs.SetString("RoyaltyTrackerData", backup);
+		PlayerPrefs.Save();
+		StoreScore(run, 80101, levels: 2);
+		StartInShop(run);
+	}
+
+	/// <summary>Starts the app signed in with a token that has expired on the server and runs it until the refresh has logged the user out; returns the token.</summary>
+	private static string StartWithExpiredToken(MelvotraRun run)
+	{
+		string token = SignedIn(run, subscribed: false);
+		run.Store.Update(s => s.Tokens[token].Expires = DateTime.UtcNow.AddDays(-1).ToString(Store.DateFormat, CultureInfo.InvariantCulture));
+		run.Start();
+		Assert.True(run.RunUntil(() => run.Requests.Contains("POST api.mixpanel.com/track/ " + MixPanelEvents.LogOut + " -> 200") && PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn) == 0
+			&& BasicObjects.Instance?.ScreenManager?.Scores != null, 20));
+		run.RunFor(2);
+		return token;
 	}
 
 	/// <summary>Starts the app and runs it until the shop has its start requests answered.</summary>

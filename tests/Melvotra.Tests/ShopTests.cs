@@ -17,6 +17,8 @@ public class ShopTests
 	[Fact] public void ProductPageOfAScoreShowsItsDetails() => FreshApp.Run(GetType(), nameof(ProductPage));
 	[Fact] public void MasterpiecePageListsEveryArrangementOfThePiece() => FreshApp.Run(GetType(), nameof(MasterpiecePage));
 	[Fact] public void WishlistToggleOnTheProductPageIsStoredOnTheServer() => FreshApp.Run(GetType(), nameof(Wishlist));
+	[Fact] public void ASubscribersSearchShowsTheWishlistButtonWhenTheServerKeepsAWishlist() => FreshApp.Run(GetType(), nameof(WishlistButton));
+	[Fact] public void TheMusicTheoryPanelListsTheServersBundlesAndItsSubscriptionDownloadsOne() => FreshApp.Run(GetType(), nameof(MusicTheoryBundle));
 	[Fact] public void ShareRateAndNotificationPromptsReachTheirTargets() => FreshApp.Run(GetType(), nameof(ShareRateNotify));
 	[Fact] public void AFreeScoreIsAddedToMyScoresAndRecordedAsAFreeTake() => FreshApp.Run(GetType(), nameof(AddFreeScore));
 	[Fact] public void ASubscriberTakesAPaidScoreWithTheSubscription() => FreshApp.Run(GetType(), nameof(AddSubscriptionScore));
@@ -196,6 +198,9 @@ public class ShopTests
 		Assert.Equal("Christian Petzold", page.CurrentShoppingItem.ComposerName.Get());
 		Assert.Equal("5", page.CurrentShoppingItem.PriceCode);
 		Assert.False(page.CurrentShoppingItem.IsFree);
+		// The bundles that hold the score.
+		Assert.True(run.RunUntil(() => Sent(run, "iGetSongBundles") && page.ContentExpanded.InBundlesBlock.gameObject.activeSelf));
+		Assert.Equal(new[] { 90001 }, page.ContentExpanded.InBundlesBlock.GetComponentsInChildren<ShoppingItemBehaviour>(true).Select(b => b.Item.SongId));
 		Assert.Empty(run.Exceptions);
 	}
 
@@ -225,6 +230,42 @@ public class ShopTests
 		Assert.True(page.CurrentShoppingItem.IsInWishlist);
 		page.OnWishlistClick();
 		Assert.True(run.RunUntil(() => Ann(run).Wishlist.Count == 0 && Sent(run, "iRemoveFromWishlist")));
+		Assert.Empty(run.Exceptions);
+	}
+
+	static void WishlistButton()
+	{
+		using MelvotraRun run = SignedIn(a =>
+		{
+			a.Subscription = new Subscription { Expires = Future(20), Platform = "web", BeenSubscribed = true };
+			a.Wishlist.Add(Greensleeves);
+		});
+		UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>().OnSearchClick();
+		Assert.True(run.RunUntil(() => Sent(run, "iGetWishlist")));
+		run.RunFor(1);
+		Assert.False(WishlistMenuBehaviour.IsWishlistEmpty);
+		Assert.True(Screens.Search.WishlistButton.activeSelf);
+		Assert.Empty(run.Exceptions);
+	}
+
+	static void MusicTheoryBundle()
+	{
+		using MelvotraRun run = SignedIn(a => a.Subscription = new Subscription { MusicTheoryExpires = Future(20) });
+		MusicTheoryPanelBehaviour panel = Screens.MusicTheory;
+		Screens.OpenPanel(panel);
+		Assert.True(run.RunUntil(() => panel.shoppingItems.Count == 1 && panel.shoppingItems[0].MusicTheoryBundleBehaviour != null));
+		ShoppingItem bundle = panel.shoppingItems[0];
+		Assert.Equal((91001, true), (bundle.SongId, bundle.IsBundle));
+		Assert.Equal(new[] { 91011, 91012 }, bundle.BundleItemsData.Select(b => b.SongId));
+
+		// With the music theory subscription the bundle's scores are added and downloaded, the tutorial videos with them.
+		bundle.MusicTheoryBundleBehaviour.OnBuyButtonClick();
+		ProductDownloaderBehaviour downloader = PersistentSingletonPrefabOf.Downloader;
+		Assert.True(run.RunUntil(() => new[] { 91011, 91012 }.All(id => downloader.GetShoppingItem(id)?.IsProductDownloaded == true), 30));
+		Assert.Contains(run.Requests, r => r == Action + "iCheckForBundle -> 200");
+		Assert.Contains(run.Requests, r => r == "GET content.example/MusicTheoryVideos/TutorialVideos.zip -> 200");
+		Assert.True(downloader.GetComponent<MTTutorialVideoDownloaderBehaviour>().CheckIfVideosAreStored(91011));
+		Assert.Equal(new[] { 91001, 91011, 91012 }, Ann(run).Purchases.Where(p => p.BySubscription).Select(p => p.SongId).OrderBy(id => id));
 		Assert.Empty(run.Exceptions);
 	}
 

@@ -13,6 +13,9 @@ public class StudioTests
 	public void OpeningAStoredScoreFromMyScoresReachesTheStudioAndPlaysIt() => FreshApp.Run(GetType(), nameof(OpenAndPlay));
 
 	[Fact]
+	public void AScoreDownloadedFromTheServerOpensInTheStudioAndPlays() => FreshApp.Run(GetType(), nameof(DownloadedScore));
+
+	[Fact]
 	public void AScoreWithLevelsOpensTheChosenLevel() => FreshApp.Run(GetType(), nameof(ChooseLevel));
 
 	[Fact]
@@ -64,6 +67,28 @@ public class StudioTests
 		float position = NativeWrapper.NativeAudioSyncTime(0);
 		run.RunFor(1);
 		Assert.Equal(position, NativeWrapper.NativeAudioSyncTime(0));
+		NoExceptions(run);
+	}
+
+	private static void DownloadedScore()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		Account ann = new Account { Id = 77, Email = "ann@example.com", InstrumentId = 42, LevelId = 1, Created = Store.Now };
+		ann.Purchases.Add(new Purchase { SongId = 80101, Date = Store.Now, Price = "4.99", Currency = "EUR", Store = "web" });
+		SignIn(run, ann, withProfile: true);
+		// An earlier run imported the purchase into My Scores; its play button downloads its files from the server first.
+		StoreScore(run, 80101, downloaded: false);
+		StartInShop(run);
+		ProductDownloaderBehaviour downloader = PersistentSingletonPrefab<ProductDownloaderBehaviour>.Instance;
+		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(80101);
+		Assert.True(run.RunUntil(() => downloader.GetShoppingItem(80101).IsProductDownloaded, 20));
+		Assert.Contains(run.Requests, r => r.EndsWith(" iGetSongFiles -> 200"));
+
+		StudioPlayerBehaviour player = OpenInStudio(run, 80101, started: true);
+		Assert.Equal(801010, player.CurrentScore.ScoreId);
+		Assert.Equal(4, player.CurrentPartitionData.Measures.Count);
+		Click(player.PlayToggle, player.OnPlayToggleClick);
+		Assert.True(run.RunUntil(() => NativeWrapper.NativeAudioSyncTime(0) > 100, 20));
 		NoExceptions(run);
 	}
 
