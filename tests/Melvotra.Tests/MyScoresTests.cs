@@ -83,7 +83,7 @@ public class MyScoresTests
 		Assert.True(run.RunUntil(() => Downloader.CanPlaySong(80101)));
 
 		string folder = Path.Combine(FileUtils.GetRootAddress(), "80101");
-		Assert.Equal(File.ReadAllBytes(Path.Combine(run.ServerData, "scores/80101/score.musicxml")), File.ReadAllBytes(Path.Combine(folder, "score.musicxml")));
+		Assert.Equal(File.ReadAllBytes(Path.Combine(run.ServerData, "scores/80101/801010.xml")), File.ReadAllBytes(Path.Combine(folder, "801010.xml")));
 		Assert.Equal("Minuet in G", ProductDownloaderBehaviour.LoadLocalStudioDataById(80101).SongName.English);
 		XElement item = XElement.Load(Path.Combine(FileUtils.GetRootAddress(), "Cabinet.xml")).Elements("ShoppingItems").Single(e => (int)e.Element("SongId") == 80101);
 		Assert.Equal("true", item.Element("IsProductDownloaded").Value);
@@ -264,7 +264,7 @@ public class MyScoresTests
 		Downloader.SaveSongToCabinet(80102, true, (ok, bundle, id) => Downloader.DownloadFullSongAsync(id));
 		Assert.True(run.RunUntil(() => Downloader.CanPlaySong(80102)));
 		Assert.True(Downloader.GetShoppingItem(80102).BySubscription);
-		Assert.True(File.Exists(Path.Combine(FileUtils.GetRootAddress(), "80102", "score.musicxml")));
+		Assert.True(File.Exists(Path.Combine(FileUtils.GetRootAddress(), "80102", "801020.xml")));
 		Assert.Empty(run.Exceptions);
 	}
 
