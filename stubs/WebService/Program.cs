@@ -140,7 +140,7 @@ namespace WebService
 				c.HttpContext.Items["action"] = payload["event"]?.ToString();
 				store.AppendAnalytics(kind, data);
 			}
-			catch (Exception e) when (e is FormatException || e is System.Text.Json.JsonException) { error = "data, missing or invalid: " + e.Message; }
+			catch (Exception e) { error = "data, missing or invalid: " + e.Message; }
 			if (form != null && form["verbose"] == "1")
 				return Results.Text(System.Text.Json.JsonSerializer.Serialize(new { status = error == "" ? 1 : 0, error }), "application/json");
 			return Results.Text(error == "" ? "1" : "0");
