@@ -128,8 +128,9 @@ public class RoyaltyTrackerBehaviour : PersistentSingletonPrefab<RoyaltyTrackerB
         BackUpResults();
       }
 
-      // Play and pause spans are counted only when the player's state changes.
-      if(IsPlaying == StudioPlayerBehaviour.Instance.IsPlaying)
+      // Play and pause spans are counted only when the player's state changes (and while a
+      // scene without the player, such as wait mode, is open, the state is kept).
+      if(StudioPlayerBehaviour.Instance == null || IsPlaying == StudioPlayerBehaviour.Instance.IsPlaying)
       {
         yield return null;
         continue;

@@ -43,6 +43,11 @@ namespace Melvotra
             /// the XML.
             /// </summary>
             public readonly double EndTime => StartTime + Duration;
+
+            // Compares the fields directly: the default Equals, which XmlSerializer calls on the
+            // events it writes, reads the packed (unaligned) fields by reflection and faults on Arm.
+            public override readonly bool Equals(object obj) => obj is Event e && Type == e.Type && Pitch == e.Pitch && StartTime.Equals(e.StartTime) && Duration.Equals(e.Duration);
+            public override readonly int GetHashCode() => System.HashCode.Combine(Type, Pitch, StartTime, Duration);
         }
 
         /********************************************************************/

@@ -133,10 +133,8 @@ namespace Melvotra.ScorePlayer.WaitMode
       int tiedNote = -1;
       for (var measureIndex = 0; measureIndex < partition.Measures.Count; measureIndex++)
       {
-        for (var noteIndex = 0; noteIndex < partition.Measures[measureIndex].VisualNotes.Count; noteIndex++)
+        for (var noteIndex = 0; noteIndex < partition.Measures[measureIndex].SelectedVisualNotes.Count; noteIndex++)
         {
-          // Indexes SelectedVisualNotes while bounding the loop by VisualNotes.Count, so both
-          // lists must have the same length.
           var visualNote = partition.Measures[measureIndex].SelectedVisualNotes[noteIndex];
           // For instrument 42 only notes on the first staff are followed.
           if (StudioDataHolder.InstrumentId == 42 && partition.Measures[measureIndex].SelectedVisualNotes[noteIndex].Staff > 1) continue;
@@ -250,7 +248,7 @@ namespace Melvotra.ScorePlayer.WaitMode
     {
       if (analysisResult.noteDetected)
       {
-        Tuner.SetData(new TunerData(analysisResult.nearestNoteString, analysisResult.nearestNoteNumber, (float)analysisResult.deviationFromNearestNote), 1);
+        Tuner.SetData(new TunerData(analysisResult.nearestNoteString, InstrumentInfo.ConvertNoteNumberInConcertPitchToMelvotraKeyCode(analysisResult.nearestNoteNumber, InstrumentId), (float)analysisResult.deviationFromNearestNote), 1);
       }
 
       // Prefers the recognizer's new event index and falls back to the current one when the new

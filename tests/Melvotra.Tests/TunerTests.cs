@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Melvotra.Framework;
+using Melvotra.ScorePlayer.Tuner;
+using Melvotra.ScorePlayer.WaitMode;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using static MelvotraRun;
+using static StoredScores;
+
+// The tuner (K1) and wait mode (K2) hearing the microphone: a WAV file made here, named by MELVOTRA_MICROPHONE.
+public class TunerTests
+{
+	[Fact]
+	public void TheTunerShowsTheNoteTheMicrophoneHearsAndHowFarItIsFromTheReference() => FreshApp.Run(GetType(), nameof(Tuner));
+
+	[Fact]
+	public void WaitModeFollowsTheScoreAsItsNotesArePlayedAndWaitsOnAWrongNote() => FreshApp.Run(GetType(), nameof(WaitMode));
+
+	// K1: My Scores' tuner button; the microphone plays A4 in tune, then 47.5 cents sharp (nearly a quarter-tone), looping.
+	private static void Tuner()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		using Microphone mic = new Microphone(run, (440, 6), (440 * Math.Pow(2, 47.5 / 1200), 6));
+		StartInShop(run);
+		BasicObjects.Instance.ScreenManager.Scores.OnTunerClick();
+		TunerControllerBehaviour panel = BasicObjects.Instance.ScreenManager.TunerPanel;
+		TunerBehaviour gauge = panel.Tuner;
+		// The lines lit right of the centre (sharp) and left of it (flat), as many as the deviation's cents.
+		int Sharp() => gauge.ScaleLines.Skip(1).Take(50).Count(l => l.color != SETTINGS.RedesignBlack);
+		int Flat() => gauge.ScaleLines.Skip(51).Count(l => l.color != SETTINGS.RedesignBlack);
+		string a4 = $"A<size={gauge.OctaveFontSize}><size={gauge.SpaceFontSize}> </size>4</size>";
+
+		// In tune: A in octave 4, green, no line lit.
+		Until(run, () => gauge.NearestNote.text == a4 && gauge.NearestNote.color == SETTINGS.RedesignGreen && Sharp() == 0 && Flat() == 0, 15);
+		Assert.False(gauge.PlayANoteGO.activeSelf);
+
+		// 47.5 cents sharp: still A4, red, 47 lines lit on the sharp side.
+		Until(run, () => Sharp() == 47, 15);
+		Assert.Equal((a4, SETTINGS.RedesignRed, 0), (gauge.NearestNote.text, gauge.NearestNote.color, Flat()));
+
+		// Reference 441 Hz: the same tone is 3.9 cents less sharp.
+		panel.OnTuningReferenceAdjustmentClick(true);
+		Assert.Equal("441 HZ", panel.ReferenceTuningText.text);
+		Until(run, () => Sharp() == 43, 15);
+		NoExceptions(run);
+	}
+
+	// K2: wait mode opened on Ode to Joy (E4 E4 F4 G4 ...); the microphone plays E4, E4, F4 with short rests, then a wrong C5, looping.
+	private static void WaitMode()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		using Microphone mic = new Microphone(run, (0, 0.4), (329.63, 0.5), (0, 0.4), (329.63, 0.5), (0, 0.4), (349.23, 0.5), (0, 0.4), (523.25, 3));
+		StoreScore(run, 76489, levels: 1);
+		// Its part shows the visual piano: wait mode follows the notes of such parts.
+		string data = Path.Combine(Melvotra.Utils.FileUtils.GetRootAddress(), "76489", "StudioData.xml");
+		File.WriteAllText(data, File.ReadAllText(data).Replace("showVisualPiano=\"0\"", "showVisualPiano=\"1\""));
+		StartInShop(run);
+		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(76489);
+		Until(run, () => StudioPlayerBehaviour.Instance != null && run.Log.Any(l => l.StartsWith("Scene loaded: Studio")), 40);
+		run.RunFor(2);
+		// Nothing of the app loads wait mode yet: it is loaded over the open score (the studio's own faults are StudioTests' business).
+		run.Exceptions.Clear();
+		SceneManager.LoadScene(nameof(SCENE_NAMES.WaitMode));
+		WaitModeControllerBehaviour wait = null;
+		Until(run, () => (wait = UnityEngine.Object.FindObjectOfType<WaitModeControllerBehaviour>()) != null && wait.VisualNoteInticators.Count > 0);
+		Assert.Equal(new[] { 43, 43, 44, 46 }, wait.WaitModeMap.Take(4).Select(n => n.KeyCode)); // E4 E4 F4 G4 as key codes from A0
+
+		// Start: the cursor is on the first note and moves one note on each note played, in order.
+		wait.OnStartStopAnalysisClick();
+		int At() => wait.WaitModeMap.FindIndex(n => n.Position == wait.Cursor.anchoredPosition);
+		List<int> seen = new List<int>();
+		Until(run, () => { if (seen.LastOrDefault(-1) != At()) seen.Add(At()); return At() == 3; }, 20);
+		Assert.Equal(new[] { 0, 1, 2, 3 }, seen);
+		Assert.Equal(("G", "4"), (wait.ExpectedNote.text, wait.ExpectedOctave.text));
+
+		// The wrong note (C5) is heard, shown on the tuner's gauge, and the cursor stays on G4.
+		Until(run, () => wait.Tuner.NearestNote.text == $"C<size={wait.Tuner.OctaveFontSize}><size={wait.Tuner.SpaceFontSize}> </size>5</size>", 15);
+		run.RunFor(1);
+		Assert.Equal(3, At());
+		NoExceptions(run);
+	}
+
+	/// <summary>The microphone of the native audio stand-in for one run: a 16-bit mono WAV file of sine tones (frequency 0: silence), each for its seconds.</summary>
+	private sealed class Microphone : IDisposable
+	{
+		public Microphone(MelvotraRun run, params (double hz, double seconds)[] tones)
+		{
+			const int rate = 44100;
+			string path = Path.Combine(run.Root, "microphone.wav");
+			short[] samples = tones.SelectMany(t => Enumerable.Range(0, (int)(t.seconds * rate)).Select(i => (short)(12000 * Math.Sin(2 * Math.PI * t.hz * i / rate)))).ToArray();
+			using (BinaryWriter w = new BinaryWriter(File.Create(path)))
+			{
+				w.Write("RIFF"u8); w.Write(36 + samples.Length * 2); w.Write("WAVEfmt "u8); w.Write(16); w.Write((short)1); w.Write((short)1);
+				w.Write(rate); w.Write(rate * 2); w.Write((short)2); w.Write((short)16); w.Write("data"u8); w.Write(samples.Length * 2);
+				foreach (short s in samples) w.Write(s);
+			}
+			// The native library reads the process environment, which Environment.SetEnvironmentVariable does not change on Linux.
+			setenv("MELVOTRA_MICROPHONE", path, 1);
+		}
+
+		public void Dispose() => unsetenv("MELVOTRA_MICROPHONE");
+
+		[System.Runtime.InteropServices.DllImport("libc")] private static extern int setenv(string name, string value, int overwrite);
+		[System.Runtime.InteropServices.DllImport("libc")] private static extern int unsetenv(string name);
+	}
+}
