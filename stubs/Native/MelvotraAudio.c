@@ -210,7 +210,7 @@ static void micOpen(void) {
     free(M.s); M.s = NULL; M.count = 0; M.rate = 44100; M.pos = 0; M.frac = 0;
     const char *path = getenv("MELVOTRA_MICROPHONE");
     FILE *f = path && *path && strcmp(path, "denied") ? fopen(path, "rb") : NULL;
-    unsigned char fmt[16], *raw = NULL;
+    unsigned char fmt[16] = {0}, *raw = NULL;
     long len = f ? wavData(f, fmt) : -1;
     uint32_t channels = fmt[2] | fmt[3] << 8, frames = len > 0 && channels ? len / (2 * channels) : 0;
     if (frames && fmt[0] == 1 && fmt[14] == 16 && (raw = malloc(len)) && (M.s = malloc(frames * sizeof *M.s))) {

@@ -18,6 +18,9 @@ public class TunerTests
 	public void TheTunerShowsTheNoteTheMicrophoneHearsAndHowFarItIsFromTheReference() => FreshApp.Run(GetType(), nameof(Tuner));
 
 	[Fact]
+	public void WithTheMicrophoneRefusedTheTunerClosesAndAsksForIt() => FreshApp.Run(GetType(), nameof(TunerDenied));
+
+	[Fact]
 	public void WaitModeFollowsTheScoreAsItsNotesArePlayedAndWaitsOnAWrongNote() => FreshApp.Run(GetType(), nameof(WaitMode));
 
 	// K1: My Scores' tuner button; the microphone plays A4 in tune, then 47.5 cents sharp (nearly a quarter-tone), looping.
@@ -46,6 +49,21 @@ public class TunerTests
 		panel.OnTuningReferenceAdjustmentClick(true);
 		Assert.Equal("441 HZ", panel.ReferenceTuningText.text);
 		Until(run, () => Sharp() == 43, 15);
+		NoExceptions(run);
+	}
+
+	// K1 rule: with the microphone refused, the tuner closes and the permission popup asks for it.
+	private static void TunerDenied()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		using Microphone mic = new Microphone("denied");
+		StartInShop(run);
+		BasicObjects.Instance.ScreenManager.Scores.OnTunerClick();
+		UniversalPopupBehaviour popup = BasicObjects.Instance.ScreenManager.UniversalPopup;
+		Until(run, () => popup.IsOpened, 10);
+		TunerControllerBehaviour panel = BasicObjects.Instance.ScreenManager.TunerPanel;
+		Assert.False(panel.IsOpened || panel.ShouldProcessAnalysis);
+		Assert.Equal(((dynamic)typeof(ShopBehaviour).Assembly.GetType("VOCABULARY").GetField("MicorphoneAccessRequired").GetValue(null)).Get(), popup.Title.text);
 		NoExceptions(run);
 	}
 
@@ -84,22 +102,24 @@ public class TunerTests
 		NoExceptions(run);
 	}
 
-	/// <summary>The microphone of the native audio stand-in for one run: a 16-bit mono WAV file of sine tones (frequency 0: silence), each for its seconds.</summary>
+	/// <summary>The microphone of the native audio stand-in for one run (MELVOTRA_MICROPHONE).</summary>
 	private sealed class Microphone : IDisposable
 	{
-		public Microphone(MelvotraRun run, params (double hz, double seconds)[] tones)
+		/// <summary>The native library reads the process environment, which Environment.SetEnvironmentVariable does not change on Linux.</summary>
+		public Microphone(string setting) => setenv("MELVOTRA_MICROPHONE", setting, 1);
+
+		/// <summary>A 16-bit mono WAV file of sine tones (frequency 0: silence), each for its seconds.</summary>
+		public Microphone(MelvotraRun run, params (double hz, double seconds)[] tones) : this(Wav(Path.Combine(run.Root, "microphone.wav"), tones)) { }
+
+		private static string Wav(string path, (double hz, double seconds)[] tones)
 		{
 			const int rate = 44100;
-			string path = Path.Combine(run.Root, "microphone.wav");
 			short[] samples = tones.SelectMany(t => Enumerable.Range(0, (int)(t.seconds * rate)).Select(i => (short)(12000 * Math.Sin(2 * Math.PI * t.hz * i / rate)))).ToArray();
-			using (BinaryWriter w = new BinaryWriter(File.Create(path)))
-			{
-				w.Write("RIFF"u8); w.Write(36 + samples.Length * 2); w.Write("WAVEfmt "u8); w.Write(16); w.Write((short)1); w.Write((short)1);
-				w.Write(rate); w.Write(rate * 2); w.Write((short)2); w.Write((short)16); w.Write("data"u8); w.Write(samples.Length * 2);
-				foreach (short s in samples) w.Write(s);
-			}
-			// The native library reads the process environment, which Environment.SetEnvironmentVariable does not change on Linux.
-			setenv("MELVOTRA_MICROPHONE", path, 1);
+			using BinaryWriter w = new BinaryWriter(File.Create(path));
+			w.Write("RIFF"u8); w.Write(36 + samples.Length * 2); w.Write("WAVEfmt "u8); w.Write(16); w.Write((short)1); w.Write((short)1);
+			w.Write(rate); w.Write(rate * 2); w.Write((short)2); w.Write((short)16); w.Write("data"u8); w.Write(samples.Length * 2);
+			foreach (short s in samples) w.Write(s);
+			return path;
 		}
 
 		public void Dispose() => unsetenv("MELVOTRA_MICROPHONE");
