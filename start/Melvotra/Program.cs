@@ -327,7 +327,7 @@ public static class Program
 		{
 			if (args[i] == "--server")
 			{
-				Environment.SetEnvironmentVariable("MELVOTRA_SERVER", args[i + 1]);
+				UseServer(args[i + 1]);
 			}
 			else if (args[i] == "--seconds")
 			{
@@ -338,4 +338,13 @@ public static class Program
 		EngineLoop.Run(seconds);
 		return 0;
 	}
+
+	/// <summary>Sends every request to the server, the native audio library's (which reads the process environment) included.</summary>
+	public static void UseServer(string url)
+	{
+		Environment.SetEnvironmentVariable("MELVOTRA_SERVER", url);
+		setenv("MELVOTRA_SERVER", url, 1);
+	}
+
+	[System.Runtime.InteropServices.DllImport("libc")] private static extern int setenv(string name, string value, int overwrite);
 }

@@ -31,7 +31,7 @@ public sealed class MelvotraRun : IDisposable
 	{
 		int port = FreePort();
 		server = System.Threading.Tasks.Task.Run(() => WebServiceHost.StartAsync(ServerData, "http://127.0.0.1:" + port)).GetAwaiter().GetResult();
-		Environment.SetEnvironmentVariable("MELVOTRA_SERVER", "http://127.0.0.1:" + port);
+		Program.UseServer("http://127.0.0.1:" + port);
 		Environment.SetEnvironmentVariable("MELVOTRA_HOME", Path.Combine(Root, "home"));
 		Environment.SetEnvironmentVariable("TMPDIR", Path.Combine(Root, "tmp"));
 		Environment.SetEnvironmentVariable("HOME", Path.Combine(Root, "user"));
