@@ -34,7 +34,7 @@ namespace WebService
 		}
 
 		// Actions whose text reply the app reads as it is, not as JSON.
-		static readonly HashSet<string> PlainText = new HashSet<string> { "iSetTomProductPurchase" };
+		static readonly HashSet<string> PlainText = new HashSet<string> { "iSetTomProductPurchase", "iRestoreTomProducts" };
 
 		void On(string action, Func<State, Req, JsonNode> run) => actions[action] = (false, run);
 		void OnWrite(string action, Func<State, Req, JsonNode> run) => actions[action] = (true, run);

@@ -1,4 +1,4 @@
-// Stand-in web service: profile settings, onboarding, teacher verification and account deletion.
+// Stand-in web service: profile settings, onboarding, teacher verification and account deletion (a social sign-in's too).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,6 +16,7 @@ namespace WebService
 			OnWrite("iSetUserPreferredStyles", SetUserPreferredStyles);
 			OnWrite("iVerifyTeacherStatus", VerifyTeacherStatus);
 			OnWrite("iDeleteUser", DeleteUser);
+			OnWrite("zRemoveSocialUser", RemoveSocialUser);
 		}
 
 		// The account an encrypted "email …" field names, when the request's token (if any) is that account's.
@@ -91,7 +92,19 @@ namespace WebService
 		JsonNode DeleteUser(State s, Req r)
 		{
 			var (a, _) = Owner(s, r);
-			if (a == null) return Error("Unknown user");
+			return a == null ? Error("Unknown user") : Remove(s, a);
+		}
+
+		// data = Enc("Platform email") (the test build's delete buttons of social sign-in): the account that signs in with that platform goes, as iDeleteUser.
+		JsonNode RemoveSocialUser(State s, Req r)
+		{
+			var (platform, email) = Pair(r["data"]);
+			var a = email == null ? null : Find(s, email);
+			return a == null || !a.SocialIds.ContainsKey(platform.ToLowerInvariant()) ? Error("Unknown user") : Remove(s, a);
+		}
+
+		static JsonNode Remove(State s, Account a)
+		{
 			s.Accounts.Remove(a);
 			foreach (var t in s.Tokens.Where(kv => string.Equals(kv.Value.Email, a.Email, StringComparison.OrdinalIgnoreCase)).Select(kv => kv.Key).ToList()) s.Tokens.Remove(t);
 			return A(1);

@@ -83,16 +83,18 @@ namespace WebService
 		{
 			var source = MyFolder(s, r, r.Int("folderId"));
 			if (source == null) return A(0, "Unknown folder");
-			Folder Copy(Folder f, int parentId)
-			{
-				var c = new Folder { Id = NextId(s), Owner = f.Owner, ParentId = parentId, Name = Unique(s, f.Owner, parentId, f.Name), ScoreIds = f.ScoreIds.ToList(), Created = Store.Now, EditDate = Store.Now };
-				s.Folders.Add(c);
-				foreach (var child in s.Folders.Where(x => x.ParentId == f.Id && !x.Deleted).ToList()) Copy(child, c.Id);
-				return c;
-			}
-			var copy = Copy(source, r.Int("destFolderId"));
+			var copy = CopyTree(s, source, source.Owner, r.Int("destFolderId"));
 			var tree = FolderTree(s, copy);
 			return A(1, Str(copy.Id), copy.Name, tree[2], tree[3]);
+		}
+
+		// A copy of the folder and its subfolders for owner, under parentId.
+		static Folder CopyTree(State s, Folder f, string owner, int parentId)
+		{
+			var c = new Folder { Id = NextId(s), Owner = owner, ParentId = parentId, Name = Unique(s, owner, parentId, f.Name), ScoreIds = f.ScoreIds.ToList(), Created = Store.Now, EditDate = Store.Now };
+			s.Folders.Add(c);
+			foreach (var child in s.Folders.Where(x => x.ParentId == f.Id && !x.Deleted).ToList()) CopyTree(s, child, owner, c.Id);
+			return c;
 		}
 
 		// Hides the account's purchases of songIds and deletes its folders among folderIds (with their subfolders).

@@ -1,4 +1,4 @@
-// Stand-in web service: teachers, students and colleagues (connections, invitations) and what they share with each other (recordings, annotation sheets).
+// Stand-in web service: teachers, students and colleagues (connections, invitations) and what they share with each other (recordings, annotation sheets, folders).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -24,6 +24,7 @@ namespace WebService
 			On("iGetFriendSharedData", (s, r) => SharedData(s, r, r["friendEmail"]));
 			OnWrite("iShareRecording", ShareRecording);
 			OnWrite("iShareAnnotationSheet", ShareAnnotationSheet);
+			OnWrite("iShareFolder", ShareFolder);
 			On("iGetSharedRecordings", SharedRecordingsForScore);
 			OnWrite("iDeleteSharedRecording", DeleteSharedRecording);
 		}
@@ -112,7 +113,8 @@ namespace WebService
 
 		// [1, recordings, annotation sheets, folders]:
 		// recording [id, name, url, date, composer, song name, song id, score id, instrument id];
-		// sheet [id, name, date, song id, composer, song name, instrument id, score id, sharing status (1 shared by me, 2 shared with me)].
+		// sheet [id, name, date, song id, composer, song name, instrument id, score id, sharing status (1 shared by me, 2 shared with me)];
+		// folder [id of the receiver's copy, its name, date, number of its scores] while the copy is not deleted.
 		JsonNode SharedData(State s, Req r, string other)
 		{
 			var a = User(s, r);
@@ -124,7 +126,9 @@ namespace WebService
 				Str(x.SongId), Str(x.ScoreId), Str(ScoreOf(x.SongId)?.InstrumentId ?? Find(s, x.From)?.InstrumentId ?? 0)));
 			var sheets = shares.Where(x => x.Kind == "annotation").Select(x => A(Str(x.ItemId), x.Name, x.Date, Str(x.SongId), ScoreOf(x.SongId)?.Composer ?? "", ScoreOf(x.SongId)?.Title ?? "",
 				Str(ScoreOf(x.SongId)?.InstrumentId ?? Find(s, x.From)?.InstrumentId ?? 0), Str(x.ScoreId), Same(x.From, a.Email) ? 1 : 2));
-			return A(1, L(recordings), L(sheets), new JsonArray());
+			var folders = shares.Where(x => x.Kind == "folder").Select(x => (x, f: s.Folders.FirstOrDefault(f => f.Id == x.ItemId && !f.Deleted))).Where(t => t.f != null)
+				.Select(t => A(Str(t.f.Id), t.f.Name, t.x.Date, Str(t.f.ScoreIds.Count)));
+			return A(1, L(recordings), L(sheets), L(folders));
 		}
 
 		static IEnumerable<string> Recipients(Req r) => r["emailsTo"].Split('|', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
@@ -161,6 +165,18 @@ namespace WebService
 				rows.Add(row);
 			}
 			return A(1, rows);
+		}
+
+		// {folderId, emailsTo "a|b", sender}: each registered receiver gets a copy of the owner's folder (with its subfolders) among its root folders
+		// and a share naming that copy; [1], or [0] for an unknown folder or no receiver.
+		JsonNode ShareFolder(State s, Req r)
+		{
+			var a = User(s, r);
+			var f = MyFolder(s, r, r.Int("folderId"));
+			if (f == null || !Recipients(r).Any()) return A(0);
+			foreach (var to in Recipients(r).Select(e => Find(s, e)).Where(x => x != null && x != a))
+				s.Shares.Add(new Share { Id = NextId(s), Kind = "folder", From = a.Email, To = to.Email, Sender = r["sender"], ItemId = CopyTree(s, f, to.Email, 0).Id, Name = f.Name, Date = Store.Now });
+			return A(1);
 		}
 
 		// The recordings shared with the account for this score (or its pitch set): [1, [[id, name, url, date, sharer email, sharer name]]].

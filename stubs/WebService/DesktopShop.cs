@@ -22,6 +22,8 @@ namespace WebService
 			On("iGetFullCategory", (s, r) => BannerScores(s, r, r.Int("categoryId")));
 			On("iGetLastShareDate", LastShareDate);
 			On("iGetQuickMasters", (s, r) => Search(s, r, false));
+			// The newest masterpieces: the search sends no filters with it.
+			On("iGetQuickNewMasters", (s, r) => Search(s, r, false));
 			On("iGetQuickCollections", (s, r) => Search(s, r, true));
 			On("CrossInstrumentSearch", (s, r) => Search(s, r, false));
 			On("iGetFilters", Filters);

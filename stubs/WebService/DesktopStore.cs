@@ -1,5 +1,5 @@
 // Stand-in web service: product pages, bundles, masterpieces, wishlist, free and subscription takes, store receipts (scores, subscriptions,
-// printings), share links, promo codes and referral links.
+// printings) and restores, the free trial's discount, share links, promo codes and referral links.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,7 +22,8 @@ namespace WebService
 		void RegisterStoreActions()
 		{
 			On("iGetQuickSongs", StoreQuickSongs);
-			On("iGetQuickSongDetails", StoreSongDetails);
+			On("iGetQuickSongDetails", (s, r) => StoreSongDetails(s, r, false));
+			On("iGetQuickBandDetails", (s, r) => StoreSongDetails(s, r, true));
 			// [status, [quick song]]: the visible bundles holding the song.
 			On("iGetSongBundles", (s, r) => A(1, L(s.Scores.Where(x => !x.Hidden && x.BundleIds.Contains(r.Int("id"))).Select(x => QuickSong(r, x, User(s, r))))));
 			// [status, is a bundle, [song ids as strings]]: a bundle's scores, or the score itself.
@@ -35,6 +36,8 @@ namespace WebService
 			On("iGetWishlist", (s, r) => User(s, r) is Account a ? A(1, L(a.Wishlist.Select(id => s.Scores.FirstOrDefault(x => x.Id == id)).Where(x => x != null).Select(x => WishlistRow(s, r, x))))
 				: A(0, new JsonArray()));
 			OnWrite("iSetTomProductPurchase", StoreSetPurchase);
+			OnWrite("iRestoreTomProducts", StoreRestore);
+			On("iCheckDiscount", StoreCheckDiscount);
 			OnWrite("iLogSubscriptionScoreDownload", StoreSubscriptionDownload);
 			OnWrite("iSetSubscriptionReceipt", StoreSubscriptionReceipt);
 			OnWrite("iAddExtraPrintings", StoreExtraPrintings);
@@ -73,13 +76,19 @@ namespace WebService
 			x.Accompaniment, x.Style, LevelName(x.LevelId), x.BundleIds.Count > 0 ? "1" : "0", string.Join(",", x.BundleIds), x.Price, x.PriceCode, "0", "0", "0");
 
 		// ShoppingItem.ParseDetails, by index: [0] audio URL, [1] score image, [2] credits, [3] bundle items, [4] information, [5] features, [6] duration,
-		// [7] key, [8] range, [9] key range, [10] tags {key: value}.
-		JsonNode StoreSongDetails(State s, Req r)
+		// [7] key, [8] range, [9] key range, [10] tags {key: value}. A band score (instrument 298, iGetQuickBandDetails): [0] audio URL, [1] score image,
+		// [2] credits, [3] information, [4] features, [5] bundle items (its parts), [6] duration, [7] tags. A bundle item is [id, title, composer, audio
+		// URL, cover URL, score preview URL] of one of the bundle's catalogue scores.
+		JsonNode StoreSongDetails(State s, Req r, bool band)
 		{
 			var x = s.Scores.FirstOrDefault(v => v.Id == r.Int("id"));
 			if (x == null) return Error("Unknown score");
-			return A(FileUrl(r, x.Audio), FileUrl(r, x.Cover), x.Arranger, new JsonArray(), x.Title + " by " + x.Composer, "", x.Duration, "", "", "",
-				O("style", x.Style, "composer", x.Composer));
+			var items = L(x.BundleIds.Select(id => s.Scores.FirstOrDefault(m => m.Id == id)).Where(m => m != null)
+				.Select(m => A(Str(m.Id), m.Title, m.Composer, FileUrl(r, m.Audio), FileUrl(r, m.Cover), FileUrl(r, m.Cover))));
+			string information = x.Title + " by " + x.Composer;
+			var tags = O("style", x.Style, "composer", x.Composer);
+			return band ? A(FileUrl(r, x.Audio), FileUrl(r, x.Cover), x.Arranger, information, "", items, x.Duration, tags)
+				: A(FileUrl(r, x.Audio), FileUrl(r, x.Cover), x.Arranger, items, information, "", x.Duration, "", "", "", tags);
 		}
 
 		// A masterpiece is a piece (title and composer) and its arrangements, the visible catalogue scores of that piece.
@@ -147,6 +156,30 @@ namespace WebService
 				first ??= owned;
 			}
 			return JsonValue.Create(first.Date);
+		}
+
+		// {email, songIds "a|b"} after an App Store restore (no receipt is sent): the account's purchases among songIds that it bought with a paid
+		// receipt (State.PaidTransactions) and hid are shown again; nothing else is restored or bought. Replied as the app reads it: the server's
+		// date, as plain text (its next check for new purchases starts there), or false for an unknown user.
+		JsonNode StoreRestore(State s, Req r)
+		{
+			var a = User(s, r);
+			if (a == null) return JsonValue.Create(false);
+			var ids = r.Ids("songIds");
+			foreach (var p in a.Purchases.Where(p => p.Deleted && !p.BySubscription && ids.Contains(p.SongId)
+				&& s.PaidTransactions.TryGetValue(p.TransactionId, out var usedBy) && Same(usedBy, a.Email)))
+				p.Deleted = false;
+			return JsonValue.Create(Store.Now);
+		}
+
+		// [status, user type, free trial available, button caption (9 languages)], read by FreeTrialPopupBehaviour: a verified student (1) or
+		// verified teacher (3) is offered the discounted yearly price, a regular user (0) or unverified teacher (2) the full one; the trial is
+		// there for an account that has never been subscribed.
+		JsonNode StoreCheckDiscount(State s, Req r)
+		{
+			var a = User(s, r);
+			bool trial = a != null && !a.Subscription.BeenSubscribed && !PaidActive(a.Subscription);
+			return A(a == null ? 0 : 1, a == null ? 0 : UserType(a), trial, Term(trial ? "Start your free trial" : "Go Premium"));
 		}
 
 		// [subscription end (Unix seconds), valid, processed before]: a paid receipt gives a month of Premium from the current end (or now), once.
