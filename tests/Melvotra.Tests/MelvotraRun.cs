@@ -84,8 +84,9 @@ public sealed class MelvotraRun : IDisposable
 		PlayerPrefs.Save();
 	}
 
-	/// <summary>The shop scene is loaded and its screens are there.</summary>
-	public bool ShopIsUp => Log.Contains("Scene loaded: ShopRedesign") && BasicObjects.Instance?.ScreenManager?.Scores != null;
+	/// <summary>The shop scene is loaded, its screens are there and a signed-in start's sync of new purchases is over.</summary>
+	public bool ShopIsUp => Log.Contains("Scene loaded: ShopRedesign") && BasicObjects.Instance?.ScreenManager?.Scores != null && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened
+		&& (PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn) != 1 || Requests.Any(r => r.Contains(" iCheckNewPurchases ")));
 
 	/// <summary>Starts the app, runs it until ready (by default: until the shop is up), then the given seconds more.</summary>
 	public static void StartInShop(MelvotraRun run, Func<bool> ready = null, float settle = 2)
