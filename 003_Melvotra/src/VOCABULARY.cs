@@ -959,8 +959,8 @@ public static partial class VOCABULARY
 
     public static VocabularyTerm NoScoresWithFilter;
     public static VocabularyTerm NoScores;
-    public static VocabularyTerm PlayingSince;
-    public static VocabularyTerm TeachingSince;
+    public static VocabularyTerm PlayingSince = new VocabularyTerm("Playing since {0}");
+    public static VocabularyTerm TeachingSince = new VocabularyTerm("Teaching since {0}");
     public static VocabularyTerm VerifiedTeacher;
     public static VocabularyTerm NonVerifiedTeacher;
     public static VocabularyTerm SubscriptionActiveUntil;
@@ -992,15 +992,15 @@ public static partial class VOCABULARY
     public static VocabularyTerm ActiveViaGoogle;
     public static VocabularyTerm ManageIOSSubscription;
     public static VocabularyTerm ManageGooglePlaySubscription;
-    public static VocabularyTerm ResetPasswordLink;
+    public static VocabularyTerm ResetPasswordLink = WebPage("reset-password");
     /// <summary>
     /// Links are held as terms like any visible text, so each language can point to its own page.
     /// </summary>
-    public static VocabularyTerm PrivacyLink;
-    public static VocabularyTerm TermsUrl;
-    public static VocabularyTerm MelvotraSubUrl;
-    public static VocabularyTerm FAQUrl;
-    public static VocabularyTerm GiftCardUrl;
+    public static VocabularyTerm PrivacyLink = WebPage("privacy");
+    public static VocabularyTerm TermsUrl = WebPage("terms");
+    public static VocabularyTerm MelvotraSubUrl = WebPage("premium");
+    public static VocabularyTerm FAQUrl = WebPage("faq");
+    public static VocabularyTerm GiftCardUrl = WebPage("gift-card");
     public static VocabularyTerm ContactUsSubNotSelected;
     public static VocabularyTerm ContactUsSub0;
     public static VocabularyTerm ContactUsSub1;

@@ -71,6 +71,73 @@ public static class MelvotraScenes
 		Root<FiltersManagerBehaviour>();
 		With(Root<DiscoverPanelBehaviour>(), d => { d.CategorySectionPrefab = Prefab<CategorySectionBehaviour>(); d.ScrollManager = Blank<DisablingScrollBehaviour>(); });
 		Root<NavigationBarBehaviour>();
+		AccountPanels();
+	}
+
+	/// <summary>
+	/// The account's panels: the sign-in and registration panel (the login panel of the shop and the screens, the welcome panel's
+	/// targets) with its devices list, the onboarding steps, and the profile with its pickers and teacher verification.
+	/// </summary>
+	private static void AccountPanels()
+	{
+		ShopBehaviour shop = UnityEngine.Object.FindObjectOfType<ShopBehaviour>(true);
+		ScreenManager screens = UnityEngine.Object.FindObjectOfType<ScreenManager>(true);
+		// Discover's picker chooses the shop's instrument: it has its own, apart from the user's.
+		With(UnityEngine.Object.FindObjectOfType<DiscoverPanelBehaviour>(true), d => (d.SelectInstrumentPanel ??= Blank<SelectInstrumentPanelBehaviour>()).Controller ??= Blank<SelectInstrumentControllerBehaviour>());
+		AuthenticationPanelBehaviour auth = Blank<AuthenticationPanelBehaviour>(typeof(Animator));
+		shop.LoginPanel = screens.LoginPanel = auth;
+		RegistrationInfoBehaviour welcome = shop.WelcomeRegisterPanel.GetComponent<RegistrationInfoBehaviour>();
+		welcome.LoginPanel = welcome.RegistrationPanel = auth.GetComponent<Animator>();
+		// Its translated hint, and its social buttons (on desktop they open the web sign-in).
+		(auth.MessageText = Shown<Text>(auth.transform)).gameObject.AddComponent(typeof(ShopBehaviour).Assembly.GetType("TranslateBehaviour")); // the launcher has one too
+		auth.googleButton = SocialButton(auth, () => auth.OnLoginByGoogle());
+		auth.facebookButton = SocialButton(auth, () => auth.OnLoginWithFacebook());
+		auth.appleButton = SocialButton(auth, () => auth.OnLoginByApple(false));
+		// The devices list (also the profile's and the start check's): a line per device, its button removes it.
+		Blank<ActiveDevicesPanelBehaviour>().DeviceLinePrefab = Prefab<TextWrapperBehaviour>(typeof(Button));
+		// Onboarding: instrument, level, styles, then the registration is completed.
+		SelectInstrumentOnBoardingPanelBehaviour onboarding = Blank<SelectInstrumentOnBoardingPanelBehaviour>();
+		shop.ContinueRegistrationPanel = auth.RegistrationInstrumentPanel = onboarding;
+		onboarding.Controller = InstrumentPicker(onboarding, onboarding.UpdateSubInstrument);
+		SelectUserLevelOnBoardingPanelBehaviour level = Blank<SelectUserLevelOnBoardingPanelBehaviour>();
+		onboarding.SelectUserLevel = level;
+		level.SelectLevelController = LevelPicker(level, level.OnUselLevelChanged);
+		Blank<SelectStylesPanelBehaviour>();
+		Root<CompleteRegistrationBehaviour>();
+		// The profile: the user's instrument and level pickers, its subscription block (fitted to its text), teacher verification.
+		ProfilePanelBehaviour profile = screens.Profile = Blank<ProfilePanelBehaviour>();
+		profile.SubscriptionContainer = Shown<SoloChildContentFitter>(profile.transform).gameObject;
+		SelectInstrumentPanelBehaviour instrument = Blank<SelectInstrumentPanelBehaviour>();
+		profile.SelectInstruemntPanel = instrument;
+		instrument.Controller = InstrumentPicker(instrument, instrument.UpdateSubInstrument);
+		SelectUserLevelProfilePanelBehaviour userLevel = Blank<SelectUserLevelProfilePanelBehaviour>();
+		profile.SelectUserLevelPanel = userLevel;
+		userLevel.SelectLevelController = LevelPicker(userLevel, userLevel.OnUselLevelChanged);
+		profile.TeacherVerificationPanel = UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>(true).TeacherVerificationPanel = Blank<TeacherVerificatorBehaviour>();
+	}
+
+	private static RectTransform SocialButton(PanelBase panel, UnityAction onClick)
+	{
+		Button button = Shown<Button>(panel.transform);
+		button.onClick.AddListener(onClick);
+		return button.GetComponent<RectTransform>();
+	}
+
+	/// <summary>The user's instrument picker in its panel: its choice reaches the panel.</summary>
+	private static SelectInstrumentControllerBehaviour InstrumentPicker(PanelBase panel, UnityAction<int, int, bool> onSelected)
+	{
+		SelectInstrumentControllerBehaviour picker = Shown<SelectInstrumentControllerBehaviour>(panel.transform);
+		picker.InstrumentType = SelectInstrumentControllerBehaviour.InstrumentSelectType.Profile;
+		(picker.onSelectedEvent = new SelectInstrumentControllerBehaviour.UnitySelectEvent()).AddListener(onSelected);
+		return picker;
+	}
+
+	/// <summary>The user's level picker in its panel: its choice reaches the panel.</summary>
+	private static SelectUserLevelControllerBehaviour LevelPicker(PanelBase panel, UnityAction<int> onSelected)
+	{
+		SelectUserLevelControllerBehaviour picker = Shown<SelectUserLevelControllerBehaviour>(panel.transform);
+		(picker.onSelectedEvent = new IntUnityEvent()).AddListener(onSelected);
+		return picker;
 	}
 
 	public static void ChooseLevel()

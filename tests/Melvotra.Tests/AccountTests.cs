@@ -39,12 +39,15 @@ public class AccountTests
 	public void DeletingTheAccountRemovesItFromTheServerAndSignsOut() => FreshApp.Run(GetType(), nameof(DeleteAccount));
 
 	[Fact]
-	public void TeacherVerificationMarksTheTeacherVerified() => FreshApp.Run(GetType(), nameof(TeacherVerification));
+	public void ATeacherVerificationRequestIsStoredAndWaitsForAPerson() => FreshApp.Run(GetType(), nameof(TeacherVerification));
 
 	[Fact]
 	public void ChoosingALanguageSavesItAndReloadsTheShopAndProfileLinksOpenTheirPages() => FreshApp.Run(GetType(), nameof(LanguageAndLinks));
 
 	// Rules and error paths
+
+	[Fact]
+	public void AnInvalidEmailOrAnEmptyPasswordIsRefusedBeforeAnythingIsSent() => FreshApp.Run(GetType(), nameof(InvalidEmailOrEmptyPassword));
 
 	[Fact]
 	public void AWrongPasswordIsRefusedWithTheServersMessage() => FreshApp.Run(GetType(), nameof(WrongPassword));
@@ -84,11 +87,8 @@ public class AccountTests
 	{
 		using MelvotraRun run = new MelvotraRun();
 		StartShop(run);
-		AuthenticationPanelBehaviour auth = Auth();
-		BasicObjects.Instance.ScreenManager.OpenPanel(auth);
-		auth.CreateEmail.text = "Nina@Example.com";
-		auth.CreatePassword.text = "s3cret pass";
-		auth.OnCreateButtonClick();
+		AuthenticationPanelBehaviour auth = AuthFromWelcome();
+		Create(auth, "Nina@Example.com", "s3cret pass");
 		Assert.True(run.RunUntil(() => auth.RegistrationInstrumentPanel.IsOpened));
 
 		Account account = run.Store.Read(s => s.Accounts.Single(a => a.Email == "nina@example.com"));
@@ -131,9 +131,9 @@ public class AccountTests
 		LoggedOutBefore();
 		StartShop(run);
 		AuthenticationPanelBehaviour auth = Auth();
-		foreach ((string platform, Action click) in new (string, Action)[] { ("google", () => auth.OnLoginByGoogle()), ("facebook", () => auth.OnLoginWithFacebook()), ("apple", () => auth.OnLoginByApple(false)) })
+		foreach ((string platform, RectTransform button) in new[] { ("google", auth.googleButton), ("facebook", auth.facebookButton), ("apple", auth.appleButton) })
 		{
-			click();
+			Click(button);
 			string url = Application.OpenedURLs.Last();
 			string prefix = "https://musicapp.example/en/login/desktop/social-authentication?platform=" + platform + "&is_registration=0&login_id=";
 			Assert.StartsWith(prefix, url);
@@ -154,7 +154,7 @@ public class AccountTests
 		LoggedOutBefore();
 		StartShop(run);
 		AuthenticationPanelBehaviour auth = Auth();
-		auth.OnLoginByGoogle();
+		Click(auth.googleButton);
 		string guid = PlayerPrefs.GetString("WebLoginGuid");
 		run.Store.Update(s => s.WebLogins[guid] = Email); // the user signed in on the web page
 		EngineLoop.SendApplicationFocus(true);
@@ -195,16 +195,18 @@ public class AccountTests
 		using MelvotraRun run = new MelvotraRun();
 		AddAccount(run, a => { a.InstrumentId = 0; a.LevelId = -2; });
 		SignedInBefore(run);
+		PlayerPrefs.SetInt(PlayerPrefsKeys.IsConfigurationInProcess, 1); // signed up, not configured yet
+		PlayerPrefs.Save();
 		StartShop(run);
-		// Signed up, not configured yet: the onboarding starts with the instrument.
-		PlayerPrefs.SetInt(PlayerPrefsKeys.IsConfigurationInProcess, 1);
+		// The onboarding goes on at the start: the instrument first.
 		var instrumentPanel = (SelectInstrumentOnBoardingPanelBehaviour)Auth().RegistrationInstrumentPanel;
-		BasicObjects.Instance.ScreenManager.OpenPanel(instrumentPanel);
-		instrumentPanel.UpdateSubInstrument(43, 0, true);
+		Assert.Same(instrumentPanel, BasicObjects.Instance.Shop.ContinueRegistrationPanel);
+		Assert.True(instrumentPanel.IsOpened);
+		instrumentPanel.Controller.OnButtonSelected(43);
 		instrumentPanel.OnNextClicked();
 		var levelPanel = (SelectUserLevelOnBoardingPanelBehaviour)instrumentPanel.SelectUserLevel;
 		Assert.True(levelPanel.IsOpened);
-		levelPanel.OnUselLevelChanged(2);
+		levelPanel.SelectLevelController.OnButtonSelected(2);
 		levelPanel.OnNextClicked();
 		SelectStylesPanelBehaviour stylesPanel = levelPanel.SelectStylesPanel;
 		Assert.True(run.RunUntil(() => stylesPanel.IsOpened));
@@ -234,12 +236,12 @@ public class AccountTests
 		profile.OnChangeInstrumentClick();
 		var instrumentPanel = (SelectInstrumentPanelBehaviour)profile.SelectInstruemntPanel;
 		Assert.True(instrumentPanel.IsOpened);
-		instrumentPanel.UpdateSubInstrument(43, 0, false);
+		instrumentPanel.Controller.OnButtonSelected(43);
 		instrumentPanel.OnNextClicked();
 		profile.OnChangeLevelClick();
 		var levelPanel = (SelectUserLevelProfilePanelBehaviour)profile.SelectUserLevelPanel;
 		Assert.True(levelPanel.IsOpened);
-		levelPanel.SelectLevelController.SelectLevel(3);
+		levelPanel.SelectLevelController.OnButtonSelected(3);
 		levelPanel.OnNextClicked();
 		Assert.True(run.RunUntil(() => run.Store.Read(s => s.Accounts.Single().InstrumentId == 43 && s.Accounts.Single().LevelId == 3)));
 		run.RunFor(1);
@@ -257,7 +259,7 @@ public class AccountTests
 		using MelvotraRun run = new MelvotraRun();
 		AddAccount(run, a =>
 		{
-			a.Devices.Add(new Device { Id = 5, Name = "Studio PC", UniqueId = SystemInfo.deviceUniqueIdentifier });
+			a.Devices.Add(new Device { Id = 5, Name = SystemInfo.deviceName, UniqueId = SystemInfo.deviceUniqueIdentifier });
 			a.Devices.Add(new Device { Id = 6, Name = "Old laptop", UniqueId = "old-laptop" });
 			a.Subscription = MonthlySubscription();
 		});
@@ -265,12 +267,15 @@ public class AccountTests
 		StartShop(run);
 		ProfilePanelBehaviour profile = OpenProfile(run);
 		Assert.Equal(Email, profile.UserEmailText.text);
-		Assert.Equal(new[] { "Studio PC", "Old laptop" }, BasicObjects.Instance.SettingsManager.Devices.Select(d => d.DeviceName));
+		Assert.Equal("Playing since " + DateTime.UtcNow.ToString("Y", new System.Globalization.CultureInfo("en")), profile.HeaderSubtitle.text);
+		Assert.Equal(new[] { SystemInfo.deviceName, "Old laptop" }, profile.ActiveDevicesContainer.GetComponentsInChildren<TabletActiveDeviceLineBehaviour>().Select(d => d.Name.text));
 		Assert.True(profile.SubscriptionContainer.activeSelf);
 		Assert.Contains(Term("MonthlySubscription"), profile.SubscriptionMainText.text);
-		profile.OnEditActiveDevicesClick();
+		profile.OnEditActiveDevicesClick(); // Manage my devices
 		Assert.True(profile.ActiveDevicesPanel.IsOpened);
-		profile.ActiveDevicesPanel.OnRemoveDeviceClick(BasicObjects.Instance.SettingsManager.Devices.Single(d => d.ServerId == "6"));
+		TextWrapperBehaviour[] lines = profile.ActiveDevicesPanel.Content.GetComponentsInChildren<TextWrapperBehaviour>();
+		Assert.Equal(new[] { SystemInfo.deviceName, "Old laptop" }, lines.Select(l => l.ButtonText.text));
+		Click(lines[1]);
 		Assert.True(run.RunUntil(() => BasicObjects.Instance.SettingsManager.Devices.Count == 1));
 
 		Assert.Equal(new[] { SystemInfo.deviceUniqueIdentifier }, run.Store.Read(s => s.Accounts.Single().Devices.Select(d => d.UniqueId).ToArray()));
@@ -312,14 +317,12 @@ public class AccountTests
 		verification.LastNameIF.text = "Smith";
 		verification.DescriptionIF.text = "Piano teacher at the city school";
 		verification.SubmitTeacherVerification();
-		Assert.True(run.RunUntil(() => PlayerPrefs.GetString("TecherVerificationStatus") == "1" && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened));
+		Assert.True(run.RunUntil(() => run.Requests.Any(r => r.Contains(" iVerifyTeacherStatus -> 200")) && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened));
 		run.RunFor(1);
 
-		Account account = run.Store.Read(s => s.Accounts.Single());
-		Assert.True(account.VerifiedTeacher);
-		Assert.Equal("Mary Ann Smith", account.Name);
+		Assert.Same(verification, BasicObjects.Instance.SettingsManager.TeacherVerificationPanel);
+		Assert.Equal("Mary Ann Smith", run.Store.Read(s => s.Accounts.Single().Name));
 		Assert.Equal("Mary_Ann Smith", PlayerPrefs.GetString(PlayerPrefsKeys.TeacherName));
-		Assert.Equal(AccessManager.UserTypes.TeacherVerified, AccessManager.Instance.UserType);
 		Assert.True(profile.IsOpened);
 		NoExceptions(run);
 	}
@@ -331,17 +334,19 @@ public class AccountTests
 		SignedInBefore(run);
 		StartShop(run);
 		ProfilePanelBehaviour profile = OpenProfile(run);
-		foreach ((Action click, string term) in new (Action, string)[] { (profile.OnFAQClick, "FAQUrl"), (profile.OnGiftCardClick, "GiftCardUrl"), (profile.OnPrivacyButtonClick, "PrivacyLink"), (profile.OnTermsButtonClick, "TermsUrl"), (profile.OnResetPasswordClick, "ResetPasswordLink") })
+		foreach ((Action click, string page) in new (Action, string)[] { (profile.OnFAQClick, "faq"), (profile.OnGiftCardClick, "gift-card"), (profile.OnPrivacyButtonClick, "privacy"), (profile.OnTermsButtonClick, "terms"), (profile.OnResetPasswordClick, "reset-password") })
 		{
 			click();
-			Assert.Equal(Term(term), Application.OpenedURLs.Last());
+			Assert.Equal("https://musicapp.example/en/" + page, Application.OpenedURLs.Last());
 		}
 		profile.OnContactUsClick();
 		Assert.True(profile.ContactUsForm.IsOpened);
 		int mailListUpdates = run.Requests.Count(r => r.StartsWith("PUT us10.api.mailchimp.com/"));
 		profile.OnChangeLanguageClick();
 		Assert.True(profile.ChangeLanguagePanel.IsOpened);
-		profile.ChangeLanguagePanel.OnButtonSelected(profile.ChangeLanguagePanel.Content.GetComponentsInChildren<SelectOptionButtonBehaviour>(true).Single(b => b.Id == German));
+		SelectOptionButtonBehaviour[] languages = profile.ChangeLanguagePanel.Content.GetComponentsInChildren<SelectOptionButtonBehaviour>(true);
+		Assert.Equal(new[] { "English", "Français", "Deutsch" }, languages.Take(3).Select(b => b.MyText.text));
+		profile.ChangeLanguagePanel.OnButtonSelected(languages.Single(b => b.Id == German));
 		Assert.True(run.RunUntil(() => run.Log.Count(l => l == "Scene loaded: ShopRedesign") == 2));
 		run.RunFor(2);
 
@@ -352,6 +357,23 @@ public class AccountTests
 	}
 
 	// ---------- rules and error paths ----------
+
+	private static void InvalidEmailOrEmptyPassword()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		StartShop(run);
+		AuthenticationPanelBehaviour auth = AuthFromWelcome();
+		Create(auth, "nina.example.com", "s3cret pass");
+		Assert.Equal(Term("WrongEmailFormat"), auth.WarningText.text);
+		Create(auth, "nina@example.com", "");
+		Assert.Equal(Term("PasswordEmpty"), auth.WarningText.text);
+		run.RunFor(1);
+
+		Assert.True(auth.WarningStripe.activeSelf && auth.IsOpened);
+		Assert.DoesNotContain(run.Requests, r => r.Contains(" iPlatformRegister "));
+		Assert.Empty(run.Store.Read(s => s.Accounts));
+		NoExceptions(run);
+	}
 
 	private static void WrongPassword()
 	{
@@ -378,11 +400,8 @@ public class AccountTests
 		using MelvotraRun run = new MelvotraRun();
 		AddAccount(run);
 		StartShop(run);
-		AuthenticationPanelBehaviour auth = Auth();
-		BasicObjects.Instance.ScreenManager.OpenPanel(auth);
-		auth.CreateEmail.text = Email;
-		auth.CreatePassword.text = "another one";
-		auth.OnCreateButtonClick();
+		AuthenticationPanelBehaviour auth = AuthFromWelcome();
+		Create(auth, Email, "another one");
 		Assert.True(run.RunUntil(() => auth.WarningStripe.activeSelf && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened));
 
 		Assert.EndsWith("This email is already registered", auth.WarningText.text);
@@ -549,59 +568,28 @@ public class AccountTests
 
 	// ---------- helpers ----------
 
-	/// <summary>Starts the app; its shop scene also holds the account panels that scene has (sign-in, onboarding, profile pages).</summary>
-	private static void StartShop(MelvotraRun run)
+	/// <summary>Starts the app and runs it until the shop is up with the app's settings.</summary>
+	private static void StartShop(MelvotraRun run) => StartInShop(run, () => run.ShopIsUp && run.Requests.Any(r => r.Contains(" iGetAppSettings ")));
+
+	/// <summary>A new user's welcome panel is open: Register opens the sign-in and registration panel.</summary>
+	private static AuthenticationPanelBehaviour AuthFromWelcome()
 	{
-		run.Start();
-		SceneManager.RegisterScene(nameof(SCENE_NAMES.ShopRedesign), () => { MelvotraScenes.Shop(); AccountPanels(); });
-		Assert.True(run.RunUntil(() => run.Requests.Any(r => r.Contains(" iGetAppSettings ")) && run.Requests.Any(r => r.StartsWith("GET google.com/"))));
-		run.RunFor(2);
+		PanelBase welcome = BasicObjects.Instance.Shop.WelcomeRegisterPanel;
+		Assert.True(welcome.IsOpened);
+		welcome.GetComponent<RegistrationInfoBehaviour>().RegisterClickHandler();
+		Assert.True(Auth().IsOpened);
+		return Auth();
 	}
 
-	private static void AccountPanels()
+	/// <summary>Fills the registration fields and clicks Create.</summary>
+	private static void Create(AuthenticationPanelBehaviour auth, string email, string password)
 	{
-		ShopBehaviour shop = UnityEngine.Object.FindObjectOfType<ShopBehaviour>();
-		ScreenManager screens = UnityEngine.Object.FindObjectOfType<ScreenManager>();
-		SettingsManagerBehaviour settings = UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>();
-		AuthenticationPanelBehaviour auth = Blank<AuthenticationPanelBehaviour>();
-		shop.LoginPanel = screens.LoginPanel = auth;
-		auth.MessageText = Blank<UnityEngine.UI.Text>();
-		auth.MessageText.gameObject.AddComponent(typeof(AuthenticationPanelBehaviour).Assembly.GetType("TranslateBehaviour")); // the panel's translated hint
-		SelectInstrumentOnBoardingPanelBehaviour onboarding = Blank<SelectInstrumentOnBoardingPanelBehaviour>();
-		auth.RegistrationInstrumentPanel = onboarding;
-		onboarding.SelectUserLevel = Blank<SelectUserLevelOnBoardingPanelBehaviour>();
-		Blank<SelectStylesPanelBehaviour>();
-		new GameObject(nameof(CompleteRegistrationBehaviour), typeof(RectTransform)).AddComponent<CompleteRegistrationBehaviour>();
-		ActiveDevicesPanelBehaviour devices = Blank<ActiveDevicesPanelBehaviour>();
-		devices.DeviceLinePrefab = Blank<TextWrapperBehaviour>();
-		devices.DeviceLinePrefab.gameObject.AddComponent<UnityEngine.UI.Button>(); // a device's line is its remove button, with its label
-		GameObject label = new GameObject("Label", typeof(RectTransform));
-		label.transform.SetParent(devices.DeviceLinePrefab.transform, false);
-		devices.DeviceLinePrefab.ButtonText = label.AddComponent<TMPro.TextMeshProUGUI>();
-		if (screens.UniversalPopup == null)
-		{
-			// The alert popup lies on the screen's canvas (its layout fits it into its parent's height).
-			RectTransform canvas = new GameObject("Canvas", typeof(RectTransform)).GetComponent<RectTransform>();
-			canvas.sizeDelta = new Vector2(2048, 1536);
-			screens.UniversalPopup = Blank<UniversalPopupBehaviour>();
-			screens.UniversalPopup.transform.SetParent(canvas, false);
-		}
-		ProfilePanelBehaviour profile = screens.Profile = Blank<ProfilePanelBehaviour>();
-		profile.SubscriptionContainer = Blank<SoloChildContentFitter>().gameObject; // the subscription block fits its text
-		SelectInstrumentPanelBehaviour selectInstrument = Blank<SelectInstrumentPanelBehaviour>();
-		selectInstrument.Controller = Blank<SelectInstrumentControllerBehaviour>();
-		selectInstrument.Controller.InstrumentType = SelectInstrumentControllerBehaviour.InstrumentSelectType.Profile;
-		profile.SelectInstruemntPanel = selectInstrument;
-		profile.SelectUserLevelPanel = Blank<SelectUserLevelProfilePanelBehaviour>();
-		profile.TeacherVerificationPanel = settings.TeacherVerificationPanel = Blank<TeacherVerificatorBehaviour>();
+		auth.CreateEmail.text = email;
+		auth.CreatePassword.text = password;
+		auth.OnCreateButtonClick();
 	}
 
-	private static T Blank<T>() where T : Component
-	{
-		GameObject blank = new GameObject(typeof(T).Name, typeof(RectTransform));
-		blank.SetActive(false);
-		return blank.AddComponent<T>();
-	}
+	private static void Click(Component button) => button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 
 	/// <summary>Opens the profile tab and waits until it shows the account data.</summary>
 	private static ProfilePanelBehaviour OpenProfile(MelvotraRun run)
