@@ -50,11 +50,13 @@ public static partial class FreeScoresManager
 	/// Shared header for every generated document. It declares one score part with id P1, which
 	/// each fragment in xmlScores reuses.
 	/// </summary>
+	private const string DemoTitle = "Melvotra Free Demo Score";
+
 	private static string xmlBeginning = "<?xml version = '1.0' encoding=' UTF-8 ' standalone=' no ' ?>\n\n" +
 		"<!DOCTYPE score-partwise PUBLIC\n\"-//Recordare//DTD MusicXML 3.1 Partwise//EN\"\n\"http://www.musicxml.org/dtds/partwise.dtd\">\n\n" +
 		"<score-partwise version=\"3.1\">\n" +
 		"<work>\n" +
-		"<movement-title>Melvotra Free Demo Score</movement-title>\n" +
+		"<movement-title>" + DemoTitle + "</movement-title>\n" +
 		"</work>\n" +
 		"<part-list>\n" +
 		"<score-part id=\"P1\">\n" +
@@ -291,9 +293,9 @@ public static partial class FreeScoresManager
 	}	
 
 	/// <summary>
-	/// Builds one MusicXML document from xmlBeginning, the free score parts chosen for the
-	/// instrument, sub-instrument and level, minus IdsToExclude, and xmlEnding. If every id is
-	/// filtered out, the result is the same as GenerateEmptyXML.
+	/// Builds the cabinet data (as its callers read it) of the free scores chosen for the
+	/// instrument, sub-instrument and level, minus IdsToExclude: one item per score with its
+	/// hardcoded XML, titled as that XML is. If every id is filtered out, it holds no item.
 	/// </summary>
 	public static string GenerateDefaultXml(int userLevelId, int instrumentId, int subInstrumentId = 0, IEnumerable<int> IdsToExclude = null)
 	{
@@ -304,7 +306,7 @@ public static partial class FreeScoresManager
 			excludedIds = new HashSet<int>();
 		else
 			excludedIds = new HashSet<int>(IdsToExclude);
-		string result = xmlBeginning;
+		XMLCabinetData result = new XMLCabinetData();
 		List<int> freeScoresIds;
 		// Unknown instruments fall back to the list for instrument 42, so this never throws as
 		// long as key 42 stays in FreeScoresDict.
@@ -339,16 +341,14 @@ public static partial class FreeScoresManager
 		{
 			if (xmlScores.ContainsKey(id))
 			{
-				var scoreStr = xmlScores[id];
 				// Exclusion is checked only for ids that have hardcoded XML; an excluded id with
 				// no XML still logs the missing-XML error.
 				if (excludedIds.Contains(id))
 				{
 					continue;
 				}
-				// Each score fragment is a whole <part id="P1"> element, so two selected scores
-				// give two parts with the same id in one document.
-				result += scoreStr;
+				result.ShoppingItems.Add(new XMLShoppingItem(id, "", new VocabularyTerm(DemoTitle), new VocabularyTerm(), new VocabularyTerm(), new VocabularyTerm(), new VocabularyTerm(),
+					new VocabularyTerm(), new VocabularyTerm(), new VocabularyTerm(), new VocabularyTerm(), false, "", false, new List<int>(), false, ""));
 			}
 			else
 			{
@@ -356,8 +356,9 @@ public static partial class FreeScoresManager
 			}
 		}
 
-		result += xmlEnding;
-		return result;
+		using var writer = new System.IO.StringWriter();
+		new System.Xml.Serialization.XmlSerializer(typeof(XMLCabinetData)).Serialize(writer, result);
+		return writer.ToString();
 	}
 
 	/// <summary>

@@ -58,7 +58,6 @@ public static class MelvotraScenes
 		Root<FrameRateManagerBehaviour>(typeof(RawImage));
 		// The folder view (the cabinet and the folders manager share it): its score rows, a prefab, are dragged to reorder the folder.
 		Blank<ViewFolderPanelBehaviour>().CabinetItemInFolderPrefab = Prefab<CabinetItemBehaviour>(typeof(DraggableItemBehaviour));
-		Shown<SelectCabinetSongsButtonBehaviour>(null); // the header's select button, which the edit bar's actions look up
 		Root<FoldersManagerBehaviour>();
 		BlankTextures(Root<IconsManagerBehaviour>(), InstrumentDataConverter.GetAllInstrumentIds().Count);
 		Root<BackgroundCoroutinesBehaviour>();
@@ -66,12 +65,41 @@ public static class MelvotraScenes
 		Root<AutoSynchManagerBehaviour>();
 		Root<SongDetailsDownloaderBehaviour>();
 		Root<CoverImageLoaderBehaviour>();
-		Root<MyCabinetMenuBehaviour>().IsAlwaysActive = true; // the poster check and cabinet reloads run on it while another tab is open
+		// The poster check and cabinet reloads run on it while another tab is open; its object holds the select button, which the edit bar's actions look up.
+		Root<MyCabinetMenuBehaviour>(typeof(SelectCabinetSongsButtonBehaviour)).IsAlwaysActive = true;
 		Root<SearchPanelBehaviour>().DownloadMoreTxtPrefab = Prefab<Text>().gameObject;
 		Root<FiltersManagerBehaviour>();
 		With(Root<DiscoverPanelBehaviour>(), d => { d.CategorySectionPrefab = Prefab<CategorySectionBehaviour>(); d.ScrollManager = Blank<DisablingScrollBehaviour>(); });
 		Root<NavigationBarBehaviour>();
 		AccountPanels();
+		MyScoresPanels();
+	}
+
+	/// <summary>My Scores' header (sort and view), folder panels (create, rename, copy or move, add scores), settings and all-purchases list.</summary>
+	private static void MyScoresPanels()
+	{
+		MyCabinetMenuBehaviour cabinet = UnityEngine.Object.FindObjectOfType<MyCabinetMenuBehaviour>(true);
+		ScoresHeaderBehaviour header = cabinet.Header = Shown<ScoresHeaderBehaviour>(cabinet.transform);
+		(header.onSortingChanged = new ScoresHeaderBehaviour.CabinetSortEvent()).AddListener(cabinet.SetSortingType);
+		(header.onViewChanged = new BoolUnityEvent()).AddListener(cabinet.OnViewModeChanged);
+		header.SortButtons = Enum.GetValues<CABINET_SORTING>().Select(sorting => With(Shown<CabinetSortingButtonBehaviour>(header.transform), b => b.Sorting = sorting)).ToArray();
+		FoldersManagerBehaviour folders = UnityEngine.Object.FindObjectOfType<FoldersManagerBehaviour>(true);
+		folders.CreateFolderPanel = Blank<CreateFolderPanelBehaviour>();
+		folders.RenameFolderPanel = Blank<RenameFolderPanelBehaviour>();
+		folders.CopyToFolderPanel = Blank<CopyToFolderPanelBehaviour>();
+		// A score line of the add-to-folder list: a toggle with its title.
+		Shown<Text>((Blank<AddToFolderPanelBehaviour>().ScoreLinePrefab = Prefab<Toggle>()).transform);
+		// The settings' auto-sync line switches with its toggle.
+		MyScoresSettingsBehaviour settings = Blank<MyScoresSettingsBehaviour>();
+		Toggle autoSynch = Shown<Toggle>((settings.AutoSynchToggleLine = Shown<FolderSettingsToggleLineBehaviour>(settings.transform)).transform);
+		settings.AutoSynchToggleLine.AdvancedToggle = autoSynch.gameObject.AddComponent<GameObjectToggleBehaviour>();
+		autoSynch.onValueChanged.AddListener(settings.OnAutoSynchToggledHandler);
+		// All purchases: its import and delete buttons, its lines (a purchase, a folder).
+		AllPurchasesPanelBehaviour purchases = Blank<AllPurchasesPanelBehaviour>();
+		purchases.ImportSelectedButton = Shown<ButtonColorDisableBehaviour>(purchases.transform);
+		purchases.DeleteSelectedButton = Shown<ButtonColorDisableBehaviour>(purchases.transform);
+		purchases.PurchaseLinePrefab = Prefab<PurchaseLineBehaviour>().GetComponent<RectTransform>();
+		purchases.FolderSynchPrefab = Prefab<FolderLineBehaviour>().GetComponent<RectTransform>();
 	}
 
 	/// <summary>
@@ -107,6 +135,8 @@ public static class MelvotraScenes
 		// The profile: the user's instrument and level pickers, its subscription block (fitted to its text), teacher verification.
 		ProfilePanelBehaviour profile = screens.Profile = Blank<ProfilePanelBehaviour>();
 		profile.SubscriptionContainer = Shown<SoloChildContentFitter>(profile.transform).gameObject;
+		// Its device rows are laid out in their container.
+		profile.ActiveDevicesContainer = (profile.ActiveDevicesLayoutBuilder = Shown<LayoutBuilderBehaviour>(profile.transform)).GetComponent<RectTransform>();
 		SelectInstrumentPanelBehaviour instrument = Blank<SelectInstrumentPanelBehaviour>();
 		profile.SelectInstruemntPanel = instrument;
 		instrument.Controller = InstrumentPicker(instrument, instrument.UpdateSubInstrument);
@@ -284,7 +314,11 @@ public static class MelvotraScenes
 	/// <summary>A root object holding T (and the other components its object holds in the scene).</summary>
 	private static T Root<T>(params Type[] others) where T : Component => new GameObject(typeof(T).Name, others.Prepend(typeof(RectTransform)).ToArray()).AddComponent<T>();
 
-	private static void With<T>(T behaviour, Action<T> wire) => wire(behaviour);
+	private static T With<T>(T behaviour, Action<T> wire)
+	{
+		wire(behaviour);
+		return behaviour;
+	}
 
 	/// <summary>A scene object or prefab holding T and the other components: inactive until the code shows it (the stand-in fills their references).</summary>
 	private static T Blank<T>(params Type[] others) where T : Component

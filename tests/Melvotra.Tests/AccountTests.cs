@@ -266,6 +266,7 @@ public class AccountTests
 		SignedInBefore(run);
 		StartShop(run);
 		ProfilePanelBehaviour profile = OpenProfile(run);
+		NoExceptions(run);
 		Assert.Equal(Email, profile.UserEmailText.text);
 		Assert.Equal("Playing since " + DateTime.UtcNow.ToString("Y", new System.Globalization.CultureInfo("en")), profile.HeaderSubtitle.text);
 		Assert.Equal(new[] { SystemInfo.deviceName, "Old laptop" }, profile.ActiveDevicesContainer.GetComponentsInChildren<TabletActiveDeviceLineBehaviour>().Select(d => d.Name.text));
