@@ -83,6 +83,10 @@ public static class MelvotraScenes
 		(header.onSortingChanged = new ScoresHeaderBehaviour.CabinetSortEvent()).AddListener(cabinet.SetSortingType);
 		(header.onViewChanged = new BoolUnityEvent()).AddListener(cabinet.OnViewModeChanged);
 		header.SortButtons = Enum.GetValues<CABINET_SORTING>().Select(sorting => With(Shown<CabinetSortingButtonBehaviour>(header.transform), b => b.Sorting = sorting)).ToArray();
+		// The folder view has its own header; its rows are dragged by themselves.
+		ViewFolderPanelBehaviour folder = UnityEngine.Object.FindObjectOfType<ViewFolderPanelBehaviour>(true);
+		folder.Header = Shown<ScoresHeaderBehaviour>(folder.transform);
+		folder.CabinetItemInFolderPrefab.GetComponent<DraggableItemBehaviour>().MyRect = folder.CabinetItemInFolderPrefab.GetComponent<RectTransform>();
 		FoldersManagerBehaviour folders = UnityEngine.Object.FindObjectOfType<FoldersManagerBehaviour>(true);
 		folders.CreateFolderPanel = Blank<CreateFolderPanelBehaviour>();
 		folders.RenameFolderPanel = Blank<RenameFolderPanelBehaviour>();

@@ -7,6 +7,7 @@ using System.Xml.Linq;
 using Melvotra.Framework;
 using Melvotra.Utils;
 using UnityEngine;
+using UnityEngine.UI;
 using WebService;
 using Xunit;
 using static MelvotraRun;
@@ -14,7 +15,7 @@ using static MelvotraRun;
 public class MyScoresTests
 {
 	[Fact]
-	public void AutoSyncImportsTheNewPurchasesAndFoldersWithTheirCovers() => FreshApp.Run(GetType(), nameof(AutoSync));
+	public void ASignedInStartImportsTheNewPurchasesAndFoldersWithTheirCovers() => FreshApp.Run(GetType(), nameof(AutoSync));
 
 	[Fact]
 	public void ClickingAScoreNotDownloadedStoresItsFilesFromTheServer() => FreshApp.Run(GetType(), nameof(DownloadOwnedScore));
@@ -34,6 +35,9 @@ public class MyScoresTests
 	[Fact]
 	public void DeletingASubfolderInAFolderDeletesItOnTheServerAndKeepsItsScores() => FreshApp.Run(GetType(), nameof(DeleteSubfolder));
 
+	[Fact]
+	public void TheAllPurchasesListImportsAPurchaseAndHidesAnother() => FreshApp.Run(GetType(), nameof(AllPurchases));
+
 	// Rules the jobs rest on.
 	[Fact]
 	public void TheServerRefusesTheFilesOfAScoreTheAccountNoLongerOwns() => FreshApp.Run(GetType(), nameof(RefusedDownload));
@@ -52,7 +56,6 @@ public class MyScoresTests
 		int folderId = SignedIn(run, a => { Buy(a, 80101); Buy(a, 80102); }, "Lessons", 80102);
 		StartInShop(run);
 
-		BasicObjects.Instance.AutoSynchManager.AutoSynch();
 		string root = FileUtils.GetRootAddress();
 		Assert.True(run.RunUntil(() => Downloader.CheckIfThisItemIsStored(80101) && Downloader.CheckIfThisItemIsStored(80102)
 			&& File.Exists(Path.Combine(root, "80101.png")) && File.Exists(Path.Combine(root, "80102.png"))));
@@ -80,7 +83,7 @@ public class MyScoresTests
 		Sync(run, 80101);
 
 		BasicObjects.Instance.ScreenManager.Scores.ClickPlayOnExistingOrCreated(80101);
-		Assert.True(run.RunUntil(() => Downloader.CanPlaySong(80101)));
+		Until(run, () => Downloader.CanPlaySong(80101));
 
 		string folder = Path.Combine(FileUtils.GetRootAddress(), "80101");
 		Assert.Equal(File.ReadAllBytes(Path.Combine(run.ServerData, "scores/80101/score.musicxml")), File.ReadAllBytes(Path.Combine(folder, "score.musicxml")));
@@ -101,16 +104,16 @@ public class MyScoresTests
 		BasicObjects.Instance.ScreenManager.OpenPanel(scores);
 		run.RunFor(1);
 
-		scores.SetSortingType(CABINET_SORTING.SONG);
-		scores.OnViewModeChanged(false);
-		Assert.True(run.RunUntil(() => !scores.CreatingCabinetItems && scores.ScrollManager.SongsCells.Count == 3));
+		scores.Header.OnSortClickHandler(scores.Header.SortButtons.Single(b => b.Sorting == CABINET_SORTING.SONG));
+		scores.Header.OnViewModeClickHandler(false);
+		Until(run, () => !scores.CreatingCabinetItems && scores.ScrollManager.SongsCells.Count == 3);
 		Assert.Equal(new[] { "Greensleeves", "Minuet in G", "Ode to Joy" }, scores.ScrollManager.SongsCells.Select(c => c.Item.SongName.Get()));
 		Assert.Equal((int)CABINET_SORTING.SONG, PlayerPrefs.GetInt("CabinetSorting"));
 		Assert.Equal(0, PlayerPrefs.GetInt("CabinetGridView", 1));
 
 		scores.SearchText.text = "minuet";
 		scores.OnSearchClick();
-		Assert.True(run.RunUntil(() => !scores.CreatingCabinetItems && scores.ScrollManager.SongsCells.Count == 1));
+		Until(run, () => !scores.CreatingCabinetItems && scores.ScrollManager.SongsCells.Count == 1);
 		Assert.Equal("Minuet in G", scores.ScrollManager.SongsCells.Single().Item.SongName.Get());
 		Assert.False(scores.NoResultsFound.activeSelf);
 		Assert.Empty(run.Exceptions);
@@ -125,31 +128,44 @@ public class MyScoresTests
 		FoldersManagerBehaviour folders = BasicObjects.Instance.FoldersManager;
 		Folder Stored() => run.Store.Read(s => s.Folders.Single(f => f.Owner == Email && !f.Deleted));
 
-		// Create with the two selected scores.
-		folders.SelectCabinetSongsButton.OnClick();
-		SelectCabinetSongsButtonBehaviour.ChangeSelectionForItem(80101, false);
-		SelectCabinetSongsButtonBehaviour.ChangeSelectionForItem(80102, false);
-		folders.OnCreateFolderClick("Recital");
-		Assert.True(run.RunUntil(() => run.Store.Read(s => s.Folders.Any(f => f.Owner == Email && f.ScoreIds.Count == 2))));
+		// Settings, New folder: its panel takes the name, then the new folder's list adds both scores.
+		OpenSettings(run).OnCreateFolderClick();
+		var create = (CreateFolderPanelBehaviour)folders.CreateFolderPanel;
+		Assert.True(create.IsOpened);
+		create.FolderNameIF.text = "Recital";
+		create.OnConfirmedHandler();
+		Until(run, () => folders.AddToFolderPanel.IsOpened);
+		Toggle[] lines = folders.AddToFolderPanel.Content.GetComponentsInChildren<Toggle>();
+		Assert.Equal(new[] { "Christian Petzold - Minuet in G", "Traditional - Greensleeves" }, lines.Select(t => t.GetComponentInChildren<Text>().text));
+		foreach (Toggle line in lines)
+		{
+			line.isOn = true;
+		}
+		folders.AddToFolderPanel.OnAddClick();
+		Until(run, () => run.Store.Read(s => s.Folders.Any(f => f.Owner == Email && f.ScoreIds.Count == 2)));
 		Assert.Equal("Recital", Stored().Name);
 		Assert.Equal(new[] { 80101, 80102 }, Stored().ScoreIds);
 		Assert.Equal("Recital", PlayerPrefs.GetString("FoldersName"));
 		Assert.Equal(Stored().Id.ToString(CultureInfo.InvariantCulture), PlayerPrefs.GetString("FoldersId"));
 		Assert.Equal("Recital", folders.ViewFolderMenu.CurrentFolderName);
 
-		// Rename the open folder.
-		folders.OnRenameConfirmedHandler("Spring");
-		Assert.True(run.RunUntil(() => PlayerPrefs.GetString("FoldersName") == "Spring"));
+		// Rename the open folder in its panel.
+		folders.OnOpenRenameFolderClick();
+		var rename = (RenameFolderPanelBehaviour)folders.RenameFolderPanel;
+		Assert.Equal("Recital", rename.FolderNameIF.text);
+		rename.FolderNameIF.text = "Spring";
+		rename.OnConfirmedHandler();
+		Until(run, () => PlayerPrefs.GetString("FoldersName") == "Spring");
 		Assert.Equal("Spring", Stored().Name);
 		Assert.True(Downloader.GetShoppingItem(80101).CheckIfInFolder("Spring"));
 
 		// Reorder by dragging, then remove the selected score from the folder.
 		Downloader.UpdatePositionsInFolderAfterDrag("Spring", new List<int> { 80102, 80101 }, new List<int> { 0, 1 });
-		Assert.True(run.RunUntil(() => Stored().ScoreIds.SequenceEqual(new[] { 80102, 80101 })));
+		Until(run, () => Stored().ScoreIds.SequenceEqual(new[] { 80102, 80101 }));
 		folders.SelectCabinetSongsButton.OnClick();
 		SelectCabinetSongsButtonBehaviour.ChangeSelectionForItem(80101, false);
 		folders.OnDeleteBottomPanelClick();
-		Assert.True(run.RunUntil(() => Stored().ScoreIds.SequenceEqual(new[] { 80102 })));
+		Until(run, () => Stored().ScoreIds.SequenceEqual(new[] { 80102 }));
 		Assert.False(Downloader.GetShoppingItem(80101).CheckIfInFolder("Spring"));
 		Assert.True(Downloader.CheckIfThisItemIsStored(80101));
 		Assert.Empty(run.Exceptions);
@@ -166,7 +182,7 @@ public class MyScoresTests
 
 		FoldersManagerBehaviour folders = BasicObjects.Instance.FoldersManager;
 		folders.OpenFolder("Lessons");
-		Assert.True(run.RunUntil(() => Downloader.GetFolderSynchIdsString("Lessons") == "80101|80102"));
+		Until(run, () => Downloader.GetFolderSynchIdsString("Lessons") == "80101|80102");
 		Assert.Contains("POST ws.sheetmusic.example/desktop/index.php iGetUpdatedFolder -> 200", run.Requests);
 		Assert.True(folders.ViewFolderMenu.IsOpened);
 
@@ -194,8 +210,8 @@ public class MyScoresTests
 		FoldersManagerBehaviour folders = BasicObjects.Instance.FoldersManager;
 		Assert.Equal(3, PlayerPrefs.GetString("FoldersName").Split('|').Length);
 
-		folders.CopyFolder("Etudes", "Lessons", false);
-		Assert.True(run.RunUntil(() => folders.GetFolderNameById(run.Store.Read(s => s.Folders.FirstOrDefault(f => f.ParentId == lessons)?.Id ?? -1)) == "Lessons>Etudes"));
+		CopyInto(run, "Etudes", "Lessons", false);
+		Until(run, () => folders.GetFolderNameById(run.Store.Read(s => s.Folders.FirstOrDefault(f => f.ParentId == lessons)?.Id ?? -1)) == "Lessons>Etudes");
 		Folder copy = run.Store.Read(s => s.Folders.Single(f => f.ParentId == lessons));
 		Assert.Equal("Etudes", copy.Name);
 		Assert.Equal(new[] { 80102 }, copy.ScoreIds);
@@ -203,8 +219,8 @@ public class MyScoresTests
 		Assert.True(Downloader.GetShoppingItem(80102).CheckIfInFolder("Lessons>Etudes"));
 		Assert.True(Downloader.GetShoppingItem(80102).CheckIfInFolder("Etudes"));
 
-		folders.CopyFolder("Recital", "Lessons", true);
-		Assert.True(run.RunUntil(() => folders.GetFolderNameById(recital) == "Lessons>Recital"));
+		CopyInto(run, "Recital", "Lessons", true);
+		Until(run, () => folders.GetFolderNameById(recital) == "Lessons>Recital");
 		Assert.Equal(lessons, run.Store.Read(s => s.Folders.Single(f => f.Id == recital).ParentId));
 		Assert.DoesNotContain("Recital", PlayerPrefs.GetString("FoldersName").Split('|'));
 		Assert.Empty(run.Exceptions);
@@ -229,12 +245,47 @@ public class MyScoresTests
 		folders.SelectCabinetSongsButton.OnClick();
 		SelectCabinetSongsButtonBehaviour.ChangeSelectionForFolder("Lessons>Etudes");
 		folders.OnDeleteBottomPanelClick();
-		Assert.True(run.RunUntil(() => run.Store.Read(s => s.Folders.Single(f => f.Id == etudes).Deleted)));
-		Assert.True(run.RunUntil(() => folders.GetFolderNameById(etudes) == ""));
+		Until(run, () => run.Store.Read(s => s.Folders.Single(f => f.Id == etudes).Deleted));
+		Until(run, () => folders.GetFolderNameById(etudes) == "");
 		Assert.False(run.Store.Read(s => s.Folders.Single(f => f.Id == lessons).Deleted));
 		Assert.False(Downloader.GetShoppingItem(80102).CheckIfInFolder("Lessons>Etudes"));
 		Assert.True(Downloader.CheckIfThisItemIsStored(80102));
 		Assert.Empty(run.Exceptions);
+	}
+
+	private static void AllPurchases()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		SignedIn(run, a =>
+		{
+			Buy(a, 80101);
+			Buy(a, 80102);
+			a.Purchases.ForEach(p => p.Date = DateTime.UtcNow.AddDays(-3).ToString(Store.DateFormat));
+		});
+		PlayerPrefs.SetString("NewPurchasesLastCheckDate", DateTime.UtcNow.AddDays(-1).ToString(SETTINGS.DATE_FORMAT, CultureInfo.InvariantCulture)); // bought before the last check
+		StartInShop(run);
+		// Settings, Sync: the list holds both purchases, not imported yet, and the free score offered for the user's instrument.
+		OpenSettings(run).OnSynchClick();
+		AllPurchasesPanelBehaviour all = BasicObjects.Instance.ScreenManager.Scores.AllPurchasesPanel;
+		Until(run, () => all.IsOpened && all.Scroll.content.GetComponentsInChildren<PurchaseLineBehaviour>().Any() && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened);
+		Assert.Equal(new[] { 76489, 76490 }, Search(run, all, "Free Demo").Select(l => l.SongId).Order());
+		PurchaseLineBehaviour minuet = Search(run, all, "Minuet").Single();
+		Assert.Equal(80101, minuet.SongId);
+		minuet.OnMyButtonClick();
+		Assert.True(all.ImportSelectedButton.IsInteractable);
+		all.ImportSelected();
+		Until(run, () => Downloader.CheckIfThisItemIsStored(80101));
+		run.RunFor(1);
+		Assert.False(Downloader.CheckIfThisItemIsStored(80102));
+
+		// Delete mode: the other purchase is hidden from the list on the server.
+		all.OnChangeModeButtonClick();
+		Search(run, all, "Greensleeves").Single().OnMyButtonClick();
+		all.OnDeleteSelectedClick();
+		BasicObjects.Instance.ScreenManager.UniversalPopup.OnButton2Click(); // Delete
+		Until(run, () => run.Store.Read(s => s.Accounts.Single().Purchases.Single(p => p.SongId == 80102).Deleted));
+		Assert.False(run.Store.Read(s => s.Accounts.Single().Purchases.Single(p => p.SongId == 80101).Deleted));
+		NoExceptions(run);
 	}
 
 	private static void RefusedDownload()
@@ -246,7 +297,7 @@ public class MyScoresTests
 		run.Store.Update(s => s.Accounts.Single().Purchases.Clear()); // refunded
 
 		BasicObjects.Instance.ScreenManager.Scores.ClickPlayOnExistingOrCreated(80101);
-		Assert.True(run.RunUntil(() => run.Requests.Contains("POST ws.sheetmusic.example/desktop/index.php iGetSongFiles -> 200") && !Downloader.GetShoppingItem(80101).IsDownloadingNow));
+		Until(run, () => run.Requests.Contains("POST ws.sheetmusic.example/desktop/index.php iGetSongFiles -> 200") && !Downloader.GetShoppingItem(80101).IsDownloadingNow);
 		run.RunFor(1);
 		Assert.False(Directory.Exists(Path.Combine(FileUtils.GetRootAddress(), "80101")));
 		Assert.False(Downloader.GetShoppingItem(80101).IsProductDownloaded);
@@ -259,10 +310,10 @@ public class MyScoresTests
 		using MelvotraRun run = new MelvotraRun();
 		SignedIn(run, a => a.Subscription = new Subscription { Expires = DateTime.UtcNow.AddDays(20).ToString(Store.DateFormat), Platform = "web", BeenSubscribed = true });
 		StartInShop(run);
-		Assert.True(run.RunUntil(() => AccessManager.Instance.Subscription.IsSubscriptionActive));
+		Until(run, () => AccessManager.Instance.Subscription.IsSubscriptionActive);
 
 		Downloader.SaveSongToCabinet(80102, true, (ok, bundle, id) => Downloader.DownloadFullSongAsync(id));
-		Assert.True(run.RunUntil(() => Downloader.CanPlaySong(80102)));
+		Until(run, () => Downloader.CanPlaySong(80102));
 		Assert.True(Downloader.GetShoppingItem(80102).BySubscription);
 		Assert.True(File.Exists(Path.Combine(FileUtils.GetRootAddress(), "80102", "score.musicxml")));
 		Assert.Empty(run.Exceptions);
@@ -287,9 +338,44 @@ public class MyScoresTests
 		Assert.Single(XElement.Load(Path.Combine(FileUtils.GetRootAddress(), "Cabinet.xml")).Elements("ShoppingItems"));
 	}
 
+	/// <summary>The all-purchases list searched for the text: the lines it shows.</summary>
+	private static PurchaseLineBehaviour[] Search(MelvotraRun run, AllPurchasesPanelBehaviour all, string text)
+	{
+		all.SearchIF.text = text;
+		all.OnSearchEndEdit();
+		PurchaseLineBehaviour[] Lines() => all.Scroll.content.GetComponentsInChildren<PurchaseLineBehaviour>();
+		Until(run, () => Lines().Length > 0 && Lines().All(l => (l.ComposerName + " " + l.SongName).Contains(text)) && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened);
+		return Lines();
+	}
+
+	/// <summary>My Scores' settings, opened from the header.</summary>
+	private static MyScoresSettingsBehaviour OpenSettings(MelvotraRun run)
+	{
+		MyCabinetMenuBehaviour scores = BasicObjects.Instance.ScreenManager.Scores;
+		scores.OnOpenMyScoresSettings();
+		Assert.True(scores.MyScoresSettingsPanel.IsOpened);
+		NoExceptions(run);
+		return scores.MyScoresSettingsPanel;
+	}
+
+	/// <summary>Settings, Edit scores: the folder is selected, then copied or moved into the target chosen in the copy panel.</summary>
+	private static void CopyInto(MelvotraRun run, string folder, string target, bool move)
+	{
+		OpenSettings(run).OnEditScoresClick();
+		SelectCabinetSongsButtonBehaviour.ChangeSelectionForFolder(folder);
+		FoldersManagerBehaviour folders = BasicObjects.Instance.FoldersManager;
+		folders.OnCopyBottomPanelClick(move);
+		var panel = (CopyToFolderPanelBehaviour)folders.CopyToFolderPanel;
+		Assert.True(panel.IsOpened);
+		panel.OnFolderClick(panel.Scroll.content.GetComponentsInChildren<ChooseFolderLineBehaviour>().Single(l => l.FolderName == target));
+		panel.OnSelectedClickHandler();
+		Until(run, () => !panel.IsOpened);
+		folders.ViewFolderMenu.OnCloseClick(); // the copy shows its target: back to My Scores
+	}
+
 	private static ProductDownloaderBehaviour Downloader => PersistentSingletonPrefab<ProductDownloaderBehaviour>.Instance;
 
-	/// <summary>A signed-in account (as StartTests makes it) with its purchases and, when named, one root folder holding the given scores; returns the folder's id.</summary>
+	/// <summary>A signed-in account (as StartTests makes it, past the free scores' offer) with its purchases and, when named, one root folder holding the given scores; returns the folder's id.</summary>
 	private static int SignedIn(MelvotraRun run, Action<Account> purchases, string folder = null, params int[] folderScores)
 	{
 		int folderId = 0;
@@ -301,6 +387,8 @@ public class MyScoresTests
 			folderId = s.NextId++;
 			s.Folders.Add(new Folder { Id = folderId, Owner = Email, Name = folder, ScoreIds = folderScores.ToList(), Created = Store.Now, EditDate = Store.Now });
 		});
+		PlayerPrefs.SetInt(PlayerPrefsKeys.HasPersonalizedFreeScores, 1); // an earlier run offered the free scores
+		PlayerPrefs.Save();
 		return folderId;
 	}
 
@@ -311,11 +399,10 @@ public class MyScoresTests
 	private static void StartInShop(MelvotraRun run) =>
 		MelvotraRun.StartInShop(run, () => run.ShopIsUp && run.Requests.Contains("POST ws.sheetmusic.example/desktop/index.php iGetFullSubscriptionStatus -> 200"));
 
-	/// <summary>Brings the account's new purchases into My Scores as the auto-sync does.</summary>
+	/// <summary>Waits until the start's auto-sync has brought the account's new purchases into My Scores.</summary>
 	private static void Sync(MelvotraRun run, params int[] songIds)
 	{
-		BasicObjects.Instance.AutoSynchManager.AutoSynch();
-		Assert.True(run.RunUntil(() => songIds.All(Downloader.CheckIfThisItemIsStored)));
+		Until(run, () => songIds.All(Downloader.CheckIfThisItemIsStored));
 		run.RunFor(1);
 	}
 }
