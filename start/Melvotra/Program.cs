@@ -86,7 +86,7 @@ public static class MelvotraScenes
 		// The folder view has its own header; its rows are dragged by themselves.
 		ViewFolderPanelBehaviour folder = UnityEngine.Object.FindObjectOfType<ViewFolderPanelBehaviour>(true);
 		folder.Header = Shown<ScoresHeaderBehaviour>(folder.transform);
-		folder.CabinetItemInFolderPrefab.GetComponent<DraggableItemBehaviour>().MyRect = folder.CabinetItemInFolderPrefab.GetComponent<RectTransform>();
+		With(folder.CabinetItemInFolderPrefab.GetComponent<DraggableItemBehaviour>(), d => (d.MyRect, d.MyCabinetItem) = (d.GetComponent<RectTransform>(), d.GetComponent<CabinetItemBehaviour>()));
 		FoldersManagerBehaviour folders = UnityEngine.Object.FindObjectOfType<FoldersManagerBehaviour>(true);
 		folders.CreateFolderPanel = Blank<CreateFolderPanelBehaviour>();
 		folders.RenameFolderPanel = Blank<RenameFolderPanelBehaviour>();
@@ -147,7 +147,8 @@ public static class MelvotraScenes
 		SelectUserLevelProfilePanelBehaviour userLevel = Blank<SelectUserLevelProfilePanelBehaviour>();
 		profile.SelectUserLevelPanel = userLevel;
 		userLevel.SelectLevelController = LevelPicker(userLevel, userLevel.OnUselLevelChanged);
-		profile.TeacherVerificationPanel = UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>(true).TeacherVerificationPanel = Blank<TeacherVerificatorBehaviour>();
+		profile.TeacherVerificationPanel = UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>(true).TeacherVerificationPanel
+			= UnityEngine.Object.FindObjectOfType<MyCabinetMenuBehaviour>(true).TeacherVerificationPanel = Blank<TeacherVerificatorBehaviour>();
 	}
 
 	private static RectTransform SocialButton(PanelBase panel, UnityAction onClick)

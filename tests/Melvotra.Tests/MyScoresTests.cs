@@ -159,8 +159,17 @@ public class MyScoresTests
 		Assert.Equal("Spring", Stored().Name);
 		Assert.True(Downloader.GetShoppingItem(80101).CheckIfInFolder("Spring"));
 
-		// Reorder by dragging, then remove the selected score from the folder.
-		Downloader.UpdatePositionsInFolderAfterDrag("Spring", new List<int> { 80102, 80101 }, new List<int> { 0, 1 });
+		// Reorder: the second row is dragged above the first. Then the selected score is removed from the folder.
+		ViewFolderPanelBehaviour view = folders.ViewFolderMenu;
+		folders.OpenFolder("Spring"); // opened again from My Scores: its rows
+		Until(run, () => view.DraggableItems.Count == 2);
+		DraggableItemBehaviour second = view.DraggableItems.Single(d => d.MyCabinetItem.IndexInFolder == 1);
+		Assert.Equal(80102, second.MyCabinetItem.Item.SongId);
+		Input.mousePosition = Vector3.zero;
+		second.OnPointerDown();
+		Input.mousePosition = new Vector3(0, 2 * second.MyRect.sizeDelta.y * Screen.width / view.MainCanvasScaler.referenceResolution.x, 0);
+		run.RunFor(0.5f);
+		second.OnPointerUp();
 		Until(run, () => Stored().ScoreIds.SequenceEqual(new[] { 80102, 80101 }));
 		folders.SelectCabinetSongsButton.OnClick();
 		SelectCabinetSongsButtonBehaviour.ChangeSelectionForItem(80101, false);
