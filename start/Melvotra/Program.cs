@@ -58,7 +58,6 @@ public static class MelvotraScenes
 		Root<FrameRateManagerBehaviour>(typeof(RawImage));
 		// The folder view (the cabinet and the folders manager share it): its score rows, a prefab, are dragged to reorder the folder.
 		Blank<ViewFolderPanelBehaviour>().CabinetItemInFolderPrefab = Prefab<CabinetItemBehaviour>(typeof(DraggableItemBehaviour));
-		Shown<SelectCabinetSongsButtonBehaviour>(null); // the header's select button, which the edit bar's actions look up
 		Root<FoldersManagerBehaviour>();
 		BlankTextures(Root<IconsManagerBehaviour>(), InstrumentDataConverter.GetAllInstrumentIds().Count);
 		Root<BackgroundCoroutinesBehaviour>();
@@ -66,11 +65,114 @@ public static class MelvotraScenes
 		Root<AutoSynchManagerBehaviour>();
 		Root<SongDetailsDownloaderBehaviour>();
 		Root<CoverImageLoaderBehaviour>();
-		Root<MyCabinetMenuBehaviour>().IsAlwaysActive = true; // the poster check and cabinet reloads run on it while another tab is open
+		// The poster check and cabinet reloads run on it while another tab is open; its object holds the select button, which the edit bar's actions look up.
+		Root<MyCabinetMenuBehaviour>(typeof(SelectCabinetSongsButtonBehaviour)).IsAlwaysActive = true;
 		Root<SearchPanelBehaviour>().DownloadMoreTxtPrefab = Prefab<Text>().gameObject;
 		Root<FiltersManagerBehaviour>();
 		With(Root<DiscoverPanelBehaviour>(), d => { d.CategorySectionPrefab = Prefab<CategorySectionBehaviour>(); d.ScrollManager = Blank<DisablingScrollBehaviour>(); });
 		Root<NavigationBarBehaviour>();
+		AccountPanels();
+		MyScoresPanels();
+	}
+
+	/// <summary>My Scores' header (sort and view), folder panels (create, rename, copy or move, add scores), settings and all-purchases list.</summary>
+	private static void MyScoresPanels()
+	{
+		MyCabinetMenuBehaviour cabinet = UnityEngine.Object.FindObjectOfType<MyCabinetMenuBehaviour>(true);
+		ScoresHeaderBehaviour header = cabinet.Header = Shown<ScoresHeaderBehaviour>(cabinet.transform);
+		(header.onSortingChanged = new ScoresHeaderBehaviour.CabinetSortEvent()).AddListener(cabinet.SetSortingType);
+		(header.onViewChanged = new BoolUnityEvent()).AddListener(cabinet.OnViewModeChanged);
+		header.SortButtons = Enum.GetValues<CABINET_SORTING>().Select(sorting => With(Shown<CabinetSortingButtonBehaviour>(header.transform), b => b.Sorting = sorting)).ToArray();
+		// The folder view has its own header; its rows are dragged by themselves.
+		ViewFolderPanelBehaviour folder = UnityEngine.Object.FindObjectOfType<ViewFolderPanelBehaviour>(true);
+		folder.Header = Shown<ScoresHeaderBehaviour>(folder.transform);
+		With(folder.CabinetItemInFolderPrefab.GetComponent<DraggableItemBehaviour>(), d => (d.MyRect, d.MyCabinetItem) = (d.GetComponent<RectTransform>(), d.GetComponent<CabinetItemBehaviour>()));
+		FoldersManagerBehaviour folders = UnityEngine.Object.FindObjectOfType<FoldersManagerBehaviour>(true);
+		folders.CreateFolderPanel = Blank<CreateFolderPanelBehaviour>();
+		folders.RenameFolderPanel = Blank<RenameFolderPanelBehaviour>();
+		folders.CopyToFolderPanel = Blank<CopyToFolderPanelBehaviour>();
+		// A score line of the add-to-folder list: a toggle with its title.
+		Shown<Text>((Blank<AddToFolderPanelBehaviour>().ScoreLinePrefab = Prefab<Toggle>()).transform);
+		// The settings' auto-sync line switches with its toggle.
+		MyScoresSettingsBehaviour settings = Blank<MyScoresSettingsBehaviour>();
+		Toggle autoSynch = Shown<Toggle>((settings.AutoSynchToggleLine = Shown<FolderSettingsToggleLineBehaviour>(settings.transform)).transform);
+		settings.AutoSynchToggleLine.AdvancedToggle = autoSynch.gameObject.AddComponent<GameObjectToggleBehaviour>();
+		autoSynch.onValueChanged.AddListener(settings.OnAutoSynchToggledHandler);
+		// All purchases: its import and delete buttons, its lines (a purchase, a folder).
+		AllPurchasesPanelBehaviour purchases = Blank<AllPurchasesPanelBehaviour>();
+		purchases.ImportSelectedButton = Shown<ButtonColorDisableBehaviour>(purchases.transform);
+		purchases.DeleteSelectedButton = Shown<ButtonColorDisableBehaviour>(purchases.transform);
+		purchases.PurchaseLinePrefab = Prefab<PurchaseLineBehaviour>().GetComponent<RectTransform>();
+		purchases.FolderSynchPrefab = Prefab<FolderLineBehaviour>().GetComponent<RectTransform>();
+	}
+
+	/// <summary>
+	/// The account's panels: the sign-in and registration panel (the login panel of the shop and the screens, the welcome panel's
+	/// targets) with its devices list, the onboarding steps, and the profile with its pickers and teacher verification.
+	/// </summary>
+	private static void AccountPanels()
+	{
+		ShopBehaviour shop = UnityEngine.Object.FindObjectOfType<ShopBehaviour>(true);
+		ScreenManager screens = UnityEngine.Object.FindObjectOfType<ScreenManager>(true);
+		// Discover's picker chooses the shop's instrument: it has its own, apart from the user's.
+		With(UnityEngine.Object.FindObjectOfType<DiscoverPanelBehaviour>(true), d => (d.SelectInstrumentPanel ??= Blank<SelectInstrumentPanelBehaviour>()).Controller ??= Blank<SelectInstrumentControllerBehaviour>());
+		AuthenticationPanelBehaviour auth = Blank<AuthenticationPanelBehaviour>(typeof(Animator));
+		shop.LoginPanel = screens.LoginPanel = auth;
+		RegistrationInfoBehaviour welcome = shop.WelcomeRegisterPanel.GetComponent<RegistrationInfoBehaviour>();
+		welcome.LoginPanel = welcome.RegistrationPanel = auth.GetComponent<Animator>();
+		// Its translated hint, and its social buttons (on desktop they open the web sign-in).
+		(auth.MessageText = Shown<Text>(auth.transform)).gameObject.AddComponent(typeof(ShopBehaviour).Assembly.GetType("TranslateBehaviour")); // the launcher has one too
+		auth.googleButton = SocialButton(auth, () => auth.OnLoginByGoogle());
+		auth.facebookButton = SocialButton(auth, () => auth.OnLoginWithFacebook());
+		auth.appleButton = SocialButton(auth, () => auth.OnLoginByApple(false));
+		// The devices list (also the profile's and the start check's): a line per device, its button removes it.
+		Blank<ActiveDevicesPanelBehaviour>().DeviceLinePrefab = Prefab<TextWrapperBehaviour>(typeof(Button));
+		// Onboarding: instrument, level, styles, then the registration is completed.
+		SelectInstrumentOnBoardingPanelBehaviour onboarding = Blank<SelectInstrumentOnBoardingPanelBehaviour>();
+		shop.ContinueRegistrationPanel = auth.RegistrationInstrumentPanel = onboarding;
+		onboarding.Controller = InstrumentPicker(onboarding, onboarding.UpdateSubInstrument);
+		SelectUserLevelOnBoardingPanelBehaviour level = Blank<SelectUserLevelOnBoardingPanelBehaviour>();
+		onboarding.SelectUserLevel = level;
+		level.SelectLevelController = LevelPicker(level, level.OnUselLevelChanged);
+		Blank<SelectStylesPanelBehaviour>();
+		Root<CompleteRegistrationBehaviour>();
+		// The profile: the user's instrument and level pickers, its subscription block (fitted to its text), teacher verification.
+		ProfilePanelBehaviour profile = screens.Profile = Blank<ProfilePanelBehaviour>();
+		profile.SubscriptionContainer = Shown<SoloChildContentFitter>(profile.transform).gameObject;
+		// Its device rows are laid out in their container.
+		profile.ActiveDevicesContainer = (profile.ActiveDevicesLayoutBuilder = Shown<LayoutBuilderBehaviour>(profile.transform)).GetComponent<RectTransform>();
+		SelectInstrumentPanelBehaviour instrument = Blank<SelectInstrumentPanelBehaviour>();
+		profile.SelectInstruemntPanel = instrument;
+		instrument.Controller = InstrumentPicker(instrument, instrument.UpdateSubInstrument);
+		SelectUserLevelProfilePanelBehaviour userLevel = Blank<SelectUserLevelProfilePanelBehaviour>();
+		profile.SelectUserLevelPanel = userLevel;
+		userLevel.SelectLevelController = LevelPicker(userLevel, userLevel.OnUselLevelChanged);
+		profile.TeacherVerificationPanel = UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>(true).TeacherVerificationPanel
+			= UnityEngine.Object.FindObjectOfType<MyCabinetMenuBehaviour>(true).TeacherVerificationPanel = Blank<TeacherVerificatorBehaviour>();
+	}
+
+	private static RectTransform SocialButton(PanelBase panel, UnityAction onClick)
+	{
+		Button button = Shown<Button>(panel.transform);
+		button.onClick.AddListener(onClick);
+		return button.GetComponent<RectTransform>();
+	}
+
+	/// <summary>The user's instrument picker in its panel: its choice reaches the panel.</summary>
+	private static SelectInstrumentControllerBehaviour InstrumentPicker(PanelBase panel, UnityAction<int, int, bool> onSelected)
+	{
+		SelectInstrumentControllerBehaviour picker = Shown<SelectInstrumentControllerBehaviour>(panel.transform);
+		picker.InstrumentType = SelectInstrumentControllerBehaviour.InstrumentSelectType.Profile;
+		(picker.onSelectedEvent = new SelectInstrumentControllerBehaviour.UnitySelectEvent()).AddListener(onSelected);
+		return picker;
+	}
+
+	/// <summary>The user's level picker in its panel: its choice reaches the panel.</summary>
+	private static SelectUserLevelControllerBehaviour LevelPicker(PanelBase panel, UnityAction<int> onSelected)
+	{
+		SelectUserLevelControllerBehaviour picker = Shown<SelectUserLevelControllerBehaviour>(panel.transform);
+		(picker.onSelectedEvent = new IntUnityEvent()).AddListener(onSelected);
+		return picker;
 	}
 
 	public static void ChooseLevel()
@@ -217,7 +319,11 @@ public static class MelvotraScenes
 	/// <summary>A root object holding T (and the other components its object holds in the scene).</summary>
 	private static T Root<T>(params Type[] others) where T : Component => new GameObject(typeof(T).Name, others.Prepend(typeof(RectTransform)).ToArray()).AddComponent<T>();
 
-	private static void With<T>(T behaviour, Action<T> wire) => wire(behaviour);
+	private static T With<T>(T behaviour, Action<T> wire)
+	{
+		wire(behaviour);
+		return behaviour;
+	}
 
 	/// <summary>A scene object or prefab holding T and the other components: inactive until the code shows it (the stand-in fills their references).</summary>
 	private static T Blank<T>(params Type[] others) where T : Component
