@@ -90,10 +90,11 @@ public static class MelvotraScenes
 	public static void Studio()
 	{
 		Root<BasicObjects>();
-		// The score view: a scroller whose content holds the score lines, with the cursor and the loop brackets drawn over them.
-		ScrollRect scroller = Shown<ScrollRect>(null);
+		// The score view: a scroller across the studio's canvas (less the menu at its top), whose content holds the score lines, with the cursor and the loop brackets drawn over them.
+		RectTransform view = SceneCanvas();
+		ScrollRect scroller = Stretched(Shown<ScrollRect>(view), new Vector2(0, -200));
 		RectTransform scores = scroller.content = Shown<RectTransform>(scroller.transform);
-		RectTransform cursor = Shown<RectTransform>(scores);
+		RectTransform cursor = Shown<Image>(scores).rectTransform;
 		LoopBracketBehaviour loopOpen = Shown<LoopBracketBehaviour>(scores), loopClose = Shown<LoopBracketBehaviour>(scores);
 		// In scroll mode (the Studio scene) the score lines are loaded as they scroll into view.
 		PagingImageLoaderBehaviour lines = SceneManager.GetActiveScene().name == "StudioPage" ? null : scores.gameObject.AddComponent<PagingImageLoaderBehaviour>();
@@ -105,14 +106,7 @@ public static class MelvotraScenes
 			lines.ScoreLineImagePrefab = Prefab<RawImage>().rectTransform;
 			lines.MeasureButtonPrefab = Prefab<Button>(typeof(MeasureButtonBehaviour), typeof(CanvasGroup));
 		}
-		// The page mode's scroller and its cursor.
-		PScrollerBehaviour pages = Root<PScrollerBehaviour>();
-		pages.PCursor = Shown<PCursorBehaviour>(null).GetComponent<RectTransform>();
-		pages.LoopBracketOpen = loopOpen;
-		pages.LoopBracketClose = loopClose;
-		pages.PPageMask = Blank<PPageMaskBehaviour>();
-		pages.PPageMask.LineMask = Blank<PLineMaskBehaviour>();
-		pages.PPageMask.LineMask.EdgeTexture = Blank<RawImage>().rectTransform;
+		PScrollerBehaviour pages = PageView(view, cursor, loopOpen, loopClose);
 		With(Root<StudioInitializerBehaviour>(), s =>
 		{
 			s.AnnotationManager = Root<AnnotationsManagerBehaviour>();
@@ -142,7 +136,6 @@ public static class MelvotraScenes
 			p.PScroller = pages;
 			// The accompaniment button shows the chosen accompaniment's name on its label.
 			Shown<Text>((p.ChooseAccompanimentButton = Shown<Button>(null)).transform);
-			(p.TempoSlider = Blank<Slider>()).onValueChanged.AddListener(_ => p.OnTempoSliderValueChanged());
 			// The play guide: a page per pin, slid sideways in its slider (a page wide).
 			GuidePlayPhoneBehaviour guide = (p.GuidePopUp = Blank<Canvas>(typeof(GuidePlayPhoneBehaviour))).GetComponent<GuidePlayPhoneBehaviour>();
 			guide.Pins = Enumerable.Range(0, 3).Select(i => Shown<Image>(guide.transform)).ToArray();
@@ -164,10 +157,136 @@ public static class MelvotraScenes
 			piano.BlackKeyPrefab = Prefab<VisualPianoKeyBehaviour>().GetComponent<RectTransform>();
 		});
 		Root<StudioMenuBehaviour>();
+		PlayerControls(UnityEngine.Object.FindObjectOfType<StudioPlayerBehaviour>(true), view);
 		Root<PopupInitializerBehaviour>().DefaultStudioPopup = Popup<Canvas>(SceneCanvas(), typeof(DefaultStudioPopupBehaviour));
 		Root<PrintingManagerBehaviour>();
 		Root<WebCameraManagerBehaviour>();
 		Root<TomContestControllerBehaviour>();
+	}
+
+	/// <summary>
+	/// The player's controls, each wired as its scene wires it: the play toggle (greyed out by its canvas group while a recording starts); the tempo popup's
+	/// slider (a drag sets the tempo, its release loads the audio at that rate); the metronome, loop and cursor toggles; the settings, layout (zoom),
+	/// table of contents and tuning fork popups; the page mode's pedals and swipes.
+	/// </summary>
+	private static void PlayerControls(StudioPlayerBehaviour p, RectTransform canvas)
+	{
+		p.PlayToggle = Toggle(canvas, p.OnPlayToggleClick);
+		p.PlayToggleCanvasGroup = p.PlayToggle.gameObject.AddComponent<CanvasGroup>();
+		p.TempoSliderCanvas = Popup<Canvas>(canvas);
+		p.TempoSlider = Slider(p.TempoSliderCanvas.transform, p.OnTempoSliderValueChanged, null, p.PreloadLocalAudio);
+		p.MetronomeToggle = Toggle(canvas, p.OnMetronomeToggleClick);
+		p.LoopToggle = Toggle(canvas, p.OnLoopToggleClick);
+		foreach (RectTransform bracket in new[] { p.LoopBracketOpen, p.LoopBracketClose })
+		{
+			bracket.gameObject.AddComponent<Canvas>();
+			bracket.gameObject.AddComponent<CanvasGroup>();
+		}
+		p.PCursor = p.PScroller.PCursor.GetComponent<PCursorBehaviour>();
+		p.PCursor.gameObject.AddComponent<Image>();
+		SettingsPopupBehaviour settings = (p.SettingsPopUp = Popup<Canvas>(canvas, typeof(SettingsPopupBehaviour))).GetComponent<SettingsPopupBehaviour>();
+		p.SettingsCursorToggle = Toggle(settings.transform, p.OnCursorToggleClick);
+		settings.AutoHidePanelToggle = Toggle(settings.transform, _ => settings.OnAutoHideToggleClick());
+		settings.ShowSongTitleToggle = Toggle(settings.transform, _ => settings.OnDisplaySongNameToggleClick());
+		settings.MetronomeToggleInMenu = Toggle(settings.transform, _ => settings.OnMetronomeToggleClick());
+		settings.MeasuresText = Shown<InputField>(settings.transform);
+		settings.MeasuresText.onEndEdit.AddListener(_ => settings.OnMeasuresInputFieldEndEdit());
+		settings.LatencyText = Shown<InputField>(settings.transform);
+		settings.LatencyText.onEndEdit.AddListener(_ => settings.OnLatencyInputFieldEndEdit());
+		settings.SmallPitchText = Shown<InputField>(settings.transform);
+		settings.SmallPitchText.onEndEdit.AddListener(_ => settings.OnSmallPitchInputFieldEndEdit());
+		LayoutPanelBehaviour layout = (p.LayoutPopUp = Popup<Canvas>(canvas, typeof(LayoutPanelBehaviour), typeof(CanvasGroup))).GetComponent<LayoutPanelBehaviour>();
+		p.PScroller.ZoomSlider = layout.ZoomSlider = Slider(layout.transform, layout.OnZoomSliderValueChanged, layout.OnZoomSliderPointerDown, layout.OnZoomSliderPointerUp);
+		TableOfContentsBehaviour contents = (p.TableOfContentsPopUp = Popup<Canvas>(canvas, typeof(TableOfContentsBehaviour))).GetComponent<TableOfContentsBehaviour>();
+		contents.ContentLinePrefab = Prefab<TableOfContentsLineBehaviour>().GetComponent<RectTransform>();
+		TuningForBehaviour fork = (p.TuningForkPopUp = Popup<Canvas>(canvas, typeof(TuningForBehaviour))).GetComponent<TuningForBehaviour>();
+		fork.TuningNotes = Enumerable.Range(0, 12).Select(i => AudioClip.Create("Fork" + i, 44100 * 2, 1, 44100, false)).ToArray();
+		fork.MyAudios = Enumerable.Range(0, 3).Select(i => fork.gameObject.AddComponent<AudioSource>()).ToList();
+		// The transposition popup: a button per pitch the score comes in.
+		PitchPopUpBehaviour pitch = (p.PitchPopUpCanvas = Popup<Canvas>(canvas, typeof(PitchPopUpBehaviour))).GetComponent<PitchPopUpBehaviour>();
+		pitch.PitchButtons = Enumerable.Range(0, 12).Select(i => Shown<PitchSelectorBehaviour>(pitch.transform)).ToArray();
+		foreach (PitchSelectorBehaviour selector in pitch.PitchButtons)
+		{
+			selector.gameObject.AddComponent<Button>().onClick.AddListener(() => pitch.OnPitchSelectorClick(selector));
+		}
+		Root<ExternalPedalControllerBehaviour>();
+		p.SwipeDetector = Root<SwipeDetectorBehaviour>();
+		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>(true).MainCanvasScaler = canvas.gameObject.AddComponent<CanvasScaler>();
+		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>(true).MainCanvasScaler.referenceResolution = new Vector2(1920, 1080);
+	}
+
+	/// <summary>
+	/// A shown toggle (with its icon) whose changes reach the handler, as a click does. It belongs to no group: it gets one of its own that
+	/// lets it switch off (an empty group field would get a placeholder group that keeps its one toggle on).
+	/// </summary>
+	private static Toggle Toggle(Transform parent, Action<GameObject> handler)
+	{
+		Toggle toggle = Shown<Toggle>(parent);
+		Shown<Image>(toggle.transform);
+		(toggle.group = toggle.gameObject.AddComponent<ToggleGroup>()).allowSwitchOff = true;
+		toggle.onValueChanged.AddListener(_ => handler(toggle.gameObject));
+		return toggle;
+	}
+
+	/// <summary>A shown slider whose changes, and the pointer going down and up on it, reach the handlers.</summary>
+	private static Slider Slider(Transform parent, Action changed, Action down, Action up)
+	{
+		Slider slider = Shown<Slider>(parent);
+		slider.onValueChanged.AddListener(_ => changed());
+		UnityEngine.EventSystems.EventTrigger trigger = slider.gameObject.AddComponent<UnityEngine.EventSystems.EventTrigger>();
+		foreach (var (id, handler) in new[] { (UnityEngine.EventSystems.EventTriggerType.PointerDown, down), (UnityEngine.EventSystems.EventTriggerType.PointerUp, up) }.Where(h => h.Item2 != null))
+		{
+			var entry = new UnityEngine.EventSystems.EventTrigger.Entry { eventID = id };
+			entry.callback.AddListener(_ => handler());
+			trigger.triggers.Add(entry);
+		}
+		return slider;
+	}
+
+	/// <summary>
+	/// The page mode's view (scroll mode holds it too: the player starts it when there is one): a scroller across the canvas whose content holds
+	/// the three pages it fills in turn (each with its line and measure button prefabs), its pins, its cursor over the score's and its line mask.
+	/// </summary>
+	private static PScrollerBehaviour PageView(RectTransform view, RectTransform cursor, LoopBracketBehaviour loopOpen, LoopBracketBehaviour loopClose)
+	{
+		PScrollerBehaviour pages = Stretched(Shown<PScrollerBehaviour>(view), new Vector2(0, -200));
+		ScrollRect scroll = pages.Scroll = Stretched(Shown<ScrollRect>(pages.transform), Vector2.zero);
+		RectTransform container = scroll.content = pages.PagesContainerTransform = Shown<RectTransform>(scroll.transform);
+		container.anchorMin = Vector2.zero;
+		container.anchorMax = container.pivot = Vector2.up;
+		container.sizeDelta = Vector2.zero;
+		RectTransform line = Prefab<RawImage>().rectTransform;
+		Button measure = Prefab<Button>(typeof(MeasureButtonBehaviour), typeof(CanvasGroup));
+		PPageBehaviour Page()
+		{
+			PPageBehaviour page = Shown<PPageBehaviour>(container);
+			page.Me = page.GetComponent<RectTransform>();
+			page.ScalableContainer = Shown<RectTransform>(page.transform);
+			page.ScoreLineImagePrefab = line;
+			page.MeasureButtonPrefab = measure;
+			return page;
+		}
+		(pages.PrevPage, pages.CurPage, pages.NextPage) = (Page(), Page(), Page());
+		pages.PPins = Shown<PPinsContainerBehaviour>(pages.transform);
+		PCursorBehaviour pageCursor = Shown<PCursorBehaviour>(container);
+		(pageCursor.Me, pageCursor.OldCursor) = (pages.PCursor = pageCursor.GetComponent<RectTransform>(), cursor);
+		(pages.LoopBracketOpen, pages.LoopBracketClose) = (loopOpen, loopClose);
+		(loopOpen.AnotherBracket, loopClose.AnotherBracket, loopClose.IsOpenBracket) = (loopClose.GetComponent<RectTransform>(), loopOpen.GetComponent<RectTransform>(), false);
+		pages.PPageMask = Shown<PPageMaskBehaviour>(pages.transform);
+		pages.PPageMask.LineMask = Shown<PLineMaskBehaviour>(pages.PPageMask.transform);
+		pages.PPageMask.LineMask.Me = pages.PPageMask.LineMask.GetComponent<RectTransform>();
+		pages.PPageMask.LineMask.EdgeTexture = Shown<RawImage>(pages.PPageMask.LineMask.transform).rectTransform;
+		return pages;
+	}
+
+	/// <summary>The object's rect stretched over its parent's, less the margin (a negative size).</summary>
+	private static T Stretched<T>(T c, Vector2 margin) where T : Component
+	{
+		RectTransform rect = c.GetComponent<RectTransform>();
+		rect.anchorMin = Vector2.zero;
+		rect.anchorMax = Vector2.one;
+		rect.sizeDelta = margin;
+		return c;
 	}
 
 	public static void Empty()

@@ -11,14 +11,15 @@ public static class StoredScores
 {
 	/// <summary>
 	/// A downloaded score in My Scores as ProductDownloaderBehaviour keeps it: its record in Cabinet.xml and, under the root folder,
-	/// &lt;songId&gt;/StudioData.xml with one score per level (score ids songId*10 + level), each with its timing file (made from the catalogue's MusicXML) and an accompaniment.
+	/// &lt;songId&gt;/StudioData.xml with one score per level (score ids songId*10 + level), each with its timing file (made from the catalogue's MusicXML) and an accompaniment;
+	/// its measures on the given number of line images, with a table of contents entry for each line after the first.
 	/// </summary>
-	public static void StoreScore(MelvotraRun run, int songId, int levels = 1, bool bySubscription = false, string pitchScore = "")
+	public static void StoreScore(MelvotraRun run, int songId, int levels = 1, bool bySubscription = false, string pitchScore = "", int lines = 1)
 	{
 		Score score = run.Store.Read(s => s.Scores.Single(x => x.Id == songId));
 		string root = FileUtils.GetRootAddress(), folder = Path.Combine(root, songId.ToString(CultureInfo.InvariantCulture));
 		Directory.CreateDirectory(folder);
-		string timing = TimingXml(File.ReadAllText(Path.Combine(run.ServerData, score.DataFile)));
+		string timing = TimingXml(File.ReadAllText(Path.Combine(run.ServerData, score.DataFile)), lines);
 		XElement data = new XElement("XMLStudioData", Term("SongName", score.Title), Term("ComposerName", score.Composer));
 		for (int level = 0; level < levels; level++)
 		{
@@ -27,11 +28,13 @@ public static class StoredScores
 			File.WriteAllBytes(Path.Combine(root, file + ".mp3"), new byte[16000 * 8]); // 8 s at 128 kbit/s
 			data.Add(new XElement("Scores", new XElement("ScoreId", scoreId), Term("Name", pitchScore == "" ? "Level " + (level + 1) : level + "|0|" + pitchScore + "|Level " + (level + 1)),
 				new XElement("NumberOfBeatsPerMeasure", 4), new XElement("PreMeasureTimeInBeats", 0), new XElement("NumberOfMeasuresBeforeStart", 1),
-				new XElement("TimingXML", file + ".xml"), new XElement("ScoreOnScreenWidth", 1024), new XElement("ScoreOnScreenHeight", 300), new XElement("ScoreLineName", file + "_0.png"),
+				new XElement("TimingXML", file + ".xml"), new XElement("ScoreOnScreenWidth", 1024), Enumerable.Range(0, lines).Select(l => new XElement("ScoreOnScreenHeight", 300)),
+				Enumerable.Range(0, lines).Select(l => new XElement("ScoreLineName", file + "_" + l + ".png")),
 				new XElement("Accompaniments", Term("Name", score.Accompaniment), new XElement("Audio100Address", file + ".mp3"), new XElement("TimingXMLAddress", file + ".xml"),
 					new XElement("DefaultVolume", 1)),
 				new XElement("MultiTrack", 0), new XElement("ScoreParts", new XElement("Part", new XAttribute("id", 1), new XAttribute("name", "Part 1"), new XAttribute("showVisualPiano", 0))),
-				new XElement("NumberOfMeasuresBeforeStartNormal", 1), new XElement("NumberOfMeasuresBeforeStartFast", 1)));
+				new XElement("NumberOfMeasuresBeforeStartNormal", 1), new XElement("NumberOfMeasuresBeforeStartFast", 1),
+				new XElement("TableOfContents", Enumerable.Range(1, lines - 1).Select(l => new XElement("Content", new XAttribute("name", "Line " + (l + 1)), new XAttribute("measure", l * 4 / lines))))));
 		}
 		data.Add(new XElement("PitchScore", pitchScore), new XElement("MusicTheoryRythmsNumber", -1));
 		data.Save(Path.Combine(folder, "StudioData.xml"));
@@ -49,8 +52,8 @@ public static class StoredScores
 	}
 
 	/// <summary>The studio's timing file for a MusicXML score played through four times (the catalogue's scores are one measure long): at 120 beats a minute,
-	/// the measures on one line one after the other, their notes timed and placed.</summary>
-	public static string TimingXml(string musicXml)
+	/// the measures one after the other on the given number of lines, their notes timed and placed.</summary>
+	public static string TimingXml(string musicXml, int lines = 1)
 	{
 		XElement part = XDocument.Parse(musicXml).Root.Element("part");
 		const float secondsPerBeat = 0.5f, width = 200;
@@ -82,7 +85,7 @@ public static class StoredScores
 			m.Add(new XAttribute("begin", F(begin)), new XAttribute("end", F(time)), new XAttribute("beginX", F(x)), new XAttribute("width", F(width)));
 			m.AddFirst(new XElement("attributes", new XAttribute("part", 1), new XAttribute("beats", 4), new XAttribute("beatType", 4)));
 			timing.Add(m);
-			x += width;
+			x = timing.Elements("measure").Count() % (4 / lines) == 0 ? 0 : x + width; // a new line starts at the left
 		}
 		return timing.ToString();
 	}

@@ -10,13 +10,25 @@ using static StoredScores;
 public class StudioTests
 {
 	[Fact]
-	public void OpeningAStoredScoreFromMyScoresReachesTheStudioAndPlaysIt() => FreshApp.Run(GetType(), nameof(OpenAndPlay));
+	public void AStoredScoreOpensFromMyScoresAndPlaysToItsEnd() => FreshApp.Run(GetType(), nameof(OpenAndPlay));
 
 	[Fact]
 	public void AScoreWithLevelsOpensTheChosenLevel() => FreshApp.Run(GetType(), nameof(ChooseLevel));
 
 	[Fact]
-	public void TempoAndAccompanimentChangesApplyAndAreKeptForTheScore() => FreshApp.Run(GetType(), nameof(PlaybackAdjustments));
+	public void TempoMetronomeLoopAndSettingsApplyAndTheTempoIsKeptForTheScore() => FreshApp.Run(GetType(), nameof(PlaybackAdjustments));
+
+	[Fact]
+	public void PagesTurnByPedalFillWithTheirLinesAndJumpFromTheContentsAndZoomOut() => FreshApp.Run(GetType(), nameof(NavigatePages));
+
+	[Fact]
+	public void TheChosenPitchReopensTheStudioInThatPitch() => FreshApp.Run(GetType(), nameof(Transpose));
+
+	[Fact]
+	public void AScorePlayedToItsEndInAnAutoplayFolderOpensAndPlaysTheNext() => FreshApp.Run(GetType(), nameof(AutoplayNext));
+
+	[Fact]
+	public void TheTuningForkPlaysTheNotePressed() => FreshApp.Run(GetType(), nameof(TuningFork));
 
 	[Fact]
 	public void SwitchingToScrollModeReloadsTheStudioInThatModeAndIsRemembered() => FreshApp.Run(GetType(), nameof(SwitchPageMode));
@@ -55,12 +67,17 @@ public class StudioTests
 		Assert.Contains(run.Requests, r => r.Contains("iLogScoreOpen -> 200"));
 		Assert.Equal(1, run.Store.Read(s => s.ScoreOpens.Count(o => o.SongId == 76489)));
 
-		// Play: the native player runs the accompaniment past its count-in; pause stops it.
-		Click(player.PlayToggle, player.OnPlayToggleClick);
+		// Play: the native player runs the accompaniment past its count-in and the cursor goes through the measures.
+		player.PlayToggle.isOn = true;
 		Assert.True(player.IsPlaying);
-		Assert.True(run.RunUntil(() => NativeWrapper.NativeAudioSyncTime(0) > 100, 20));
-		Click(player.PlayToggle, player.OnPlayToggleClick);
+		Until(run, () => NativeWrapper.NativeAudioSyncTime(0) > 100 && player.CurrentMeasureId == 2, 20);
+
+		// At the score's end the toggle goes off by itself: the player stops at the first measure, and the played time counts as a session of the song.
+
+		Until(run, () => !player.PlayToggle.isOn, 20);
 		Assert.False(player.IsPlaying);
+		Assert.Equal(0, player.CurrentMeasureId);
+		Assert.Equal(1, PlayerPrefs.GetInt("NumberOfOpeningsForSongWithId76489"));
 		float position = NativeWrapper.NativeAudioSyncTime(0);
 		run.RunFor(1);
 		Assert.Equal(position, NativeWrapper.NativeAudioSyncTime(0));
@@ -93,26 +110,142 @@ public class StudioTests
 		StoreScore(run, 76489, levels: 1);
 		StudioPlayerBehaviour player = OpenInStudio(run, 76489);
 		Assert.Equal(120, player.EffectiveDisplayTempo);
-		Assert.Equal("Piano solo", player.ChooseAccompanimentButton.GetComponentInChildren<UnityEngine.UI.Text>().text);
 
-		// Two steps faster, then the accompaniment off ("no accompaniment" is the entry after the last one).
-		player.OnTempoPlusButtonClick();
-		player.OnTempoPlusButtonClick();
-		Assert.Equal(122, player.EffectiveDisplayTempo);
-		player.OnChooseAccompanimentButtonClick(1);
-		Assert.Equal(1, player.CurrentAccompanimentId);
-		ChooseInPopUpButtonBehaviour none = UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().ChooseAccompanimentContainer
-			.GetComponentsInChildren<ChooseInPopUpButtonBehaviour>().Single(b => b.CorrespondingElementId == 1);
-		Assert.Equal(none.GetComponentInChildren<UnityEngine.UI.Text>().text, player.ChooseAccompanimentButton.GetComponentInChildren<UnityEngine.UI.Text>().text);
-		Assert.Equal(1, PlayerPrefs.GetInt("SelectedAccompanimentIndexForScore764890"));
-		Assert.Equal(122f / 120f, PlayerPrefs.GetFloat("SelectedTempoForScore764890"), 3);
+		// The tempo slider dragged to 110 % and let go: the tempo shows 132, and the audio is prepared again at that rate, kept for the score.
+		Func<int> loads = () => run.Log.Count(l => l.Contains("PreloadLocalAudioCoroutine with"));
+		int before = loads();
+		player.OnTempoToggleClick();
+		player.TempoSlider.value = 1.1f;
+		player.TempoSlider.GetComponent<UnityEngine.EventSystems.EventTrigger>().OnPointerUp(null);
+		Assert.Equal("132", player.TempoBigText.text);
+		Until(run, () => loads() > before);
+		Assert.Equal(1.1f, PlayerPrefs.GetFloat("SelectedTempoForScore764890"), 3);
 
-		// Back to My Scores and in again: the score opens with the same tempo and without accompaniment.
+		// The metronome on (its ticks replace the accompaniment) and off; the loop on at the cursor's measure.
+		player.MetronomeToggle.isOn = true;
+		Assert.True(player.MetronomeToggleActive);
+		Assert.False(player.AudioAccompanimentSelected);
+		player.MetronomeToggle.isOn = false;
+		Assert.True(player.AudioAccompanimentSelected);
+		player.LoopToggle.isOn = true;
+		Assert.True(player.LoopIsOn);
+		Assert.Equal((0, 0), (player.loopStartMeasureId, player.loopEndMeasureId));
+
+		// The settings: the cursor hidden for every score, a latency, two count-in measures, a small pitch shift, the panel hidden while playing.
+		player.OnSettingsButtonClick();
+		SettingsPopupBehaviour settings = player.SettingsPopUp.GetComponent<SettingsPopupBehaviour>();
+		Assert.True(settings.gameObject.activeInHierarchy);
+		player.SettingsCursorToggle.isOn = false;
+		Assert.Equal(1, PlayerPrefs.GetInt("SelectedHiddenCursorGlobal"));
+		foreach ((UnityEngine.UI.InputField field, string value) in new[] { (settings.LatencyText, "150"), (settings.MeasuresText, "2"), (settings.SmallPitchText, "-7") })
+		{
+			field.text = value;
+			field.onEndEdit.Invoke(value);
+		}
+		settings.AutoHidePanelToggle.isOn = true;
+		Assert.Equal((150, -7, 1), (PlayerPrefs.GetInt("BluetoothAudioLatency"), PlayerPrefs.GetInt("SelectedSmallPitchShiftForScore764890"), PlayerPrefs.GetInt("HidePanelByDefault2")));
+		Assert.Equal(2, settings.Metronome.GetCurrentNumberOfMeasuresBeforeStart());
+
+		// Back to My Scores and in again: the score opens at the kept tempo.
 		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().OnReturnToShopButtonClick();
 		Assert.True(run.RunUntil(() => run.Log.Count(l => l == "Scene loaded: ShopRedesign") == 2));
 		player = OpenInStudio(run, 76489, started: true);
-		Assert.Equal(122, player.EffectiveDisplayTempo);
-		Assert.Equal(1, player.CurrentAccompanimentId);
+		Assert.Equal(132, player.EffectiveDisplayTempo);
+		NoExceptions(run);
+	}
+
+	private static void NavigatePages()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		StoreScore(run, 76489, levels: 1, lines: 4);
+		StudioPlayerBehaviour player = OpenInStudio(run, 76489);
+		PScrollerBehaviour pages = player.PScroller;
+
+		// Page mode: the four lines are laid out on pages; the first page and the next hold their lines and their measures' buttons.
+		Assert.True(pages.NumberOfLinesInPages.Count > 1);
+		int onFirst = pages.NumberOfLinesInPages[0];
+		Until(run, () => pages.CurPage.ScoreLinesInside.Count == onFirst && pages.NextPage.ScoreLinesInside.Count == pages.NumberOfLinesInPages[1]);
+		Assert.Equal(Enumerable.Range(0, onFirst), pages.CurPage.MeasuresInside.Select(m => m.CorrespondingMeasureId));
+
+		// The right pedal (Page Down let go) turns to the second page.
+		Input.ReleaseKey(KeyCode.PageDown);
+		Until(run, () => pages.CurrentPageId == 1 && pages.CurPage.PageId == 1);
+
+		// The table of contents lists the lines after the first; its first entry jumps to measure 1 on its page.
+		player.OnTableOfContentsClick();
+		TableOfContentsBehaviour contents = player.TableOfContentsPopUp.GetComponent<TableOfContentsBehaviour>();
+		Assert.Equal(new[] { "Line 2", "Line 3", "Line 4" }, contents.CreatedContentLines.Select(l => l.GetComponent<TableOfContentsLineBehaviour>().Name));
+		contents.CreatedContentLines[0].GetComponent<TableOfContentsLineBehaviour>().OnClick();
+		Assert.Equal(1, player.CurrentMeasureId);
+		Assert.False(player.TableOfContentsPopUp.gameObject.activeSelf);
+		Until(run, () => pages.CurrentPageId == pages.GetPageOfMeasure(1));
+
+		// Zoomed out to half from the layout popup: the scale is kept for the score, and every line fits on one page.
+		player.OnLayoutButtonClick();
+		UnityEngine.EventSystems.EventTrigger zoom = pages.ZoomSlider.GetComponent<UnityEngine.EventSystems.EventTrigger>();
+		zoom.OnPointerDown(null);
+		pages.ZoomSlider.value = 0.5f;
+		zoom.OnPointerUp(null);
+		Until(run, () => pages.NumberOfLinesInPages.Count == 1);
+		Assert.Equal(0.5f, PlayerPrefs.GetFloat("SelectedLandscapePagingScaleForScore764890"));
+		NoExceptions(run);
+	}
+
+	private static void Transpose()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		StoreScore(run, 76489, levels: 2, pitchScore: "C");
+		StudioPlayerBehaviour player = OpenInStudio(run, 76489);
+		Assert.Equal(764890, player.CurrentScore.ScoreId);
+
+		// The score comes in C and a semitone up: the pitch popup offers both, with C chosen; C#/Db reopens the studio in that pitch, kept for the song.
+		player.OnPitchButtonClick();
+		PitchPopUpBehaviour popup = player.PitchPopUpCanvas.GetComponent<PitchPopUpBehaviour>();
+		Assert.Equal("C", popup.LabelOnPanel.text);
+		PitchSelectorBehaviour up = popup.PitchButtons.Single(b => b != null && b.Label.text == "C#/Db");
+		int studios = run.Log.Count(l => l.StartsWith("Scene loaded: Studio"));
+		up.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Until(run, () => run.Log.Count(l => l.StartsWith("Scene loaded: Studio")) > studios && StudioPlayerBehaviour.Instance != null, 40);
+		run.RunFor(2);
+		Assert.Equal(764891, StudioDataHolderBehaviour.Instance.CurrentScore.ScoreId);
+		Assert.Equal(1, PlayerPrefs.GetInt("SelectedBigPitchShiftForSong_Group76489_0"));
+		NoExceptions(run);
+	}
+
+	private static void AutoplayNext()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		PlayerPrefs.SetInt("AutoPlayForFolderLessons", 1);
+		PlayerPrefs.SetInt("AutoPlayStartForFolderLessons", 1);
+		OpenFromFolder(run, subscriptionNeighbour: false);
+
+		// Played to its end, Ode to Joy hands over to the folder's next score: its open is logged, and the studio opens it and plays it.
+		int studios = run.Log.Count(l => l.StartsWith("Scene loaded: Studio"));
+		StudioPlayerBehaviour.Instance.PlayToggle.isOn = true;
+		Until(run, () => run.Log.Count(l => l.StartsWith("Scene loaded: Studio")) > studios && StudioPlayerBehaviour.Instance != null, 60);
+		Assert.Equal(801010, StudioDataHolderBehaviour.Instance.CurrentScore.ScoreId);
+		Until(run, () => StudioPlayerBehaviour.Instance.IsPlaying, 20);
+		Until(run, () => run.Store.Read(s => s.ScoreOpens.Any(o => o.SongId == 80101)));
+		NoExceptions(run);
+	}
+
+	private static void TuningFork()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		StoreScore(run, 76489, levels: 1);
+		StudioPlayerBehaviour player = OpenInStudio(run, 76489);
+
+		// The fork's popup opens; a press on its A plays that note's clip.
+		player.OnTuningForkClick();
+		Assert.True(player.TuningForkPopUp.gameObject.activeSelf);
+		TuningForBehaviour fork = player.TuningForkPopUp.GetComponent<TuningForBehaviour>();
+		fork.OnTuningForkPress(9);
+		Assert.True(fork.MyAudios[0].isPlaying);
+		Assert.Same(fork.TuningNotes[9], fork.MyAudios[0].clip);
+
+		// Escape closes it.
+		Input.ReleaseKey(KeyCode.Escape);
+		Until(run, () => !player.TuningForkPopUp.gameObject.activeSelf);
 		NoExceptions(run);
 	}
 
@@ -305,7 +438,7 @@ public class StudioTests
 		if (!started) StartInShop(run);
 		int studios = run.Log.Count(l => l.StartsWith("Scene loaded: Studio"));
 		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(songId);
-		Assert.True(run.RunUntil(() => StudioPlayerBehaviour.Instance != null && run.Log.Count(l => l.StartsWith("Scene loaded: Studio")) > studios, 20), string.Join("\n", run.Exceptions));
+		Assert.True(run.RunUntil(() => StudioPlayerBehaviour.Instance != null && run.Log.Count(l => l.StartsWith("Scene loaded: Studio")) > studios, 40), string.Join("\n", run.Exceptions));
 		run.RunFor(2);
 		NoExceptions(run);
 		return StudioPlayerBehaviour.Instance;

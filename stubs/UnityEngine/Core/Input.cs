@@ -80,7 +80,8 @@ namespace UnityEngine
 
     /// <summary>
     /// Nothing is touched and no key is pressed: a mouse is present, at the origin with no button held, unless a test
-    /// (stand-in only) sets mousePosition and calls PressMouseButton/ReleaseMouseButton, which GetMouseButtonDown/Up report in that frame.
+    /// (stand-in only) sets mousePosition and calls PressMouseButton/ReleaseMouseButton, which GetMouseButtonDown/Up report in that frame,
+    /// or calls ReleaseKey, which GetKeyUp reports in that frame.
     /// </summary>
     public static class Input
     {
@@ -90,6 +91,9 @@ namespace UnityEngine
         public static void PressMouseButton(int button) => s_Mouse[button] = (true, Time.frameCount);
         /// <summary>Stand-in only: the button goes up now (GetMouseButtonUp answers during this frame).</summary>
         public static void ReleaseMouseButton(int button) => s_Mouse[button] = (false, Time.frameCount);
+        private static readonly System.Collections.Generic.Dictionary<KeyCode, int> s_KeysUp = new System.Collections.Generic.Dictionary<KeyCode, int>();
+        /// <summary>Stand-in only: the key is let go now (GetKeyUp answers during this frame).</summary>
+        public static void ReleaseKey(KeyCode key) => s_KeysUp[key] = Time.frameCount;
         public static Vector2 mouseScrollDelta => Vector2.zero;
         public static bool mousePresent => true;
         public static bool anyKey => false;
@@ -118,7 +122,7 @@ namespace UnityEngine
         public static bool GetKey(string name) => false;
         public static bool GetKeyDown(KeyCode key) => false;
         public static bool GetKeyDown(string name) => false;
-        public static bool GetKeyUp(KeyCode key) => false;
+        public static bool GetKeyUp(KeyCode key) => s_KeysUp.TryGetValue(key, out int frame) && frame == Time.frameCount;
         public static bool GetKeyUp(string name) => false;
         public static bool GetMouseButton(int button) => s_Mouse.TryGetValue(button, out var m) && m.held;
         public static bool GetMouseButtonDown(int button) => s_Mouse.TryGetValue(button, out var m) && m.held && m.frame == Time.frameCount;
