@@ -157,8 +157,8 @@ public static class MelvotraScenes
 			piano.BlackKeyPrefab = Prefab<VisualPianoKeyBehaviour>().GetComponent<RectTransform>();
 		});
 		Root<StudioMenuBehaviour>();
-		PlayerControls(UnityEngine.Object.FindObjectOfType<StudioPlayerBehaviour>(true), view);
 		Root<PopupInitializerBehaviour>().DefaultStudioPopup = Popup<Canvas>(SceneCanvas(), typeof(DefaultStudioPopupBehaviour));
+		PlayerControls(UnityEngine.Object.FindObjectOfType<StudioPlayerBehaviour>(true), view);
 		Root<PrintingManagerBehaviour>();
 		Root<WebCameraManagerBehaviour>();
 		Root<TomContestControllerBehaviour>();
@@ -185,7 +185,7 @@ public static class MelvotraScenes
 		p.PCursor = p.PScroller.PCursor.GetComponent<PCursorBehaviour>();
 		p.PCursor.gameObject.AddComponent<Image>();
 		SettingsPopupBehaviour settings = (p.SettingsPopUp = Popup<Canvas>(canvas, typeof(SettingsPopupBehaviour))).GetComponent<SettingsPopupBehaviour>();
-		p.SettingsCursorToggle = Toggle(settings.transform, p.OnCursorToggleClick);
+		(p.SettingsCursorToggle = Toggle(settings.transform, p.OnCursorToggleClick)).SetIsOnWithoutNotify(true); // the cursor shows
 		settings.AutoHidePanelToggle = Toggle(settings.transform, _ => settings.OnAutoHideToggleClick());
 		settings.ShowSongTitleToggle = Toggle(settings.transform, _ => settings.OnDisplaySongNameToggleClick());
 		settings.MetronomeToggleInMenu = Toggle(settings.transform, _ => settings.OnMetronomeToggleClick());
@@ -211,6 +211,10 @@ public static class MelvotraScenes
 		}
 		Root<ExternalPedalControllerBehaviour>();
 		p.SwipeDetector = Root<SwipeDetectorBehaviour>();
+		// The popups that the popup manager closes all at once (and that hold the keys back while one is open): those on the studio's canvas.
+		PopupInitializerBehaviour popups = UnityEngine.Object.FindObjectOfType<PopupInitializerBehaviour>(true);
+		popups.Canvases = Enumerable.Range(0, canvas.childCount).Select(i => canvas.GetChild(i).GetComponent<Canvas>()).Where(c => c != null).ToArray();
+		popups.SettingsStudioPopup = p.SettingsPopUp;
 		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>(true).MainCanvasScaler = canvas.gameObject.AddComponent<CanvasScaler>();
 		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>(true).MainCanvasScaler.referenceResolution = new Vector2(1920, 1080);
 	}

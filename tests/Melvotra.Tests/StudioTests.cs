@@ -264,6 +264,10 @@ public class StudioTests
 		StudioPlayerBehaviour player = StudioPlayerBehaviour.Instance;
 		Assert.Equal(764890, player.CurrentScore.ScoreId);
 
+		// The score view has a real size, so its line and its four measures' buttons are loaded into it.
+		Assert.True(player.ScoresScroller.GetComponent<RectTransform>().rect.height > 0);
+		Until(run, () => player.ScoresContainer.GetComponentsInChildren<MeasureButtonBehaviour>().Length == 4 && player.ScoresContainer.GetComponentsInChildren<UnityEngine.UI.RawImage>().Length == 1);
+
 		// The scroll view plays the score too.
 		Click(player.PlayToggle, player.OnPlayToggleClick);
 		Assert.True(run.RunUntil(() => NativeWrapper.NativeAudioSyncTime(0) > 500, 20));

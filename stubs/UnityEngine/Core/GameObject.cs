@@ -364,7 +364,7 @@ namespace UnityEngine
 
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
-            bool received = Messaging.Send(this, methodName, value);
+            bool received = activeInHierarchy && Messaging.Send(this, methodName, value); // an inactive object receives no message
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
