@@ -159,6 +159,7 @@ public static class MelvotraScenes
 		Root<StudioMenuBehaviour>();
 		Root<PopupInitializerBehaviour>().DefaultStudioPopup = Popup<Canvas>(SceneCanvas(), typeof(DefaultStudioPopupBehaviour));
 		PlayerControls(UnityEngine.Object.FindObjectOfType<StudioPlayerBehaviour>(true), view);
+		VisualInstruments(UnityEngine.Object.FindObjectOfType<VisualInstrumentsManagerBehaviour>(true), view);
 		Root<PrintingManagerBehaviour>();
 		Root<WebCameraManagerBehaviour>();
 		Root<TomContestControllerBehaviour>();
@@ -245,6 +246,13 @@ public static class MelvotraScenes
 			trigger.triggers.Add(entry);
 		}
 		return slider;
+	}
+
+	/// <summary>The visual instrument shows on the studio's canvas, scaled as the canvas is.</summary>
+	private static void VisualInstruments(VisualInstrumentsManagerBehaviour v, RectTransform canvas)
+	{
+		v.MenuCanvas = canvas;
+		v.MenuCanvasScaler = canvas.GetComponent<CanvasScaler>();
 	}
 
 	/// <summary>

@@ -12,9 +12,9 @@ public static class StoredScores
 	/// <summary>
 	/// A downloaded score in My Scores as ProductDownloaderBehaviour keeps it: its record in Cabinet.xml and, under the root folder,
 	/// &lt;songId&gt;/StudioData.xml with one score per level (score ids songId*10 + level), each with its timing file (made from the catalogue's MusicXML) and an accompaniment;
-	/// its measures on the given number of line images, with a table of contents entry for each line after the first.
+	/// its measures on the given number of line images, with a table of contents entry for each line after the first; its part shown on the visual piano or not.
 	/// </summary>
-	public static void StoreScore(MelvotraRun run, int songId, int levels = 1, bool bySubscription = false, string pitchScore = "", int lines = 1)
+	public static void StoreScore(MelvotraRun run, int songId, int levels = 1, bool bySubscription = false, string pitchScore = "", int lines = 1, bool visualPiano = false)
 	{
 		Score score = run.Store.Read(s => s.Scores.Single(x => x.Id == songId));
 		string root = FileUtils.GetRootAddress(), folder = Path.Combine(root, songId.ToString(CultureInfo.InvariantCulture));
@@ -32,7 +32,7 @@ public static class StoredScores
 				Enumerable.Range(0, lines).Select(l => new XElement("ScoreLineName", file + "_" + l + ".png")),
 				new XElement("Accompaniments", Term("Name", score.Accompaniment), new XElement("Audio100Address", file + ".mp3"), new XElement("TimingXMLAddress", file + ".xml"),
 					new XElement("DefaultVolume", 1)),
-				new XElement("MultiTrack", 0), new XElement("ScoreParts", new XElement("Part", new XAttribute("id", 1), new XAttribute("name", "Part 1"), new XAttribute("showVisualPiano", 0))),
+				new XElement("MultiTrack", 0), new XElement("ScoreParts", new XElement("Part", new XAttribute("id", 1), new XAttribute("name", "Part 1"), new XAttribute("showVisualPiano", visualPiano ? 1 : 0))),
 				new XElement("NumberOfMeasuresBeforeStartNormal", 1), new XElement("NumberOfMeasuresBeforeStartFast", 1),
 				new XElement("TableOfContents", Enumerable.Range(1, lines - 1).Select(l => new XElement("Content", new XAttribute("name", "Line " + (l + 1)), new XAttribute("measure", l * 4 / lines))))));
 		}

@@ -28,6 +28,9 @@ public class StudioTests
 	public void AScorePlayedToItsEndInAnAutoplayFolderOpensAndPlaysTheNext() => FreshApp.Run(GetType(), nameof(AutoplayNext));
 
 	[Fact]
+	public void TheVisualPianoShowsAndLightsTheNotesPlayed() => FreshApp.Run(GetType(), nameof(VisualPiano));
+
+	[Fact]
 	public void TheTuningForkPlaysTheNotePressed() => FreshApp.Run(GetType(), nameof(TuningFork));
 
 	[Fact]
@@ -229,6 +232,26 @@ public class StudioTests
 		NoExceptions(run);
 	}
 
+	private static void VisualPiano()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		StoreScore(run, 76489, levels: 1, visualPiano: true);
+		StudioPlayerBehaviour player = OpenInStudio(run, 76489);
+
+		// A piano score with its part on the visual piano: the piano is set up on the studio's canvas; its button shows it, and the choice is kept.
+		VisualInstrumentsManagerBehaviour instruments = player.VisualInstrumentsManager;
+		Assert.Equal(42, instruments.CurrentVisualInstrumentId);
+		Assert.Same(instruments.MenuCanvas, instruments.VisualPiano.transform.parent);
+		instruments.ShowHideVisualInstrument();
+		Assert.Equal(1, PlayerPrefs.GetInt("DisplayVisualInstrument"));
+		Until(run, () => instruments.VisualPiano.gameObject.activeInHierarchy);
+
+		// While the score plays, the piano lights the keys of the notes played.
+		player.PlayToggle.isOn = true;
+		Until(run, () => instruments.VisualPiano.NoteStates.Any(n => n > 0), 20);
+		NoExceptions(run);
+	}
+
 	private static void TuningFork()
 	{
 		using MelvotraRun run = new MelvotraRun();
@@ -320,7 +343,7 @@ public class StudioTests
 	private static void Guide()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		StoreScore(run, 76489, levels: 1);
+		StoreScore(run, 76489, levels: 1, visualPiano: true); // the tablet guide's pages tell of the visual instrument (without one, it is a single page)
 		StudioPlayerBehaviour player = OpenInStudio(run, 76489);
 		player.OnGuideButtonClick();
 		run.RunFor(1);
