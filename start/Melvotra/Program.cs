@@ -196,6 +196,7 @@ public static class MelvotraScenes
 		settings.LatencyText.onEndEdit.AddListener(_ => settings.OnLatencyInputFieldEndEdit());
 		settings.SmallPitchText = Shown<InputField>(settings.transform);
 		settings.SmallPitchText.onEndEdit.AddListener(_ => settings.OnSmallPitchInputFieldEndEdit());
+		NoteNames(settings);
 		LayoutPanelBehaviour layout = (p.LayoutPopUp = Popup<Canvas>(canvas, typeof(LayoutPanelBehaviour), typeof(CanvasGroup))).GetComponent<LayoutPanelBehaviour>();
 		p.PScroller.ZoomSlider = layout.ZoomSlider = Slider(layout.transform, layout.OnZoomSliderValueChanged, layout.OnZoomSliderPointerDown, layout.OnZoomSliderPointerUp);
 		TableOfContentsBehaviour contents = (p.TableOfContentsPopUp = Popup<Canvas>(canvas, typeof(TableOfContentsBehaviour))).GetComponent<TableOfContentsBehaviour>();
@@ -248,11 +249,40 @@ public static class MelvotraScenes
 		return slider;
 	}
 
-	/// <summary>The visual instrument shows on the studio's canvas, scaled as the canvas is.</summary>
+	/// <summary>
+	/// The settings' note names: the toggle that shows them and a button (its background and label) per notation; the edit panel's sliders
+	/// apply their value when let go.
+	/// </summary>
+	private static void NoteNames(SettingsPopupBehaviour settings)
+	{
+		Melvotra.NoteNamesSettingGroupBehaviour names = settings.NoteNamesSettingGroup = Shown<Melvotra.NoteNamesSettingGroupBehaviour>(settings.transform);
+		names.ShowNoteNames = Toggle(names.transform, _ => names.OnShowNoteNamesToggle());
+		(names.NoteNamesBGs, names.NoteNamesTexts) = (new System.Collections.Generic.List<RawImage>(), new System.Collections.Generic.List<TMPro.TMP_Text>());
+		foreach (int notation in Enum.GetValues(typeof(Melvotra.NoteNameUtils.NotationTypes)))
+		{
+			RawImage background = Shown<RawImage>(names.transform);
+			background.gameObject.AddComponent<Button>().onClick.AddListener(() => names.OnNotationSelected(notation));
+			names.NoteNamesBGs.Add(background);
+			names.NoteNamesTexts.Add(Shown<TMPro.TextMeshProUGUI>(background.transform));
+		}
+		NoteNamesEditPanelBehaviour edit = Shown<NoteNamesEditPanelBehaviour>(settings.transform);
+		edit.VerticalPosSlider = Slider(edit.transform, edit.OnVerticalPosValueChanged, null, edit.OnVerticalPosEndSlide);
+		edit.FontSlider = Slider(edit.transform, edit.OnFontSliderValueChanged, null, edit.OnFontEndSlide);
+		edit.TransparencySlider = Slider(edit.transform, edit.OnTransparencySliderValueChanged, null, edit.OnTransparencyEndSlide);
+		edit.FontTransparencySlider = Slider(edit.transform, edit.OnFontTransparencySliderValueChanged, null, edit.OnFontTransparencyEndSlide);
+		edit.MaxScaleSlider = Slider(edit.transform, edit.OnMaxScaleSliderValueChanged, null, edit.OnMaxScaleEndSlide);
+	}
+
+	/// <summary>The visual instrument shows on the studio's canvas, scaled as the canvas is; the violin's prefab (the piano's is built with the manager).</summary>
 	private static void VisualInstruments(VisualInstrumentsManagerBehaviour v, RectTransform canvas)
 	{
 		v.MenuCanvas = canvas;
 		v.MenuCanvasScaler = canvas.GetComponent<CanvasScaler>();
+		// The visual violin (a prefab, also the viola's and the cello's): its four strings.
+		VisualViolinBehaviour violin = v.VisualViolinPrefab = Prefab<VisualViolinBehaviour>();
+		violin.MyRect = violin.GetComponent<RectTransform>();
+		violin.GStrings = Enumerable.Range(0, 4).Select(i => Shown<VisualGuitarStringBehaviour>(violin.transform)).ToList();
+		violin.GStrings.ForEach(s => s.MyRect = s.GetComponent<RectTransform>());
 	}
 
 	/// <summary>

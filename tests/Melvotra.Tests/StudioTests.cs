@@ -31,6 +31,9 @@ public class StudioTests
 	public void TheVisualPianoShowsAndLightsTheNotesPlayed() => FreshApp.Run(GetType(), nameof(VisualPiano));
 
 	[Fact]
+	public void NoteNamesAreShownInTheChosenNotationAndPlacedFromTheSettings() => FreshApp.Run(GetType(), nameof(NoteNames));
+
+	[Fact]
 	public void TheTuningForkPlaysTheNotePressed() => FreshApp.Run(GetType(), nameof(TuningFork));
 
 	[Fact]
@@ -249,6 +252,29 @@ public class StudioTests
 		// While the score plays, the piano lights the keys of the notes played.
 		player.PlayToggle.isOn = true;
 		Until(run, () => instruments.VisualPiano.NoteStates.Any(n => n > 0), 20);
+		NoExceptions(run);
+	}
+
+	private static void NoteNames()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		StoreScore(run, 80102, levels: 1, visualPiano: true);
+		StudioPlayerBehaviour player = OpenInStudio(run, 80102);
+
+		// A violin score with its one part on the visual instrument may show note names: the settings hold their group; names on, in German notation.
+		player.OnSettingsButtonClick();
+		SettingsPopupBehaviour settings = player.SettingsPopUp.GetComponent<SettingsPopupBehaviour>();
+		Until(run, () => settings.NoteNamesSettingGroup.gameObject.activeInHierarchy);
+		settings.NoteNamesSettingGroup.ShowNoteNames.isOn = true;
+		settings.NoteNamesSettingGroup.NoteNamesBGs[(int)Melvotra.NoteNameUtils.NotationTypes.German].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Assert.Equal((1, 1), (PlayerPrefs.GetInt("ShowNoteNames"), PlayerPrefs.GetInt("MelvotraNotationType")));
+
+		// The names placed lower in their measures, kept when the slider is let go.
+		UnityEngine.UI.Slider position = settings.GetComponentInChildren<NoteNamesEditPanelBehaviour>().VerticalPosSlider;
+		position.maxValue = 100;
+		position.value = 40;
+		position.GetComponent<UnityEngine.EventSystems.EventTrigger>().OnPointerUp(null);
+		Assert.Equal(40, PlayerPrefs.GetInt("NoteNameVerticalPos"));
 		NoExceptions(run);
 	}
 
