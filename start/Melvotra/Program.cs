@@ -11,6 +11,7 @@ using Melvotra.ScorePlayer.Debug;
 using Melvotra.ScorePlayer.Editing;
 using Melvotra.ScorePlayer.Tuner;
 using Melvotra.ScorePlayer.WaitMode;
+using Melvotra.Studio.StudioPanels.MusicTheory;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.SceneManagement;
@@ -197,6 +198,7 @@ public static class MelvotraScenes
 		settings.SmallPitchText = Shown<InputField>(settings.transform);
 		settings.SmallPitchText.onEndEdit.AddListener(_ => settings.OnSmallPitchInputFieldEndEdit());
 		NoteNames(settings);
+		MusicTheoryGuides(p, canvas);
 		LayoutPanelBehaviour layout = (p.LayoutPopUp = Popup<Canvas>(canvas, typeof(LayoutPanelBehaviour), typeof(CanvasGroup))).GetComponent<LayoutPanelBehaviour>();
 		p.PScroller.ZoomSlider = layout.ZoomSlider = Slider(layout.transform, layout.OnZoomSliderValueChanged, layout.OnZoomSliderPointerDown, layout.OnZoomSliderPointerUp);
 		TableOfContentsBehaviour contents = (p.TableOfContentsPopUp = Popup<Canvas>(canvas, typeof(TableOfContentsBehaviour))).GetComponent<TableOfContentsBehaviour>();
@@ -247,6 +249,33 @@ public static class MelvotraScenes
 			trigger.triggers.Add(entry);
 		}
 		return slider;
+	}
+
+	/// <summary>
+	/// The music-theory guides: the intermediate guide that leads to the music-theory guide, whose slides (an image frame, texts and recap
+	/// buttons each) slide a page wide in its slider, with a pin per page; its data holds a picture per exercise type.
+	/// </summary>
+	private static void MusicTheoryGuides(StudioPlayerBehaviour p, RectTransform canvas)
+	{
+		p.IntermediateMTGuidePopUp = Popup<Canvas>(canvas, typeof(IntermediateGuideBehaviour));
+		MTStudioGuideBehaviour guide = (p.MTGuidePopUp = Popup<Canvas>(canvas, typeof(MTStudioGuideBehaviour))).GetComponent<MTStudioGuideBehaviour>();
+		guide.MTDataHolder = Shown<MTStudioGuideDataBehaviour>(guide.transform);
+		foreach (FieldInfo picture in typeof(MTStudioGuideDataBehaviour).GetFields().Where(f => f.FieldType == typeof(Texture2D)))
+		{
+			picture.SetValue(guide.MTDataHolder, new Texture2D(64, 64));
+		}
+		(guide.Slider = Shown<RectTransform>(guide.transform)).sizeDelta = new Vector2(1024, 768);
+		(guide.ActivePin, guide.InactivePin) = (Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero), Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero));
+		guide.PinsContainer = Shown<RectTransform>(guide.transform);
+		guide.Pins = Enumerable.Range(0, 8).Select(i => Shown<Image>(guide.PinsContainer)).ToArray();
+		guide.AllSlides = Enumerable.Range(0, 8).Select(i =>
+		{
+			var slide = Shown<MTStudioGuideSlideBehaviour>(guide.Slider);
+			slide.MainImage = Shown<RawImage>(Shown<RectTransform>(slide.transform));
+			slide.RecapButtons = Enumerable.Range(0, 8).Select(b => Shown<Text>(Shown<RectTransform>(slide.transform)).transform.parent.GetComponent<RectTransform>()).ToArray();
+			return slide;
+		}).ToArray();
+		guide.AllSlideTabletContainers = guide.AllSlides.Select(s => s.GetComponent<RectTransform>()).ToArray();
 	}
 
 	/// <summary>

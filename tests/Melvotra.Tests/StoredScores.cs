@@ -12,9 +12,9 @@ public static class StoredScores
 	/// <summary>
 	/// A downloaded score in My Scores as ProductDownloaderBehaviour keeps it: its record in Cabinet.xml and, under the root folder,
 	/// &lt;songId&gt;/StudioData.xml with one score per level (score ids songId*10 + level), each with its timing file (made from the catalogue's MusicXML) and an accompaniment;
-	/// its measures on the given number of line images, with a table of contents entry for each line after the first; its part shown on the visual piano or not.
+	/// its measures on the given number of line images, with a table of contents entry for each line after the first; its part shown on the visual piano or not; a music-theory score's first levels (rhythms) are rhythm exercises.
 	/// </summary>
-	public static void StoreScore(MelvotraRun run, int songId, int levels = 1, bool bySubscription = false, string pitchScore = "", int lines = 1, bool visualPiano = false)
+	public static void StoreScore(MelvotraRun run, int songId, int levels = 1, bool bySubscription = false, string pitchScore = "", int lines = 1, bool visualPiano = false, int rhythms = -1)
 	{
 		Score score = run.Store.Read(s => s.Scores.Single(x => x.Id == songId));
 		string root = FileUtils.GetRootAddress(), folder = Path.Combine(root, songId.ToString(CultureInfo.InvariantCulture));
@@ -36,7 +36,7 @@ public static class StoredScores
 				new XElement("NumberOfMeasuresBeforeStartNormal", 1), new XElement("NumberOfMeasuresBeforeStartFast", 1),
 				new XElement("TableOfContents", Enumerable.Range(1, lines - 1).Select(l => new XElement("Content", new XAttribute("name", "Line " + (l + 1)), new XAttribute("measure", l * 4 / lines))))));
 		}
-		data.Add(new XElement("PitchScore", pitchScore), new XElement("MusicTheoryRythmsNumber", -1));
+		data.Add(new XElement("PitchScore", pitchScore), new XElement("MusicTheoryRythmsNumber", rhythms));
 		data.Save(Path.Combine(folder, "StudioData.xml"));
 
 		string cabinet = Path.Combine(root, "Cabinet.xml");

@@ -34,6 +34,9 @@ public class StudioTests
 	public void NoteNamesAreShownInTheChosenNotationAndPlacedFromTheSettings() => FreshApp.Run(GetType(), nameof(NoteNames));
 
 	[Fact]
+	public void AMusicTheoryScoresGuideLeadsToTheMusicTheoryGuideWhosePinsTurnItsPages() => FreshApp.Run(GetType(), nameof(MusicTheoryGuide));
+
+	[Fact]
 	public void TheTuningForkPlaysTheNotePressed() => FreshApp.Run(GetType(), nameof(TuningFork));
 
 	[Fact]
@@ -275,6 +278,30 @@ public class StudioTests
 		position.value = 40;
 		position.GetComponent<UnityEngine.EventSystems.EventTrigger>().OnPointerUp(null);
 		Assert.Equal(40, PlayerPrefs.GetInt("NoteNameVerticalPos"));
+		NoExceptions(run);
+	}
+
+	private static void MusicTheoryGuide()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		StoreScore(run, 76489, levels: 1, rhythms: 1);
+		StudioPlayerBehaviour player = OpenInStudio(run, 76489);
+
+		// A music-theory rhythm exercise: the guide button opens the intermediate guide, whose button opens the music-theory guide on its first page.
+		player.OnGuideButtonClick();
+		Assert.True(player.IntermediateMTGuidePopUp.gameObject.activeSelf);
+		player.IntermediateMTGuidePopUp.GetComponent<IntermediateGuideBehaviour>().OnOpenExtraGuideClick();
+		Assert.True(player.MTGuidePopUp.gameObject.activeSelf);
+		Assert.False(player.IntermediateMTGuidePopUp.gameObject.activeSelf);
+		var guide = player.MTGuidePopUp.GetComponent<Melvotra.Studio.StudioPanels.MusicTheory.MTStudioGuideBehaviour>();
+		Assert.Same(guide.ActivePin, guide.Pins[0].sprite);
+
+		// Its second pin slides to the second page.
+		run.RunFor(0.5f);
+		guide.NavigateToPage(1);
+		run.RunFor(1);
+		Assert.Same(guide.ActivePin, guide.Pins[1].sprite);
+		Assert.Equal(-1024, guide.Slider.anchoredPosition.x, 1);
 		NoExceptions(run);
 	}
 
