@@ -214,7 +214,8 @@ public static class MelvotraScenes
 			selector.gameObject.AddComponent<Button>().onClick.AddListener(() => pitch.OnPitchSelectorClick(selector));
 		}
 		Root<ExternalPedalControllerBehaviour>();
-		p.SwipeDetector = Root<SwipeDetectorBehaviour>();
+		(p.SwipeDetector = Root<SwipeDetectorBehaviour>()).ScoresScroller = p.ScoresScroller;
+		p.SwipeDetector.ScoresContainer = p.ScoresContainer;
 		// The popups that the popup manager closes all at once (and that hold the keys back while one is open): those on the studio's canvas.
 		PopupInitializerBehaviour popups = UnityEngine.Object.FindObjectOfType<PopupInitializerBehaviour>(true);
 		popups.Canvases = Enumerable.Range(0, canvas.childCount).Select(i => canvas.GetChild(i).GetComponent<Canvas>()).Where(c => c != null).ToArray();
