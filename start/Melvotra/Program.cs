@@ -168,6 +168,133 @@ public static class MelvotraScenes
 		Root<PrintingManagerBehaviour>();
 		Root<WebCameraManagerBehaviour>();
 		Root<TomContestControllerBehaviour>();
+		Annotations(scroller);
+	}
+
+	/// <summary>
+	/// The studio's annotation and printing parts: the sheet list's rows (with delete, share and copy) and its popups, the drawing and text
+	/// surfaces over the score with the tools' colours and sizes, the comment box panel, the annotate panel's stamps, the prefabs of a stamp,
+	/// stroke, text and comment box, and the print container with its camera and canvas and the printing popups.
+	/// </summary>
+	private static void Annotations(ScrollRect scroller)
+	{
+		RectTransform canvas = (RectTransform)UnityEngine.Object.FindObjectOfType<PopupInitializerBehaviour>().DefaultStudioPopup.transform.parent;
+		StudioInitializerBehaviour s = UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>();
+		AnnotationsManagerBehaviour m = s.AnnotationManager;
+		StudioMenuBehaviour menu = m.StudioMenu = UnityEngine.Object.FindObjectOfType<StudioMenuBehaviour>();
+		(m.ScoresContainer, m.ScoresScroller, menu.ScoresScroller) = (scroller.content, scroller.GetComponent<RectTransform>(), scroller);
+		// The score view fills the screen's canvas: what lies in view gets its objects.
+		m.ScoresScroller.SetParent(SceneCanvas(), false);
+		(m.ScoresScroller.anchorMin, m.ScoresScroller.anchorMax, m.ScoresScroller.sizeDelta) = (Vector2.zero, Vector2.one, Vector2.zero);
+		// A sheet's row: its name, the share line, and its delete, share and copy buttons.
+		ChooseInPopUpButtonBehaviour row = s.ChooseInPopUpButtonPrefab.GetComponent<ChooseInPopUpButtonBehaviour>();
+		row.NameTxt = row.GetComponentInChildren<Text>(true);
+		(row.DeleteButton, row.ShareButton, row.CopyButton) = (Shown<Button>(row.transform).gameObject, Shown<Button>(row.transform).gameObject, Shown<Button>(row.transform).gameObject);
+		s.ChooseAnnotationsPopUpCanvas = Popup<Canvas>(canvas);
+		s.ChooseAnnotationsContainer.SetParent(s.ChooseAnnotationsPopUpCanvas.transform, false);
+		s.DeleteAnnotationSheetPopUpCanvas = Popup<Canvas>(canvas);
+		Shown<Button>(s.DeleteAnnotationSheetPopUpCanvas.transform).onClick.AddListener(s.OnDeleteAnnotationSheetButtonClick);
+		// The new sheet's popup: its name field, its background (which closes it) and its save button.
+		m.CreateAnnotationPopUpCanvas = Popup<Canvas>(canvas);
+		GameObject background = Shown<PopUpCanvasBackgroundButton>(m.CreateAnnotationPopUpCanvas.transform).gameObject;
+		Shown<Button>(m.CreateAnnotationPopUpCanvas.transform).onClick.AddListener(() => m.OnCreateAnnotationSheetSaveButtonClick(background));
+		(m.CreateAnnotationSheetButton = Shown<Button>(m.transform)).onClick.AddListener(m.OnCreateAnnotationPopUpOpen);
+		(m.EditAnnotationSheetButton = Shown<Button>(m.transform)).onClick.AddListener(m.OnEditAnnotationButtonClick);
+		// The menu's done and cancel buttons: the sheet keeps (or drops) the edits and the menu closes, which uploads the sheet.
+		Button done = Shown<Button>(menu.transform), cancel = Shown<Button>(menu.transform);
+		(done.name, cancel.name) = ("Done", "Cancel");
+		done.onClick.AddListener(m.SaveAnnotationChanges);
+		cancel.onClick.AddListener(m.DiscardAnnotationChanges);
+		foreach (Button close in new[] { done, cancel })
+		{
+			close.onClick.AddListener(() => menu.OnSelectMenu(0));
+		}
+		// The drawing and text surfaces over the score view.
+		VectorDrawerBehaviour drawer = m.VectorDrawer = menu.VectorDrawer = Shown<VectorDrawerBehaviour>(scroller.transform);
+		TextAnnotationCreatorBehaviour creator = menu.TextAnnotationCreator = s.TACreator = Shown<TextAnnotationCreatorBehaviour>(scroller.transform);
+		foreach (RectTransform surface in new[] { drawer.GetComponent<RectTransform>(), creator.GetComponent<RectTransform>() })
+		{
+			surface.gameObject.AddComponent<RawImage>();
+			surface.sizeDelta = new Vector2(1920, 1080);
+		}
+		(drawer.ScoresContainer, creator.ScoresContainer) = (scroller.content, scroller.content);
+		// The prefabs: a stamp (its image and touch zone), a stroke (its line and hit area), a text, a comment box, the text being typed.
+		m.AnnotationPrefab = Prefab<AnnotationBehaviour>(typeof(Image), typeof(CanvasGroup));
+		Shown<RectTransform>(m.AnnotationPrefab.transform);
+		m.LinePrefab = drawer.LinePrefab = Prefab<LineBehaviour>(typeof(LineRenderer), typeof(RawImage));
+		m.TextAnnotationPrefab = Prefab<TextAnnotationBehaviour>();
+		m.CommentBoxPrefab = creator.CommentBoxPrefab = Prefab<CommentBoxBehaviour>(typeof(RawImage));
+		creator.TextAnnotationCreationPrefab = Prefab<TextAnnotationCreationBehaviour>();
+		// The tools: stamps on the annotate panel, colours and sizes of the pen, the highlighter and the text.
+		menu.AnnotatePanel = Shown<RectTransform>(menu.transform);
+		m.AnnotationCreationsOnPanel = Enumerable.Range(1, 6).Select(id => Stamp(menu.AnnotatePanel, id)).ToArray();
+		(menu.DrawToggleGroup, menu.DrawWidthSlider) = (Colours(menu.transform), Sized(menu.transform, 2, 20, 6));
+		(menu.HighlightToggleGroup, menu.HighlighterWidthSlider) = (Colours(menu.transform), Sized(menu.transform, 10, 40, 20));
+		(menu.TextToggleGroup, menu.TextFontSizeSlider) = (Colours(menu.transform), Sized(menu.transform, 20, 60, 30));
+		// The comment box panel: title and description sizes and colours.
+		CommentBoxPanelBehaviour comments = creator.CommentBoxPanel = Shown<CommentBoxPanelBehaviour>(menu.transform);
+		menu.CommentBoxPanel = comments.GetComponent<RectTransform>();
+		(comments.TitleFS, comments.DescriptionFS) = (Sized(comments.transform, 20, 50, 35), Sized(comments.transform, 20, 50, 29));
+		(comments.TitleC, comments.DescriptionC) = (Colours(comments.transform), Colours(comments.transform));
+		(comments.TitleColorToggles, comments.DescriptionColorToggles) = (comments.TitleC.GetComponentsInChildren<Toggle>(), comments.DescriptionC.GetComponentsInChildren<Toggle>());
+		// Printing: the print canvas (hidden until a print) with its camera and the container the pages are laid out in, and the popups
+		// that offer four more prints (translated labels) or skipping the free trial.
+		PrintingManagerBehaviour printing = UnityEngine.Object.FindObjectOfType<PrintingManagerBehaviour>();
+		Canvas print = Root<Canvas>();
+		print.gameObject.AddComponent<CanvasScaler>();
+		PrintContainerBehaviour container = Shown<PrintContainerBehaviour>(print.transform);
+		(printing.PrintRendering, container.PrintCanvas, container.PrintCamera) = (print.gameObject, print, Shown<Camera>(print.transform));
+		(container.ImagePrefab, container.AnnotationPrefab) = (Prefab<RawImage>().rectTransform, Prefab<RawImage>().rectTransform);
+		(container.LinePrefab, container.TextAnnotationPrefab) = (m.LinePrefab.GetComponent<RectTransform>(), m.TextAnnotationPrefab.GetComponent<RectTransform>());
+		StudioNotesButtonPopUpBehaviour extra = (printing.ExtraPrintingsPopUp = Popup<Canvas>(canvas, typeof(StudioNotesButtonPopUpBehaviour))).GetComponent<StudioNotesButtonPopUpBehaviour>();
+		(extra.Title, extra.MainText, extra.SmallBlackText, extra.ButtonCaptionText) = (Label(extra.transform, "Print access"), Label(extra.transform, "Buy 4 more printings"),
+			Label(extra.transform, "4 printings"), Label(extra.transform, "Buy"));
+		SkipFreeTrialPricedPopupBehaviour skip = (printing.SkipFreeTrialPricePopUp = Popup<Canvas>(canvas, typeof(SkipFreeTrialPricedPopupBehaviour))).GetComponent<SkipFreeTrialPricedPopupBehaviour>();
+		skip.Panel = Shown<RectTransform>(skip.transform);
+		(skip.Scroll = Shown<ScrollRect>(skip.Panel)).verticalScrollbar = Shown<Scrollbar>(skip.Scroll.transform);
+	}
+
+	/// <summary>A label under the parent whose text is translated from the English one.</summary>
+	private static Text Label(Transform parent, string english)
+	{
+		Text label = Shown<Text>(parent);
+		Type translate = typeof(ShopBehaviour).Assembly.GetType("TranslateBehaviour"); // Melvotra's (the launcher has one of that name too)
+		translate.GetField("Eng").SetValue(label.gameObject.AddComponent(translate), english);
+		return label;
+	}
+
+	/// <summary>A stamp of the annotate panel: its image (a plain dark mark) and id.</summary>
+	private static AnnotationCreationBehaviour Stamp(Transform panel, int id)
+	{
+		Texture2D mark = new Texture2D(40, 60);
+		mark.SetPixels32(Enumerable.Repeat(new Color32(20, 20, 20, 255), 40 * 60).ToArray());
+		mark.Apply();
+		AnnotationCreationBehaviour stamp = Shown<AnnotationCreationBehaviour>(panel);
+		stamp.GetComponent<Image>().sprite = Sprite.Create(mark, new Rect(0, 0, 40, 60), new Vector2(0.5f, 0.5f));
+		stamp.ImageId = id;
+		return stamp;
+	}
+
+	/// <summary>A toggle group of colour toggles (black, red, blue, green), the first one on.</summary>
+	private static ToggleGroup Colours(Transform parent)
+	{
+		ToggleGroup group = Shown<ToggleGroup>(parent);
+		foreach (Color colour in new[] { Color.black, Color.red, Color.blue, Color.green })
+		{
+			Toggle toggle = Shown<Toggle>(group.transform);
+			ColorToggleBehaviour tint = toggle.gameObject.AddComponent<ColorToggleBehaviour>();
+			(tint.Image = Shown<Image>(toggle.transform)).color = colour;
+			toggle.group = group;
+			toggle.isOn = colour == Color.black;
+		}
+		return group;
+	}
+
+	private static Slider Sized(Transform parent, float min, float max, float value)
+	{
+		Slider slider = Shown<Slider>(parent);
+		(slider.minValue, slider.maxValue, slider.value) = (min, max, value);
+		return slider;
 	}
 
 	public static void Empty()
