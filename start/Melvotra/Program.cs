@@ -191,7 +191,6 @@ public static class MelvotraScenes
 		row.NameTxt = row.GetComponentInChildren<Text>(true);
 		(row.DeleteButton, row.ShareButton, row.CopyButton) = (Shown<Button>(row.transform).gameObject, Shown<Button>(row.transform).gameObject, Shown<Button>(row.transform).gameObject);
 		s.ChooseAnnotationsPopUpCanvas = Popup<Canvas>(canvas);
-		s.ChooseAnnotationsContainer.SetParent(s.ChooseAnnotationsPopUpCanvas.transform, false);
 		s.DeleteAnnotationSheetPopUpCanvas = Popup<Canvas>(canvas);
 		Shown<Button>(s.DeleteAnnotationSheetPopUpCanvas.transform).onClick.AddListener(s.OnDeleteAnnotationSheetButtonClick);
 		// The new sheet's popup: its name field, its background (which closes it) and its save button.
@@ -228,6 +227,12 @@ public static class MelvotraScenes
 		// The tools: stamps on the annotate panel, colours and sizes of the pen, the highlighter and the text.
 		menu.AnnotatePanel = Shown<RectTransform>(menu.transform);
 		m.AnnotationCreationsOnPanel = Enumerable.Range(1, 6).Select(id => Stamp(menu.AnnotatePanel, id)).ToArray();
+		// The menu's and the score's cameras, which a stamp dropped on the score is rendered between.
+		(m.ScoresCamera, Camera menuCamera) = (Shown<Camera>(null), Shown<Camera>(null));
+		foreach (AnnotationCreationBehaviour stamp in m.AnnotationCreationsOnPanel)
+		{
+			(stamp.MenuCamera, stamp.ScoresCamera, stamp.ScoresContainer, stamp.AnnotationPanelRectTransform) = (menuCamera.transform, m.ScoresCamera.transform, scroller.content, menu.AnnotatePanel);
+		}
 		(menu.DrawToggleGroup, menu.DrawWidthSlider) = (Colours(menu.transform), Sized(menu.transform, 2, 20, 6));
 		(menu.HighlightToggleGroup, menu.HighlighterWidthSlider) = (Colours(menu.transform), Sized(menu.transform, 10, 40, 20));
 		(menu.TextToggleGroup, menu.TextFontSizeSlider) = (Colours(menu.transform), Sized(menu.transform, 20, 60, 30));

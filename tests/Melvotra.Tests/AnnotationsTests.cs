@@ -26,6 +26,12 @@ public class AnnotationsTests
 	[Fact]
 	public void AddingNotesInCommentBoxModeAddsNumberedCommentBoxes() => FreshApp.Run(GetType(), nameof(AddCommentBoxes));
 
+	[Fact]
+	public void OpeningAScorePullsTheServersSheetsShowsTheirStampsAndARowsDeleteRemovesThatSheetOnTheServer() => FreshApp.Run(GetType(), nameof(OpenSyncAndDelete));
+
+	[Fact]
+	public void AStampAddedAndASheetDeletedOfflineAreQueuedAndReachTheServerAtTheNextOpen() => FreshApp.Run(GetType(), nameof(OfflineEditsReplayed));
+
 	const string Email = "ann@example.com";
 	const int SongId = 76489, ScoreId = 764890;
 
@@ -141,7 +147,83 @@ public class AnnotationsTests
 		NoExceptions(run);
 	}
 
+	private static void OpenSyncAndDelete()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		AnnotationsManagerBehaviour manager = InStudio(run, s =>
+		{
+			s.AnnotationSheets.Add(ServerSheet(900, Email, "From the web", "[{\"i\":\"3\",\"x\":\"40\",\"y\":\"-25\"}]"));
+			s.AnnotationSheets.Add(ServerSheet(901, Email, "Second", "[]"));
+			s.AnnotationSheets.Add(ServerSheet(902, "bob@example.com", "Bob's", "[]"));
+		});
+
+		// Ann's two sheets are pulled (Bob's is not shared with her) and listed; the newest is shown, its stamp on the score.
+		Assert.Equal(new[] { 900, 901 }, manager.CurrentScore.AnnotationSheets.Select(x => x.ServerId).OrderBy(x => x));
+		Row(manager, "From the web").GetComponent<Button>().onClick.Invoke();
+		Until(run, () => manager.currentAnnotationBehaviours.SingleOrDefault() != null);
+		Assert.Equal(new Vector2(80, -50), manager.currentAnnotations.Single().Position);
+		Assert.Same(manager.AnnotationCreationsOnPanel[2].GetComponent<Image>().sprite, manager.currentAnnotationBehaviours.Single().GetComponent<Image>().sprite);
+
+		// The other sheet's delete button, confirmed, deletes that sheet.
+		Row(manager, "Second").DeleteButton.GetComponent<Button>().onClick.Invoke();
+		manager.StudioInitializer.DeleteAnnotationSheetPopUpCanvas.GetComponentInChildren<Button>(true).onClick.Invoke();
+		Until(run, () => run.Store.Read(s => s.AnnotationSheets.Single(x => x.Id == 901).Deleted));
+		Assert.False(run.Store.Read(s => s.AnnotationSheets.Single(x => x.Id == 900).Deleted));
+		Assert.Equal(900, ProductDownloaderBehaviour.LoadLocalStudioDataById(SongId).Scores[0].AnnotationSheets.Single().ServerId);
+		Assert.DoesNotContain(Rows(manager), r => r.NameTxt.text == "Second");
+		NoExceptions(run);
+	}
+
+	private static void OfflineEditsReplayed()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		AnnotationsManagerBehaviour manager = InStudio(run, s =>
+		{
+			s.AnnotationSheets.Add(ServerSheet(900, Email, "Kept", "[]"));
+			s.AnnotationSheets.Add(ServerSheet(901, Email, "Dropped", "[]"));
+		});
+		// The connection drops while the deletion of one sheet waits for confirmation.
+		Row(manager, "Dropped").DeleteButton.GetComponent<Button>().onClick.Invoke();
+		NetworkManagerBehaviour.Instance.IsInternetAvailable = false;
+		manager.StudioInitializer.DeleteAnnotationSheetPopUpCanvas.GetComponentInChildren<Button>(true).onClick.Invoke();
+		run.RunFor(0.1f);
+
+		// Offline, a stamp of the annotate panel is dragged onto the other sheet's score and the edit is done.
+		Row(manager, "Kept").GetComponent<Button>().onClick.Invoke();
+		manager.EditAnnotationSheetButton.onClick.Invoke();
+		manager.StudioMenu.OnSelectMenu((int)STUDIO_MENUS.Annotate);
+		AnnotationCreationBehaviour stamp = manager.AnnotationCreationsOnPanel[2];
+		Input.mousePosition = new Vector3(300, 900);
+		stamp.OnPointerDown();
+		Input.mousePosition = new Vector3(300, 400);
+		stamp.OnObjectDrag();
+		stamp.OnPointerUp();
+		run.RunFor(0.5f);
+		Click(manager.StudioMenu, "Done");
+		Assert.Equal(("900|", "901|"), (PlayerPrefs.GetString("OfflineModifiedScoreIds"), PlayerPrefs.GetString("OfflineDeletedScoreIds")));
+		Assert.DoesNotContain(run.Requests, r => r.Contains("iSetAnnotationSheet") || r.Contains("iDeleteAnnotationSheet"));
+
+		// Back online, the next open of the score sends both.
+		NetworkManagerBehaviour.Instance.IsInternetAvailable = true;
+		manager.StudioInitializer.OnReturnToShopButtonClick();
+		Until(run, () => run.ShopIsUp && run.Log.Count(l => l == "Scene loaded: ShopRedesign") == 2);
+		OpenScore(run);
+		Assert.True(run.Store.Read(s => s.AnnotationSheets.Single(x => x.Id == 901).Deleted));
+		Assert.Contains("\"i\":\"3\"", run.Store.Read(s => s.AnnotationSheets.Single(x => x.Id == 900).Data));
+		Assert.Equal(("", ""), (PlayerPrefs.GetString("OfflineModifiedScoreIds"), PlayerPrefs.GetString("OfflineDeletedScoreIds")));
+		NoExceptions(run);
+	}
+
 	// ----- helpers -----
+
+	/// <summary>A sheet of the score on the server: its owner, name and stamps (no lines, texts or comment boxes).</summary>
+	private static WebService.AnnotationSheet ServerSheet(int id, string owner, string name, string stamps) => new WebService.AnnotationSheet
+	{
+		Id = id, Owner = owner, ScoreId = ScoreId, Name = name, LastSynchDate = "2026-02-02 09:00:0" + (id % 10),
+		Data = "{\"name\":\"" + name + "\",\"annotations\":" + stamps + ",\"lines\":[],\"texts\":[],\"commentBoxes\":[]}",
+	};
+
+	private static ChooseInPopUpButtonBehaviour Row(AnnotationsManagerBehaviour manager, string name) => Rows(manager).Single(r => r.NameTxt.text == name);
 
 	/// <summary>No exception, but the page scroller's start in the scroll view (the scroller's pages belong to the studio's player parts).</summary>
 	private static void NoExceptions(MelvotraRun run)
@@ -160,8 +242,15 @@ public class AnnotationsTests
 		StoreScore(run, SongId, bySubscription: subscribed);
 		PlayerPrefs.SetInt("StudioPageMode", 0);
 		StartInShop(run, () => run.Requests.Contains("POST ws.sheetmusic.example/desktop/index.php iGetFullSubscriptionStatus -> 200") && NetworkManagerBehaviour.Instance.IsInternetAvailable);
+		return OpenScore(run);
+	}
+
+	/// <summary>The score's play button in My Scores; waits for the studio and the sheets' sync.</summary>
+	private static AnnotationsManagerBehaviour OpenScore(MelvotraRun run)
+	{
+		int syncs = run.Requests.Count(r => r.Contains("iGetQuickAnnotationSheets"));
 		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(SongId);
-		Until(run, () => run.Requests.Contains("POST ws.sheetmusic.example/desktop/index.php iGetQuickAnnotationSheets -> 200")
+		Until(run, () => run.Requests.Count(r => r.Contains("iGetQuickAnnotationSheets")) > syncs
 			&& StudioPlayerBehaviour.Instance != null && !AnnotationSynchronizerBehaviour.Instance.NeedPreloader);
 		run.RunFor(1);
 		return AnnotationsManagerBehaviour.Instance;
