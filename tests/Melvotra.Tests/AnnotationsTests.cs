@@ -150,12 +150,8 @@ public class AnnotationsTests
 	private static void OpenSyncAndDelete()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		AnnotationsManagerBehaviour manager = InStudio(run, s =>
-		{
-			s.AnnotationSheets.Add(ServerSheet(900, Email, "From the web", "[{\"i\":\"3\",\"x\":\"40\",\"y\":\"-25\"}]"));
-			s.AnnotationSheets.Add(ServerSheet(901, Email, "Second", "[]"));
-			s.AnnotationSheets.Add(ServerSheet(902, "bob@example.com", "Bob's", "[]"));
-		});
+		AnnotationsManagerBehaviour manager = InStudio(run, false, ServerSheet(900, Email, "From the web", "[{\"i\":\"3\",\"x\":\"40\",\"y\":\"-25\"}]"),
+			ServerSheet(901, Email, "Second", "[]"), ServerSheet(902, "bob@example.com", "Bob's", "[]"));
 
 		// Ann's two sheets are pulled (Bob's is not shared with her) and listed; the newest is shown, its stamp on the score.
 		Assert.Equal(new[] { 900, 901 }, manager.CurrentScore.AnnotationSheets.Select(x => x.ServerId).OrderBy(x => x));
@@ -177,11 +173,7 @@ public class AnnotationsTests
 	private static void OfflineEditsReplayed()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		AnnotationsManagerBehaviour manager = InStudio(run, s =>
-		{
-			s.AnnotationSheets.Add(ServerSheet(900, Email, "Kept", "[]"));
-			s.AnnotationSheets.Add(ServerSheet(901, Email, "Dropped", "[]"));
-		});
+		AnnotationsManagerBehaviour manager = InStudio(run, false, ServerSheet(900, Email, "Kept", "[]"), ServerSheet(901, Email, "Dropped", "[]"));
 		// The connection drops while the deletion of one sheet waits for confirmation.
 		Row(manager, "Dropped").DeleteButton.GetComponent<Button>().onClick.Invoke();
 		NetworkManagerBehaviour.Instance.IsInternetAvailable = false;
@@ -232,13 +224,16 @@ public class AnnotationsTests
 		Assert.True(exceptions.Length == 0, string.Join("\n----\n", exceptions));
 	}
 
-	/// <summary>Ann (signed in, Ode to Joy bought and stored) opens the score from My Scores in the scroll view; waits for the sheets' sync.</summary>
-	private static AnnotationsManagerBehaviour InStudio(MelvotraRun run, Action<State> seed = null, bool subscribed = false)
+	/// <summary>
+	/// Ann (signed in, Ode to Joy bought or taken by her subscription, and stored; the score's sheets on the server) opens the score from My Scores
+	/// in the scroll view; waits for the sheets' sync.
+	/// </summary>
+	private static AnnotationsManagerBehaviour InStudio(MelvotraRun run, bool subscribed = false, params WebService.AnnotationSheet[] sheets)
 	{
 		Account ann = new Account { Id = 77, Email = Email, Name = "Ann", InstrumentId = 42, LevelId = 2, Created = Store.Now };
 		if (subscribed) ann.Subscription = new Subscription { Expires = DateTime.UtcNow.AddDays(20).ToString(Store.DateFormat), Platform = "stripe", BeenSubscribed = true };
 		ann.Purchases.Add(new Purchase { SongId = SongId, Date = Store.Now, BySubscription = subscribed });
-		SignIn(run, ann, seed);
+		SignIn(run, ann, s => s.AnnotationSheets.AddRange(sheets));
 		StoreScore(run, SongId, bySubscription: subscribed);
 		PlayerPrefs.SetInt("StudioPageMode", 0);
 		StartInShop(run, () => run.Requests.Contains("POST ws.sheetmusic.example/desktop/index.php iGetFullSubscriptionStatus -> 200") && NetworkManagerBehaviour.Instance.IsInternetAvailable);
