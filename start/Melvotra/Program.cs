@@ -178,7 +178,8 @@ public static class MelvotraScenes
 	/// </summary>
 	private static void Annotations(ScrollRect scroller)
 	{
-		RectTransform canvas = (RectTransform)UnityEngine.Object.FindObjectOfType<PopupInitializerBehaviour>().DefaultStudioPopup.transform.parent;
+		PopupInitializerBehaviour popups = UnityEngine.Object.FindObjectOfType<PopupInitializerBehaviour>();
+		RectTransform canvas = (RectTransform)popups.DefaultStudioPopup.transform.parent;
 		StudioInitializerBehaviour s = UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>();
 		AnnotationsManagerBehaviour m = s.AnnotationManager;
 		StudioMenuBehaviour menu = m.StudioMenu = UnityEngine.Object.FindObjectOfType<StudioMenuBehaviour>();
@@ -245,6 +246,7 @@ public static class MelvotraScenes
 		// Printing: the print canvas (hidden until a print) with its camera and the container the pages are laid out in, and the popups
 		// that offer four more prints (translated labels) or skipping the free trial.
 		PrintingManagerBehaviour printing = UnityEngine.Object.FindObjectOfType<PrintingManagerBehaviour>();
+		(menu.PrintButton = Shown<Button>(menu.transform).gameObject).GetComponent<Button>().onClick.AddListener(printing.OnPrintButtonClick);
 		Canvas print = Root<Canvas>();
 		print.gameObject.AddComponent<CanvasScaler>();
 		PrintContainerBehaviour container = Shown<PrintContainerBehaviour>(print.transform);
@@ -254,9 +256,17 @@ public static class MelvotraScenes
 		StudioNotesButtonPopUpBehaviour extra = (printing.ExtraPrintingsPopUp = Popup<Canvas>(canvas, typeof(StudioNotesButtonPopUpBehaviour))).GetComponent<StudioNotesButtonPopUpBehaviour>();
 		(extra.Title, extra.MainText, extra.SmallBlackText, extra.ButtonCaptionText) = (Label(extra.transform, "Print access"), Label(extra.transform, "Buy 4 more printings"),
 			Label(extra.transform, "4 printings"), Label(extra.transform, "Buy"));
+		Shown<Button>(extra.transform).onClick.AddListener(extra.OnButtonClick);
+		// The skip-trial popup: its panel, the scrolled text with its layouts, and its charge button.
 		SkipFreeTrialPricedPopupBehaviour skip = (printing.SkipFreeTrialPricePopUp = Popup<Canvas>(canvas, typeof(SkipFreeTrialPricedPopupBehaviour))).GetComponent<SkipFreeTrialPricedPopupBehaviour>();
+		skip.IsExtraPrintings = false;
 		skip.Panel = Shown<RectTransform>(skip.transform);
 		(skip.Scroll = Shown<ScrollRect>(skip.Panel)).verticalScrollbar = Shown<Scrollbar>(skip.Scroll.transform);
+		(skip.ContentLayout, skip.CenterPartLayout) = (Shown<SoloChildContentFitter>(skip.Panel), Shown<LayoutBuilderBehaviour>(skip.Panel));
+		(skip.Button = Shown<TextWrapperBehaviour>(skip.Panel)).gameObject.AddComponent<Button>().onClick.AddListener(skip.OnButtonClick);
+		// The scene's popups that closing them all closes.
+		popups.Canvases = (popups.Canvases ?? Array.Empty<Canvas>()).Concat(new[] { s.ChooseAnnotationsPopUpCanvas, s.DeleteAnnotationSheetPopUpCanvas, m.CreateAnnotationPopUpCanvas,
+			printing.ExtraPrintingsPopUp, printing.SkipFreeTrialPricePopUp }).ToArray();
 	}
 
 	/// <summary>A label under the parent whose text is translated from the English one.</summary>

@@ -32,8 +32,17 @@ public class AnnotationsTests
 	[Fact]
 	public void AStampAddedAndASheetDeletedOfflineAreQueuedAndReachTheServerAtTheNextOpen() => FreshApp.Run(GetType(), nameof(OfflineEditsReplayed));
 
+	[Fact]
+	public void PrintingABoughtScoreWritesItsPagesWithTheSheetsStampsOpensThemAndReportsAPaidPrint() => FreshApp.Run(GetType(), nameof(PrintBoughtScore));
+
+	[Fact]
+	public void PrintingPastTheMonthsAllowanceOffersFourMorePrintsAtTheServersPriceBoughtOnTheWeb() => FreshApp.Run(GetType(), nameof(ExtraPrintings));
+
+	[Fact]
+	public void PrintingInAStripeFreeTrialOffersToSkipTheTrialWhichAsksTheServer() => FreshApp.Run(GetType(), nameof(SkipFreeTrial));
+
 	const string Email = "ann@example.com";
-	const int SongId = 76489, ScoreId = 764890;
+	const int SongId = 76489, ScoreId = 764890, Minuet = 80101;
 
 	private static void CreateSheet()
 	{
@@ -206,6 +215,61 @@ public class AnnotationsTests
 		NoExceptions(run);
 	}
 
+	private static void PrintBoughtScore()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		AnnotationsManagerBehaviour manager = InStudio(run, false, ServerSheet(900, Email, "Stamps", "[{\"i\":\"3\",\"x\":\"40\",\"y\":\"100\"}]"));
+		Row(manager, "Stamps").GetComponent<Button>().onClick.Invoke();
+
+		// The print button: the pages are written as jpg with an html page that the browser opens (and prints), and the server counts a paid print.
+		manager.StudioMenu.PrintButton.GetComponent<Button>().onClick.Invoke();
+		Until(run, () => Application.OpenedURLs.Any(u => u.EndsWith(".html")) && run.Store.Read(s => s.Printings.Count) == 1);
+		string html = Application.OpenedURLs.Last().Substring("file://".Length), guid = Path.GetFileNameWithoutExtension(html);
+		Assert.Equal(Path.Combine(FileUtils.GetRootAddress(), "Print"), Path.GetDirectoryName(html));
+		Assert.Contains("<title>Level 1</title>", File.ReadAllText(html));
+		Assert.Contains("<img src=\"" + guid + "0.jpg\"", File.ReadAllText(html));
+		Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(html), guid + "0.jpg")));
+		Printing print = run.Store.Read(s => s.Printings.Single());
+		Assert.Equal((Email, ScoreId, SongId, true), (print.Email, print.ScoreId, print.PostId, print.Paid));
+		NoExceptions(run);
+	}
+
+	private static void ExtraPrintings()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		AnnotationsManagerBehaviour manager = InStudio(run, subscribed: true);
+		run.Store.Update(s => s.MonthlyPrintings = 0);
+		PrintingManagerBehaviour printing = UnityEngine.Object.FindObjectOfType<PrintingManagerBehaviour>();
+
+		// No print left: no print, the pack of four is offered at the server's price; its button goes to the web shop's payment.
+		manager.StudioMenu.PrintButton.GetComponent<Button>().onClick.Invoke();
+		Until(run, () => printing.ExtraPrintingsPopUp.gameObject.activeSelf);
+		StudioNotesButtonPopUpBehaviour extra = printing.ExtraPrintingsPopUp.GetComponent<StudioNotesButtonPopUpBehaviour>();
+		Assert.Equal(("4.99", "Buy 4 more printings"), (extra.BigPinkText.text, extra.MainText.text));
+		extra.GetComponentInChildren<Button>().onClick.Invoke();
+		Assert.Equal("https://melvotra.example/cart/printings/pay-info", Application.OpenedURLs.Single());
+		Assert.False(printing.ExtraPrintingsPopUp.gameObject.activeSelf);
+		Assert.Empty(run.Store.Read(s => s.Printings));
+		NoExceptions(run);
+	}
+
+	private static void SkipFreeTrial()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		AnnotationsManagerBehaviour manager = InStudio(run, subscribed: true);
+		run.Store.Update(s => s.Accounts.Single(a => a.Email == Email).Subscription.FreeTrial = true);
+		PrintingManagerBehaviour printing = UnityEngine.Object.FindObjectOfType<PrintingManagerBehaviour>();
+
+		// In the trial: the skip-trial popup; its button asks the server to end the trial.
+		manager.StudioMenu.PrintButton.GetComponent<Button>().onClick.Invoke();
+		Until(run, () => printing.SkipFreeTrialPricePopUp.gameObject.activeSelf);
+		SkipFreeTrialPricedPopupBehaviour skip = printing.SkipFreeTrialPricePopUp.GetComponent<SkipFreeTrialPricedPopupBehaviour>();
+		Assert.NotEqual("", skip.CenterText.text);
+		skip.Button.GetComponent<Button>().onClick.Invoke();
+		Until(run, () => run.Requests.Any(r => r.Contains("iSkipWebFreeTrial")));
+		NoExceptions(run);
+	}
+
 	// ----- helpers -----
 
 	/// <summary>A sheet of the score on the server: its owner, name and stamps (no lines, texts or comment boxes).</summary>
@@ -225,26 +289,27 @@ public class AnnotationsTests
 	}
 
 	/// <summary>
-	/// Ann (signed in, Ode to Joy bought or taken by her subscription, and stored; the score's sheets on the server) opens the score from My Scores
-	/// in the scroll view; waits for the sheets' sync.
+	/// Ann (signed in, with the score's sheets on the server) opens a stored score from My Scores in the scroll view: Ode to Joy, bought, or Minuet in G,
+	/// taken by her subscription; waits for the sheets' sync.
 	/// </summary>
 	private static AnnotationsManagerBehaviour InStudio(MelvotraRun run, bool subscribed = false, params WebService.AnnotationSheet[] sheets)
 	{
+		int song = subscribed ? Minuet : SongId;
 		Account ann = new Account { Id = 77, Email = Email, Name = "Ann", InstrumentId = 42, LevelId = 2, Created = Store.Now };
 		if (subscribed) ann.Subscription = new Subscription { Expires = DateTime.UtcNow.AddDays(20).ToString(Store.DateFormat), Platform = "stripe", BeenSubscribed = true };
-		ann.Purchases.Add(new Purchase { SongId = SongId, Date = Store.Now, BySubscription = subscribed });
+		ann.Purchases.Add(new Purchase { SongId = song, Date = Store.Now, BySubscription = subscribed });
 		SignIn(run, ann, s => s.AnnotationSheets.AddRange(sheets));
-		StoreScore(run, SongId, bySubscription: subscribed);
+		StoreScore(run, song, bySubscription: subscribed);
 		PlayerPrefs.SetInt("StudioPageMode", 0);
 		StartInShop(run, () => run.Requests.Contains("POST ws.sheetmusic.example/desktop/index.php iGetFullSubscriptionStatus -> 200") && NetworkManagerBehaviour.Instance.IsInternetAvailable);
-		return OpenScore(run);
+		return OpenScore(run, song);
 	}
 
 	/// <summary>The score's play button in My Scores; waits for the studio and the sheets' sync.</summary>
-	private static AnnotationsManagerBehaviour OpenScore(MelvotraRun run)
+	private static AnnotationsManagerBehaviour OpenScore(MelvotraRun run, int song = SongId)
 	{
 		int syncs = run.Requests.Count(r => r.Contains("iGetQuickAnnotationSheets"));
-		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(SongId);
+		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(song);
 		Until(run, () => run.Requests.Count(r => r.Contains("iGetQuickAnnotationSheets")) > syncs
 			&& StudioPlayerBehaviour.Instance != null && !AnnotationSynchronizerBehaviour.Instance.NeedPreloader);
 		run.RunFor(1);
