@@ -9,6 +9,7 @@ using Melvotra.Discover;
 using Melvotra.ScorePlayer;
 using Melvotra.ScorePlayer.Debug;
 using Melvotra.ScorePlayer.Editing;
+using Melvotra.ScorePlayer.Pooling;
 using Melvotra.ScorePlayer.Tuner;
 using Melvotra.ScorePlayer.WaitMode;
 using UnityEngine;
@@ -354,6 +355,28 @@ public static class MelvotraScenes
 		Root<ScoreAnnotationsEditor>();
 		Root<AnnotationEditingUiManager>();
 		Root<DebugScoreBaker>();
+		NewPlayerBaking();
+	}
+
+	/// <summary>
+	/// The new player's pools (with their line and annotation prefabs) and annotation sprites; its debug baker bakes the piece last
+	/// opened (none before a score was opened) with the piece's first sheet, as a developer sets it before going back to the new player.
+	/// </summary>
+	private static void NewPlayerBaking()
+	{
+		Root<StudioPoolingManager>();
+		// The score's renderer (an auto-property with a private setter, which the placeholders take for a run-time field) and its camera.
+		Melvotra.ScorePlayer.Rendering.ScoreRenderer renderer = Root<Melvotra.ScorePlayer.Rendering.ScoreRenderer>();
+		typeof(ScorePlayerManager).GetProperty(nameof(ScorePlayerManager.ScoreRenderer)).SetValue(UnityEngine.Object.FindObjectOfType<ScorePlayerManager>(), renderer);
+		typeof(Melvotra.ScorePlayer.Rendering.ScoreRenderer).GetProperty("ScoreRenderingCamera").SetValue(renderer, Shown<Camera>(renderer.transform));
+		Root<Melvotra.ScorePlayer.Drawing.AnnotationsRenderingManager>();
+		DebugScoreBaker baker = UnityEngine.Object.FindObjectOfType<DebugScoreBaker>();
+		ProductDownloaderBehaviour downloader = ProductDownloaderBehaviour.Instance;
+		foreach ((string field, object value) in new (string, object)[] { ("_pieceId", downloader.CurrentSongId), ("_subPieceId", Math.Max(0, downloader.CurrentScoreNumberInScoresList)),
+			("_instrument", downloader.CurrentShoppingItem?.Instrument.English ?? "") })
+		{
+			typeof(DebugScoreBaker).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(baker, value);
+		}
 	}
 
 	/// <summary>A root object holding T (and the other components its object holds in the scene).</summary>

@@ -41,6 +41,9 @@ public class AnnotationsTests
 	[Fact]
 	public void PrintingInAStripeFreeTrialOffersToSkipTheTrialWhichAsksTheServer() => FreshApp.Run(GetType(), nameof(SkipFreeTrial));
 
+	[Fact]
+	public void GoingBackToTheNewPlayerBakesTheSheetsStampIntoItsScoreLine() => FreshApp.Run(GetType(), nameof(BakeInNewPlayer));
+
 	const string Email = "ann@example.com";
 	const int SongId = 76489, ScoreId = 764890, Minuet = 80101;
 
@@ -267,6 +270,35 @@ public class AnnotationsTests
 		Assert.NotEqual("", skip.CenterText.text);
 		skip.Button.GetComponent<Button>().onClick.Invoke();
 		Until(run, () => run.Requests.Any(r => r.Contains("iSkipWebFreeTrial")));
+		NoExceptions(run);
+	}
+
+	private static void BakeInNewPlayer()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		// The stored score's line image, as its download left it: a white line.
+		string line = Path.Combine(FileUtils.GetRootAddress(), SongId.ToString(), ScoreId + "_0.png");
+		Directory.CreateDirectory(Path.GetDirectoryName(line));
+		Texture2D white = new Texture2D(1536, 300);
+		white.SetPixels32(Enumerable.Repeat(new Color32(255, 255, 255, 255), 1536 * 300).ToArray());
+		File.WriteAllBytes(line, white.EncodeToPNG());
+		InStudio(run, false, ServerSheet(900, Email, "Stamps", "[{\"i\":\"3\",\"x\":\"100\",\"y\":\"75\"}]"));
+
+		// Back in the shop, the new player's scene, loaded as its debug button does: its baker bakes the score last opened with its sheet.
+		AnnotationsManagerBehaviour.Instance.StudioInitializer.OnReturnToShopButtonClick();
+		Until(run, () => run.ShopIsUp && run.Log.Count(l => l == "Scene loaded: ShopRedesign") == 2);
+		UnityEngine.SceneManagement.SceneManager.LoadScene("NewSheetRendering");
+		string Metadata() => Directory.GetFiles(FileUtils.GetRootAddress(), "baked_annotations_metadata.xml", SearchOption.AllDirectories).SingleOrDefault();
+		Until(run, () => Metadata() != null && new FileInfo(Metadata()).Length > 0);
+		run.RunFor(1);
+
+		Melvotra.ScorePlayer.Storage.BakedAnnotationsMetadata metadata = FileUtils.LoadXmlFile<Melvotra.ScorePlayer.Storage.BakedAnnotationsMetadata>(Metadata());
+		Assert.Equal(StudioDataHolderBehaviour.Instance.CurrentScore.AnnotationSheets.Single().GetAnnotationsHash(AnnotationTypeFlags.Bakeable), metadata.AnnotationsHash);
+		Texture2D baked = new Texture2D(2, 2);
+		Assert.True(baked.LoadImage(File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(Metadata()), metadata.ContainedAnnotations.Single()))));
+		// The stamp (a 64 pixel square) is at (200, 150) of the 300 high line: its centre is no longer white, the line's corner is.
+		Assert.NotEqual(new Color32(255, 255, 255, 255), (Color32)baked.GetPixel(200, 150));
+		Assert.Equal(new Color32(255, 255, 255, 255), (Color32)baked.GetPixel(10, 10));
 		NoExceptions(run);
 	}
 

@@ -68,6 +68,8 @@ namespace Melvotra.ScorePlayer.Debug
             var instrumentId = InstrumentDataConverter.GetInstrumentId(_instrument);
             PersistentSingletonPrefab<ProductDownloaderBehaviour>.Instance.LoadSong(_pieceId, true, instrumentId);
             var songData = ProductDownloaderBehaviour.LoadLocalStudioDataById(PersistentSingletonPrefab<ProductDownloaderBehaviour>.Instance.CurrentSongId);
+            if (songData == null)
+                return; // no stored piece named: nothing to bake
             BakeSong(songData).Forget();
         }
 
