@@ -244,16 +244,21 @@ public static class MelvotraScenes
 		(comments.TitleFS, comments.DescriptionFS) = (Sized(comments.transform, 20, 50, 35), Sized(comments.transform, 20, 50, 29));
 		(comments.TitleC, comments.DescriptionC) = (Colours(comments.transform), Colours(comments.transform));
 		(comments.TitleColorToggles, comments.DescriptionColorToggles) = (comments.TitleC.GetComponentsInChildren<Toggle>(), comments.DescriptionC.GetComponentsInChildren<Toggle>());
-		// Printing: the print canvas (hidden until a print) with its camera and the container the pages are laid out in, and the popups
+		// Printing: the print canvas with the container the pages are laid out in and its camera (turned on for a print), and the popups
 		// that offer four more prints (translated labels) or skipping the free trial.
 		PrintingManagerBehaviour printing = UnityEngine.Object.FindObjectOfType<PrintingManagerBehaviour>();
 		(menu.PrintButton = Shown<Button>(menu.transform).gameObject).GetComponent<Button>().onClick.AddListener(printing.OnPrintButtonClick);
 		Canvas print = Root<Canvas>();
 		print.gameObject.AddComponent<CanvasScaler>();
 		PrintContainerBehaviour container = Shown<PrintContainerBehaviour>(print.transform);
-		(printing.PrintRendering, container.PrintCanvas, container.PrintCamera) = (print.gameObject, print, Shown<Camera>(print.transform));
+		container.PrintCanvas = print;
+		printing.PrintRendering = (container.PrintCamera = Shown<Camera>(print.transform)).gameObject;
 		(container.ImagePrefab, container.AnnotationPrefab) = (Prefab<RawImage>().rectTransform, Prefab<RawImage>().rectTransform);
 		(container.LinePrefab, container.TextAnnotationPrefab) = (m.LinePrefab.GetComponent<RectTransform>(), m.TextAnnotationPrefab.GetComponent<RectTransform>());
+		// The reprint confirmation: its text and confirm button.
+		printing.PrintingConfirmationCanvas = Popup<Canvas>(canvas);
+		printing.PrintingConfirmationText = Shown<Text>(printing.PrintingConfirmationCanvas.transform);
+		Shown<Button>(printing.PrintingConfirmationCanvas.transform).onClick.AddListener(printing.OnPrintConfirmationClicked);
 		StudioNotesButtonPopUpBehaviour extra = (printing.ExtraPrintingsPopUp = Popup<Canvas>(canvas, typeof(StudioNotesButtonPopUpBehaviour))).GetComponent<StudioNotesButtonPopUpBehaviour>();
 		(extra.Title, extra.MainText, extra.SmallBlackText, extra.ButtonCaptionText) = (Label(extra.transform, "Print access"), Label(extra.transform, "Buy 4 more printings"),
 			Label(extra.transform, "4 printings"), Label(extra.transform, "Buy"));
@@ -267,7 +272,7 @@ public static class MelvotraScenes
 		(skip.Button = Shown<TextWrapperBehaviour>(skip.Panel)).gameObject.AddComponent<Button>().onClick.AddListener(skip.OnButtonClick);
 		// The scene's popups that closing them all closes.
 		popups.Canvases = (popups.Canvases ?? Array.Empty<Canvas>()).Concat(new[] { s.ChooseAnnotationsPopUpCanvas, s.DeleteAnnotationSheetPopUpCanvas, m.CreateAnnotationPopUpCanvas,
-			printing.ExtraPrintingsPopUp, printing.SkipFreeTrialPricePopUp }).ToArray();
+			printing.PrintingConfirmationCanvas, printing.ExtraPrintingsPopUp, printing.SkipFreeTrialPricePopUp }).ToArray();
 	}
 
 	/// <summary>A label under the parent whose text is translated from the English one.</summary>

@@ -36,6 +36,9 @@ public class AnnotationsTests
 	public void PrintingABoughtScoreWritesItsPagesWithTheSheetsStampsOpensThemAndReportsAPaidPrint() => FreshApp.Run(GetType(), nameof(PrintBoughtScore));
 
 	[Fact]
+	public void PrintingASubscriptionScoreTakesAPrintAndAReprintWaitsForConfirmation() => FreshApp.Run(GetType(), nameof(PrintAndReprintBySubscription));
+
+	[Fact]
 	public void PrintingPastTheMonthsAllowanceOffersFourMorePrintsAtTheServersPriceBoughtOnTheWeb() => FreshApp.Run(GetType(), nameof(ExtraPrintings));
 
 	[Fact]
@@ -234,6 +237,30 @@ public class AnnotationsTests
 		Assert.True(File.Exists(Path.Combine(Path.GetDirectoryName(html), guid + "0.jpg")));
 		Printing print = run.Store.Read(s => s.Printings.Single());
 		Assert.Equal((Email, ScoreId, SongId, true), (print.Email, print.ScoreId, print.PostId, print.Paid));
+		NoExceptions(run);
+	}
+
+	private static void PrintAndReprintBySubscription()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		AnnotationsManagerBehaviour manager = InStudio(run, subscribed: true);
+		PrintingManagerBehaviour printing = UnityEngine.Object.FindObjectOfType<PrintingManagerBehaviour>();
+		Button print = manager.StudioMenu.PrintButton.GetComponent<Button>();
+
+		// The server counts the first print of the score, then the pages are written and opened.
+		print.onClick.Invoke();
+		Until(run, () => Application.OpenedURLs.Count == 1);
+		Printing first = run.Store.Read(s => s.Printings.Single());
+		Assert.Equal((Minuet * 10, Minuet, false), (first.ScoreId, first.PostId, first.Paid));
+
+		// A reprint asks first; confirming takes a second print.
+		print.onClick.Invoke();
+		Until(run, () => printing.PrintingConfirmationCanvas.gameObject.activeSelf);
+		Assert.Contains("3 printings left", printing.PrintingConfirmationText.text);
+		Assert.Single(Application.OpenedURLs);
+		printing.PrintingConfirmationCanvas.GetComponentInChildren<Button>().onClick.Invoke();
+		Until(run, () => Application.OpenedURLs.Count == 2);
+		Assert.Equal(2, run.Store.Read(s => s.Printings.Count));
 		NoExceptions(run);
 	}
 
