@@ -47,6 +47,10 @@ public class AnnotationsTests
 	[Fact]
 	public void GoingBackToTheNewPlayerBakesTheSheetsStampIntoItsScoreLine() => FreshApp.Run(GetType(), nameof(BakeInNewPlayer));
 
+	// Rules the jobs rest on.
+	[Fact]
+	public void TheNewPlayerSceneBeforeAnyScoreWasOpenedHasNothingToBake() => FreshApp.Run(GetType(), nameof(NewPlayerWithoutPiece));
+
 	const string Email = "ann@example.com";
 	const int SongId = 76489, ScoreId = 764890, Minuet = 80101;
 
@@ -326,6 +330,17 @@ public class AnnotationsTests
 		// The stamp (a 64 pixel square) is at (200, 150) of the 300 high line: its centre is no longer white, the line's corner is.
 		Assert.NotEqual(new Color32(255, 255, 255, 255), (Color32)baked.GetPixel(200, 150));
 		Assert.Equal(new Color32(255, 255, 255, 255), (Color32)baked.GetPixel(10, 10));
+		NoExceptions(run);
+	}
+
+	private static void NewPlayerWithoutPiece()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		StartInShop(run);
+		UnityEngine.SceneManagement.SceneManager.LoadScene("NewSheetRendering");
+		Until(run, () => run.Log.Contains("Scene loaded: NewSheetRendering"));
+		run.RunFor(2);
+		Assert.Empty(Directory.GetFiles(FileUtils.GetRootAddress(), "baked_annotations_metadata.xml", SearchOption.AllDirectories));
 		NoExceptions(run);
 	}
 
