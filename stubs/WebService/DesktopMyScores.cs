@@ -19,6 +19,9 @@ namespace WebService
 			OnWrite("iCopyFolder", CopyFolder);
 			OnWrite("iMarkAsDeleted", MarkAsDeleted);
 			On("iGetUpdatedFolder", GetUpdatedFolder);
+			// {folderName "parent>child", parentFolderId}: [1, id as text] of the owner's folder of that name under the parent, [0, message] when there is none.
+			On("iGetFolderIdByName", (s, r) => User(s, r) is Account a && s.Folders.FirstOrDefault(f => f.Owner == a.Email && !f.Deleted && f.ParentId == r.Int("parentFolderId")
+				&& f.Name == r["folderName"].Split('>')[^1]) is Folder f ? A(1, Str(f.Id)) : A(0, "Unknown folder"));
 			On("iGetAllPurchases", GetAllPurchases);
 		}
 
@@ -42,15 +45,18 @@ namespace WebService
 
 		static bool SubscriptionActive(Account a) => PaidActive(a.Subscription) || PromoActive(a.Subscription);
 
+		// The subscription covers the score: Premium covers every score, the music theory subscription the music theory scores (instrument 291).
+		static bool Covered(Account a, Score score) => SubscriptionActive(a) || score.InstrumentId == 291 && Store.ParseDate(a.Subscription.MusicTheoryExpires) > DateTime.UtcNow;
+
 		// [1, [[path under the app's root folder, URL]]]: the files of the score's catalogue folder, for a score the account owns, gets free
-		// or has by an active subscription; [0, message] otherwise.
+		// or has by an active subscription that covers it; [0, message] otherwise.
 		JsonNode GetSongFiles(State s, Req r)
 		{
 			var a = User(s, r);
 			if (a == null) return A(0, "Unknown user");
 			var score = s.Scores.FirstOrDefault(x => x.Id == r.Int("songId", -1));
 			if (score == null || score.DataFile == "") return A(0, "Unknown song");
-			if (!score.Free && !Owned(a).Contains(score.Id) && !SubscriptionActive(a)) return A(0, "This score is not in your account");
+			if (!score.Free && !Owned(a).Contains(score.Id) && !Covered(a, score)) return A(0, "This score is not in your account");
 			string folder = Path.GetDirectoryName(score.DataFile.TrimStart('/')).Replace('\\', '/');
 			string dir = store.FilePath(folder);
 			var files = dir != null && Directory.Exists(dir) ? Directory.GetFiles(dir).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal) : Enumerable.Empty<string>();
@@ -77,16 +83,18 @@ namespace WebService
 		{
 			var source = MyFolder(s, r, r.Int("folderId"));
 			if (source == null) return A(0, "Unknown folder");
-			Folder Copy(Folder f, int parentId)
-			{
-				var c = new Folder { Id = NextId(s), Owner = f.Owner, ParentId = parentId, Name = Unique(s, f.Owner, parentId, f.Name), ScoreIds = f.ScoreIds.ToList(), Created = Store.Now, EditDate = Store.Now };
-				s.Folders.Add(c);
-				foreach (var child in s.Folders.Where(x => x.ParentId == f.Id && !x.Deleted).ToList()) Copy(child, c.Id);
-				return c;
-			}
-			var copy = Copy(source, r.Int("destFolderId"));
+			var copy = CopyTree(s, source, source.Owner, r.Int("destFolderId"));
 			var tree = FolderTree(s, copy);
 			return A(1, Str(copy.Id), copy.Name, tree[2], tree[3]);
+		}
+
+		// A copy of the folder and its subfolders for owner, under parentId.
+		static Folder CopyTree(State s, Folder f, string owner, int parentId)
+		{
+			var c = new Folder { Id = NextId(s), Owner = owner, ParentId = parentId, Name = Unique(s, owner, parentId, f.Name), ScoreIds = f.ScoreIds.ToList(), Created = Store.Now, EditDate = Store.Now };
+			s.Folders.Add(c);
+			foreach (var child in s.Folders.Where(x => x.ParentId == f.Id && !x.Deleted).ToList()) CopyTree(s, child, owner, c.Id);
+			return c;
 		}
 
 		// Hides the account's purchases of songIds and deletes its folders among folderIds (with their subfolders).

@@ -31,7 +31,7 @@ public sealed class MelvotraRun : IDisposable
 	{
 		int port = FreePort();
 		server = System.Threading.Tasks.Task.Run(() => WebServiceHost.StartAsync(ServerData, "http://127.0.0.1:" + port)).GetAwaiter().GetResult();
-		Environment.SetEnvironmentVariable("MELVOTRA_SERVER", "http://127.0.0.1:" + port);
+		Program.UseServer("http://127.0.0.1:" + port);
 		Environment.SetEnvironmentVariable("MELVOTRA_HOME", Path.Combine(Root, "home"));
 		Environment.SetEnvironmentVariable("TMPDIR", Path.Combine(Root, "tmp"));
 		Environment.SetEnvironmentVariable("HOME", Path.Combine(Root, "user"));
@@ -84,8 +84,9 @@ public sealed class MelvotraRun : IDisposable
 		PlayerPrefs.Save();
 	}
 
-	/// <summary>The shop scene is loaded and its screens are there.</summary>
-	public bool ShopIsUp => Log.Contains("Scene loaded: ShopRedesign") && BasicObjects.Instance?.ScreenManager?.Scores != null;
+	/// <summary>The shop scene is loaded, its screens are there and a signed-in start's sync of new purchases is over.</summary>
+	public bool ShopIsUp => Log.Contains("Scene loaded: ShopRedesign") && BasicObjects.Instance?.ScreenManager?.Scores != null && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened
+		&& (PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn) != 1 || Requests.Any(r => r.Contains(" iCheckNewPurchases ")));
 
 	/// <summary>Starts the app, runs it until ready (by default: until the shop is up), then the given seconds more.</summary>
 	public static void StartInShop(MelvotraRun run, Func<bool> ready = null, float settle = 2)
