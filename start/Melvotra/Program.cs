@@ -271,8 +271,19 @@ public static class MelvotraScenes
 		(skip.ContentLayout, skip.CenterPartLayout) = (Shown<SoloChildContentFitter>(skip.Panel), Shown<LayoutBuilderBehaviour>(skip.Panel));
 		(skip.Button = Shown<TextWrapperBehaviour>(skip.Panel)).gameObject.AddComponent<Button>().onClick.AddListener(skip.OnButtonClick);
 		// The scene's popups that closing them all closes.
+		// The studio's alert (where its alerts go, see NoShopScreens): its buttons' captions, translated labels.
+		DefaultStudioPopupBehaviour alert = popups.DefaultStudioPopup.GetComponent<DefaultStudioPopupBehaviour>();
+		(alert.ButtonWhiteCaption, alert.ButtonPinkCaption) = (Label(alert.transform, "OK"), Label(alert.transform, "OK"));
+		SceneManager.sceneLoaded += NoShopScreens;
 		popups.Canvases = (popups.Canvases ?? Array.Empty<Canvas>()).Concat(new[] { s.ChooseAnnotationsPopUpCanvas, s.DeleteAnnotationSheetPopUpCanvas, m.CreateAnnotationPopUpCanvas,
 			printing.PrintingConfirmationCanvas, printing.ExtraPrintingsPopUp, printing.SkipFreeTrialPricePopUp }).ToArray();
+	}
+
+	/// <summary>The studio has no shop screens (the placeholders give the hub's field one): its alerts go to the studio popup.</summary>
+	private static void NoShopScreens(Scene scene, LoadSceneMode mode)
+	{
+		SceneManager.sceneLoaded -= NoShopScreens;
+		BasicObjects.Instance.ScreenManager = null;
 	}
 
 	/// <summary>A label under the parent whose text is translated from the English one.</summary>

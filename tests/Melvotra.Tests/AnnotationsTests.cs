@@ -42,7 +42,7 @@ public class AnnotationsTests
 	public void PrintingPastTheMonthsAllowanceOffersFourMorePrintsAtTheServersPriceBoughtOnTheWeb() => FreshApp.Run(GetType(), nameof(ExtraPrintings));
 
 	[Fact]
-	public void PrintingInAStripeFreeTrialOffersToSkipTheTrialWhichAsksTheServer() => FreshApp.Run(GetType(), nameof(SkipFreeTrial));
+	public void PrintingInAStripeFreeTrialOffersToSkipTheTrialAfterWhichTheScorePrints() => FreshApp.Run(GetType(), nameof(SkipFreeTrial));
 
 	[Fact]
 	public void GoingBackToTheNewPlayerBakesTheSheetsStampIntoItsScoreLine() => FreshApp.Run(GetType(), nameof(BakeInNewPlayer));
@@ -291,28 +291,25 @@ public class AnnotationsTests
 	{
 		using MelvotraRun run = new MelvotraRun();
 		AnnotationsManagerBehaviour manager = InStudio(run, subscribed: true);
-		run.Store.Update(s => s.Accounts.Single(a => a.Email == Email).Subscription.FreeTrial = true);
+		run.Store.Update(s => (s.Accounts.Single(a => a.Email == Email).Subscription.FreeTrial, s.Accounts.Single(a => a.Email == Email).Subscription.CardOnFile) = (true, true));
 		PrintingManagerBehaviour printing = UnityEngine.Object.FindObjectOfType<PrintingManagerBehaviour>();
 
-		// In the trial: the skip-trial popup; its button asks the server to end the trial.
-		manager.StudioMenu.PrintButton.GetComponent<Button>().onClick.Invoke();
+		// In the trial: the skip-trial popup; its button has the server end the trial (charging the card it holds), and the score prints.
+		Button print = manager.StudioMenu.PrintButton.GetComponent<Button>();
+		print.onClick.Invoke();
 		Until(run, () => printing.SkipFreeTrialPricePopUp.gameObject.activeSelf);
 		SkipFreeTrialPricedPopupBehaviour skip = printing.SkipFreeTrialPricePopUp.GetComponent<SkipFreeTrialPricedPopupBehaviour>();
 		Assert.NotEqual("", skip.CenterText.text);
 		skip.Button.GetComponent<Button>().onClick.Invoke();
-		Until(run, () => run.Requests.Any(r => r.Contains("iSkipWebFreeTrial")));
+		Until(run, () => !run.Store.Read(s => s.Accounts.Single(a => a.Email == Email).Subscription.FreeTrial) && !printing.SkipFreeTrialPricePopUp.gameObject.activeSelf);
+		print.onClick.Invoke();
+		Until(run, () => Application.OpenedURLs.Count == 1);
 		NoExceptions(run);
 	}
 
 	private static void BakeInNewPlayer()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		// The stored score's line image, as its download left it: a white line.
-		string line = Path.Combine(FileUtils.GetRootAddress(), SongId.ToString(), ScoreId + "_0.png");
-		Directory.CreateDirectory(Path.GetDirectoryName(line));
-		Texture2D white = new Texture2D(1536, 300);
-		white.SetPixels32(Enumerable.Repeat(new Color32(255, 255, 255, 255), 1536 * 300).ToArray());
-		File.WriteAllBytes(line, white.EncodeToPNG());
 		InStudio(run, false, ServerSheet(900, Email, "Stamps", "[{\"i\":\"3\",\"x\":\"100\",\"y\":\"75\"}]"));
 
 		// Back in the shop, the new player's scene, loaded as its debug button does: its baker bakes the score last opened with its sheet.
@@ -325,11 +322,13 @@ public class AnnotationsTests
 
 		Melvotra.ScorePlayer.Storage.BakedAnnotationsMetadata metadata = FileUtils.LoadXmlFile<Melvotra.ScorePlayer.Storage.BakedAnnotationsMetadata>(Metadata());
 		Assert.Equal(StudioDataHolderBehaviour.Instance.CurrentScore.AnnotationSheets.Single().GetAnnotationsHash(AnnotationTypeFlags.Bakeable), metadata.AnnotationsHash);
-		Texture2D baked = new Texture2D(2, 2);
+		// The baked line is the stored line with the stamp's square over it, in the middle of its height; its corners are as they were.
+		Texture2D line = new Texture2D(2, 2), baked = new Texture2D(2, 2);
+		Assert.True(line.LoadImage(File.ReadAllBytes(Path.Combine(FileUtils.GetRootAddress(), SongId.ToString(), ScoreId + "_0.png"))));
 		Assert.True(baked.LoadImage(File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(Metadata()), metadata.ContainedAnnotations.Single()))));
-		// The stamp (a 64 pixel square) is at (200, 150) of the 300 high line: its centre is no longer white, the line's corner is.
-		Assert.NotEqual(new Color32(255, 255, 255, 255), (Color32)baked.GetPixel(200, 150));
-		Assert.Equal(new Color32(255, 255, 255, 255), (Color32)baked.GetPixel(10, 10));
+		Assert.Equal((line.width, line.height), (baked.width, baked.height));
+		Assert.NotEqual(line.GetPixel(200, line.height / 2), baked.GetPixel(200, line.height / 2)); // the line is as wide as the score on screen
+		Assert.Equal(line.GetPixel(0, 0), baked.GetPixel(0, 0));
 		NoExceptions(run);
 	}
 

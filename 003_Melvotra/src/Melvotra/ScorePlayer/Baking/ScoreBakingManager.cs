@@ -89,14 +89,14 @@ namespace Melvotra.ScorePlayer.Baking
         /// <summary>
         /// Draws the sheet's stamps (their sprites, centred on their positions) and drawn lines
         /// (round strokes through their points) into one line's pixels. Score units run from the
-        /// left edge and up from the sheet's bottom; the image holds the score's width, and its
-        /// rows count from the bottom.
+        /// left edge and up from the sheet's bottom; the image holds the score's on-screen width, and
+        /// its rows count from the bottom.
         /// </summary>
         private static Color32[] ComposeAnnotations(Color32[] pixels, Vector2Int size, Score score, int annotationIndex,
             int lineNumber, AnnotationTypeFlags annotationTypeFlags)
         {
             var sheet = score.GetAnnotationSheet(annotationIndex);
-            float scale = size.x / SETTINGS.SCORE_IMAGE_WIDTH;
+            float scale = size.x / (float)score.ScoreOnScreenWidth;
             float fromTop = ScoreAnnotationUtils.GetWholeSheetHeight(score) - ScoreAnnotationUtils.GetTopYPosOfScoreLine(score, lineNumber);
             Vector2 ToPixel(Vector2 p) => new Vector2(p.x * scale, size.y - (fromTop - p.y) * scale);
 
