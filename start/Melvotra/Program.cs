@@ -9,6 +9,7 @@ using Melvotra.Discover;
 using Melvotra.ScorePlayer;
 using Melvotra.ScorePlayer.Debug;
 using Melvotra.ScorePlayer.Editing;
+using Melvotra.ScorePlayer.Pooling;
 using Melvotra.ScorePlayer.Tuner;
 using Melvotra.ScorePlayer.WaitMode;
 using Melvotra.Studio.StudioPanels.MusicTheory;
@@ -266,6 +267,164 @@ public static class MelvotraScenes
 		Root<PrintingManagerBehaviour>();
 		Root<WebCameraManagerBehaviour>();
 		Root<TomContestControllerBehaviour>();
+		Annotations(scroller);
+	}
+
+	/// <summary>
+	/// The studio's annotation and printing parts: the sheet list's rows (with delete, share and copy) and its popups, the drawing and text
+	/// surfaces over the score with the tools' colours and sizes, the comment box panel, the annotate panel's stamps, the prefabs of a stamp,
+	/// stroke, text and comment box, and the print container with its camera and canvas and the printing popups.
+	/// </summary>
+	private static void Annotations(ScrollRect scroller)
+	{
+		PopupInitializerBehaviour popups = UnityEngine.Object.FindObjectOfType<PopupInitializerBehaviour>();
+		RectTransform canvas = (RectTransform)popups.DefaultStudioPopup.transform.parent;
+		StudioInitializerBehaviour s = UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>();
+		AnnotationsManagerBehaviour m = s.AnnotationManager;
+		StudioMenuBehaviour menu = m.StudioMenu = UnityEngine.Object.FindObjectOfType<StudioMenuBehaviour>();
+		(m.ScoresContainer, m.ScoresScroller, menu.ScoresScroller) = (scroller.content, scroller.GetComponent<RectTransform>(), scroller);
+		// The score view fills the screen's canvas: what lies in view gets its objects.
+		m.ScoresScroller.SetParent(SceneCanvas(), false);
+		(m.ScoresScroller.anchorMin, m.ScoresScroller.anchorMax, m.ScoresScroller.sizeDelta) = (Vector2.zero, Vector2.one, Vector2.zero);
+		// A sheet's row: its name, the share line, and its delete, share and copy buttons.
+		ChooseInPopUpButtonBehaviour row = s.ChooseInPopUpButtonPrefab.GetComponent<ChooseInPopUpButtonBehaviour>();
+		row.NameTxt = row.GetComponentInChildren<Text>(true);
+		(row.DeleteButton, row.ShareButton, row.CopyButton) = (Shown<Button>(row.transform).gameObject, Shown<Button>(row.transform).gameObject, Shown<Button>(row.transform).gameObject);
+		s.ChooseAnnotationsPopUpCanvas = Popup<Canvas>(canvas);
+		s.DeleteAnnotationSheetPopUpCanvas = Popup<Canvas>(canvas);
+		Shown<Button>(s.DeleteAnnotationSheetPopUpCanvas.transform).onClick.AddListener(s.OnDeleteAnnotationSheetButtonClick);
+		// The new sheet's popup: its name field, its background (which closes it) and its save button.
+		m.CreateAnnotationPopUpCanvas = Popup<Canvas>(canvas);
+		GameObject background = Shown<PopUpCanvasBackgroundButton>(m.CreateAnnotationPopUpCanvas.transform).gameObject;
+		Shown<Button>(m.CreateAnnotationPopUpCanvas.transform).onClick.AddListener(() => m.OnCreateAnnotationSheetSaveButtonClick(background));
+		(m.CreateAnnotationSheetButton = Shown<Button>(m.transform)).onClick.AddListener(m.OnCreateAnnotationPopUpOpen);
+		(m.EditAnnotationSheetButton = Shown<Button>(m.transform)).onClick.AddListener(m.OnEditAnnotationButtonClick);
+		// The menu's done and cancel buttons: the sheet keeps (or drops) the edits and the menu closes, which uploads the sheet.
+		Button done = Shown<Button>(menu.transform), cancel = Shown<Button>(menu.transform);
+		(done.name, cancel.name) = ("Done", "Cancel");
+		done.onClick.AddListener(m.SaveAnnotationChanges);
+		cancel.onClick.AddListener(m.DiscardAnnotationChanges);
+		foreach (Button close in new[] { done, cancel })
+		{
+			close.onClick.AddListener(() => menu.OnSelectMenu(0));
+		}
+		// The drawing and text surfaces over the score view.
+		VectorDrawerBehaviour drawer = m.VectorDrawer = menu.VectorDrawer = Shown<VectorDrawerBehaviour>(scroller.transform);
+		TextAnnotationCreatorBehaviour creator = menu.TextAnnotationCreator = s.TACreator = Shown<TextAnnotationCreatorBehaviour>(scroller.transform);
+		foreach (RectTransform surface in new[] { drawer.GetComponent<RectTransform>(), creator.GetComponent<RectTransform>() })
+		{
+			surface.gameObject.AddComponent<RawImage>();
+			surface.sizeDelta = new Vector2(1920, 1080);
+		}
+		(drawer.ScoresContainer, creator.ScoresContainer) = (scroller.content, scroller.content);
+		// The prefabs: a stamp (its image and touch zone), a stroke (its line and hit area), a text, a comment box, the text being typed.
+		m.AnnotationPrefab = Prefab<AnnotationBehaviour>(typeof(Image), typeof(CanvasGroup));
+		Shown<RectTransform>(m.AnnotationPrefab.transform);
+		m.LinePrefab = drawer.LinePrefab = Prefab<LineBehaviour>(typeof(LineRenderer), typeof(RawImage));
+		m.TextAnnotationPrefab = Prefab<TextAnnotationBehaviour>();
+		m.CommentBoxPrefab = creator.CommentBoxPrefab = Prefab<CommentBoxBehaviour>(typeof(RawImage));
+		creator.TextAnnotationCreationPrefab = Prefab<TextAnnotationCreationBehaviour>();
+		// The tools: stamps on the annotate panel, colours and sizes of the pen, the highlighter and the text.
+		menu.AnnotatePanel = Shown<RectTransform>(menu.transform);
+		m.AnnotationCreationsOnPanel = Enumerable.Range(1, 6).Select(id => Stamp(menu.AnnotatePanel, id)).ToArray();
+		// The menu's and the score's cameras, which a stamp dropped on the score is rendered between.
+		(m.ScoresCamera, Camera menuCamera) = (Shown<Camera>(null), Shown<Camera>(null));
+		foreach (AnnotationCreationBehaviour stamp in m.AnnotationCreationsOnPanel)
+		{
+			(stamp.MenuCamera, stamp.ScoresCamera, stamp.ScoresContainer, stamp.AnnotationPanelRectTransform) = (menuCamera.transform, m.ScoresCamera.transform, scroller.content, menu.AnnotatePanel);
+		}
+		(menu.DrawToggleGroup, menu.DrawWidthSlider) = (Colours(menu.transform), Sized(menu.transform, 2, 20, 6));
+		(menu.HighlightToggleGroup, menu.HighlighterWidthSlider) = (Colours(menu.transform), Sized(menu.transform, 10, 40, 20));
+		(menu.TextToggleGroup, menu.TextFontSizeSlider) = (Colours(menu.transform), Sized(menu.transform, 20, 60, 30));
+		// The comment box panel: title and description sizes and colours.
+		CommentBoxPanelBehaviour comments = creator.CommentBoxPanel = Shown<CommentBoxPanelBehaviour>(menu.transform);
+		menu.CommentBoxPanel = comments.GetComponent<RectTransform>();
+		(comments.TitleFS, comments.DescriptionFS) = (Sized(comments.transform, 20, 50, 35), Sized(comments.transform, 20, 50, 29));
+		(comments.TitleC, comments.DescriptionC) = (Colours(comments.transform), Colours(comments.transform));
+		(comments.TitleColorToggles, comments.DescriptionColorToggles) = (comments.TitleC.GetComponentsInChildren<Toggle>(), comments.DescriptionC.GetComponentsInChildren<Toggle>());
+		// Printing: the print canvas with the container the pages are laid out in and its camera (turned on for a print), and the popups
+		// that offer four more prints (translated labels) or skipping the free trial.
+		PrintingManagerBehaviour printing = UnityEngine.Object.FindObjectOfType<PrintingManagerBehaviour>();
+		(menu.PrintButton = Shown<Button>(menu.transform).gameObject).GetComponent<Button>().onClick.AddListener(printing.OnPrintButtonClick);
+		Canvas print = Root<Canvas>();
+		print.gameObject.AddComponent<CanvasScaler>();
+		PrintContainerBehaviour container = Shown<PrintContainerBehaviour>(print.transform);
+		container.PrintCanvas = print;
+		printing.PrintRendering = (container.PrintCamera = Shown<Camera>(print.transform)).gameObject;
+		(container.ImagePrefab, container.AnnotationPrefab) = (Prefab<RawImage>().rectTransform, Prefab<RawImage>().rectTransform);
+		(container.LinePrefab, container.TextAnnotationPrefab) = (m.LinePrefab.GetComponent<RectTransform>(), m.TextAnnotationPrefab.GetComponent<RectTransform>());
+		// The reprint confirmation: its text and confirm button.
+		printing.PrintingConfirmationCanvas = Popup<Canvas>(canvas);
+		printing.PrintingConfirmationText = Shown<Text>(printing.PrintingConfirmationCanvas.transform);
+		Shown<Button>(printing.PrintingConfirmationCanvas.transform).onClick.AddListener(printing.OnPrintConfirmationClicked);
+		StudioNotesButtonPopUpBehaviour extra = (printing.ExtraPrintingsPopUp = Popup<Canvas>(canvas, typeof(StudioNotesButtonPopUpBehaviour))).GetComponent<StudioNotesButtonPopUpBehaviour>();
+		(extra.Title, extra.MainText, extra.SmallBlackText, extra.ButtonCaptionText) = (Label(extra.transform, "Print access"), Label(extra.transform, "Buy 4 more printings"),
+			Label(extra.transform, "4 printings"), Label(extra.transform, "Buy"));
+		Shown<Button>(extra.transform).onClick.AddListener(extra.OnButtonClick);
+		// The skip-trial popup: its panel, the scrolled text with its layouts, and its charge button.
+		SkipFreeTrialPricedPopupBehaviour skip = (printing.SkipFreeTrialPricePopUp = Popup<Canvas>(canvas, typeof(SkipFreeTrialPricedPopupBehaviour))).GetComponent<SkipFreeTrialPricedPopupBehaviour>();
+		skip.IsExtraPrintings = false;
+		skip.Panel = Shown<RectTransform>(skip.transform);
+		(skip.Scroll = Shown<ScrollRect>(skip.Panel)).verticalScrollbar = Shown<Scrollbar>(skip.Scroll.transform);
+		(skip.ContentLayout, skip.CenterPartLayout) = (Shown<SoloChildContentFitter>(skip.Panel), Shown<LayoutBuilderBehaviour>(skip.Panel));
+		(skip.Button = Shown<TextWrapperBehaviour>(skip.Panel)).gameObject.AddComponent<Button>().onClick.AddListener(skip.OnButtonClick);
+		// The scene's popups that closing them all closes.
+		// The studio's alert (where its alerts go, see NoShopScreens): its buttons' captions, translated labels.
+		DefaultStudioPopupBehaviour alert = popups.DefaultStudioPopup.GetComponent<DefaultStudioPopupBehaviour>();
+		(alert.ButtonWhiteCaption, alert.ButtonPinkCaption) = (Label(alert.transform, "OK"), Label(alert.transform, "OK"));
+		SceneManager.sceneLoaded += NoShopScreens;
+		popups.Canvases = (popups.Canvases ?? Array.Empty<Canvas>()).Concat(new[] { s.ChooseAnnotationsPopUpCanvas, s.DeleteAnnotationSheetPopUpCanvas, m.CreateAnnotationPopUpCanvas,
+			printing.PrintingConfirmationCanvas, printing.ExtraPrintingsPopUp, printing.SkipFreeTrialPricePopUp }).ToArray();
+	}
+
+	/// <summary>The studio has no shop screens (the placeholders give the hub's field one): its alerts go to the studio popup.</summary>
+	private static void NoShopScreens(Scene scene, LoadSceneMode mode)
+	{
+		SceneManager.sceneLoaded -= NoShopScreens;
+		BasicObjects.Instance.ScreenManager = null;
+	}
+
+	/// <summary>A label under the parent whose text is translated from the English one.</summary>
+	private static Text Label(Transform parent, string english)
+	{
+		Text label = Shown<Text>(parent);
+		Type translate = typeof(ShopBehaviour).Assembly.GetType("TranslateBehaviour"); // Melvotra's (the launcher has one of that name too)
+		translate.GetField("Eng").SetValue(label.gameObject.AddComponent(translate), english);
+		return label;
+	}
+
+	/// <summary>A stamp of the annotate panel: its image (a plain dark mark) and id.</summary>
+	private static AnnotationCreationBehaviour Stamp(Transform panel, int id)
+	{
+		Texture2D mark = new Texture2D(40, 60);
+		mark.SetPixels32(Enumerable.Repeat(new Color32(20, 20, 20, 255), 40 * 60).ToArray());
+		mark.Apply();
+		AnnotationCreationBehaviour stamp = Shown<AnnotationCreationBehaviour>(panel);
+		stamp.GetComponent<Image>().sprite = Sprite.Create(mark, new Rect(0, 0, 40, 60), new Vector2(0.5f, 0.5f));
+		stamp.ImageId = id;
+		return stamp;
+	}
+
+	/// <summary>A toggle group of colour toggles (black, red, blue, green), the first one on.</summary>
+	private static ToggleGroup Colours(Transform parent)
+	{
+		ToggleGroup group = Shown<ToggleGroup>(parent);
+		foreach (Color colour in new[] { Color.black, Color.red, Color.blue, Color.green })
+		{
+			Toggle toggle = Shown<Toggle>(group.transform);
+			ColorToggleBehaviour tint = toggle.gameObject.AddComponent<ColorToggleBehaviour>();
+			(tint.Image = Shown<Image>(toggle.transform)).color = colour;
+			toggle.group = group;
+			toggle.isOn = colour == Color.black;
+		}
+		return group;
+	}
+
+	private static Slider Sized(Transform parent, float min, float max, float value)
+	{
+		Slider slider = Shown<Slider>(parent);
+		(slider.minValue, slider.maxValue, slider.value) = (min, max, value);
+		return slider;
 	}
 
 	/// <summary>
@@ -505,6 +664,28 @@ public static class MelvotraScenes
 		Root<ScoreAnnotationsEditor>();
 		Root<AnnotationEditingUiManager>();
 		Root<DebugScoreBaker>();
+		NewPlayerBaking();
+	}
+
+	/// <summary>
+	/// The new player's pools (with their line and annotation prefabs) and annotation sprites; its debug baker bakes the piece last
+	/// opened (none before a score was opened) with the piece's first sheet, as a developer sets it before going back to the new player.
+	/// </summary>
+	private static void NewPlayerBaking()
+	{
+		Root<StudioPoolingManager>();
+		// The score's renderer (an auto-property with a private setter, which the placeholders take for a run-time field) and its camera.
+		Melvotra.ScorePlayer.Rendering.ScoreRenderer renderer = Root<Melvotra.ScorePlayer.Rendering.ScoreRenderer>();
+		typeof(ScorePlayerManager).GetProperty(nameof(ScorePlayerManager.ScoreRenderer)).SetValue(UnityEngine.Object.FindObjectOfType<ScorePlayerManager>(), renderer);
+		typeof(Melvotra.ScorePlayer.Rendering.ScoreRenderer).GetProperty("ScoreRenderingCamera").SetValue(renderer, Shown<Camera>(renderer.transform));
+		Root<Melvotra.ScorePlayer.Drawing.AnnotationsRenderingManager>();
+		DebugScoreBaker baker = UnityEngine.Object.FindObjectOfType<DebugScoreBaker>();
+		ProductDownloaderBehaviour downloader = ProductDownloaderBehaviour.Instance;
+		foreach ((string field, object value) in new (string, object)[] { ("_pieceId", downloader.CurrentSongId), ("_subPieceId", Math.Max(0, downloader.CurrentScoreNumberInScoresList)),
+			("_instrument", downloader.CurrentShoppingItem?.Instrument.English ?? "") })
+		{
+			typeof(DebugScoreBaker).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(baker, value);
+		}
 	}
 
 	/// <summary>A root object holding T (and the other components its object holds in the scene).</summary>
