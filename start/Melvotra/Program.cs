@@ -482,7 +482,6 @@ public static class MelvotraScenes
 		popups.Canvases = Enumerable.Range(0, canvas.childCount).Select(i => canvas.GetChild(i).GetComponent<Canvas>()).Where(c => c != null).ToArray();
 		popups.SettingsStudioPopup = p.SettingsPopUp;
 		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>(true).MainCanvasScaler = canvas.gameObject.AddComponent<CanvasScaler>();
-		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>(true).MainCanvasScaler.referenceResolution = new Vector2(1920, 1080);
 	}
 
 	/// <summary>
