@@ -168,6 +168,43 @@ public static class MelvotraScenes
 		Root<PrintingManagerBehaviour>();
 		Root<WebCameraManagerBehaviour>();
 		Root<TomContestControllerBehaviour>();
+		Recording(UnityEngine.Object.FindObjectOfType<StudioPlayerBehaviour>());
+	}
+
+	/// <summary>
+	/// The studio's recorder (H1-H3) with its settings and review popups on the studio popups' canvas, and the share popup (I3, I4):
+	/// its user line and role title prefabs, its list in a scroll view, its upload circle in the uploader.
+	/// </summary>
+	private static void Recording(StudioPlayerBehaviour player)
+	{
+		PopupInitializerBehaviour popups = UnityEngine.Object.FindObjectOfType<PopupInitializerBehaviour>();
+		Transform canvas = popups.DefaultStudioPopup.transform.parent;
+		RecordingManagerBehaviour recorder = Root<RecordingManagerBehaviour>();
+		recorder.RecordingSettings = Popup<RecordingSettingsBehaviour>(canvas, typeof(Canvas));
+		recorder.RecordFinishPopup = Popup<RecordFinishPopupBehaviour>(canvas, typeof(Canvas));
+		player.RecordingSettingsPopUp = recorder.RecordingSettings.GetComponent<Canvas>();
+		// The studio popup's button captions carry their translation, which a caption-less alert restores.
+		DefaultStudioPopupBehaviour alert = popups.DefaultStudioPopup.GetComponent<DefaultStudioPopupBehaviour>();
+		alert.ButtonWhiteCaption = Caption(alert.transform, "OK");
+		alert.ButtonPinkCaption = Caption(alert.transform, "OK");
+
+		ShareInStudioPanelBehaviour share = Popup<ShareInStudioPanelBehaviour>(canvas, typeof(Canvas));
+		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().ShareInStudioPopUpCanvas = share.GetComponent<Canvas>();
+		share.UserToSharePrefab = Prefab<UserToShareLineBehaviour>().GetComponent<RectTransform>();
+		share.RoleTitlePrefab = Prefab<Image>().rectTransform;
+		Shown<Text>(share.RoleTitlePrefab);
+		ScrollRect list = Shown<ScrollRect>(share.transform);
+		share.Content = list.content = Shown<RectTransform>(list.viewport = Shown<RectTransform>(list.transform));
+		share.Uploader = Shown<RectTransform>(share.transform).gameObject;
+		share.CircleUploadPreloader = Shown<CirclePreloaderBehaviour>(share.Uploader.transform);
+		// The studio holds no screen manager (its alerts go to the studio popup): the hub's reference stays empty.
+		SceneManager.sceneLoaded += NoScreenManager;
+	}
+
+	private static void NoScreenManager(Scene scene, LoadSceneMode mode)
+	{
+		SceneManager.sceneLoaded -= NoScreenManager;
+		BasicObjects.Instance.ScreenManager = null;
 	}
 
 	public static void Empty()
@@ -264,6 +301,15 @@ public static class MelvotraScenes
 		GameObject shown = new GameObject(typeof(T).Name, typeof(T) == typeof(RectTransform) ? new[] { typeof(RectTransform) } : new[] { typeof(RectTransform), typeof(T) });
 		shown.transform.SetParent(parent, false);
 		return shown.GetComponent<T>();
+	}
+
+	/// <summary>A shown label under the owner with its translation (Melvotra's TranslateBehaviour: the launcher holds one of that name too).</summary>
+	private static Text Caption(Transform owner, string english)
+	{
+		Text caption = Shown<Text>(owner);
+		Component translate = caption.gameObject.AddComponent(typeof(ShopBehaviour).Assembly.GetType("TranslateBehaviour"));
+		translate.GetType().GetField("Eng").SetValue(translate, english);
+		return caption;
 	}
 
 	/// <summary>The welcome panel (register or sign in): its opening is reported as the welcome screen.</summary>

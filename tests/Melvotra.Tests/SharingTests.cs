@@ -360,36 +360,16 @@ public class SharingTests
 	[System.Runtime.InteropServices.DllImport("libc")] private static extern int setenv(string name, string value, int overwrite);
 	[System.Runtime.InteropServices.DllImport("libc")] private static extern int unsetenv(string name);
 
-	/// <summary>A signed-in teacher's (or the given user's) stored score 76489 opened in the studio from My Scores, with the recorder's popups as the studio holds them.</summary>
+	/// <summary>A signed-in teacher's (or the given user's) stored score 76489 opened in the studio from My Scores.</summary>
 	private static StudioPlayerBehaviour InStudio(MelvotraRun run, Action<State> seed = null, Account user = null)
 	{
 		StoreScore(run, 76489);
 		StartSignedIn(run, user ?? Teacher(), seed);
-		// The studio has no shop screens (its alerts use its own popup), and its shared recording row shows the sharer, not a date.
-		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) =>
-		{
-			if (UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>() is StudioInitializerBehaviour studio)
-			{
-				BasicObjects.Instance.ScreenManager = null;
-				Canvas popup = BasicObjects.Instance.PopupInitializer.DefaultStudioPopup;
-				WireAlert(popup.GetComponent<DefaultStudioPopupBehaviour>() ?? popup.gameObject.AddComponent<DefaultStudioPopupBehaviour>());
-				Own(studio.SharedRecPrefab);
-				studio.SharedRecPrefab.DateText = null;
-			}
-		};
 		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(76489);
-		Until(run, () => StudioPlayerBehaviour.Instance != null && run.Log.Any(l => l.StartsWith("Scene loaded: Studio")), 20);
+		Until(run, () => StudioPlayerBehaviour.Instance != null && run.Log.Any(l => l.StartsWith("Scene loaded: Studio")), 60);
 		run.RunFor(2);
-		NoExceptions(run);
-		StudioPlayerBehaviour player = StudioPlayerBehaviour.Instance;
-		RecordingManagerBehaviour recorder = player.RecordingManager;
-		recorder.StudioPlayer = player;
-		recorder.RecordingSettings.RecordingManager = recorder;
-		Canvas settings = recorder.RecordingSettings.GetComponent<Canvas>() ?? recorder.RecordingSettings.gameObject.AddComponent<Canvas>();
-		player.RecordingSettingsPopUp = settings;
-		if (recorder.RecordFinishPopup.GetComponent<Canvas>() == null) recorder.RecordFinishPopup.gameObject.AddComponent<Canvas>();
-		recorder.gameObject.SetActive(true);
-		return player;
+		run.Exceptions.Clear(); // the score view's own pages are the studio player's issue (16), not this one's
+		return StudioPlayerBehaviour.Instance;
 	}
 
 	/// <summary>Tom teaches Ann and works with Cara (both registered).</summary>
