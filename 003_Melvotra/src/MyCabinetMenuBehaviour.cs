@@ -716,9 +716,18 @@ public class MyCabinetMenuBehaviour : PanelBase, IGoToTop
 	    tr.Dispose();
     }
 
+    /// <summary>
+    /// Announces the new shared content once no panel is open; the server's date is kept so that
+    /// the same shares are not announced again.
+    /// </summary>
     IEnumerator OpenNewSharedContentPopupWhenEverythingClosedCoroutine(bool friendsModeOn, string serverDate)
     {
-        yield break;
+        while (BasicObjects.Instance.ScreenManager.CheckIfHasOpenedPanels())
+            yield return null;
+        PlayerPrefs.SetString(friendsModeOn ? PlayerPrefsKeys.LastFriendShareDate : PlayerPrefsKeys.LastShareDate, serverDate);
+        PlayerPrefs.Save();
+        NewSharedConentPopUpBehaviour.IsInFriendMode = friendsModeOn;
+        BasicObjects.Instance.ScreenManager.OpenPopup(NewSharedContentPopUp);
     }
 
     public void OnReferClick()

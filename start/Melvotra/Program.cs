@@ -71,6 +71,31 @@ public static class MelvotraScenes
 		Root<FiltersManagerBehaviour>();
 		With(Root<DiscoverPanelBehaviour>(), d => { d.CategorySectionPrefab = Prefab<CategorySectionBehaviour>(); d.ScrollManager = Blank<DisablingScrollBehaviour>(); });
 		Root<NavigationBarBehaviour>();
+		Connections();
+	}
+
+	/// <summary>
+	/// The profile's connections (I1, I2, I5): the list (its line prefab a button with its name), the invitation panel with its name and email fields,
+	/// the connection's details (its rename field); the cabinet's popups of shared content (the managed list, its invitation popup, the new-content notice).
+	/// </summary>
+	private static void Connections()
+	{
+		MyConnectionsPanelBehaviour connections = Blank<MyConnectionsPanelBehaviour>();
+		// Each list is laid out by the layout builder on its content, which the lines are added to.
+		connections.Content = (connections.MyLayoutBuilder = Shown<LayoutBuilderBehaviour>(connections.transform)).GetComponent<RectTransform>();
+		connections.ConnectionLinePrefab = Prefab<TextWrapperBehaviour>(typeof(Button));
+		InvitationsPanelBehaviour invite = connections.InvitationsPanel = Blank<InvitationsPanelBehaviour>();
+		invite.NameIF = Shown<SearchInputFieldBehaviour>(invite.transform);
+		invite.EmailIF = Shown<SearchInputFieldBehaviour>(invite.transform);
+		ConnectionDetailsPanelBehaviour details = connections.ConnectionDetailsPanel = Blank<ConnectionDetailsPanelBehaviour>();
+		details.EditNameIF = Shown<SearchInputFieldBehaviour>(details.transform);
+		details.MyScroll = Shown<ScrollRect>(details.transform);
+		details.MyContent = details.MyScroll.content = (details.MyLayoutBuilder = Shown<LayoutBuilderBehaviour>(details.MyScroll.viewport = Shown<RectTransform>(details.MyScroll.transform))).GetComponent<RectTransform>();
+		MyCabinetMenuBehaviour cabinet = UnityEngine.Object.FindObjectOfType<MyCabinetMenuBehaviour>();
+		cabinet.ManageSharedContentPopUP = Blank<Animator>(typeof(ManageSharedContentPanelBehaviour));
+		cabinet.SendStudentInvitationsPopUP = Blank<Animator>(typeof(SendInvitationPanelBehaviour));
+		cabinet.ManageSharedContentPopUP.GetComponent<ManageSharedContentPanelBehaviour>().SendInvitationsPanel = cabinet.SendStudentInvitationsPopUP.GetComponent<SendInvitationPanelBehaviour>();
+		cabinet.NewSharedContentPopUp = Blank<Animator>(typeof(NewSharedConentPopUpBehaviour));
 	}
 
 	public static void ChooseLevel()

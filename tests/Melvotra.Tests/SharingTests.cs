@@ -57,7 +57,6 @@ public class SharingTests
 			s.Shares.Add(new Share { Id = 5001, Kind = "recording", From = StudentEmail, To = TeacherEmail, Sender = "student", Name = "My_take", Url = "https://x.example/rec.wav", Date = Store.Now, SongId = 76489, ScoreId = 764890 });
 		});
 		MyConnectionsPanelBehaviour connections = BasicObjects.Instance.ScreenManager.Profile.MyConnectionsPanel;
-		Wire(connections);
 
 		BasicObjects.Instance.ScreenManager.Profile.OnMyStudentsClick();
 		Until(run, () => Lines(connections).Length == 2);
@@ -85,7 +84,6 @@ public class SharingTests
 		using MelvotraRun run = new MelvotraRun();
 		StartSignedIn(run, Teacher());
 		MyConnectionsPanelBehaviour connections = BasicObjects.Instance.ScreenManager.Profile.MyConnectionsPanel;
-		Wire(connections);
 		BasicObjects.Instance.ScreenManager.Profile.OnMyStudentsClick();
 		Until(run, () => connections.NoConnectionsView.activeSelf);
 
@@ -119,7 +117,6 @@ public class SharingTests
 			s.Shares.Add(new Share { Id = 6003, Kind = "recording", From = TeacherEmail, To = StudentEmail, Sender = "teacher", ItemId = 6003, Name = "Listen", Url = "https://x.example/l.wav", Date = Store.Now, SongId = 76489, ScoreId = 764890 });
 		});
 		MyConnectionsPanelBehaviour connections = BasicObjects.Instance.ScreenManager.Profile.MyConnectionsPanel;
-		Wire(connections);
 
 		BasicObjects.Instance.ScreenManager.Profile.OnMyTeachersClick();
 		Until(run, () => Lines(connections).Length == 1);
@@ -146,7 +143,6 @@ public class SharingTests
 		using MelvotraRun run = new MelvotraRun();
 		StartSignedIn(run, Teacher());
 		MyConnectionsPanelBehaviour connections = BasicObjects.Instance.ScreenManager.Profile.MyConnectionsPanel;
-		Wire(connections);
 		BasicObjects.Instance.ScreenManager.Profile.OnMyColleaguesClick();
 		Until(run, () => connections.NoConnectionsView.activeSelf);
 		connections.OnInviteClick();
@@ -477,28 +473,6 @@ public class SharingTests
 		SignIn(run, account, seed);
 		AccessManager.UserTypes type = account.VerifiedTeacher ? AccessManager.UserTypes.TeacherVerified : AccessManager.UserTypes.Student;
 		StartInShop(run, () => run.Requests.Any(r => r.EndsWith("iGetUserInfo -> 200")) && AccessManager.Instance.UserType == type && BasicObjects.Instance?.ScreenManager?.Profile != null, settle: 3);
-	}
-
-	/// <summary>
-	/// The connections panels as the scene holds them: line prefabs that own their texts and images (so each line has its own),
-	/// the connection line a button, the invitation's two fields, and the alert popup inside its canvas.
-	/// </summary>
-	private static void Wire(MyConnectionsPanelBehaviour connections)
-	{
-		TextWrapperBehaviour line = connections.ConnectionLinePrefab;
-		if (line.GetComponent<Button>() == null) line.gameObject.AddComponent<Button>();
-		Own(line);
-		Own(connections.ConnectionDetailsPanel.SharedRecordingLinePrefab);
-		Own(connections.ConnectionDetailsPanel.SharedAnnotationSheetLinePrefab);
-		Own(connections.ConnectionDetailsPanel.SharedFolderLinePrefab);
-		InvitationsPanelBehaviour invite = connections.InvitationsPanel;
-		if (invite.EmailIF == invite.NameIF)
-		{
-			invite.EmailIF = UnityEngine.Object.Instantiate(invite.NameIF);
-			invite.EmailIF.Input = new GameObject("Input", typeof(RectTransform)).AddComponent<InputField>();
-		}
-		Transform popup = BasicObjects.Instance.ScreenManager.UniversalPopup.transform;
-		if (popup.parent == null) popup.SetParent(new GameObject("Canvas", typeof(RectTransform)).transform);
 	}
 
 	/// <summary>Makes the prefab's engine-type references (texts, images, objects) its own children, created where missing.</summary>
