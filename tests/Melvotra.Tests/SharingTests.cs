@@ -174,18 +174,15 @@ public class SharingTests
 		NoExceptions(run);
 	}
 
-	// I3: a take kept only on this device is uploaded to the recordings bucket, then shared with a student and a colleague.
+	// I3, H3: a take kept only on this device is shared from its line: uploaded to the recordings bucket, then shared with a student and a colleague.
 	private static void ShareRecording()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		StartSignedIn(run, Teacher(), ConnectedTeacher);
-		ShareInStudioPanelBehaviour panel = StudioSharePanel(run);
-		byte[] take = TakeFile(out string address);
+		RecordingBehaviour line = RecordTake(run, InStudio(run, ConnectedTeacher), "Evening take", out string wav);
+		ShareInStudioPanelBehaviour panel = SharePanel();
 		WithBucket(Environment.GetEnvironmentVariable("MELVOTRA_SERVER"), () =>
 		{
-			// As StudioInitializerBehaviour.OnShareLocalRecording opens it for the take of song 76489, score 764890.
-			BasicObjects.Instance.PopupInitializer.OpenPopup(panel.GetComponent<Canvas>());
-			panel.SetData(false, "Evening_take", 1, address, 76489, 764890, "");
+			line.OnShareClick();
 			Until(run, () => panel.UserLines.Count == 2);
 			Assert.Equal(new[] { "Ann", "Cara" }, panel.UserLines.Select(l => l.NameText.text));
 			panel.UserLines.ForEach(l => l.OnCheckboxClick());
@@ -199,7 +196,7 @@ public class SharingTests
 		string url = shares[0].Url;
 		Assert.Matches(@"^https://s3\.eu-central-1\.amazonaws\.com/melvotra-recordings/shared-recordings/(\d+)/rec-\1-76489-\d+\.wav$", url);
 		Assert.Equal(url, shares[1].Url);
-		Assert.Equal(take, File.ReadAllBytes(Path.Combine(run.ServerData, "hosts", "s3.eu-central-1.amazonaws.com", new Uri(url).AbsolutePath.TrimStart('/'))));
+		Assert.Equal(File.ReadAllBytes(wav), File.ReadAllBytes(Path.Combine(run.ServerData, "hosts", "s3.eu-central-1.amazonaws.com", new Uri(url).AbsolutePath.TrimStart('/'))));
 		Assert.Equal(url, panel.RecServerURL);
 		Assert.Equal((Text("UploadSuccessfulTitle"), Text("RecordingUploadSuccessfulText")), StudioAlert());
 		Assert.Contains("POST api.mixpanel.com/track/ " + MixPanelEvents.RecordingShared + " -> 200", run.Requests);
@@ -210,13 +207,11 @@ public class SharingTests
 	private static void FailedUpload()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		StartSignedIn(run, Teacher(), ConnectedTeacher);
-		ShareInStudioPanelBehaviour panel = StudioSharePanel(run);
-		TakeFile(out string address);
+		RecordingBehaviour line = RecordTake(run, InStudio(run, ConnectedTeacher), "Evening take", out _);
+		ShareInStudioPanelBehaviour panel = SharePanel();
 		WithBucket("http://127.0.0.1:9", () =>
 		{
-			BasicObjects.Instance.PopupInitializer.OpenPopup(panel.GetComponent<Canvas>());
-			panel.SetData(false, "Evening_take", 1, address, 76489, 764890, "");
+			line.OnShareClick();
 			Until(run, () => panel.UserLines.Count == 2);
 			panel.UserLines[0].OnCheckboxClick();
 			panel.OnShareClick();
@@ -230,37 +225,26 @@ public class SharingTests
 		NoExceptions(run);
 	}
 
+	private static ShareInStudioPanelBehaviour SharePanel() =>
+		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().ShareInStudioPopUpCanvas.GetComponent<ShareInStudioPanelBehaviour>();
+
 	// H1, H2, H3: in the studio the record button records a take after the count-in; the review popup saves it as a WAV with the score,
 	// the take is listed, and deleting it removes the file.
 	private static void RecordAndSave()
 	{
 		using MelvotraRun run = new MelvotraRun();
 		StudioPlayerBehaviour player = InStudio(run);
-		RecordingManagerBehaviour recorder = player.RecordingManager;
-
-		player.OnRecordButtonClick();
-		RecordingSettingsBehaviour settings = recorder.RecordingSettings;
-		Until(run, () => settings.AudioIsInitialized == 1 && settings.VideoIsInitialized == -1);
+		RecordingBehaviour line = RecordTake(run, player, "First take", out string wav);
 		Assert.False(RecordingSettingsBehaviour.VideoRecordingOn);
-		settings.OnStartRecordingClick();
-		Until(run, () => recorder.IsRecording);
-		run.RunFor(3);
-		player.OnRecordButtonClick();
-		Until(run, () => recorder.RecordFinishPopup.gameObject.activeSelf);
-		Assert.False(recorder.IsRecording);
-
-		recorder.RecordFinishPopup.Name.text = "First take";
-		recorder.RecordFinishPopup.OnSaveButtonClick();
-		string wav = Path.Combine(Melvotra.Utils.FileUtils.GetRootAddress(), "Recordings", "76489_764890_1.wav");
-		Until(run, () => File.Exists(wav));
+		Assert.False(player.RecordingManager.IsRecording);
 		Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(wav), 0, 4));
 		StudioInitializerBehaviour studio = UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>();
 		RecordingData saved = studio.LocalRecordings.Single();
 		Assert.Equal(("First_take", 764890), (saved.Name, saved.ScoreId));
+		Assert.Equal("First take", line.Name.text);
 		Assert.Contains("First_take", File.ReadAllText(Path.Combine(Melvotra.Utils.FileUtils.GetRootAddress(), "Cabinet.xml")));
 		Assert.Contains("POST api.mixpanel.com/track/ " + MixPanelEvents.RecordingSaved + " -> 200", run.Requests);
 
-		RecordingBehaviour line = studio.LocalRecBehaviours.Single();
 		line.OnPlayClick();
 		Until(run, () => line.MyPlayingState == global::PlayingState.Playing);
 		line.OnDeleteClick();
@@ -271,30 +255,50 @@ public class SharingTests
 		NoExceptions(run);
 	}
 
+	/// <summary>
+	/// H1, H2: the record button opens the recording settings, which ask for the microphone; after the count-in a take of a few seconds is recorded,
+	/// the record button stops it and the review popup saves it under the given name. Returns the take's line in the studio and its file.
+	/// </summary>
+	private static RecordingBehaviour RecordTake(MelvotraRun run, StudioPlayerBehaviour player, string name, out string wav)
+	{
+		RecordingManagerBehaviour recorder = player.RecordingManager;
+		player.OnRecordButtonClick();
+		RecordingSettingsBehaviour settings = recorder.RecordingSettings;
+		Until(run, () => settings.AudioIsInitialized == 1 && settings.VideoIsInitialized == -1);
+		settings.OnStartRecordingClick();
+		Until(run, () => recorder.IsRecording);
+		run.RunFor(3);
+		player.OnRecordButtonClick();
+		Until(run, () => recorder.RecordFinishPopup.gameObject.activeSelf);
+		recorder.RecordFinishPopup.Name.text = name;
+		recorder.RecordFinishPopup.OnSaveButtonClick();
+		string file = wav = Path.Combine(Melvotra.Utils.FileUtils.GetRootAddress(), "Recordings", "76489_764890_1.wav");
+		StudioInitializerBehaviour studio = UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>();
+		Until(run, () => File.Exists(file) && studio.LocalRecBehaviours.Count == 1);
+		return studio.LocalRecBehaviours[0];
+	}
+
 	// I4: the teacher shares a sheet of the open score with a student; the server keeps the share and the studio lists the sheet as shared.
 	private static void ShareSheet()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		InStudio(run, ConnectedTeacher);
-		// The sheet made on this score and kept on the server (G1, G5).
-		run.Store.Update(s => s.AnnotationSheets.Add(new AnnotationSheet { Id = 6001, Owner = TeacherEmail, ScoreId = 764890, Name = "Fingering", Data = "{\"name\":\"Fingering\"}", LastSynchDate = Store.Now }));
+		// The sheet made on this score and kept on the server (G1, G5), which the studio syncs.
+		InStudio(run, s =>
+		{
+			ConnectedTeacher(s);
+			s.AnnotationSheets.Add(new AnnotationSheet { Id = 6001, Owner = TeacherEmail, ScoreId = 764890, Name = "Fingering", Data = "{\"name\":\"Fingering\"}", LastSynchDate = Store.Now });
+		});
 		StudioInitializerBehaviour studio = UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>();
-		ChooseInPopUpButtonBehaviour row = studio.ChooseInPopUpButtonPrefab.GetComponent<ChooseInPopUpButtonBehaviour>();
-		foreach (GameObject button in new[] { row.DeleteButton, row.CopyButton, row.ShareButton })
-			if (button.GetComponent<Button>() == null) button.AddComponent<Button>();
-		Own(row);
-		Canvas canvas = studio.ShareInStudioPopUpCanvas;
-		ShareInStudioPanelBehaviour panel = canvas.GetComponent<ShareInStudioPanelBehaviour>() ?? canvas.gameObject.AddComponent<ShareInStudioPanelBehaviour>();
-		WireSharePanel(panel);
+		ChooseInPopUpButtonBehaviour Row() => studio.ChooseAnnotationsContainer.GetComponentsInChildren<ChooseInPopUpButtonBehaviour>(true).SingleOrDefault(r => r != null && r.NameTxt.text == "Fingering");
+		Until(run, () => Row() != null);
 		int sheets = StudioDataHolderBehaviour.Instance.CurrentScore.AnnotationSheets.Count;
 
-		// As the annotation popup's share button of the sheet opens it.
-		BasicObjects.Instance.PopupInitializer.OpenPopup(canvas);
-		panel.SetData(true, "Fingering", 6001, "", 76489, 764890, "");
+		Row().ShareButton.GetComponent<Button>().onClick.Invoke();
+		ShareInStudioPanelBehaviour panel = SharePanel();
 		Until(run, () => panel.UserLines.Count == 2);
 		panel.UserLines.Single(l => l.Email == StudentEmail).OnCheckboxClick();
 		panel.OnShareClick();
-		Until(run, () => !canvas.gameObject.activeSelf);
+		Until(run, () => !panel.gameObject.activeSelf);
 
 		Share share = run.Store.Read(s => s.Shares.Single());
 		Assert.Equal(("annotation", 6001, TeacherEmail, StudentEmail, "teacher"), (share.Kind, share.ItemId, share.From, share.To, share.Sender));
@@ -302,7 +306,6 @@ public class SharingTests
 		Assert.Equal(sheets + 1, StudioDataHolderBehaviour.Instance.CurrentScore.AnnotationSheets.Count);
 		Assert.Equal((6001, "Fingering", 1), (added.ServerId, added.Name.Get(), added.SharingStatus));
 		Assert.Equal((Text("UploadSuccessfulTitle"), Text("AnnotationSheetUploadSuccessfulText")), StudioAlert());
-		Assert.DoesNotContain(run.Requests, r => r.Contains("iShareAnnotationSheet") && !r.EndsWith("200"));
 		NoExceptions(run);
 	}
 
@@ -378,16 +381,6 @@ public class SharingTests
 		s.Accounts.Add(new Account { Id = 73, Email = "cara@example.com", Name = "Cara", LevelId = -1, VerifiedTeacher = true, Created = Store.Now });
 	}
 
-	/// <summary>A recorded take as RecordingManagerBehaviour saves it (Recordings/&lt;song&gt;_&lt;score&gt;_&lt;id&gt;.wav under the root folder).</summary>
-	private static byte[] TakeFile(out string address)
-	{
-		address = Path.Combine("Recordings", "76489_764890_1.wav");
-		byte[] take = Enumerable.Range(0, 4096).Select(i => (byte)(i * 7)).ToArray();
-		Directory.CreateDirectory(Path.Combine(Melvotra.Utils.FileUtils.GetRootAddress(), "Recordings"));
-		File.WriteAllBytes(Path.Combine(Melvotra.Utils.FileUtils.GetRootAddress(), address), take);
-		return take;
-	}
-
 	/// <summary>Runs body with the AWS SDK's S3 endpoint set to the given address.</summary>
 	private static void WithBucket(string endpoint, Action body)
 	{
@@ -395,66 +388,6 @@ public class SharingTests
 		Environment.SetEnvironmentVariable("MELVOTRA_S3_ENDPOINT", endpoint);
 		try { body(); }
 		finally { Environment.SetEnvironmentVariable("MELVOTRA_S3_ENDPOINT", old); }
-	}
-
-	/// <summary>
-	/// The studio's share popup with what it needs around it (the studio's hub and popup initializer), loaded as a scene of its own:
-	/// its user line and role title prefabs, its list inside a scroll view, its upload circle inside the uploader, and the studio alert popup with its translated button captions.
-	/// </summary>
-	private static ShareInStudioPanelBehaviour StudioSharePanel(MelvotraRun run)
-	{
-		UnityEngine.SceneManagement.SceneManager.RegisterScene("StudioSharing", () =>
-		{
-			new GameObject("BasicObjects", typeof(RectTransform)).AddComponent<BasicObjects>();
-			new GameObject("PopupInitializer", typeof(RectTransform)).AddComponent<PopupInitializerBehaviour>();
-			new GameObject("ShareInStudioPopUp", typeof(RectTransform), typeof(Canvas)).AddComponent<ShareInStudioPanelBehaviour>();
-		});
-		UnityEngine.SceneManagement.SceneManager.LoadScene("StudioSharing");
-		Until(run, () => UnityEngine.Object.FindObjectOfType<ShareInStudioPanelBehaviour>() != null && run.Log.Contains("Scene loaded: StudioSharing"));
-		ShareInStudioPanelBehaviour panel = UnityEngine.Object.FindObjectOfType<ShareInStudioPanelBehaviour>();
-		BasicObjects.Instance.ScreenManager = null;
-		panel.gameObject.SetActive(false);
-
-		WireSharePanel(panel);
-		Canvas popup = BasicObjects.Instance.PopupInitializer.DefaultStudioPopup;
-		WireAlert(popup.GetComponent<DefaultStudioPopupBehaviour>() ?? popup.gameObject.AddComponent<DefaultStudioPopupBehaviour>());
-		return panel;
-	}
-
-	/// <summary>The share popup's user line and role title prefabs, its list inside a scroll view, its upload circle inside the uploader.</summary>
-	private static void WireSharePanel(ShareInStudioPanelBehaviour panel)
-	{
-		Own(panel);
-		if (panel.CircleUploadPreloader == null)
-		{
-			GameObject circle = new GameObject("Circle", typeof(RectTransform));
-			circle.SetActive(false);
-			panel.CircleUploadPreloader = circle.AddComponent<CirclePreloaderBehaviour>();
-		}
-		Own(panel.CircleUploadPreloader);
-		GameObject line = panel.UserToSharePrefab.gameObject;
-		Own(line.GetComponent<UserToShareLineBehaviour>() ?? line.AddComponent<UserToShareLineBehaviour>());
-		line.SetActive(true);
-		GameObject title = panel.RoleTitlePrefab.gameObject;
-		new GameObject("Icon", typeof(RectTransform), typeof(Image)).transform.SetParent(title.transform);
-		new GameObject("Text", typeof(RectTransform), typeof(Text)).transform.SetParent(title.transform);
-		title.SetActive(true);
-		ScrollRect scroll = new GameObject("Scroll", typeof(RectTransform)).AddComponent<ScrollRect>();
-		Transform viewport = new GameObject("Viewport", typeof(RectTransform)).transform;
-		viewport.SetParent(scroll.transform);
-		panel.Content.SetParent(viewport);
-		panel.Content.gameObject.SetActive(true);
-		panel.CircleUploadPreloader.transform.SetParent(panel.Uploader.transform);
-		panel.CircleUploadPreloader.gameObject.SetActive(true);
-	}
-
-	/// <summary>The studio alert popup with its own texts and translated button captions.</summary>
-	private static void WireAlert(DefaultStudioPopupBehaviour alert)
-	{
-		Own(alert);
-		Type translate = typeof(ShopBehaviour).Assembly.GetType("TranslateBehaviour");
-		foreach (Text caption in new[] { alert.ButtonWhiteCaption, alert.ButtonPinkCaption })
-			if (caption.GetComponent(translate) == null) ((dynamic)caption.gameObject.AddComponent(translate)).Eng = "OK";
 	}
 
 	private static (string, string) StudioAlert()
@@ -473,26 +406,6 @@ public class SharingTests
 		SignIn(run, account, seed);
 		AccessManager.UserTypes type = account.VerifiedTeacher ? AccessManager.UserTypes.TeacherVerified : AccessManager.UserTypes.Student;
 		StartInShop(run, () => run.Requests.Any(r => r.EndsWith("iGetUserInfo -> 200")) && AccessManager.Instance.UserType == type && BasicObjects.Instance?.ScreenManager?.Profile != null, settle: 3);
-	}
-
-	/// <summary>Makes the prefab's engine-type references (texts, images, objects) its own children, created where missing.</summary>
-	private static void Own(Component prefab)
-	{
-		foreach (FieldInfo f in prefab.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
-		{
-			Type type = f.FieldType;
-			if (type.Assembly != typeof(GameObject).Assembly || !(type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))) continue;
-			object value = f.GetValue(prefab);
-			GameObject part = value is Component c && c != null ? c.gameObject : value as GameObject;
-			if (part == null)
-			{
-				part = new GameObject(f.Name, typeof(RectTransform));
-				Type add = type == typeof(TMPro.TMP_Text) ? typeof(TMPro.TextMeshProUGUI) : type == typeof(Graphic) ? typeof(Image) : type;
-				object made = type == typeof(GameObject) ? part : typeof(Transform).IsAssignableFrom(type) ? part.transform : part.AddComponent(add);
-				f.SetValue(prefab, made);
-			}
-			if (part.transform != prefab.transform && part.transform.parent == null) part.transform.SetParent(prefab.transform);
-		}
 	}
 
 	private static TextWrapperBehaviour[] Lines(MyConnectionsPanelBehaviour connections) =>
