@@ -222,14 +222,18 @@ public static class MelvotraScenes
 		share.Content = list.content = Shown<RectTransform>(list.viewport = Shown<RectTransform>(list.transform));
 		share.Uploader = Shown<RectTransform>(share.transform).gameObject;
 		share.CircleUploadPreloader = Shown<CirclePreloaderBehaviour>(share.Uploader.transform);
-		// The studio holds no screen manager (its alerts go to the studio popup): the hub's reference stays empty.
-		SceneManager.sceneLoaded += NoScreenManager;
+		SceneManager.sceneLoaded += StudioEmpties;
 	}
 
-	private static void NoScreenManager(Scene scene, LoadSceneMode mode)
+	/// <summary>
+	/// What the studio leaves empty and the placeholders fill: the hub's screen manager (the studio has none, its alerts go to the studio popup)
+	/// and the shared recording row's date (the studio's row shows the sharer instead).
+	/// </summary>
+	private static void StudioEmpties(Scene scene, LoadSceneMode mode)
 	{
-		SceneManager.sceneLoaded -= NoScreenManager;
+		SceneManager.sceneLoaded -= StudioEmpties;
 		BasicObjects.Instance.ScreenManager = null;
+		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().SharedRecPrefab.DateText = null;
 	}
 
 	public static void Empty()
