@@ -93,6 +93,8 @@ public static class MelvotraScenes
 		details.MyContent = details.MyScroll.content = (details.MyLayoutBuilder = Shown<LayoutBuilderBehaviour>(details.MyScroll.viewport = Shown<RectTransform>(details.MyScroll.transform))).GetComponent<RectTransform>();
 		MyCabinetMenuBehaviour cabinet = UnityEngine.Object.FindObjectOfType<MyCabinetMenuBehaviour>();
 		cabinet.ManageSharedContentPopUP = Blank<Animator>(typeof(ManageSharedContentPanelBehaviour));
+		ManagedUserLineBehaviour line = cabinet.ManageSharedContentPopUP.GetComponent<ManageSharedContentPanelBehaviour>().ManagedUserLinePrefab = Prefab<ManagedUserLineBehaviour>();
+		line.MyRect = line.GetComponent<RectTransform>(); // a line is placed by its own rect
 		cabinet.SendStudentInvitationsPopUP = Blank<Animator>(typeof(SendInvitationPanelBehaviour));
 		cabinet.ManageSharedContentPopUP.GetComponent<ManageSharedContentPanelBehaviour>().SendInvitationsPanel = cabinet.SendStudentInvitationsPopUP.GetComponent<SendInvitationPanelBehaviour>();
 		cabinet.NewSharedContentPopUp = Blank<Animator>(typeof(NewSharedConentPopUpBehaviour));

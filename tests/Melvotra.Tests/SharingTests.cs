@@ -18,6 +18,9 @@ public class SharingTests
 	public void TeacherInvitesAStudentWhoThenAppearsInTheList() => FreshApp.Run(GetType(), nameof(InviteStudent));
 
 	[Fact]
+	public void ATeacherIsToldOfNewContentAtStartAndManagesTheStudentsFromThere() => FreshApp.Run(GetType(), nameof(NewSharedContent));
+
+	[Fact]
 	public void StudentSeesWhatTheTeacherSharedAndWithdrawsARecording() => FreshApp.Run(GetType(), nameof(SharedWithMe));
 
 	[Fact]
@@ -75,6 +78,42 @@ public class SharingTests
 		Until(run, () => details.NameText.text == "Annie");
 		Assert.Equal("Annie", run.Store.Read(s => s.Accounts.Single(a => a.Email == TeacherEmail).Connections.Single(c => c.Email == StudentEmail).Name));
 		Assert.Contains(Lines(connections), l => l.ButtonText.text == "Annie");
+		NoExceptions(run);
+	}
+
+	// I5, I1: at a signed-in start the teacher is told of what a student shared (once: the date is kept); the notice opens the managed students,
+	// where one is renamed and another removed.
+	private static void NewSharedContent()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		PlayerPrefs.SetString("LastOpenedTab", nameof(UILocation.MyScores)); // the tab the last run left open, where the check runs
+		StartSignedIn(run, Teacher(), s =>
+		{
+			ConnectedTeacher(s);
+			s.Accounts.Single(a => a.Email == TeacherEmail).Connections.Add(new Connection { Email = "bob@example.com", Name = "Bob", Kind = "student" });
+			s.Shares.Add(new Share { Id = 5001, Kind = "recording", From = StudentEmail, To = TeacherEmail, Sender = "student", Name = "My_take", Url = "https://x.example/rec.wav", Date = Store.Now, SongId = 76489, ScoreId = 764890 });
+		});
+		MyCabinetMenuBehaviour cabinet = BasicObjects.Instance.ScreenManager.Scores;
+		// The notice waits while the start's poster is open.
+		Until(run, () => BasicObjects.Instance.ScreenManager.PosterPanel.IsOpened && run.Requests.Any(r => r.EndsWith("iGetLastShareDate -> 200")));
+		run.RunFor(1);
+		Assert.False(cabinet.NewSharedContentPopUp.gameObject.activeSelf);
+		BasicObjects.Instance.ScreenManager.PosterPanel.OnCloseClick();
+		Until(run, () => cabinet.NewSharedContentPopUp.gameObject.activeSelf);
+		Assert.Equal(run.Store.Read(s => s.Shares.Single().Date), PlayerPrefs.GetString(PlayerPrefsKeys.LastShareDate));
+		Assert.Equal(Text("StudentsSharedContent"), cabinet.NewSharedContentPopUp.GetComponent<NewSharedConentPopUpBehaviour>().MainText.text);
+
+		cabinet.NewSharedContentPopUp.GetComponent<NewSharedConentPopUpBehaviour>().OnClick();
+		ManageSharedContentPanelBehaviour managed = cabinet.ManageSharedContentPopUP.GetComponent<ManageSharedContentPanelBehaviour>();
+		ManagedUserLineBehaviour[] Lines() => managed.Content.GetComponentsInChildren<ManagedUserLineBehaviour>(true).Where(l => l != null).OrderBy(l => l.Name).ToArray();
+		Until(run, () => Lines().Length == 2);
+		Assert.Equal(new[] { "Ann", "Bob" }, Lines().Select(l => l.NameText.text));
+		ManagedUserLineBehaviour ann = Lines()[0], bob = Lines()[1];
+		ann.EditNameIF.text = "Annie";
+		ann.OnRenameIFEndEdit();
+		bob.OnDeleteClick();
+		Until(run, () => ann.NameText.text == "Annie" && Lines().Length == 1);
+		Assert.Equal(new[] { (StudentEmail, "Annie") }, run.Store.Read(s => s.Accounts.Single(a => a.Email == TeacherEmail).Connections.Where(c => c.Kind == "student").Select(c => (c.Email, c.Name)).ToArray()));
 		NoExceptions(run);
 	}
 
