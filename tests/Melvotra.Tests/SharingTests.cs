@@ -406,7 +406,7 @@ public class SharingTests
 		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(76489);
 		Until(run, () => StudioPlayerBehaviour.Instance != null && run.Log.Any(l => l.StartsWith("Scene loaded: Studio")), 60);
 		run.RunFor(2);
-		run.Exceptions.Clear(); // the score view's own pages are the studio player's issue (16), not this one's
+		NoExceptions(run);
 		return StudioPlayerBehaviour.Instance;
 	}
 
