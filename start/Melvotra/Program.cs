@@ -81,16 +81,11 @@ public static class MelvotraScenes
 	private static void Connections()
 	{
 		MyConnectionsPanelBehaviour connections = Blank<MyConnectionsPanelBehaviour>();
-		// Each list is laid out by the layout builder on its content, which the lines are added to.
-		connections.Content = (connections.MyLayoutBuilder = Shown<LayoutBuilderBehaviour>(connections.transform)).GetComponent<RectTransform>();
-		connections.ConnectionLinePrefab = Prefab<TextWrapperBehaviour>(typeof(Button));
 		InvitationsPanelBehaviour invite = connections.InvitationsPanel = Blank<InvitationsPanelBehaviour>();
 		invite.NameIF = Shown<SearchInputFieldBehaviour>(invite.transform);
 		invite.EmailIF = Shown<SearchInputFieldBehaviour>(invite.transform);
 		ConnectionDetailsPanelBehaviour details = connections.ConnectionDetailsPanel = Blank<ConnectionDetailsPanelBehaviour>();
 		details.EditNameIF = Shown<SearchInputFieldBehaviour>(details.transform);
-		details.MyScroll = Shown<ScrollRect>(details.transform);
-		details.MyContent = details.MyScroll.content = (details.MyLayoutBuilder = Shown<LayoutBuilderBehaviour>(details.MyScroll.viewport = Shown<RectTransform>(details.MyScroll.transform))).GetComponent<RectTransform>();
 		MyCabinetMenuBehaviour cabinet = UnityEngine.Object.FindObjectOfType<MyCabinetMenuBehaviour>();
 		cabinet.ManageSharedContentPopUP = Blank<Animator>(typeof(ManageSharedContentPanelBehaviour));
 		ManagedUserLineBehaviour line = cabinet.ManageSharedContentPopUP.GetComponent<ManageSharedContentPanelBehaviour>().ManagedUserLinePrefab = Prefab<ManagedUserLineBehaviour>();
@@ -98,6 +93,28 @@ public static class MelvotraScenes
 		cabinet.SendStudentInvitationsPopUP = Blank<Animator>(typeof(SendInvitationPanelBehaviour));
 		cabinet.ManageSharedContentPopUP.GetComponent<ManageSharedContentPanelBehaviour>().SendInvitationsPanel = cabinet.SendStudentInvitationsPopUP.GetComponent<SendInvitationPanelBehaviour>();
 		cabinet.NewSharedContentPopUp = Blank<Animator>(typeof(NewSharedConentPopUpBehaviour));
+		SceneManager.sceneLoaded += ConnectionLists;
+	}
+
+	/// <summary>
+	/// Each connections list is laid out by the layout builder on its content (it adds the lines to itself), and a connection line is a button.
+	/// Done once the placeholders are in: a layout builder or text wrapper that the builder made would be handed to every empty field of its type.
+	/// </summary>
+	private static void ConnectionLists(Scene scene, LoadSceneMode mode)
+	{
+		SceneManager.sceneLoaded -= ConnectionLists;
+		MyConnectionsPanelBehaviour connections = UnityEngine.Object.FindObjectOfType<MyConnectionsPanelBehaviour>(true);
+		connections.Content = Content(connections.MyLayoutBuilder, connections.transform);
+		connections.ConnectionLinePrefab.gameObject.AddComponent<Button>();
+		ConnectionDetailsPanelBehaviour details = connections.ConnectionDetailsPanel;
+		details.MyContent = details.MyScroll.content = Content(details.MyLayoutBuilder, details.MyScroll.viewport);
+	}
+
+	private static RectTransform Content(LayoutBuilderBehaviour list, Transform parent)
+	{
+		list.transform.SetParent(parent, false);
+		list.gameObject.SetActive(true);
+		return list.GetComponent<RectTransform>();
 	}
 
 	public static void ChooseLevel()
