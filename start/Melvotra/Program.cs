@@ -81,11 +81,8 @@ public static class MelvotraScenes
 	private static void Connections()
 	{
 		MyConnectionsPanelBehaviour connections = Blank<MyConnectionsPanelBehaviour>();
-		InvitationsPanelBehaviour invite = connections.InvitationsPanel = Blank<InvitationsPanelBehaviour>();
-		invite.NameIF = Shown<SearchInputFieldBehaviour>(invite.transform);
-		invite.EmailIF = Shown<SearchInputFieldBehaviour>(invite.transform);
-		ConnectionDetailsPanelBehaviour details = connections.ConnectionDetailsPanel = Blank<ConnectionDetailsPanelBehaviour>();
-		details.EditNameIF = Shown<SearchInputFieldBehaviour>(details.transform);
+		connections.InvitationsPanel = Blank<InvitationsPanelBehaviour>();
+		connections.ConnectionDetailsPanel = Blank<ConnectionDetailsPanelBehaviour>();
 		MyCabinetMenuBehaviour cabinet = UnityEngine.Object.FindObjectOfType<MyCabinetMenuBehaviour>();
 		cabinet.ManageSharedContentPopUP = Blank<Animator>(typeof(ManageSharedContentPanelBehaviour));
 		ManagedUserLineBehaviour line = cabinet.ManageSharedContentPopUP.GetComponent<ManageSharedContentPanelBehaviour>().ManagedUserLinePrefab = Prefab<ManagedUserLineBehaviour>();
@@ -97,24 +94,29 @@ public static class MelvotraScenes
 	}
 
 	/// <summary>
-	/// Each connections list is laid out by the layout builder on its content (it adds the lines to itself), and a connection line is a button.
-	/// Done once the placeholders are in: a layout builder or text wrapper that the builder made would be handed to every empty field of its type.
+	/// Each connections list is laid out by the layout builder on its content (it adds the lines to itself), a connection line is a button,
+	/// the invitation's name and email fields and the details' rename field are parts of their panels. Done once the placeholders are in:
+	/// a layout builder, text wrapper or input field that the builder made would be handed to every empty field of its type.
 	/// </summary>
 	private static void ConnectionLists(Scene scene, LoadSceneMode mode)
 	{
 		SceneManager.sceneLoaded -= ConnectionLists;
 		MyConnectionsPanelBehaviour connections = UnityEngine.Object.FindObjectOfType<MyConnectionsPanelBehaviour>(true);
-		connections.Content = Content(connections.MyLayoutBuilder, connections.transform);
+		connections.Content = Part(connections.MyLayoutBuilder, connections.transform);
 		connections.ConnectionLinePrefab.gameObject.AddComponent<Button>();
 		ConnectionDetailsPanelBehaviour details = connections.ConnectionDetailsPanel;
-		details.MyContent = details.MyScroll.content = Content(details.MyLayoutBuilder, details.MyScroll.viewport);
+		details.MyContent = details.MyScroll.content = Part(details.MyLayoutBuilder, details.MyScroll.viewport);
+		Part(details.EditNameIF, details.transform);
+		Part(connections.InvitationsPanel.NameIF, connections.InvitationsPanel.transform);
+		Part(connections.InvitationsPanel.EmailIF, connections.InvitationsPanel.transform);
 	}
 
-	private static RectTransform Content(LayoutBuilderBehaviour list, Transform parent)
+	/// <summary>The placeholder made a shown part of its panel, under the given parent.</summary>
+	private static RectTransform Part(Component placeholder, Transform parent)
 	{
-		list.transform.SetParent(parent, false);
-		list.gameObject.SetActive(true);
-		return list.GetComponent<RectTransform>();
+		placeholder.transform.SetParent(parent, false);
+		placeholder.gameObject.SetActive(true);
+		return placeholder.GetComponent<RectTransform>();
 	}
 
 	public static void ChooseLevel()
