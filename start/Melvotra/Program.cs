@@ -75,6 +75,7 @@ public static class MelvotraScenes
 		Root<NavigationBarBehaviour>();
 		AccountPanels();
 		MyScoresPanels();
+		Connections();
 	}
 
 	/// <summary>My Scores' header (sort and view), folder panels (create, rename, copy or move, add scores), settings and all-purchases list.</summary>
@@ -177,6 +178,51 @@ public static class MelvotraScenes
 		return picker;
 	}
 
+	/// <summary>
+	/// The profile's connections (I1, I2, I5): the list (its line prefab a button with its name), the invitation panel with its name and email fields,
+	/// the connection's details (its rename field); the cabinet's popups of shared content (the managed list, its invitation popup, the new-content notice).
+	/// </summary>
+	private static void Connections()
+	{
+		MyConnectionsPanelBehaviour connections = Blank<MyConnectionsPanelBehaviour>();
+		connections.InvitationsPanel = Blank<InvitationsPanelBehaviour>();
+		connections.ConnectionDetailsPanel = Blank<ConnectionDetailsPanelBehaviour>();
+		MyCabinetMenuBehaviour cabinet = UnityEngine.Object.FindObjectOfType<MyCabinetMenuBehaviour>();
+		cabinet.ManageSharedContentPopUP = Blank<Animator>(typeof(ManageSharedContentPanelBehaviour));
+		ManagedUserLineBehaviour line = cabinet.ManageSharedContentPopUP.GetComponent<ManageSharedContentPanelBehaviour>().ManagedUserLinePrefab = Prefab<ManagedUserLineBehaviour>();
+		line.MyRect = line.GetComponent<RectTransform>(); // a line is placed by its own rect
+		cabinet.SendStudentInvitationsPopUP = Blank<Animator>(typeof(SendInvitationPanelBehaviour));
+		cabinet.ManageSharedContentPopUP.GetComponent<ManageSharedContentPanelBehaviour>().SendInvitationsPanel = cabinet.SendStudentInvitationsPopUP.GetComponent<SendInvitationPanelBehaviour>();
+		cabinet.NewSharedContentPopUp = Blank<Animator>(typeof(NewSharedConentPopUpBehaviour));
+		SceneManager.sceneLoaded += ConnectionLists;
+	}
+
+	/// <summary>
+	/// Each connections list is laid out by the layout builder on its content (it adds the lines to itself), a connection line is a button,
+	/// the invitation's name and email fields and the details' rename field are parts of their panels. Done once the placeholders are in:
+	/// a layout builder, text wrapper or input field that the builder made would be handed to every empty field of its type.
+	/// </summary>
+	private static void ConnectionLists(Scene scene, LoadSceneMode mode)
+	{
+		SceneManager.sceneLoaded -= ConnectionLists;
+		MyConnectionsPanelBehaviour connections = UnityEngine.Object.FindObjectOfType<MyConnectionsPanelBehaviour>(true);
+		connections.Content = Part(connections.MyLayoutBuilder, connections.transform);
+		connections.ConnectionLinePrefab.gameObject.AddComponent<Button>();
+		ConnectionDetailsPanelBehaviour details = connections.ConnectionDetailsPanel;
+		details.MyContent = details.MyScroll.content = Part(details.MyLayoutBuilder, details.MyScroll.viewport);
+		Part(details.EditNameIF, details.transform);
+		Part(connections.InvitationsPanel.NameIF, connections.InvitationsPanel.transform);
+		Part(connections.InvitationsPanel.EmailIF, connections.InvitationsPanel.transform);
+	}
+
+	/// <summary>The placeholder made a shown part of its panel, under the given parent.</summary>
+	private static RectTransform Part(Component placeholder, Transform parent)
+	{
+		placeholder.transform.SetParent(parent, false);
+		placeholder.gameObject.SetActive(true);
+		return placeholder.GetComponent<RectTransform>();
+	}
+
 	public static void ChooseLevel()
 	{
 		Root<BasicObjects>();
@@ -268,6 +314,7 @@ public static class MelvotraScenes
 		Root<WebCameraManagerBehaviour>();
 		Root<TomContestControllerBehaviour>();
 		Annotations(scroller);
+		Recording(UnityEngine.Object.FindObjectOfType<StudioPlayerBehaviour>());
 	}
 
 	/// <summary>
@@ -368,20 +415,12 @@ public static class MelvotraScenes
 		(skip.Scroll = Shown<ScrollRect>(skip.Panel)).verticalScrollbar = Shown<Scrollbar>(skip.Scroll.transform);
 		(skip.ContentLayout, skip.CenterPartLayout) = (Shown<SoloChildContentFitter>(skip.Panel), Shown<LayoutBuilderBehaviour>(skip.Panel));
 		(skip.Button = Shown<TextWrapperBehaviour>(skip.Panel)).gameObject.AddComponent<Button>().onClick.AddListener(skip.OnButtonClick);
-		// The scene's popups that closing them all closes.
-		// The studio's alert (where its alerts go, see NoShopScreens): its buttons' captions, translated labels.
+		// The studio's alert (where its alerts go, see StudioEmpties): its buttons' captions, translated labels.
 		DefaultStudioPopupBehaviour alert = popups.DefaultStudioPopup.GetComponent<DefaultStudioPopupBehaviour>();
 		(alert.ButtonWhiteCaption, alert.ButtonPinkCaption) = (Label(alert.transform, "OK"), Label(alert.transform, "OK"));
-		SceneManager.sceneLoaded += NoShopScreens;
+		// The scene's popups that closing them all closes.
 		popups.Canvases = (popups.Canvases ?? Array.Empty<Canvas>()).Concat(new[] { s.ChooseAnnotationsPopUpCanvas, s.DeleteAnnotationSheetPopUpCanvas, m.CreateAnnotationPopUpCanvas,
 			printing.PrintingConfirmationCanvas, printing.ExtraPrintingsPopUp, printing.SkipFreeTrialPricePopUp }).ToArray();
-	}
-
-	/// <summary>The studio has no shop screens (the placeholders give the hub's field one): its alerts go to the studio popup.</summary>
-	private static void NoShopScreens(Scene scene, LoadSceneMode mode)
-	{
-		SceneManager.sceneLoaded -= NoShopScreens;
-		BasicObjects.Instance.ScreenManager = null;
 	}
 
 	/// <summary>A label under the parent whose text is translated from the English one.</summary>
@@ -622,6 +661,46 @@ public static class MelvotraScenes
 		return c;
 	}
 
+	/// <summary>
+	/// The studio's recorder (H1-H3) with its settings and review popups on the studio popups' canvas, and the share popup (I3, I4):
+	/// its user line and role title prefabs, its list in a scroll view, its upload circle in the uploader.
+	/// </summary>
+	private static void Recording(StudioPlayerBehaviour player)
+	{
+		PopupInitializerBehaviour popups = UnityEngine.Object.FindObjectOfType<PopupInitializerBehaviour>();
+		Transform canvas = popups.DefaultStudioPopup.transform.parent;
+		RecordingManagerBehaviour recorder = Root<RecordingManagerBehaviour>();
+		recorder.RecordingSettings = Popup<RecordingSettingsBehaviour>(canvas, typeof(Canvas));
+		recorder.RecordFinishPopup = Popup<RecordFinishPopupBehaviour>(canvas, typeof(Canvas));
+		player.RecordingSettingsPopUp = recorder.RecordingSettings.GetComponent<Canvas>();
+		// The studio popup's button captions carry their translation, which a caption-less alert restores.
+		DefaultStudioPopupBehaviour alert = popups.DefaultStudioPopup.GetComponent<DefaultStudioPopupBehaviour>();
+		alert.ButtonWhiteCaption = Caption(alert.transform, "OK");
+		alert.ButtonPinkCaption = Caption(alert.transform, "OK");
+
+		ShareInStudioPanelBehaviour share = Popup<ShareInStudioPanelBehaviour>(canvas, typeof(Canvas));
+		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().ShareInStudioPopUpCanvas = share.GetComponent<Canvas>();
+		share.UserToSharePrefab = Prefab<UserToShareLineBehaviour>().GetComponent<RectTransform>();
+		share.RoleTitlePrefab = Prefab<Image>().rectTransform;
+		Shown<Text>(share.RoleTitlePrefab);
+		ScrollRect list = Shown<ScrollRect>(share.transform);
+		share.Content = list.content = Shown<RectTransform>(list.viewport = Shown<RectTransform>(list.transform));
+		share.Uploader = Shown<RectTransform>(share.transform).gameObject;
+		share.CircleUploadPreloader = Shown<CirclePreloaderBehaviour>(share.Uploader.transform);
+		SceneManager.sceneLoaded += StudioEmpties;
+	}
+
+	/// <summary>
+	/// What the studio leaves empty and the placeholders fill: the hub's screen manager (the studio has none, its alerts go to the studio popup)
+	/// and the shared recording row's date (the studio's row shows the sharer instead).
+	/// </summary>
+	private static void StudioEmpties(Scene scene, LoadSceneMode mode)
+	{
+		SceneManager.sceneLoaded -= StudioEmpties;
+		BasicObjects.Instance.ScreenManager = null;
+		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().SharedRecPrefab.DateText = null;
+	}
+
 	public static void Empty()
 	{
 		Root<EmptySceneBehaviour>();
@@ -742,6 +821,15 @@ public static class MelvotraScenes
 		GameObject shown = new GameObject(typeof(T).Name, typeof(T) == typeof(RectTransform) ? new[] { typeof(RectTransform) } : new[] { typeof(RectTransform), typeof(T) });
 		shown.transform.SetParent(parent, false);
 		return shown.GetComponent<T>();
+	}
+
+	/// <summary>A shown label under the owner with its translation (Melvotra's TranslateBehaviour: the launcher holds one of that name too).</summary>
+	private static Text Caption(Transform owner, string english)
+	{
+		Text caption = Shown<Text>(owner);
+		Component translate = caption.gameObject.AddComponent(typeof(ShopBehaviour).Assembly.GetType("TranslateBehaviour"));
+		translate.GetType().GetField("Eng").SetValue(translate, english);
+		return caption;
 	}
 
 	/// <summary>The welcome panel (register or sign in): its opening is reported as the welcome screen.</summary>
