@@ -40,6 +40,9 @@ public class MyScoresTests
 
 	// Rules the jobs rest on.
 	[Fact]
+	public void WithAutoSyncSwitchedOffInTheSettingsAStartImportsNothing() => FreshApp.Run(GetType(), nameof(AutoSyncOff));
+
+	[Fact]
 	public void TheServerRefusesTheFilesOfAScoreTheAccountNoLongerOwns() => FreshApp.Run(GetType(), nameof(RefusedDownload));
 
 	[Fact]
@@ -294,6 +297,22 @@ public class MyScoresTests
 		BasicObjects.Instance.ScreenManager.UniversalPopup.OnButton2Click(); // Delete
 		Until(run, () => run.Store.Read(s => s.Accounts.Single().Purchases.Single(p => p.SongId == 80102).Deleted));
 		Assert.False(run.Store.Read(s => s.Accounts.Single().Purchases.Single(p => p.SongId == 80101).Deleted));
+		NoExceptions(run);
+	}
+
+	private static void AutoSyncOff()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		SignedIn(run, a => Buy(a, 80101));
+		PlayerPrefs.SetInt("AutoSynchMyScores", 0); // switched off in an earlier run
+		MelvotraRun.StartInShop(run, () => run.Log.Contains("A U T O  S Y N C H  OFF") && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened, 3);
+		Assert.False(Downloader.CheckIfThisItemIsStored(80101));
+
+		// The settings show it off; switched on again there.
+		Toggle autoSynch = OpenSettings(run).AutoSynchToggleLine.AdvancedToggle.NativeToggle;
+		Assert.False(autoSynch.isOn);
+		autoSynch.isOn = true;
+		Assert.True(BasicObjects.Instance.AutoSynchManager.IsAutoSynch());
 		NoExceptions(run);
 	}
 
