@@ -61,7 +61,7 @@ public sealed class MelvotraRun : IDisposable
 
 	/// <summary>
 	/// The account on the server (unless it has one of that email already), the rest of the server's state set by seed, and signed in on this device
-	/// as a previous run left it: its token in PlayerPrefs, past the welcome and the forced registration; withProfile also keeps its instrument and level there.
+	/// as a previous run left it: its token in PlayerPrefs, past the welcome, the forced registration and the free scores' offer; withProfile also keeps its instrument and level there.
 	/// </summary>
 	public static void SignIn(MelvotraRun run, Account account, Action<State> seed = null, bool withProfile = false)
 	{
@@ -81,6 +81,7 @@ public sealed class MelvotraRun : IDisposable
 		}
 		PlayerPrefs.SetInt(PlayerPrefsKeys.AppOpenedFirstTime, 1);
 		PlayerPrefs.SetInt(PlayerPrefsKeys.ForceRegisterPopupPassed, 1);
+		PlayerPrefs.SetInt(PlayerPrefsKeys.HasPersonalizedFreeScores, 1);
 		PlayerPrefs.Save();
 	}
 

@@ -403,7 +403,7 @@ public class MyScoresTests
 
 	private static ProductDownloaderBehaviour Downloader => PersistentSingletonPrefab<ProductDownloaderBehaviour>.Instance;
 
-	/// <summary>A signed-in account (as StartTests makes it, past the free scores' offer) with its purchases and, when named, one root folder holding the given scores; returns the folder's id.</summary>
+	/// <summary>A signed-in account (as StartTests makes it) with its purchases and, when named, one root folder holding the given scores; returns the folder's id.</summary>
 	private static int SignedIn(MelvotraRun run, Action<Account> purchases, string folder = null, params int[] folderScores)
 	{
 		int folderId = 0;
@@ -415,8 +415,6 @@ public class MyScoresTests
 			folderId = s.NextId++;
 			s.Folders.Add(new Folder { Id = folderId, Owner = Email, Name = folder, ScoreIds = folderScores.ToList(), Created = Store.Now, EditDate = Store.Now });
 		});
-		PlayerPrefs.SetInt(PlayerPrefsKeys.HasPersonalizedFreeScores, 1); // an earlier run offered the free scores
-		PlayerPrefs.Save();
 		return folderId;
 	}
 
