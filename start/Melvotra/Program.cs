@@ -185,9 +185,12 @@ public static class MelvotraScenes
 		AnnotationsManagerBehaviour m = s.AnnotationManager;
 		StudioMenuBehaviour menu = m.StudioMenu = UnityEngine.Object.FindObjectOfType<StudioMenuBehaviour>();
 		(m.ScoresContainer, m.ScoresScroller, menu.ScoresScroller) = (scroller.content, scroller.GetComponent<RectTransform>(), scroller);
-		// The score view fills the screen's canvas: what lies in view gets its objects.
-		m.ScoresScroller.SetParent(SceneCanvas(), false);
-		(m.ScoresScroller.anchorMin, m.ScoresScroller.anchorMax, m.ScoresScroller.sizeDelta) = (Vector2.zero, Vector2.one, Vector2.zero);
+		// The score view fills the screen's canvas (unless it is in one already): what lies in view gets its objects.
+		if (m.ScoresScroller.parent == null)
+		{
+			m.ScoresScroller.SetParent(SceneCanvas(), false);
+			(m.ScoresScroller.anchorMin, m.ScoresScroller.anchorMax, m.ScoresScroller.sizeDelta) = (Vector2.zero, Vector2.one, Vector2.zero);
+		}
 		// A sheet's row: its name, the share line, and its delete, share and copy buttons.
 		ChooseInPopUpButtonBehaviour row = s.ChooseInPopUpButtonPrefab.GetComponent<ChooseInPopUpButtonBehaviour>();
 		row.NameTxt = row.GetComponentInChildren<Text>(true);
@@ -273,7 +276,8 @@ public static class MelvotraScenes
 		// The scene's popups that closing them all closes.
 		// The studio's alert (where its alerts go, see NoShopScreens): its buttons' captions, translated labels.
 		DefaultStudioPopupBehaviour alert = popups.DefaultStudioPopup.GetComponent<DefaultStudioPopupBehaviour>();
-		(alert.ButtonWhiteCaption, alert.ButtonPinkCaption) = (Label(alert.transform, "OK"), Label(alert.transform, "OK"));
+		alert.ButtonWhiteCaption ??= Label(alert.transform, "OK");
+		alert.ButtonPinkCaption ??= Label(alert.transform, "OK");
 		SceneManager.sceneLoaded += NoShopScreens;
 		popups.Canvases = (popups.Canvases ?? Array.Empty<Canvas>()).Concat(new[] { s.ChooseAnnotationsPopUpCanvas, s.DeleteAnnotationSheetPopUpCanvas, m.CreateAnnotationPopUpCanvas,
 			printing.PrintingConfirmationCanvas, printing.ExtraPrintingsPopUp, printing.SkipFreeTrialPricePopUp }).ToArray();
