@@ -677,10 +677,6 @@ public static class MelvotraScenes
 		recorder.RecordingSettings = Popup<RecordingSettingsBehaviour>(canvas, typeof(Canvas));
 		recorder.RecordFinishPopup = Popup<RecordFinishPopupBehaviour>(canvas, typeof(Canvas));
 		player.RecordingSettingsPopUp = recorder.RecordingSettings.GetComponent<Canvas>();
-		// The studio popup's button captions carry their translation, which a caption-less alert restores.
-		DefaultStudioPopupBehaviour alert = popups.DefaultStudioPopup.GetComponent<DefaultStudioPopupBehaviour>();
-		alert.ButtonWhiteCaption = Caption(alert.transform, "OK");
-		alert.ButtonPinkCaption = Caption(alert.transform, "OK");
 
 		ShareInStudioPanelBehaviour share = Popup<ShareInStudioPanelBehaviour>(canvas, typeof(Canvas));
 		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().ShareInStudioPopUpCanvas = share.GetComponent<Canvas>();
@@ -825,15 +821,6 @@ public static class MelvotraScenes
 		GameObject shown = new GameObject(typeof(T).Name, typeof(T) == typeof(RectTransform) ? new[] { typeof(RectTransform) } : new[] { typeof(RectTransform), typeof(T) });
 		shown.transform.SetParent(parent, false);
 		return shown.GetComponent<T>();
-	}
-
-	/// <summary>A shown label under the owner with its translation (Melvotra's TranslateBehaviour: the launcher holds one of that name too).</summary>
-	private static Text Caption(Transform owner, string english)
-	{
-		Text caption = Shown<Text>(owner);
-		Component translate = caption.gameObject.AddComponent(typeof(ShopBehaviour).Assembly.GetType("TranslateBehaviour"));
-		translate.GetType().GetField("Eng").SetValue(translate, english);
-		return caption;
 	}
 
 	/// <summary>The welcome panel (register or sign in): its opening is reported as the welcome screen.</summary>
