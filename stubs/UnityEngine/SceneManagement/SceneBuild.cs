@@ -54,10 +54,10 @@ namespace UnityEngine.SceneManagement
     /// Blank stand-ins for the references a scene file would have wired. For each behaviour added by a scene
     /// builder, every serialized field (public or [SerializeField], non-static) that is null gets:
     /// - nothing, when the product's code assigns the field itself (outside constructors): it is filled at run time;
-    /// - Component/GameObject types: an object the builder made (not a placeholder) of that product type, when
-    ///   there is one (never the behaviour itself) and no product class derives from that type; otherwise a new
+    /// - Component/GameObject types: a scene root that the builder made (not a placeholder) of that product type,
+    ///   when there is one (never the behaviour itself) and no product class derives from that type; otherwise a new
     ///   GameObject of its own named after the field, holding that component (with a RectTransform, as UI objects
-    ///   have). A prefab (a field named so) is shown, kept under an inactive holder as an asset is, so its copies
+    ///   have). A prefab (a field named so) is shown, kept under an inactive holder ("Prefabs") as an asset is, so its copies
     ///   run. What the code opens (a PanelBase, or a field named as a panel or popup) and, outside a prefab, any
     ///   other product behaviour (it may be another scene's manager) starts closed at the scene's root. Every other
     ///   placeholder (engine parts: labels, buttons, images, layouts; a prefab's own behaviours) is a shown part
@@ -93,6 +93,7 @@ namespace UnityEngine.SceneManagement
                 bool isNull = value == null || (value is Object uo && uo.m_Destroyed);
                 if (!isNull) continue;
                 object filled = null;
+                if (ft == typeof(UnityEngine.UI.ToggleGroup)) continue; // a toggle belongs to no group unless the scene puts it in one
                 if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))
                 {
                     if (!SerializedState.IsEngineType(f.DeclaringType) && AssignedByCode(f)) continue;
@@ -126,7 +127,7 @@ namespace UnityEngine.SceneManagement
             if (type != typeof(GameObject) && !SerializedState.IsEngineType(type) && !HasSubclasses(type))
             {
                 foreach (var o in Engine.FindAll(type, true))
-                    if (!ReferenceEquals(o, owner) && o is Component oc && !s_Made.Contains(oc.m_GameObject)) return o;
+                    if (!ReferenceEquals(o, owner) && o is Component oc && !s_Made.Contains(oc.m_GameObject) && oc.transform.parent == null) return o;
             }
             if (owner is UnityEngine.UI.Selectable && f.Name == "m_TargetGraphic")
                 return owner.GetComponent<UnityEngine.UI.Graphic>() ?? owner.gameObject.AddComponent<UnityEngine.UI.Image>();
@@ -185,7 +186,7 @@ namespace UnityEngine.SceneManagement
         private static bool InPrefab(Component owner)
         {
             GameObject root = owner.m_GameObject?.Root;
-            return root != null && (root == s_Assets || root == s_KeptAssets);
+            return root != null && (root == s_Assets || root == s_KeptAssets || (!root.m_ActiveSelf && root.name == "Prefabs"));
         }
 
         private static bool IsPanel(Type type)
