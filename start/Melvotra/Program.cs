@@ -71,6 +71,64 @@ public static class MelvotraScenes
 		Root<FiltersManagerBehaviour>();
 		With(Root<DiscoverPanelBehaviour>(), d => { d.CategorySectionPrefab = Prefab<CategorySectionBehaviour>(); d.ScrollManager = Blank<DisablingScrollBehaviour>(); });
 		Root<NavigationBarBehaviour>();
+		ProductPages();
+	}
+
+	/// <summary>The desktop product pages (score, bundle, band): each holds its masterpiece part (the piece's selectors) and its score page as shown parts.</summary>
+	private static void ProductPages()
+	{
+		ScreenManager screens = UnityEngine.Object.FindObjectOfType<ScreenManager>(true);
+		screens.ScoreMasterpieceProductPage = ProductPage(ShopStateBehaviour.ScoreType.Regular);
+		screens.BundleMasterpieceProductPage = ProductPage(ShopStateBehaviour.ScoreType.Bundle);
+		screens.BandMasterpieceProductPage = ProductPage(ShopStateBehaviour.ScoreType.Bands);
+	}
+
+	private static MasterpieceProductPanelBehaviour ProductPage(ShopStateBehaviour.ScoreType type)
+	{
+		MasterpieceProductPanelBehaviour page = Blank<MasterpieceProductPanelBehaviour>();
+		Parts(page, nameof(page.MasterpiecePanel), nameof(page.ProductPagePanel), nameof(page.LeftScrollLayout), nameof(page.LeftPreloader));
+		MasterpiecePanelBehaviour master = page.MasterpiecePanel;
+		ProductPagePanelBehaviour product = page.ProductPagePanel;
+		master.IsCombinedPanel = product.IsCombinedPanel = true;
+		product.ScoreType = type;
+		// One name and picture on the page: the masterpiece part fills the score page's own.
+		master.ComposerNameText = product.ComposerName = Shown<Text>(product.transform);
+		master.SongNameText = product.SongName = Shown<Text>(product.transform);
+		master.BundleNameText = product.CombinedName = Shown<Text>(product.transform);
+		master.Image = product.SongImage = Shown<RawImage>(product.transform);
+		(master.onSelectedShoppingItemChanged = new MasterpiecePanelBehaviour.ShoppingItemUnityEvent()).AddListener(page.OnMasterpieceSelectorsChanged);
+		// The piece's selectors (sub-instrument, arrangement, level): each lays out copies of its selector prefab, a label with a toggle.
+		Parts(master, nameof(master.SelectorsLayout), nameof(master.SubInstrumentSelectorGroup), nameof(master.ArrangementSelectorGroup), nameof(master.LevelSelectorGroup),
+			nameof(master.FreeScoreMarker), nameof(master.ViewDetailsButton), nameof(master.BottomPanelFitter));
+		foreach (MasterpieceSelectorGroupBehaviour group in new[] { master.SubInstrumentSelectorGroup, master.ArrangementSelectorGroup, master.LevelSelectorGroup })
+		{
+			Parts(group, nameof(group.Layout));
+			group.SelectorPrefab = Prefab<MasterSelectorBehaviour>();
+			group.SelectorPrefab.AdvancedToggle = Shown<GameObjectToggleBehaviour>(group.SelectorPrefab.transform);
+		}
+		Parts(product, nameof(product.LocalPreloader), nameof(product.Header), nameof(product.HeaderTopPart), nameof(product.ButtonsGroup), nameof(product.ContentCollapsed),
+			nameof(product.ContentExpanded), nameof(product.BundleLinesLayout), nameof(product.PPBottomButtons));
+		product.WishlistToggle = Shown<GameObjectToggleBehaviour>(product.transform);
+		// The preview buttons show their progress on a ring.
+		foreach (Component owner in new Component[] { master, product })
+		{
+			Parts(owner, "AudioStreamButton");
+			AudioStreamButtonWithProgressBehaviour audio = (AudioStreamButtonWithProgressBehaviour)owner.GetType().GetField("AudioStreamButton").GetValue(owner);
+			audio.ProgressBar = Shown<CircleProgressBarBehaviour>(audio.transform);
+		}
+		return page;
+	}
+
+	/// <summary>Shown parts of the owner, one of its own per named field (of the field's type), under it.</summary>
+	private static void Parts(Component owner, params string[] fields)
+	{
+		foreach (string name in fields)
+		{
+			FieldInfo field = owner.GetType().GetField(name);
+			GameObject part = new GameObject(name, typeof(RectTransform), field.FieldType);
+			part.transform.SetParent(owner.transform, false);
+			field.SetValue(owner, part.GetComponent(field.FieldType));
+		}
 	}
 
 	public static void ChooseLevel()
