@@ -230,9 +230,10 @@ public class MasterpiecePanelBehaviour : PanelBase
         // Only the error text is read after this, and it is used just for logging.
         tr.Dispose();
 
-        if (playlistFiles == null)
+        // An unknown score is answered with a status 0 and a message, not a masterpiece.
+        if (playlistFiles == null || playlistFiles.HasField("status"))
         {
-            Debug.LogError(tform.ActionName + ": " + tr.Error);
+            Debug.LogError(tform.ActionName + ": " + tr.Error + _err);
         }
         else
         {

@@ -103,20 +103,45 @@ public static class MelvotraScenes
 		foreach (MasterpieceSelectorGroupBehaviour group in new[] { master.SubInstrumentSelectorGroup, master.ArrangementSelectorGroup, master.LevelSelectorGroup })
 		{
 			Parts(group, nameof(group.Layout));
+			(group.onSelectionChanged = new MasterSelectorBehaviour.UnitySelectorEvent()).AddListener(_ => master.UpdateSelectedSong());
 			group.SelectorPrefab = Prefab<MasterSelectorBehaviour>();
 			group.SelectorPrefab.AdvancedToggle = Shown<GameObjectToggleBehaviour>(group.SelectorPrefab.transform);
+			Parts(group.SelectorPrefab, nameof(MasterSelectorBehaviour.TextWrapper));
 		}
 		Parts(product, nameof(product.LocalPreloader), nameof(product.Header), nameof(product.HeaderTopPart), nameof(product.ButtonsGroup), nameof(product.ContentCollapsed),
 			nameof(product.ContentExpanded), nameof(product.BundleLinesLayout), nameof(product.PPBottomButtons));
-		product.WishlistToggle = Shown<GameObjectToggleBehaviour>(product.transform);
-		// The preview buttons show their progress on a ring.
+		// The score's details: their layouts, and the features list (its title and feature rows in the layout's own container).
+		ProductPageDetailsBigBehaviour details = product.ContentExpanded;
+		details.ProductPage = product;
+		Parts(details, nameof(details.MainLayoutBuilder), nameof(details.InfoBlockLayoutBuilder), nameof(details.ConductorBlock), nameof(details.LeftSideLayoutBuilder),
+			nameof(details.RightSideLayoutBuilder), nameof(details.FeaturesLayoutBuilder), nameof(details.TagsText), nameof(details.InBundlesLayoutBuilder), nameof(details.CreditsLayoutBuilder));
+		details.FeaturesContainer = details.FeaturesLayoutBuilder.gameObject;
+		details.FeaturesTitle = Shown<RectTransform>(details.FeaturesLayoutBuilder.transform).gameObject;
+		// The page's controls: the wishlist toggle, the bottom buttons (subscribe, buy, add) and the preview buttons, which show their progress on a ring.
+		(product.WishlistToggle = Shown<GameObjectToggleBehaviour>(product.transform)).NativeToggle.onValueChanged.AddListener(_ => product.OnWishlistClick());
+		product.WishlistToggle.NativeToggle.group = Shown<ToggleGroup>(product.WishlistToggle.transform); // a lone toggle: it may be off
+		product.WishlistToggle.NativeToggle.group.allowSwitchOff = true;
+		ProductPageBottomButtonsBehaviour bottom = product.PPBottomButtons;
+		bottom.ProductPage = product;
+		bottom.GoPremiumButton = Clicks(bottom.transform, bottom.OnGoPremiumClick);
+		bottom.BuyButton = Clicks(bottom.transform, bottom.OnBuyButtonClick);
+		bottom.DownloadButton = Clicks(bottom.transform, bottom.OnDownloadButtonClick);
 		foreach (Component owner in new Component[] { master, product })
 		{
 			Parts(owner, "AudioStreamButton");
 			AudioStreamButtonWithProgressBehaviour audio = (AudioStreamButtonWithProgressBehaviour)owner.GetType().GetField("AudioStreamButton").GetValue(owner);
 			audio.ProgressBar = Shown<CircleProgressBarBehaviour>(audio.transform);
+			audio.gameObject.AddComponent<Button>().onClick.AddListener(audio.OnClick);
 		}
 		return page;
+	}
+
+	/// <summary>A shown button under the parent whose click reaches the handler.</summary>
+	private static GameObject Clicks(Transform parent, UnityAction onClick)
+	{
+		Button button = Shown<Button>(parent);
+		button.onClick.AddListener(onClick);
+		return button.gameObject;
 	}
 
 	/// <summary>Shown parts of the owner, one of its own per named field (of the field's type), under it.</summary>

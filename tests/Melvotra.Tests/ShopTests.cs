@@ -11,6 +11,13 @@ using static MelvotraRun;
 public class ShopTests
 {
 	[Fact] public void ProductPageOfAScoreShowsItsDetails() => FreshApp.Run(GetType(), nameof(ProductPage));
+	[Fact] public void MasterpiecePageSwitchesToTheChosenArrangement() => FreshApp.Run(GetType(), nameof(MasterpiecePage));
+	[Fact] public void PreviewPlaysAndTheWishlistToggleIsStoredOnTheServer() => FreshApp.Run(GetType(), nameof(PreviewAndWishlist));
+	[Fact] public void AFreeScoreAddedOnItsPageIsStoredAndRecordedAsAFreeTake() => FreshApp.Run(GetType(), nameof(AddFreeScore));
+	[Fact] public void AScoreBoughtInTheWebShopOpensOnItsPageOnReturn() => FreshApp.Run(GetType(), nameof(WebShopPurchase));
+	[Fact] public void ASubscriptionTakenOnTheWebIsPickedUpOnReturn() => FreshApp.Run(GetType(), nameof(WebSubscription));
+	[Fact] public void APostIdDeepLinkOpensTheScoresPage() => FreshApp.Run(GetType(), nameof(DeepLinkToScore));
+	[Fact] public void AnUnknownOrZeroScoreIdOpensNothingAndThrowsNothing() => FreshApp.Run(GetType(), nameof(UnknownScoreId));
 
 	const string Email = "ann@example.com", Action = "POST ws.sheetmusic.example/desktop/index.php ";
 	const int Free = 76489, Minuet = 80101, Greensleeves = 80102;
@@ -32,6 +39,17 @@ public class ShopTests
 	static bool Sent(MelvotraRun run, string action) => run.Requests.Contains(Action + action + " -> 200");
 	static int Count(MelvotraRun run, string action) => run.Requests.Count(r => r == Action + action + " -> 200");
 	static Account Ann(MelvotraRun run) => run.Store.Read(s => s.Accounts.Single(a => a.Email == Email));
+	static string PopupTitle => Screens.UniversalPopup.Title.text;
+	static string Future(int days) => DateTime.UtcNow.AddDays(days).ToString(Store.DateFormat);
+	static string CabinetXml => File.Exists(Path.Combine(Melvotra.Utils.FileUtils.GetRootAddress(), "Cabinet.xml")) ? File.ReadAllText(Path.Combine(Melvotra.Utils.FileUtils.GetRootAddress(), "Cabinet.xml")) : "";
+	/// <summary>The text of Melvotra's VOCABULARY term (the launcher holds a class of the same name).</summary>
+	static string Term(string name)
+	{
+		object term = typeof(ShopBehaviour).Assembly.GetType("VOCABULARY").GetField(name).GetValue(null);
+		return (string)term.GetType().GetMethod("Get", Type.EmptyTypes).Invoke(term, null);
+	}
+	static void Click(GameObject button) => button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+	static ProductPageBottomButtonsBehaviour Bottom => Screens.ScoreMasterpieceProductPage.ProductPagePanel.PPBottomButtons;
 
 	/// <summary>Opens a score's page as the shop does (the masterpiece product page on the desktop build) and waits for its details.</summary>
 	static ProductPagePanelBehaviour OpenScore(MelvotraRun run, int id)
@@ -50,6 +68,106 @@ public class ShopTests
 		Assert.True(Screens.ScoreMasterpieceProductPage.IsOpened);
 		Assert.Equal("Minuet in G", page.SongName.text);
 		Assert.Equal("Christian Petzold", page.ComposerName.text);
+		NoExceptions(run);
+	}
+
+	static void MasterpiecePage()
+	{
+		using MelvotraRun run = SignedIn(state: s => s.Scores.Add(new Score { Id = 80200, PostId = 80200, Title = "Ode to Joy", Composer = "Ludwig van Beethoven", InstrumentId = 42, LevelId = 2,
+			Accompaniment = "Piano and orchestra", Style = "Classical", PriceCode = "5", Price = "499", Date = "2024-05-01 09:00:00" }));
+		ProductPagePanelBehaviour page = OpenScore(run, Free);
+		MasterpieceSelectorGroupBehaviour arrangements = Screens.ScoreMasterpieceProductPage.MasterpiecePanel.ArrangementSelectorGroup;
+		var selectors = arrangements.Layout.GetComponentsInChildren<MasterSelectorBehaviour>().ToDictionary(x => x.Text);
+		Assert.Equal(new[] { "Piano and orchestra", "Piano solo" }, selectors.Keys.OrderBy(k => k));
+		selectors["Piano and orchestra"].AdvancedToggle.NativeToggle.isOn = true;
+		Until(run, () => page.CurrentShoppingItem.SongId == 80200 && page.HasDetails);
+		Assert.Equal("Ode to Joy", page.SongName.text);
+		NoExceptions(run);
+	}
+
+	static void PreviewAndWishlist()
+	{
+		using MelvotraRun run = SignedIn(state: s => s.Scores.Single(x => x.Id == Greensleeves).Audio = "covers/80102.png");
+		ProductPagePanelBehaviour page = OpenScore(run, Greensleeves);
+		Click(page.AudioStreamButton.gameObject);
+		Until(run, () => page.AudioStreamButton.MyState == AudioButtonState.Play);
+		page.WishlistToggle.NativeToggle.isOn = true;
+		Until(run, () => Ann(run).Wishlist.Contains(Greensleeves));
+		run.RunFor(1);
+		page.WishlistToggle.NativeToggle.isOn = false;
+		Until(run, () => Ann(run).Wishlist.Count == 0 && Sent(run, "iRemoveFromWishlist"));
+		NoExceptions(run);
+	}
+
+	static void AddFreeScore()
+	{
+		using MelvotraRun run = SignedIn();
+		OpenScore(run, Free);
+		Click(Bottom.DownloadButton);
+		Until(run, () => Ann(run).Purchases.Any(p => p.SongId == Free) && CabinetXml.Contains("76489"));
+		Purchase taken = Ann(run).Purchases.Single();
+		Assert.Equal("0", taken.Price);
+		Assert.False(taken.BySubscription);
+		NoExceptions(run);
+	}
+
+	/// <summary>Clicks a button of the paid score's page that leaves for the web; the URL opened.</summary>
+	static string ToTheWeb(MelvotraRun run, GameObject button)
+	{
+		OpenScore(run, Minuet);
+		Click(button);
+		return Assert.Single(Application.OpenedURLs);
+	}
+
+	static void WebShopPurchase()
+	{
+		using MelvotraRun run = SignedIn();
+		string url = ToTheWeb(run, Bottom.BuyButton);
+		string token = PlayerPrefs.GetString(PlayerPrefsKeys.AuthToken);
+		Assert.StartsWith("https://webshop.example/en/desktop/login/?token=" + token + "&platform=", url);
+		Assert.EndsWith("&instrumentId=42&postId=80101&score-action=add-to-cart", url);
+		// The web shop records the purchase for the account the token names; back in the app, the alert shows and the score opens on its page.
+		run.Store.Update(s => s.Accounts.Single(a => a.Email == s.Tokens[token].Email).Purchases
+			.Add(new Purchase { SongId = Minuet, Date = Store.Now, Price = "4.99", Currency = "EUR", Store = "web", TransactionId = "web-1" }));
+		Screens.ClosePanel(Screens.ScoreMasterpieceProductPage);
+		EngineLoop.SendApplicationFocus(true);
+		Until(run, () => Screens.UniversalPopup.IsOpened && PopupTitle == Term("FromWebShopScoresTitle"));
+		Until(run, () => CabinetXml.Contains("80101") && Screens.ScoreMasterpieceProductPage.IsOpened && Screens.ScoreMasterpieceProductPage.ProductPagePanel.CurrentShoppingItem?.SongId == Minuet);
+		NoExceptions(run);
+	}
+
+	static void WebSubscription()
+	{
+		using MelvotraRun run = SignedIn();
+		string url = ToTheWeb(run, Bottom.GoPremiumButton);
+		Assert.EndsWith("&redirectUrl=premium", url);
+		run.Store.Update(s => s.Accounts.Single(a => a.Email == Email).Subscription = new Subscription { Expires = Future(30), Platform = "web", BeenSubscribed = true });
+		EngineLoop.SendApplicationFocus(true);
+		Until(run, () => Screens.UniversalPopup.IsOpened && PopupTitle == Term("FromWebShopSubscriptionTitle"));
+		Assert.True(AccessManager.Instance.Subscription.IsSubscriptionActive);
+		Until(run, () => Bottom.DownloadButton.activeSelf && !Bottom.BuyButton.activeSelf);
+		NoExceptions(run);
+	}
+
+	static void DeepLinkToScore()
+	{
+		using MelvotraRun run = SignedIn(a => a.Subscription = new Subscription { Expires = Future(30), Platform = "web", BeenSubscribed = true });
+		BasicObjects.Instance.Shop.HandleDeepLinkString("instrumentId>42|postId>80102");
+		ProductPagePanelBehaviour page = Screens.ScoreMasterpieceProductPage.ProductPagePanel;
+		Until(run, () => page.CurrentShoppingItem?.SongId == Greensleeves && page.HasDetails);
+		Assert.Equal("Greensleeves", page.SongName.text);
+		NoExceptions(run);
+	}
+
+	static void UnknownScoreId()
+	{
+		using MelvotraRun run = SignedIn();
+		BasicObjects.Instance.Shop.OpenScoreDetailsById(0, ShopStateBehaviour.ScoreType.Regular, new PurchaseSource(UILocation.Discover));
+		Assert.False(Screens.ScoreMasterpieceProductPage.IsOpened);
+		BasicObjects.Instance.Shop.OpenScoreDetailsById(99999, ShopStateBehaviour.ScoreType.Regular, new PurchaseSource(UILocation.Discover));
+		Until(run, () => Sent(run, "iGetSongMaster"));
+		run.RunFor(2);
+		Assert.Null(Screens.ScoreMasterpieceProductPage.ProductPagePanel.CurrentShoppingItem);
 		NoExceptions(run);
 	}
 }
