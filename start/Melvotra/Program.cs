@@ -72,9 +72,22 @@ public static class MelvotraScenes
 		With(Root<DiscoverPanelBehaviour>(), d => { d.CategorySectionPrefab = Prefab<CategorySectionBehaviour>(); d.ScrollManager = Blank<DisablingScrollBehaviour>(); });
 		Root<NavigationBarBehaviour>();
 		ProductPages();
+		ShopParts();
 	}
 
-	/// <summary>The desktop product pages (score, bundle, band): each holds its masterpiece part (the piece's selectors) and its score page as shown parts.</summary>
+	/// <summary>The shop's other parts: the notification manager; discover's rows (a category row lays out its own banners) and the section panel, each in its own layout or grid.</summary>
+	private static void ShopParts()
+	{
+		UnityEngine.Object.FindObjectOfType<ShopBehaviour>(true).NotificationManager = Root<NotificationManagerBehaviour>();
+		DiscoverPanelBehaviour discover = UnityEngine.Object.FindObjectOfType<DiscoverPanelBehaviour>(true);
+		OnLoaded(() =>
+		{
+			Parts(discover, "layout");
+			Parts(discover.CategorySectionPrefab, "Layout");
+			Parts(discover.SectionPanel, nameof(discover.SectionPanel.grid));
+		});
+	}
+
 	private static void ProductPages()
 	{
 		ScreenManager screens = UnityEngine.Object.FindObjectOfType<ScreenManager>(true);
@@ -86,73 +99,80 @@ public static class MelvotraScenes
 	private static MasterpieceProductPanelBehaviour ProductPage(ShopStateBehaviour.ScoreType type)
 	{
 		MasterpieceProductPanelBehaviour page = Blank<MasterpieceProductPanelBehaviour>();
-		Parts(page, nameof(page.MasterpiecePanel), nameof(page.ProductPagePanel), nameof(page.LeftScrollLayout), nameof(page.LeftPreloader));
-		MasterpiecePanelBehaviour master = page.MasterpiecePanel;
-		ProductPagePanelBehaviour product = page.ProductPagePanel;
-		master.IsCombinedPanel = product.IsCombinedPanel = true;
-		product.ScoreType = type;
-		// One name and picture on the page: the masterpiece part fills the score page's own.
-		master.ComposerNameText = product.ComposerName = Shown<Text>(product.transform);
-		master.SongNameText = product.SongName = Shown<Text>(product.transform);
-		master.BundleNameText = product.CombinedName = Shown<Text>(product.transform);
-		master.Image = product.SongImage = Shown<RawImage>(product.transform);
-		(master.onSelectedShoppingItemChanged = new MasterpiecePanelBehaviour.ShoppingItemUnityEvent()).AddListener(page.OnMasterpieceSelectorsChanged);
-		// The piece's selectors (sub-instrument, arrangement, level): each lays out copies of its selector prefab, a label with a toggle.
-		Parts(master, nameof(master.SelectorsLayout), nameof(master.SubInstrumentSelectorGroup), nameof(master.ArrangementSelectorGroup), nameof(master.LevelSelectorGroup),
-			nameof(master.FreeScoreMarker), nameof(master.ViewDetailsButton), nameof(master.BottomPanelFitter));
-		foreach (MasterpieceSelectorGroupBehaviour group in new[] { master.SubInstrumentSelectorGroup, master.ArrangementSelectorGroup, master.LevelSelectorGroup })
+		OnLoaded(() =>
 		{
-			Parts(group, nameof(group.Layout));
-			(group.onSelectionChanged = new MasterSelectorBehaviour.UnitySelectorEvent()).AddListener(_ => master.UpdateSelectedSong());
-			group.SelectorPrefab = Prefab<MasterSelectorBehaviour>();
-			group.SelectorPrefab.AdvancedToggle = Shown<GameObjectToggleBehaviour>(group.SelectorPrefab.transform);
-			Parts(group.SelectorPrefab, nameof(MasterSelectorBehaviour.TextWrapper));
-		}
-		Parts(product, nameof(product.LocalPreloader), nameof(product.Header), nameof(product.HeaderTopPart), nameof(product.ButtonsGroup), nameof(product.ContentCollapsed),
-			nameof(product.ContentExpanded), nameof(product.BundleLinesLayout), nameof(product.PPBottomButtons));
-		// The score's details: their layouts, and the features list (its title and feature rows in the layout's own container).
-		ProductPageDetailsBigBehaviour details = product.ContentExpanded;
-		details.ProductPage = product;
-		Parts(details, nameof(details.MainLayoutBuilder), nameof(details.InfoBlockLayoutBuilder), nameof(details.ConductorBlock), nameof(details.LeftSideLayoutBuilder),
-			nameof(details.RightSideLayoutBuilder), nameof(details.FeaturesLayoutBuilder), nameof(details.TagsText), nameof(details.InBundlesLayoutBuilder), nameof(details.CreditsLayoutBuilder));
-		details.FeaturesContainer = details.FeaturesLayoutBuilder.gameObject;
-		details.FeaturesTitle = Shown<RectTransform>(details.FeaturesLayoutBuilder.transform).gameObject;
-		// The page's controls: the wishlist toggle, the bottom buttons (subscribe, buy, add) and the preview buttons, which show their progress on a ring.
-		(product.WishlistToggle = Shown<GameObjectToggleBehaviour>(product.transform)).NativeToggle.onValueChanged.AddListener(_ => product.OnWishlistClick());
-		product.WishlistToggle.NativeToggle.group = Shown<ToggleGroup>(product.WishlistToggle.transform); // a lone toggle: it may be off
-		product.WishlistToggle.NativeToggle.group.allowSwitchOff = true;
-		ProductPageBottomButtonsBehaviour bottom = product.PPBottomButtons;
-		bottom.ProductPage = product;
-		bottom.GoPremiumButton = Clicks(bottom.transform, bottom.OnGoPremiumClick);
-		bottom.BuyButton = Clicks(bottom.transform, bottom.OnBuyButtonClick);
-		bottom.DownloadButton = Clicks(bottom.transform, bottom.OnDownloadButtonClick);
-		foreach (Component owner in new Component[] { master, product })
-		{
-			Parts(owner, "AudioStreamButton");
-			AudioStreamButtonWithProgressBehaviour audio = (AudioStreamButtonWithProgressBehaviour)owner.GetType().GetField("AudioStreamButton").GetValue(owner);
-			audio.ProgressBar = Shown<CircleProgressBarBehaviour>(audio.transform);
-			audio.gameObject.AddComponent<Button>().onClick.AddListener(audio.OnClick);
-		}
+			Parts(page, nameof(page.MasterpiecePanel), nameof(page.ProductPagePanel), nameof(page.LeftScrollLayout), nameof(page.LeftPreloader));
+			MasterpiecePanelBehaviour master = page.MasterpiecePanel;
+			ProductPagePanelBehaviour product = page.ProductPagePanel;
+			master.IsCombinedPanel = product.IsCombinedPanel = true;
+			product.ScoreType = type;
+			// One name and picture on the page: the masterpiece part fills the score page's own.
+			master.ComposerNameText = product.ComposerName;
+			master.SongNameText = product.SongName;
+			master.BundleNameText = product.CombinedName;
+			master.Image = product.SongImage;
+			master.onSelectedShoppingItemChanged.AddListener(page.OnMasterpieceSelectorsChanged);
+			// The piece's selectors (sub-instrument, arrangement, level): each lays out copies of its selector prefab, a label with a toggle.
+			Parts(master, nameof(master.SelectorsLayout), nameof(master.SubInstrumentSelectorGroup), nameof(master.ArrangementSelectorGroup), nameof(master.LevelSelectorGroup),
+				nameof(master.FreeScoreMarker), nameof(master.ViewDetailsButton), nameof(master.BottomPanelFitter));
+			foreach (MasterpieceSelectorGroupBehaviour group in new[] { master.SubInstrumentSelectorGroup, master.ArrangementSelectorGroup, master.LevelSelectorGroup })
+			{
+				Parts(group, nameof(group.Layout));
+				group.onSelectionChanged.AddListener(_ => master.UpdateSelectedSong());
+				group.SelectorPrefab.AdvancedToggle = Shown<GameObjectToggleBehaviour>(group.SelectorPrefab.transform);
+			}
+			Parts(product, nameof(product.LocalPreloader), nameof(product.Header), nameof(product.HeaderTopPart), nameof(product.ButtonsGroup), nameof(product.ContentCollapsed),
+				nameof(product.ContentExpanded), nameof(product.BundleLinesLayout), nameof(product.PPBottomButtons));
+			// The score's details: their layouts, and the features list (its title and feature rows in the layout's own container).
+			ProductPageDetailsBigBehaviour details = product.ContentExpanded;
+			details.ProductPage = product;
+			Parts(details, nameof(details.MainLayoutBuilder), nameof(details.InfoBlockLayoutBuilder), nameof(details.ConductorBlock), nameof(details.LeftSideLayoutBuilder),
+				nameof(details.RightSideLayoutBuilder), nameof(details.FeaturesLayoutBuilder), nameof(details.TagsText), nameof(details.InBundlesLayoutBuilder), nameof(details.CreditsLayoutBuilder));
+			details.FeaturesContainer = details.FeaturesLayoutBuilder.gameObject;
+			details.FeaturesTitle.transform.SetParent(details.FeaturesLayoutBuilder.transform, false);
+			// The page's controls: the wishlist toggle, the bottom buttons (subscribe, buy, add) and the preview buttons, which show their progress on a ring.
+			(product.WishlistToggle = Shown<GameObjectToggleBehaviour>(product.transform)).NativeToggle.onValueChanged.AddListener(_ => product.OnWishlistClick());
+			ProductPageBottomButtonsBehaviour bottom = product.PPBottomButtons;
+			bottom.ProductPage = product;
+			Clicks(bottom.GoPremiumButton, bottom.OnGoPremiumClick);
+			Clicks(bottom.BuyButton, bottom.OnBuyButtonClick);
+			Clicks(bottom.DownloadButton, bottom.OnDownloadButtonClick);
+			foreach (Component owner in new Component[] { master, product })
+			{
+				Parts(owner, "AudioStreamButton");
+				AudioStreamButtonWithProgressBehaviour audio = (AudioStreamButtonWithProgressBehaviour)owner.GetType().GetField("AudioStreamButton").GetValue(owner);
+				CircleProgressBarBehaviour ring = Shown<CircleProgressBarBehaviour>(audio.transform);
+				ring.fillImage = ring.gameObject.AddComponent<Image>();
+				audio.ProgressBar = ring;
+				Clicks(audio.gameObject, audio.OnClick);
+			}
+		});
 		return page;
 	}
 
-	/// <summary>A shown button under the parent whose click reaches the handler.</summary>
-	private static GameObject Clicks(Transform parent, UnityAction onClick)
+	/// <summary>Wiring that needs the scene's placeholders: done once the scene has loaded (a scene file has both at once).</summary>
+	private static void OnLoaded(Action wire)
 	{
-		Button button = Shown<Button>(parent);
-		button.onClick.AddListener(onClick);
-		return button.gameObject;
+		UnityAction<Scene, LoadSceneMode> once = null;
+		once = (scene, mode) =>
+		{
+			SceneManager.sceneLoaded -= once;
+			wire();
+		};
+		SceneManager.sceneLoaded += once;
 	}
 
-	/// <summary>Shown parts of the owner, one of its own per named field (of the field's type), under it.</summary>
+	/// <summary>The object becomes a button whose click reaches the handler.</summary>
+	private static void Clicks(GameObject target, UnityAction onClick) => (target.GetComponent<Button>() ?? target.AddComponent<Button>()).onClick.AddListener(onClick);
+
+	/// <summary>The owner's own objects for the named fields (the placeholders made for them) become its shown parts, under it.</summary>
 	private static void Parts(Component owner, params string[] fields)
 	{
 		foreach (string name in fields)
 		{
-			FieldInfo field = owner.GetType().GetField(name);
-			GameObject part = new GameObject(name, typeof(RectTransform), field.FieldType);
+			Component part = (Component)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner);
 			part.transform.SetParent(owner.transform, false);
-			field.SetValue(owner, part.GetComponent(field.FieldType));
+			part.gameObject.SetActive(true);
 		}
 	}
 

@@ -17,6 +17,8 @@ public class ShopTests
 	[Fact] public void AScoreBoughtInTheWebShopOpensOnItsPageOnReturn() => FreshApp.Run(GetType(), nameof(WebShopPurchase));
 	[Fact] public void ASubscriptionTakenOnTheWebIsPickedUpOnReturn() => FreshApp.Run(GetType(), nameof(WebSubscription));
 	[Fact] public void APostIdDeepLinkOpensTheScoresPage() => FreshApp.Run(GetType(), nameof(DeepLinkToScore));
+	[Fact] public void DiscoverRowsListTheirScoresAndSeeAllAsksForTheWholeRow() => FreshApp.Run(GetType(), nameof(DiscoverFeed));
+	[Fact] public void RatePromptIsRememberedAndTheNotificationPromptOpensWithoutThrowing() => FreshApp.Run(GetType(), nameof(RateAndNotify));
 	[Fact] public void AnUnknownOrZeroScoreIdOpensNothingAndThrowsNothing() => FreshApp.Run(GetType(), nameof(UnknownScoreId));
 
 	const string Email = "ann@example.com", Action = "POST ws.sheetmusic.example/desktop/index.php ";
@@ -168,6 +170,39 @@ public class ShopTests
 		Until(run, () => Sent(run, "iGetSongMaster"));
 		run.RunFor(2);
 		Assert.Null(Screens.ScoreMasterpieceProductPage.ProductPagePanel.CurrentShoppingItem);
+		NoExceptions(run);
+	}
+
+	static void DiscoverFeed()
+	{
+		// The server answers a whole category by the category's own id (here the category row's id).
+		using MelvotraRun run = SignedIn(state: s => s.Banners.Add(new Banner { Id = 5, Kind = "category", Title = "Baroque", Filters = { ["style"] = "Baroque" } }));
+		UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>().OnDiscoverClick();
+		Until(run, () => Count(run, "iGetSection") >= 5);
+		run.RunFor(2);
+		var rows = Screens.Discover.GetComponentsInChildren<Melvotra.Discover.ShoppingItemSectionBehaviour>();
+		Assert.Equal(new[] { Minuet }, rows.Single(r => r.Id == "2").GetComponentsInChildren<ShoppingItemBehaviour>().Select(i => i.Item.SongId));
+		// "See all" on the category row asks for the whole category; the section panel lists it in its own grid.
+		Melvotra.Discover.CategorySectionBehaviour categories = Screens.Discover.GetComponentInChildren<Melvotra.Discover.CategorySectionBehaviour>();
+		categories.OnSeeAllClick();
+		Until(run, () => Screens.Discover.SectionPanel.grid.GetComponentsInChildren<ShoppingItemBehaviour>().Any(i => i.Item.SongId == Minuet));
+		Assert.True(Sent(run, "iGetFullCategory"));
+		NoExceptions(run);
+	}
+
+	static void RateAndNotify()
+	{
+		using MelvotraRun run = SignedIn();
+		BasicObjects.Instance.Shop.ShowRateAppPopup(false, new PurchaseSource(UILocation.Discover));
+		Assert.Equal(Term("RateTitle"), PopupTitle);
+		Screens.UniversalPopup.OnButton1Click();
+		run.RunFor(1);
+		Assert.Equal(1, PlayerPrefs.GetInt(PlayerPrefsKeys.UserRatedApp));
+		BasicObjects.Instance.Shop.ShowNotificationPopup(new PurchaseSource(UILocation.Discover));
+		Assert.Equal(Term("NotificationTitle"), PopupTitle);
+		Screens.UniversalPopup.OnButton1Click();
+		run.RunFor(1);
+		Assert.Equal(1, PlayerPrefs.GetInt(PlayerPrefsKeys.IsNotificationPopupShown));
 		NoExceptions(run);
 	}
 }

@@ -39,6 +39,7 @@ namespace Melvotra.Discover
             // Set before the banner list is checked, so an empty section still updates the title
             // before it is removed.
             TitleCaption = jo.list[2].list[1].str;
+            CurrentSectionType = DiscoverPanelBehaviour.SectionType.Banners; // as the other sections set theirs: "see all" asks for the banner
 
             JSONObject banners = jo.list[2].list[2];
             List<BannerData> dataItems = new List<BannerData>();

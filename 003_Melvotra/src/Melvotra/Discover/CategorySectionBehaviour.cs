@@ -25,6 +25,7 @@ namespace Melvotra.Discover
             }
 
             TitleCaption = jo.list[2].list[1].str;
+            CurrentSectionType = DiscoverPanelBehaviour.SectionType.Categories; // as the other sections set theirs: "see all" asks for the category
 
             JSONObject categories = jo.list[2].list[2];
 
