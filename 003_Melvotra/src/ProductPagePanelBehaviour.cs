@@ -1196,22 +1196,28 @@ public class ProductPagePanelBehaviour : PanelBase
         }
         else if (!IAPManager.IsPurchased(CurrentShoppingItem.SongId))
         {
-            // A free, non-subscription download is recorded as a purchase with price 0 and
-            // currency "000". testFlight is 1 on any build not using the production analytics
-            // token.
-            var form = new WWWForm();
-            form.AddField("action", "iSetTomProductPurchase");
-            form.AddField("langCode", VOCABULARY.GetCurrentWebLangCode());
-            form.AddField("email", BasicObjects.Instance.SettingsManager.GetUserEmail());
-            form.AddField("songId", CurrentShoppingItem.SongId);
-            form.AddField("price", "0");
-            form.AddField("currency", "000");
-            form.AddField("store", MyPlatform.GetCurrentPlatformString());
-            form.AddField("testFlight", MixPanelManagerBehaviour.MixpanelTokenType == MIXPANEL_TOKEN.PC ? 0 : 1);
-            MelvotraRequest tr = new MelvotraRequest(this, form, "", 15, "iSetTomProductPurchase", true);
-            yield return tr.coroutine;
+            yield return RecordFreeTake(this, CurrentShoppingItem.SongId).coroutine;
         }
 
+    }
+
+    /// <summary>
+    /// A free, non-subscription download is recorded as a purchase with price 0 and currency
+    /// "000" (also for a free score taken from a shop list). testFlight is 1 on any build not
+    /// using the production analytics token.
+    /// </summary>
+    public static MelvotraRequest RecordFreeTake(MonoBehaviour owner, int songId)
+    {
+        var form = new WWWForm();
+        form.AddField("action", "iSetTomProductPurchase");
+        form.AddField("langCode", VOCABULARY.GetCurrentWebLangCode());
+        form.AddField("email", BasicObjects.Instance.SettingsManager.GetUserEmail());
+        form.AddField("songId", songId);
+        form.AddField("price", "0");
+        form.AddField("currency", "000");
+        form.AddField("store", MyPlatform.GetCurrentPlatformString());
+        form.AddField("testFlight", MixPanelManagerBehaviour.MixpanelTokenType == MIXPANEL_TOKEN.PC ? 0 : 1);
+        return new MelvotraRequest(owner, form, "", 15, "iSetTomProductPurchase", true);
     }
 
     /// <summary>

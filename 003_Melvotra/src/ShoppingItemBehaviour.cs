@@ -315,6 +315,8 @@ public class ShoppingItemBehaviour : MonoBehaviour, IView<ShoppingItem>
                 downloader.SaveSongToCabinet(Item.SongId, bySubscription, OnShoppingItemAddedToCabinet, Item.IsBundle);
                 if (bySubscription)
                     downloader.LogSubscriptionDownload(Item.SongId);
+                else if (!IAPManager.IsPurchased(Item.SongId))
+                    ProductPagePanelBehaviour.RecordFreeTake(this, Item.SongId);
             }
         }
         else if (MyPlatform.PC || MyPlatform.MAC || MyPlatform.EDITOR)

@@ -75,7 +75,7 @@ public static class MelvotraScenes
 		ShopParts();
 	}
 
-	/// <summary>The shop's other parts: the notification manager; discover's rows (a category row lays out its own banners) and the section panel, each in its own layout or grid.</summary>
+	/// <summary>The shop's other parts: the notification manager; discover's rows (a category row lays out its own banners), the section panel and the search panel, each in its own layout or grid.</summary>
 	private static void ShopParts()
 	{
 		UnityEngine.Object.FindObjectOfType<ShopBehaviour>(true).NotificationManager = Root<NotificationManagerBehaviour>();
@@ -85,6 +85,10 @@ public static class MelvotraScenes
 			Parts(discover, "layout");
 			Parts(discover.CategorySectionPrefab, "Layout");
 			Parts(discover.SectionPanel, nameof(discover.SectionPanel.grid));
+			// The search panel: its field (typing searches), its scroll and its own results grid.
+			SearchPanelBehaviour search = UnityEngine.Object.FindObjectOfType<SearchPanelBehaviour>(true);
+			Parts(search, nameof(search.SearchInput), nameof(search.SongsScroll), nameof(search.CustomGrid));
+			search.SearchInput.Input.onValueChanged.AddListener(_ => search.OnKeywordValueChangedHandler());
 		});
 	}
 

@@ -19,6 +19,9 @@ public class ShopTests
 	[Fact] public void APostIdDeepLinkOpensTheScoresPage() => FreshApp.Run(GetType(), nameof(DeepLinkToScore));
 	[Fact] public void DiscoverRowsListTheirScoresAndSeeAllAsksForTheWholeRow() => FreshApp.Run(GetType(), nameof(DiscoverFeed));
 	[Fact] public void RatePromptIsRememberedAndTheNotificationPromptOpensWithoutThrowing() => FreshApp.Run(GetType(), nameof(RateAndNotify));
+	[Fact] public void SearchListsTheMatchingScoresInItsGridAndAResultOpensItsPage() => FreshApp.Run(GetType(), nameof(SearchKeywords));
+	[Fact] public void AOneLetterKeywordSearchesNothingAndNoResultsAreSaid() => FreshApp.Run(GetType(), nameof(SearchRules));
+	[Fact] public void AFreeScoreTakenFromASearchResultIsRecordedAsAFreeTake() => FreshApp.Run(GetType(), nameof(FreeTakeFromSearch));
 	[Fact] public void AnUnknownOrZeroScoreIdOpensNothingAndThrowsNothing() => FreshApp.Run(GetType(), nameof(UnknownScoreId));
 
 	const string Email = "ann@example.com", Action = "POST ws.sheetmusic.example/desktop/index.php ";
@@ -203,6 +206,55 @@ public class ShopTests
 		Screens.UniversalPopup.OnButton1Click();
 		run.RunFor(1);
 		Assert.Equal(1, PlayerPrefs.GetInt(PlayerPrefsKeys.IsNotificationPopupShown));
+		NoExceptions(run);
+	}
+
+	/// <summary>Types the keyword into the search panel's field (the search tab open) and waits for the search it runs.</summary>
+	static SearchPanelBehaviour Search(MelvotraRun run, string keyword)
+	{
+		UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>().OnSearchClick();
+		run.RunFor(1);
+		int before = Count(run, "iGetQuickMasters");
+		Screens.Search.SearchInput.Input.text = keyword;
+		run.RunFor(2);
+		Until(run, () => Count(run, "iGetQuickMasters") > before || keyword.Length == 1);
+		run.RunFor(1);
+		return Screens.Search;
+	}
+
+	static ShoppingItemBehaviour[] Results => Screens.Search.CustomGrid.GetComponentsInChildren<ShoppingItemBehaviour>();
+
+	static void SearchKeywords()
+	{
+		using MelvotraRun run = SignedIn();
+		Search(run, "Ode to");
+		Assert.Equal(new[] { Free }, Results.Select(i => i.Item.SongId));
+		Results[0].OnImageClick();
+		ProductPagePanelBehaviour page = Screens.ScoreMasterpieceProductPage.ProductPagePanel;
+		Until(run, () => page.CurrentShoppingItem?.SongId == Free && page.HasDetails);
+		Assert.Equal("Ode to Joy", page.SongName.text);
+		NoExceptions(run);
+	}
+
+	static void SearchRules()
+	{
+		using MelvotraRun run = SignedIn();
+		Search(run, "Ode to");
+		int sent = Count(run, "iGetQuickMasters");
+		Search(run, "M");
+		Assert.Equal(sent, Count(run, "iGetQuickMasters"));
+		Search(run, "Nocturne");
+		Assert.Empty(Results);
+		Assert.True(Screens.Search.NoResultsFoundTxt.activeInHierarchy);
+		NoExceptions(run);
+	}
+
+	static void FreeTakeFromSearch()
+	{
+		using MelvotraRun run = SignedIn();
+		Search(run, "Ode to");
+		Results.Single().OnBuyButtonClick(false);
+		Until(run, () => Ann(run).Purchases.Any(p => p.SongId == Free && p.Price == "0") && CabinetXml.Contains("76489"));
 		NoExceptions(run);
 	}
 }
