@@ -60,9 +60,16 @@ public class ShopTests
 	static ProductPagePanelBehaviour OpenScore(MelvotraRun run, int id)
 	{
 		BasicObjects.Instance.Shop.OpenScoreDetailsById(id, ShopStateBehaviour.ScoreType.Regular, new PurchaseSource(UILocation.Discover));
+		ProductPagePanelBehaviour page = PageOf(run, id);
+		run.RunFor(1);
+		return page;
+	}
+
+	/// <summary>Waits until the desktop product page shows the score with its details.</summary>
+	static ProductPagePanelBehaviour PageOf(MelvotraRun run, int id)
+	{
 		ProductPagePanelBehaviour page = Screens.ScoreMasterpieceProductPage.ProductPagePanel;
 		Until(run, () => page.CurrentShoppingItem?.SongId == id && page.HasDetails);
-		run.RunFor(1);
 		return page;
 	}
 
@@ -158,9 +165,7 @@ public class ShopTests
 	{
 		using MelvotraRun run = SignedIn(a => a.Subscription = new Subscription { Expires = Future(30), Platform = "web", BeenSubscribed = true });
 		BasicObjects.Instance.Shop.HandleDeepLinkString("instrumentId>42|postId>80102");
-		ProductPagePanelBehaviour page = Screens.ScoreMasterpieceProductPage.ProductPagePanel;
-		Until(run, () => page.CurrentShoppingItem?.SongId == Greensleeves && page.HasDetails);
-		Assert.Equal("Greensleeves", page.SongName.text);
+		Assert.Equal("Greensleeves", PageOf(run, Greensleeves).SongName.text);
 		NoExceptions(run);
 	}
 
@@ -230,9 +235,7 @@ public class ShopTests
 		Search(run, "Ode to");
 		Assert.Equal(new[] { Free }, Results.Select(i => i.Item.SongId));
 		Results[0].OnImageClick();
-		ProductPagePanelBehaviour page = Screens.ScoreMasterpieceProductPage.ProductPagePanel;
-		Until(run, () => page.CurrentShoppingItem?.SongId == Free && page.HasDetails);
-		Assert.Equal("Ode to Joy", page.SongName.text);
+		Assert.Equal("Ode to Joy", PageOf(run, Free).SongName.text);
 		NoExceptions(run);
 	}
 
