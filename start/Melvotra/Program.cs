@@ -72,16 +72,19 @@ public static class MelvotraScenes
 		With(Root<DiscoverPanelBehaviour>(), d => { d.CategorySectionPrefab = Prefab<CategorySectionBehaviour>(); d.ScrollManager = Blank<DisablingScrollBehaviour>(); });
 		Root<NavigationBarBehaviour>();
 		ProductPages();
-		ShopParts();
+		ShopParts(canvas);
 	}
 
-	/// <summary>The shop's other parts: the notification manager; discover's rows (a category row lays out its own banners), the section panel and the search panel, each in its own layout or grid.</summary>
-	private static void ShopParts()
+	/// <summary>The shop's other parts: the notification manager, the promo code popup; discover's rows (a category row lays out its own banners), the section panel and the search panel, each in its own layout or grid.</summary>
+	private static void ShopParts(RectTransform canvas)
 	{
 		UnityEngine.Object.FindObjectOfType<ShopBehaviour>(true).NotificationManager = Root<NotificationManagerBehaviour>();
 		DiscoverPanelBehaviour discover = UnityEngine.Object.FindObjectOfType<DiscoverPanelBehaviour>(true);
+		RedeemCodePanelBehaviour redeem = Popup<RedeemCodePanelBehaviour>(canvas);
 		OnLoaded(() =>
 		{
+			// The profile's redeem button opens the promo code popup.
+			UnityEngine.Object.FindObjectOfType<ScreenManager>(true).Profile.RedeemCodePanel = redeem;
 			Parts(discover, "layout");
 			Parts(discover.CategorySectionPrefab, "Layout");
 			Parts(discover.SectionPanel, nameof(discover.SectionPanel.grid));

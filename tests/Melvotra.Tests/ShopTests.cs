@@ -22,6 +22,8 @@ public class ShopTests
 	[Fact] public void SearchListsTheMatchingScoresInItsGridAndAResultOpensItsPage() => FreshApp.Run(GetType(), nameof(SearchKeywords));
 	[Fact] public void AOneLetterKeywordSearchesNothingAndNoResultsAreSaid() => FreshApp.Run(GetType(), nameof(SearchRules));
 	[Fact] public void AFreeScoreTakenFromASearchResultIsRecordedAsAFreeTake() => FreshApp.Run(GetType(), nameof(FreeTakeFromSearch));
+	[Fact] public void APromoCodeFromTheProfileGivesPremiumDays() => FreshApp.Run(GetType(), nameof(RedeemPromo));
+	[Fact] public void PromoCodesAreRefusedWhenUnknownOrUsedAgainOrSwitchedOff() => FreshApp.Run(GetType(), nameof(PromoRules));
 	[Fact] public void AnUnknownOrZeroScoreIdOpensNothingAndThrowsNothing() => FreshApp.Run(GetType(), nameof(UnknownScoreId));
 
 	const string Email = "ann@example.com", Action = "POST ws.sheetmusic.example/desktop/index.php ";
@@ -258,6 +260,56 @@ public class ShopTests
 		Search(run, "Ode to");
 		Results.Single().OnBuyButtonClick(false);
 		Until(run, () => Ann(run).Purchases.Any(p => p.SongId == Free && p.Price == "0") && CabinetXml.Contains("76489"));
+		NoExceptions(run);
+	}
+
+	/// <summary>Enters the code in the profile's redeem popup and submits it; waits for the server's answer.</summary>
+	static void Redeem(MelvotraRun run, string code)
+	{
+		int before = Count(run, "iActivatePromoCode");
+		Screens.ClosePanel(Screens.UniversalPopup);
+		Screens.Profile.OnRedeemCodeClick();
+		run.RunFor(0.5f);
+		RedeemCodePanelBehaviour panel = (RedeemCodePanelBehaviour)Screens.Profile.RedeemCodePanel;
+		panel.CodeInput.text = code;
+		panel.OnSubmit();
+		Until(run, () => Count(run, "iActivatePromoCode") > before && Screens.UniversalPopup.IsOpened);
+	}
+
+	static void RedeemPromo()
+	{
+		using MelvotraRun run = SignedIn(state: s =>
+		{
+			s.Settings.EnablePromocodes = true;
+			s.PromoCodes.Add(new PromoCode { Code = "SPRING30", Name = "Spring", SubscriptionDays = 30, Expires = Future(10) });
+		});
+		Redeem(run, "spring30");
+		Assert.Equal("Code redeemed", PopupTitle);
+		Until(run, () => AccessManager.Instance.Subscription.IsSubscriptionActive);
+		Assert.Equal("Spring", Ann(run).Subscription.Promos.Single().Name);
+		NoExceptions(run);
+	}
+
+	static void PromoRules()
+	{
+		using MelvotraRun run = SignedIn(state: s =>
+		{
+			s.Settings.EnablePromocodes = true;
+			s.PromoCodes.Add(new PromoCode { Code = "SCORES", ScoreIds = new List<int> { Greensleeves }, Expires = Future(3) });
+		});
+		Redeem(run, "NOPE");
+		Assert.Equal("Invalid code", PopupTitle);
+		Redeem(run, "SCORES");
+		Until(run, () => CabinetXml.Contains("80102"));
+		Redeem(run, "SCORES");
+		Assert.Equal("Already used", PopupTitle);
+		Assert.Single(Ann(run).Purchases);
+		// Switched off on the server (the app read it on at start): a code is refused.
+		Assert.True(SETTINGS.IsPromoCodeEnabled);
+		run.Store.Update(s => { s.Settings.EnablePromocodes = false; s.PromoCodes.Add(new PromoCode { Code = "LATE", SubscriptionDays = 30, Expires = Future(3) }); });
+		Redeem(run, "LATE");
+		Assert.Equal("Not available", PopupTitle);
+		Assert.Empty(Ann(run).Subscription.Promos);
 		NoExceptions(run);
 	}
 }
