@@ -189,6 +189,7 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 			ReloadShop(true, true);
 
 		BasicObjects.Instance.SettingsManager.GetShopInstrumentId();
+		bannersGettingCoroutine = StartCoroutine(GetBannersCoroutine()); // the shown panel's banners, for the shop instrument
 		UpdateStorePrices();
 		StartCoroutine(UpdateWishlistVisibility());
 	}
@@ -1557,9 +1558,9 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 		var tagValue = "";
 		var keyword = "";
 
+		var selectedFilters = new List<KeyValuePair<FilterType, string>>();
 		foreach (var filterTextData in filters)
 		{
-			var selectedFilters = new List<KeyValuePair<FilterType, string>>();
 
 			if (filterTextData.Key == "composer") selectedFilters.Add(new KeyValuePair<FilterType, string>(FilterType.Composers, filterTextData.Value));
 			if (filterTextData.Key == "style") selectedFilters.Add(new KeyValuePair<FilterType, string>(FilterType.MusicStyles, filterTextData.Value));
@@ -1573,6 +1574,8 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 			if (filterTextData.Key == "tagId") tagId = filterTextData.Value;
 			if (filterTextData.Key == "keywords") keyword = filterTextData.Value;
 		}
+		// The banner's filters are selected (the search below runs with them).
+		FiltersManager.SetFiltersByIds(selectedFilters, keyword);
 
 		if (!string.IsNullOrWhiteSpace(tagId))
 		{

@@ -92,6 +92,20 @@ public static class MelvotraScenes
 			SearchPanelBehaviour search = UnityEngine.Object.FindObjectOfType<SearchPanelBehaviour>(true);
 			Parts(search, nameof(search.SearchInput), nameof(search.SongsScroll), nameof(search.CustomGrid));
 			search.SearchInput.Input.onValueChanged.AddListener(_ => search.OnKeywordValueChangedHandler());
+			// Its banner slots (a picture each; a click searches with the banner's filters).
+			search.Banners = Enumerable.Range(0, 3).Select(i =>
+			{
+				BannerBehaviour banner = Shown<BannerBehaviour>(search.transform);
+				banner.Image = banner.gameObject.AddComponent<RawImage>();
+				Clicks(banner.gameObject, () => search.OnBannerClick(banner));
+				return banner;
+			}).ToArray();
+			// The bottom banners: discover's is the banner manager's discover slot; the countdown sales show on discover, my scores and the wishlist.
+			BannerManagerBehaviour banners = UnityEngine.Object.FindObjectOfType<BannerManagerBehaviour>(true);
+			Parts(discover, nameof(discover.BottomBanner));
+			banners.DiscoverBottomBanner = discover.BottomBanner;
+			MyCabinetMenuBehaviour scores = UnityEngine.Object.FindObjectOfType<MyCabinetMenuBehaviour>(true);
+			banners.CountdownBanners = new[] { discover.CountdownBanner, scores.CountdownBanner };
 		});
 	}
 

@@ -24,6 +24,7 @@ public class ShopTests
 	[Fact] public void AFreeScoreTakenFromASearchResultIsRecordedAsAFreeTake() => FreshApp.Run(GetType(), nameof(FreeTakeFromSearch));
 	[Fact] public void APromoCodeFromTheProfileGivesPremiumDays() => FreshApp.Run(GetType(), nameof(RedeemPromo));
 	[Fact] public void PromoCodesAreRefusedWhenUnknownOrUsedAgainOrSwitchedOff() => FreshApp.Run(GetType(), nameof(PromoRules));
+	[Fact] public void BannersPosterAndBottomBannerFollowTheServerAndTheSubscription() => FreshApp.Run(GetType(), nameof(BannersAndPosters));
 	[Fact] public void AnUnknownOrZeroScoreIdOpensNothingAndThrowsNothing() => FreshApp.Run(GetType(), nameof(UnknownScoreId));
 
 	const string Email = "ann@example.com", Action = "POST ws.sheetmusic.example/desktop/index.php ";
@@ -310,6 +311,32 @@ public class ShopTests
 		Redeem(run, "LATE");
 		Assert.Equal("Not available", PopupTitle);
 		Assert.Empty(Ann(run).Subscription.Promos);
+		NoExceptions(run);
+	}
+
+	static void BannersAndPosters()
+	{
+		using MelvotraRun run = SignedIn();
+		// The poster was shown once, as often as the server allows: a later check shows it no more.
+		Assert.Equal(1, PlayerPrefs.GetInt("PosterCountId1"));
+		Screens.Scores.CheckForPoster();
+		run.RunFor(3);
+		Assert.Equal(1, PlayerPrefs.GetInt("PosterCountId1"));
+		// Discover's bottom banner offers Premium to an account without it.
+		FreeTrialBannerBehaviour bottom = Screens.Discover.BottomBanner;
+		Until(run, () => bottom.IsSet && bottom.gameObject.activeInHierarchy);
+		Assert.Equal("Try Premium free for 7 days", bottom.MainText.text);
+		// The search panel shows the shop's banners; a click searches with the banner's filters.
+		UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>().OnSearchClick();
+		Until(run, () => Sent(run, "iGetBanners") && Screens.Search.Banners[0].Filters != null);
+		Click(Screens.Search.Banners[0].gameObject);
+		Until(run, () => Results.Select(i => i.Item.SongId).SequenceEqual(new[] { Free }));
+		// With Premium, the next refresh drops the bottom banner.
+		run.Store.Update(s => s.Accounts.Single(a => a.Email == Email).Subscription = new Subscription { Expires = Future(30), Platform = "web", BeenSubscribed = true });
+		IAPManager.Instance.StartCoroutine(IAPManager.Instance.CheckSubscriptionStatusCoroutine(true));
+		Until(run, () => AccessManager.Instance.Subscription.IsSubscriptionActive);
+		BasicObjects.Instance.BannerManager.UpdateBannerData();
+		Until(run, () => !bottom.gameObject.activeSelf);
 		NoExceptions(run);
 	}
 }
