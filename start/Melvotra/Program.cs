@@ -106,6 +106,12 @@ public static class MelvotraScenes
 			banners.DiscoverBottomBanner = discover.BottomBanner;
 			MyCabinetMenuBehaviour scores = UnityEngine.Object.FindObjectOfType<MyCabinetMenuBehaviour>(true);
 			banners.CountdownBanners = new[] { discover.CountdownBanner, scores.CountdownBanner };
+			// Discover's instrument picker sets the shop instrument; a new shop instrument (music theory or another) switches the navigation's tabs.
+			SelectInstrumentPanelBehaviour pick = discover.SelectInstrumentPanel;
+			Parts(pick, nameof(pick.Controller));
+			pick.Controller.InstrumentType = SelectInstrumentControllerBehaviour.InstrumentSelectType.Search;
+			pick.Controller.onSelectedEvent.AddListener(pick.UpdateSubInstrument);
+			UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>(true).onShopInstrumentChanged.AddListener(UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>(true).OnShopInstrumentChanged);
 		});
 	}
 

@@ -25,6 +25,7 @@ public class ShopTests
 	[Fact] public void APromoCodeFromTheProfileGivesPremiumDays() => FreshApp.Run(GetType(), nameof(RedeemPromo));
 	[Fact] public void PromoCodesAreRefusedWhenUnknownOrUsedAgainOrSwitchedOff() => FreshApp.Run(GetType(), nameof(PromoRules));
 	[Fact] public void BannersPosterAndBottomBannerFollowTheServerAndTheSubscription() => FreshApp.Run(GetType(), nameof(BannersAndPosters));
+	[Fact] public void PickingMusicTheoryInDiscoverSwitchesToTheMusicTheoryTab() => FreshApp.Run(GetType(), nameof(MusicTheory));
 	[Fact] public void AnUnknownOrZeroScoreIdOpensNothingAndThrowsNothing() => FreshApp.Run(GetType(), nameof(UnknownScoreId));
 
 	const string Email = "ann@example.com", Action = "POST ws.sheetmusic.example/desktop/index.php ";
@@ -337,6 +338,22 @@ public class ShopTests
 		Until(run, () => AccessManager.Instance.Subscription.IsSubscriptionActive);
 		BasicObjects.Instance.BannerManager.UpdateBannerData();
 		Until(run, () => !bottom.gameObject.activeSelf);
+		NoExceptions(run);
+	}
+
+	static void MusicTheory()
+	{
+		using MelvotraRun run = SignedIn();
+		UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>().OnDiscoverClick();
+		run.RunFor(1);
+		Screens.Discover.OnInstrumentClick();
+		run.RunFor(0.5f);
+		SelectInstrumentPanelBehaviour pick = Screens.Discover.SelectInstrumentPanel;
+		pick.Controller.OnButtonSelected(291);
+		pick.OnNextClicked();
+		// The tabs switch: discover gives way to the music-theory panel, which asks for the music-theory bundles.
+		Until(run, () => ScreenManager.IsOpened(Screens.MusicTheory) && Sent(run, "iGetQuickSongs"));
+		Assert.Equal(291, BasicObjects.Instance.SettingsManager.GetShopInstrumentId());
 		NoExceptions(run);
 	}
 }
