@@ -26,6 +26,7 @@ public class ShopTests
 	[Fact] public void PromoCodesAreRefusedWhenUnknownOrUsedAgainOrSwitchedOff() => FreshApp.Run(GetType(), nameof(PromoRules));
 	[Fact] public void BannersPosterAndBottomBannerFollowTheServerAndTheSubscription() => FreshApp.Run(GetType(), nameof(BannersAndPosters));
 	[Fact] public void PickingMusicTheoryInDiscoverSwitchesToTheMusicTheoryTab() => FreshApp.Run(GetType(), nameof(MusicTheory));
+	[Fact] public void OnDesktopAPaidScoreIsNeverTakenThroughTheStoreEvenWhenItWouldPay() => FreshApp.Run(GetType(), nameof(DesktopHasNoStorePurchase));
 	[Fact] public void AnUnknownOrZeroScoreIdOpensNothingAndThrowsNothing() => FreshApp.Run(GetType(), nameof(UnknownScoreId));
 
 	const string Email = "ann@example.com", Action = "POST ws.sheetmusic.example/desktop/index.php ";
@@ -355,5 +356,16 @@ public class ShopTests
 		Until(run, () => ScreenManager.IsOpened(Screens.MusicTheory) && Sent(run, "iGetQuickSongs"));
 		Assert.Equal(291, BasicObjects.Instance.SettingsManager.GetShopInstrumentId());
 		NoExceptions(run);
+	}
+
+	static void DesktopHasNoStorePurchase()
+	{
+		using MelvotraRun run = SignedIn();
+		UnityEngine.Purchasing.UnityPurchasing.TestPurchasesSucceed = true;
+		ToTheWeb(run, Bottom.BuyButton);
+		run.RunFor(3);
+		Assert.DoesNotContain(run.Requests, r => r.Contains("iSetTomProductPurchase"));
+		Assert.Empty(Ann(run).Purchases);
+		Assert.DoesNotContain("80101", CabinetXml);
 	}
 }
