@@ -75,12 +75,17 @@ public static class MelvotraScenes
 		ShopParts(canvas);
 	}
 
-	/// <summary>The shop's other parts: the notification manager, the promo code popup; discover's rows (a category row lays out its own banners), the section panel and the search panel, each in its own layout or grid.</summary>
+	/// <summary>The shop's other parts: the notification manager, the promo code popup, discover's instrument picker; discover's rows (a category row lays out its own banners), the section panel and the search panel, each in its own layout or grid.</summary>
 	private static void ShopParts(RectTransform canvas)
 	{
 		UnityEngine.Object.FindObjectOfType<ShopBehaviour>(true).NotificationManager = Root<NotificationManagerBehaviour>();
 		DiscoverPanelBehaviour discover = UnityEngine.Object.FindObjectOfType<DiscoverPanelBehaviour>(true);
 		RedeemCodePanelBehaviour redeem = Popup<RedeemCodePanelBehaviour>(canvas);
+		// Discover's own instrument picker (the profile has another): its choice sets the shop instrument.
+		SelectInstrumentPanelBehaviour pick = discover.SelectInstrumentPanel = Blank<SelectInstrumentPanelBehaviour>();
+		pick.Controller = Shown<SelectInstrumentControllerBehaviour>(pick.transform);
+		pick.Controller.InstrumentType = SelectInstrumentControllerBehaviour.InstrumentSelectType.Search;
+		(pick.Controller.onSelectedEvent = new SelectInstrumentControllerBehaviour.UnitySelectEvent()).AddListener(pick.UpdateSubInstrument);
 		OnLoaded(() =>
 		{
 			// The profile's redeem button opens the promo code popup.
@@ -100,17 +105,13 @@ public static class MelvotraScenes
 				Clicks(banner.gameObject, () => search.OnBannerClick(banner));
 				return banner;
 			}).ToArray();
-			// The bottom banners: discover's is the banner manager's discover slot; the countdown sales show on discover, my scores and the wishlist.
+			// The bottom banners: discover's is the banner manager's discover slot; the countdown sales show on discover and my scores.
 			BannerManagerBehaviour banners = UnityEngine.Object.FindObjectOfType<BannerManagerBehaviour>(true);
 			Parts(discover, nameof(discover.BottomBanner));
 			banners.DiscoverBottomBanner = discover.BottomBanner;
 			MyCabinetMenuBehaviour scores = UnityEngine.Object.FindObjectOfType<MyCabinetMenuBehaviour>(true);
 			banners.CountdownBanners = new[] { discover.CountdownBanner, scores.CountdownBanner };
-			// Discover's instrument picker sets the shop instrument; a new shop instrument (music theory or another) switches the navigation's tabs.
-			SelectInstrumentPanelBehaviour pick = discover.SelectInstrumentPanel;
-			Parts(pick, nameof(pick.Controller));
-			pick.Controller.InstrumentType = SelectInstrumentControllerBehaviour.InstrumentSelectType.Search;
-			pick.Controller.onSelectedEvent.AddListener(pick.UpdateSubInstrument);
+			// A new shop instrument (music theory or another) switches the navigation's tabs.
 			UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>(true).onShopInstrumentChanged.AddListener(UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>(true).OnShopInstrumentChanged);
 		});
 	}
