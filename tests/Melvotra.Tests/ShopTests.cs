@@ -38,11 +38,21 @@ public class ShopTests
 		MelvotraRun run = new MelvotraRun();
 		var a = new Account { Id = 77, Email = Email, Name = "Ann", InstrumentId = 42, LevelId = 1, Created = Store.Now };
 		account?.Invoke(a);
-		SignIn(run, a, state);
-		StartInShop(run, () => Sent(run, "iGetFullSubscriptionStatus") && Sent(run, "iGetQuickSections") && BasicObjects.Instance?.ScreenManager != null, settle: 3);
-		Screens.ClosePanel(Screens.PosterPanel);
-		run.RunFor(1);
-		return run;
+		try
+		{
+			SignIn(run, a, state);
+			run.Start();
+			Until(run, () => Sent(run, "iGetFullSubscriptionStatus") && Sent(run, "iGetQuickSections") && BasicObjects.Instance?.ScreenManager != null, 90); // generous: the machine is shared
+			run.RunFor(3);
+			Screens.ClosePanel(Screens.PosterPanel);
+			run.RunFor(1);
+			return run;
+		}
+		catch
+		{
+			run.Dispose(); // the next test starts with this one's settings undone
+			throw;
+		}
 	}
 
 	static ScreenManager Screens => BasicObjects.Instance.ScreenManager;
