@@ -27,6 +27,8 @@ public class ShopTests
 	[Fact] public void BannersPosterAndBottomBannerFollowTheServerAndTheSubscription() => FreshApp.Run(GetType(), nameof(BannersAndPosters));
 	[Fact] public void PickingMusicTheoryInDiscoverSwitchesToTheMusicTheoryTab() => FreshApp.Run(GetType(), nameof(MusicTheory));
 	[Fact] public void OnDesktopAPaidScoreIsNeverTakenThroughTheStoreEvenWhenItWouldPay() => FreshApp.Run(GetType(), nameof(DesktopHasNoStorePurchase));
+	[Fact] public void RestorePurchasesOnDesktopSendsNothing() => FreshApp.Run(GetType(), nameof(RestoreOnDesktop));
+	[Fact] public void TheReferralLinkIsShownAndCopied() => FreshApp.Run(GetType(), nameof(ReferralLink));
 	[Fact] public void AnUnknownOrZeroScoreIdOpensNothingAndThrowsNothing() => FreshApp.Run(GetType(), nameof(UnknownScoreId));
 
 	const string Email = "ann@example.com", Action = "POST ws.sheetmusic.example/desktop/index.php ";
@@ -377,5 +379,26 @@ public class ShopTests
 		Assert.DoesNotContain(run.Requests, r => r.Contains("iSetTomProductPurchase"));
 		Assert.Empty(Ann(run).Purchases);
 		Assert.DoesNotContain("80101", CabinetXml);
+	}
+
+	static void RestoreOnDesktop()
+	{
+		using MelvotraRun run = SignedIn();
+		Screens.Scores.OnRestorePurchaseClick();
+		run.RunFor(3);
+		Assert.DoesNotContain(run.Requests, r => r.Contains("iRestoreTomProducts"));
+		Assert.Empty(Application.OpenedURLs);
+	}
+
+	static void ReferralLink()
+	{
+		using MelvotraRun run = SignedIn();
+		ReferPanelBehaviour refer = Screens.Profile.ReferPanel;
+		Screens.Profile.OnReferClick();
+		Until(run, () => refer.LinkIF.text != "");
+		Assert.Equal("https://scores.example/r/77", refer.LinkIF.text);
+		refer.OnShareClick();
+		Assert.Equal("https://scores.example/r/77", GUIUtility.systemCopyBuffer);
+		NoExceptions(run);
 	}
 }
