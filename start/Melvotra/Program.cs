@@ -76,6 +76,8 @@ public static class MelvotraScenes
 		AccountPanels();
 		MyScoresPanels();
 		Connections();
+		ProductPages();
+		ShopParts(canvas);
 	}
 
 	/// <summary>My Scores' header (sort and view), folder panels (create, rename, copy or move, add scores), settings and all-purchases list.</summary>
@@ -221,6 +223,135 @@ public static class MelvotraScenes
 		placeholder.transform.SetParent(parent, false);
 		placeholder.gameObject.SetActive(true);
 		return placeholder.GetComponent<RectTransform>();
+	}
+
+	/// <summary>The shop's other parts: the notification manager, the promo code popup, discover's instrument picker; discover's rows (a category row lays out its own banners), the section panel and the search panel, each in its own layout or grid.</summary>
+	private static void ShopParts(RectTransform canvas)
+	{
+		UnityEngine.Object.FindObjectOfType<ShopBehaviour>(true).NotificationManager = Root<NotificationManagerBehaviour>();
+		DiscoverPanelBehaviour discover = UnityEngine.Object.FindObjectOfType<DiscoverPanelBehaviour>(true);
+		RedeemCodePanelBehaviour redeem = Popup<RedeemCodePanelBehaviour>(canvas);
+		// Discover's own instrument picker (the profile has another): its choice sets the shop instrument.
+		SelectInstrumentPanelBehaviour pick = discover.SelectInstrumentPanel = Blank<SelectInstrumentPanelBehaviour>();
+		pick.Controller = Shown<SelectInstrumentControllerBehaviour>(pick.transform);
+		pick.Controller.InstrumentType = SelectInstrumentControllerBehaviour.InstrumentSelectType.Search;
+		(pick.Controller.onSelectedEvent = new SelectInstrumentControllerBehaviour.UnitySelectEvent()).AddListener(pick.UpdateSubInstrument);
+		OnLoaded(() =>
+		{
+			// The profile's redeem button opens the promo code popup.
+			UnityEngine.Object.FindObjectOfType<ScreenManager>(true).Profile.RedeemCodePanel = redeem;
+			Parts(discover, "layout");
+			Parts(discover.CategorySectionPrefab, "Layout");
+			Parts(discover.SectionPanel, nameof(discover.SectionPanel.grid));
+			// The search panel: its field (typing searches), its scroll and its own results grid.
+			SearchPanelBehaviour search = UnityEngine.Object.FindObjectOfType<SearchPanelBehaviour>(true);
+			Parts(search, nameof(search.SearchInput), nameof(search.SongsScroll), nameof(search.CustomGrid));
+			search.SearchInput.Input.onValueChanged.AddListener(_ => search.OnKeywordValueChangedHandler());
+			// Its banner slots (a picture each; a click searches with the banner's filters).
+			search.Banners = Enumerable.Range(0, 3).Select(i =>
+			{
+				BannerBehaviour banner = Shown<BannerBehaviour>(search.transform);
+				banner.Image = banner.gameObject.AddComponent<RawImage>();
+				Clicks(banner.gameObject, () => search.OnBannerClick(banner));
+				return banner;
+			}).ToArray();
+			// The bottom banners: discover's is the banner manager's discover slot; the countdown sales show on discover and my scores.
+			BannerManagerBehaviour banners = UnityEngine.Object.FindObjectOfType<BannerManagerBehaviour>(true);
+			Parts(discover, nameof(discover.BottomBanner));
+			banners.DiscoverBottomBanner = discover.BottomBanner;
+			MyCabinetMenuBehaviour scores = UnityEngine.Object.FindObjectOfType<MyCabinetMenuBehaviour>(true);
+			banners.CountdownBanners = new[] { discover.CountdownBanner, scores.CountdownBanner };
+			// A new shop instrument (music theory or another) switches the navigation's tabs.
+			UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>(true).onShopInstrumentChanged.AddListener(UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>(true).OnShopInstrumentChanged);
+		});
+	}
+
+	private static void ProductPages()
+	{
+		ScreenManager screens = UnityEngine.Object.FindObjectOfType<ScreenManager>(true);
+		screens.ScoreMasterpieceProductPage = ProductPage(ShopStateBehaviour.ScoreType.Regular);
+		screens.BundleMasterpieceProductPage = ProductPage(ShopStateBehaviour.ScoreType.Bundle);
+		screens.BandMasterpieceProductPage = ProductPage(ShopStateBehaviour.ScoreType.Bands);
+	}
+
+	private static MasterpieceProductPanelBehaviour ProductPage(ShopStateBehaviour.ScoreType type)
+	{
+		MasterpieceProductPanelBehaviour page = Blank<MasterpieceProductPanelBehaviour>();
+		OnLoaded(() =>
+		{
+			Parts(page, nameof(page.MasterpiecePanel), nameof(page.ProductPagePanel), nameof(page.LeftScrollLayout), nameof(page.LeftPreloader));
+			MasterpiecePanelBehaviour master = page.MasterpiecePanel;
+			ProductPagePanelBehaviour product = page.ProductPagePanel;
+			master.IsCombinedPanel = product.IsCombinedPanel = true;
+			product.ScoreType = type;
+			// One name and picture on the page: the masterpiece part fills the score page's own.
+			master.ComposerNameText = product.ComposerName;
+			master.SongNameText = product.SongName;
+			master.BundleNameText = product.CombinedName;
+			master.Image = product.SongImage;
+			master.onSelectedShoppingItemChanged.AddListener(page.OnMasterpieceSelectorsChanged);
+			// The piece's selectors (sub-instrument, arrangement, level): each lays out copies of its selector prefab, a label with a toggle.
+			Parts(master, nameof(master.SelectorsLayout), nameof(master.SubInstrumentSelectorGroup), nameof(master.ArrangementSelectorGroup), nameof(master.LevelSelectorGroup),
+				nameof(master.FreeScoreMarker), nameof(master.ViewDetailsButton), nameof(master.BottomPanelFitter));
+			foreach (MasterpieceSelectorGroupBehaviour group in new[] { master.SubInstrumentSelectorGroup, master.ArrangementSelectorGroup, master.LevelSelectorGroup })
+			{
+				Parts(group, nameof(group.Layout));
+				group.onSelectionChanged.AddListener(_ => master.UpdateSelectedSong());
+				group.SelectorPrefab.AdvancedToggle = Shown<GameObjectToggleBehaviour>(group.SelectorPrefab.transform);
+			}
+			Parts(product, nameof(product.LocalPreloader), nameof(product.Header), nameof(product.HeaderTopPart), nameof(product.ButtonsGroup), nameof(product.ContentCollapsed),
+				nameof(product.ContentExpanded), nameof(product.BundleLinesLayout), nameof(product.PPBottomButtons));
+			// The score's details: their layouts, and the features list (its title and feature rows in the layout's own container).
+			ProductPageDetailsBigBehaviour details = product.ContentExpanded;
+			details.ProductPage = product;
+			Parts(details, nameof(details.MainLayoutBuilder), nameof(details.InfoBlockLayoutBuilder), nameof(details.ConductorBlock), nameof(details.LeftSideLayoutBuilder),
+				nameof(details.RightSideLayoutBuilder), nameof(details.FeaturesLayoutBuilder), nameof(details.TagsText), nameof(details.InBundlesLayoutBuilder), nameof(details.CreditsLayoutBuilder));
+			details.FeaturesContainer = details.FeaturesLayoutBuilder.gameObject;
+			details.FeaturesTitle.transform.SetParent(details.FeaturesLayoutBuilder.transform, false);
+			// The page's controls: the wishlist toggle, the bottom buttons (subscribe, buy, add) and the preview buttons, which show their progress on a ring.
+			(product.WishlistToggle = Shown<GameObjectToggleBehaviour>(product.transform)).NativeToggle.onValueChanged.AddListener(_ => product.OnWishlistClick());
+			ProductPageBottomButtonsBehaviour bottom = product.PPBottomButtons;
+			bottom.ProductPage = product;
+			Clicks(bottom.GoPremiumButton, bottom.OnGoPremiumClick);
+			Clicks(bottom.BuyButton, bottom.OnBuyButtonClick);
+			Clicks(bottom.DownloadButton, bottom.OnDownloadButtonClick);
+			foreach (Component owner in new Component[] { master, product })
+			{
+				Parts(owner, "AudioStreamButton");
+				AudioStreamButtonWithProgressBehaviour audio = (AudioStreamButtonWithProgressBehaviour)owner.GetType().GetField("AudioStreamButton").GetValue(owner);
+				CircleProgressBarBehaviour ring = Shown<CircleProgressBarBehaviour>(audio.transform);
+				ring.fillImage = ring.gameObject.AddComponent<Image>();
+				audio.ProgressBar = ring;
+				Clicks(audio.gameObject, audio.OnClick);
+			}
+		});
+		return page;
+	}
+
+	/// <summary>Wiring that needs the scene's placeholders: done once the scene has loaded (a scene file has both at once).</summary>
+	private static void OnLoaded(Action wire)
+	{
+		UnityAction<Scene, LoadSceneMode> once = null;
+		once = (scene, mode) =>
+		{
+			SceneManager.sceneLoaded -= once;
+			wire();
+		};
+		SceneManager.sceneLoaded += once;
+	}
+
+	/// <summary>The object becomes a button whose click reaches the handler.</summary>
+	private static void Clicks(GameObject target, UnityAction onClick) => (target.GetComponent<Button>() ?? target.AddComponent<Button>()).onClick.AddListener(onClick);
+
+	/// <summary>The owner's own objects for the named fields (the placeholders made for them) become its shown parts, under it.</summary>
+	private static void Parts(Component owner, params string[] fields)
+	{
+		foreach (string name in fields)
+		{
+			Component part = (Component)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner);
+			part.transform.SetParent(owner.transform, false);
+			part.gameObject.SetActive(true);
+		}
 	}
 
 	public static void ChooseLevel()
