@@ -75,6 +75,9 @@ public static class MelvotraScenes
 		Root<NavigationBarBehaviour>();
 		AccountPanels();
 		MyScoresPanels();
+		Connections();
+		ProductPages();
+		ShopParts(canvas);
 	}
 
 	/// <summary>My Scores' header (sort and view), folder panels (create, rename, copy or move, add scores), settings and all-purchases list.</summary>
@@ -177,6 +180,180 @@ public static class MelvotraScenes
 		return picker;
 	}
 
+	/// <summary>
+	/// The profile's connections (I1, I2, I5): the list (its line prefab a button with its name), the invitation panel with its name and email fields,
+	/// the connection's details (its rename field); the cabinet's popups of shared content (the managed list, its invitation popup, the new-content notice).
+	/// </summary>
+	private static void Connections()
+	{
+		MyConnectionsPanelBehaviour connections = Blank<MyConnectionsPanelBehaviour>();
+		connections.InvitationsPanel = Blank<InvitationsPanelBehaviour>();
+		connections.ConnectionDetailsPanel = Blank<ConnectionDetailsPanelBehaviour>();
+		MyCabinetMenuBehaviour cabinet = UnityEngine.Object.FindObjectOfType<MyCabinetMenuBehaviour>();
+		cabinet.ManageSharedContentPopUP = Blank<Animator>(typeof(ManageSharedContentPanelBehaviour));
+		ManagedUserLineBehaviour line = cabinet.ManageSharedContentPopUP.GetComponent<ManageSharedContentPanelBehaviour>().ManagedUserLinePrefab = Prefab<ManagedUserLineBehaviour>();
+		line.MyRect = line.GetComponent<RectTransform>(); // a line is placed by its own rect
+		cabinet.SendStudentInvitationsPopUP = Blank<Animator>(typeof(SendInvitationPanelBehaviour));
+		cabinet.ManageSharedContentPopUP.GetComponent<ManageSharedContentPanelBehaviour>().SendInvitationsPanel = cabinet.SendStudentInvitationsPopUP.GetComponent<SendInvitationPanelBehaviour>();
+		cabinet.NewSharedContentPopUp = Blank<Animator>(typeof(NewSharedConentPopUpBehaviour));
+		SceneManager.sceneLoaded += ConnectionLists;
+	}
+
+	/// <summary>
+	/// Each connections list is laid out by the layout builder on its content (it adds the lines to itself), a connection line is a button,
+	/// the invitation's name and email fields and the details' rename field are parts of their panels. Done once the placeholders are in:
+	/// a layout builder, text wrapper or input field that the builder made would be handed to every empty field of its type.
+	/// </summary>
+	private static void ConnectionLists(Scene scene, LoadSceneMode mode)
+	{
+		SceneManager.sceneLoaded -= ConnectionLists;
+		MyConnectionsPanelBehaviour connections = UnityEngine.Object.FindObjectOfType<MyConnectionsPanelBehaviour>(true);
+		connections.Content = Part(connections.MyLayoutBuilder, connections.transform);
+		connections.ConnectionLinePrefab.gameObject.AddComponent<Button>();
+		ConnectionDetailsPanelBehaviour details = connections.ConnectionDetailsPanel;
+		details.MyContent = details.MyScroll.content = Part(details.MyLayoutBuilder, details.MyScroll.viewport);
+		Part(details.EditNameIF, details.transform);
+		Part(connections.InvitationsPanel.NameIF, connections.InvitationsPanel.transform);
+		Part(connections.InvitationsPanel.EmailIF, connections.InvitationsPanel.transform);
+	}
+
+	/// <summary>The placeholder made a shown part of its panel, under the given parent.</summary>
+	private static RectTransform Part(Component placeholder, Transform parent)
+	{
+		placeholder.transform.SetParent(parent, false);
+		placeholder.gameObject.SetActive(true);
+		return placeholder.GetComponent<RectTransform>();
+	}
+
+	/// <summary>The shop's other parts: the notification manager, the promo code popup, discover's instrument picker; discover's rows (a category row lays out its own banners), the section panel and the search panel, each in its own layout or grid.</summary>
+	private static void ShopParts(RectTransform canvas)
+	{
+		UnityEngine.Object.FindObjectOfType<ShopBehaviour>(true).NotificationManager = Root<NotificationManagerBehaviour>();
+		DiscoverPanelBehaviour discover = UnityEngine.Object.FindObjectOfType<DiscoverPanelBehaviour>(true);
+		RedeemCodePanelBehaviour redeem = Popup<RedeemCodePanelBehaviour>(canvas);
+		// Discover's own instrument picker (the profile has another): its choice sets the shop instrument.
+		SelectInstrumentPanelBehaviour pick = discover.SelectInstrumentPanel = Blank<SelectInstrumentPanelBehaviour>();
+		pick.Controller = Shown<SelectInstrumentControllerBehaviour>(pick.transform);
+		pick.Controller.InstrumentType = SelectInstrumentControllerBehaviour.InstrumentSelectType.Search;
+		(pick.Controller.onSelectedEvent = new SelectInstrumentControllerBehaviour.UnitySelectEvent()).AddListener(pick.UpdateSubInstrument);
+		OnLoaded(() =>
+		{
+			// The profile's redeem button opens the promo code popup.
+			UnityEngine.Object.FindObjectOfType<ScreenManager>(true).Profile.RedeemCodePanel = redeem;
+			Parts(discover, "layout");
+			Parts(discover.CategorySectionPrefab, "Layout");
+			Parts(discover.SectionPanel, nameof(discover.SectionPanel.grid));
+			// The search panel: its field (typing searches), its scroll and its own results grid.
+			SearchPanelBehaviour search = UnityEngine.Object.FindObjectOfType<SearchPanelBehaviour>(true);
+			Parts(search, nameof(search.SearchInput), nameof(search.SongsScroll), nameof(search.CustomGrid));
+			search.SearchInput.Input.onValueChanged.AddListener(_ => search.OnKeywordValueChangedHandler());
+			// Its banner slots (a picture each; a click searches with the banner's filters).
+			search.Banners = Enumerable.Range(0, 3).Select(i =>
+			{
+				BannerBehaviour banner = Shown<BannerBehaviour>(search.transform);
+				banner.Image = banner.gameObject.AddComponent<RawImage>();
+				Clicks(banner.gameObject, () => search.OnBannerClick(banner));
+				return banner;
+			}).ToArray();
+			// The bottom banners: discover's is the banner manager's discover slot; the countdown sales show on discover and my scores.
+			BannerManagerBehaviour banners = UnityEngine.Object.FindObjectOfType<BannerManagerBehaviour>(true);
+			Parts(discover, nameof(discover.BottomBanner));
+			banners.DiscoverBottomBanner = discover.BottomBanner;
+			MyCabinetMenuBehaviour scores = UnityEngine.Object.FindObjectOfType<MyCabinetMenuBehaviour>(true);
+			banners.CountdownBanners = new[] { discover.CountdownBanner, scores.CountdownBanner };
+			// A new shop instrument (music theory or another) switches the navigation's tabs.
+			UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>(true).onShopInstrumentChanged.AddListener(UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>(true).OnShopInstrumentChanged);
+		});
+	}
+
+	private static void ProductPages()
+	{
+		ScreenManager screens = UnityEngine.Object.FindObjectOfType<ScreenManager>(true);
+		screens.ScoreMasterpieceProductPage = ProductPage(ShopStateBehaviour.ScoreType.Regular);
+		screens.BundleMasterpieceProductPage = ProductPage(ShopStateBehaviour.ScoreType.Bundle);
+		screens.BandMasterpieceProductPage = ProductPage(ShopStateBehaviour.ScoreType.Bands);
+	}
+
+	private static MasterpieceProductPanelBehaviour ProductPage(ShopStateBehaviour.ScoreType type)
+	{
+		MasterpieceProductPanelBehaviour page = Blank<MasterpieceProductPanelBehaviour>();
+		OnLoaded(() =>
+		{
+			Parts(page, nameof(page.MasterpiecePanel), nameof(page.ProductPagePanel), nameof(page.LeftScrollLayout), nameof(page.LeftPreloader));
+			MasterpiecePanelBehaviour master = page.MasterpiecePanel;
+			ProductPagePanelBehaviour product = page.ProductPagePanel;
+			master.IsCombinedPanel = product.IsCombinedPanel = true;
+			product.ScoreType = type;
+			// One name and picture on the page: the masterpiece part fills the score page's own.
+			master.ComposerNameText = product.ComposerName;
+			master.SongNameText = product.SongName;
+			master.BundleNameText = product.CombinedName;
+			master.Image = product.SongImage;
+			master.onSelectedShoppingItemChanged.AddListener(page.OnMasterpieceSelectorsChanged);
+			// The piece's selectors (sub-instrument, arrangement, level): each lays out copies of its selector prefab, a label with a toggle.
+			Parts(master, nameof(master.SelectorsLayout), nameof(master.SubInstrumentSelectorGroup), nameof(master.ArrangementSelectorGroup), nameof(master.LevelSelectorGroup),
+				nameof(master.FreeScoreMarker), nameof(master.ViewDetailsButton), nameof(master.BottomPanelFitter));
+			foreach (MasterpieceSelectorGroupBehaviour group in new[] { master.SubInstrumentSelectorGroup, master.ArrangementSelectorGroup, master.LevelSelectorGroup })
+			{
+				Parts(group, nameof(group.Layout));
+				group.onSelectionChanged.AddListener(_ => master.UpdateSelectedSong());
+				group.SelectorPrefab.AdvancedToggle = Shown<GameObjectToggleBehaviour>(group.SelectorPrefab.transform);
+			}
+			Parts(product, nameof(product.LocalPreloader), nameof(product.Header), nameof(product.HeaderTopPart), nameof(product.ButtonsGroup), nameof(product.ContentCollapsed),
+				nameof(product.ContentExpanded), nameof(product.BundleLinesLayout), nameof(product.PPBottomButtons));
+			// The score's details: their layouts, and the features list (its title and feature rows in the layout's own container).
+			ProductPageDetailsBigBehaviour details = product.ContentExpanded;
+			details.ProductPage = product;
+			Parts(details, nameof(details.MainLayoutBuilder), nameof(details.InfoBlockLayoutBuilder), nameof(details.ConductorBlock), nameof(details.LeftSideLayoutBuilder),
+				nameof(details.RightSideLayoutBuilder), nameof(details.FeaturesLayoutBuilder), nameof(details.TagsText), nameof(details.InBundlesLayoutBuilder), nameof(details.CreditsLayoutBuilder));
+			details.FeaturesContainer = details.FeaturesLayoutBuilder.gameObject;
+			details.FeaturesTitle.transform.SetParent(details.FeaturesLayoutBuilder.transform, false);
+			// The page's controls: the wishlist toggle, the bottom buttons (subscribe, buy, add) and the preview buttons, which show their progress on a ring.
+			(product.WishlistToggle = Shown<GameObjectToggleBehaviour>(product.transform)).NativeToggle.onValueChanged.AddListener(_ => product.OnWishlistClick());
+			ProductPageBottomButtonsBehaviour bottom = product.PPBottomButtons;
+			bottom.ProductPage = product;
+			Clicks(bottom.GoPremiumButton, bottom.OnGoPremiumClick);
+			Clicks(bottom.BuyButton, bottom.OnBuyButtonClick);
+			Clicks(bottom.DownloadButton, bottom.OnDownloadButtonClick);
+			foreach (Component owner in new Component[] { master, product })
+			{
+				Parts(owner, "AudioStreamButton");
+				AudioStreamButtonWithProgressBehaviour audio = (AudioStreamButtonWithProgressBehaviour)owner.GetType().GetField("AudioStreamButton").GetValue(owner);
+				CircleProgressBarBehaviour ring = Shown<CircleProgressBarBehaviour>(audio.transform);
+				ring.fillImage = ring.gameObject.AddComponent<Image>();
+				audio.ProgressBar = ring;
+				Clicks(audio.gameObject, audio.OnClick);
+			}
+		});
+		return page;
+	}
+
+	/// <summary>Wiring that needs the scene's placeholders: done once the scene has loaded (a scene file has both at once).</summary>
+	private static void OnLoaded(Action wire)
+	{
+		UnityAction<Scene, LoadSceneMode> once = null;
+		once = (scene, mode) =>
+		{
+			SceneManager.sceneLoaded -= once;
+			wire();
+		};
+		SceneManager.sceneLoaded += once;
+	}
+
+	/// <summary>The object becomes a button whose click reaches the handler.</summary>
+	private static void Clicks(GameObject target, UnityAction onClick) => (target.GetComponent<Button>() ?? target.AddComponent<Button>()).onClick.AddListener(onClick);
+
+	/// <summary>The owner's own objects for the named fields (the placeholders made for them) become its shown parts, under it.</summary>
+	private static void Parts(Component owner, params string[] fields)
+	{
+		foreach (string name in fields)
+		{
+			Component part = (Component)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner);
+			part.transform.SetParent(owner.transform, false);
+			part.gameObject.SetActive(true);
+		}
+	}
+
 	public static void ChooseLevel()
 	{
 		Root<BasicObjects>();
@@ -268,6 +445,7 @@ public static class MelvotraScenes
 		Root<WebCameraManagerBehaviour>();
 		Root<TomContestControllerBehaviour>();
 		Annotations(scroller);
+		Recording(UnityEngine.Object.FindObjectOfType<StudioPlayerBehaviour>());
 	}
 
 	/// <summary>
@@ -283,9 +461,12 @@ public static class MelvotraScenes
 		AnnotationsManagerBehaviour m = s.AnnotationManager;
 		StudioMenuBehaviour menu = m.StudioMenu = UnityEngine.Object.FindObjectOfType<StudioMenuBehaviour>();
 		(m.ScoresContainer, m.ScoresScroller, menu.ScoresScroller) = (scroller.content, scroller.GetComponent<RectTransform>(), scroller);
-		// The score view fills the screen's canvas: what lies in view gets its objects.
-		m.ScoresScroller.SetParent(SceneCanvas(), false);
-		(m.ScoresScroller.anchorMin, m.ScoresScroller.anchorMax, m.ScoresScroller.sizeDelta) = (Vector2.zero, Vector2.one, Vector2.zero);
+		// The score view fills the screen's canvas (unless it is in one already): what lies in view gets its objects.
+		if (m.ScoresScroller.parent == null)
+		{
+			m.ScoresScroller.SetParent(SceneCanvas(), false);
+			(m.ScoresScroller.anchorMin, m.ScoresScroller.anchorMax, m.ScoresScroller.sizeDelta) = (Vector2.zero, Vector2.one, Vector2.zero);
+		}
 		// A sheet's row: its name, the share line, and its delete, share and copy buttons.
 		ChooseInPopUpButtonBehaviour row = s.ChooseInPopUpButtonPrefab.GetComponent<ChooseInPopUpButtonBehaviour>();
 		row.NameTxt = row.GetComponentInChildren<Text>(true);
@@ -368,20 +549,13 @@ public static class MelvotraScenes
 		(skip.Scroll = Shown<ScrollRect>(skip.Panel)).verticalScrollbar = Shown<Scrollbar>(skip.Scroll.transform);
 		(skip.ContentLayout, skip.CenterPartLayout) = (Shown<SoloChildContentFitter>(skip.Panel), Shown<LayoutBuilderBehaviour>(skip.Panel));
 		(skip.Button = Shown<TextWrapperBehaviour>(skip.Panel)).gameObject.AddComponent<Button>().onClick.AddListener(skip.OnButtonClick);
-		// The scene's popups that closing them all closes.
-		// The studio's alert (where its alerts go, see NoShopScreens): its buttons' captions, translated labels.
+		// The studio's alert (where its alerts go, see StudioEmpties): its buttons' captions, translated labels.
 		DefaultStudioPopupBehaviour alert = popups.DefaultStudioPopup.GetComponent<DefaultStudioPopupBehaviour>();
-		(alert.ButtonWhiteCaption, alert.ButtonPinkCaption) = (Label(alert.transform, "OK"), Label(alert.transform, "OK"));
-		SceneManager.sceneLoaded += NoShopScreens;
+		alert.ButtonWhiteCaption ??= Label(alert.transform, "OK");
+		alert.ButtonPinkCaption ??= Label(alert.transform, "OK");
+		// The scene's popups that closing them all closes.
 		popups.Canvases = (popups.Canvases ?? Array.Empty<Canvas>()).Concat(new[] { s.ChooseAnnotationsPopUpCanvas, s.DeleteAnnotationSheetPopUpCanvas, m.CreateAnnotationPopUpCanvas,
 			printing.PrintingConfirmationCanvas, printing.ExtraPrintingsPopUp, printing.SkipFreeTrialPricePopUp }).ToArray();
-	}
-
-	/// <summary>The studio has no shop screens (the placeholders give the hub's field one): its alerts go to the studio popup.</summary>
-	private static void NoShopScreens(Scene scene, LoadSceneMode mode)
-	{
-		SceneManager.sceneLoaded -= NoShopScreens;
-		BasicObjects.Instance.ScreenManager = null;
 	}
 
 	/// <summary>A label under the parent whose text is translated from the English one.</summary>
@@ -619,6 +793,42 @@ public static class MelvotraScenes
 		rect.anchorMax = Vector2.one;
 		rect.sizeDelta = margin;
 		return c;
+	}
+
+	/// <summary>
+	/// The studio's recorder (H1-H3) with its settings and review popups on the studio popups' canvas, and the share popup (I3, I4):
+	/// its user line and role title prefabs, its list in a scroll view, its upload circle in the uploader.
+	/// </summary>
+	private static void Recording(StudioPlayerBehaviour player)
+	{
+		PopupInitializerBehaviour popups = UnityEngine.Object.FindObjectOfType<PopupInitializerBehaviour>();
+		Transform canvas = popups.DefaultStudioPopup.transform.parent;
+		RecordingManagerBehaviour recorder = Root<RecordingManagerBehaviour>();
+		recorder.RecordingSettings = Popup<RecordingSettingsBehaviour>(canvas, typeof(Canvas));
+		recorder.RecordFinishPopup = Popup<RecordFinishPopupBehaviour>(canvas, typeof(Canvas));
+		player.RecordingSettingsPopUp = recorder.RecordingSettings.GetComponent<Canvas>();
+
+		ShareInStudioPanelBehaviour share = Popup<ShareInStudioPanelBehaviour>(canvas, typeof(Canvas));
+		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().ShareInStudioPopUpCanvas = share.GetComponent<Canvas>();
+		share.UserToSharePrefab = Prefab<UserToShareLineBehaviour>().GetComponent<RectTransform>();
+		share.RoleTitlePrefab = Prefab<Image>().rectTransform;
+		Shown<Text>(share.RoleTitlePrefab);
+		ScrollRect list = Shown<ScrollRect>(share.transform);
+		share.Content = list.content = Shown<RectTransform>(list.viewport = Shown<RectTransform>(list.transform));
+		share.Uploader = Shown<RectTransform>(share.transform).gameObject;
+		share.CircleUploadPreloader = Shown<CirclePreloaderBehaviour>(share.Uploader.transform);
+		SceneManager.sceneLoaded += StudioEmpties;
+	}
+
+	/// <summary>
+	/// What the studio leaves empty and the placeholders fill: the hub's screen manager (the studio has none, its alerts go to the studio popup)
+	/// and the shared recording row's date (the studio's row shows the sharer instead).
+	/// </summary>
+	private static void StudioEmpties(Scene scene, LoadSceneMode mode)
+	{
+		SceneManager.sceneLoaded -= StudioEmpties;
+		BasicObjects.Instance.ScreenManager = null;
+		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().SharedRecPrefab.DateText = null;
 	}
 
 	public static void Empty()

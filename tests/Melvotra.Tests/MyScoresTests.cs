@@ -40,6 +40,9 @@ public class MyScoresTests
 
 	// Rules the jobs rest on.
 	[Fact]
+	public void WithAutoSyncSwitchedOffInTheSettingsAStartImportsNothing() => FreshApp.Run(GetType(), nameof(AutoSyncOff));
+
+	[Fact]
 	public void TheServerRefusesTheFilesOfAScoreTheAccountNoLongerOwns() => FreshApp.Run(GetType(), nameof(RefusedDownload));
 
 	[Fact]
@@ -297,6 +300,22 @@ public class MyScoresTests
 		NoExceptions(run);
 	}
 
+	private static void AutoSyncOff()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		SignedIn(run, a => Buy(a, 80101));
+		PlayerPrefs.SetInt("AutoSynchMyScores", 0); // switched off in an earlier run
+		MelvotraRun.StartInShop(run, () => run.Log.Contains("A U T O  S Y N C H  OFF") && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened, 3);
+		Assert.False(Downloader.CheckIfThisItemIsStored(80101));
+
+		// The settings show it off; switched on again there.
+		Toggle autoSynch = OpenSettings(run).AutoSynchToggleLine.AdvancedToggle.NativeToggle;
+		Assert.False(autoSynch.isOn);
+		autoSynch.isOn = true;
+		Assert.True(BasicObjects.Instance.AutoSynchManager.IsAutoSynch());
+		NoExceptions(run);
+	}
+
 	private static void RefusedDownload()
 	{
 		using MelvotraRun run = new MelvotraRun();
@@ -384,7 +403,7 @@ public class MyScoresTests
 
 	private static ProductDownloaderBehaviour Downloader => PersistentSingletonPrefab<ProductDownloaderBehaviour>.Instance;
 
-	/// <summary>A signed-in account (as StartTests makes it, past the free scores' offer) with its purchases and, when named, one root folder holding the given scores; returns the folder's id.</summary>
+	/// <summary>A signed-in account (as StartTests makes it) with its purchases and, when named, one root folder holding the given scores; returns the folder's id.</summary>
 	private static int SignedIn(MelvotraRun run, Action<Account> purchases, string folder = null, params int[] folderScores)
 	{
 		int folderId = 0;
@@ -396,8 +415,6 @@ public class MyScoresTests
 			folderId = s.NextId++;
 			s.Folders.Add(new Folder { Id = folderId, Owner = Email, Name = folder, ScoreIds = folderScores.ToList(), Created = Store.Now, EditDate = Store.Now });
 		});
-		PlayerPrefs.SetInt(PlayerPrefsKeys.HasPersonalizedFreeScores, 1); // an earlier run offered the free scores
-		PlayerPrefs.Save();
 		return folderId;
 	}
 
