@@ -635,6 +635,7 @@ public static class MelvotraScenes
 		NoteNames(settings);
 		MusicTheoryGuides(p, canvas);
 		LayoutPanelBehaviour layout = (p.LayoutPopUp = Popup<Canvas>(canvas, typeof(LayoutPanelBehaviour), typeof(CanvasGroup))).GetComponent<LayoutPanelBehaviour>();
+		layout.PScroller = p.PScroller;
 		p.PScroller.ZoomSlider = layout.ZoomSlider = Slider(layout.transform, layout.OnZoomSliderValueChanged, layout.OnZoomSliderPointerDown, layout.OnZoomSliderPointerUp);
 		TableOfContentsBehaviour contents = (p.TableOfContentsPopUp = Popup<Canvas>(canvas, typeof(TableOfContentsBehaviour))).GetComponent<TableOfContentsBehaviour>();
 		contents.ContentLinePrefab = Prefab<TableOfContentsLineBehaviour>().GetComponent<RectTransform>();
@@ -648,7 +649,7 @@ public static class MelvotraScenes
 		{
 			selector.gameObject.AddComponent<Button>().onClick.AddListener(() => pitch.OnPitchSelectorClick(selector));
 		}
-		Root<ExternalPedalControllerBehaviour>();
+		Root<ExternalPedalControllerBehaviour>().PScroller = p.PScroller;
 		(p.SwipeDetector = Root<SwipeDetectorBehaviour>()).ScoresScroller = p.ScoresScroller;
 		p.SwipeDetector.ScoresContainer = p.ScoresContainer;
 		// The popups that the popup manager closes all at once (and that hold the keys back while one is open): those on the studio's canvas.
@@ -658,15 +659,11 @@ public static class MelvotraScenes
 		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>(true).MainCanvasScaler = canvas.gameObject.AddComponent<CanvasScaler>();
 	}
 
-	/// <summary>
-	/// A shown toggle (with its icon) whose changes reach the handler, as a click does. It belongs to no group: it gets one of its own that
-	/// lets it switch off (an empty group field would get a placeholder group that keeps its one toggle on).
-	/// </summary>
+	/// <summary>A shown toggle (with its icon) whose changes reach the handler, as a click does.</summary>
 	private static Toggle Toggle(Transform parent, Action<GameObject> handler)
 	{
 		Toggle toggle = Shown<Toggle>(parent);
 		Shown<Image>(toggle.transform);
-		(toggle.group = toggle.gameObject.AddComponent<ToggleGroup>()).allowSwitchOff = true;
 		toggle.onValueChanged.AddListener(_ => handler(toggle.gameObject));
 		return toggle;
 	}
@@ -740,7 +737,7 @@ public static class MelvotraScenes
 	/// <summary>The visual instrument shows on the studio's canvas, scaled as the canvas is; the violin's prefab (the piano's is built with the manager).</summary>
 	private static void VisualInstruments(VisualInstrumentsManagerBehaviour v, RectTransform canvas)
 	{
-		v.MenuCanvas = canvas;
+		(v.MenuCanvas, v.PScroller) = (canvas, UnityEngine.Object.FindObjectOfType<PScrollerBehaviour>(true));
 		v.MenuCanvasScaler = canvas.GetComponent<CanvasScaler>();
 		// The visual violin (a prefab, also the viola's and the cello's): its four strings.
 		VisualViolinBehaviour violin = v.VisualViolinPrefab = Prefab<VisualViolinBehaviour>();
@@ -770,15 +767,17 @@ public static class MelvotraScenes
 			page.ScalableContainer = Shown<RectTransform>(page.transform);
 			page.ScoreLineImagePrefab = line;
 			page.MeasureButtonPrefab = measure;
+			page.PScroller = pages;
 			return page;
 		}
 		(pages.PrevPage, pages.CurPage, pages.NextPage) = (Page(), Page(), Page());
-		pages.PPins = Shown<PPinsContainerBehaviour>(pages.transform);
+		(pages.PPins = Shown<PPinsContainerBehaviour>(pages.transform)).PScroller = pages;
 		PCursorBehaviour pageCursor = Shown<PCursorBehaviour>(container);
+		pageCursor.Scroller = loopOpen.PScroller = loopClose.PScroller = pages;
 		(pageCursor.Me, pageCursor.OldCursor) = (pages.PCursor = pageCursor.GetComponent<RectTransform>(), cursor);
 		(pages.LoopBracketOpen, pages.LoopBracketClose) = (loopOpen, loopClose);
 		(loopOpen.AnotherBracket, loopClose.AnotherBracket, loopClose.IsOpenBracket) = (loopClose.GetComponent<RectTransform>(), loopOpen.GetComponent<RectTransform>(), false);
-		pages.PPageMask = Shown<PPageMaskBehaviour>(pages.transform);
+		(pages.PPageMask = Shown<PPageMaskBehaviour>(pages.transform)).PScroller = pages;
 		pages.PPageMask.LineMask = Shown<PLineMaskBehaviour>(pages.PPageMask.transform);
 		pages.PPageMask.LineMask.Me = pages.PPageMask.LineMask.GetComponent<RectTransform>();
 		pages.PPageMask.LineMask.EdgeTexture = Shown<RawImage>(pages.PPageMask.LineMask.transform).rectTransform;
