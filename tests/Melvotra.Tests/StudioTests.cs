@@ -124,10 +124,11 @@ public class StudioTests
 		StoreScore(run, 76489, levels: 2);
 		StartInShop(run);
 		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(76489);
-		Assert.True(run.RunUntil(() => UnityEngine.Object.FindObjectsOfType<ChooseLevelButtonBehaviour>(true).Length == 3), string.Join("\n", run.Exceptions));
+		ChooseLevelButtonBehaviour[] Buttons() => UnityEngine.Object.FindObjectOfType<ChooseLevelControllerBehaviour>()?.ScrollViewContent.GetComponentsInChildren<ChooseLevelButtonBehaviour>(true) ?? Array.Empty<ChooseLevelButtonBehaviour>();
+		Assert.True(run.RunUntil(() => Buttons().Length == 2), string.Join("\n", run.Exceptions));
 
 		// One button per level, numbered and named from the score's data; the second one opens the second level.
-		ChooseLevelButtonBehaviour[] buttons = UnityEngine.Object.FindObjectOfType<ChooseLevelControllerBehaviour>().ScrollViewContent.GetComponentsInChildren<ChooseLevelButtonBehaviour>(true).OrderBy(b => b.CorrenpondingScoreId).ToArray();
+		ChooseLevelButtonBehaviour[] buttons = Buttons().OrderBy(b => b.CorrenpondingScoreId).ToArray();
 		Assert.Equal(new[] { "Level 1", "Level 2" }, buttons.Select(b => b.NameTextField.text));
 		Assert.Equal(new[] { "1", "2" }, buttons.Select(b => b.NumberTextField.text));
 		buttons[1].OnClickMe();
