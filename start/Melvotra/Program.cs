@@ -519,7 +519,7 @@ public static class MelvotraScenes
 		(menu.TextToggleGroup, menu.TextFontSizeSlider) = (Colours(menu.transform), Sized(menu.transform, 20, 60, 30));
 		// The comment box panel: title and description sizes and colours.
 		CommentBoxPanelBehaviour comments = creator.CommentBoxPanel = Shown<CommentBoxPanelBehaviour>(menu.transform);
-		menu.CommentBoxPanel = comments.GetComponent<RectTransform>();
+		(menu.CommentBoxPanel, comments.TextAnnotationCreator) = (comments.GetComponent<RectTransform>(), creator);
 		(comments.TitleFS, comments.DescriptionFS) = (Sized(comments.transform, 20, 50, 35), Sized(comments.transform, 20, 50, 29));
 		(comments.TitleC, comments.DescriptionC) = (Colours(comments.transform), Colours(comments.transform));
 		(comments.TitleColorToggles, comments.DescriptionColorToggles) = (comments.TitleC.GetComponentsInChildren<Toggle>(), comments.DescriptionC.GetComponentsInChildren<Toggle>());
