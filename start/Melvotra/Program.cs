@@ -196,7 +196,7 @@ public static class MelvotraScenes
 		cabinet.SendStudentInvitationsPopUP = Blank<Animator>(typeof(SendInvitationPanelBehaviour));
 		cabinet.ManageSharedContentPopUP.GetComponent<ManageSharedContentPanelBehaviour>().SendInvitationsPanel = cabinet.SendStudentInvitationsPopUP.GetComponent<SendInvitationPanelBehaviour>();
 		cabinet.NewSharedContentPopUp = Blank<Animator>(typeof(NewSharedConentPopUpBehaviour));
-		SceneManager.sceneLoaded += ConnectionLists;
+		OnLoaded(ConnectionLists);
 	}
 
 	/// <summary>
@@ -204,9 +204,8 @@ public static class MelvotraScenes
 	/// the invitation's name and email fields and the details' rename field are parts of their panels. Done once the placeholders are in:
 	/// a layout builder, text wrapper or input field that the builder made would be handed to every empty field of its type.
 	/// </summary>
-	private static void ConnectionLists(Scene scene, LoadSceneMode mode)
+	private static void ConnectionLists()
 	{
-		SceneManager.sceneLoaded -= ConnectionLists;
 		MyConnectionsPanelBehaviour connections = UnityEngine.Object.FindObjectOfType<MyConnectionsPanelBehaviour>(true);
 		connections.Content = Part(connections.MyLayoutBuilder, connections.transform);
 		connections.ConnectionLinePrefab.gameObject.AddComponent<Button>();
@@ -348,9 +347,7 @@ public static class MelvotraScenes
 	{
 		foreach (string name in fields)
 		{
-			Component part = (Component)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner);
-			part.transform.SetParent(owner.transform, false);
-			part.gameObject.SetActive(true);
+			Part((Component)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(owner), owner.transform);
 		}
 	}
 
@@ -816,16 +813,15 @@ public static class MelvotraScenes
 		share.Content = list.content = Shown<RectTransform>(list.viewport = Shown<RectTransform>(list.transform));
 		share.Uploader = Shown<RectTransform>(share.transform).gameObject;
 		share.CircleUploadPreloader = Shown<CirclePreloaderBehaviour>(share.Uploader.transform);
-		SceneManager.sceneLoaded += StudioEmpties;
+		OnLoaded(StudioEmpties);
 	}
 
 	/// <summary>
 	/// What the studio leaves empty and the placeholders fill: the hub's screen manager (the studio has none, its alerts go to the studio popup)
 	/// and the shared recording row's date (the studio's row shows the sharer instead).
 	/// </summary>
-	private static void StudioEmpties(Scene scene, LoadSceneMode mode)
+	private static void StudioEmpties()
 	{
-		SceneManager.sceneLoaded -= StudioEmpties;
 		BasicObjects.Instance.ScreenManager = null;
 		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().SharedRecPrefab.DateText = null;
 	}
