@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using Melvotra.Framework;
 using UnityEngine;
 
@@ -34,6 +35,12 @@ public class FiltersManagerBehaviour : MonoBehaviour
 
     private AllFiltersData data;
     private Coroutine fetchCoroutine;
+
+    /// <summary>
+    /// The filters panel's rows: one per choice of the shown filter types. A row's click toggles
+    /// its choice and searches again.
+    /// </summary>
+    public FilterLineScrollBehaviour FilterLines;
 
     private AllFiltersData Data => data ??= new AllFiltersData(GetShopInstrumentId());
 
@@ -102,6 +109,7 @@ public class FiltersManagerBehaviour : MonoBehaviour
         }
         Data.ClearTagFilters();
         Data.KeywordFilter = "";
+        ShowSelection();
     }
 
     /// <summary>
@@ -150,7 +158,48 @@ public class FiltersManagerBehaviour : MonoBehaviour
         }
 
         Data.KeywordFilter = keyword ?? "";
+        ShowSelection();
         Search.OnSearchClick();
+    }
+
+    /// <summary>
+    /// FilterLines' row events: a shown row's click reaches OnFilterLineClick.
+    /// </summary>
+    public void OnFilterLineCreated(FilterLineBehaviour row, FilterLineData line, int index)
+    {
+        row.OnClickEvent.AddListener(OnFilterLineClick);
+    }
+
+    public void OnFilterLineRemoved(FilterLineBehaviour row, FilterLineData line, int index)
+    {
+        row.OnClickEvent.RemoveListener(OnFilterLineClick);
+    }
+
+    /// <summary>
+    /// A choice of a single-select type replaces the type's other choice; one of a multi-select
+    /// type is added or removed.
+    /// </summary>
+    private void OnFilterLineClick(FilterLineData line)
+    {
+        var filter = Data.AllSelectableFilters[line.MyType];
+        bool select = !line.IsSelected;
+        if (!filter.IsMultiSelect)
+        {
+            foreach (var other in filter.MyLines)
+                other.IsSelected = false;
+        }
+        line.IsSelected = select;
+        ShowSelection();
+        Search.OnSearchClick();
+    }
+
+    private void ShowSelection()
+    {
+        foreach (var row in FilterLines.ViewItems)
+        {
+            if (row != null)
+                row.UpdateSelectionMode();
+        }
     }
 
     public void FetchFilters(bool forceUpdate)
@@ -238,5 +287,8 @@ public class FiltersManagerBehaviour : MonoBehaviour
             if (line != null)
                 line.IsSelected = true;
         }
+
+        FilterLines.DataItems = data.AllSelectableFilters.Values.Where(filter => filter.IsVisible).SelectMany(filter => filter.MyLines).ToList();
+        FilterLines.UpdateDataItems();
     }
 }

@@ -246,6 +246,12 @@ public static class MelvotraScenes
 			SearchPanelBehaviour search = UnityEngine.Object.FindObjectOfType<SearchPanelBehaviour>(true);
 			Parts(search, nameof(search.SearchInput), nameof(search.SongsScroll), nameof(search.CustomGrid));
 			search.SearchInput.Input.onValueChanged.AddListener(_ => search.OnKeywordValueChangedHandler());
+			// Its filters panel lists the filters' rows, a choice each, that the filters manager fills and hears the clicks of.
+			FilterLineScrollBehaviour lines = search.FiltersManager.FilterLines;
+			Part(lines, search.FiltersPanel.transform);
+			(lines.IsManualViewItemHeight, lines.ViewItemHeight, lines.Scroll.viewport.sizeDelta) = (true, 100, new Vector2(600, 1080));
+			lines.OnCreated.AddListener(search.FiltersManager.OnFilterLineCreated);
+			lines.OnRemoved.AddListener(search.FiltersManager.OnFilterLineRemoved);
 			// Its banner slots (a picture each; a click searches with the banner's filters).
 			search.Banners = Enumerable.Range(0, 3).Select(i =>
 			{

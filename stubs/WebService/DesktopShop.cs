@@ -19,7 +19,7 @@ namespace WebService
 			On("iGetSection", (s, r) => SectionReply(s, r, r.Int("sectionId"), false));
 			On("iGetFullSection", (s, r) => SectionReply(s, r, r.Int("sectionId"), true));
 			On("iGetBanner", (s, r) => BannerScores(s, r, r.Int("bannerId")));
-			On("iGetFullCategory", (s, r) => BannerScores(s, r, r.Int("categoryId")));
+			On("iGetFullCategory", (s, r) => CategoryScores(s, r, r.Int("categoryId")));
 			On("iGetLastShareDate", LastShareDate);
 			On("iGetQuickMasters", (s, r) => Search(s, r, false));
 			// The newest masterpieces: the search sends no filters with it.
@@ -116,6 +116,17 @@ namespace WebService
 			return A(1, "songs_and_bundles", A(Str(b.Id), b.Title, L(b.Filters.Select(f => O(f.Key, f.Value))), L(scores.Select(sc => QuickSong(r, sc, account)))));
 		}
 
+		// A category by its id; "see all" on a discover categories row sends the row's section id: the row as one category, its categories' scores.
+		JsonNode CategoryScores(State s, Req r, int id)
+		{
+			var row = s.Sections.FirstOrDefault(v => v.Id == id && v.Type == "categories");
+			if (row == null || s.Banners.Any(b => b.Id == id && b.Kind == "category")) return BannerScores(s, r, id);
+			int take = r.Int("take", 60), page = Math.Max(1, r.Int("page", 1)), instrument = r.Int("instrumentId");
+			var categories = row.BannerIds.Select(b => s.Banners.FirstOrDefault(v => v.Id == b)).Where(b => b != null && !b.Hidden).ToList();
+			var scores = s.Scores.Where(sc => !sc.Hidden && ForInstrument(sc.InstrumentId, instrument) && categories.Any(b => Matches(sc, b.Filters))).Skip((page - 1) * take).Take(take);
+			return A(1, "songs_and_bundles", A(Str(row.Id), row.Title, new JsonArray(), L(scores.Select(sc => QuickSong(r, sc, User(s, r))))));
+		}
+
 		static bool Matches(Score sc, Dictionary<string, string> filters) => filters.All(f => f.Key switch
 		{
 			"composer" => sc.Composer.Equals(f.Value, StringComparison.OrdinalIgnoreCase),
@@ -156,10 +167,14 @@ namespace WebService
 			var scores = s.Scores.Where(x => (!x.Hidden || r.Bool("includeHidden")) && !collectionsOnly && x.BundleIds.Count == 0 && ForInstrument(x.InstrumentId, instrument)
 				&& (r.Int("postId") <= 0 || x.PostId == r.Int("postId"))
 				&& (keywords == "" || (x.Title + " " + x.Composer).Contains(keywords, StringComparison.OrdinalIgnoreCase))
-				&& Any("composer", x.Composer) && Any("style", x.Style) && Any("level", Str(x.LevelId)) && Any("type", x.Accompaniment))
+				&& Any("composer", x.Composer) && Any("style", x.Style) && Any("level", Str(x.LevelId)) && Any("type", x.Accompaniment)
+				&& Keys("tags").All(t => Tags(x).ContainsKey(t)))
 				.OrderByDescending(x => Store.ParseDate(x.Date)).Skip((page - 1) * take).Take(take);
 			return O("status", 1, "items", L(scores.Select(x => Masterpiece(r, x))));
 		}
+
+		// A score's tags {id: name}: its style and its composer; a tag's id names its kind and value, so that a search by tag ids finds them.
+		static JsonObject Tags(Score x) => O("style:" + x.Style, x.Style, "composer:" + x.Composer, x.Composer);
 
 		// The instruments' English names as the app knows them (InstrumentDataConverter matches an instrument by its name).
 		static readonly Dictionary<int, string> InstrumentNames = new Dictionary<int, string> { { 42, "Piano" }, { 43, "Violin" }, { 44, "Flute" }, { 46, "Clarinet" }, { 97, "Saxophone" },

@@ -86,7 +86,7 @@ namespace WebService
 			var items = L(x.BundleIds.Select(id => s.Scores.FirstOrDefault(m => m.Id == id)).Where(m => m != null)
 				.Select(m => A(Str(m.Id), m.Title, m.Composer, FileUrl(r, m.Audio), FileUrl(r, m.Cover), FileUrl(r, m.Cover))));
 			string information = x.Title + " by " + x.Composer;
-			var tags = O("style", x.Style, "composer", x.Composer);
+			var tags = Tags(x);
 			return band ? A(FileUrl(r, x.Audio), FileUrl(r, x.Cover), x.Arranger, information, "", items, x.Duration, tags)
 				: A(FileUrl(r, x.Audio), FileUrl(r, x.Cover), x.Arranger, items, information, "", x.Duration, "", "", "", tags);
 		}
@@ -109,7 +109,7 @@ namespace WebService
 			"styles", A(A(x.Style)), "instruments", A(O(Str(x.SubInstrumentId), "")), "levels", A(O(Str(x.LevelId), LevelName(x.LevelId))),
 			"accompaniment", x.Accompaniment, "arrangement", "", "duration", x.Duration, "price", x.Price, "isBundle", false, "priceCode", x.PriceCode,
 			"hasDetails", true, "bundleIds", new JsonArray(), "partner", "0", "credits", x.Arranger, "information", x.Title + " by " + x.Composer, "features", "",
-			"durationValue", x.Duration, "key", "", "range", "", "keyRange", "", "tags", O("style", x.Style), "inWishlist", a != null && a.Wishlist.Contains(x.Id),
+			"durationValue", x.Duration, "key", "", "range", "", "keyRange", "", "tags", Tags(x), "inWishlist", a != null && a.Wishlist.Contains(x.Id),
 			"rating", 0, "instrument_id", x.InstrumentId);
 
 		// [status, message]

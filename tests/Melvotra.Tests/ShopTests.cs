@@ -22,6 +22,7 @@ public class ShopTests
 	[Fact] public void DiscoverRowsListTheirScoresAndSeeAllAsksForTheWholeRow() => FreshApp.Run(GetType(), nameof(DiscoverFeed));
 	[Fact] public void RatePromptIsRememberedAndTheNotificationPromptOpensWithoutThrowing() => FreshApp.Run(GetType(), nameof(RateAndNotify));
 	[Fact] public void SearchListsTheMatchingScoresInItsGridAndAResultOpensItsPage() => FreshApp.Run(GetType(), nameof(SearchKeywords));
+	[Fact] public void AFiltersPanelRowSearchesByItsChoiceAndATagSearchesByTheTag() => FreshApp.Run(GetType(), nameof(SearchFilters));
 	[Fact] public void AOneLetterKeywordSearchesNothingAndNoResultsAreSaid() => FreshApp.Run(GetType(), nameof(SearchRules));
 	[Fact] public void AFreeScoreTakenFromASearchResultIsRecordedAsAFreeTake() => FreshApp.Run(GetType(), nameof(FreeTakeFromSearch));
 	[Fact] public void APromoCodeFromTheProfileGivesPremiumDays() => FreshApp.Run(GetType(), nameof(RedeemPromo));
@@ -238,8 +239,7 @@ public class ShopTests
 
 	static void DiscoverFeed()
 	{
-		// The server answers a whole category by the category's own id (here the category row's id).
-		using MelvotraRun run = SignedIn(state: s => s.Banners.Add(new Banner { Id = 5, Kind = "category", Title = "Baroque", Filters = { ["style"] = "Baroque" } }));
+		using MelvotraRun run = SignedIn();
 		UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>().OnDiscoverClick();
 		Until(run, () => Count(run, "iGetSection") >= 5);
 		run.RunFor(2);
@@ -291,6 +291,33 @@ public class ShopTests
 		Assert.Equal(new[] { Free }, Results.Select(i => i.Item.SongId));
 		Results[0].OnImageClick();
 		Assert.Equal("Ode to Joy", PageOf(run, Free).SongName.text);
+		NoExceptions(run);
+	}
+
+	static FilterLineBehaviour Row(string choice) => Screens.Search.FiltersPanel.GetComponentsInChildren<FilterLineBehaviour>().Single(r => r.MyText.text == choice);
+
+	static void SearchFilters()
+	{
+		using MelvotraRun run = SignedIn();
+		UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>().OnSearchClick();
+		Until(run, () => Screens.Search.FiltersManager.FiltersLoaded);
+		Screens.Search.OpenFiltersClickHandler();
+		run.RunFor(1);
+		// A style replaces the style chosen before it; a second click takes a choice off; levels add up.
+		Row("Baroque").OnClick();
+		Until(run, () => Results.Select(i => i.Item.SongId).SequenceEqual(new[] { Minuet }));
+		Row("Classical").OnClick();
+		Until(run, () => Results.Select(i => i.Item.SongId).SequenceEqual(new[] { Free }));
+		Assert.False(Row("Baroque").CheckImage.activeSelf);
+		Row("Classical").OnClick();
+		Row("Beginner").OnClick();
+		Row("Intermediate").OnClick();
+		Until(run, () => Results.Length == 2);
+		// A tag on a score's page searches by that tag alone.
+		Results.Single(i => i.Item.SongId == Minuet).OnImageClick();
+		ProductPagePanelBehaviour page = PageOf(run, Minuet);
+		page.ContentExpanded.OnTagClick(page.CurrentShoppingItem.Tags.Single(t => t.Value == "Baroque"));
+		Until(run, () => Results.Select(i => i.Item.SongId).SequenceEqual(new[] { Minuet }));
 		NoExceptions(run);
 	}
 
