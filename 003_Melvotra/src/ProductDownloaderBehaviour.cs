@@ -592,6 +592,7 @@ public class ProductDownloaderBehaviour : PersistentSingletonPrefab<ProductDownl
             }
         }
         UpdateXMLWithCurrentXMLShoppingItems();
+        FoldersManagerBehaviour.ResetFolderNodes();
     }
 
     /// <summary>
@@ -610,6 +611,7 @@ public class ProductDownloaderBehaviour : PersistentSingletonPrefab<ProductDownl
             item.AddToFolder(folderName, position++);
         }
         UpdateXMLWithCurrentXMLShoppingItems();
+        FoldersManagerBehaviour.ResetFolderNodes();
     }
 
     /// <summary>

@@ -162,10 +162,9 @@ public class MyScoresTests
 		Assert.Equal("Spring", Stored().Name);
 		Assert.True(Downloader.GetShoppingItem(80101).CheckIfInFolder("Spring"));
 
-		// Reorder: the second row is dragged above the first. Then the selected score is removed from the folder.
+		// The open folder lists both scores. Reorder: the second row is dragged above the first. Then the selected score is removed from the folder.
 		ViewFolderPanelBehaviour view = folders.ViewFolderMenu;
-		folders.OpenFolder("Spring"); // opened again from My Scores: its rows
-		Until(run, () => view.DraggableItems.Count == 2);
+		Assert.Equal(2, view.DraggableItems.Count);
 		DraggableItemBehaviour second = view.DraggableItems.Single(d => d.MyCabinetItem.IndexInFolder == 1);
 		Assert.Equal(80102, second.MyCabinetItem.Item.SongId);
 		Input.mousePosition = Vector3.zero;
