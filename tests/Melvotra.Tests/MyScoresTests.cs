@@ -43,6 +43,9 @@ public class MyScoresTests
 	public void WithAutoSyncSwitchedOffInTheSettingsAStartImportsNothing() => FreshApp.Run(GetType(), nameof(AutoSyncOff));
 
 	[Fact]
+	public void AFolderMadeOfflineIsQueuedAndReachesTheServerWithItsScoresWhenAFolderIsOpenedOnline() => FreshApp.Run(GetType(), nameof(OfflineFolder));
+
+	[Fact]
 	public void TheServerRefusesTheFilesOfAScoreTheAccountNoLongerOwns() => FreshApp.Run(GetType(), nameof(RefusedDownload));
 
 	[Fact]
@@ -179,6 +182,35 @@ public class MyScoresTests
 		Until(run, () => Stored().ScoreIds.SequenceEqual(new[] { 80102 }));
 		Assert.False(Downloader.GetShoppingItem(80101).CheckIfInFolder("Spring"));
 		Assert.True(Downloader.CheckIfThisItemIsStored(80101));
+		Assert.Empty(run.Exceptions);
+	}
+
+	private static void OfflineFolder()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		SignedIn(run, a => Buy(a, 80101));
+		StartInShop(run);
+		Sync(run, 80101);
+		FoldersManagerBehaviour folders = BasicObjects.Instance.FoldersManager;
+		// Offline, a new folder and the score added to it wait in the queues.
+		NetworkManagerBehaviour.Instance.IsInternetAvailable = false;
+		OpenSettings(run).OnCreateFolderClick();
+		var create = (CreateFolderPanelBehaviour)folders.CreateFolderPanel;
+		create.FolderNameIF.text = "Travel";
+		create.OnConfirmedHandler();
+		Until(run, () => folders.AddToFolderPanel.IsOpened);
+		folders.AddToFolderPanel.Content.GetComponentInChildren<Toggle>().isOn = true;
+		folders.AddToFolderPanel.OnAddClick();
+		run.RunFor(1);
+		Assert.Equal(("Travel", "Travel"), (PlayerPrefs.GetString("OfflineCreatedFolders"), PlayerPrefs.GetString("OfflineModifiedFolders")));
+		Assert.DoesNotContain(run.Requests, r => r.Contains("iCreateFolder"));
+
+		// Online again, opening a folder sends the creation, then the folder's scores.
+		NetworkManagerBehaviour.Instance.IsInternetAvailable = true;
+		folders.OpenFolder("Travel");
+		Until(run, () => run.Store.Read(s => s.Folders.Any(f => f.Owner == Email && f.Name == "Travel" && f.ScoreIds.SequenceEqual(new[] { 80101 }))));
+		Until(run, () => PlayerPrefs.GetString("OfflineCreatedFolders") == "" && PlayerPrefs.GetString("OfflineModifiedFolders") == "");
+		Assert.False(folders.OfflineChangesPending);
 		Assert.Empty(run.Exceptions);
 	}
 
