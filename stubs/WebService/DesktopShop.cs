@@ -110,10 +110,7 @@ namespace WebService
 		{
 			var b = s.Banners.FirstOrDefault(v => v.Id == id);
 			if (b == null) return Error("Unknown banner");
-			int take = r.Int("take", 60), page = Math.Max(1, r.Int("page", 1)), instrument = r.Int("instrumentId");
-			var account = User(s, r);
-			var scores = s.Scores.Where(sc => !sc.Hidden && ForInstrument(sc.InstrumentId, instrument) && Matches(sc, b.Filters)).Skip((page - 1) * take).Take(take);
-			return A(1, "songs_and_bundles", A(Str(b.Id), b.Title, L(b.Filters.Select(f => O(f.Key, f.Value))), L(scores.Select(sc => QuickSong(r, sc, account)))));
+			return MatchingScores(s, r, b.Id, b.Title, L(b.Filters.Select(f => O(f.Key, f.Value))), new[] { b });
 		}
 
 		// A category by its id; "see all" on a discover categories row sends the row's section id: the row as one category, its categories' scores.
@@ -121,10 +118,17 @@ namespace WebService
 		{
 			var row = s.Sections.FirstOrDefault(v => v.Id == id && v.Type == "categories");
 			if (row == null || s.Banners.Any(b => b.Id == id && b.Kind == "category")) return BannerScores(s, r, id);
-			int take = r.Int("take", 60), page = Math.Max(1, r.Int("page", 1)), instrument = r.Int("instrumentId");
 			var categories = row.BannerIds.Select(b => s.Banners.FirstOrDefault(v => v.Id == b)).Where(b => b != null && !b.Hidden).ToList();
-			var scores = s.Scores.Where(sc => !sc.Hidden && ForInstrument(sc.InstrumentId, instrument) && categories.Any(b => Matches(sc, b.Filters))).Skip((page - 1) * take).Take(take);
-			return A(1, "songs_and_bundles", A(Str(row.Id), row.Title, new JsonArray(), L(scores.Select(sc => QuickSong(r, sc, User(s, r))))));
+			return MatchingScores(s, r, row.Id, row.Title, new JsonArray(), categories);
+		}
+
+		// One page of the visible scores of the instrument that match the filters of any of the banners.
+		JsonNode MatchingScores(State s, Req r, int id, string title, JsonArray filters, IEnumerable<Banner> banners)
+		{
+			int take = r.Int("take", 60), page = Math.Max(1, r.Int("page", 1)), instrument = r.Int("instrumentId");
+			var account = User(s, r);
+			var scores = s.Scores.Where(sc => !sc.Hidden && ForInstrument(sc.InstrumentId, instrument) && banners.Any(b => Matches(sc, b.Filters))).Skip((page - 1) * take).Take(take);
+			return A(1, "songs_and_bundles", A(Str(id), title, filters, L(scores.Select(sc => QuickSong(r, sc, account)))));
 		}
 
 		static bool Matches(Score sc, Dictionary<string, string> filters) => filters.All(f => f.Key switch
@@ -168,7 +172,7 @@ namespace WebService
 				&& (r.Int("postId") <= 0 || x.PostId == r.Int("postId"))
 				&& (keywords == "" || (x.Title + " " + x.Composer).Contains(keywords, StringComparison.OrdinalIgnoreCase))
 				&& Any("composer", x.Composer) && Any("style", x.Style) && Any("level", Str(x.LevelId)) && Any("type", x.Accompaniment)
-				&& Keys("tags").All(t => Tags(x).ContainsKey(t)))
+				&& Keys("tags").All(Tags(x).ContainsKey))
 				.OrderByDescending(x => Store.ParseDate(x.Date)).Skip((page - 1) * take).Take(take);
 			return O("status", 1, "items", L(scores.Select(x => Masterpiece(r, x))));
 		}
