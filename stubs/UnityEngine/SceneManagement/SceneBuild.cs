@@ -74,9 +74,12 @@ namespace UnityEngine.SceneManagement
 
         private static readonly HashSet<GameObject> s_Made = new HashSet<GameObject>();
         private static GameObject s_Assets, s_KeptAssets;
+        private static List<GameObject> s_Roots = new List<GameObject>();
 
         internal static void Fill(List<Component> added)
         {
+            // The builder's roots, taken once: testing every object's components, per field, made a scene load take seconds.
+            s_Roots = Engine.s_GameObjects.FindAll(g => !g.m_Destroyed && g.transform.parent == null && !s_Made.Contains(g));
             foreach (var c in added.ToArray())
                 if (!c.m_Destroyed && c is MonoBehaviour mb) FillOne(mb, 1);
         }
@@ -126,8 +129,12 @@ namespace UnityEngine.SceneManagement
         {
             if (type != typeof(GameObject) && !SerializedState.IsEngineType(type) && !HasSubclasses(type))
             {
-                foreach (var o in Engine.FindAll(type, true))
-                    if (!ReferenceEquals(o, owner) && o is Component oc && !s_Made.Contains(oc.m_GameObject) && oc.transform.parent == null) return o;
+                foreach (var root in s_Roots)
+                {
+                    if (root.m_Destroyed || root.transform.parent != null) continue;
+                    foreach (var rc in root.m_Components)
+                        if (!rc.m_Destroyed && !ReferenceEquals(rc, owner) && type.IsInstanceOfType(rc)) return rc;
+                }
             }
             if (owner is UnityEngine.UI.Selectable && f.Name == "m_TargetGraphic")
                 return owner.GetComponent<UnityEngine.UI.Graphic>() ?? owner.gameObject.AddComponent<UnityEngine.UI.Image>();
