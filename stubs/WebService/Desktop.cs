@@ -139,6 +139,7 @@ namespace WebService
 		public Req(IFormCollection form, string baseUrl) { this.form = form; BaseUrl = baseUrl; }
 		public string this[string key] => form == null ? "" : form[key].FirstOrDefault() ?? "";
 		public int Int(string key, int def = 0) => int.TryParse(this[key], out var v) ? v : def;
+		public double Number(string key) => double.TryParse(this[key], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : 0;
 		public bool Bool(string key) => this[key] == "1" || this[key].Equals("true", StringComparison.OrdinalIgnoreCase);
 		public List<int> Ids(string key) => this[key].Split(new[] { '|', ',' }, StringSplitOptions.RemoveEmptyEntries).Select(x => int.TryParse(x, out var v) ? v : -1).Where(v => v >= 0).ToList();
 	}

@@ -18,8 +18,8 @@ namespace WebService
 			On("iGetQuickSections", QuickSections);
 			On("iGetSection", (s, r) => SectionReply(s, r, r.Int("sectionId"), false));
 			On("iGetFullSection", (s, r) => SectionReply(s, r, r.Int("sectionId"), true));
-			On("iGetBanner", (s, r) => BannerScores(s, r, r.Int("bannerId")));
-			On("iGetFullCategory", (s, r) => CategoryScores(s, r, r.Int("categoryId")));
+			On("iGetBanner", (s, r) => RowScores(s, r, r.Int("bannerId"), "banners"));
+			On("iGetFullCategory", (s, r) => RowScores(s, r, r.Int("categoryId"), "categories"));
 			On("iGetLastShareDate", LastShareDate);
 			On("iGetQuickMasters", (s, r) => Search(s, r, false));
 			// The newest masterpieces: the search sends no filters with it.
@@ -100,7 +100,7 @@ namespace WebService
 			{
 				var scores = SectionScores(s, r, x).Skip(full ? (page - 1) * take : 0).Take(take);
 				bool masterpiece = x.Type == "masterpieces" || (x.Type == "free_scores" && !full);
-				items = L(scores.Select(sc => masterpiece ? (JsonNode)Masterpiece(r, sc) : QuickSong(r, sc, account)));
+				items = L(scores.Select(sc => masterpiece ? (JsonNode)Masterpiece(r, sc) : QuickSong(s, r, sc, account)));
 			}
 			return full ? A(1, x.Type, A(Str(x.Id), x.Title, new JsonArray(), items)) : A(1, x.Type, A(Str(x.Id), x.Title, items));
 		}
@@ -113,13 +113,14 @@ namespace WebService
 			return MatchingScores(s, r, b.Id, b.Title, L(b.Filters.Select(f => O(f.Key, f.Value))), new[] { b });
 		}
 
-		// A category by its id; "see all" on a discover categories row sends the row's section id: the row as one category, its categories' scores.
-		JsonNode CategoryScores(State s, Req r, int id)
+		// "See all" on a discover banners (featured) or categories row sends the row's section id, as bannerId or categoryId: the row under its title,
+		// the scores of its banners or categories. Any other id (or a category's own) is a banner's or category's.
+		JsonNode RowScores(State s, Req r, int id, string type)
 		{
-			var row = s.Sections.FirstOrDefault(v => v.Id == id && v.Type == "categories");
-			if (row == null || s.Banners.Any(b => b.Id == id && b.Kind == "category")) return BannerScores(s, r, id);
-			var categories = row.BannerIds.Select(b => s.Banners.FirstOrDefault(v => v.Id == b)).Where(b => b != null && !b.Hidden).ToList();
-			return MatchingScores(s, r, row.Id, row.Title, new JsonArray(), categories);
+			var row = s.Sections.FirstOrDefault(v => v.Id == id && v.Type == type);
+			if (row == null || type == "categories" && s.Banners.Any(b => b.Id == id && b.Kind == "category")) return BannerScores(s, r, id);
+			var banners = row.BannerIds.Select(b => s.Banners.FirstOrDefault(v => v.Id == b)).Where(b => b != null && !b.Hidden).ToList();
+			return MatchingScores(s, r, row.Id, row.Title, new JsonArray(), banners);
 		}
 
 		// One page of the visible scores of the instrument that match the filters of any of the banners.
@@ -128,7 +129,7 @@ namespace WebService
 			int take = r.Int("take", 60), page = Math.Max(1, r.Int("page", 1)), instrument = r.Int("instrumentId");
 			var account = User(s, r);
 			var scores = s.Scores.Where(sc => !sc.Hidden && ForInstrument(sc.InstrumentId, instrument) && banners.Any(b => Matches(sc, b.Filters))).Skip((page - 1) * take).Take(take);
-			return A(1, "songs_and_bundles", A(Str(id), title, filters, L(scores.Select(sc => QuickSong(r, sc, account)))));
+			return A(1, "songs_and_bundles", A(Str(id), title, filters, L(scores.Select(sc => QuickSong(s, r, sc, account)))));
 		}
 
 		static bool Matches(Score sc, Dictionary<string, string> filters) => filters.All(f => f.Key switch
@@ -146,18 +147,21 @@ namespace WebService
 		static JsonObject Level(int id) => O("id", Str(id), "name", LevelName(id), "short", LevelName(id) is string n && n != "" ? n.Substring(0, 3) : "");
 
 		// ShoppingItem.FromIGetQuickSongs, by index: [0] id, [1] image, [2] title, [3] composer, [4] accompaniment, [5] style, [6] difficulty {id, name, short}, [7] post id,
-		// [8] bundle, [9] price code, [10] partner, [11] price, [12] bundle ids, [13] duration, [14] date, [15] has details, [16] in wishlist, [17] instrument; sub_instrument_id.
-		static JsonObject QuickSong(Req r, Score x, Account a) => O("id", Str(x.Id), "image", FileUrl(r, x.Cover), "title", x.Title, "composer", x.Composer,
+		// [8] bundle, [9] price code, [10] partner, [11] price, [12] bundle ids, [13] duration, [14] date, [15] "has details" (the app passes it as the item's
+		// isPartOfBundle: a visible bundle holds it), [16] in wishlist, [17] instrument; sub_instrument_id.
+		static JsonObject QuickSong(State s, Req r, Score x, Account a) => O("id", Str(x.Id), "image", FileUrl(r, x.Cover), "title", x.Title, "composer", x.Composer,
 			"accompaniment", x.Accompaniment, "style", x.Style, "difficulty", Level(x.LevelId), "postId", Str(x.PostId), "isBundle", x.BundleIds.Count > 0, "priceCode", x.PriceCode,
-			"partner", "0", "price", x.Price, "bundleIds", L(x.BundleIds.Select(Str)), "duration", x.Duration, "date", x.Date, "hasDetails", true,
+			"partner", "0", "price", x.Price, "bundleIds", L(x.BundleIds.Select(Str)), "duration", x.Duration, "date", x.Date, "hasDetails", InBundle(s, x),
 			"inWishlist", a != null && a.Wishlist.Contains(x.Id), "instrumentId", x.InstrumentId, "sub_instrument_id", x.SubInstrumentId);
+
+		static bool InBundle(State s, Score x) => s.Scores.Any(b => !b.Hidden && b.BundleIds.Contains(x.Id));
 
 		// ShoppingItem.FromIQuickMasterpiece, by index: [0] id, [1] title, [2] composer, [3] image, [4] sub-instruments, [5] levels [[id, name, short]],
 		// [6] arrangements, [7] features, [8] arrangement count; then song_id, is_bundle, selected_score, free, publishers, instruments {instrument: [sub]}.
 		static JsonObject Masterpiece(Req r, Score x) => O("id", Str(x.Id), "title", x.Title, "composer", x.Composer, "image", FileUrl(r, x.Cover),
 			"subInstruments", x.SubInstrumentId > 0 ? A(Str(x.SubInstrumentId)) : new JsonArray(),
 			"levels", A(A(Str(x.LevelId), LevelName(x.LevelId), LevelName(x.LevelId) is string n && n != "" ? n.Substring(0, 3) : "")),
-			"arrangements", A(x.Accompaniment), "features", new JsonArray(), "arrangementCount", 1, "song_id", Str(x.Id), "is_bundle", false, "selected_score", Str(x.Id),
+			"arrangements", A(x.Accompaniment), "features", new JsonArray(), "arrangementCount", 1, "song_id", Str(x.Id), "is_bundle", x.BundleIds.Count > 0, "selected_score", Str(x.Id),
 			"free", x.Free, "publishers", new JsonArray(), "instruments", O(Str(x.InstrumentId), x.SubInstrumentId > 0 ? A(x.SubInstrumentId) : new JsonArray()));
 
 		// {status, items: [masterpiece]}: the catalogue's visible scores (not bundles: a masterpiece is one piece) for the instrument (all instruments

@@ -25,7 +25,7 @@ namespace WebService
 			On("iGetQuickSongDetails", (s, r) => StoreSongDetails(s, r, false));
 			On("iGetQuickBandDetails", (s, r) => StoreSongDetails(s, r, true));
 			// [status, [quick song]]: the visible bundles holding the song.
-			On("iGetSongBundles", (s, r) => A(1, L(s.Scores.Where(x => !x.Hidden && x.BundleIds.Contains(r.Int("id"))).Select(x => QuickSong(r, x, User(s, r))))));
+			On("iGetSongBundles", (s, r) => A(1, L(s.Scores.Where(x => !x.Hidden && x.BundleIds.Contains(r.Int("id"))).Select(x => QuickSong(s, r, x, User(s, r))))));
 			// [status, is a bundle, [song ids as strings]]: a bundle's scores, or the score itself.
 			On("iCheckForBundle", (s, r) => s.Scores.FirstOrDefault(x => x.Id == r.Int("id")) is Score sc
 				? A(1, sc.BundleIds.Count > 0, L((sc.BundleIds.Count > 0 ? sc.BundleIds : new List<int> { sc.Id }).Select(Str))) : Error("Unknown score"));
@@ -56,7 +56,7 @@ namespace WebService
 			bool bundlesOnly = r.Bool("bundlesOnly");
 			var scores = s.Scores.Where(x => (!x.Hidden || r.Bool("includeHidden")) && (x.BundleIds.Count > 0 ? r.Bool("includeBundles") : !bundlesOnly)
 				&& (r["postId"] == "" || Str(x.PostId) == r["postId"]) && (!bundlesOnly || ForInstrument(x.InstrumentId, r.Int("instrument"))));
-			return O("status", 1, "items", L(scores.Select(x => bundlesOnly ? (JsonNode)MusicTheoryBundle(s, r, x) : QuickSong(r, x, a))));
+			return O("status", 1, "items", L(scores.Select(x => bundlesOnly ? (JsonNode)MusicTheoryBundle(s, r, x) : QuickSong(s, r, x, a))));
 		}
 
 		// MusicTheoryPanelBehaviour.ExtractMusicTheoryBundles, by index: [0] id, [1] image, [2] title, [3] composer, [4] accompaniment, [5] style,
@@ -92,7 +92,8 @@ namespace WebService
 		}
 
 		// A masterpiece is a piece (title and composer) and its arrangements, the visible catalogue scores of that piece.
-		// [status, title, [child], preselected id]; a child is read by index (ShoppingItem.FromMasterChildren and MasterpiecePanel.ParseData).
+		// [status, title, [child], preselected id]; a child is read by index (ShoppingItem.FromMasterChildren and MasterpiecePanel.ParseData): [13] bundle,
+		// [15] "has details" (passed as the item's isPartOfBundle: a visible bundle holds it), [16] a bundle's scores' ids; a bundle's lines come with its details.
 		JsonNode StoreMaster(State s, Req r)
 		{
 			var master = s.Scores.FirstOrDefault(v => v.Id == r.Int("masterId"));
@@ -101,14 +102,14 @@ namespace WebService
 			var children = s.Scores.Where(x => !x.Hidden && x.Title == master.Title && x.Composer == master.Composer).OrderBy(x => x.Id).ToList();
 			int instrument = r.Int("instrumentId");
 			var pre = children.FirstOrDefault(x => x.InstrumentId == instrument) ?? children.First();
-			return A(1, master.Title, L(children.Select(x => StoreMasterChild(r, x, a))), Str(pre.Id));
+			return A(1, master.Title, L(children.Select(x => StoreMasterChild(s, r, x, a))), Str(pre.Id));
 		}
 
-		static JsonObject StoreMasterChild(Req r, Score x, Account a) => O(
+		static JsonObject StoreMasterChild(State s, Req r, Score x, Account a) => O(
 			"id", Str(x.Id), "image", FileUrl(r, x.Cover), "audio", FileUrl(r, x.Audio), "scoreImage", FileUrl(r, x.Cover), "title", x.Title, "composer", x.Composer,
 			"styles", A(A(x.Style)), "instruments", A(O(Str(x.SubInstrumentId), "")), "levels", A(O(Str(x.LevelId), LevelName(x.LevelId))),
-			"accompaniment", x.Accompaniment, "arrangement", "", "duration", x.Duration, "price", x.Price, "isBundle", false, "priceCode", x.PriceCode,
-			"hasDetails", true, "bundleIds", new JsonArray(), "partner", "0", "credits", x.Arranger, "information", x.Title + " by " + x.Composer, "features", "",
+			"accompaniment", x.Accompaniment, "arrangement", "", "duration", x.Duration, "price", x.Price, "isBundle", x.BundleIds.Count > 0, "priceCode", x.PriceCode,
+			"hasDetails", InBundle(s, x), "bundleIds", L(x.BundleIds.Select(Str)), "partner", "0", "credits", x.Arranger, "information", x.Title + " by " + x.Composer, "features", "",
 			"durationValue", x.Duration, "key", "", "range", "", "keyRange", "", "tags", Tags(x), "inWishlist", a != null && a.Wishlist.Contains(x.Id),
 			"rating", 0, "instrument_id", x.InstrumentId);
 

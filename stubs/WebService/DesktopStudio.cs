@@ -1,4 +1,4 @@
-// Stand-in web service: the studio's score-open log (royalty sessions) and song ratings (1 when the account has rated the song, else 0).
+// Stand-in web service: the studio's score-open log (royalty sessions) and song ratings (1 to 5 in half stars; iCheckSongRating answers 1 when the account has rated the song, else 0).
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -28,13 +28,13 @@ namespace WebService
 			OnWrite("iSetScoreRating", SetScoreRating);
 		}
 
-		// [status]: the account's rating of the song (1 to 5), replacing an earlier one.
+		// [status]: the account's rating of the song (1 to 5 in half stars, as the rating popup offers them), replacing an earlier one.
 		static JsonNode SetScoreRating(State s, Req r)
 		{
 			var a = User(s, r);
-			int value = r.Int("selectedRating");
+			double value = r.Number("selectedRating");
 			if (a == null) return Error("Unknown user");
-			if (value < 1 || value > 5 || !s.Scores.Any(x => x.Id == r.Int("songId"))) return Error("Invalid rating");
+			if (value < 1 || value > 5 || value * 2 != Math.Floor(value * 2) || !s.Scores.Any(x => x.Id == r.Int("songId"))) return Error("Invalid rating");
 			s.Ratings.RemoveAll(x => x.SongId == r.Int("songId") && x.Email == a.Email);
 			s.Ratings.Add(new Rating { Email = a.Email, SongId = r.Int("songId"), Value = value, Date = Store.Now });
 			return A(1);
@@ -54,9 +54,8 @@ namespace WebService
 		{
 			var open = s.ScoreOpens.FirstOrDefault(o => o.Id == r.Int("openId"));
 			if (open == null) return Error("Unknown session");
-			double Seconds(string field) => double.TryParse(r[field], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var v) ? v : 0;
-			open.Duration = Math.Max(open.Duration, Seconds("sessionDuration"));
-			open.PlayTime = Math.Max(open.PlayTime, Seconds("sessionPlayTime"));
+			open.Duration = Math.Max(open.Duration, r.Number("sessionDuration"));
+			open.PlayTime = Math.Max(open.PlayTime, r.Number("sessionPlayTime"));
 			return A(1);
 		}
 	}

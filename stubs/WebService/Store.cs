@@ -257,7 +257,7 @@ namespace WebService
 	{
 		public string Email { get; set; } = "";
 		public int SongId { get; set; }
-		public int Value { get; set; }
+		public double Value { get; set; }
 		public string Date { get; set; } = "";
 	}
 

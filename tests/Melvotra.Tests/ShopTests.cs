@@ -20,6 +20,8 @@ public class ShopTests
 	[Fact] public void ASubscriptionTakenOnTheWebIsPickedUpOnReturn() => FreshApp.Run(GetType(), nameof(WebSubscription));
 	[Fact] public void APostIdDeepLinkOpensTheScoresPage() => FreshApp.Run(GetType(), nameof(DeepLinkToScore));
 	[Fact] public void DiscoverRowsListTheirScoresAndSeeAllAsksForTheWholeRow() => FreshApp.Run(GetType(), nameof(DiscoverFeed));
+	[Fact] public void SeeAllOnAFeaturedRowListsTheScoresOfItsBannersUnderItsTitle() => FreshApp.Run(GetType(), nameof(FeaturedSeeAll));
+	[Fact] public void ABundleInAScoresPageOpensAsABundleAndListsItsScores() => FreshApp.Run(GetType(), nameof(BundlePages));
 	[Fact] public void RatePromptIsRememberedAndTheNotificationPromptOpensWithoutThrowing() => FreshApp.Run(GetType(), nameof(RateAndNotify));
 	[Fact] public void SearchListsTheMatchingScoresInItsGridAndAResultOpensItsPage() => FreshApp.Run(GetType(), nameof(SearchKeywords));
 	[Fact] public void AFiltersPanelRowSearchesByItsChoiceAndATagSearchesByTheTag() => FreshApp.Run(GetType(), nameof(SearchFilters));
@@ -250,6 +252,50 @@ public class ShopTests
 		categories.OnSeeAllClick();
 		Until(run, () => Screens.Discover.SectionPanel.grid.GetComponentsInChildren<ShoppingItemBehaviour>().Any(i => i.Item.SongId == Minuet));
 		Assert.True(Sent(run, "iGetFullCategory"));
+		NoExceptions(run);
+	}
+
+	static void FeaturedSeeAll()
+	{
+		// An operator adds a second featured row, its banner leading to Beethoven's scores.
+		using MelvotraRun run = SignedIn(state: s =>
+		{
+			s.Banners.Add(new Banner { Id = 8, Kind = "discover", Title = "Beethoven", Filters = { ["composer"] = "Ludwig van Beethoven" } });
+			s.Sections.Add(new Section { Id = 7, Title = "Beethoven's best", Type = "banners", BannerIds = { 8 } });
+		});
+		UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>().OnDiscoverClick();
+		Until(run, () => Screens.Discover.GetComponentsInChildren<Melvotra.Discover.BannerSectionBehaviour>().Length == 2);
+		run.RunFor(2);
+		SectionPanelBehaviour panel = Screens.Discover.SectionPanel;
+		foreach ((string row, string title, int score) in new[] { ("1", "Featured", Minuet), ("7", "Beethoven's best", Free) })
+		{
+			Screens.Discover.GetComponentsInChildren<Melvotra.Discover.BannerSectionBehaviour>().Single(r => r.Id == row).OnSeeAllClick();
+			Until(run, () => panel.TitleText == title && panel.grid.GetComponentsInChildren<ShoppingItemBehaviour>().Length > 0);
+			Assert.Equal(new[] { score }, panel.grid.GetComponentsInChildren<ShoppingItemBehaviour>().Select(i => i.Item.SongId));
+			Screens.ClosePanel(panel);
+			run.RunFor(1);
+		}
+		NoExceptions(run);
+	}
+
+	static void BundlePages()
+	{
+		// The catalogue's bundle and one an operator adds both hold the minuet; its page lists them, and each opens on the bundle's page with its scores' lines.
+		using MelvotraRun run = SignedIn(state: s => s.Scores.Add(new Score { Id = 90002, PostId = 90002, Title = "Baroque and folk", Composer = "Various", InstrumentId = 42,
+			PriceCode = "9", Price = "999", BundleIds = { Minuet, Greensleeves }, Date = "2024-05-01 09:00:00" }));
+		ProductPageDetailsBigBehaviour details = OpenScore(run, Minuet).ContentExpanded;
+		Until(run, () => details.InBundlesBlock.GetComponentsInChildren<ShoppingItemBehaviour>().Length == 2);
+		MasterpieceProductPanelBehaviour bundlePage = Screens.BundleMasterpieceProductPage;
+		foreach ((int bundle, string[] lines) in new[] { (90001, new[] { "Ode to Joy", "Minuet in G" }), (90002, new[] { "Minuet in G", "Greensleeves" }) })
+		{
+			details.InBundlesBlock.GetComponentsInChildren<ShoppingItemBehaviour>().Single(i => i.Item.SongId == bundle).OnImageClick();
+			Until(run, () => bundlePage.ProductPagePanel.CurrentShoppingItem?.SongId == bundle && bundlePage.ProductPagePanel.HasDetails);
+			Assert.True(bundlePage.ProductPagePanel.CurrentShoppingItem.IsBundle);
+			Assert.Equal(lines, bundlePage.ProductPagePanel.BundleLinesLayout.GetComponentsInChildren<BundleItemLineRedesignBehaviour>().Select(l => l.SongNameText.text));
+			bundlePage.OnCloseClicked();
+			run.RunFor(1);
+		}
+		Assert.Equal(2, Count(run, "iGetQuickSongDetails"));
 		NoExceptions(run);
 	}
 

@@ -46,7 +46,7 @@ public class StudioTests
 	public void SwitchingToScrollModeReloadsTheStudioInThatModeAndIsRemembered() => FreshApp.Run(GetType(), nameof(SwitchPageMode));
 
 	[Fact]
-	public void TheRatingPopupOpensOnTheFifthSessionAndSubmitsTheRating() => FreshApp.Run(GetType(), nameof(RateSong));
+	public void TheRatingPopupOpensOnTheFifthSessionAndSubmitsAHalfStarRating() => FreshApp.Run(GetType(), nameof(RateSong));
 
 	[Fact]
 	public void TheTunerListensShowsPlayANoteAndKeepsItsReferenceTuning() => FreshApp.Run(GetType(), nameof(Tuner));
@@ -390,10 +390,18 @@ public class StudioTests
 		StudioInitializerBehaviour studio = UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>();
 		Assert.True(studio.SongRatingPopUpCanvas.gameObject.activeSelf);
 		Assert.True(DateTime.UtcNow.AddDays(9) < AccessManager.ParseDate(PlayerPrefs.GetString("SongRateAllowDate")));
-		studio.SongRatingPopUpCanvas.GetComponent<SongReviewPopUpBehaviour>().OnSubmitClick();
+		// The pointer is let go over the fourth star, then over the right half of the third: three and a half stars are sent and stored.
+		SongReviewPopUpBehaviour popup = studio.SongRatingPopUpCanvas.GetComponent<SongReviewPopUpBehaviour>();
+		foreach ((float x, string shown) in new[] { (100f, "4/5"), (60f, "3.5/5") })
+		{
+			Input.mousePosition = popup.StarMask.TransformPoint(new Vector3(x, 0, 0));
+			popup.OnPointerUp();
+			Assert.Equal(shown, popup.StarsText.text);
+		}
+		popup.OnSubmitClick();
 		Assert.True(run.RunUntil(() => PlayerPrefs.GetInt("RatedSongWithId76489") == 1));
 		Rating rating = run.Store.Read(s => s.Ratings.Single());
-		Assert.Equal(("rita@example.com", 76489, 5), (rating.Email, rating.SongId, rating.Value));
+		Assert.Equal(("rita@example.com", 76489, 3.5), (rating.Email, rating.SongId, rating.Value));
 		NoExceptions(run);
 	}
 
