@@ -310,7 +310,7 @@ public class StudioInitializerBehaviour : MonoBehaviour
         // Old rows are destroyed before the new ones are built so that a rebuild after a resize or
         // deletion leaves no duplicates. Destroy is deferred to the end of the frame, so the old
         // rows still exist during this call.
-        foreach (ChooseInPopUpButtonBehaviour script in ChooseAnnotationsContainer.GetComponentsInChildren<ChooseInPopUpButtonBehaviour>())
+        foreach (ChooseInPopUpButtonBehaviour script in ChooseAnnotationsContainer.GetComponentsInChildren<ChooseInPopUpButtonBehaviour>(true))
             Destroy(script.gameObject);
 
         // Sorts the sheets in place by swapping any pair for which CompareScoreDates returns true.

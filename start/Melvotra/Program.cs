@@ -401,13 +401,11 @@ public static class MelvotraScenes
 			s.LoopBracketClose = loopClose.GetComponent<RectTransform>();
 			s.PScroller = pages;
 			s.PagingImageLoader = lines;
-			s.ChooseAnnotationsScrollView = Blank<ScrollRect>().GetComponent<RectTransform>();
 			s.ChooseAccompanimentScrollView = Shown<ScrollRect>(null).gameObject.AddComponent<ScrollViewRenderRequesterBehaviour>().GetComponent<RectTransform>();
 			// The popups' rows (a prefab with its label) go into their shown containers.
 			s.ChooseInPopUpButtonPrefab = Prefab<Button>(typeof(ChooseInPopUpButtonBehaviour));
 			Shown<Text>(s.ChooseInPopUpButtonPrefab.transform);
 			s.ChooseAccompanimentContainer = Shown<RectTransform>(null);
-			s.ChooseAnnotationsContainer = Shown<RectTransform>(null);
 			s.SongRatingPopUpCanvas = Blank<Canvas>(typeof(SongReviewPopUpBehaviour));
 		});
 		With(Root<StudioPlayerBehaviour>(), p =>
@@ -463,7 +461,8 @@ public static class MelvotraScenes
 		StudioInitializerBehaviour s = UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>();
 		AnnotationsManagerBehaviour m = s.AnnotationManager;
 		StudioMenuBehaviour menu = m.StudioMenu = UnityEngine.Object.FindObjectOfType<StudioMenuBehaviour>();
-		(m.ScoresContainer, m.ScoresScroller, menu.ScoresScroller) = (scroller.content, scroller.GetComponent<RectTransform>(), scroller);
+		menu.CurrentState = STUDIO_MENUS.Main; // the studio opens in its main menu
+		(m.ScoresContainer, m.ScoresScroller, menu.ScoresScroller, m.PScroller) = (scroller.content, scroller.GetComponent<RectTransform>(), scroller, s.PScroller);
 		// The score view fills the screen's canvas (unless it is in one already): what lies in view gets its objects.
 		if (m.ScoresScroller.parent == null)
 		{
@@ -474,9 +473,17 @@ public static class MelvotraScenes
 		ChooseInPopUpButtonBehaviour row = s.ChooseInPopUpButtonPrefab.GetComponent<ChooseInPopUpButtonBehaviour>();
 		row.NameTxt = row.GetComponentInChildren<Text>(true);
 		(row.DeleteButton, row.ShareButton, row.CopyButton) = (Shown<Button>(row.transform).gameObject, Shown<Button>(row.transform).gameObject, Shown<Button>(row.transform).gameObject);
+		// The sheet list, opened by its button: the rows go into its scroll view's content, a part of the popup (a row's click closes the popup it is in).
 		s.ChooseAnnotationsPopUpCanvas = Popup<Canvas>(canvas);
+		Clicks((s.ChooseAnnotationsButton = Shown<RectTransform>(s.transform)).gameObject, () => popups.OpenPopup(s.ChooseAnnotationsPopUpCanvas));
+		ScrollRect sheets = Shown<ScrollRect>(s.ChooseAnnotationsPopUpCanvas.transform);
+		s.ChooseAnnotationsScrollView = sheets.GetComponent<RectTransform>();
+		s.ChooseAnnotationsContainer = sheets.content = Shown<RectTransform>(sheets.viewport = Shown<RectTransform>(sheets.transform));
+		// The delete confirmation: its button deletes the sheet and closes it (by its background).
 		s.DeleteAnnotationSheetPopUpCanvas = Popup<Canvas>(canvas);
-		Shown<Button>(s.DeleteAnnotationSheetPopUpCanvas.transform).onClick.AddListener(s.OnDeleteAnnotationSheetButtonClick);
+		Button confirm = Shown<Button>(s.DeleteAnnotationSheetPopUpCanvas.transform);
+		confirm.onClick.AddListener(s.OnDeleteAnnotationSheetButtonClick);
+		confirm.onClick.AddListener(Shown<PopUpCanvasBackgroundButton>(s.DeleteAnnotationSheetPopUpCanvas.transform).OnClick);
 		// The new sheet's popup: its name field, its background (which closes it) and its save button.
 		m.CreateAnnotationPopUpCanvas = Popup<Canvas>(canvas);
 		GameObject background = Shown<PopUpCanvasBackgroundButton>(m.CreateAnnotationPopUpCanvas.transform).gameObject;
@@ -492,13 +499,12 @@ public static class MelvotraScenes
 		{
 			close.onClick.AddListener(() => menu.OnSelectMenu(0));
 		}
-		// The drawing and text surfaces over the score view.
+		// The drawing and text surfaces stretched over the score view.
 		VectorDrawerBehaviour drawer = m.VectorDrawer = menu.VectorDrawer = Shown<VectorDrawerBehaviour>(scroller.transform);
 		TextAnnotationCreatorBehaviour creator = menu.TextAnnotationCreator = s.TACreator = Shown<TextAnnotationCreatorBehaviour>(scroller.transform);
 		foreach (RectTransform surface in new[] { drawer.GetComponent<RectTransform>(), creator.GetComponent<RectTransform>() })
 		{
-			surface.gameObject.AddComponent<RawImage>();
-			surface.sizeDelta = new Vector2(1920, 1080);
+			Stretched(surface, Vector2.zero).gameObject.AddComponent<RawImage>();
 		}
 		(drawer.ScoresContainer, creator.ScoresContainer) = (scroller.content, scroller.content);
 		// The prefabs: a stamp (its image and touch zone), a stroke (its line and hit area), a text, a comment box, the text being typed.
@@ -508,6 +514,7 @@ public static class MelvotraScenes
 		m.TextAnnotationPrefab = Prefab<TextAnnotationBehaviour>();
 		m.CommentBoxPrefab = creator.CommentBoxPrefab = Prefab<CommentBoxBehaviour>(typeof(RawImage));
 		creator.TextAnnotationCreationPrefab = Prefab<TextAnnotationCreationBehaviour>();
+		creator.TextAnnotationCreationPrefab.GetComponent<RectTransform>().anchorMin = creator.TextAnnotationCreationPrefab.GetComponent<RectTransform>().anchorMax = Vector2.zero; // placed from the surface's corner
 		// The tools: stamps on the annotate panel, colours and sizes of the pen, the highlighter and the text.
 		menu.AnnotatePanel = Shown<RectTransform>(menu.transform);
 		m.AnnotationCreationsOnPanel = Enumerable.Range(1, 6).Select(id => Stamp(menu.AnnotatePanel, id)).ToArray();
@@ -526,6 +533,10 @@ public static class MelvotraScenes
 		(comments.TitleFS, comments.DescriptionFS) = (Sized(comments.transform, 20, 50, 35), Sized(comments.transform, 20, 50, 29));
 		(comments.TitleC, comments.DescriptionC) = (Colours(comments.transform), Colours(comments.transform));
 		(comments.TitleColorToggles, comments.DescriptionColorToggles) = (comments.TitleC.GetComponentsInChildren<Toggle>(), comments.DescriptionC.GetComponentsInChildren<Toggle>());
+		// Its list of the sheet's comment boxes: a line each (a prefab) in its scroll's content.
+		CommentBoxListBehaviour notes = (comments.CommentBoxListPopUp = Popup<Canvas>(canvas, typeof(CommentBoxListBehaviour))).GetComponent<CommentBoxListBehaviour>();
+		(notes.AnnotationsManager, notes.CBListLinePrefab, notes.Scroll) = (m, Prefab<CommentBoxListLineBehaviour>(), Shown<ScrollRect>(notes.transform));
+		notes.Container = notes.Scroll.content = Shown<RectTransform>(notes.Scroll.viewport = Shown<RectTransform>(notes.Scroll.transform));
 		// Printing: the print canvas with the container the pages are laid out in and its camera (turned on for a print), and the popups
 		// that offer four more prints (translated labels) or skipping the free trial.
 		PrintingManagerBehaviour printing = UnityEngine.Object.FindObjectOfType<PrintingManagerBehaviour>();
@@ -558,7 +569,7 @@ public static class MelvotraScenes
 		alert.ButtonPinkCaption ??= Label(alert.transform, "OK");
 		// The scene's popups that closing them all closes.
 		popups.Canvases = (popups.Canvases ?? Array.Empty<Canvas>()).Concat(new[] { s.ChooseAnnotationsPopUpCanvas, s.DeleteAnnotationSheetPopUpCanvas, m.CreateAnnotationPopUpCanvas,
-			printing.PrintingConfirmationCanvas, printing.ExtraPrintingsPopUp, printing.SkipFreeTrialPricePopUp }).ToArray();
+			comments.CommentBoxListPopUp, printing.PrintingConfirmationCanvas, printing.ExtraPrintingsPopUp, printing.SkipFreeTrialPricePopUp }).ToArray();
 	}
 
 	/// <summary>A label under the parent whose text is translated from the English one.</summary>
@@ -756,6 +767,9 @@ public static class MelvotraScenes
 	private static PScrollerBehaviour PageView(RectTransform view, RectTransform cursor, LoopBracketBehaviour loopOpen, LoopBracketBehaviour loopClose)
 	{
 		PScrollerBehaviour pages = Stretched(Shown<PScrollerBehaviour>(view), new Vector2(0, -200));
+		// Its area (an image) blinks where a tool is used off the page.
+		pages.gameObject.AddComponent<Image>();
+		pages.gameObject.AddComponent<ImageBlinkerBehaviour>();
 		ScrollRect scroll = pages.Scroll = Stretched(Shown<ScrollRect>(pages.transform), Vector2.zero);
 		RectTransform container = scroll.content = pages.PagesContainerTransform = Shown<RectTransform>(scroll.transform);
 		container.anchorMin = Vector2.zero;

@@ -31,7 +31,7 @@ namespace DG.Tweening
         internal void Goto(float time, bool callbacks = true)
         {
             if (!m_Active) return;
-            if (m_Target is UnityEngine.Object o && o == null) { KillNow(); return; }
+            if (m_Target is UnityEngine.Object o && o == null) { KillNow(); return; } // safe mode: a destroyed target's tween is killed (its OnKill runs)
             bool wasPlaying = m_Playing;
             if (!m_Started)
             {
@@ -82,11 +82,12 @@ namespace DG.Tweening
             KillNow();
         }
 
+        // DOTween's safe mode (on by default) takes care of an error inside a tween callback: it is reported as a warning, not thrown.
         internal static void Fire(TweenCallback callback)
         {
             if (callback == null) return;
             try { callback(); }
-            catch (Exception e) { Debug.LogException(e); }
+            catch (Exception e) { Debug.LogWarning("DOTween: an error inside a tween callback was taken care of (safe mode): " + e); }
         }
     }
 

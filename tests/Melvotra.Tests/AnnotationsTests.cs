@@ -81,13 +81,13 @@ public class AnnotationsTests
 
 		// A stroke: press, drag right, release.
 		VectorDrawerBehaviour drawer = menu.VectorDrawer;
-		Input.mousePosition = new Vector3(100, 300);
+		Input.mousePosition = new Vector3(100, 450);
 		Input.PressMouseButton(0);
 		drawer.OnPointerDown();
 		run.RunFor(0.1f);
 		foreach (float x in new[] { 140f, 180f })
 		{
-			Input.mousePosition = new Vector3(x, 300);
+			Input.mousePosition = new Vector3(x, 450);
 			drawer.OnDrad();
 			run.RunFor(0.1f);
 		}
@@ -130,7 +130,7 @@ public class AnnotationsTests
 
 		// A click on the score opens the text field there; the text is typed and saved.
 		TextAnnotationCreatorBehaviour creator = menu.TextAnnotationCreator;
-		Input.mousePosition = new Vector3(200, 400);
+		Input.mousePosition = new Vector3(200, 450);
 		Input.PressMouseButton(0);
 		creator.OnPointerDown();
 		run.RunFor(0.1f);
@@ -163,25 +163,45 @@ public class AnnotationsTests
 		Assert.Equal(new[] { 1, 2 }, manager.currentCommentBoxes.Select(c => c.NumericTitle));
 		CommentBox box = manager.currentCommentBoxes[0];
 		Assert.Equal((35, 29, Color.black), (box.TitleFontSize, box.FontSize, box.TitleTextColor));
+
+		// Titled (an empty box is dropped when it closes), the boxes are listed, a line each; a line's click closes the list and opens its box.
+		foreach (CommentBoxBehaviour titled in manager.currentCommentBoxBehaviours)
+		{
+			titled.Title.text = "Forte";
+			titled.OnTitleIFChanged();
+		}
+		panel.OpenNotesListPopUp();
+		CommentBoxListLineBehaviour[] lines = panel.CommentBoxListPopUp.GetComponentsInChildren<CommentBoxListLineBehaviour>();
+		Assert.Equal(new[] { "1", "2" }, lines.Select(l => l.NumericTitle.text));
+		lines[1].OnClick();
+		run.RunFor(0.2f);
+		Assert.False(panel.CommentBoxListPopUp.gameObject.activeSelf);
+		Assert.True(manager.currentCommentBoxBehaviours[1].IsOpen);
 		NoExceptions(run);
 	}
 
 	private static void OpenSyncAndDelete()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		AnnotationsManagerBehaviour manager = InStudio(run, false, ServerSheet(900, Email, "From the web", "[{\"i\":\"3\",\"x\":\"40\",\"y\":\"-25\"}]"),
+		AnnotationsManagerBehaviour manager = InStudio(run, false, ServerSheet(900, Email, "From the web", "[{\"i\":\"3\",\"x\":\"40\",\"y\":\"75\"}]"),
 			ServerSheet(901, Email, "Second", "[]"), ServerSheet(902, "bob@example.com", "Bob's", "[]"));
 
-		// Ann's two sheets are pulled (Bob's is not shared with her) and listed; the newest is shown, its stamp on the score.
+		// Ann's two sheets are pulled (Bob's is not shared with her) and listed; picking one in the list closes it and shows the sheet's stamp on the page.
 		Assert.Equal(new[] { 900, 901 }, manager.CurrentScore.AnnotationSheets.Select(x => x.ServerId).OrderBy(x => x));
-		Row(manager, "From the web").GetComponent<Button>().onClick.Invoke();
+		StudioInitializerBehaviour studio = manager.StudioInitializer;
+		ChooseInPopUpButtonBehaviour web = Row(manager, "From the web");
+		Assert.True(studio.ChooseAnnotationsPopUpCanvas.gameObject.activeSelf);
+		web.GetComponent<Button>().onClick.Invoke();
+		Assert.False(studio.ChooseAnnotationsPopUpCanvas.gameObject.activeSelf);
 		Until(run, () => manager.currentAnnotationBehaviours.SingleOrDefault() != null);
-		Assert.Equal(new Vector2(80, -50), manager.currentAnnotations.Single().Position);
+		Assert.Equal(new Vector2(80, 150), manager.currentAnnotations.Single().Position);
+		Assert.Same(manager.PScroller.CurPage.ScalableContainer, manager.currentAnnotationBehaviours.Single().transform.parent);
 		Assert.Same(manager.AnnotationCreationsOnPanel[2].GetComponent<Image>().sprite, manager.currentAnnotationBehaviours.Single().GetComponent<Image>().sprite);
 
 		// The other sheet's delete button, confirmed, deletes that sheet.
 		Row(manager, "Second").DeleteButton.GetComponent<Button>().onClick.Invoke();
-		manager.StudioInitializer.DeleteAnnotationSheetPopUpCanvas.GetComponentInChildren<Button>(true).onClick.Invoke();
+		studio.DeleteAnnotationSheetPopUpCanvas.GetComponentInChildren<Button>(true).onClick.Invoke();
+		Assert.False(studio.DeleteAnnotationSheetPopUpCanvas.gameObject.activeSelf);
 		Until(run, () => run.Store.Read(s => s.AnnotationSheets.Single(x => x.Id == 901).Deleted));
 		Assert.False(run.Store.Read(s => s.AnnotationSheets.Single(x => x.Id == 900).Deleted));
 		Assert.Equal(900, ProductDownloaderBehaviour.LoadLocalStudioDataById(SongId).Scores[0].AnnotationSheets.Single().ServerId);
@@ -352,17 +372,15 @@ public class AnnotationsTests
 		Data = "{\"name\":\"" + name + "\",\"annotations\":" + stamps + ",\"lines\":[],\"texts\":[],\"commentBoxes\":[]}",
 	};
 
-	private static ChooseInPopUpButtonBehaviour Row(AnnotationsManagerBehaviour manager, string name) => Rows(manager).Single(r => r.NameTxt.text == name);
-
-	/// <summary>No exception, but the page scroller's start in the scroll view (the scroller's pages belong to the studio's player parts).</summary>
-	private static void NoExceptions(MelvotraRun run)
+	/// <summary>The sheet's row in the sheet list, opened by its button.</summary>
+	private static ChooseInPopUpButtonBehaviour Row(AnnotationsManagerBehaviour manager, string name)
 	{
-		string[] exceptions = run.Exceptions.Where(e => !e.Contains("PScrollerBehaviour.SimulatedStart")).ToArray();
-		Assert.True(exceptions.Length == 0, string.Join("\n----\n", exceptions));
+		manager.StudioInitializer.ChooseAnnotationsButton.GetComponent<Button>().onClick.Invoke();
+		return Rows(manager).Single(r => r.NameTxt.text == name);
 	}
 
 	/// <summary>
-	/// Ann (signed in, with the score's sheets on the server) opens a stored score from My Scores in the scroll view: Ode to Joy, bought, or Minuet in G,
+	/// Ann (signed in, with the score's sheets on the server) opens a stored score from My Scores (the studio opens in page mode): Ode to Joy, bought, or Minuet in G,
 	/// taken by her subscription; waits for the sheets' sync.
 	/// </summary>
 	private static AnnotationsManagerBehaviour InStudio(MelvotraRun run, bool subscribed = false, params WebService.AnnotationSheet[] sheets)
@@ -373,7 +391,6 @@ public class AnnotationsTests
 		ann.Purchases.Add(new Purchase { SongId = song, Date = Store.Now, BySubscription = subscribed });
 		SignIn(run, ann, s => s.AnnotationSheets.AddRange(sheets));
 		StoreScore(run, song, bySubscription: subscribed);
-		PlayerPrefs.SetInt("StudioPageMode", 0);
 		StartInShop(run, () => run.Requests.Contains("POST ws.sheetmusic.example/desktop/index.php iGetFullSubscriptionStatus -> 200") && NetworkManagerBehaviour.Instance.IsInternetAvailable);
 		return OpenScore(run, song);
 	}
@@ -396,8 +413,9 @@ public class AnnotationsTests
 		Assert.True(manager.CreateAnnotationPopUpCanvas.gameObject.activeSelf);
 		manager.AnnotationSheetName.text = name;
 		manager.CreateAnnotationPopUpCanvas.GetComponentInChildren<Button>().onClick.Invoke();
-		Until(run, () => manager.StudioMenu.CurrentState == STUDIO_MENUS.Main);
-		Assert.False(manager.CreateAnnotationPopUpCanvas.gameObject.activeSelf);
+		Until(run, () => !manager.CreateAnnotationPopUpCanvas.gameObject.activeSelf);
+		run.RunFor(0.2f); // the menu opens a few frames later
+		Assert.Equal(STUDIO_MENUS.Main, manager.StudioMenu.CurrentState);
 		return manager.CurrentScore.AnnotationSheets[manager.CurrentAnnotationSheetId];
 	}
 
