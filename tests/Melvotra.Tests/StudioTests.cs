@@ -25,6 +25,9 @@ public class StudioTests
 	public void PagesTurnByPedalFillWithTheirLinesAndJumpFromTheContentsAndZoomOut() => FreshApp.Run(GetType(), nameof(NavigatePages));
 
 	[Fact]
+	public void SpacePlaysTheScoreAndLeavingDuringPlaybackLogsTheSessionsPlayTime() => FreshApp.Run(GetType(), nameof(SpaceThenLeave));
+
+	[Fact]
 	public void TheChosenPitchReopensTheStudioInThatPitch() => FreshApp.Run(GetType(), nameof(Transpose));
 
 	[Fact]
@@ -223,6 +226,24 @@ public class StudioTests
 		zoom.OnPointerUp(null);
 		Until(run, () => pages.NumberOfLinesInPages.Count == 1);
 		Assert.Equal(0.5f, PlayerPrefs.GetFloat("SelectedLandscapePagingScaleForScore764890"));
+		NoExceptions(run);
+	}
+
+	private static void SpaceThenLeave()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		StoreScore(run, 76489, levels: 1, lines: 4);
+		StudioPlayerBehaviour player = OpenInStudio(run, 76489);
+
+		// Space (let go) plays the score in the page mode the studio opens in.
+		Input.ReleaseKey(KeyCode.Space);
+		Until(run, () => player.IsPlaying && player.CurrentMeasureId == 1, 20);
+
+		// Leaving during playback: back in the shop, the session with its play time reaches the server, and nothing fails on the way out.
+		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().OnReturnToShopButtonClick();
+		Until(run, () => run.ShopIsUp && run.Log.Count(l => l == "Scene loaded: ShopRedesign") == 2);
+		Until(run, () => run.Store.Read(s => s.ScoreOpens.Single().PlayTime) > 0);
+		run.RunFor(2);
 		NoExceptions(run);
 	}
 
