@@ -332,6 +332,7 @@ public class SharingTests
 		Until(run, () => Row() != null);
 		int sheets = StudioDataHolderBehaviour.Instance.CurrentScore.AnnotationSheets.Count;
 
+		studio.ChooseAnnotationsButton.GetComponent<Button>().onClick.Invoke(); // the sheet list, where the row is
 		Row().ShareButton.GetComponent<Button>().onClick.Invoke();
 		ShareInStudioPanelBehaviour panel = SharePanel();
 		Until(run, () => panel.UserLines.Count == 2);
