@@ -447,6 +447,7 @@ public static class MelvotraScenes
 		Root<PrintingManagerBehaviour>();
 		Root<WebCameraManagerBehaviour>();
 		Root<TomContestControllerBehaviour>();
+		OtherPlayers(UnityEngine.Object.FindObjectOfType<StudioMenuBehaviour>());
 		Annotations(scroller);
 		Recording(UnityEngine.Object.FindObjectOfType<StudioPlayerBehaviour>());
 	}
@@ -835,6 +836,16 @@ public static class MelvotraScenes
 	public static void Empty()
 	{
 		Root<EmptySceneBehaviour>();
+	}
+
+	/// <summary>
+	/// The studio's ways to the other players: the menu's wait mode button (wait mode follows the open score, its back button returns to the studio).
+	/// </summary>
+	private static void OtherPlayers(StudioMenuBehaviour menu)
+	{
+		Button wait = Shown<Button>(menu.transform);
+		wait.name = nameof(SCENE_NAMES.WaitMode);
+		wait.onClick.AddListener(() => SceneManager.LoadScene(nameof(SCENE_NAMES.WaitMode)));
 	}
 
 	public static void WaitMode()

@@ -15,7 +15,7 @@ public static class StoredScores
 	/// Not downloaded: only its record, as an import that was not downloaded yet leaves it. The studio's jobs shape it further (see Shape).
 	/// </summary>
 	public static void StoreScore(MelvotraRun run, int songId, int levels = 1, bool bySubscription = false, string pitchScore = "", bool downloaded = true,
-		int lines = 1, bool visualPiano = false, int rhythms = -1)
+		int lines = 1, bool? visualPiano = false, int rhythms = -1)
 	{
 		Score score = run.Store.Read(s => s.Scores.Single(x => x.Id == songId));
 		string root = FileUtils.GetRootAddress();
@@ -54,16 +54,16 @@ public static class StoredScores
 
 	/// <summary>
 	/// The stored score's measures on the given number of line images (each line after the first an entry of its table of contents), its part shown on
-	/// the visual piano or not, and (rhythms at least 0) a music-theory score whose first levels are rhythm exercises.
+	/// the visual piano or not (null: as the catalogue marks it, the part the instrument plays), and (rhythms at least 0) a music-theory score whose first levels are rhythm exercises.
 	/// </summary>
-	private static void Shape(string root, int songId, int lines, bool visualPiano, int rhythms)
+	private static void Shape(string root, int songId, int lines, bool? visualPiano, int rhythms)
 	{
 		string file = Path.Combine(root, songId.ToString(CultureInfo.InvariantCulture), "StudioData.xml");
 		XElement data = XElement.Load(file);
 		data.Element("MusicTheoryRythmsNumber").Value = rhythms.ToString(CultureInfo.InvariantCulture);
 		foreach (XElement score in data.Elements("Scores"))
 		{
-			score.Element("ScoreParts").Element("Part").SetAttributeValue("showVisualPiano", visualPiano ? 1 : 0);
+			if (visualPiano != null) score.Element("ScoreParts").Element("Part").SetAttributeValue("showVisualPiano", visualPiano.Value ? 1 : 0);
 			if (lines == 1) continue;
 			string line = (string)score.Element("ScoreLineName");
 			score.Element("ScoreOnScreenHeight").AddAfterSelf(Enumerable.Range(1, lines - 1).Select(l => new XElement("ScoreOnScreenHeight", 300)));

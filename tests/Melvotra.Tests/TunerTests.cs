@@ -6,7 +6,7 @@ using Melvotra.Framework;
 using Melvotra.ScorePlayer.Tuner;
 using Melvotra.ScorePlayer.WaitMode;
 using UnityEngine;
-using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 using Xunit;
 using static MelvotraRun;
 using static StoredScores;
@@ -67,39 +67,53 @@ public class TunerTests
 		NoExceptions(run);
 	}
 
-	// K2: wait mode opened on Ode to Joy (E4 E4 F4 G4 ...); the microphone plays E4, E4, F4 with short rests, then a wrong C5, looping.
+	// K2: the studio's wait mode button on Ode to Joy, then (back in the studio, from it to the shop) on Minuet in G, both starting E4 E4 F4 G4, their parts
+	// as the catalogue marks them; the microphone plays E4, E4, F4 with short rests, then a wrong C5, looping.
 	private static void WaitMode()
 	{
 		using MelvotraRun run = new MelvotraRun();
 		using Microphone mic = new Microphone(run, (0, 0.4), (329.63, 0.5), (0, 0.4), (329.63, 0.5), (0, 0.4), (349.23, 0.5), (0, 0.4), (523.25, 3));
-		StoreScore(run, 76489, levels: 1);
-		// Its part shows the visual piano: wait mode follows the notes of such parts.
-		string data = Path.Combine(Melvotra.Utils.FileUtils.GetRootAddress(), "76489", "StudioData.xml");
-		File.WriteAllText(data, File.ReadAllText(data).Replace("showVisualPiano=\"0\"", "showVisualPiano=\"1\""));
+		StoreScore(run, 76489, visualPiano: null);
+		StoreScore(run, 80101, visualPiano: null);
 		StartInShop(run);
-		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(76489);
-		Until(run, () => StudioPlayerBehaviour.Instance != null && run.Log.Any(l => l.StartsWith("Scene loaded: Studio")), 40);
-		run.RunFor(2);
-		// Nothing of the app loads wait mode yet: it is loaded over the open score (the studio's own faults are StudioTests' business).
-		run.Exceptions.Clear();
-		SceneManager.LoadScene(nameof(SCENE_NAMES.WaitMode));
-		WaitModeControllerBehaviour wait = null;
-		Until(run, () => (wait = UnityEngine.Object.FindObjectOfType<WaitModeControllerBehaviour>()) != null && wait.VisualNoteInticators.Count > 0);
-		Assert.Equal(new[] { 43, 43, 44, 46 }, wait.WaitModeMap.Take(4).Select(n => n.KeyCode)); // E4 E4 F4 G4 as key codes from A0
+		foreach (int song in new[] { 76489, 80101 })
+		{
+			BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(song);
+			InStudio(run);
+			UnityEngine.Object.FindObjectOfType<StudioMenuBehaviour>().transform.Find(nameof(SCENE_NAMES.WaitMode)).GetComponent<Button>().onClick.Invoke();
+			WaitModeControllerBehaviour wait = null;
+			Until(run, () => (wait = UnityEngine.Object.FindObjectOfType<WaitModeControllerBehaviour>()) != null && wait.VisualNoteInticators.Count > 0);
+			Assert.Equal(song * 10, wait.CurrentScore.ScoreId);
+			Assert.Equal(new[] { 43, 43, 44, 46 }, wait.WaitModeMap.Take(4).Select(n => n.KeyCode)); // E4 E4 F4 G4 as key codes from A0
 
-		// Start: the cursor is on the first note and moves one note on each note played, in order.
-		wait.OnStartStopAnalysisClick();
-		int At() => wait.WaitModeMap.FindIndex(n => n.Position == wait.Cursor.anchoredPosition);
-		List<int> seen = new List<int>();
-		Until(run, () => { if (seen.LastOrDefault(-1) != At()) seen.Add(At()); return At() == 3; }, 20);
-		Assert.Equal(new[] { 0, 1, 2, 3 }, seen);
-		Assert.Equal(("G", "4"), (wait.ExpectedNote.text, wait.ExpectedOctave.text));
+			// Start: the cursor is on the first note and moves one note on each note played, in order.
+			wait.OnStartStopAnalysisClick();
+			int At() => wait.WaitModeMap.FindIndex(n => n.Position == wait.Cursor.anchoredPosition);
+			List<int> seen = new List<int>();
+			Until(run, () => { if (seen.LastOrDefault(-1) != At()) seen.Add(At()); return At() == 3; }, 20);
+			Assert.Equal(new[] { 0, 1, 2, 3 }, seen);
+			Assert.Equal(("G", "4"), (wait.ExpectedNote.text, wait.ExpectedOctave.text));
 
-		// The wrong note (C5) is heard, shown on the tuner's gauge, and the cursor stays on G4.
-		Until(run, () => wait.Tuner.NearestNote.text == $"C<size={wait.Tuner.OctaveFontSize}><size={wait.Tuner.SpaceFontSize}> </size>5</size>", 15);
-		run.RunFor(1);
-		Assert.Equal(3, At());
+			// The wrong note (C5) is heard, shown on the tuner's gauge, and the cursor stays on G4.
+			Until(run, () => wait.Tuner.NearestNote.text == $"C<size={wait.Tuner.OctaveFontSize}><size={wait.Tuner.SpaceFontSize}> </size>5</size>", 15);
+			run.RunFor(1);
+			Assert.Equal(3, At());
+
+			// Back: the studio, and from it the shop.
+			wait.OnBackClick();
+			InStudio(run);
+			UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().OnReturnToShopButtonClick();
+			Until(run, () => run.ShopIsUp && run.Log.Last(l => l.StartsWith("Scene loaded: ")) == "Scene loaded: ShopRedesign", 40);
+			run.RunFor(1);
+		}
 		NoExceptions(run);
+	}
+
+	/// <summary>Runs until a studio scene is the last one loaded and its player is up.</summary>
+	private static void InStudio(MelvotraRun run)
+	{
+		Until(run, () => StudioPlayerBehaviour.Instance != null && run.Log.Last(l => l.StartsWith("Scene loaded: ")).StartsWith("Scene loaded: Studio"), 40);
+		run.RunFor(2);
 	}
 
 	/// <summary>The microphone of the native audio stand-in for one run (MELVOTRA_MICROPHONE).</summary>
