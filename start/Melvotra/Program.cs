@@ -8,6 +8,8 @@ using System.Reflection;
 using Melvotra.Discover;
 using Melvotra.ScorePlayer;
 using Melvotra.ScorePlayer.Debug;
+using Melvotra.ScorePlayer.Drawing;
+using Melvotra.ScorePlayer.Drawing.Annotations;
 using Melvotra.ScorePlayer.Editing;
 using Melvotra.ScorePlayer.Pooling;
 using Melvotra.ScorePlayer.Tuner;
@@ -447,7 +449,7 @@ public static class MelvotraScenes
 		Root<PrintingManagerBehaviour>();
 		Root<WebCameraManagerBehaviour>();
 		Root<TomContestControllerBehaviour>();
-		OtherPlayers(UnityEngine.Object.FindObjectOfType<StudioMenuBehaviour>());
+		OtherPlayers(UnityEngine.Object.FindObjectOfType<StudioMenuBehaviour>(), UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().AnnotationManager);
 		Annotations(scroller);
 		Recording(UnityEngine.Object.FindObjectOfType<StudioPlayerBehaviour>());
 	}
@@ -839,14 +841,20 @@ public static class MelvotraScenes
 	}
 
 	/// <summary>
-	/// The studio's ways to the other players: the menu's wait mode button (wait mode follows the open score, its back button returns to the studio).
+	/// The studio's ways to the other players: the menu's wait mode button (wait mode follows the open score, its back button returns to the studio)
+	/// and, as a development build's scene holds it, the overlay back to the new player (it stays over the scenes loaded after), which opens the
+	/// studio's selected sheet.
 	/// </summary>
-	private static void OtherPlayers(StudioMenuBehaviour menu)
+	private static void OtherPlayers(StudioMenuBehaviour menu, AnnotationsManagerBehaviour sheets)
 	{
 		Button wait = Shown<Button>(menu.transform);
 		wait.name = nameof(SCENE_NAMES.WaitMode);
 		wait.onClick.AddListener(() => SceneManager.LoadScene(nameof(SCENE_NAMES.WaitMode)));
+		Root<DebugGoBackToNewPlayer>();
+		studioSheets = sheets;
 	}
+
+	private static AnnotationsManagerBehaviour studioSheets;
 
 	public static void WaitMode()
 	{
@@ -879,35 +887,93 @@ public static class MelvotraScenes
 		return tuner;
 	}
 
+	/// <summary>
+	/// The new player, handed the piece last opened (as the studio's overlay leaves it) with the studio's selected sheet. The scene's debug baker is
+	/// switched off, as a developer leaves it when the player is handed the piece: the player bakes the piece's sheet itself, and two bakers of one
+	/// sheet delete each other's files.
+	/// </summary>
 	public static void NewSheetRendering()
 	{
-		Root<ScorePlayerManager>();
+		ScorePlayerManager player = Root<ScorePlayerManager>();
 		Root<ScoreAnnotationsEditor>();
 		Root<AnnotationEditingUiManager>();
-		Root<DebugScoreBaker>();
-		NewPlayerBaking();
+		Root<DebugScoreBaker>().enabled = false;
+		NewPlayerParts(player);
+		NewPlayerScreen(player.ScoreRenderer, UnityEngine.Object.FindObjectOfType<ScoreAnnotationsEditor>(), UnityEngine.Object.FindObjectOfType<AnnotationEditingUiManager>(),
+			UnityEngine.Object.FindObjectOfType<StudioPoolingManager>());
+		ProductDownloaderBehaviour downloader = ProductDownloaderBehaviour.Instance;
+		PlayScoreData piece = new PlayScoreData { PieceId = downloader.CurrentSongId, SubPieceId = Math.Max(0, downloader.CurrentScoreNumberInScoresList),
+			Instrument = downloader.CurrentShoppingItem?.Instrument.English ?? "", AnnotationIndex = studioSheets.CurrentAnnotationSheetId };
+		OnLoaded(() => Play(player, piece).Forget());
 	}
 
-	/// <summary>
-	/// The new player's pools (with their line and annotation prefabs) and annotation sprites; its debug baker bakes the piece last
-	/// opened (none before a score was opened) with the piece's first sheet, as a developer sets it before going back to the new player.
-	/// </summary>
-	private static void NewPlayerBaking()
+	/// <summary>The new player plays the piece: preloaded, then rendered as the open score.</summary>
+	private static async Cysharp.Threading.Tasks.UniTask Play(ScorePlayerManager player, PlayScoreData piece)
+	{
+		await player.PreloadScoreToPlay(piece, player.destroyCancellationToken);
+		piece.Score = StudioDataHolderBehaviour.Instance.CurrentScore;
+		await player.RenderScore(piece, player.destroyCancellationToken);
+	}
+
+	/// <summary>The new player's pools (with their line and annotation prefabs), its score's renderer with its camera, and the annotation sprites.</summary>
+	private static void NewPlayerParts(ScorePlayerManager player)
 	{
 		Root<StudioPoolingManager>();
 		// The score's renderer (an auto-property with a private setter, which the placeholders take for a run-time field) and its camera.
 		Melvotra.ScorePlayer.Rendering.ScoreRenderer renderer = Root<Melvotra.ScorePlayer.Rendering.ScoreRenderer>();
-		typeof(ScorePlayerManager).GetProperty(nameof(ScorePlayerManager.ScoreRenderer)).SetValue(UnityEngine.Object.FindObjectOfType<ScorePlayerManager>(), renderer);
+		typeof(ScorePlayerManager).GetProperty(nameof(ScorePlayerManager.ScoreRenderer)).SetValue(player, renderer);
 		typeof(Melvotra.ScorePlayer.Rendering.ScoreRenderer).GetProperty("ScoreRenderingCamera").SetValue(renderer, Shown<Camera>(renderer.transform));
 		Root<Melvotra.ScorePlayer.Drawing.AnnotationsRenderingManager>();
-		DebugScoreBaker baker = UnityEngine.Object.FindObjectOfType<DebugScoreBaker>();
-		ProductDownloaderBehaviour downloader = ProductDownloaderBehaviour.Instance;
-		foreach ((string field, object value) in new (string, object)[] { ("_pieceId", downloader.CurrentSongId), ("_subPieceId", Math.Max(0, downloader.CurrentScoreNumberInScoresList)),
-			("_instrument", downloader.CurrentShoppingItem?.Instrument.English ?? "") })
-		{
-			typeof(DebugScoreBaker).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(baker, value);
-		}
 	}
+
+	/// <summary>
+	/// The new player's screen, a canvas that the renderer's camera renders: the score's lines stacked from its top across its width, the editor
+	/// over it (its blocker the screen, its accepted area the score), and the toolbar with its colours and its palette of a text field and a comment
+	/// box at the screen's left; the line prefab (its image, annotations and ray target over the line), the marker prefab's line and the text prefab's
+	/// input field with its caret.
+	/// </summary>
+	private static void NewPlayerScreen(Melvotra.ScorePlayer.Rendering.ScoreRenderer renderer, ScoreAnnotationsEditor editor, AnnotationEditingUiManager ui, StudioPoolingManager pools)
+	{
+		RectTransform canvas = SceneCanvas();
+		canvas.GetComponent<Canvas>().worldCamera = renderer.ScoreRenderingCamera;
+		RectTransform scores = Shown<RectTransform>(canvas);
+		(scores.anchorMin, scores.anchorMax, scores.pivot, scores.sizeDelta) = (new Vector2(0, 1), Vector2.one, new Vector2(0.5f, 1), Vector2.zero);
+		Wire(renderer, "_scoresContainer", scores);
+		editor.transform.SetParent(canvas, false);
+		Wire(editor, "_bgBlocker", Stretched(Shown<Image>(Stretched(editor, Vector2.zero).transform), Vector2.zero));
+		RectTransform accepted = Shown<RectTransform>(editor.transform);
+		(accepted.anchorMin, accepted.anchorMax, accepted.pivot) = (new Vector2(0.5f, 1), new Vector2(0.5f, 1), new Vector2(0.5f, 1));
+		Wire(editor, "_acceptedArea", accepted);
+		SingleScoreLineBehaviour line = Prefab<SingleScoreLineBehaviour>();
+		Wire(line, "_lineImage", Stretched(Shown<ScoreLineImageRenderingBehaviour>(line.transform), Vector2.zero));
+		Stretched(Shown<SingleScoreLineRaycastTarget>(line.transform), Vector2.zero);
+		Wire(line, "_annotationsContainer", Stretched(Shown<RectTransform>(line.transform), Vector2.zero));
+		Wire(pools, "_singleScoreLinePrefab", line);
+		Wire(pools, "_markerAnnotationPrefab", Prefab<MarkerAnnotationBehaviour>(typeof(LineRenderer)));
+		TextFieldAnnotationBehaviour text = Prefab<TextFieldAnnotationBehaviour>();
+		TMPro.TMP_InputField field = Shown<TMPro.TMP_InputField>(text.transform);
+		Shown<TMPro.TMP_SelectionCaret>(field.transform);
+		Wire(text, "_textInputField", field);
+		Wire(pools, "_textFieldAnnotationPrefab", text);
+		Stretched(ui, Vector2.zero).transform.SetParent(canvas, false);
+		ColorChoiceProvider colours = Shown<ColorChoiceProvider>(ui.transform);
+		Wire(colours, "_availableColors", new System.Collections.Generic.List<Color> { Color.black, Color.red, Color.blue, Color.green });
+		Wire(colours, "_colorToggleGroup", Shown<ToggleGroup>(colours.transform));
+		Wire(colours, "_colorTogglePrefab", Prefab<Toggle>());
+		Wire(ui, "_colorChoiceProvider", colours);
+		RectTransform palette = Shown<RectTransform>(ui.transform);
+		(palette.anchorMin, palette.anchorMax, palette.pivot, palette.sizeDelta) = (new Vector2(0, 0.5f), new Vector2(0, 0.5f), new Vector2(0, 0.5f), new Vector2(100, 200));
+		foreach (DraggableAnnotationBase item in new DraggableAnnotationBase[] { Shown<TextFieldDraggableAnnotation>(palette), Shown<CommentDraggableAnnotation>(palette) })
+		{
+			Shown<Image>(item.transform);
+			((RectTransform)item.transform).anchoredPosition = new Vector2(0, 50 - 100 * item.transform.GetSiblingIndex());
+		}
+		Wire(ui, "_draggableAnnotationHolder", palette);
+	}
+
+	/// <summary>The behaviour's serialized field of that name set, as its scene sets it.</summary>
+	private static void Wire(Component owner, string field, object value) =>
+		owner.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(owner, value);
 
 	/// <summary>A root object holding T (and the other components its object holds in the scene).</summary>
 	private static T Root<T>(params Type[] others) where T : Component => new GameObject(typeof(T).Name, others.Prepend(typeof(RectTransform)).ToArray()).AddComponent<T>();

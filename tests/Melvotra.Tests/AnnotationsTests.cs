@@ -3,8 +3,12 @@ using System.IO;
 using System.Linq;
 using Melvotra.Framework;
 using Melvotra.Model.Studio;
+using Melvotra.ScorePlayer;
+using Melvotra.ScorePlayer.Drawing.Annotations;
+using Melvotra.ScorePlayer.Editing;
 using Melvotra.Utils;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using WebService;
 using Xunit;
@@ -47,9 +51,8 @@ public class AnnotationsTests
 	[Fact]
 	public void GoingBackToTheNewPlayerBakesTheSheetsStampIntoItsScoreLine() => FreshApp.Run(GetType(), nameof(BakeInNewPlayer));
 
-	// Rules the jobs rest on.
 	[Fact]
-	public void TheNewPlayerSceneBeforeAnyScoreWasOpenedHasNothingToBake() => FreshApp.Run(GetType(), nameof(NewPlayerWithoutPiece));
+	public void TheNewPlayerEditsTheStudiosSheetWithMarkersTextsAndCommentsUndoRedoAndStoresAndSendsIt() => FreshApp.Run(GetType(), nameof(EditInNewPlayer));
 
 	const string Email = "ann@example.com";
 	const int SongId = 76489, ScoreId = 764890, Minuet = 80101;
@@ -312,10 +315,10 @@ public class AnnotationsTests
 		using MelvotraRun run = new MelvotraRun();
 		InStudio(run, false, ServerSheet(900, Email, "Stamps", "[{\"i\":\"3\",\"x\":\"100\",\"y\":\"75\"}]"));
 
-		// Back in the shop, the new player's scene, loaded as its debug button does: its baker bakes the score last opened with its sheet.
+		// Back in the shop, the studio's overlay back to the new player: its baker bakes the score last opened with its sheet.
 		AnnotationsManagerBehaviour.Instance.StudioInitializer.OnReturnToShopButtonClick();
 		Until(run, () => run.ShopIsUp && run.Log.Count(l => l == "Scene loaded: ShopRedesign") == 2);
-		UnityEngine.SceneManagement.SceneManager.LoadScene("NewSheetRendering");
+		GoBackToNewPlayer(run);
 		string Metadata() => Directory.GetFiles(FileUtils.GetRootAddress(), "baked_annotations_metadata.xml", SearchOption.AllDirectories).SingleOrDefault();
 		Until(run, () => Metadata() != null && new FileInfo(Metadata()).Length > 0);
 		run.RunFor(1);
@@ -332,14 +335,83 @@ public class AnnotationsTests
 		NoExceptions(run);
 	}
 
-	private static void NewPlayerWithoutPiece()
+	// G6: the studio's overlay back to the new player on Ode to Joy with Ann's sheet; in edit mode two marker strokes, two text fields dragged onto
+	// the score and typed, and two comment boxes; an undo and a redo; leaving edit mode stores the sheet, sends it to the server and bakes its line.
+	private static void EditInNewPlayer()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		StartInShop(run);
-		UnityEngine.SceneManagement.SceneManager.LoadScene("NewSheetRendering");
-		Until(run, () => run.Log.Contains("Scene loaded: NewSheetRendering"));
-		run.RunFor(2);
-		Assert.Empty(Directory.GetFiles(FileUtils.GetRootAddress(), "baked_annotations_metadata.xml", SearchOption.AllDirectories));
+		InStudio(run, false, ServerSheet(900, Email, "Edits", "[]"));
+		ScorePlayerManager player = GoBackToNewPlayer(run);
+		Until(run, () => player.Score != null);
+		AnnotationEditingUiManager ui = AnnotationEditingUiManager.Instance;
+		ScoreAnnotationsEditor editor = ScoreAnnotationsEditor.Instance;
+		T Part<T>(string name) => ui.transform.Find(name).GetComponent<T>();
+		int Undos() => AnnotationUndoManager.Instance.AmountOfUndoDiffs;
+		PointerEventData At(Vector2 position)
+		{
+			Input.mousePosition = position;
+			run.RunFor(0.05f);
+			return new PointerEventData(EventSystem.current) { position = position };
+		}
+		Part<Toggle>("_editModeToggle").isOn = true;
+		run.RunFor(1);
+
+		// Two marker strokes across the score's first line (the screen's top 300 pixels): press, drag right, release.
+		Part<Toggle>("_markerToggle").isOn = true;
+		run.RunFor(0.1f);
+		foreach (float top in new[] { 1000f, 900f })
+		{
+			Input.PressMouseButton(0);
+			editor.OnPointerDown(At(new Vector2(300, top)));
+			editor.OnDrag(At(new Vector2(400, top)));
+			editor.OnDrag(At(new Vector2(500, top)));
+			Input.ReleaseMouseButton(0);
+			editor.OnPointerUp(At(new Vector2(500, top)));
+		}
+		Assert.Equal((2, 4), (player.CurrentAnnotationSheet.Lines.Count, Undos())); // each stroke: its creation and its points
+		Part<Toggle>("_markerToggle").isOn = false;
+		run.RunFor(0.1f);
+
+		// Two text fields and two comment boxes dragged from the palette onto the score; each text field clicked, typed and left.
+		foreach ((DraggableAnnotationBase item, float left) in ui.GetComponentsInChildren<DraggableAnnotationBase>().SelectMany(i => new[] { (i, 700f), (i, 1100f) }))
+		{
+			item.OnBeginDrag(At(item.RectTransform.position));
+			item.OnDrag(At(new Vector2(left, 950)));
+			item.OnEndDrag(At(new Vector2(left, 950)));
+		}
+		Assert.Equal((2, 2, 8), (player.CurrentAnnotationSheet.TextAnnotations.Count, player.CurrentAnnotationSheet.CommentBoxes.Count, Undos()));
+		TMPro.TMP_InputField[] fields = UnityEngine.Object.FindObjectsOfType<TextFieldAnnotationBehaviour>().Select(t => t.GetComponentInChildren<TMPro.TMP_InputField>()).ToArray();
+		foreach ((TMPro.TMP_InputField field, string typed) in fields.Zip(new[] { "dolce", "forte" }))
+		{
+			field.GetComponentInParent<TextFieldAnnotationBehaviour>().OnPointerClick(At(field.transform.position));
+			field.text = typed;
+			EventSystem.current.SetSelectedGameObject(null);
+		}
+		Assert.Equal(10, Undos());
+
+		// Undo takes the last typing back, redo brings it again.
+		Part<Button>("_undoButton").onClick.Invoke();
+		Assert.Equal((9, 1, ""), (Undos(), AnnotationUndoManager.Instance.AmountOfRedoDiffs, fields[1].text));
+		Part<Button>("_redoButton").onClick.Invoke();
+		Assert.Equal((10, 0, "forte"), (Undos(), AnnotationUndoManager.Instance.AmountOfRedoDiffs, fields[1].text));
+
+		// Leaving edit mode stores the sheet, sends it to the server and bakes the score's line with its new annotations.
+		Part<Toggle>("_editModeToggle").isOn = false;
+		string metadata = Path.Combine(FileUtils.GetRootAddress(), SongId.ToString(), "annotation_900", "baked_annotations_metadata.xml");
+		Until(run, () => run.Requests.Contains("POST ws.sheetmusic.example/desktop/index.php iSetAnnotationSheet -> 200") && File.Exists(metadata) && new FileInfo(metadata).Length > 0);
+		run.RunFor(1);
+		XMLAnnotationSheet stored = ProductDownloaderBehaviour.LoadLocalStudioDataById(SongId).Scores[0].AnnotationSheets.Single();
+		Assert.Equal((2, "dolce forte", 2), (stored.Lines.Count, string.Join(" ", stored.TextAnnotations.Select(t => t.Text)), stored.CommentBoxes.Count));
+		string sent = run.Store.Read(s => s.AnnotationSheets.Single(a => a.Id == 900)).Data;
+		Assert.True(sent.Contains("\"lines\":[{") && sent.Contains("dolce") && sent.Contains("forte") && sent.Contains("\"commentBoxes\":[{"), sent);
+		Assert.Equal(player.CurrentAnnotationSheet.GetAnnotationsHash(AnnotationTypeFlags.Bakeable),
+			FileUtils.LoadXmlFile<Melvotra.ScorePlayer.Storage.BakedAnnotationsMetadata>(metadata).AnnotationsHash);
+		// The baked line has the first stroke where the plain one has none: 80 screen pixels below the line's top, at x 400.
+		Texture2D line = new Texture2D(2, 2), baked = new Texture2D(2, 2);
+		Assert.True(line.LoadImage(File.ReadAllBytes(Path.Combine(FileUtils.GetRootAddress(), SongId.ToString(), ScoreId + "_0.png"))));
+		Assert.True(baked.LoadImage(File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(metadata), ScoreId + "_0.png"))));
+		float pixels = (float)line.width / player.Score.ScoreOnScreenWidth / player.ScoreRenderer.Scale; // image pixels per screen pixel
+		Assert.NotEqual(line.GetPixel((int)(400 * pixels), line.height - (int)(80 * pixels)), baked.GetPixel((int)(400 * pixels), line.height - (int)(80 * pixels)));
 		NoExceptions(run);
 	}
 
@@ -399,6 +471,15 @@ public class AnnotationsTests
 		Until(run, () => manager.StudioMenu.CurrentState == STUDIO_MENUS.Main);
 		Assert.False(manager.CreateAnnotationPopUpCanvas.gameObject.activeSelf);
 		return manager.CurrentScore.AnnotationSheets[manager.CurrentAnnotationSheetId];
+	}
+
+	/// <summary>The pointer released over the studio's overlay button back to the new player (at the screen's bottom left); waits for the new player.</summary>
+	private static ScorePlayerManager GoBackToNewPlayer(MelvotraRun run)
+	{
+		Input.mousePosition = new Vector3(175, 70);
+		Input.ReleaseMouseButton(0);
+		Until(run, () => run.Log.Contains("Scene loaded: NewSheetRendering"));
+		return ScorePlayerManager.Instance;
 	}
 
 	private static void Click(StudioMenuBehaviour menu, string button) => menu.transform.Find(button).GetComponent<Button>().onClick.Invoke();

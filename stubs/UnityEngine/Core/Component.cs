@@ -90,7 +90,7 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Base of the scripts. Lifecycle messages (Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate,
+    /// Base of the scripts. Lifecycle messages (Awake, OnEnable, Start, Update, LateUpdate, OnGUI, FixedUpdate,
     /// OnDisable, OnDestroy, OnApplicationFocus/Pause/Quit) are found by reflection on any visibility.
     /// </summary>
     public class MonoBehaviour : Behaviour
@@ -231,7 +231,7 @@ namespace UnityEngine
     {
         private static readonly Dictionary<Type, MessageTable> s_Tables = new Dictionary<Type, MessageTable>();
 
-        public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy;
+        public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, OnGUI, FixedUpdate, OnDisable, OnDestroy;
         public MethodInfo OnApplicationFocus, OnApplicationPause, OnApplicationQuit;
 
         public static MessageTable Get(Type type)
@@ -246,6 +246,7 @@ namespace UnityEngine
                     Start = Find(type, "Start", null),
                     Update = Find(type, "Update", null),
                     LateUpdate = Find(type, "LateUpdate", null),
+                    OnGUI = Find(type, "OnGUI", null),
                     FixedUpdate = Find(type, "FixedUpdate", null),
                     OnDisable = Find(type, "OnDisable", null),
                     OnDestroy = Find(type, "OnDestroy", null),

@@ -107,7 +107,10 @@ namespace UnityEngine
         internal static void ResetState() { s_CopyBuffer = ""; hotControl = 0; keyboardControl = 0; }
     }
 
-    /// <summary>Immediate-mode GUI: nothing is drawn and no button is ever pressed.</summary>
+    /// <summary>
+    /// Immediate-mode GUI: nothing is drawn; a button (OnGUI runs once a frame) is pressed in the frame when the mouse's left button is released
+    /// over its rect, in GUI coordinates (from the screen's top left).
+    /// </summary>
     public class GUI
     {
         public static Color color { get; set; } = Color.white;
@@ -116,10 +119,11 @@ namespace UnityEngine
         public static bool enabled { get; set; } = true;
         public static int depth { get; set; }
         public static bool changed { get; set; }
-        public static bool Button(Rect position, string text) => false;
-        public static bool Button(Rect position, Texture image) => false;
-        public static bool Button(Rect position, GUIContent content) => false;
-        public static bool Button(Rect position, string text, GUIStyle style) => false;
+        public static bool Button(Rect position, string text) => Released(position);
+        public static bool Button(Rect position, Texture image) => Released(position);
+        public static bool Button(Rect position, GUIContent content) => Released(position);
+        public static bool Button(Rect position, string text, GUIStyle style) => Released(position);
+        private static bool Released(Rect position) => Input.GetMouseButtonUp(0) && position.Contains(new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y));
         public static void Label(Rect position, string text) { }
         public static void Label(Rect position, string text, GUIStyle style) { }
         public static void Label(Rect position, GUIContent content) { }

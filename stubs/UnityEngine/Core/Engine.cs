@@ -611,6 +611,14 @@ namespace UnityEngine
                 }
                 RaiseHook(EngineLoop.s_LateUpdating);
 
+                // OnGUI (once a frame: the frame's pointer release is its one event)
+                foreach (var mb in s_Behaviours.ToArray())
+                {
+                    if (mb.m_Destroyed || !mb.m_Started || !mb.isActiveAndEnabled) continue;
+                    var m = mb.Messages.OnGUI;
+                    if (m != null) InvokeMessage(mb, m, null);
+                }
+
                 // end of frame
                 s_Phase = 2;
                 ResumeCoroutines(CoroutinePhase.EndOfFrame);

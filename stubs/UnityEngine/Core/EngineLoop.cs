@@ -28,7 +28,7 @@ namespace UnityEngine
         /// <summary>Stand-in hook: raised at the end of Reset(), after every object was cleared.</summary>
         public static event Action AfterReset;
 
-        /// <summary>Runs one frame: posted work, Start, FixedUpdate, Update, coroutines, LateUpdate, end of frame, deferred Destroy, scene loads; then time advances.</summary>
+        /// <summary>Runs one frame: posted work, Start, FixedUpdate, Update, coroutines, LateUpdate, OnGUI, end of frame, deferred Destroy, scene loads; then time advances.</summary>
         public static void Step() => Engine.Step();
 
         /// <summary>Steps until done() (checked after each frame) or the wall-clock timeout; returns done().</summary>

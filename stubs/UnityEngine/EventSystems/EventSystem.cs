@@ -1,5 +1,6 @@
-// Stand-in for uGUI's EventSystem; plain: holds the selection (sending OnSelect/OnDeselect) and hits nothing (nothing is drawn).
+// Stand-in for uGUI's EventSystem; plain: holds the selection (sending OnSelect/OnDeselect) and casts rays at the graphics' rects (nothing is drawn).
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine.EventSystems
 {
@@ -34,6 +35,16 @@ namespace UnityEngine.EventSystems
             if (selected != null) ExecuteEvents.Execute(selected, pointer, ExecuteEvents.selectHandler);
         }
 
-        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) => raycastResults.Clear();
+        /// <summary>The shown graphics that take rays and whose rect holds the point, the one drawn last (the later root, then the later sibling) first.</summary>
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
+            raycastResults.AddRange(FindObjectsOfType<UI.Graphic>()
+                .Where(g => g.raycastTarget && g.isActiveAndEnabled && RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, eventData.position))
+                .OrderByDescending(g => DrawOrder(g.transform), Comparer<List<int>>.Create((a, b) => a.Zip(b, (x, y) => x.CompareTo(y)).FirstOrDefault(c => c != 0, a.Count.CompareTo(b.Count))))
+                .Select(g => new RaycastResult { gameObject = g.gameObject, screenPosition = eventData.position }));
+        }
+
+        private static List<int> DrawOrder(Transform t) => t.parent == null ? new List<int> { t.gameObject.GetInstanceID() } : DrawOrder(t.parent).Append(t.GetSiblingIndex()).ToList();
     }
 }
