@@ -854,6 +854,7 @@ public static class MelvotraScenes
 		studioSheets = sheets;
 	}
 
+	/// <summary>The last studio's sheet list: the new player opens its selected sheet (a number it keeps once the studio's scene is gone).</summary>
 	private static AnnotationsManagerBehaviour studioSheets;
 
 	public static void WaitMode()

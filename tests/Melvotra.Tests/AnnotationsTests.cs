@@ -54,6 +54,10 @@ public class AnnotationsTests
 	[Fact]
 	public void TheNewPlayerEditsTheStudiosSheetWithMarkersTextsAndCommentsUndoRedoAndStoresAndSendsIt() => FreshApp.Run(GetType(), nameof(EditInNewPlayer));
 
+	// Rules the jobs rest on.
+	[Fact]
+	public void ANewPlayerMarkerStrokeOffTheScoreAddsNothingAndLeavingEditModeUnchangedSendsNothing() => FreshApp.Run(GetType(), nameof(StrokeOffTheScore));
+
 	const string Email = "ann@example.com";
 	const int SongId = 76489, ScoreId = 764890, Minuet = 80101;
 
@@ -412,6 +416,32 @@ public class AnnotationsTests
 		Assert.True(baked.LoadImage(File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(metadata), ScoreId + "_0.png"))));
 		float pixels = (float)line.width / player.Score.ScoreOnScreenWidth / player.ScoreRenderer.Scale; // image pixels per screen pixel
 		Assert.NotEqual(line.GetPixel((int)(400 * pixels), line.height - (int)(80 * pixels)), baked.GetPixel((int)(400 * pixels), line.height - (int)(80 * pixels)));
+		NoExceptions(run);
+	}
+
+	private static void StrokeOffTheScore()
+	{
+		using MelvotraRun run = new MelvotraRun();
+		InStudio(run, false, ServerSheet(900, Email, "Edits", "[]"));
+		ScorePlayerManager player = GoBackToNewPlayer(run);
+		Until(run, () => player.Score != null);
+		Transform ui = AnnotationEditingUiManager.Instance.transform;
+		ui.Find("_editModeToggle").GetComponent<Toggle>().isOn = true;
+		ui.Find("_markerToggle").GetComponent<Toggle>().isOn = true;
+		run.RunFor(0.1f);
+
+		// Below the score's line (the screen's top 300 pixels) the blocker takes the stroke: no marker.
+		Input.mousePosition = new Vector3(300, 500);
+		Input.PressMouseButton(0);
+		ScoreAnnotationsEditor.Instance.OnPointerDown(new PointerEventData(EventSystem.current) { position = Input.mousePosition });
+		run.RunFor(0.2f);
+		Input.ReleaseMouseButton(0);
+		run.RunFor(0.2f);
+		Assert.Equal((0, 0), (player.CurrentAnnotationSheet.Lines.Count, AnnotationUndoManager.Instance.AmountOfUndoDiffs));
+
+		ui.Find("_editModeToggle").GetComponent<Toggle>().isOn = false;
+		run.RunFor(2);
+		Assert.DoesNotContain(run.Requests, r => r.Contains("iSetAnnotationSheet"));
 		NoExceptions(run);
 	}
 
