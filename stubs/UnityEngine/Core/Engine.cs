@@ -396,7 +396,7 @@ namespace UnityEngine
                 if (!moved)
                 {
                     c.m_Stack.RemoveAt(c.m_Stack.Count - 1);
-                    if (c.m_Stack.Count == 0) { Finish(c); return; }
+                    if (c.m_Stack.Count == 0) { Finish(c); ResumeWaitersOf(c); return; }
                     continue;
                 }
                 object y = top.Current;
@@ -435,6 +435,13 @@ namespace UnityEngine
                         return;
                 }
             }
+        }
+
+        /// <summary>As in Unity, a coroutine that yielded another one goes on as soon as that one has ended, in the same frame.</summary>
+        private static void ResumeWaitersOf(Coroutine ended)
+        {
+            foreach (var w in s_Coroutines.ToArray())
+                if (!w.m_Done && w.m_Wait == Coroutine.WaitKind.Coroutine && ReferenceEquals(w.m_WaitObject, ended)) Advance(w);
         }
 
         private enum CoroutinePhase { Fixed, Update, EndOfFrame }
