@@ -154,6 +154,13 @@ public static class MelvotraScenes
 		userLevel.SelectLevelController = LevelPicker(userLevel, userLevel.OnUselLevelChanged);
 		profile.TeacherVerificationPanel = UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>(true).TeacherVerificationPanel
 			= UnityEngine.Object.FindObjectOfType<MyCabinetMenuBehaviour>(true).TeacherVerificationPanel = Blank<TeacherVerificatorBehaviour>();
+		// The open profile shows the user's new instrument and level.
+		OnLoaded(() =>
+		{
+			SettingsManagerBehaviour settings = UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>(true);
+			settings.onUserInstrumentChanged.AddListener(profile.OnInstrumentChanged);
+			settings.onUserLevelChanged.AddListener(profile.OnLevelChanged);
+		});
 	}
 
 	private static RectTransform SocialButton(PanelBase panel, UnityAction onClick)
@@ -172,11 +179,18 @@ public static class MelvotraScenes
 		return picker;
 	}
 
-	/// <summary>The user's level picker in its panel: its choice reaches the panel.</summary>
+	/// <summary>The user's level picker in its panel: a button per level it offers (the skill levels, then teacher); its choice reaches the panel.</summary>
 	private static SelectUserLevelControllerBehaviour LevelPicker(PanelBase panel, UnityAction<int> onSelected)
 	{
 		SelectUserLevelControllerBehaviour picker = Shown<SelectUserLevelControllerBehaviour>(panel.transform);
 		(picker.onSelectedEvent = new IntUnityEvent()).AddListener(onSelected);
+		picker.Buttons = new[] { UserLevel.Beginner, UserLevel.Intermediate, UserLevel.Advanced, UserLevel.Virtuoso, UserLevel.Teacher }.Select(id =>
+		{
+			LevelButtonRedesignBehaviour button = Shown<LevelButtonRedesignBehaviour>(picker.transform);
+			button.Id = (int)id;
+			Clicks(button.gameObject, button.OnClick);
+			return (SelectOptionButtonBehaviour)button;
+		}).ToList();
 		return picker;
 	}
 

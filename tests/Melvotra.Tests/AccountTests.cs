@@ -209,7 +209,7 @@ public class AccountTests
 		instrumentPanel.OnNextClicked();
 		var levelPanel = (SelectUserLevelOnBoardingPanelBehaviour)instrumentPanel.SelectUserLevel;
 		Assert.True(levelPanel.IsOpened);
-		levelPanel.SelectLevelController.OnButtonSelected(2);
+		Click(levelPanel.SelectLevelController.Buttons.Single(b => b.Id == 2));
 		levelPanel.OnNextClicked();
 		SelectStylesPanelBehaviour stylesPanel = levelPanel.SelectStylesPanel;
 		Assert.True(run.RunUntil(() => stylesPanel.IsOpened));
@@ -241,14 +241,16 @@ public class AccountTests
 		Assert.True(instrumentPanel.IsOpened);
 		instrumentPanel.Controller.OnButtonSelected(43);
 		instrumentPanel.OnNextClicked();
+		Assert.Equal("Violin", profile.UserInstrumentText.text); // the open profile shows the new instrument
 		profile.OnChangeLevelClick();
 		var levelPanel = (SelectUserLevelProfilePanelBehaviour)profile.SelectUserLevelPanel;
 		Assert.True(levelPanel.IsOpened);
-		levelPanel.SelectLevelController.OnButtonSelected(3);
+		Click(levelPanel.SelectLevelController.Buttons.Single(b => b.Id == 3));
 		levelPanel.OnNextClicked();
-		Assert.True(run.RunUntil(() => run.Store.Read(s => s.Accounts.Single().InstrumentId == 43 && s.Accounts.Single().LevelId == 3)));
+		Assert.True(run.RunUntil(() => run.Store.Read(s => s.Accounts.Single().InstrumentId == 43 && s.Accounts.Single().LevelId == 3) && !profile.GettingDataInProgress));
 		run.RunFor(1);
 
+		Assert.Equal("Virtuoso", profile.RegularLevelText.text);
 		Assert.False(instrumentPanel.IsOpened || levelPanel.IsOpened);
 		Assert.Equal("43", PlayerPrefs.GetString(PlayerPrefsKeys.UserInstrumentId));
 		Assert.Equal("43", PlayerPrefs.GetString("InstrumentId"));
