@@ -288,6 +288,7 @@ public class FiltersManagerBehaviour : MonoBehaviour
                 line.IsSelected = true;
         }
 
+        FilterLines.ClearViewItems();
         FilterLines.DataItems = data.AllSelectableFilters.Values.Where(filter => filter.IsVisible).SelectMany(filter => filter.MyLines).ToList();
         FilterLines.UpdateDataItems();
     }

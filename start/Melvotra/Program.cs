@@ -280,8 +280,9 @@ public static class MelvotraScenes
 			banners.DiscoverBottomBanner = discover.BottomBanner;
 			MyCabinetMenuBehaviour scores = UnityEngine.Object.FindObjectOfType<MyCabinetMenuBehaviour>(true);
 			banners.CountdownBanners = new[] { discover.CountdownBanner, scores.CountdownBanner };
-			// A new shop instrument (music theory or another) switches the navigation's tabs.
+			// A new shop instrument (music theory or another) switches the navigation's tabs, and discover asks for its sections.
 			UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>(true).onShopInstrumentChanged.AddListener(UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>(true).OnShopInstrumentChanged);
+			UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>(true).onShopInstrumentChanged.AddListener(discover.Refresh);
 		});
 	}
 

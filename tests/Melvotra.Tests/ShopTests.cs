@@ -29,6 +29,8 @@ public class ShopTests
 	[Fact] public void PromoCodesAreRefusedWhenUnknownOrUsedAgainOrSwitchedOff() => FreshApp.Run(GetType(), nameof(PromoRules));
 	[Fact] public void BannersPosterAndBottomBannerFollowTheServerAndTheSubscription() => FreshApp.Run(GetType(), nameof(BannersAndPosters));
 	[Fact] public void PickingMusicTheoryInDiscoverSwitchesToTheMusicTheoryTab() => FreshApp.Run(GetType(), nameof(MusicTheory));
+	[Fact] public void AnInstrumentPickedInDiscoverIsShownOnItsButtonAndItsSectionsAreAskedFor() => FreshApp.Run(GetType(), nameof(DiscoverInstrument));
+	[Fact] public void ADeepLinkToAnotherInstrumentsSearchListsThatInstrumentsFilters() => FreshApp.Run(GetType(), nameof(DeepLinkToAnotherInstrument));
 	[Fact] public void OnDesktopAPaidScoreIsNeverTakenThroughTheStoreEvenWhenItWouldPay() => FreshApp.Run(GetType(), nameof(DesktopHasNoStorePurchase));
 	[Fact] public void RestorePurchasesOnDesktopSendsNothing() => FreshApp.Run(GetType(), nameof(RestoreOnDesktop));
 	[Fact] public void TheReferralLinkIsShownAndCopied() => FreshApp.Run(GetType(), nameof(ReferralLink));
@@ -432,6 +434,42 @@ public class ShopTests
 		// The tabs switch: discover gives way to the music-theory panel, which asks for the music-theory bundles.
 		Until(run, () => ScreenManager.IsOpened(Screens.MusicTheory) && Sent(run, "iGetQuickSongs"));
 		Assert.Equal(291, BasicObjects.Instance.SettingsManager.GetShopInstrumentId());
+		NoExceptions(run);
+	}
+
+	static void DiscoverInstrument()
+	{
+		using MelvotraRun run = SignedIn();
+		UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>().OnDiscoverClick();
+		run.RunFor(1);
+		int sent = Count(run, "iGetQuickSections");
+		Screens.Discover.OnInstrumentClick();
+		run.RunFor(0.5f);
+		SelectInstrumentPanelBehaviour pick = Screens.Discover.SelectInstrumentPanel;
+		pick.Controller.OnButtonSelected(InstrumentDataConverter.BandID);
+		pick.OnNextClicked();
+		Until(run, () => Count(run, "iGetQuickSections") > sent);
+		Assert.Equal(InstrumentDataConverter.GetInstrumentData(InstrumentDataConverter.BandID).Name.Get(), Screens.Discover.instrumentButton.ButtonText.text);
+		Assert.True(Screens.Discover.IsOpened);
+		NoExceptions(run);
+	}
+
+	static void DeepLinkToAnotherInstrument()
+	{
+		using MelvotraRun run = SignedIn(a => a.Subscription = new Subscription { Expires = Future(30), Platform = "web", BeenSubscribed = true });
+		UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>().OnSearchClick();
+		Until(run, () => Screens.Search.FiltersManager.FiltersLoaded);
+		Screens.Search.OpenFiltersClickHandler();
+		run.RunFor(1);
+		Assert.NotNull(Row("Baroque"));
+		// A subscriber's link to the violin's search: the piano's rows give way to the violin's (one score, fewer rows).
+		BasicObjects.Instance.Shop.HandleDeepLinkString("instrumentId>43|search_all>1");
+		Until(run, () => Count(run, "iGetFilters") == 2 && Screens.Search.FiltersManager.FiltersLoaded);
+		Screens.Search.OpenFiltersClickHandler();
+		run.RunFor(1);
+		Assert.Equal(43, BasicObjects.Instance.SettingsManager.GetShopInstrumentId());
+		Assert.NotNull(Row("Folk"));
+		Assert.DoesNotContain(Screens.Search.FiltersPanel.GetComponentsInChildren<FilterLineBehaviour>(), r => r.MyText.text == "Baroque");
 		NoExceptions(run);
 	}
 
