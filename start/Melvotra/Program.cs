@@ -92,6 +92,18 @@ public static class MelvotraScenes
 		ViewFolderPanelBehaviour folder = UnityEngine.Object.FindObjectOfType<ViewFolderPanelBehaviour>(true);
 		folder.Header = Shown<ScoresHeaderBehaviour>(folder.transform);
 		With(folder.CabinetItemInFolderPrefab.GetComponent<DraggableItemBehaviour>(), d => (d.MyRect, d.MyCabinetItem) = (d.GetComponent<RectTransform>(), d.GetComponent<CabinetItemBehaviour>()));
+		// Its scroll is laid out as a scroll view is: the viewport over it and the content across the viewport's top, growing down (a drag's auto-scroll keeps
+		// the content's y from 0 down); the rows, placed by their offsets from the content's top, span its width.
+		OnLoaded(() =>
+		{
+			Stretched(folder.Scroll.viewport, Vector2.zero).pivot = Vector2.up;
+			(folder.Scroll.content.anchorMin, folder.Scroll.content.anchorMax, folder.Scroll.content.pivot, folder.Scroll.content.sizeDelta) = (Vector2.up, Vector2.one, Vector2.up, Vector2.zero);
+			foreach (Component row in new Component[] { folder.CabinetItemInFolderPrefab, folder.CabinetFolderInFolderPrefab })
+			{
+				RectTransform rect = row.GetComponent<RectTransform>();
+				(rect.anchorMin, rect.anchorMax) = (Vector2.up, Vector2.one);
+			}
+		});
 		FoldersManagerBehaviour folders = UnityEngine.Object.FindObjectOfType<FoldersManagerBehaviour>(true);
 		folders.CreateFolderPanel = Blank<CreateFolderPanelBehaviour>();
 		folders.RenameFolderPanel = Blank<RenameFolderPanelBehaviour>();

@@ -165,14 +165,14 @@ public class MyScoresTests
 		Assert.Equal("Spring", Stored().Name);
 		Assert.True(Downloader.GetShoppingItem(80101).CheckIfInFolder("Spring"));
 
-		// The open folder lists both scores. Reorder: the second row is dragged above the first. Then the selected score is removed from the folder.
+		// The open folder lists both scores. Reorder: the second row is dragged a little over a row up, above the first. Then the selected score is removed from the folder.
 		ViewFolderPanelBehaviour view = folders.ViewFolderMenu;
 		Assert.Equal(2, view.DraggableItems.Count);
 		DraggableItemBehaviour second = view.DraggableItems.Single(d => d.MyCabinetItem.IndexInFolder == 1);
 		Assert.Equal(80102, second.MyCabinetItem.Item.SongId);
 		Input.mousePosition = Vector3.zero;
 		second.OnPointerDown();
-		Input.mousePosition = new Vector3(0, 2 * second.MyRect.sizeDelta.y * Screen.width / view.MainCanvasScaler.referenceResolution.x, 0);
+		Input.mousePosition = new Vector3(0, 1.2f * second.MyRect.sizeDelta.y * Screen.width / view.MainCanvasScaler.referenceResolution.x, 0);
 		run.RunFor(0.5f);
 		second.OnPointerUp();
 		Until(run, () => Stored().ScoreIds.SequenceEqual(new[] { 80102, 80101 }));
