@@ -94,6 +94,18 @@ public static class MelvotraScenes
 		ViewFolderPanelBehaviour folder = UnityEngine.Object.FindObjectOfType<ViewFolderPanelBehaviour>(true);
 		folder.Header = Shown<ScoresHeaderBehaviour>(folder.transform);
 		With(folder.CabinetItemInFolderPrefab.GetComponent<DraggableItemBehaviour>(), d => (d.MyRect, d.MyCabinetItem) = (d.GetComponent<RectTransform>(), d.GetComponent<CabinetItemBehaviour>()));
+		// Its scroll is laid out as a scroll view is: the viewport over it and the content across the viewport's top, growing down (a drag's auto-scroll keeps
+		// the content's y from 0 down); the rows, placed by their offsets from the content's top, span its width.
+		OnLoaded(() =>
+		{
+			Stretched(folder.Scroll.viewport, Vector2.zero).pivot = Vector2.up;
+			(folder.Scroll.content.anchorMin, folder.Scroll.content.anchorMax, folder.Scroll.content.pivot, folder.Scroll.content.sizeDelta) = (Vector2.up, Vector2.one, Vector2.up, Vector2.zero);
+			foreach (Component row in new Component[] { folder.CabinetItemInFolderPrefab, folder.CabinetFolderInFolderPrefab })
+			{
+				RectTransform rect = row.GetComponent<RectTransform>();
+				(rect.anchorMin, rect.anchorMax) = (Vector2.up, Vector2.one);
+			}
+		});
 		FoldersManagerBehaviour folders = UnityEngine.Object.FindObjectOfType<FoldersManagerBehaviour>(true);
 		folders.CreateFolderPanel = Blank<CreateFolderPanelBehaviour>();
 		folders.RenameFolderPanel = Blank<RenameFolderPanelBehaviour>();
@@ -156,6 +168,13 @@ public static class MelvotraScenes
 		userLevel.SelectLevelController = LevelPicker(userLevel, userLevel.OnUselLevelChanged);
 		profile.TeacherVerificationPanel = UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>(true).TeacherVerificationPanel
 			= UnityEngine.Object.FindObjectOfType<MyCabinetMenuBehaviour>(true).TeacherVerificationPanel = Blank<TeacherVerificatorBehaviour>();
+		// The open profile shows the user's new instrument and level.
+		OnLoaded(() =>
+		{
+			SettingsManagerBehaviour settings = UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>(true);
+			settings.onUserInstrumentChanged.AddListener(profile.OnInstrumentChanged);
+			settings.onUserLevelChanged.AddListener(profile.OnLevelChanged);
+		});
 	}
 
 	private static RectTransform SocialButton(PanelBase panel, UnityAction onClick)
@@ -174,11 +193,18 @@ public static class MelvotraScenes
 		return picker;
 	}
 
-	/// <summary>The user's level picker in its panel: its choice reaches the panel.</summary>
+	/// <summary>The user's level picker in its panel: a button per level it offers (the skill levels, then teacher); its choice reaches the panel.</summary>
 	private static SelectUserLevelControllerBehaviour LevelPicker(PanelBase panel, UnityAction<int> onSelected)
 	{
 		SelectUserLevelControllerBehaviour picker = Shown<SelectUserLevelControllerBehaviour>(panel.transform);
 		(picker.onSelectedEvent = new IntUnityEvent()).AddListener(onSelected);
+		picker.Buttons = new[] { UserLevel.Beginner, UserLevel.Intermediate, UserLevel.Advanced, UserLevel.Virtuoso, UserLevel.Teacher }.Select(id =>
+		{
+			LevelButtonRedesignBehaviour button = Shown<LevelButtonRedesignBehaviour>(picker.transform);
+			button.Id = (int)id;
+			Clicks(button.gameObject, button.OnClick);
+			return (SelectOptionButtonBehaviour)button;
+		}).ToList();
 		return picker;
 	}
 
@@ -268,8 +294,9 @@ public static class MelvotraScenes
 			banners.DiscoverBottomBanner = discover.BottomBanner;
 			MyCabinetMenuBehaviour scores = UnityEngine.Object.FindObjectOfType<MyCabinetMenuBehaviour>(true);
 			banners.CountdownBanners = new[] { discover.CountdownBanner, scores.CountdownBanner };
-			// A new shop instrument (music theory or another) switches the navigation's tabs.
+			// A new shop instrument (music theory or another) switches the navigation's tabs, and discover asks for its sections.
 			UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>(true).onShopInstrumentChanged.AddListener(UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>(true).OnShopInstrumentChanged);
+			UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>(true).onShopInstrumentChanged.AddListener(discover.Refresh);
 		});
 	}
 
