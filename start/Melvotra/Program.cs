@@ -88,6 +88,9 @@ public static class MelvotraScenes
 		(header.onSortingChanged = new ScoresHeaderBehaviour.CabinetSortEvent()).AddListener(cabinet.SetSortingType);
 		(header.onViewChanged = new BoolUnityEvent()).AddListener(cabinet.OnViewModeChanged);
 		header.SortButtons = Enum.GetValues<CABINET_SORTING>().Select(sorting => With(Shown<CabinetSortingButtonBehaviour>(header.transform), b => b.Sorting = sorting)).ToArray();
+		// Its cells (a prefab each for scores and folders) are laid out in its own scroll.
+		ScrollRect cells = ScrollOver(cabinet);
+		(cabinet.ScrollManager = cells.gameObject.AddComponent<CabinetScrollManagerBehaviour>()).Scroll = cells;
 		// The folder view has its own header; its rows are dragged by themselves.
 		ViewFolderPanelBehaviour folder = UnityEngine.Object.FindObjectOfType<ViewFolderPanelBehaviour>(true);
 		folder.Header = Shown<ScoresHeaderBehaviour>(folder.transform);
@@ -105,6 +108,8 @@ public static class MelvotraScenes
 		autoSynch.onValueChanged.AddListener(settings.OnAutoSynchToggledHandler);
 		// All purchases: its import and delete buttons, its lines (a purchase, a folder).
 		AllPurchasesPanelBehaviour purchases = Blank<AllPurchasesPanelBehaviour>();
+		// Its lines manager builds the lines that come into its scroll's view.
+		(purchases.LinesManager = (purchases.Scroll = ScrollOver(purchases)).gameObject.AddComponent<SynchronisationLinesManagerBehaviour>()).AllPurchasesPanel = purchases;
 		purchases.ImportSelectedButton = Shown<ButtonColorDisableBehaviour>(purchases.transform);
 		purchases.DeleteSelectedButton = Shown<ButtonColorDisableBehaviour>(purchases.transform);
 		purchases.PurchaseLinePrefab = Prefab<PurchaseLineBehaviour>().GetComponent<RectTransform>();
@@ -785,6 +790,16 @@ public static class MelvotraScenes
 		pages.PPageMask.LineMask.Me = pages.PPageMask.LineMask.GetComponent<RectTransform>();
 		pages.PPageMask.LineMask.EdgeTexture = Shown<RawImage>(pages.PPageMask.LineMask.transform).rectTransform;
 		return pages;
+	}
+
+	/// <summary>The owner made a screen in size, and a shown scroll view over it: its viewport over the scroll, its content across the viewport's top (the code sets its height).</summary>
+	private static ScrollRect ScrollOver(Component owner)
+	{
+		owner.GetComponent<RectTransform>().sizeDelta = new Vector2(1920, 1080);
+		ScrollRect scroll = Stretched(Shown<ScrollRect>(owner.transform), Vector2.zero);
+		RectTransform content = scroll.content = Shown<RectTransform>(scroll.viewport = Stretched(Shown<RectTransform>(scroll.transform), Vector2.zero));
+		(content.anchorMin, content.anchorMax, content.pivot, content.sizeDelta) = (Vector2.up, Vector2.one, new Vector2(0.5f, 1), Vector2.zero);
+		return scroll;
 	}
 
 	/// <summary>The object's rect stretched over its parent's, less the margin (a negative size).</summary>

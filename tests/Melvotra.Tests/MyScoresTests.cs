@@ -114,6 +114,7 @@ public class MyScoresTests
 		scores.Header.OnViewModeClickHandler(false);
 		Until(run, () => !scores.CreatingCabinetItems && scores.ScrollManager.SongsCells.Count == 3);
 		Assert.Equal(new[] { "Greensleeves", "Minuet in G", "Ode to Joy" }, scores.ScrollManager.SongsCells.Select(c => c.Item.SongName.Get()));
+		Assert.All(scores.ScrollManager.SongsCells, c => Assert.True(c.gameObject.activeInHierarchy));
 		Assert.Equal((int)CABINET_SORTING.SONG, PlayerPrefs.GetInt("CabinetSorting"));
 		Assert.Equal(0, PlayerPrefs.GetInt("CabinetGridView", 1));
 
@@ -311,6 +312,9 @@ public class MyScoresTests
 		OpenSettings(run).OnSynchClick();
 		AllPurchasesPanelBehaviour all = BasicObjects.Instance.ScreenManager.Scores.AllPurchasesPanel;
 		Until(run, () => all.IsOpened && all.Scroll.content.GetComponentsInChildren<PurchaseLineBehaviour>().Any() && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened);
+		run.RunFor(1);
+		Assert.Equal(4, all.SynchronisationLinesCount);
+		Assert.Equal(4, all.Scroll.content.GetComponentsInChildren<PurchaseLineBehaviour>().Length);
 		Assert.Equal(new[] { 76489, 76490 }, Search(run, all, "Free Demo").Select(l => l.SongId).Order());
 		PurchaseLineBehaviour minuet = Search(run, all, "Minuet").Single();
 		Assert.Equal(80101, minuet.SongId);
