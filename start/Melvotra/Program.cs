@@ -282,6 +282,55 @@ public static class MelvotraScenes
 		screens.ScoreMasterpieceProductPage = ProductPage(ShopStateBehaviour.ScoreType.Regular);
 		screens.BundleMasterpieceProductPage = ProductPage(ShopStateBehaviour.ScoreType.Bundle);
 		screens.BandMasterpieceProductPage = ProductPage(ShopStateBehaviour.ScoreType.Bands);
+		OnLoaded(() => MusicTheoryBundles(screens));
+		FreeTrialPopup(screens.UniversalPopup.transform.parent);
+	}
+
+	/// <summary>
+	/// The search panel's free-trial popup (D4; its own animator, its buttons take the trial or close it) and the bundle popup that opens it:
+	/// its buttons go premium, buy, share, wishlist or close; the band popup over which it opens is its opener.
+	/// </summary>
+	private static void FreeTrialPopup(Transform canvas)
+	{
+		TriggerPanelBase trial = Popup<TriggerPanelBase>(canvas, typeof(FreeTrialPopupBehaviour), typeof(Animator));
+		UnityEngine.Object.FindObjectOfType<SearchPanelBehaviour>(true).FreeTrialPopup = trial;
+		typeof(PanelBase).GetField("animator", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(trial, trial.GetComponent<Animator>());
+		FreeTrialPopupBehaviour popup = trial.GetComponent<FreeTrialPopupBehaviour>();
+		(trial.onOpened = new UnityEvent()).AddListener(popup.OnOpened);
+		(trial.onClosed = new UnityEvent()).AddListener(popup.OnClosed);
+		Shown<Button>(trial.transform).onClick.AddListener(popup.OnCloseClick);
+		OpenedBundlePopupBehaviour bundle = Popup<OpenedBundlePopupBehaviour>(canvas, typeof(Animator));
+		(bundle.OpenedSongPopUp = Popup<OpenedSongPopupBehaviour>(canvas, typeof(Animator))).BundlePopup = bundle.GetComponent<Animator>();
+		Button premium = Shown<Button>(bundle.transform);
+		premium.onClick.AddListener(bundle.OnGoPremiumClick);
+		bundle.GoPremiumText = Shown<Text>(premium.transform);
+		(bundle.ShareButton = Shown<Button>(bundle.transform).gameObject).GetComponent<Button>().onClick.AddListener(bundle.OnShareClick);
+		(bundle.WishlistToggle = Shown<Toggle>(bundle.transform)).onValueChanged.AddListener(_ => bundle.OnWishlistClick());
+		Shown<Button>(bundle.transform).onClick.AddListener(bundle.ClosePopup);
+		OnLoaded(() =>
+		{
+			Clicks(popup.BottomGoPremiumButton.gameObject, popup.OnBuySubscriptionClick);
+			Parts(bundle, nameof(bundle.SongDetailsRescaler));
+			Clicks(bundle.SongDetailsRescaler.BuyButton.gameObject, bundle.OnBuyButtonClick);
+		});
+	}
+
+	/// <summary>
+	/// The music-theory panel's bundle cells are laid out in its grid, which holds them (D8); the bundle's details popup lays out its own parts,
+	/// its composer picture and its score lines' covers fade in on their own images.
+	/// </summary>
+	private static void MusicTheoryBundles(ScreenManager screens)
+	{
+		MusicTheoryPanelBehaviour theory = screens.MusicTheory;
+		Parts(theory, nameof(theory.MainLayoutBuilder), nameof(theory.MTBundlesGrid));
+		theory.MTBundlesContainer = theory.MTBundlesGrid.GetComponent<RectTransform>();
+		MusicTheoryDetailsPopupBehaviour details = screens.MusicTheoryBundlePreviewPopup;
+		Parts(details, nameof(details.MainLayoutBuilder), nameof(details.LevelsLayoutBuilder0), nameof(details.LevelsLayoutBuilder1), nameof(details.InfoBubble),
+			nameof(details.BottomButtonsLayoutBuilder), nameof(details.ComposerImage));
+		foreach (RawImageFadeInBehaviour image in new[] { details.ComposerImage, details.SongLinePrefab.Cover })
+		{
+			image.MyRawImage = image.GetComponent<RawImage>();
+		}
 	}
 
 	private static MasterpieceProductPanelBehaviour ProductPage(ShopStateBehaviour.ScoreType type)

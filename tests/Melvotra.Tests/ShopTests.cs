@@ -33,6 +33,7 @@ public class ShopTests
 	[Fact] public void RestorePurchasesOnDesktopSendsNothing() => FreshApp.Run(GetType(), nameof(RestoreOnDesktop));
 	[Fact] public void TheReferralLinkIsShownAndCopied() => FreshApp.Run(GetType(), nameof(ReferralLink));
 	[Fact] public void AnUnknownOrZeroScoreIdOpensNothingAndThrowsNothing() => FreshApp.Run(GetType(), nameof(UnknownScoreId));
+	[Fact] public void ABundlesGoPremiumOffersTheFreeTrialWhichIsTakenOnTheWeb() => FreshApp.Run(GetType(), nameof(FreeTrial));
 
 	const string Email = "ann@example.com", Action = "POST ws.sheetmusic.example/desktop/index.php ";
 	const int Free = 76489, Minuet = 80101, Greensleeves = 80102;
@@ -155,6 +156,15 @@ public class ShopTests
 		ShoppingItem bundle = panel.shoppingItems[0];
 		Assert.Equal((91001, true), (bundle.SongId, bundle.IsBundle));
 		Assert.Equal(new[] { 91011, 91012 }, bundle.BundleItemsData.Select(b => b.SongId));
+		Assert.True(bundle.MusicTheoryBundleBehaviour.gameObject.activeInHierarchy);
+
+		// Its details popup asks for the bundle's details and lists its scores.
+		bundle.MusicTheoryBundleBehaviour.OnOpenClick();
+		MusicTheoryDetailsPopupBehaviour details = Screens.MusicTheoryBundlePreviewPopup;
+		Until(run, () => details.IsOpened && Sent(run, "iGetQuickSongDetails") && details.GetComponentsInChildren<MusicTheorySongLineBehaviour>().Length == 2);
+		run.RunFor(1);
+		Assert.Empty(run.Exceptions);
+		details.ClosePopup();
 
 		// With the music theory subscription the bundle's scores are added and downloaded, the tutorial videos with them.
 		bundle.MusicTheoryBundleBehaviour.OnBuyButtonClick();
@@ -222,6 +232,30 @@ public class ShopTests
 		using MelvotraRun run = SignedIn(a => a.Subscription = new Subscription { Expires = Future(30), Platform = "web", BeenSubscribed = true });
 		BasicObjects.Instance.Shop.HandleDeepLinkString("instrumentId>42|postId>80102");
 		Assert.Equal("Greensleeves", PageOf(run, Greensleeves).SongName.text);
+		NoExceptions(run);
+	}
+
+	static void FreeTrial()
+	{
+		using MelvotraRun run = SignedIn(state: s => s.Sections.Single(x => x.Id == 2).ScoreIds.Add(90001));
+		UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>().OnDiscoverClick();
+		Until(run, () => Count(run, "iGetSection") >= 5);
+		run.RunFor(2);
+		ShoppingItemBehaviour favourites = Screens.Discover.GetComponentsInChildren<ShoppingItemBehaviour>().Single(i => i.Item.SongId == 90001);
+		favourites.OnImageClick();
+		// The bundle's popup (opened over the band popup, its opener), then its Go Premium button: an account never subscribed is offered the free trial.
+		OpenedBundlePopupBehaviour bundle = UnityEngine.Object.FindObjectOfType<OpenedBundlePopupBehaviour>(true);
+		bundle.OpenedSongPopUp.OnBundleLineClick(favourites);
+		run.RunFor(1);
+		Assert.True(bundle.gameObject.activeInHierarchy);
+		Click(bundle.GoPremiumText.transform.parent.gameObject);
+		PanelBase trial = Screens.Search.FreeTrialPopup;
+		Assert.True(trial.IsOpened && trial.gameObject.activeInHierarchy);
+		run.RunFor(1);
+		Click(trial.GetComponent<FreeTrialPopupBehaviour>().BottomGoPremiumButton.gameObject);
+		Assert.StartsWith("https://melvotra.example/en/desktop/login/?token=" + PlayerPrefs.GetString(PlayerPrefsKeys.AuthToken) + "&platform=", Assert.Single(Application.OpenedURLs));
+		Assert.EndsWith("&redirectUrl=premium/details/free-trial", Application.OpenedURLs[0]);
+		Assert.False(trial.gameObject.activeSelf);
 		NoExceptions(run);
 	}
 
