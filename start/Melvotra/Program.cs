@@ -114,6 +114,32 @@ public static class MelvotraScenes
 		purchases.DeleteSelectedButton = Shown<ButtonColorDisableBehaviour>(purchases.transform);
 		purchases.PurchaseLinePrefab = Prefab<PurchaseLineBehaviour>().GetComponent<RectTransform>();
 		purchases.FolderSynchPrefab = Prefab<FolderLineBehaviour>().GetComponent<RectTransform>();
+		OnLoaded(OwnParts);
+	}
+
+	/// <summary>
+	/// The shop's parts that the placeholders close at the scene's root but that their owners show as their own: My Scores' and Discover's banners
+	/// (the banner manager's My Scores banner is the cabinet's), the copy panel's My Scores line, the instrument pickers' grids of options,
+	/// the search panel's header and collections toggle, the layouts of My Scores' and the folder's settings, the all-purchases select-all box.
+	/// </summary>
+	private static void OwnParts()
+	{
+		MyCabinetMenuBehaviour scores = UnityEngine.Object.FindObjectOfType<MyCabinetMenuBehaviour>(true);
+		Parts(scores, nameof(scores.FreeTrialBanner), nameof(scores.CountdownBanner));
+		UnityEngine.Object.FindObjectOfType<BannerManagerBehaviour>(true).CabinetBanner = scores.FreeTrialBanner;
+		Parts(UnityEngine.Object.FindObjectOfType<DiscoverPanelBehaviour>(true), nameof(DiscoverPanelBehaviour.CountdownBanner));
+		CopyToFolderPanelBehaviour copy = (CopyToFolderPanelBehaviour)UnityEngine.Object.FindObjectOfType<FoldersManagerBehaviour>(true).CopyToFolderPanel;
+		Parts(copy, nameof(copy.CabinetCopyMoveLine));
+		Parts(copy.CabinetCopyMoveLine, nameof(ChooseFolderLineBehaviour.ImageChecker));
+		foreach (SelectInstrumentControllerBehaviour picker in UnityEngine.Object.FindObjectsOfType<SelectInstrumentControllerBehaviour>(true))
+		{
+			Parts(picker, nameof(picker.ContainerLayout), nameof(picker.Grid));
+		}
+		SearchPanelBehaviour search = UnityEngine.Object.FindObjectOfType<SearchPanelBehaviour>(true);
+		Parts(search, nameof(search.Header), nameof(search.CollectionsOnlyToggle));
+		Parts(UnityEngine.Object.FindObjectOfType<MyScoresSettingsBehaviour>(true), nameof(MyScoresSettingsBehaviour.MyLayoutBuilder), nameof(MyScoresSettingsBehaviour.MyContentFitter));
+		Parts(UnityEngine.Object.FindObjectOfType<FolderSettingsMenuBehaviour>(true), nameof(FolderSettingsMenuBehaviour.ScrollableConent), nameof(FolderSettingsMenuBehaviour.ItemsLayoutBuilder));
+		Parts(UnityEngine.Object.FindObjectOfType<AllPurchasesPanelBehaviour>(true), nameof(AllPurchasesPanelBehaviour.SelectAllChecker));
 	}
 
 	/// <summary>

@@ -439,6 +439,10 @@ public class ShopTests
 		FreeTrialBannerBehaviour bottom = Screens.Discover.BottomBanner;
 		Until(run, () => bottom.IsSet && bottom.gameObject.activeInHierarchy);
 		Assert.Equal("Try Premium free for 7 days", bottom.MainText.text);
+		// My Scores shows it too, in its own banner.
+		UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>().OnScoresClick();
+		FreeTrialBannerBehaviour scores = Screens.Scores.FreeTrialBanner;
+		Until(run, () => scores.gameObject.activeInHierarchy && scores.MainText.text == bottom.MainText.text);
 		// The search panel shows the shop's banners; a click searches with the banner's filters.
 		UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>().OnSearchClick();
 		Until(run, () => Sent(run, "iGetBanners") && Screens.Search.Banners[0].Filters != null);
@@ -449,7 +453,7 @@ public class ShopTests
 		IAPManager.Instance.StartCoroutine(IAPManager.Instance.CheckSubscriptionStatusCoroutine(true));
 		Until(run, () => AccessManager.Instance.Subscription.IsSubscriptionActive);
 		BasicObjects.Instance.BannerManager.UpdateBannerData();
-		Until(run, () => !bottom.gameObject.activeSelf);
+		Until(run, () => !bottom.gameObject.activeSelf && !scores.gameObject.activeSelf);
 		NoExceptions(run);
 	}
 
