@@ -120,7 +120,7 @@ public static class MelvotraScenes
 	/// <summary>
 	/// The shop's parts that the placeholders close at the scene's root but that their owners show as their own: My Scores' and Discover's banners
 	/// (the banner manager's My Scores banner is the cabinet's), the copy panel's My Scores line, the instrument pickers' grids of options,
-	/// the search panel's header and collections toggle, the layouts of My Scores' and the folder's settings, the all-purchases select-all box.
+	/// the search panel's header and collections toggle, the layouts of My Scores' and the folder's settings, the all-purchases select-all box, the preloaders' spinners.
 	/// </summary>
 	private static void OwnParts()
 	{
@@ -140,6 +140,16 @@ public static class MelvotraScenes
 		Parts(UnityEngine.Object.FindObjectOfType<MyScoresSettingsBehaviour>(true), nameof(MyScoresSettingsBehaviour.MyLayoutBuilder), nameof(MyScoresSettingsBehaviour.MyContentFitter));
 		Parts(UnityEngine.Object.FindObjectOfType<FolderSettingsMenuBehaviour>(true), nameof(FolderSettingsMenuBehaviour.ScrollableConent), nameof(FolderSettingsMenuBehaviour.ItemsLayoutBuilder));
 		Parts(UnityEngine.Object.FindObjectOfType<AllPurchasesPanelBehaviour>(true), nameof(AllPurchasesPanelBehaviour.SelectAllChecker));
+		// A preloader's spinner (its pictures blank) turns on it, the profile's on the profile.
+		foreach (ImagePreloaderBehaviour spinner in UnityEngine.Object.FindObjectsOfType<ImagePreloaderBehaviour>(true).Where(s => s.TexturesToShow is { Count: 0 }))
+		{
+			spinner.TexturesToShow.Add(new Texture2D(64, 64));
+		}
+		foreach (PreloaderWithDelayBehaviour preloader in UnityEngine.Object.FindObjectsOfType<PreloaderWithDelayBehaviour>(true).Where(p => p.MyImagePreloaderBehaviourWithAphaLimit != null))
+		{
+			Parts(preloader, nameof(preloader.MyImagePreloaderBehaviourWithAphaLimit));
+		}
+		Parts(UnityEngine.Object.FindObjectOfType<ProfilePanelBehaviour>(true), nameof(ProfilePanelBehaviour.MainPreloaderAnimation));
 	}
 
 	/// <summary>
