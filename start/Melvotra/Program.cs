@@ -90,6 +90,9 @@ public static class MelvotraScenes
 		(header.onSortingChanged = new ScoresHeaderBehaviour.CabinetSortEvent()).AddListener(cabinet.SetSortingType);
 		(header.onViewChanged = new BoolUnityEvent()).AddListener(cabinet.OnViewModeChanged);
 		header.SortButtons = Enum.GetValues<CABINET_SORTING>().Select(sorting => With(Shown<CabinetSortingButtonBehaviour>(header.transform), b => b.Sorting = sorting)).ToArray();
+		// Its cells (a prefab each for scores and folders) are laid out in its own scroll.
+		ScrollRect cells = ScrollOver(cabinet);
+		(cabinet.ScrollManager = cells.gameObject.AddComponent<CabinetScrollManagerBehaviour>()).Scroll = cells;
 		// The folder view has its own header; its rows are dragged by themselves.
 		ViewFolderPanelBehaviour folder = UnityEngine.Object.FindObjectOfType<ViewFolderPanelBehaviour>(true);
 		folder.Header = Shown<ScoresHeaderBehaviour>(folder.transform);
@@ -119,10 +122,48 @@ public static class MelvotraScenes
 		autoSynch.onValueChanged.AddListener(settings.OnAutoSynchToggledHandler);
 		// All purchases: its import and delete buttons, its lines (a purchase, a folder).
 		AllPurchasesPanelBehaviour purchases = Blank<AllPurchasesPanelBehaviour>();
+		// Its lines manager builds the lines that come into its scroll's view.
+		(purchases.LinesManager = (purchases.Scroll = ScrollOver(purchases)).gameObject.AddComponent<SynchronisationLinesManagerBehaviour>()).AllPurchasesPanel = purchases;
 		purchases.ImportSelectedButton = Shown<ButtonColorDisableBehaviour>(purchases.transform);
 		purchases.DeleteSelectedButton = Shown<ButtonColorDisableBehaviour>(purchases.transform);
 		purchases.PurchaseLinePrefab = Prefab<PurchaseLineBehaviour>().GetComponent<RectTransform>();
 		purchases.FolderSynchPrefab = Prefab<FolderLineBehaviour>().GetComponent<RectTransform>();
+		OnLoaded(OwnParts);
+	}
+
+	/// <summary>
+	/// The shop's parts that the placeholders close at the scene's root but that their owners show as their own: My Scores' and Discover's banners
+	/// (the banner manager's My Scores banner is the cabinet's), the copy panel's My Scores line, the instrument pickers' grids of options,
+	/// the search panel's header and collections toggle, the layouts of My Scores' and the folder's settings, the all-purchases select-all box, the preloaders' spinners.
+	/// </summary>
+	private static void OwnParts()
+	{
+		MyCabinetMenuBehaviour scores = UnityEngine.Object.FindObjectOfType<MyCabinetMenuBehaviour>(true);
+		Parts(scores, nameof(scores.FreeTrialBanner), nameof(scores.CountdownBanner));
+		UnityEngine.Object.FindObjectOfType<BannerManagerBehaviour>(true).CabinetBanner = scores.FreeTrialBanner;
+		Parts(UnityEngine.Object.FindObjectOfType<DiscoverPanelBehaviour>(true), nameof(DiscoverPanelBehaviour.CountdownBanner));
+		CopyToFolderPanelBehaviour copy = (CopyToFolderPanelBehaviour)UnityEngine.Object.FindObjectOfType<FoldersManagerBehaviour>(true).CopyToFolderPanel;
+		Parts(copy, nameof(copy.CabinetCopyMoveLine));
+		Parts(copy.CabinetCopyMoveLine, nameof(ChooseFolderLineBehaviour.ImageChecker));
+		foreach (SelectInstrumentControllerBehaviour picker in UnityEngine.Object.FindObjectsOfType<SelectInstrumentControllerBehaviour>(true))
+		{
+			Parts(picker, nameof(picker.ContainerLayout), nameof(picker.Grid));
+		}
+		SearchPanelBehaviour search = UnityEngine.Object.FindObjectOfType<SearchPanelBehaviour>(true);
+		Parts(search, nameof(search.Header), nameof(search.CollectionsOnlyToggle));
+		Parts(UnityEngine.Object.FindObjectOfType<MyScoresSettingsBehaviour>(true), nameof(MyScoresSettingsBehaviour.MyLayoutBuilder), nameof(MyScoresSettingsBehaviour.MyContentFitter));
+		Parts(UnityEngine.Object.FindObjectOfType<FolderSettingsMenuBehaviour>(true), nameof(FolderSettingsMenuBehaviour.ScrollableConent), nameof(FolderSettingsMenuBehaviour.ItemsLayoutBuilder));
+		Parts(UnityEngine.Object.FindObjectOfType<AllPurchasesPanelBehaviour>(true), nameof(AllPurchasesPanelBehaviour.SelectAllChecker));
+		// A preloader's spinner (its pictures blank) turns on it, the profile's on the profile.
+		foreach (ImagePreloaderBehaviour spinner in UnityEngine.Object.FindObjectsOfType<ImagePreloaderBehaviour>(true).Where(s => s.TexturesToShow is { Count: 0 }))
+		{
+			spinner.TexturesToShow.Add(new Texture2D(64, 64));
+		}
+		foreach (PreloaderWithDelayBehaviour preloader in UnityEngine.Object.FindObjectsOfType<PreloaderWithDelayBehaviour>(true).Where(p => p.MyImagePreloaderBehaviourWithAphaLimit != null))
+		{
+			Parts(preloader, nameof(preloader.MyImagePreloaderBehaviourWithAphaLimit));
+		}
+		Parts(UnityEngine.Object.FindObjectOfType<ProfilePanelBehaviour>(true), nameof(ProfilePanelBehaviour.MainPreloaderAnimation));
 	}
 
 	/// <summary>
@@ -306,6 +347,55 @@ public static class MelvotraScenes
 		screens.ScoreMasterpieceProductPage = ProductPage(ShopStateBehaviour.ScoreType.Regular);
 		screens.BundleMasterpieceProductPage = ProductPage(ShopStateBehaviour.ScoreType.Bundle);
 		screens.BandMasterpieceProductPage = ProductPage(ShopStateBehaviour.ScoreType.Bands);
+		OnLoaded(() => MusicTheoryBundles(screens));
+		FreeTrialPopup(screens.UniversalPopup.transform.parent);
+	}
+
+	/// <summary>
+	/// The search panel's free-trial popup (D4; its own animator, its buttons take the trial or close it) and the bundle popup that opens it:
+	/// its buttons go premium, buy, share, wishlist or close; the band popup over which it opens is its opener.
+	/// </summary>
+	private static void FreeTrialPopup(Transform canvas)
+	{
+		TriggerPanelBase trial = Popup<TriggerPanelBase>(canvas, typeof(FreeTrialPopupBehaviour), typeof(Animator));
+		UnityEngine.Object.FindObjectOfType<SearchPanelBehaviour>(true).FreeTrialPopup = trial;
+		typeof(PanelBase).GetField("animator", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(trial, trial.GetComponent<Animator>());
+		FreeTrialPopupBehaviour popup = trial.GetComponent<FreeTrialPopupBehaviour>();
+		(trial.onOpened = new UnityEvent()).AddListener(popup.OnOpened);
+		(trial.onClosed = new UnityEvent()).AddListener(popup.OnClosed);
+		Shown<Button>(trial.transform).onClick.AddListener(popup.OnCloseClick);
+		OpenedBundlePopupBehaviour bundle = Popup<OpenedBundlePopupBehaviour>(canvas, typeof(Animator));
+		(bundle.OpenedSongPopUp = Popup<OpenedSongPopupBehaviour>(canvas, typeof(Animator))).BundlePopup = bundle.GetComponent<Animator>();
+		Button premium = Shown<Button>(bundle.transform);
+		premium.onClick.AddListener(bundle.OnGoPremiumClick);
+		bundle.GoPremiumText = Shown<Text>(premium.transform);
+		(bundle.ShareButton = Shown<Button>(bundle.transform).gameObject).GetComponent<Button>().onClick.AddListener(bundle.OnShareClick);
+		(bundle.WishlistToggle = Shown<Toggle>(bundle.transform)).onValueChanged.AddListener(_ => bundle.OnWishlistClick());
+		Shown<Button>(bundle.transform).onClick.AddListener(bundle.ClosePopup);
+		OnLoaded(() =>
+		{
+			Clicks(popup.BottomGoPremiumButton.gameObject, popup.OnBuySubscriptionClick);
+			Parts(bundle, nameof(bundle.SongDetailsRescaler));
+			Clicks(bundle.SongDetailsRescaler.BuyButton.gameObject, bundle.OnBuyButtonClick);
+		});
+	}
+
+	/// <summary>
+	/// The music-theory panel's bundle cells are laid out in its grid, which holds them (D8); the bundle's details popup lays out its own parts,
+	/// its composer picture and its score lines' covers fade in on their own images.
+	/// </summary>
+	private static void MusicTheoryBundles(ScreenManager screens)
+	{
+		MusicTheoryPanelBehaviour theory = screens.MusicTheory;
+		Parts(theory, nameof(theory.MainLayoutBuilder), nameof(theory.MTBundlesGrid));
+		theory.MTBundlesContainer = theory.MTBundlesGrid.GetComponent<RectTransform>();
+		MusicTheoryDetailsPopupBehaviour details = screens.MusicTheoryBundlePreviewPopup;
+		Parts(details, nameof(details.MainLayoutBuilder), nameof(details.LevelsLayoutBuilder0), nameof(details.LevelsLayoutBuilder1), nameof(details.InfoBubble),
+			nameof(details.BottomButtonsLayoutBuilder), nameof(details.ComposerImage));
+		foreach (RawImageFadeInBehaviour image in new[] { details.ComposerImage, details.SongLinePrefab.Cover })
+		{
+			image.MyRawImage = image.GetComponent<RawImage>();
+		}
 	}
 
 	private static MasterpieceProductPanelBehaviour ProductPage(ShopStateBehaviour.ScoreType type)
@@ -829,6 +919,16 @@ public static class MelvotraScenes
 		pages.PPageMask.LineMask.Me = pages.PPageMask.LineMask.GetComponent<RectTransform>();
 		pages.PPageMask.LineMask.EdgeTexture = Shown<RawImage>(pages.PPageMask.LineMask.transform).rectTransform;
 		return pages;
+	}
+
+	/// <summary>The owner made a screen in size, and a shown scroll view over it: its viewport over the scroll, its content across the viewport's top (the code sets its height).</summary>
+	private static ScrollRect ScrollOver(Component owner)
+	{
+		owner.GetComponent<RectTransform>().sizeDelta = new Vector2(1920, 1080);
+		ScrollRect scroll = Stretched(Shown<ScrollRect>(owner.transform), Vector2.zero);
+		RectTransform content = scroll.content = Shown<RectTransform>(scroll.viewport = Stretched(Shown<RectTransform>(scroll.transform), Vector2.zero));
+		(content.anchorMin, content.anchorMax, content.pivot, content.sizeDelta) = (Vector2.up, Vector2.one, new Vector2(0.5f, 1), Vector2.zero);
+		return scroll;
 	}
 
 	/// <summary>The object's rect stretched over its parent's, less the margin (a negative size).</summary>
