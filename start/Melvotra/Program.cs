@@ -369,7 +369,7 @@ public static class MelvotraScenes
 		Button premium = Shown<Button>(bundle.transform);
 		premium.onClick.AddListener(bundle.OnGoPremiumClick);
 		bundle.GoPremiumText = Shown<Text>(premium.transform);
-		(bundle.ShareButton = Shown<Button>(bundle.transform).gameObject).GetComponent<Button>().onClick.AddListener(bundle.OnShareClick);
+		Clicks(bundle.ShareButton = Shown<Button>(bundle.transform).gameObject, bundle.OnShareClick);
 		(bundle.WishlistToggle = Shown<Toggle>(bundle.transform)).onValueChanged.AddListener(_ => bundle.OnWishlistClick());
 		Shown<Button>(bundle.transform).onClick.AddListener(bundle.ClosePopup);
 		OnLoaded(() =>

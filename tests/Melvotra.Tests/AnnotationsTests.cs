@@ -350,9 +350,7 @@ public class AnnotationsTests
 		Melvotra.ScorePlayer.Storage.BakedAnnotationsMetadata metadata = FileUtils.LoadXmlFile<Melvotra.ScorePlayer.Storage.BakedAnnotationsMetadata>(Metadata());
 		Assert.Equal(StudioDataHolderBehaviour.Instance.CurrentScore.AnnotationSheets.Single().GetAnnotationsHash(AnnotationTypeFlags.Bakeable), metadata.AnnotationsHash);
 		// The baked line is the stored line with the stamp's square over it, in the middle of its height; its corners are as they were.
-		Texture2D line = new Texture2D(2, 2), baked = new Texture2D(2, 2);
-		Assert.True(line.LoadImage(File.ReadAllBytes(Path.Combine(FileUtils.GetRootAddress(), SongId.ToString(), ScoreId + "_0.png"))));
-		Assert.True(baked.LoadImage(File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(Metadata()), metadata.ContainedAnnotations.Single()))));
+		(Texture2D line, Texture2D baked) = PlainAndBakedLine(Path.Combine(Path.GetDirectoryName(Metadata()), metadata.ContainedAnnotations.Single()));
 		Assert.Equal((line.width, line.height), (baked.width, baked.height));
 		Assert.NotEqual(line.GetPixel(200, line.height / 2), baked.GetPixel(200, line.height / 2)); // the line is as wide as the score on screen
 		Assert.Equal(line.GetPixel(0, 0), baked.GetPixel(0, 0));
@@ -431,9 +429,7 @@ public class AnnotationsTests
 		Assert.Equal(player.CurrentAnnotationSheet.GetAnnotationsHash(AnnotationTypeFlags.Bakeable),
 			FileUtils.LoadXmlFile<Melvotra.ScorePlayer.Storage.BakedAnnotationsMetadata>(metadata).AnnotationsHash);
 		// The baked line has the first stroke where the plain one has none: 80 screen pixels below the line's top, at x 400.
-		Texture2D line = new Texture2D(2, 2), baked = new Texture2D(2, 2);
-		Assert.True(line.LoadImage(File.ReadAllBytes(Path.Combine(FileUtils.GetRootAddress(), SongId.ToString(), ScoreId + "_0.png"))));
-		Assert.True(baked.LoadImage(File.ReadAllBytes(Path.Combine(Path.GetDirectoryName(metadata), ScoreId + "_0.png"))));
+		(Texture2D line, Texture2D baked) = PlainAndBakedLine(Path.Combine(Path.GetDirectoryName(metadata), ScoreId + "_0.png"));
 		float pixels = (float)line.width / player.Score.ScoreOnScreenWidth / player.ScoreRenderer.Scale; // image pixels per screen pixel
 		Assert.NotEqual(line.GetPixel((int)(400 * pixels), line.height - (int)(80 * pixels)), baked.GetPixel((int)(400 * pixels), line.height - (int)(80 * pixels)));
 		NoExceptions(run);
@@ -466,6 +462,15 @@ public class AnnotationsTests
 	}
 
 	// ----- helpers -----
+
+	/// <summary>The score's first line image as stored, and its baked copy (the file given).</summary>
+	private static (Texture2D line, Texture2D baked) PlainAndBakedLine(string bakedFile)
+	{
+		Texture2D line = new Texture2D(2, 2), baked = new Texture2D(2, 2);
+		Assert.True(line.LoadImage(File.ReadAllBytes(Path.Combine(FileUtils.GetRootAddress(), SongId.ToString(), ScoreId + "_0.png"))));
+		Assert.True(baked.LoadImage(File.ReadAllBytes(bakedFile)));
+		return (line, baked);
+	}
 
 	/// <summary>A sheet of the score on the server: its owner, name and stamps (no lines, texts or comment boxes).</summary>
 	private static WebService.AnnotationSheet ServerSheet(int id, string owner, string name, string stamps) => new WebService.AnnotationSheet
