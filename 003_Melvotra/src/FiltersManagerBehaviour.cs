@@ -35,6 +35,7 @@ public class FiltersManagerBehaviour : MonoBehaviour
 
     private AllFiltersData data;
     private Coroutine fetchCoroutine;
+    private Action pendingFilters;
 
     /// <summary>
     /// The filters panel's rows: one per choice of the shown filter types. A row's click toggles
@@ -134,10 +135,16 @@ public class FiltersManagerBehaviour : MonoBehaviour
     /// <summary>
     /// Selects choices by key, as saved filter states and deep links give them; a value may hold
     /// several keys separated by commas. A tag key with no known name keeps the key as its name.
-    /// Searches once at the end.
+    /// Searches once at the end. While the shop instrument's choices are still loading, the keys
+    /// wait for them.
     /// </summary>
     public void SetFiltersByIds(List<KeyValuePair<FilterType, string>> filters, string keyword)
     {
+        if (!FiltersLoaded)
+        {
+            pendingFilters = () => SetFiltersByIds(filters, keyword);
+            return;
+        }
         if (filters != null)
         {
             foreach (var filter in filters)
@@ -212,7 +219,7 @@ public class FiltersManagerBehaviour : MonoBehaviour
     /// <summary>
     /// The reply is cached in the shop state, which is cleared when the shop instrument changes,
     /// so a cached reply always belongs to the current instrument. Selections whose keys still
-    /// exist survive a reload.
+    /// exist survive a reload; keys given while it loaded are selected then.
     /// </summary>
     private IEnumerator FetchFiltersCoroutine(bool forceUpdate)
     {
@@ -250,6 +257,8 @@ public class FiltersManagerBehaviour : MonoBehaviour
         ApplyFilters(new JSONObject(response));
         FiltersLoaded = true;
         fetchCoroutine = null;
+        pendingFilters?.Invoke();
+        pendingFilters = null;
     }
 
     private void ApplyFilters(JSONObject reply)

@@ -32,7 +32,7 @@ public class ShopTests
 	[Fact] public void BannersPosterAndBottomBannerFollowTheServerAndTheSubscription() => FreshApp.Run(GetType(), nameof(BannersAndPosters));
 	[Fact] public void PickingMusicTheoryInDiscoverSwitchesToTheMusicTheoryTab() => FreshApp.Run(GetType(), nameof(MusicTheory));
 	[Fact] public void AnInstrumentPickedInDiscoverIsShownOnItsButtonAndItsSectionsAreAskedFor() => FreshApp.Run(GetType(), nameof(DiscoverInstrument));
-	[Fact] public void ADeepLinkToAnotherInstrumentsSearchListsThatInstrumentsFilters() => FreshApp.Run(GetType(), nameof(DeepLinkToAnotherInstrument));
+	[Fact] public void ADeepLinkToAnotherInstrumentsSearchListsThatInstrumentsFiltersAndSelectsItsOwn() => FreshApp.Run(GetType(), nameof(DeepLinkToAnotherInstrument));
 	[Fact] public void OnDesktopAPaidScoreIsNeverTakenThroughTheStoreEvenWhenItWouldPay() => FreshApp.Run(GetType(), nameof(DesktopHasNoStorePurchase));
 	[Fact] public void RestorePurchasesOnDesktopSendsNothing() => FreshApp.Run(GetType(), nameof(RestoreOnDesktop));
 	[Fact] public void TheReferralLinkIsShownAndCopied() => FreshApp.Run(GetType(), nameof(ReferralLink));
@@ -538,22 +538,35 @@ public class ShopTests
 		NoExceptions(run);
 	}
 
+	static Score Lantern(int id, int instrument, string composer, string style, int level) => new Score { Id = id, PostId = id, Title = "Lantern " + id, Composer = composer,
+		InstrumentId = instrument, LevelId = level, Style = style, Accompaniment = "Solo", Cover = "covers/80102.png", Date = "2024-04-01 09:00:00" };
+
 	static void DeepLinkToAnotherInstrument()
 	{
-		using MelvotraRun run = SignedIn(a => a.Subscription = new Subscription { Expires = Future(30), Platform = "web", BeenSubscribed = true });
+		using MelvotraRun run = SignedIn(a => a.Subscription = new Subscription { Expires = Future(30), Platform = "web", BeenSubscribed = true },
+			s => s.Scores.AddRange(new[] { Lantern(90211, 43, "Traditional", "Romantic", 1), Lantern(90212, 43, "Traditional", "Folk", 2), Lantern(90213, 42, "Aksel Vinter", "Classical", 1) }));
 		UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>().OnSearchClick();
 		Until(run, () => Screens.Search.FiltersManager.FiltersLoaded);
 		Screens.Search.OpenFiltersClickHandler();
 		run.RunFor(1);
 		Assert.NotNull(Row("Baroque"));
-		// A subscriber's link to the violin's search: the piano's rows give way to the violin's (one score, fewer rows).
-		BasicObjects.Instance.Shop.HandleDeepLinkString("instrumentId>43|search_all>1");
+		// A subscriber's link to the violin's search with a keyword, a style and a level: the piano's rows give way to the violin's (fewer rows),
+		// whose style and level are selected once they are in, and searched.
+		BasicObjects.Instance.Shop.HandleDeepLinkString("instrumentId>43|search-string>Lantern|style>Folk|difficulty-level>2");
 		Until(run, () => Count(run, "iGetFilters") == 2 && Screens.Search.FiltersManager.FiltersLoaded);
+		Until(run, () => Results.Select(i => i.Item.SongId).SequenceEqual(new[] { 90212 }));
 		Screens.Search.OpenFiltersClickHandler();
 		run.RunFor(1);
 		Assert.Equal(43, BasicObjects.Instance.SettingsManager.GetShopInstrumentId());
-		Assert.NotNull(Row("Folk"));
+		Assert.True(Row("Folk").CheckImage.activeSelf && Row("Advanced").CheckImage.activeSelf);
 		Assert.DoesNotContain(Screens.Search.FiltersPanel.GetComponentsInChildren<FilterLineBehaviour>(), r => r.MyText.text == "Baroque");
+		// Back to the piano's search by a composer.
+		BasicObjects.Instance.Shop.HandleDeepLinkString("instrumentId>42|search_all>1|composer>Aksel Vinter");
+		Until(run, () => Count(run, "iGetFilters") == 3 && Screens.Search.FiltersManager.FiltersLoaded);
+		Until(run, () => Results.Select(i => i.Item.SongId).SequenceEqual(new[] { 90213 }));
+		Screens.Search.OpenFiltersClickHandler();
+		run.RunFor(1);
+		Assert.True(Row("Aksel Vinter").CheckImage.activeSelf);
 		NoExceptions(run);
 	}
 
