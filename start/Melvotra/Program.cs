@@ -311,10 +311,11 @@ public static class MelvotraScenes
 			Parts(discover, "layout");
 			Parts(discover.CategorySectionPrefab, "Layout");
 			Parts(discover.SectionPanel, nameof(discover.SectionPanel.grid));
-			// The search panel: its field (typing searches), its scroll and its own results grid.
+			// The search panel: its field (typing searches), its collections toggle (a flip searches), its scroll and its own results grid.
 			SearchPanelBehaviour search = UnityEngine.Object.FindObjectOfType<SearchPanelBehaviour>(true);
 			Parts(search, nameof(search.SearchInput), nameof(search.SongsScroll), nameof(search.CustomGrid));
 			search.SearchInput.Input.onValueChanged.AddListener(_ => search.OnKeywordValueChangedHandler());
+			search.CollectionsOnlyToggle.onValueChanged.AddListener(search.OnCollectionsToggled);
 			// Its filters panel lists the filters' rows, a choice each, that the filters manager fills and hears the clicks of.
 			FilterLineScrollBehaviour lines = search.FiltersManager.FilterLines;
 			Part(lines, search.FiltersPanel.transform);

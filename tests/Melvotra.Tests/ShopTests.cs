@@ -23,7 +23,7 @@ public class ShopTests
 	[Fact] public void SeeAllOnAFeaturedRowListsTheScoresOfItsBannersUnderItsTitle() => FreshApp.Run(GetType(), nameof(FeaturedSeeAll));
 	[Fact] public void ABundleInAScoresPageOpensAsABundleAndListsItsScores() => FreshApp.Run(GetType(), nameof(BundlePages));
 	[Fact] public void RatePromptIsRememberedAndTheNotificationPromptOpensWithoutThrowing() => FreshApp.Run(GetType(), nameof(RateAndNotify));
-	[Fact] public void SearchListsTheMatchingScoresInItsGridAndAResultOpensItsPage() => FreshApp.Run(GetType(), nameof(SearchKeywords));
+	[Fact] public void SearchListsTheMatchingScoresOrCollectionsInItsGridAndAResultOpensItsPage() => FreshApp.Run(GetType(), nameof(SearchKeywords));
 	[Fact] public void AFiltersPanelRowSearchesByItsChoiceAndATagSearchesByTheTag() => FreshApp.Run(GetType(), nameof(SearchFilters));
 	[Fact] public void AOneLetterKeywordSearchesNothingAndNoResultsAreSaid() => FreshApp.Run(GetType(), nameof(SearchRules));
 	[Fact] public void AFreeScoreTakenFromASearchResultIsRecordedAsAFreeTake() => FreshApp.Run(GetType(), nameof(FreeTakeFromSearch));
@@ -371,6 +371,16 @@ public class ShopTests
 		using MelvotraRun run = SignedIn();
 		Search(run, "Ode to");
 		Assert.Equal(new[] { Free }, Results.Select(i => i.Item.SongId));
+		// The collections toggle, shown, searches the collections (none holds the keyword), and off again the scores.
+		VisualToggleBehaviour collections = Screens.Search.CollectionsOnlyToggle;
+		Assert.True(collections.gameObject.activeInHierarchy);
+		int masters = Count(run, "iGetQuickMasters");
+		collections.OnClick();
+		Until(run, () => Count(run, "iGetQuickCollections") == 1 && Screens.Search.NoResultsFoundTxt.activeInHierarchy);
+		Assert.Empty(Results);
+		collections.OnClick();
+		Until(run, () => Count(run, "iGetQuickMasters") == masters + 1 && Results.Length == 1);
+		Assert.Equal(1, Count(run, "iGetQuickCollections"));
 		Results[0].OnImageClick();
 		Assert.Equal("Ode to Joy", PageOf(run, Free).SongName.text);
 		NoExceptions(run);
