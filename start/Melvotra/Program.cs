@@ -97,18 +97,11 @@ public static class MelvotraScenes
 		ViewFolderPanelBehaviour folder = UnityEngine.Object.FindObjectOfType<ViewFolderPanelBehaviour>(true);
 		folder.Header = Shown<ScoresHeaderBehaviour>(folder.transform);
 		With(folder.CabinetItemInFolderPrefab.GetComponent<DraggableItemBehaviour>(), d => (d.MyRect, d.MyCabinetItem) = (d.GetComponent<RectTransform>(), d.GetComponent<CabinetItemBehaviour>()));
-		// Its scroll is laid out as a scroll view is: the viewport over it and the content across the viewport's top, growing down (a drag's auto-scroll keeps
-		// the content's y from 0 down); the rows, placed by their offsets from the content's top, span its width.
-		OnLoaded(() =>
-		{
-			Stretched(folder.Scroll.viewport, Vector2.zero).pivot = Vector2.up;
-			(folder.Scroll.content.anchorMin, folder.Scroll.content.anchorMax, folder.Scroll.content.pivot, folder.Scroll.content.sizeDelta) = (Vector2.up, Vector2.one, Vector2.up, Vector2.zero);
-			foreach (Component row in new Component[] { folder.CabinetItemInFolderPrefab, folder.CabinetFolderInFolderPrefab })
-			{
-				RectTransform rect = row.GetComponent<RectTransform>();
-				(rect.anchorMin, rect.anchorMax) = (Vector2.up, Vector2.one);
-			}
-		});
+		// It is a screen in size with its scroll view over it (the code puts the scroll's top under the header); the viewport's pivot is at its top, so that
+		// the content's y is 0 at the top (a drag's auto-scroll keeps it from 0 up); the rows, placed by their offsets from the content's top, span its width.
+		(folder.Scroll = ScrollOver(folder)).viewport.pivot = Vector2.up;
+		AcrossTop(folder.CabinetItemInFolderPrefab);
+		OnLoaded(() => AcrossTop(folder.CabinetFolderInFolderPrefab));
 		FoldersManagerBehaviour folders = UnityEngine.Object.FindObjectOfType<FoldersManagerBehaviour>(true);
 		folders.CreateFolderPanel = Blank<CreateFolderPanelBehaviour>();
 		folders.RenameFolderPanel = Blank<RenameFolderPanelBehaviour>();
@@ -120,14 +113,14 @@ public static class MelvotraScenes
 		Toggle autoSynch = Shown<Toggle>((settings.AutoSynchToggleLine = Shown<FolderSettingsToggleLineBehaviour>(settings.transform)).transform);
 		settings.AutoSynchToggleLine.AdvancedToggle = autoSynch.gameObject.AddComponent<GameObjectToggleBehaviour>();
 		autoSynch.onValueChanged.AddListener(settings.OnAutoSynchToggledHandler);
-		// All purchases: its import and delete buttons, its lines (a purchase, a folder).
+		// All purchases: its import and delete buttons, its lines (a purchase, a folder), rows across its list's top.
 		AllPurchasesPanelBehaviour purchases = Blank<AllPurchasesPanelBehaviour>();
 		// Its lines manager builds the lines that come into its scroll's view.
 		(purchases.LinesManager = (purchases.Scroll = ScrollOver(purchases)).gameObject.AddComponent<SynchronisationLinesManagerBehaviour>()).AllPurchasesPanel = purchases;
 		purchases.ImportSelectedButton = Shown<ButtonColorDisableBehaviour>(purchases.transform);
 		purchases.DeleteSelectedButton = Shown<ButtonColorDisableBehaviour>(purchases.transform);
-		purchases.PurchaseLinePrefab = Prefab<PurchaseLineBehaviour>().GetComponent<RectTransform>();
-		purchases.FolderSynchPrefab = Prefab<FolderLineBehaviour>().GetComponent<RectTransform>();
+		purchases.PurchaseLinePrefab = AcrossTop(Prefab<PurchaseLineBehaviour>());
+		purchases.FolderSynchPrefab = AcrossTop(Prefab<FolderLineBehaviour>());
 		OnLoaded(OwnParts);
 	}
 
@@ -929,6 +922,14 @@ public static class MelvotraScenes
 		RectTransform content = scroll.content = Shown<RectTransform>(scroll.viewport = Stretched(Shown<RectTransform>(scroll.transform), Vector2.zero));
 		(content.anchorMin, content.anchorMax, content.pivot, content.sizeDelta) = (Vector2.up, Vector2.one, new Vector2(0.5f, 1), Vector2.zero);
 		return scroll;
+	}
+
+	/// <summary>A list's row: across its content's top, as wide as it, its pivot at its top (the code places it by its offset from the top).</summary>
+	private static RectTransform AcrossTop(Component row)
+	{
+		RectTransform rect = row.GetComponent<RectTransform>();
+		(rect.anchorMin, rect.anchorMax, rect.pivot, rect.sizeDelta) = (Vector2.up, Vector2.one, new Vector2(0.5f, 1), new Vector2(0, rect.sizeDelta.y));
+		return rect;
 	}
 
 	/// <summary>The object's rect stretched over its parent's, less the margin (a negative size).</summary>

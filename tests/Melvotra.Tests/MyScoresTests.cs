@@ -129,13 +129,13 @@ public class MyScoresTests
 	private static void Folders()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		SignedIn(run, a => { Buy(a, 80101); Buy(a, 80102); });
+		SignedIn(run, a => { Buy(a, 80101); Buy(a, 80102); Buy(a, 91011); });
 		StartInShop(run);
-		Sync(run, 80101, 80102);
+		Sync(run, 80101, 80102, 91011);
 		FoldersManagerBehaviour folders = BasicObjects.Instance.FoldersManager;
 		Folder Stored() => run.Store.Read(s => s.Folders.Single(f => f.Owner == Email && !f.Deleted));
 
-		// Settings, New folder: its panel takes the name, then the new folder's list adds both scores.
+		// Settings, New folder: its panel takes the name, then the new folder's list adds the three scores.
 		OpenSettings(run).OnCreateFolderClick();
 		var create = (CreateFolderPanelBehaviour)folders.CreateFolderPanel;
 		Assert.True(create.IsOpened);
@@ -143,15 +143,15 @@ public class MyScoresTests
 		create.OnConfirmedHandler();
 		Until(run, () => folders.AddToFolderPanel.IsOpened);
 		Toggle[] lines = folders.AddToFolderPanel.Content.GetComponentsInChildren<Toggle>();
-		Assert.Equal(new[] { "Christian Petzold - Minuet in G", "Traditional - Greensleeves" }, lines.Select(t => t.GetComponentInChildren<Text>().text));
+		Assert.Equal(new[] { "Christian Petzold - Minuet in G", "Traditional - Greensleeves", "Melvotra - Steady beats" }, lines.Select(t => t.GetComponentInChildren<Text>().text));
 		foreach (Toggle line in lines)
 		{
 			line.isOn = true;
 		}
 		folders.AddToFolderPanel.OnAddClick();
-		Until(run, () => run.Store.Read(s => s.Folders.Any(f => f.Owner == Email && f.ScoreIds.Count == 2)));
+		Until(run, () => run.Store.Read(s => s.Folders.Any(f => f.Owner == Email && f.ScoreIds.Count == 3)));
 		Assert.Equal("Recital", Stored().Name);
-		Assert.Equal(new[] { 80101, 80102 }, Stored().ScoreIds);
+		Assert.Equal(new[] { 80101, 80102, 91011 }, Stored().ScoreIds);
 		Assert.Equal("Recital", PlayerPrefs.GetString("FoldersName"));
 		Assert.Equal(Stored().Id.ToString(CultureInfo.InvariantCulture), PlayerPrefs.GetString("FoldersId"));
 		Assert.Equal("Recital", folders.ViewFolderMenu.CurrentFolderName);
@@ -166,21 +166,34 @@ public class MyScoresTests
 		Assert.Equal("Spring", Stored().Name);
 		Assert.True(Downloader.GetShoppingItem(80101).CheckIfInFolder("Spring"));
 
-		// The open folder lists both scores. Reorder: the second row is dragged a little over a row up, above the first. Then the selected score is removed from the folder.
+		// The open folder shows its scores in its view. Reorder: a row is pressed where it stands and dragged a little over a row up or down, one place;
+		// the folder shows and sends the new order. Then the selected score is removed from the folder.
 		ViewFolderPanelBehaviour view = folders.ViewFolderMenu;
-		Assert.Equal(2, view.DraggableItems.Count);
-		DraggableItemBehaviour second = view.DraggableItems.Single(d => d.MyCabinetItem.IndexInFolder == 1);
-		Assert.Equal(80102, second.MyCabinetItem.Item.SongId);
-		Input.mousePosition = Vector3.zero;
-		second.OnPointerDown();
-		Input.mousePosition = new Vector3(0, 1.2f * second.MyRect.sizeDelta.y * Screen.width / view.MainCanvasScaler.referenceResolution.x, 0);
-		run.RunFor(0.5f);
-		second.OnPointerUp();
-		Until(run, () => Stored().ScoreIds.SequenceEqual(new[] { 80102, 80101 }));
+		int[] Shown() => view.DraggableItems.OrderByDescending(d => d.MyRect.position.y).Select(d => d.MyCabinetItem.Item.SongId).ToArray();
+		void Drag(int row, float rows, params int[] order)
+		{
+			DraggableItemBehaviour dragged = view.DraggableItems.Single(d => d.MyCabinetItem.IndexInFolder == row);
+			Assert.True(Inside(dragged.MyRect, view.Scroll.viewport));
+			Vector3 at = RectTransformUtility.WorldToScreenPoint(view.MyCabinetCamera, dragged.MyRect.TransformPoint(dragged.MyRect.rect.center));
+			Input.mousePosition = at;
+			Input.PressMouseButton(0);
+			dragged.OnPointerDown();
+			for (int i = 1; i <= 10; i++)
+			{
+				Input.mousePosition = at + new Vector3(0, i * rows / 10 * dragged.MyRect.sizeDelta.y * Screen.width / view.MainCanvasScaler.referenceResolution.x, 0);
+				run.RunFor(0.05f);
+			}
+			Input.ReleaseMouseButton(0);
+			dragged.OnPointerUp();
+			Until(run, () => Stored().ScoreIds.SequenceEqual(order) && Shown().SequenceEqual(order));
+		}
+		Assert.Equal(new[] { 80101, 80102, 91011 }, Shown());
+		Drag(1, 1.2f, 80102, 80101, 91011);
+		Drag(0, -1.2f, 80101, 80102, 91011);
 		folders.SelectCabinetSongsButton.OnClick();
 		SelectCabinetSongsButtonBehaviour.ChangeSelectionForItem(80101, false);
 		folders.OnDeleteBottomPanelClick();
-		Until(run, () => Stored().ScoreIds.SequenceEqual(new[] { 80102 }));
+		Until(run, () => Stored().ScoreIds.SequenceEqual(new[] { 80102, 91011 }));
 		Assert.False(Downloader.GetShoppingItem(80101).CheckIfInFolder("Spring"));
 		Assert.True(Downloader.CheckIfThisItemIsStored(80101));
 		Assert.Empty(run.Exceptions);
@@ -300,38 +313,48 @@ public class MyScoresTests
 	private static void AllPurchases()
 	{
 		using MelvotraRun run = new MelvotraRun();
+		// 18 lines, more than a screen holds: 2 web folders, 10 own scores, 4 catalogue purchases and the 2 free scores offered for the user's instrument.
 		SignedIn(run, a =>
 		{
-			Buy(a, 80101);
-			Buy(a, 80102);
+			new[] { 80101, 80102, 91011, 91012 }.Concat(Enumerable.Range(95001, 10)).ToList().ForEach(id => Buy(a, id));
 			a.Purchases.ForEach(p => p.Date = DateTime.UtcNow.AddDays(-3).ToString(Store.DateFormat));
+		});
+		run.Store.Update(s =>
+		{
+			s.Scores.AddRange(Enumerable.Range(1, 10).Select(i => new Score { Id = 95000 + i, PostId = 95000 + i, Title = "Study " + i, Composer = "Ann", InstrumentId = 42 }));
+			s.Folders.AddRange(new[] { "Duets", "Etudes" }.Select(name => new Folder { Id = s.NextId++, Owner = Email, Name = name, Created = DateTime.UtcNow.AddDays(-3).ToString(Store.DateFormat) }));
 		});
 		PlayerPrefs.SetString("NewPurchasesLastCheckDate", DateTime.UtcNow.AddDays(-1).ToString(SETTINGS.DATE_FORMAT, CultureInfo.InvariantCulture)); // bought before the last check
 		StartInShop(run);
-		// Settings, Sync: the list holds both purchases, not imported yet, and the free score offered for the user's instrument.
+		// Settings, Sync: the list holds them all, not imported yet.
 		OpenSettings(run).OnSynchClick();
 		AllPurchasesPanelBehaviour all = BasicObjects.Instance.ScreenManager.Scores.AllPurchasesPanel;
-		Until(run, () => all.IsOpened && all.Scroll.content.GetComponentsInChildren<PurchaseLineBehaviour>().Any() && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened);
+		PurchaseLineBehaviour[] Lines() => all.Scroll.content.GetComponentsInChildren<PurchaseLineBehaviour>();
+		Until(run, () => all.IsOpened && Lines().Any() && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened);
 		run.RunFor(1);
-		Assert.Equal(4, all.SynchronisationLinesCount);
-		Assert.Equal(4, all.Scroll.content.GetComponentsInChildren<PurchaseLineBehaviour>().Length);
-		Assert.Equal(new[] { 76489, 76490 }, Search(run, all, "Free Demo").Select(l => l.SongId).Order());
-		PurchaseLineBehaviour minuet = Search(run, all, "Minuet").Single();
-		Assert.Equal(80101, minuet.SongId);
-		minuet.OnMyButtonClick();
+		Assert.Equal(18, all.SynchronisationLinesCount);
+
+		// Scrolled to the end, the last line, Greensleeves, stands in view; it is selected and imported.
+		all.Scroll.verticalNormalizedPosition = 0;
+		run.RunFor(1);
+		PurchaseLineBehaviour last = Lines().Single(l => l.SongId == 80102);
+		Assert.True(Inside(last.GetComponent<RectTransform>(), all.Scroll.viewport));
+		Assert.All(Lines(), l => Assert.True(last.transform.position.y <= l.transform.position.y));
+		last.OnMyButtonClick();
 		Assert.True(all.ImportSelectedButton.IsInteractable);
 		all.ImportSelected();
-		Until(run, () => Downloader.CheckIfThisItemIsStored(80101));
+		Until(run, () => Downloader.CheckIfThisItemIsStored(80102));
 		run.RunFor(1);
-		Assert.False(Downloader.CheckIfThisItemIsStored(80102));
+		Assert.False(Downloader.CheckIfThisItemIsStored(80101));
+		Assert.Equal(new[] { 76489, 76490 }, Search(run, all, "Free Demo").Select(l => l.SongId).Order());
 
-		// Delete mode: the other purchase is hidden from the list on the server.
+		// Delete mode: another purchase is hidden from the list on the server.
 		all.OnChangeModeButtonClick();
-		Search(run, all, "Greensleeves").Single().OnMyButtonClick();
+		Search(run, all, "Minuet").Single().OnMyButtonClick();
 		all.OnDeleteSelectedClick();
 		BasicObjects.Instance.ScreenManager.UniversalPopup.OnButton2Click(); // Delete
-		Until(run, () => run.Store.Read(s => s.Accounts.Single().Purchases.Single(p => p.SongId == 80102).Deleted));
-		Assert.False(run.Store.Read(s => s.Accounts.Single().Purchases.Single(p => p.SongId == 80101).Deleted));
+		Until(run, () => run.Store.Read(s => s.Accounts.Single().Purchases.Single(p => p.SongId == 80101).Deleted));
+		Assert.False(run.Store.Read(s => s.Accounts.Single().Purchases.Single(p => p.SongId == 80102).Deleted));
 		NoExceptions(run);
 	}
 
@@ -409,6 +432,15 @@ public class MyScoresTests
 		PurchaseLineBehaviour[] Lines() => all.Scroll.content.GetComponentsInChildren<PurchaseLineBehaviour>();
 		Until(run, () => Lines().Length > 0 && Lines().All(l => (l.ComposerName + " " + l.SongName).Contains(text)) && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened);
 		return Lines();
+	}
+
+	/// <summary>Whether the rect stands wholly inside the other, on the screen.</summary>
+	private static bool Inside(RectTransform rect, RectTransform view)
+	{
+		Vector3[] r = new Vector3[4], v = new Vector3[4];
+		rect.GetWorldCorners(r);
+		view.GetWorldCorners(v);
+		return r[0].x >= v[0].x - 0.01f && r[0].y >= v[0].y - 0.01f && r[2].x <= v[2].x + 0.01f && r[2].y <= v[2].y + 0.01f;
 	}
 
 	/// <summary>My Scores' settings, opened from the header.</summary>
