@@ -234,7 +234,7 @@ public static class MelvotraScenes
 		return picker;
 	}
 
-	/// <summary>The user's level picker in its panel: a button per level it offers (the skill levels, then teacher); its choice reaches the panel.</summary>
+	/// <summary>The user's level picker in its panel: a button per level it offers (the skill levels, then teacher), named in the app's language; its choice reaches the panel.</summary>
 	private static SelectUserLevelControllerBehaviour LevelPicker(PanelBase panel, UnityAction<int> onSelected)
 	{
 		SelectUserLevelControllerBehaviour picker = Shown<SelectUserLevelControllerBehaviour>(panel.transform);
@@ -243,6 +243,7 @@ public static class MelvotraScenes
 		{
 			LevelButtonRedesignBehaviour button = Shown<LevelButtonRedesignBehaviour>(picker.transform);
 			button.Id = (int)id;
+			(button.MyText = Shown<Text>(button.transform)).text = UserLevelDataConverter.GetUserLevelName((int)id);
 			Clicks(button.gameObject, button.OnClick);
 			return (SelectOptionButtonBehaviour)button;
 		}).ToList();

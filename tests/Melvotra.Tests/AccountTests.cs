@@ -209,7 +209,8 @@ public class AccountTests
 		instrumentPanel.OnNextClicked();
 		var levelPanel = (SelectUserLevelOnBoardingPanelBehaviour)instrumentPanel.SelectUserLevel;
 		Assert.True(levelPanel.IsOpened);
-		Click(levelPanel.SelectLevelController.Buttons.Single(b => b.Id == 2));
+		Assert.Equal("Beginner", ClickLevel(levelPanel.SelectLevelController, 0)); // each level button names its level; the last click is the choice
+		Assert.Equal("Advanced", ClickLevel(levelPanel.SelectLevelController, 2));
 		levelPanel.OnNextClicked();
 		SelectStylesPanelBehaviour stylesPanel = levelPanel.SelectStylesPanel;
 		Assert.True(run.RunUntil(() => stylesPanel.IsOpened));
@@ -245,7 +246,8 @@ public class AccountTests
 		profile.OnChangeLevelClick();
 		var levelPanel = (SelectUserLevelProfilePanelBehaviour)profile.SelectUserLevelPanel;
 		Assert.True(levelPanel.IsOpened);
-		Click(levelPanel.SelectLevelController.Buttons.Single(b => b.Id == 3));
+		Assert.Equal("I am a teacher", ClickLevel(levelPanel.SelectLevelController, -1));
+		Assert.Equal("Virtuoso", ClickLevel(levelPanel.SelectLevelController, 3));
 		levelPanel.OnNextClicked();
 		Assert.True(run.RunUntil(() => run.Store.Read(s => s.Accounts.Single().InstrumentId == 43 && s.Accounts.Single().LevelId == 3) && !profile.GettingDataInProgress));
 		run.RunFor(1);
@@ -626,6 +628,14 @@ public class AccountTests
 	}
 
 	private static void Click(Component button) => button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+
+	/// <summary>Clicks the picker's button of that level and gives the name it shows.</summary>
+	private static string ClickLevel(SelectUserLevelControllerBehaviour picker, int id)
+	{
+		SelectOptionButtonBehaviour button = picker.Buttons.Single(b => b.Id == id);
+		Click(button);
+		return button.MyText.text;
+	}
 
 	/// <summary>Opens the profile tab and waits until it shows the account data.</summary>
 	private static ProfilePanelBehaviour OpenProfile(MelvotraRun run)
