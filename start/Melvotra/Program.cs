@@ -330,12 +330,13 @@ public static class MelvotraScenes
 				Clicks(banner.gameObject, () => search.OnBannerClick(banner));
 				return banner;
 			}).ToArray();
-			// The bottom banners: discover's is the banner manager's discover slot; the countdown sales show on discover and my scores.
+			// The bottom banners: discover's is the banner manager's discover slot; the countdown sales show on discover and my scores, each banner on its own screen.
 			BannerManagerBehaviour banners = UnityEngine.Object.FindObjectOfType<BannerManagerBehaviour>(true);
 			Parts(discover, nameof(discover.BottomBanner));
 			banners.DiscoverBottomBanner = discover.BottomBanner;
 			MyCabinetMenuBehaviour scores = UnityEngine.Object.FindObjectOfType<MyCabinetMenuBehaviour>(true);
 			banners.CountdownBanners = new[] { discover.CountdownBanner, scores.CountdownBanner };
+			(discover.CountdownBanner.Location, scores.CountdownBanner.Location) = (UILocation.Discover, UILocation.MyScores);
 			// A new shop instrument (music theory or another) switches the navigation's tabs, and discover asks for its sections.
 			UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>(true).onShopInstrumentChanged.AddListener(UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>(true).OnShopInstrumentChanged);
 			UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>(true).onShopInstrumentChanged.AddListener(discover.Refresh);

@@ -502,6 +502,11 @@ public class ShopTests
 		Until(run, () => AccessManager.Instance.Subscription.IsSubscriptionActive);
 		BasicObjects.Instance.BannerManager.UpdateBannerData();
 		Until(run, () => !bottom.gameObject.activeSelf && !scores.gameObject.activeSelf);
+		// A countdown sale marked for Discover shows on Discover alone.
+		run.Store.Update(s => s.Banners.Add(new Banner { Id = 9, Kind = "countdown", Title = "Spring sale", End = Future(2), Screens = { "discover" } }));
+		BasicObjects.Instance.BannerManager.UpdateBannerData();
+		Until(run, () => Screens.Discover.CountdownBanner.gameObject.activeSelf);
+		Assert.False(Screens.Scores.CountdownBanner.gameObject.activeSelf);
 		NoExceptions(run);
 	}
 
