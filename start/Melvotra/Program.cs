@@ -434,22 +434,19 @@ public static class MelvotraScenes
 				nameof(details.RightSideLayoutBuilder), nameof(details.FeaturesLayoutBuilder), nameof(details.TagsText), nameof(details.InBundlesLayoutBuilder), nameof(details.CreditsLayoutBuilder));
 			details.FeaturesContainer = details.FeaturesLayoutBuilder.gameObject;
 			details.FeaturesTitle.transform.SetParent(details.FeaturesLayoutBuilder.transform, false);
-			// The page's controls: the wishlist toggle, the bottom buttons (subscribe, buy, add) and the preview buttons, which show their progress on a ring.
+			// The page's controls: the wishlist toggle, the bottom buttons (subscribe, buy, add) and the preview button (the masterpiece part plays on the page's own), which shows its progress on a ring.
 			(product.WishlistToggle = Shown<GameObjectToggleBehaviour>(product.transform)).NativeToggle.onValueChanged.AddListener(_ => product.OnWishlistClick());
 			ProductPageBottomButtonsBehaviour bottom = product.PPBottomButtons;
 			bottom.ProductPage = product;
 			Clicks(bottom.GoPremiumButton, bottom.OnGoPremiumClick);
 			Clicks(bottom.BuyButton, bottom.OnBuyButtonClick);
 			Clicks(bottom.DownloadButton, bottom.OnDownloadButtonClick);
-			foreach (Component owner in new Component[] { master, product })
-			{
-				Parts(owner, "AudioStreamButton");
-				AudioStreamButtonWithProgressBehaviour audio = (AudioStreamButtonWithProgressBehaviour)owner.GetType().GetField("AudioStreamButton").GetValue(owner);
-				CircleProgressBarBehaviour ring = Shown<CircleProgressBarBehaviour>(audio.transform);
-				ring.fillImage = ring.gameObject.AddComponent<Image>();
-				audio.ProgressBar = ring;
-				Clicks(audio.gameObject, audio.OnClick);
-			}
+			Parts(product, nameof(product.AudioStreamButton));
+			AudioStreamButtonWithProgressBehaviour audio = master.AudioStreamButton = product.AudioStreamButton;
+			CircleProgressBarBehaviour ring = Shown<CircleProgressBarBehaviour>(audio.transform);
+			ring.fillImage = ring.gameObject.AddComponent<Image>();
+			audio.ProgressBar = ring;
+			Clicks(audio.gameObject, audio.OnClick);
 		});
 		return page;
 	}

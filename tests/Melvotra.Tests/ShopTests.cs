@@ -124,15 +124,17 @@ public class ShopTests
 
 	static void PreviewAndWishlist()
 	{
-		using MelvotraRun run = SignedIn(state: s => s.Scores.Single(x => x.Id == Greensleeves).Audio = "covers/80102.png");
+		using MelvotraRun run = SignedIn(state: s => (s.Scores.Single(x => x.Id == Greensleeves).Audio, s.Scores.Single(x => x.Id == Free).Audio) = ("scores/80102/801020.wav", "scores/76489/764890.wav"));
+		OpenScore(run, Minuet); // it has no preview
 		ProductPagePanelBehaviour page = OpenScore(run, Greensleeves);
-		Click(page.AudioStreamButton.gameObject);
 		Until(run, () => page.AudioStreamButton.MyState == AudioButtonState.Play);
 		page.WishlistToggle.NativeToggle.isOn = true;
 		Until(run, () => Ann(run).Wishlist.Contains(Greensleeves));
 		run.RunFor(1);
 		page.WishlistToggle.NativeToggle.isOn = false;
 		Until(run, () => Ann(run).Wishlist.Count == 0 && Sent(run, "iRemoveFromWishlist"));
+		OpenScore(run, Free);
+		Until(run, () => run.Requests.Any(r => r.EndsWith("/files/scores/76489/764890.wav -> 200")));
 		NoExceptions(run);
 	}
 
