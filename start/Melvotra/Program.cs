@@ -227,7 +227,7 @@ public static class MelvotraScenes
 		return picker;
 	}
 
-	/// <summary>The user's level picker in its panel: a button per level it offers (the skill levels, then teacher); its choice reaches the panel.</summary>
+	/// <summary>The user's level picker in its panel: a button per level it offers (the skill levels, then teacher), named in the app's language; its choice reaches the panel.</summary>
 	private static SelectUserLevelControllerBehaviour LevelPicker(PanelBase panel, UnityAction<int> onSelected)
 	{
 		SelectUserLevelControllerBehaviour picker = Shown<SelectUserLevelControllerBehaviour>(panel.transform);
@@ -236,6 +236,7 @@ public static class MelvotraScenes
 		{
 			LevelButtonRedesignBehaviour button = Shown<LevelButtonRedesignBehaviour>(picker.transform);
 			button.Id = (int)id;
+			(button.MyText = Shown<Text>(button.transform)).text = UserLevelDataConverter.GetUserLevelName((int)id);
 			Clicks(button.gameObject, button.OnClick);
 			return (SelectOptionButtonBehaviour)button;
 		}).ToList();
@@ -323,12 +324,13 @@ public static class MelvotraScenes
 				Clicks(banner.gameObject, () => search.OnBannerClick(banner));
 				return banner;
 			}).ToArray();
-			// The bottom banners: discover's is the banner manager's discover slot; the countdown sales show on discover and my scores.
+			// The bottom banners: discover's is the banner manager's discover slot; the countdown sales show on discover and my scores, each banner on its own screen.
 			BannerManagerBehaviour banners = UnityEngine.Object.FindObjectOfType<BannerManagerBehaviour>(true);
 			Parts(discover, nameof(discover.BottomBanner));
 			banners.DiscoverBottomBanner = discover.BottomBanner;
 			MyCabinetMenuBehaviour scores = UnityEngine.Object.FindObjectOfType<MyCabinetMenuBehaviour>(true);
 			banners.CountdownBanners = new[] { discover.CountdownBanner, scores.CountdownBanner };
+			(discover.CountdownBanner.Location, scores.CountdownBanner.Location) = (UILocation.Discover, UILocation.MyScores);
 			// A new shop instrument (music theory or another) switches the navigation's tabs, and discover asks for its sections.
 			UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>(true).onShopInstrumentChanged.AddListener(UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>(true).OnShopInstrumentChanged);
 			UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>(true).onShopInstrumentChanged.AddListener(discover.Refresh);
@@ -426,22 +428,19 @@ public static class MelvotraScenes
 				nameof(details.RightSideLayoutBuilder), nameof(details.FeaturesLayoutBuilder), nameof(details.TagsText), nameof(details.InBundlesLayoutBuilder), nameof(details.CreditsLayoutBuilder));
 			details.FeaturesContainer = details.FeaturesLayoutBuilder.gameObject;
 			details.FeaturesTitle.transform.SetParent(details.FeaturesLayoutBuilder.transform, false);
-			// The page's controls: the wishlist toggle, the bottom buttons (subscribe, buy, add) and the preview buttons, which show their progress on a ring.
+			// The page's controls: the wishlist toggle, the bottom buttons (subscribe, buy, add) and the preview button (the masterpiece part plays on the page's own), which shows its progress on a ring.
 			(product.WishlistToggle = Shown<GameObjectToggleBehaviour>(product.transform)).NativeToggle.onValueChanged.AddListener(_ => product.OnWishlistClick());
 			ProductPageBottomButtonsBehaviour bottom = product.PPBottomButtons;
 			bottom.ProductPage = product;
 			Clicks(bottom.GoPremiumButton, bottom.OnGoPremiumClick);
 			Clicks(bottom.BuyButton, bottom.OnBuyButtonClick);
 			Clicks(bottom.DownloadButton, bottom.OnDownloadButtonClick);
-			foreach (Component owner in new Component[] { master, product })
-			{
-				Parts(owner, "AudioStreamButton");
-				AudioStreamButtonWithProgressBehaviour audio = (AudioStreamButtonWithProgressBehaviour)owner.GetType().GetField("AudioStreamButton").GetValue(owner);
-				CircleProgressBarBehaviour ring = Shown<CircleProgressBarBehaviour>(audio.transform);
-				ring.fillImage = ring.gameObject.AddComponent<Image>();
-				audio.ProgressBar = ring;
-				Clicks(audio.gameObject, audio.OnClick);
-			}
+			Parts(product, nameof(product.AudioStreamButton));
+			AudioStreamButtonWithProgressBehaviour audio = master.AudioStreamButton = product.AudioStreamButton;
+			CircleProgressBarBehaviour ring = Shown<CircleProgressBarBehaviour>(audio.transform);
+			ring.fillImage = ring.gameObject.AddComponent<Image>();
+			audio.ProgressBar = ring;
+			Clicks(audio.gameObject, audio.OnClick);
 		});
 		return page;
 	}
