@@ -1049,9 +1049,10 @@ public static class MelvotraScenes
 		OnLoaded(() => Play(player, piece).Forget());
 	}
 
-	/// <summary>The new player plays the piece: preloaded, then rendered as the open score.</summary>
+	/// <summary>The new player plays the piece once the scene has started (its sheet list listens from its Start): preloaded, then rendered as the open score.</summary>
 	private static async Cysharp.Threading.Tasks.UniTask Play(ScorePlayerManager player, PlayScoreData piece)
 	{
+		await Cysharp.Threading.Tasks.UniTask.Yield();
 		await player.PreloadScoreToPlay(piece, player.destroyCancellationToken);
 		piece.Score = StudioDataHolderBehaviour.Instance.CurrentScore;
 		await player.RenderScore(piece, player.destroyCancellationToken);

@@ -357,17 +357,21 @@ public class AnnotationsTests
 		NoExceptions(run);
 	}
 
-	// G6: the studio's overlay back to the new player on Ode to Joy with Ann's sheet; in edit mode two marker strokes, two text fields dragged onto
-	// the score and typed, and two comment boxes; an undo and a redo; leaving edit mode stores the sheet, sends it to the server and bakes its line.
+	// G6: the studio's overlay back to the new player on Ode to Joy with the first of Ann's two sheets (its list holds both); in edit mode two marker strokes, two text fields dragged onto
+	// the score and typed, and two comment boxes; an undo and a redo; leaving edit mode stores the sheet, sends it to the server and bakes its line; the list's second sheet is then shown.
 	private static void EditInNewPlayer()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		InStudio(run, false, ServerSheet(900, Email, "Edits", "[]"));
+		// The studio's list chooses the first of the score's two sheets.
+		Row(InStudio(run, false, ServerSheet(900, Email, "Edits", "[]"), ServerSheet(901, Email, "Second", "[]")), "Edits").GetComponent<Button>().onClick.Invoke();
 		ScorePlayerManager player = GoBackToNewPlayer(run);
 		Until(run, () => player.Score != null);
 		AnnotationEditingUiManager ui = AnnotationEditingUiManager.Instance;
 		ScoreAnnotationsEditor editor = ScoreAnnotationsEditor.Instance;
 		T Part<T>(string name) => ui.transform.Find(name).GetComponent<T>();
+		// The new player's sheet list holds both, the studio's chosen.
+		TMPro.TMP_Dropdown sheets = Part<TMPro.TMP_Dropdown>("_annotationsSheetsDropdown");
+		Assert.Equal(("Edits Second", 0), (string.Join(" ", sheets.options.Select(o => o.text)), sheets.value));
 		int Undos() => AnnotationUndoManager.Instance.AmountOfUndoDiffs;
 		PointerEventData At(Vector2 position)
 		{
@@ -422,7 +426,7 @@ public class AnnotationsTests
 		string metadata = Path.Combine(FileUtils.GetRootAddress(), SongId.ToString(), "annotation_900", "baked_annotations_metadata.xml");
 		Until(run, () => run.Requests.Contains("POST ws.sheetmusic.example/desktop/index.php iSetAnnotationSheet -> 200") && File.Exists(metadata) && new FileInfo(metadata).Length > 0);
 		run.RunFor(1);
-		XMLAnnotationSheet stored = ProductDownloaderBehaviour.LoadLocalStudioDataById(SongId).Scores[0].AnnotationSheets.Single();
+		XMLAnnotationSheet stored = ProductDownloaderBehaviour.LoadLocalStudioDataById(SongId).Scores[0].AnnotationSheets[0];
 		Assert.Equal((2, "dolce forte", 2), (stored.Lines.Count, string.Join(" ", stored.TextAnnotations.Select(t => t.Text)), stored.CommentBoxes.Count));
 		string sent = run.Store.Read(s => s.AnnotationSheets.Single(a => a.Id == 900)).Data;
 		Assert.True(sent.Contains("\"lines\":[{") && sent.Contains("dolce") && sent.Contains("forte") && sent.Contains("\"commentBoxes\":[{"), sent);
@@ -432,6 +436,11 @@ public class AnnotationsTests
 		(Texture2D line, Texture2D baked) = PlainAndBakedLine(Path.Combine(Path.GetDirectoryName(metadata), ScoreId + "_0.png"));
 		float pixels = (float)line.width / player.Score.ScoreOnScreenWidth / player.ScoreRenderer.Scale; // image pixels per screen pixel
 		Assert.NotEqual(line.GetPixel((int)(400 * pixels), line.height - (int)(80 * pixels)), baked.GetPixel((int)(400 * pixels), line.height - (int)(80 * pixels)));
+
+		// Picking the second sheet in the list shows that sheet.
+		sheets.value = 1;
+		Until(run, () => player.ScoreRenderer.AnnotationIndex == 1);
+		Assert.Equal(901, player.CurrentAnnotationSheet.ServerId);
 		NoExceptions(run);
 	}
 
@@ -526,10 +535,12 @@ public class AnnotationsTests
 		return manager.CurrentScore.AnnotationSheets[manager.CurrentAnnotationSheetId];
 	}
 
-	/// <summary>The pointer released over the studio's overlay button back to the new player (at the screen's bottom left); waits for the new player.</summary>
+	/// <summary>The pointer pressed and released over the studio's overlay button back to the new player (at the screen's bottom left); waits for the new player.</summary>
 	private static ScorePlayerManager GoBackToNewPlayer(MelvotraRun run)
 	{
 		Input.mousePosition = new Vector3(175, 70);
+		Input.PressMouseButton(0);
+		run.RunFor(0.05f);
 		Input.ReleaseMouseButton(0);
 		Until(run, () => run.Log.Contains("Scene loaded: NewSheetRendering"));
 		return ScorePlayerManager.Instance;
