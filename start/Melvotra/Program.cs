@@ -115,11 +115,12 @@ public static class MelvotraScenes
 		folders.CopyToFolderPanel = Blank<CopyToFolderPanelBehaviour>();
 		// A score line of the add-to-folder list: a toggle with its title.
 		Shown<Text>((Blank<AddToFolderPanelBehaviour>().ScoreLinePrefab = Prefab<Toggle>()).transform);
-		// The settings' auto-sync line switches with its toggle.
+		// The settings' auto-sync line switches with its toggle; so do the folder's settings' playlist and auto-play lines.
 		MyScoresSettingsBehaviour settings = Blank<MyScoresSettingsBehaviour>();
-		Toggle autoSynch = Shown<Toggle>((settings.AutoSynchToggleLine = Shown<FolderSettingsToggleLineBehaviour>(settings.transform)).transform);
-		settings.AutoSynchToggleLine.AdvancedToggle = autoSynch.gameObject.AddComponent<GameObjectToggleBehaviour>();
-		autoSynch.onValueChanged.AddListener(settings.OnAutoSynchToggledHandler);
+		settings.AutoSynchToggleLine = ToggleLine(settings, settings.OnAutoSynchToggledHandler);
+		FolderSettingsMenuBehaviour folderSettings = (FolderSettingsMenuBehaviour)(folder.SettingsMenu = Popup<FolderSettingsMenuBehaviour>(folder.transform));
+		folderSettings.PlaylistToggleLine = ToggleLine(folderSettings, folderSettings.OnPlaylistModeToggledHandler);
+		folderSettings.AutoplayToggleLine = ToggleLine(folderSettings, folderSettings.OnAutoplayToggledHandler);
 		// All purchases: its import and delete buttons, its lines (a purchase, a folder).
 		AllPurchasesPanelBehaviour purchases = Blank<AllPurchasesPanelBehaviour>();
 		// Its lines manager builds the lines that come into its scroll's view.
@@ -129,6 +130,16 @@ public static class MelvotraScenes
 		purchases.PurchaseLinePrefab = Prefab<PurchaseLineBehaviour>().GetComponent<RectTransform>();
 		purchases.FolderSynchPrefab = Prefab<FolderLineBehaviour>().GetComponent<RectTransform>();
 		OnLoaded(OwnParts);
+	}
+
+	/// <summary>A settings line of the owner that switches with its toggle: the handler hears the toggle's changes.</summary>
+	private static FolderSettingsToggleLineBehaviour ToggleLine(Component owner, UnityAction<bool> onToggled)
+	{
+		FolderSettingsToggleLineBehaviour line = Shown<FolderSettingsToggleLineBehaviour>(owner.transform);
+		Toggle toggle = Shown<Toggle>(line.transform);
+		line.AdvancedToggle = toggle.gameObject.AddComponent<GameObjectToggleBehaviour>();
+		toggle.onValueChanged.AddListener(onToggled);
+		return line;
 	}
 
 	/// <summary>

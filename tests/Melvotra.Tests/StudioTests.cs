@@ -271,9 +271,7 @@ public class StudioTests
 	private static void AutoplayNext()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		PlayerPrefs.SetInt("AutoPlayForFolderLessons", 1);
-		PlayerPrefs.SetInt("AutoPlayStartForFolderLessons", 1);
-		OpenFromFolder(run, subscriptionNeighbour: false);
+		OpenFromFolder(run, subscriptionNeighbour: false, autoplay: true);
 
 		// Played to its end, Ode to Joy hands over to the folder's next score: its open is logged, and the studio opens it and plays it.
 		int studios = run.Log.Count(l => l.StartsWith("Scene loaded: Studio"));
@@ -524,35 +522,39 @@ public class StudioTests
 	// ---- helpers ----
 
 	/// <summary>
-	/// Rita signed in with the folder Lessons (on the server and on this device) holding Ode to Joy (free) then Minuet in G, both stored; Minuet bought,
-	/// or (subscriptionNeighbour) by subscription without one; opens Ode to Joy from the open folder as its row's play button does, and runs the app until the studio is up.
+	/// Rita signed in with Ode to Joy (free) and Minuet in G stored, Minuet bought or (subscriptionNeighbour) by subscription without one. In My Scores'
+	/// settings she makes the folder Lessons with both, opens it, switches its auto-play on in its settings (autoplay), and opens Ode to Joy by its row's play
+	/// button; runs the app until the studio is up.
 	/// </summary>
-	private static StudioInitializerBehaviour OpenFromFolder(MelvotraRun run, bool subscriptionNeighbour)
+	private static StudioInitializerBehaviour OpenFromFolder(MelvotraRun run, bool subscriptionNeighbour, bool autoplay = false)
 	{
-		int folderId = 0;
 		SignIn(run, Rita(), s =>
 		{
-			folderId = s.NextId++;
-			s.Folders.Add(new Folder { Id = folderId, Owner = "rita@example.com", Name = "Lessons", ScoreIds = { 76489, 80101 }, Created = Store.Now, EditDate = Store.Now });
 			if (!subscriptionNeighbour) s.Accounts.Single(a => a.Email == "rita@example.com").Purchases.Add(new Purchase { SongId = 80101, Date = Store.Now, Price = "499", Currency = "USD", Store = "web" });
 		});
 		StoreScore(run, 76489, levels: 1);
 		StoreScore(run, 80101, levels: 1, bySubscription: subscriptionNeighbour);
-		string cabinet = System.IO.Path.Combine(Melvotra.Utils.FileUtils.GetRootAddress(), "Cabinet.xml");
-		System.Xml.Linq.XElement data = System.Xml.Linq.XElement.Load(cabinet);
-		int position = 0;
-		foreach (System.Xml.Linq.XElement folder in data.Elements("ShoppingItems").Select(i => i.Element("Folders")))
-		{
-			folder.Element("FolderName").Value = "Lessons";
-			folder.Element("PositionInFolder").Value = (position++).ToString();
-		}
-		data.Save(cabinet);
-		PlayerPrefs.SetString("FoldersName", "Lessons");
-		PlayerPrefs.SetString("FoldersId", folderId.ToString(System.Globalization.CultureInfo.InvariantCulture));
-		PlayerPrefs.Save();
-
 		StartInShop(run);
-		BasicObjects.Instance.FoldersManager.OpenFolder("Lessons");
+		MyCabinetMenuBehaviour scores = BasicObjects.Instance.ScreenManager.Scores;
+		FoldersManagerBehaviour folders = BasicObjects.Instance.FoldersManager;
+		scores.OnOpenMyScoresSettings();
+		scores.MyScoresSettingsPanel.OnCreateFolderClick();
+		var create = (CreateFolderPanelBehaviour)folders.CreateFolderPanel;
+		create.FolderNameIF.text = "Lessons";
+		create.OnConfirmedHandler();
+		Until(run, () => folders.AddToFolderPanel.IsOpened);
+		foreach (UnityEngine.UI.Toggle line in folders.AddToFolderPanel.Content.GetComponentsInChildren<UnityEngine.UI.Toggle>())
+		{
+			line.isOn = true;
+		}
+		folders.AddToFolderPanel.OnAddClick();
+		Until(run, () => run.Store.Read(s => s.Folders.Any(f => f.Name == "Lessons" && f.ScoreIds.SequenceEqual(new[] { 76489, 80101 }))));
+		folders.OpenFolder("Lessons");
+		if (autoplay)
+		{
+			folders.ViewFolderMenu.OpenSettingMenu();
+			((FolderSettingsMenuBehaviour)folders.ViewFolderMenu.SettingsMenu).AutoplayToggleLine.AdvancedToggle.NativeToggle.isOn = true;
+		}
 		CabinetItemBehaviour Row() => UnityEngine.Object.FindObjectsOfType<CabinetItemBehaviour>(true).FirstOrDefault(c => c.IsInFolder && c.Item?.SongId == 76489);
 		Until(run, () => Row() != null, 10);
 		Row().OnPlayClick();
