@@ -62,6 +62,12 @@ namespace UnityEngine.UI
             contentSize = Mathf.Abs(b[axis] - a[axis]);
             viewMin = axis == 0 ? vr.xMin : vr.yMin;
             viewSize = axis == 0 ? vr.width : vr.height;
+            // Content smaller than the viewport is taken as filling it, grown from its pivot (so content at the top stays there).
+            if (contentSize < viewSize)
+            {
+                contentMin -= (viewSize - contentSize) * m_Content.pivot[axis];
+                contentSize = viewSize;
+            }
         }
 
         private float GetNormalizedPosition(int axis)
