@@ -19,7 +19,9 @@ using Xunit;
 // on a free loopback port. Use it inside FreshApp.Run, so that each start has the static state of a new process.
 public sealed class MelvotraRun : IDisposable
 {
-	public readonly string Root = Directory.CreateTempSubdirectory("melvotra-test-").FullName;
+	public readonly string Root;
+	/// <summary>The folders stay for the next start, which is given them.</summary>
+	public bool NextStart;
 	public readonly List<string> Log = new List<string>();
 	public readonly List<string> Exceptions = new List<string>();
 	public string ServerData => Path.Combine(Root, "server");
@@ -27,8 +29,10 @@ public sealed class MelvotraRun : IDisposable
 	private readonly WebApplication server;
 	private readonly string oldTemp = Environment.GetEnvironmentVariable("TMPDIR"), oldHome = Environment.GetEnvironmentVariable("HOME");
 
-	public MelvotraRun()
+	/// <summary>A start on new folders, or on those that a previous start left (the app's home and the server's data).</summary>
+	public MelvotraRun(string root = null)
 	{
+		Root = root ?? NewRoot();
 		int port = FreePort();
 		server = System.Threading.Tasks.Task.Run(() => WebServiceHost.StartAsync(ServerData, "http://127.0.0.1:" + port)).GetAwaiter().GetResult();
 		Program.UseServer("http://127.0.0.1:" + port);
@@ -125,20 +129,23 @@ public sealed class MelvotraRun : IDisposable
 		System.Threading.Tasks.Task.Run(async () => { await server.StopAsync(); await server.DisposeAsync(); }).GetAwaiter().GetResult();
 		Environment.SetEnvironmentVariable("TMPDIR", oldTemp);
 		Environment.SetEnvironmentVariable("HOME", oldHome);
-		Directory.Delete(Root, true);
+		if (!NextStart) Directory.Delete(Root, true);
 	}
+
+	public static string NewRoot() => Directory.CreateTempSubdirectory("melvotra-test-").FullName;
 }
 
 // Runs a test body (a static method of this assembly) in a fresh copy of the app's assemblies (product,
 // stand-ins, start, this one) in their own AssemblyLoadContext: the classes' static state is that of a new process.
 public static class FreshApp
 {
-	public static void Run(Type type, string bodyName)
+	/// <summary>Runs the body with the arguments (strings, numbers) in its fresh copy of the app.</summary>
+	public static void Run(Type type, string bodyName, params object[] args)
 	{
 		Assembly tests = new Context().LoadFromAssemblyPath(typeof(FreshApp).Assembly.Location);
 		try
 		{
-			tests.GetType(type.FullName).GetMethod(bodyName, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, null);
+			tests.GetType(type.FullName).GetMethod(bodyName, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, args);
 		}
 		catch (TargetInvocationException e)
 		{

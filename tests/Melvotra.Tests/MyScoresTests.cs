@@ -40,7 +40,7 @@ public class MyScoresTests
 
 	// Rules the jobs rest on.
 	[Fact]
-	public void WithAutoSyncSwitchedOffInTheSettingsAStartImportsNothing() => FreshApp.Run(GetType(), nameof(AutoSyncOff));
+	public void WithAutoSyncSwitchedOffInTheSettingsAStartImportsNothing() => AfterAnEarlierStart(nameof(AutoSyncOff), true);
 
 	[Fact]
 	public void AFolderMadeOfflineIsQueuedAndReachesTheServerWithItsScoresWhenAFolderIsOpenedOnline() => FreshApp.Run(GetType(), nameof(OfflineFolder));
@@ -52,7 +52,25 @@ public class MyScoresTests
 	public void AnActiveSubscriptionDownloadsAScoreNotBoughtAndMarksItBySubscription() => FreshApp.Run(GetType(), nameof(SubscriptionDownload));
 
 	[Fact]
-	public void AutoSyncLeavesOutPurchasesFromBeforeTheLastCheckAndHiddenOnes() => FreshApp.Run(GetType(), nameof(SyncSinceLastCheck));
+	public void AutoSyncLeavesOutPurchasesFromBeforeTheLastCheckAndHiddenOnes() => AfterAnEarlierStart(nameof(SyncSinceLastCheck), false);
+
+	/// <summary>A signed-in start with nothing bought yet (its sync is the last check), auto-sync switched off in its settings or not, then the next start on its folders.</summary>
+	private void AfterAnEarlierStart(string nextStart, bool autoSyncOff)
+	{
+		string root = NewRoot();
+		FreshApp.Run(GetType(), nameof(EarlierStart), root, autoSyncOff);
+		FreshApp.Run(GetType(), nextStart, root);
+	}
+
+	private static void EarlierStart(string root, bool autoSyncOff)
+	{
+		using MelvotraRun run = new MelvotraRun(root) { NextStart = true };
+		SignedIn(run, a => { });
+		StartInShop(run);
+		Assert.NotEqual("", PlayerPrefs.GetString("NewPurchasesLastCheckDate"));
+		if (autoSyncOff) OpenSettings(run).AutoSynchToggleLine.AdvancedToggle.NativeToggle.isOn = false;
+		NoExceptions(run);
+	}
 
 	private const string Email = "ann@example.com";
 
@@ -313,19 +331,15 @@ public class MyScoresTests
 	private static void AllPurchases()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		// 18 lines, more than a screen holds: 2 web folders, 10 own scores, 4 catalogue purchases and the 2 free scores offered for the user's instrument.
-		SignedIn(run, a =>
-		{
-			new[] { 80101, 80102, 91011, 91012 }.Concat(Enumerable.Range(95001, 10)).ToList().ForEach(id => Buy(a, id));
-			a.Purchases.ForEach(p => p.Date = DateTime.UtcNow.AddDays(-3).ToString(Store.DateFormat));
-		});
+		SignedIn(run, a => { });
+		StartInShop(run);
+		// Bought on the web since the start's sync, 18 lines, more than a screen holds: 2 web folders, 10 own scores, 4 catalogue purchases and the 2 free scores offered for the user's instrument.
 		run.Store.Update(s =>
 		{
 			s.Scores.AddRange(Enumerable.Range(1, 10).Select(i => new Score { Id = 95000 + i, PostId = 95000 + i, Title = "Study " + i, Composer = "Ann", InstrumentId = 42 }));
-			s.Folders.AddRange(new[] { "Duets", "Etudes" }.Select(name => new Folder { Id = s.NextId++, Owner = Email, Name = name, Created = DateTime.UtcNow.AddDays(-3).ToString(Store.DateFormat) }));
+			new[] { 80101, 80102, 91011, 91012 }.Concat(Enumerable.Range(95001, 10)).ToList().ForEach(id => Buy(s.Accounts.Single(), id));
+			s.Folders.AddRange(new[] { "Duets", "Etudes" }.Select(name => new Folder { Id = s.NextId++, Owner = Email, Name = name, Created = Store.Now }));
 		});
-		PlayerPrefs.SetString("NewPurchasesLastCheckDate", DateTime.UtcNow.AddDays(-1).ToString(SETTINGS.DATE_FORMAT, CultureInfo.InvariantCulture)); // bought before the last check
-		StartInShop(run);
 		// Settings, Sync: the list holds them all, not imported yet.
 		OpenSettings(run).OnSynchClick();
 		AllPurchasesPanelBehaviour all = BasicObjects.Instance.ScreenManager.Scores.AllPurchasesPanel;
@@ -358,11 +372,10 @@ public class MyScoresTests
 		NoExceptions(run);
 	}
 
-	private static void AutoSyncOff()
+	private static void AutoSyncOff(string root)
 	{
-		using MelvotraRun run = new MelvotraRun();
-		SignedIn(run, a => Buy(a, 80101));
-		PlayerPrefs.SetInt("AutoSynchMyScores", 0); // switched off in an earlier run
+		using MelvotraRun run = new MelvotraRun(root);
+		run.Store.Update(s => Buy(s.Accounts.Single(), 80101, Store.Now)); // bought since
 		MelvotraRun.StartInShop(run, () => run.Log.Contains("A U T O  S Y N C H  OFF") && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened, 3);
 		Assert.False(Downloader.CheckIfThisItemIsStored(80101));
 
@@ -405,17 +418,17 @@ public class MyScoresTests
 		Assert.Empty(run.Exceptions);
 	}
 
-	private static void SyncSinceLastCheck()
+	private static void SyncSinceLastCheck(string root)
 	{
-		using MelvotraRun run = new MelvotraRun();
-		SignedIn(run, a =>
+		using MelvotraRun run = new MelvotraRun(root);
+		run.Store.Update(s =>
 		{
-			a.Purchases.Add(new Purchase { SongId = 80101, Date = DateTime.UtcNow.AddDays(-3).ToString(Store.DateFormat) });
-			Buy(a, 80102);
+			Account a = s.Accounts.Single();
+			Buy(a, 80101, DateTime.UtcNow.AddDays(-3).ToString(Store.DateFormat));
+			Buy(a, 80102, Store.Now);
 			a.Purchases.Last().Deleted = true;
-			Buy(a, 76489);
+			Buy(a, 76489, Store.Now);
 		});
-		PlayerPrefs.SetString("NewPurchasesLastCheckDate", DateTime.UtcNow.AddDays(-1).ToString(SETTINGS.DATE_FORMAT, CultureInfo.InvariantCulture));
 		StartInShop(run);
 
 		Sync(run, 76489);
@@ -485,8 +498,8 @@ public class MyScoresTests
 		return folderId;
 	}
 
-	private static void Buy(Account a, int songId) =>
-		a.Purchases.Add(new Purchase { SongId = songId, Date = DateTime.UtcNow.AddHours(-1).ToString(Store.DateFormat), Price = "499", Currency = "USD", Store = "web" });
+	private static void Buy(Account a, int songId, string date = null) =>
+		a.Purchases.Add(new Purchase { SongId = songId, Date = date ?? DateTime.UtcNow.AddHours(-1).ToString(Store.DateFormat), Price = "499", Currency = "USD", Store = "web" });
 
 	/// <summary>Starts the app and runs it until the shop is up and has the subscription status.</summary>
 	private static void StartInShop(MelvotraRun run) =>

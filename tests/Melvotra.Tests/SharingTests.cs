@@ -18,7 +18,12 @@ public class SharingTests
 	public void TeacherInvitesAStudentWhoThenAppearsInTheList() => FreshApp.Run(GetType(), nameof(InviteStudent));
 
 	[Fact]
-	public void ATeacherIsToldOfNewContentAtStartAndManagesTheStudentsFromThere() => FreshApp.Run(GetType(), nameof(NewSharedContent));
+	public void ATeacherIsToldOfNewContentAtStartAndManagesTheStudentsFromThere()
+	{
+		string root = NewRoot();
+		FreshApp.Run(GetType(), nameof(LeaveMyScoresOpen), root);
+		FreshApp.Run(GetType(), nameof(NewSharedContent), root);
+	}
 
 	[Fact]
 	public void StudentSeesWhatTheTeacherSharedAndWithdrawsARecording() => FreshApp.Run(GetType(), nameof(SharedWithMe));
@@ -83,13 +88,23 @@ public class SharingTests
 
 	// I5, I1: at a signed-in start the teacher is told of what a student shared (once: the date is kept); the notice opens the managed students,
 	// where one is renamed and another removed.
-	private static void NewSharedContent()
+	// The teacher's earlier start, left on My Scores, where the next start's check runs.
+	private static void LeaveMyScoresOpen(string root)
 	{
-		using MelvotraRun run = new MelvotraRun();
-		PlayerPrefs.SetString("LastOpenedTab", nameof(UILocation.MyScores)); // the tab the last run left open, where the check runs
+		using MelvotraRun run = new MelvotraRun(root) { NextStart = true };
+		StartSignedIn(run, Teacher(), ConnectedTeacher);
+		UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>().OnScoresClick();
+		run.RunFor(1);
+		Assert.Equal(nameof(UILocation.MyScores), PlayerPrefs.GetString("LastOpenedTab"));
+	}
+
+	private static void NewSharedContent(string root)
+	{
+		using MelvotraRun run = new MelvotraRun(root);
+		// Since then Bob became a student, Ann shared a take and a new poster is out.
 		StartSignedIn(run, Teacher(), s =>
 		{
-			ConnectedTeacher(s);
+			s.Posters.Add(new Poster { Id = 2, Title = "New term", Image = s.Posters[0].Image, Background = s.Posters[0].Background });
 			s.Accounts.Single(a => a.Email == TeacherEmail).Connections.Add(new Connection { Email = "bob@example.com", Name = "Bob", Kind = "student" });
 			s.Shares.Add(new Share { Id = 5001, Kind = "recording", From = StudentEmail, To = TeacherEmail, Sender = "student", Name = "My_take", Url = "https://x.example/rec.wav", Date = Store.Now, SongId = 76489, ScoreId = 764890 });
 		});
