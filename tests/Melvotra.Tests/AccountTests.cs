@@ -562,11 +562,11 @@ public class AccountTests
 	private static void LogOut()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		AddAccount(run);
+		AddAccount(run, a => a.Subscription = MonthlySubscription());
 		SignedInBefore(run);
-		PlayerPrefs.SetInt("SubscriptionActive", 1);
 		StartShop(run);
 		ProfilePanelBehaviour profile = OpenProfile(run);
+		Until(run, () => PlayerPrefs.GetInt("SubscriptionActive") == 1);
 		profile.OnLogOutClick();
 		UniversalPopupBehaviour popup = BasicObjects.Instance.ScreenManager.UniversalPopup;
 		Assert.True(popup.IsOpened);
