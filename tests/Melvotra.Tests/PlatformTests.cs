@@ -29,15 +29,30 @@ public class PlatformTests
 
 	// A4: a profile change made offline is pushed at the next start to the mail list and to the analytics profile.
 	[Fact]
-	public void PendingOfflineProfileChangeReachesTheMailListAndTheAnalyticsProfileAtStart() => FreshApp.Run(GetType(), nameof(PendingProfileChange));
+	public void PendingOfflineProfileChangeReachesTheMailListAndTheAnalyticsProfileAtStart()
+	{
+		string root = NewRoot();
+		FreshApp.Run(GetType(), nameof(OfflineProfileChange), root);
+		FreshApp.Run(GetType(), nameof(PendingProfileChange), root);
+	}
 
 	// A5: opening a score from My Scores logs the open; the session a previous run backed up is reported to its open.
 	[Fact]
-	public void OpeningAScoreLogsTheOpenAndReportsThePreviousRunsBackedUpSession() => FreshApp.Run(GetType(), nameof(ScoreOpenLog));
+	public void OpeningAScoreLogsTheOpenAndReportsThePreviousRunsBackedUpSession()
+	{
+		string root = NewRoot();
+		FreshApp.Run(GetType(), nameof(EarlierSession), root, false);
+		FreshApp.Run(GetType(), nameof(ScoreOpenLog), root);
+	}
 
 	// A5 rule: the backup a previous run resends is older than the report that ended its session: it does not shorten the stored figures.
 	[Fact]
-	public void AResentSessionReportDoesNotShortenTheStoredSession() => FreshApp.Run(GetType(), nameof(ResentSessionReport));
+	public void AResentSessionReportDoesNotShortenTheStoredSession()
+	{
+		string root = NewRoot();
+		FreshApp.Run(GetType(), nameof(EarlierSession), root, true);
+		FreshApp.Run(GetType(), nameof(ResentSessionReport), root);
+	}
 
 	// A2 error path: a token the server refuses logs the user out.
 	[Fact]
@@ -114,14 +129,31 @@ public class PlatformTests
 		Assert.Empty(run.Exceptions);
 	}
 
-	private static void PendingProfileChange()
+	// The earlier start, offline: in her profile Ann changes her level from 1 to 2 (the server keeps 1) and her language to German; the language
+	// change made offline marks the profile update pending (a level change alone does not), and the next start pushes both.
+	private static void OfflineProfileChange(string root)
 	{
-		using MelvotraRun run = new MelvotraRun();
-		SignedIn(run, subscribed: false);
-		// Offline, Ann changed her level from 1 to 2: the server still has 1.
-		run.Store.Update(s => s.Accounts[0].LevelId = 1);
-		PlayerPrefs.SetInt(PlayerPrefsKeys.InformationUpdatePending, 1);
-		PlayerPrefs.Save();
+		using MelvotraRun run = new MelvotraRun(root) { NextStart = true };
+		SignedIn(run, subscribed: false, level: 1);
+		StartOffline(run);
+		ProfilePanelBehaviour profile = BasicObjects.Instance.ScreenManager.Profile;
+		UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>().OnProfileClick();
+		profile.OnChangeLevelClick();
+		var levelPanel = (SelectUserLevelProfilePanelBehaviour)profile.SelectUserLevelPanel;
+		levelPanel.SelectLevelController.Buttons.Single(b => b.Id == 2).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		levelPanel.OnNextClicked();
+		profile.OnChangeLanguageClick();
+		profile.ChangeLanguagePanel.OnButtonSelected(profile.ChangeLanguagePanel.Content.GetComponentsInChildren<SelectOptionButtonBehaviour>(true).Single(b => b.MyText.text == "Deutsch"));
+		Until(run, () => run.Log.Count(l => l == "Scene loaded: ShopRedesign") == 2);
+		run.RunFor(2);
+		Assert.Equal((1, "2"), (PlayerPrefs.GetInt(PlayerPrefsKeys.InformationUpdatePending), PlayerPrefs.GetString(PlayerPrefsKeys.UserLevelId)));
+		Assert.Equal(1, run.Store.Read(s => s.Accounts[0].LevelId));
+		NoExceptions(run);
+	}
+
+	private static void PendingProfileChange(string root)
+	{
+		using MelvotraRun run = new MelvotraRun(root);
 		string member = "7beb58ac62/" + Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(Email))).ToLowerInvariant();
 		run.Start();
 		Assert.True(run.RunUntil(() => run.Store.Read(s => s.MailList.ContainsKey(member)) && PlayerPrefs.GetInt(PlayerPrefsKeys.InformationUpdatePending) == 0, 20));
@@ -132,7 +164,7 @@ public class PlatformTests
 		Assert.Equal(Email, (string)body["email_address"]);
 		Assert.Equal("subscribed", (string)body["status"]);
 		string[] ticked = body["interests"].AsObject().Where(kv => (bool)kv.Value).Select(kv => kv.Key).OrderBy(k => k).ToArray();
-		Assert.Equal(new[] { "909517438e" /* en */, "66bdfe1202" /* PC */, "1772b306db" /* level 2 */, "a78fb2e434" /* violin */ }.OrderBy(k => k), ticked);
+		Assert.Equal(new[] { "e9430cca0c" /* de */, "66bdfe1202" /* PC */, "1772b306db" /* level 2 */, "a78fb2e434" /* violin */ }.OrderBy(k => k), ticked);
 		// The local change reached the account instead of being overwritten by the server's.
 		Assert.True(run.RunUntil(() => run.Store.Read(s => s.Accounts[0].LevelId) == 2, 10));
 		Assert.Equal("2", PlayerPrefs.GetString(PlayerPrefsKeys.UserLevelId));
@@ -146,11 +178,37 @@ public class PlatformTests
 		Assert.Empty(run.Exceptions);
 	}
 
-	private static void ScoreOpenLog()
+	/// <summary>
+	/// Ann signed in, owning score 80101 (two levels, stored in My Scores) beside a stored 76489, which she opens and plays in the studio; then she
+	/// leaves the studio while it plays (its session reported, the tracker's last backup older) or pauses and the run ends there (a crash: only the backup is left).
+	/// </summary>
+	private static void EarlierSession(string root, bool leaveStudio)
 	{
-		using MelvotraRun run = new MelvotraRun();
-		// The previous run left the backup of its last session, whose open the server had logged.
-		PreviousSession(run, 0, 0, "555|40|25");
+		using MelvotraRun run = new MelvotraRun(root) { NextStart = true };
+		SignedIn(run, subscribed: false);
+		run.Store.Update(s => s.Accounts[0].Purchases.Add(new Purchase { SongId = 80101, Date = Store.Now, Price = "2.99", Currency = "USD", Store = "web" }));
+		StoreScore(run, 80101, levels: 2);
+		StoreScore(run, 76489);
+		StartInShop(run);
+		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(76489);
+		Until(run, () => StudioPlayerBehaviour.Instance != null && run.Log.Any(l => l.StartsWith("Scene loaded: Studio")));
+		run.RunFor(3);
+		StudioPlayerBehaviour.Instance.PlayToggle.isOn = true;
+		run.RunFor(3);
+		if (leaveStudio) UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().OnReturnToShopButtonClick();
+		else StudioPlayerBehaviour.Instance.PlayToggle.isOn = false;
+		run.RunFor(3);
+		Assert.Equal(leaveStudio, run.Requests.Contains(Ws + "iLogOpenSession -> 200"));
+		NoExceptions(run);
+	}
+
+	private static void ScoreOpenLog(string root)
+	{
+		using MelvotraRun run = new MelvotraRun(root);
+		StartInShop(run);
+		// The previous run left the backup of its last session, whose open the server had logged: its duration and play time were never reported.
+		double[] backup = Backup();
+		Assert.Equal((backup[0], 0.0, 0.0), run.Store.Read(s => ((double)s.ScoreOpens[0].Id, s.ScoreOpens[0].Duration, s.ScoreOpens[0].PlayTime)));
 
 		// The score has two levels: its play button logs the open and goes on to choosing the level.
 		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(80101);
@@ -162,22 +220,26 @@ public class PlatformTests
 		Assert.Equal((Email, 80101, false, false), (open.Email, open.SongId, open.BySubscription, open.FromFolder));
 		Assert.Equal(1, run.Requests.Count(r => r == Ws + "iLogScoreOpen -> 200"));
 		// The previous run's session reached its own open, with its backed-up duration and play time.
-		Assert.Equal((40.0, 25.0), run.Store.Read(s => (s.ScoreOpens[0].Duration, s.ScoreOpens[0].PlayTime)));
+		Assert.True(backup[2] > 0);
+		Assert.Equal((backup[1], backup[2]), run.Store.Read(s => (s.ScoreOpens[0].Duration, s.ScoreOpens[0].PlayTime)));
 		Assert.Equal(1, run.Requests.Count(r => r == Ws + "iLogOpenSession -> 200"));
 		Assert.True(run.Exceptions.Count == 0, string.Join("\n", run.Exceptions));
 	}
 
-	private static void ResentSessionReport()
+	private static void ResentSessionReport(string root)
 	{
-		using MelvotraRun run = new MelvotraRun();
-		// The session ended with 8 s (5 s playing) reported; the last backup, 3 s (2 s), is still there.
-		PreviousSession(run, 8, 5, "555|3|2");
+		using MelvotraRun run = new MelvotraRun(root);
+		StartInShop(run);
+		// The session ended with its figures reported; the last backup, older and shorter, is still there.
+		(double, double) reported = run.Store.Read(s => (s.ScoreOpens[0].Duration, s.ScoreOpens[0].PlayTime));
+		double[] backup = Backup();
+		Assert.True(backup[1] < reported.Item1 && backup[2] < reported.Item2);
 		// The royalty tracker starts with the next score opened and resends the backup.
 		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(80101);
 		Assert.True(run.RunUntil(() => run.Requests.Contains(Ws + "iLogOpenSession -> 200"), 20));
 		run.RunFor(1);
 
-		Assert.Equal((8.0, 5.0), run.Store.Read(s => (s.ScoreOpens[0].Duration, s.ScoreOpens[0].PlayTime)));
+		Assert.Equal(reported, run.Store.Read(s => (s.ScoreOpens[0].Duration, s.ScoreOpens[0].PlayTime)));
 		Assert.Empty(run.Exceptions);
 	}
 
@@ -214,12 +276,7 @@ public class PlatformTests
 	{
 		using MelvotraRun run = new MelvotraRun();
 		SignedIn(run, subscribed: false);
-		// Nothing answers on this machine's port 9: every request fails to connect.
-		Environment.SetEnvironmentVariable("MELVOTRA_SERVER", "http://127.0.0.1:9");
-		run.Start();
-		Assert.True(run.RunUntil(() => NetworkManagerBehaviour.Instance != null && !NetworkManagerBehaviour.Instance.IsInternetAvailable
-			&& BasicObjects.Instance?.ScreenManager?.NoInternetBlocker != null && BasicObjects.Instance.ScreenManager.NoInternetBlocker.IsOpened, 30), string.Join("\n", run.Exceptions));
-		run.RunFor(3);
+		StartOffline(run);
 
 		Assert.True(BasicObjects.Instance.ScreenManager.NoInternetBlocker.IsOpened);
 		Assert.Empty(run.Requests);
@@ -230,32 +287,17 @@ public class PlatformTests
 
 	// ---- helpers ----
 
-	/// <summary>Ann's account on the server (violin, level 2), signed in on this machine as a previous run left it; returns her token.</summary>
-	private static string SignedIn(MelvotraRun run, bool subscribed)
+	/// <summary>Ann's account on the server (violin, level 2 unless given), signed in on this machine as a previous run left it; returns her token.</summary>
+	private static string SignedIn(MelvotraRun run, bool subscribed, int level = 2)
 	{
-		Account a = new Account { Id = 77, Email = Email, Name = "Ann", InstrumentId = 43, LevelId = 2, Created = Store.Now };
+		Account a = new Account { Id = 77, Email = Email, Name = "Ann", InstrumentId = 43, LevelId = level, Created = Store.Now };
 		if (subscribed) a.Subscription = new Subscription { Expires = DateTime.UtcNow.AddDays(20).ToString(Store.DateFormat, CultureInfo.InvariantCulture), Platform = "web", BeenSubscribed = true };
 		SignIn(run, a, withProfile: true);
 		return SignedInToken;
 	}
 
-	/// <summary>
-	/// Ann signed in, owning score 80101 (two levels, stored in My Scores), whose open 555 the server logged with the given figures, and the backup
-	/// of that session a previous run left; then the app started.
-	/// </summary>
-	private static void PreviousSession(MelvotraRun run, double duration, double playTime, string backup)
-	{
-		SignedIn(run, subscribed: false);
-		run.Store.Update(s =>
-		{
-			s.ScoreOpens.Add(new ScoreOpen { Id = 555, Email = Email, SongId = 80101, Date = Store.Now, Duration = duration, PlayTime = playTime });
-			s.Accounts[0].Purchases.Add(new Purchase { SongId = 80101, Date = Store.Now, Price = "2.99", Currency = "USD", Store = "web" });
-		});
-		PlayerPrefs.SetString("RoyaltyTrackerData", backup);
-		PlayerPrefs.Save();
-		StoreScore(run, 80101, levels: 2);
-		StartInShop(run);
-	}
+	/// <summary>The royalty tracker's backup of its session (open id, duration, play time) that a previous run left.</summary>
+	private static double[] Backup() => PlayerPrefs.GetString("RoyaltyTrackerData").Split('|').Select(double.Parse).ToArray();
 
 	/// <summary>Starts the app signed in with a token that has expired on the server and runs it until the refresh has logged the user out; returns the token.</summary>
 	private static string StartWithExpiredToken(MelvotraRun run)
@@ -267,6 +309,16 @@ public class PlatformTests
 			&& BasicObjects.Instance?.ScreenManager?.Scores != null, 20));
 		run.RunFor(2);
 		return token;
+	}
+
+	/// <summary>Starts the app without internet (nothing answers on this machine's port 9: every request fails to connect) and runs it until the shop has opened the no-internet blocker.</summary>
+	private static void StartOffline(MelvotraRun run)
+	{
+		Environment.SetEnvironmentVariable("MELVOTRA_SERVER", "http://127.0.0.1:9");
+		run.Start();
+		Until(run, () => NetworkManagerBehaviour.Instance != null && !NetworkManagerBehaviour.Instance.IsInternetAvailable
+			&& BasicObjects.Instance?.ScreenManager?.NoInternetBlocker != null && BasicObjects.Instance.ScreenManager.NoInternetBlocker.IsOpened);
+		run.RunFor(3);
 	}
 
 	/// <summary>Starts the app and runs it until the shop has its start requests answered.</summary>
