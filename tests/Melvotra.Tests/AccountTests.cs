@@ -12,7 +12,7 @@ using static MelvotraRun;
 public class AccountTests
 {
 	[Fact]
-	public void RegisteringWithEmailCreatesTheAccountSignsInAndOpensOnboarding() => FreshApp.Run(GetType(), nameof(RegisterWithEmail));
+	public void RegisteringWithEmailCreatesTheAccountSignsInAndOpensOnboarding() => FreshApp.Run(GetType(), nameof(RegisterWithEmail), NewRoot(), false);
 
 	[Fact]
 	public void SigningInWithEmailTakesTheServerTokenAndTheAccountsInstrumentAndLevel() => FreshApp.Run(GetType(), nameof(SignInWithEmail));
@@ -27,7 +27,12 @@ public class AccountTests
 	public void PullingTheProfileAppliesTheServersInstrumentLevelAndTeacherStatus() => FreshApp.Run(GetType(), nameof(PullProfile));
 
 	[Fact]
-	public void OnboardingStoresInstrumentLevelAndStylesAndOpensDiscover() => FreshApp.Run(GetType(), nameof(Onboarding));
+	public void OnboardingStoresInstrumentLevelAndStylesAndOpensDiscover()
+	{
+		string root = NewRoot();
+		FreshApp.Run(GetType(), nameof(RegisterWithEmail), root, true); // quit while the onboarding is open
+		FreshApp.Run(GetType(), nameof(Onboarding), root);
+	}
 
 	[Fact]
 	public void ChangingInstrumentAndLevelFromTheProfileUpdatesTheAccount() => FreshApp.Run(GetType(), nameof(ChangeInstrumentAndLevel));
@@ -86,9 +91,10 @@ public class AccountTests
 
 	// ---------- jobs ----------
 
-	private static void RegisterWithEmail()
+	/// <summary>A new user registers: the onboarding opens (nextStart: the app is quit there, its folders kept for the next start).</summary>
+	private static void RegisterWithEmail(string root, bool nextStart)
 	{
-		using MelvotraRun run = new MelvotraRun();
+		using MelvotraRun run = new MelvotraRun(root) { NextStart = nextStart };
 		StartShop(run);
 		AuthenticationPanelBehaviour auth = AuthFromWelcome();
 		Create(auth, "Nina@Example.com", "s3cret pass");
@@ -193,13 +199,9 @@ public class AccountTests
 		NoExceptions(run);
 	}
 
-	private static void Onboarding()
+	private static void Onboarding(string root)
 	{
-		using MelvotraRun run = new MelvotraRun();
-		AddAccount(run, a => { a.InstrumentId = 0; a.LevelId = -2; });
-		SignedInBefore(run);
-		PlayerPrefs.SetInt(PlayerPrefsKeys.IsConfigurationInProcess, 1); // signed up, not configured yet
-		PlayerPrefs.Save();
+		using MelvotraRun run = new MelvotraRun(root);
 		StartShop(run);
 		// The onboarding goes on at the start: the instrument first.
 		var instrumentPanel = (SelectInstrumentOnBoardingPanelBehaviour)Auth().RegistrationInstrumentPanel;
@@ -221,7 +223,7 @@ public class AccountTests
 		Assert.True(run.RunUntil(() => PlayerPrefs.GetInt(PlayerPrefsKeys.IsConfigurationInProcess) == 0 && BasicObjects.Instance.ScreenManager.Discover.IsOpened
 			&& !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened));
 
-		Account account = run.Store.Read(s => s.Accounts.Single());
+		Account account = run.Store.Read(s => s.Accounts.Single(a => a.Email == "nina@example.com"));
 		Assert.Equal((43, 2), (account.InstrumentId, account.LevelId));
 		Assert.Equal(new[] { "Folk" }, account.Styles);
 		Assert.Equal("43", PlayerPrefs.GetString(PlayerPrefsKeys.UserInstrumentId));
