@@ -752,6 +752,12 @@ public static class MelvotraScenes
 		p.TempoSlider = Slider(p.TempoSliderCanvas.transform, p.OnTempoSliderValueChanged, null, p.PreloadLocalAudio);
 		p.MetronomeToggle = Toggle(canvas, p.OnMetronomeToggleClick);
 		p.LoopToggle = Toggle(canvas, p.OnLoopToggleClick);
+		// The loop's instructions popup: its "don't show again" toggle, and its close button, which keeps that choice and closes it.
+		Transform loopInstructions = (p.LoopInstructionsPopUp = Popup<Canvas>(canvas)).transform;
+		p.LoopDoNotShowToggle = Shown<Toggle>(loopInstructions);
+		Button closeLoopInstructions = Shown<Button>(loopInstructions);
+		closeLoopInstructions.onClick.AddListener(p.OnLoopPopUpClosed);
+		closeLoopInstructions.onClick.AddListener(Shown<PopUpCanvasBackgroundButton>(loopInstructions).OnClick);
 		foreach (RectTransform bracket in new[] { p.LoopBracketOpen, p.LoopBracketClose })
 		{
 			bracket.gameObject.AddComponent<Canvas>();

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using Melvotra.Framework;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using WebService;
@@ -61,7 +62,12 @@ public class AccountTests
 	public void RegisteringATakenEmailIsRefusedWithTheServersMessage() => FreshApp.Run(GetType(), nameof(TakenEmail));
 
 	[Fact]
-	public void SigningInToAnotherAccountClearsThePreviousUsersSettings() => FreshApp.Run(GetType(), nameof(AnotherAccount));
+	public void SigningInToAnotherAccountClearsThePreviousUsersSettings()
+	{
+		string root = NewRoot();
+		FreshApp.Run(GetType(), nameof(BobLoopsAndLogsOut), root);
+		FreshApp.Run(GetType(), nameof(AnotherAccount), root);
+	}
 
 	[Fact]
 	public void SigningInOnOneDeviceTooManyListsTheDevicesAndRemovingOneSignsIn() => FreshApp.Run(GetType(), nameof(DeviceLimitAtSignIn));
@@ -425,14 +431,42 @@ public class AccountTests
 		NoExceptions(run);
 	}
 
-	private static void AnotherAccount()
+	/// <summary>Bob's earlier start: in the studio he sets a loop, ticks "don't show again" on its instructions and closes them, then logs out.</summary>
+	private static void BobLoopsAndLogsOut(string root)
 	{
-		using MelvotraRun run = new MelvotraRun();
+		using MelvotraRun run = new MelvotraRun(root) { NextStart = true };
+		Account bob = new Account { Id = 78, Email = "bob@example.com", Name = "Bob", InstrumentId = 42, LevelId = 1, Created = Store.Now };
+		bob.Purchases.Add(new Purchase { SongId = 80101, Date = DateTime.UtcNow.AddHours(-1).ToString(Store.DateFormat), Price = "499", Currency = "USD", Store = "web" });
+		SignIn(run, bob, withProfile: true);
+		StartShop(run);
+		// The start's sync brought his purchase into My Scores; its play button downloads its files, then opens it.
+		ProductDownloaderBehaviour downloader = PersistentSingletonPrefab<ProductDownloaderBehaviour>.Instance;
+		Until(run, () => downloader.CheckIfThisItemIsStored(80101));
+		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(80101);
+		Until(run, () => downloader.GetShoppingItem(80101).IsProductDownloaded);
+		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(80101);
+		Until(run, () => StudioPlayerBehaviour.Instance != null && run.Log.Any(l => l.StartsWith("Scene loaded: Studio")));
+		run.RunFor(2);
+		StudioPlayerBehaviour player = StudioPlayerBehaviour.Instance;
+		player.LoopToggle.isOn = true;
+		Assert.True(player.LoopInstructionsPopUp.gameObject.activeSelf);
+		player.LoopDoNotShowToggle.isOn = true;
+		Click(player.LoopInstructionsPopUp.GetComponentInChildren<UnityEngine.UI.Button>());
+		Assert.False(player.LoopInstructionsPopUp.gameObject.activeSelf);
+		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().OnReturnToShopButtonClick();
+		Until(run, () => run.Log.Count(l => l == "Scene loaded: ShopRedesign") == 2);
+		run.RunFor(2);
+		OpenProfile(run).OnLogOutClick();
+		BasicObjects.Instance.ScreenManager.UniversalPopup.OnButton1Click(); // Yes
+		run.RunFor(1);
+		Assert.Equal((1, 0), (PlayerPrefs.GetInt("LoopDoNotShow2"), PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn)));
+		NoExceptions(run);
+	}
+
+	private static void AnotherAccount(string root)
+	{
+		using MelvotraRun run = new MelvotraRun(root);
 		AddAccount(run);
-		LoggedOutBefore();
-		PlayerPrefs.SetString(PlayerPrefsKeys.UserEmail, "bob@example.com");
-		PlayerPrefs.SetInt("LoopDoNotShow2", 1);
-		PlayerPrefs.Save();
 		StartShop(run);
 		AuthenticationPanelBehaviour auth = Auth();
 		auth.LoginEmail.text = Email;
