@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using Melvotra.Framework;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using WebService;
@@ -12,7 +13,7 @@ using static MelvotraRun;
 public class AccountTests
 {
 	[Fact]
-	public void RegisteringWithEmailCreatesTheAccountSignsInAndOpensOnboarding() => FreshApp.Run(GetType(), nameof(RegisterWithEmail));
+	public void RegisteringWithEmailCreatesTheAccountSignsInAndOpensOnboarding() => FreshApp.Run(GetType(), nameof(RegisterWithEmail), NewRoot(), false);
 
 	[Fact]
 	public void SigningInWithEmailTakesTheServerTokenAndTheAccountsInstrumentAndLevel() => FreshApp.Run(GetType(), nameof(SignInWithEmail));
@@ -27,7 +28,12 @@ public class AccountTests
 	public void PullingTheProfileAppliesTheServersInstrumentLevelAndTeacherStatus() => FreshApp.Run(GetType(), nameof(PullProfile));
 
 	[Fact]
-	public void OnboardingStoresInstrumentLevelAndStylesAndOpensDiscover() => FreshApp.Run(GetType(), nameof(Onboarding));
+	public void OnboardingStoresInstrumentLevelAndStylesAndOpensDiscover()
+	{
+		string root = NewRoot();
+		FreshApp.Run(GetType(), nameof(RegisterWithEmail), root, true); // quit while the onboarding is open
+		FreshApp.Run(GetType(), nameof(Onboarding), root);
+	}
 
 	[Fact]
 	public void ChangingInstrumentAndLevelFromTheProfileUpdatesTheAccount() => FreshApp.Run(GetType(), nameof(ChangeInstrumentAndLevel));
@@ -56,7 +62,12 @@ public class AccountTests
 	public void RegisteringATakenEmailIsRefusedWithTheServersMessage() => FreshApp.Run(GetType(), nameof(TakenEmail));
 
 	[Fact]
-	public void SigningInToAnotherAccountClearsThePreviousUsersSettings() => FreshApp.Run(GetType(), nameof(AnotherAccount));
+	public void SigningInToAnotherAccountClearsThePreviousUsersSettings()
+	{
+		string root = NewRoot();
+		FreshApp.Run(GetType(), nameof(BobLoopsAndLogsOut), root);
+		FreshApp.Run(GetType(), nameof(AnotherAccount), root);
+	}
 
 	[Fact]
 	public void SigningInOnOneDeviceTooManyListsTheDevicesAndRemovingOneSignsIn() => FreshApp.Run(GetType(), nameof(DeviceLimitAtSignIn));
@@ -86,9 +97,10 @@ public class AccountTests
 
 	// ---------- jobs ----------
 
-	private static void RegisterWithEmail()
+	/// <summary>A new user registers: the onboarding opens (nextStart: the app is quit there, its folders kept for the next start).</summary>
+	private static void RegisterWithEmail(string root, bool nextStart)
 	{
-		using MelvotraRun run = new MelvotraRun();
+		using MelvotraRun run = new MelvotraRun(root) { NextStart = nextStart };
 		StartShop(run);
 		AuthenticationPanelBehaviour auth = AuthFromWelcome();
 		Create(auth, "Nina@Example.com", "s3cret pass");
@@ -193,13 +205,9 @@ public class AccountTests
 		NoExceptions(run);
 	}
 
-	private static void Onboarding()
+	private static void Onboarding(string root)
 	{
-		using MelvotraRun run = new MelvotraRun();
-		AddAccount(run, a => { a.InstrumentId = 0; a.LevelId = -2; });
-		SignedInBefore(run);
-		PlayerPrefs.SetInt(PlayerPrefsKeys.IsConfigurationInProcess, 1); // signed up, not configured yet
-		PlayerPrefs.Save();
+		using MelvotraRun run = new MelvotraRun(root);
 		StartShop(run);
 		// The onboarding goes on at the start: the instrument first.
 		var instrumentPanel = (SelectInstrumentOnBoardingPanelBehaviour)Auth().RegistrationInstrumentPanel;
@@ -221,7 +229,7 @@ public class AccountTests
 		Assert.True(run.RunUntil(() => PlayerPrefs.GetInt(PlayerPrefsKeys.IsConfigurationInProcess) == 0 && BasicObjects.Instance.ScreenManager.Discover.IsOpened
 			&& !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened));
 
-		Account account = run.Store.Read(s => s.Accounts.Single());
+		Account account = run.Store.Read(s => s.Accounts.Single(a => a.Email == "nina@example.com"));
 		Assert.Equal((43, 2), (account.InstrumentId, account.LevelId));
 		Assert.Equal(new[] { "Folk" }, account.Styles);
 		Assert.Equal("43", PlayerPrefs.GetString(PlayerPrefsKeys.UserInstrumentId));
@@ -423,14 +431,42 @@ public class AccountTests
 		NoExceptions(run);
 	}
 
-	private static void AnotherAccount()
+	/// <summary>Bob's earlier start: in the studio he sets a loop, ticks "don't show again" on its instructions and closes them, then logs out.</summary>
+	private static void BobLoopsAndLogsOut(string root)
 	{
-		using MelvotraRun run = new MelvotraRun();
+		using MelvotraRun run = new MelvotraRun(root) { NextStart = true };
+		Account bob = new Account { Id = 78, Email = "bob@example.com", Name = "Bob", InstrumentId = 42, LevelId = 1, Created = Store.Now };
+		bob.Purchases.Add(new Purchase { SongId = 80101, Date = DateTime.UtcNow.AddHours(-1).ToString(Store.DateFormat), Price = "499", Currency = "USD", Store = "web" });
+		SignIn(run, bob, withProfile: true);
+		StartShop(run);
+		// The start's sync brought his purchase into My Scores; its play button downloads its files, then opens it.
+		ProductDownloaderBehaviour downloader = PersistentSingletonPrefab<ProductDownloaderBehaviour>.Instance;
+		Until(run, () => downloader.CheckIfThisItemIsStored(80101));
+		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(80101);
+		Until(run, () => downloader.GetShoppingItem(80101).IsProductDownloaded);
+		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(80101);
+		Until(run, () => StudioPlayerBehaviour.Instance != null && run.Log.Any(l => l.StartsWith("Scene loaded: Studio")));
+		run.RunFor(2);
+		StudioPlayerBehaviour player = StudioPlayerBehaviour.Instance;
+		player.LoopToggle.isOn = true;
+		Assert.True(player.LoopInstructionsPopUp.gameObject.activeSelf);
+		player.LoopDoNotShowToggle.isOn = true;
+		Click(player.LoopInstructionsPopUp.GetComponentInChildren<UnityEngine.UI.Button>());
+		Assert.False(player.LoopInstructionsPopUp.gameObject.activeSelf);
+		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().OnReturnToShopButtonClick();
+		Until(run, () => run.Log.Count(l => l == "Scene loaded: ShopRedesign") == 2);
+		run.RunFor(2);
+		OpenProfile(run).OnLogOutClick();
+		BasicObjects.Instance.ScreenManager.UniversalPopup.OnButton1Click(); // Yes
+		run.RunFor(1);
+		Assert.Equal((1, 0), (PlayerPrefs.GetInt("LoopDoNotShow2"), PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn)));
+		NoExceptions(run);
+	}
+
+	private static void AnotherAccount(string root)
+	{
+		using MelvotraRun run = new MelvotraRun(root);
 		AddAccount(run);
-		LoggedOutBefore();
-		PlayerPrefs.SetString(PlayerPrefsKeys.UserEmail, "bob@example.com");
-		PlayerPrefs.SetInt("LoopDoNotShow2", 1);
-		PlayerPrefs.Save();
 		StartShop(run);
 		AuthenticationPanelBehaviour auth = Auth();
 		auth.LoginEmail.text = Email;
