@@ -400,8 +400,8 @@ public class StudioTests
 		using MelvotraRun run = new MelvotraRun();
 		SignIn(run, Rita());
 		StoreScore(run, 76489, levels: 1);
-		PlayerPrefs.SetInt("NumberOfOpeningsForSongWithId76489", 5);
-		OpenInStudio(run, 76489);
+		PlayFiveSessions(run, 76489);
+		OpenInStudio(run, 76489, started: true);
 		Assert.True(run.RunUntil(() => run.Requests.Contains("POST ws.sheetmusic.example/desktop/index.php iCheckSongRating -> 200")));
 		run.RunFor(1);
 
@@ -471,8 +471,8 @@ public class StudioTests
 		SignIn(run, Rita());
 		run.Store.Update(s => s.Ratings.Add(new Rating { Email = "rita@example.com", SongId = 76489, Value = 4, Date = Store.Now }));
 		StoreScore(run, 76489, levels: 1);
-		PlayerPrefs.SetInt("NumberOfOpeningsForSongWithId76489", 5);
-		OpenInStudio(run, 76489);
+		PlayFiveSessions(run, 76489);
+		OpenInStudio(run, 76489, started: true);
 		Assert.True(run.RunUntil(() => PlayerPrefs.GetInt("RatedSongWithId76489") == 1));
 		run.RunFor(1);
 
@@ -579,5 +579,27 @@ public class StudioTests
 		run.RunFor(2);
 		NoExceptions(run);
 		return StudioPlayerBehaviour.Instance;
+	}
+
+	/// <summary>
+	/// Starts the app and, in five studio sessions, opens the stored song, plays it with space past the play time that counts a session for its review
+	/// (the score's end time, shorter than three minutes), pauses and goes back to the shop: the song's next opening is its rating check's.
+	/// </summary>
+	private static void PlayFiveSessions(MelvotraRun run, int songId)
+	{
+		StartInShop(run);
+		for (int session = 1; session <= 5; session++)
+		{
+			StudioPlayerBehaviour player = OpenInStudio(run, songId, started: true);
+			Input.ReleaseKey(KeyCode.Space);
+			Until(run, () => player.IsPlaying);
+			run.RunFor(player.CurrentScore.Measures.Last().TimeEnd);
+			Input.ReleaseKey(KeyCode.Space);
+			Until(run, () => !player.IsPlaying);
+			Assert.Equal(session, PlayerPrefs.GetInt("NumberOfOpeningsForSongWithId" + songId));
+			int shops = run.Log.Count(l => l == "Scene loaded: ShopRedesign");
+			UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().OnReturnToShopButtonClick();
+			Until(run, () => run.ShopIsUp && run.Log.Count(l => l == "Scene loaded: ShopRedesign") > shops);
+		}
 	}
 }
