@@ -496,7 +496,7 @@ public class AnnotationsTests
 	}
 
 	/// <summary>
-	/// Ann (signed in, with the score's sheets on the server) opens a stored score from My Scores (the studio opens in page mode): Ode to Joy, bought, or Minuet in G,
+	/// Ann (signed in, with the score's sheets on the server) opens a score, imported by the start's auto-sync and downloaded by its click, from My Scores (the studio opens in page mode): Ode to Joy, bought, or Minuet in G,
 	/// taken by her subscription; waits for the sheets' sync.
 	/// </summary>
 	private static AnnotationsManagerBehaviour InStudio(MelvotraRun run, bool subscribed = false, params WebService.AnnotationSheet[] sheets)
@@ -506,8 +506,8 @@ public class AnnotationsTests
 		if (subscribed) ann.Subscription = new Subscription { Expires = DateTime.UtcNow.AddDays(20).ToString(Store.DateFormat), Platform = "stripe", BeenSubscribed = true };
 		ann.Purchases.Add(new Purchase { SongId = song, Date = Store.Now, BySubscription = subscribed });
 		SignIn(run, ann, s => s.AnnotationSheets.AddRange(sheets));
-		StoreScore(run, song, bySubscription: subscribed);
 		StartInShop(run, () => run.Requests.Contains("POST ws.sheetmusic.example/desktop/index.php iGetFullSubscriptionStatus -> 200") && NetworkManagerBehaviour.Instance.IsInternetAvailable);
+		DownloadScore(run, song);
 		return OpenScore(run, song);
 	}
 

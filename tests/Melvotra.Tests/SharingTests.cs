@@ -414,11 +414,16 @@ public class SharingTests
 	[System.Runtime.InteropServices.DllImport("libc")] private static extern int setenv(string name, string value, int overwrite);
 	[System.Runtime.InteropServices.DllImport("libc")] private static extern int unsetenv(string name);
 
-	/// <summary>A signed-in teacher's (or the given user's) stored score 76489 opened in the studio from My Scores.</summary>
+	/// <summary>A signed-in teacher's (or the given user's) score 76489, owned on the server, imported by the start's auto-sync and downloaded, opened in the studio from My Scores.</summary>
 	private static StudioPlayerBehaviour InStudio(MelvotraRun run, Action<State> seed = null, Account user = null)
 	{
-		StoreScore(run, 76489);
-		StartSignedIn(run, user ?? Teacher(), seed);
+		user ??= Teacher();
+		StartSignedIn(run, user, s =>
+		{
+			seed?.Invoke(s);
+			OwnScore(s, user.Email, 76489);
+		});
+		DownloadScore(run, 76489);
 		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(76489);
 		Until(run, () => StudioPlayerBehaviour.Instance != null && run.Log.Any(l => l.StartsWith("Scene loaded: Studio")), 60);
 		run.RunFor(2);

@@ -4,36 +4,52 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Melvotra.Utils;
+using Melvotra.Framework;
 using WebService;
+using static MelvotraRun;
 
-// Downloaded scores in My Scores as ProductDownloaderBehaviour keeps them, made from the web service stand-in's catalogue.
+// Scores in My Scores as a user gets them: the account owns them on the server, a signed-in start's auto-sync imports them, a click downloads their files.
 public static class StoredScores
 {
 	/// <summary>
-	/// A downloaded score in My Scores as ProductDownloaderBehaviour keeps it: its record in Cabinet.xml and, under the root folder, the files of its
-	/// catalogue folder (as iGetSongFiles lists them), its StudioData.xml holding one score per level (score ids songId*10 + level) on the catalogue's files.
-	/// Not downloaded: only its record, as an import that was not downloaded yet leaves it. The studio's jobs shape it further (see Shape).
+	/// The account owns the catalogue score on the server: bought (a free one taken at price 0) or (bySubscription) taken by its subscription.
+	/// A signed-in start's auto-sync imports it into My Scores, not downloaded yet. For the server's state before the start (SignIn's seed, run.Store.Update).
 	/// </summary>
-	public static void StoreScore(MelvotraRun run, int songId, int levels = 1, bool bySubscription = false, string pitchScore = "", bool downloaded = true,
-		int lines = 1, bool? visualPiano = false, int rhythms = -1)
+	public static void OwnScore(State s, string email, int songId, bool bySubscription = false) =>
+		s.Accounts.Single(a => a.Email == email).Purchases.Add(new Purchase { SongId = songId, Date = Store.Now, Price = s.Scores.Single(x => x.Id == songId).Price, Currency = "USD",
+			Store = "web", BySubscription = bySubscription });
+
+	/// <summary>Runs the started app until its auto-sync has imported the score, then clicks it in My Scores: its files are downloaded from the server.</summary>
+	public static void DownloadScore(MelvotraRun run, int songId)
+	{
+		ProductDownloaderBehaviour downloader = PersistentSingletonPrefab<ProductDownloaderBehaviour>.Instance;
+		Until(run, () => downloader.CheckIfThisItemIsStored(songId));
+		BasicObjects.Instance.ScreenManager.Scores.ClickPlayOnExistingOrCreated(songId);
+		Until(run, () => downloader.CanPlaySong(songId));
+	}
+
+	/// <summary>
+	/// Kept only for PlatformTests.PreviousSession and StudioTests.RateSong/AlreadyRated until they are converted to OwnScore: a downloaded score written into
+	/// My Scores' storage (its Cabinet.xml record, its catalogue folder's files, its StudioData.xml holding one score per level, score ids songId*10 + level).
+	/// </summary>
+	public static void StoreScore(MelvotraRun run, int songId, int levels)
 	{
 		Score score = run.Store.Read(s => s.Scores.Single(x => x.Id == songId));
 		string root = FileUtils.GetRootAddress();
-		if (downloaded) StoreFiles(run, score, Path.Combine(root, songId.ToString(CultureInfo.InvariantCulture)), levels, pitchScore);
-		if (downloaded) Shape(root, songId, lines, visualPiano, rhythms);
+		StoreFiles(run, score, Path.Combine(root, songId.ToString(CultureInfo.InvariantCulture)), levels);
 		string cabinet = Path.Combine(root, "Cabinet.xml");
 		XElement cabinetData = File.Exists(cabinet) ? XElement.Load(cabinet) : new XElement("XMLCabinetData");
 		cabinetData.Add(new XElement("ShoppingItems", new XElement("SongId", songId), new XElement("ProductId", ""), new XElement("ImageAddress", songId + ".png"),
 			Term("SongName", score.Title), Term("ComposerName", score.Composer), Term("AccompanimentName", score.Accompaniment), Term("AccompanimentNameShort", score.Accompaniment),
 			Term("MusicStyle", score.Style), Term("DifficultyLevel", "Beginner"), Term("DifficultyLevelShort", "Beg"), Term("Credits", ""),
-			new XElement("IsProductDownloaded", downloaded ? "true" : "false"), new XElement("IsDownloadingNow", "false"), new XElement("DownloadDate", DateTime.Now.ToString(SETTINGS.DATE_FORMAT, CultureInfo.InvariantCulture)),
+			new XElement("IsProductDownloaded", "true"), new XElement("IsDownloadingNow", "false"), new XElement("DownloadDate", DateTime.Now.ToString(SETTINGS.DATE_FORMAT, CultureInfo.InvariantCulture)),
 			Term("Instrument", score.InstrumentId == 43 ? "Violin" : "Piano"), new XElement("IsTrial", "false"), new XElement("Partnership", "0"),
-			new XElement("BySubscription", bySubscription ? "true" : "false"), new XElement("IsPrintingBlocked", "false"), new XElement("ProtectionState", 0),
+			new XElement("BySubscription", "false"), new XElement("IsPrintingBlocked", "false"), new XElement("ProtectionState", 0),
 			new XElement("Folders", new XElement("FolderName", ""), new XElement("PositionInFolder", 0))));
 		cabinetData.Save(cabinet);
 	}
 
-	private static void StoreFiles(MelvotraRun run, Score score, string folder, int levels, string pitchScore)
+	private static void StoreFiles(MelvotraRun run, Score score, string folder, int levels)
 	{
 		int songId = score.Id;
 		Directory.CreateDirectory(folder);
@@ -45,43 +61,10 @@ public static class StoredScores
 		{
 			XElement scoreOfLevel = new XElement(catalogued);
 			scoreOfLevel.Element("ScoreId").Value = (songId * 10 + level).ToString(CultureInfo.InvariantCulture);
-			scoreOfLevel.Element("Name").ReplaceWith(Term("Name", pitchScore == "" ? "Level " + (level + 1) : level + "|0|" + pitchScore + "|Level " + (level + 1)));
+			scoreOfLevel.Element("Name").ReplaceWith(Term("Name", "Level " + (level + 1)));
 			data.Element("PitchScore").AddBeforeSelf(scoreOfLevel);
 		}
-		data.Element("PitchScore").Value = pitchScore;
 		data.Save(Path.Combine(folder, "StudioData.xml"));
-	}
-
-	/// <summary>
-	/// The stored score's measures on the given number of line images (each line after the first an entry of its table of contents), its part shown on
-	/// the visual piano or not (null: as the catalogue marks it, the part the instrument plays), and (rhythms at least 0) a music-theory score whose first levels are rhythm exercises.
-	/// </summary>
-	private static void Shape(string root, int songId, int lines, bool? visualPiano, int rhythms)
-	{
-		string file = Path.Combine(root, songId.ToString(CultureInfo.InvariantCulture), "StudioData.xml");
-		XElement data = XElement.Load(file);
-		data.Element("MusicTheoryRythmsNumber").Value = rhythms.ToString(CultureInfo.InvariantCulture);
-		foreach (XElement score in data.Elements("Scores"))
-		{
-			if (visualPiano != null) score.Element("ScoreParts").Element("Part").SetAttributeValue("showVisualPiano", visualPiano.Value ? 1 : 0);
-			if (lines == 1) continue;
-			string line = (string)score.Element("ScoreLineName");
-			score.Element("ScoreOnScreenHeight").AddAfterSelf(Enumerable.Range(1, lines - 1).Select(l => new XElement("ScoreOnScreenHeight", 300)));
-			score.Element("ScoreLineName").AddAfterSelf(Enumerable.Range(1, lines - 1).Select(l => new XElement("ScoreLineName", line.Replace("_0.png", "_" + l + ".png"))));
-			XElement timing = XElement.Load(Path.Combine(root, (string)score.Element("TimingXML")));
-			XElement[] measures = timing.Elements("measure").ToArray();
-			score.Add(new XElement("TableOfContents", Enumerable.Range(1, lines - 1).Select(l => new XElement("Content", new XAttribute("name", "Line " + (l + 1)), new XAttribute("measure", l * measures.Length / lines)))));
-			for (int m = 0; m < measures.Length; m++)
-			{
-				// A line starts at the left: the measure and its notes move by the difference.
-				float shift = m % (measures.Length / lines) * (float)measures[m].Attribute("width") - (float)measures[m].Attribute("beginX");
-				measures[m].SetAttributeValue("beginX", (float)measures[m].Attribute("beginX") + shift);
-				foreach (XAttribute pos in measures[m].Elements().Attributes("pos"))
-					pos.Value = ((float)pos + shift).ToString(CultureInfo.InvariantCulture);
-			}
-			timing.Save(Path.Combine(root, (string)score.Element("TimingXML")));
-		}
-		data.Save(file);
 	}
 
 	private static XElement Term(string name, string english) => new XElement(name, new XElement("English", english));

@@ -65,14 +65,19 @@ public class StudioTests
 
 	// Rules the jobs rest on.
 	[Fact]
-	public void ASubscriptionScoreWithoutAnActiveSubscriptionIsNotOpenedAsTheNextInAFolder() => FreshApp.Run(GetType(), nameof(NextInFolderNeedsSubscription));
+	public void ASubscriptionScoreWithoutAnActiveSubscriptionIsNotOpenedAsTheNextInAFolder()
+	{
+		string root = NewRoot();
+		FreshApp.Run(GetType(), nameof(SubscribedStart), root);
+		FreshApp.Run(GetType(), nameof(NextInFolderNeedsSubscription), root);
+	}
 
 
 
 	private static void OpenAndPlay()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		StoreScore(run, 76489, levels: 1);
+		RitaOwns(run, 76489);
 		StudioPlayerBehaviour player = OpenInStudio(run, 76489);
 
 		// The one level opened at once: the studio shows the score of the stored files.
@@ -105,10 +110,10 @@ public class StudioTests
 		Account ann = new Account { Id = 77, Email = "ann@example.com", InstrumentId = 42, LevelId = 1, Created = Store.Now };
 		ann.Purchases.Add(new Purchase { SongId = 80101, Date = Store.Now, Price = "4.99", Currency = "EUR", Store = "web" });
 		SignIn(run, ann, withProfile: true);
-		// An earlier run imported the purchase into My Scores; its play button downloads its files from the server first.
-		StoreScore(run, 80101, downloaded: false);
 		StartInShop(run);
+		// The start's auto-sync imports the purchase into My Scores, not downloaded; its play button downloads its files from the server first.
 		ProductDownloaderBehaviour downloader = PersistentSingletonPrefab<ProductDownloaderBehaviour>.Instance;
+		Until(run, () => downloader.CheckIfThisItemIsStored(80101));
 		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(80101);
 		Assert.True(run.RunUntil(() => downloader.GetShoppingItem(80101).IsProductDownloaded, 20));
 		Assert.Contains(run.Requests, r => r.EndsWith(" iGetSongFiles -> 200"));
@@ -124,9 +129,10 @@ public class StudioTests
 	private static void ChooseLevel()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		StoreScore(run, 76489, levels: 2);
+		RitaOwns(run, 76491);
 		StartInShop(run);
-		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(76489);
+		DownloadScore(run, 76491);
+		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(76491);
 		ChooseLevelButtonBehaviour[] Buttons() => UnityEngine.Object.FindObjectOfType<ChooseLevelControllerBehaviour>()?.ScrollViewContent.GetComponentsInChildren<ChooseLevelButtonBehaviour>(true) ?? Array.Empty<ChooseLevelButtonBehaviour>();
 		Assert.True(run.RunUntil(() => Buttons().Length == 2), string.Join("\n", run.Exceptions));
 
@@ -137,15 +143,15 @@ public class StudioTests
 		buttons[1].OnClickMe();
 		Assert.True(run.RunUntil(() => StudioPlayerBehaviour.Instance != null && run.Log.Any(l => l.StartsWith("Scene loaded: Studio"))));
 		run.RunFor(2);
-		Assert.Equal(764891, StudioDataHolderBehaviour.Instance.CurrentScore.ScoreId);
-		Assert.Equal(764891, PlayerPrefs.GetInt(PlayerPrefsKeys.SelectedScoreForSong + "76489"));
+		Assert.Equal(764911, StudioDataHolderBehaviour.Instance.CurrentScore.ScoreId);
+		Assert.Equal(764911, PlayerPrefs.GetInt(PlayerPrefsKeys.SelectedScoreForSong + "76491"));
 		NoExceptions(run);
 	}
 
 	private static void PlaybackAdjustments()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		StoreScore(run, 76489, levels: 1);
+		RitaOwns(run, 76489);
 		StudioPlayerBehaviour player = OpenInStudio(run, 76489);
 		Assert.Equal(120, player.EffectiveDisplayTempo);
 
@@ -195,8 +201,8 @@ public class StudioTests
 	private static void NavigatePages()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		StoreScore(run, 76489, levels: 1, lines: 4);
-		StudioPlayerBehaviour player = OpenInStudio(run, 76489);
+		RitaOwns(run, 76493);
+		StudioPlayerBehaviour player = OpenInStudio(run, 76493);
 		PScrollerBehaviour pages = player.PScroller;
 
 		// Page mode: the four lines are laid out on pages; the first page and the next hold their lines and their measures' buttons.
@@ -225,15 +231,15 @@ public class StudioTests
 		pages.ZoomSlider.value = 0.5f;
 		zoom.OnPointerUp(null);
 		Until(run, () => pages.NumberOfLinesInPages.Count == 1);
-		Assert.Equal(0.5f, PlayerPrefs.GetFloat("SelectedLandscapePagingScaleForScore764890"));
+		Assert.Equal(0.5f, PlayerPrefs.GetFloat("SelectedLandscapePagingScaleForScore764930"));
 		NoExceptions(run);
 	}
 
 	private static void SpaceThenLeave()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		StoreScore(run, 76489, levels: 1, lines: 4);
-		StudioPlayerBehaviour player = OpenInStudio(run, 76489);
+		RitaOwns(run, 76493);
+		StudioPlayerBehaviour player = OpenInStudio(run, 76493);
 
 		// Space (let go) plays the score in the page mode the studio opens in.
 		Input.ReleaseKey(KeyCode.Space);
@@ -250,9 +256,9 @@ public class StudioTests
 	private static void Transpose()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		StoreScore(run, 76489, levels: 2, pitchScore: "C");
-		StudioPlayerBehaviour player = OpenInStudio(run, 76489);
-		Assert.Equal(764890, player.CurrentScore.ScoreId);
+		RitaOwns(run, 76492);
+		StudioPlayerBehaviour player = OpenInStudio(run, 76492);
+		Assert.Equal(764920, player.CurrentScore.ScoreId);
 
 		// The score comes in C and a semitone up: the pitch popup offers both, with C chosen; C#/Db reopens the studio in that pitch, kept for the song.
 		player.OnPitchButtonClick();
@@ -263,15 +269,15 @@ public class StudioTests
 		up.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 		Until(run, () => run.Log.Count(l => l.StartsWith("Scene loaded: Studio")) > studios && StudioPlayerBehaviour.Instance != null, 40);
 		run.RunFor(2);
-		Assert.Equal(764891, StudioDataHolderBehaviour.Instance.CurrentScore.ScoreId);
-		Assert.Equal(1, PlayerPrefs.GetInt("SelectedBigPitchShiftForSong_Group76489_0"));
+		Assert.Equal(764921, StudioDataHolderBehaviour.Instance.CurrentScore.ScoreId);
+		Assert.Equal(1, PlayerPrefs.GetInt("SelectedBigPitchShiftForSong_Group76492_0"));
 		NoExceptions(run);
 	}
 
 	private static void AutoplayNext()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		OpenFromFolder(run, subscriptionNeighbour: false, autoplay: true);
+		OpenFromFolder(run, autoplay: true);
 
 		// Played to its end, Ode to Joy hands over to the folder's next score: its open is logged, and the studio opens it and plays it.
 		int studios = run.Log.Count(l => l.StartsWith("Scene loaded: Studio"));
@@ -286,7 +292,7 @@ public class StudioTests
 	private static void VisualPiano()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		StoreScore(run, 76489, levels: 1, visualPiano: true);
+		RitaOwns(run, 76489);
 		StudioPlayerBehaviour player = OpenInStudio(run, 76489);
 
 		// A piano score with its part on the visual piano: the piano is set up on the studio's canvas; its button shows it, and the choice is kept.
@@ -306,7 +312,7 @@ public class StudioTests
 	private static void NoteNames()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		StoreScore(run, 80102, levels: 1, visualPiano: true);
+		RitaOwns(run, 80102);
 		StudioPlayerBehaviour player = OpenInStudio(run, 80102);
 
 		// A violin score with its one part on the visual instrument may show note names: the settings hold their group; names on, in German notation.
@@ -329,8 +335,8 @@ public class StudioTests
 	private static void MusicTheoryGuide()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		StoreScore(run, 76489, levels: 1, rhythms: 1);
-		StudioPlayerBehaviour player = OpenInStudio(run, 76489);
+		RitaOwns(run, 76494);
+		StudioPlayerBehaviour player = OpenInStudio(run, 76494);
 
 		// A music-theory rhythm exercise: the guide button opens the intermediate guide, whose button opens the music-theory guide on its first page.
 		player.OnGuideButtonClick();
@@ -353,7 +359,7 @@ public class StudioTests
 	private static void TuningFork()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		StoreScore(run, 76489, levels: 1);
+		RitaOwns(run, 76489);
 		StudioPlayerBehaviour player = OpenInStudio(run, 76489);
 
 		// The fork's popup opens; a press on its A plays that note's clip.
@@ -373,7 +379,7 @@ public class StudioTests
 	private static void SwitchPageMode()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		StoreScore(run, 76489, levels: 1);
+		RitaOwns(run, 76489);
 		OpenInStudio(run, 76489);
 		Assert.Contains("Scene loaded: StudioPage", run.Log);
 
@@ -449,7 +455,7 @@ public class StudioTests
 	private static void Guide()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		StoreScore(run, 76489, levels: 1, visualPiano: true); // the tablet guide's pages tell of the visual instrument (without one, it is a single page)
+		RitaOwns(run, 76489); // its part is on the visual piano: the tablet guide's pages tell of the visual instrument (without one, it is a single page)
 		StudioPlayerBehaviour player = OpenInStudio(run, 76489);
 		player.OnGuideButtonClick();
 		run.RunFor(1);
@@ -486,7 +492,7 @@ public class StudioTests
 	private static void NextInFolder()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		StudioInitializerBehaviour studio = OpenFromFolder(run, subscriptionNeighbour: false);
+		StudioInitializerBehaviour studio = OpenFromFolder(run);
 		// The first score of the folder: a next button and no previous one.
 		Assert.True(studio.FolderScrollNextButton.activeSelf);
 		Assert.False(studio.FolderScrollPrevButton.activeSelf);
@@ -502,11 +508,21 @@ public class StudioTests
 		NoExceptions(run);
 	}
 
-	private static void NextInFolderNeedsSubscription()
+	/// <summary>An earlier start: Rita's subscription was active, and Minuet in G was taken with it and downloaded.</summary>
+	private static void SubscribedStart(string root)
 	{
-		using MelvotraRun run = new MelvotraRun();
-		StudioInitializerBehaviour studio = OpenFromFolder(run, subscriptionNeighbour: true);
-		// Minuet is the only neighbour and it is not playable: no next button.
+		using MelvotraRun run = new MelvotraRun(root) { NextStart = true };
+		RitaOwnsBoth(run, bySubscription: true);
+		NoExceptions(run);
+	}
+
+	private static void NextInFolderNeedsSubscription(string root)
+	{
+		using MelvotraRun run = new MelvotraRun(root);
+		run.Store.Update(s => s.Accounts.Single(a => a.Email == RitaEmail).Subscription.Expires = DateTime.UtcNow.AddDays(-1).ToString(Store.DateFormat));
+		StartInShop(run);
+		StudioInitializerBehaviour studio = OpenFromFolder(run, started: true);
+		// Minuet is the only neighbour and, its subscription over, it is not playable: no next button.
 		Assert.False(studio.FolderScrollNextButton.activeSelf);
 
 		// A click anyway opens nothing and logs nothing.
@@ -522,19 +538,31 @@ public class StudioTests
 	// ---- helpers ----
 
 	/// <summary>
-	/// Rita signed in with Ode to Joy (free) and Minuet in G stored, Minuet bought or (subscriptionNeighbour) by subscription without one. In My Scores'
-	/// settings she makes the folder Lessons with both, opens it, switches its auto-play on in its settings (autoplay), and opens Ode to Joy by its row's play
-	/// button; runs the app until the studio is up.
+	/// Rita signed in, owning Ode to Joy (free) and Minuet in G, bought or (bySubscription) taken by her active subscription; the app started, its auto-sync
+	/// imports them and their clicks in My Scores download them.
 	/// </summary>
-	private static StudioInitializerBehaviour OpenFromFolder(MelvotraRun run, bool subscriptionNeighbour, bool autoplay = false)
+	private static void RitaOwnsBoth(MelvotraRun run, bool bySubscription)
 	{
-		SignIn(run, Rita(), s =>
+		Account rita = Rita();
+		if (bySubscription) rita.Subscription = new Subscription { Expires = DateTime.UtcNow.AddDays(20).ToString(Store.DateFormat), Platform = "web", BeenSubscribed = true };
+		SignIn(run, rita, s =>
 		{
-			if (!subscriptionNeighbour) s.Accounts.Single(a => a.Email == "rita@example.com").Purchases.Add(new Purchase { SongId = 80101, Date = Store.Now, Price = "499", Currency = "USD", Store = "web" });
+			OwnScore(s, RitaEmail, 76489);
+			OwnScore(s, RitaEmail, 80101, bySubscription);
 		});
-		StoreScore(run, 76489, levels: 1);
-		StoreScore(run, 80101, levels: 1, bySubscription: subscriptionNeighbour);
 		StartInShop(run);
+		if (bySubscription) Until(run, () => AccessManager.Instance.Subscription.IsSubscriptionActive);
+		DownloadScore(run, 76489);
+		DownloadScore(run, 80101);
+	}
+
+	/// <summary>
+	/// Rita with both scores (unless started: RitaOwnsBoth with Minuet bought). In My Scores' settings she makes the folder Lessons with both, opens it, switches
+	/// its auto-play on in its settings (autoplay), and opens Ode to Joy by its row's play button; runs the app until the studio is up.
+	/// </summary>
+	private static StudioInitializerBehaviour OpenFromFolder(MelvotraRun run, bool started = false, bool autoplay = false)
+	{
+		if (!started) RitaOwnsBoth(run, bySubscription: false);
 		MyCabinetMenuBehaviour scores = BasicObjects.Instance.ScreenManager.Scores;
 		FoldersManagerBehaviour folders = BasicObjects.Instance.FoldersManager;
 		scores.OnOpenMyScoresSettings();
@@ -567,12 +595,24 @@ public class StudioTests
 	}
 
 	/// <summary>Rita's account (instrument 42, level 1), for SignIn.</summary>
-	private static Account Rita() => new Account { Id = 90, Email = "rita@example.com", Name = "Rita", InstrumentId = 42, LevelId = 1, Created = Store.Now };
+	private static Account Rita() => new Account { Id = 90, Email = RitaEmail, Name = "Rita", InstrumentId = 42, LevelId = 1, Created = Store.Now };
 
-	/// <summary>Opens the stored score from My Scores as its play button does, and runs the app until the studio is up.</summary>
+	private const string RitaEmail = "rita@example.com";
+
+	/// <summary>Rita signed in, owning the catalogue score on the server: the start's auto-sync imports it into My Scores.</summary>
+	private static void RitaOwns(MelvotraRun run, int songId) => SignIn(run, Rita(), s => OwnScore(s, RitaEmail, songId));
+
+	/// <summary>
+	/// Starts the app (unless started) and downloads the score imported into My Scores (one StoreScore stored is playable at once), then opens it as its play button
+	/// does, and runs the app until the studio is up.
+	/// </summary>
 	private static StudioPlayerBehaviour OpenInStudio(MelvotraRun run, int songId, bool started = false)
 	{
-		if (!started) StartInShop(run);
+		if (!started)
+		{
+			StartInShop(run);
+			if (!PersistentSingletonPrefab<ProductDownloaderBehaviour>.Instance.CanPlaySong(songId)) DownloadScore(run, songId);
+		}
 		int studios = run.Log.Count(l => l.StartsWith("Scene loaded: Studio"));
 		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(songId);
 		Assert.True(run.RunUntil(() => StudioPlayerBehaviour.Instance != null && run.Log.Count(l => l.StartsWith("Scene loaded: Studio")) > studios, 40), string.Join("\n", run.Exceptions));

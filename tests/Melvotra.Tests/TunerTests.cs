@@ -7,6 +7,7 @@ using Melvotra.ScorePlayer.Tuner;
 using Melvotra.ScorePlayer.WaitMode;
 using UnityEngine;
 using UnityEngine.UI;
+using WebService;
 using Xunit;
 using static MelvotraRun;
 using static StoredScores;
@@ -67,17 +68,21 @@ public class TunerTests
 		NoExceptions(run);
 	}
 
-	// K2: the studio's wait mode button on Ode to Joy, then (back in the studio, from it to the shop) on Minuet in G, both starting E4 E4 F4 G4, their parts
-	// as the catalogue marks them; the microphone plays E4, E4, F4 with short rests, then a wrong C5, looping.
+	// K2: the studio's wait mode button on Ode to Joy, then (back in the studio, from it to the shop) on Minuet in G, both owned by Ann and downloaded from My Scores,
+	// both starting E4 E4 F4 G4, their parts as the catalogue marks them; the microphone plays E4, E4, F4 with short rests, then a wrong C5, looping.
 	private static void WaitMode()
 	{
 		using MelvotraRun run = new MelvotraRun();
 		using Microphone mic = new Microphone(run, (0, 0.4), (329.63, 0.5), (0, 0.4), (329.63, 0.5), (0, 0.4), (349.23, 0.5), (0, 0.4), (523.25, 3));
-		StoreScore(run, 76489, visualPiano: null);
-		StoreScore(run, 80101, visualPiano: null);
+		SignIn(run, new Account { Id = 77, Email = "ann@example.com", Name = "Ann", InstrumentId = 42, LevelId = 1, Created = Store.Now }, s =>
+		{
+			OwnScore(s, "ann@example.com", 76489);
+			OwnScore(s, "ann@example.com", 80101);
+		});
 		StartInShop(run);
 		foreach (int song in new[] { 76489, 80101 })
 		{
+			DownloadScore(run, song);
 			BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(song);
 			InStudio(run);
 			UnityEngine.Object.FindObjectOfType<StudioMenuBehaviour>().transform.Find(nameof(SCENE_NAMES.WaitMode)).GetComponent<Button>().onClick.Invoke();
