@@ -179,17 +179,17 @@ public class PlatformTests
 	}
 
 	/// <summary>
-	/// Ann signed in, owning score 80101 (two levels, stored in My Scores) beside a stored 76489, which she opens and plays in the studio; then she
+	/// Ann signed in, owning score 76491 (two levels) and 76489, both downloaded into My Scores; she opens 76489 and plays in the studio; then she
 	/// leaves the studio while it plays (its session reported, the tracker's last backup older) or pauses and the run ends there (a crash: only the backup is left).
 	/// </summary>
 	private static void EarlierSession(string root, bool leaveStudio)
 	{
 		using MelvotraRun run = new MelvotraRun(root) { NextStart = true };
 		SignedIn(run, subscribed: false);
-		run.Store.Update(s => s.Accounts[0].Purchases.Add(new Purchase { SongId = 80101, Date = Store.Now, Price = "2.99", Currency = "USD", Store = "web" }));
-		StoreScore(run, 80101, levels: 2);
-		StoreScore(run, 76489);
+		run.Store.Update(s => { OwnScore(s, Email, 76491); OwnScore(s, Email, 76489); });
 		StartInShop(run);
+		DownloadScore(run, 76491);
+		DownloadScore(run, 76489);
 		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(76489);
 		Until(run, () => StudioPlayerBehaviour.Instance != null && run.Log.Any(l => l.StartsWith("Scene loaded: Studio")));
 		run.RunFor(3);
@@ -211,13 +211,13 @@ public class PlatformTests
 		Assert.Equal((backup[0], 0.0, 0.0), run.Store.Read(s => ((double)s.ScoreOpens[0].Id, s.ScoreOpens[0].Duration, s.ScoreOpens[0].PlayTime)));
 
 		// The score has two levels: its play button logs the open and goes on to choosing the level.
-		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(80101);
+		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(76491);
 		Assert.True(run.RunUntil(() => run.Log.Contains("Scene loaded: ChooseLevel") && run.Store.Read(s => s.ScoreOpens.Count == 2 && s.ScoreOpens[0].Duration > 0), 20),
 			string.Join("\n", run.Exceptions));
 		run.RunFor(2);
 
 		ScoreOpen open = run.Store.Read(s => s.ScoreOpens[1]);
-		Assert.Equal((Email, 80101, false, false), (open.Email, open.SongId, open.BySubscription, open.FromFolder));
+		Assert.Equal((Email, 76491, false, false), (open.Email, open.SongId, open.BySubscription, open.FromFolder));
 		Assert.Equal(1, run.Requests.Count(r => r == Ws + "iLogScoreOpen -> 200"));
 		// The previous run's session reached its own open, with its backed-up duration and play time.
 		Assert.True(backup[2] > 0);
@@ -235,7 +235,7 @@ public class PlatformTests
 		double[] backup = Backup();
 		Assert.True(backup[1] < reported.Item1 && backup[2] < reported.Item2);
 		// The royalty tracker starts with the next score opened and resends the backup.
-		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(80101);
+		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(76491);
 		Assert.True(run.RunUntil(() => run.Requests.Contains(Ws + "iLogOpenSession -> 200"), 20));
 		run.RunFor(1);
 

@@ -1,9 +1,4 @@
-using System;
-using System.Globalization;
-using System.IO;
 using System.Linq;
-using System.Xml.Linq;
-using Melvotra.Utils;
 using Melvotra.Framework;
 using WebService;
 using static MelvotraRun;
@@ -27,45 +22,4 @@ public static class StoredScores
 		BasicObjects.Instance.ScreenManager.Scores.ClickPlayOnExistingOrCreated(songId);
 		Until(run, () => downloader.CanPlaySong(songId));
 	}
-
-	/// <summary>
-	/// Kept only for PlatformTests.PreviousSession and StudioTests.RateSong/AlreadyRated until they are converted to OwnScore: a downloaded score written into
-	/// My Scores' storage (its Cabinet.xml record, its catalogue folder's files, its StudioData.xml holding one score per level, score ids songId*10 + level).
-	/// </summary>
-	public static void StoreScore(MelvotraRun run, int songId, int levels)
-	{
-		Score score = run.Store.Read(s => s.Scores.Single(x => x.Id == songId));
-		string root = FileUtils.GetRootAddress();
-		StoreFiles(run, score, Path.Combine(root, songId.ToString(CultureInfo.InvariantCulture)), levels);
-		string cabinet = Path.Combine(root, "Cabinet.xml");
-		XElement cabinetData = File.Exists(cabinet) ? XElement.Load(cabinet) : new XElement("XMLCabinetData");
-		cabinetData.Add(new XElement("ShoppingItems", new XElement("SongId", songId), new XElement("ProductId", ""), new XElement("ImageAddress", songId + ".png"),
-			Term("SongName", score.Title), Term("ComposerName", score.Composer), Term("AccompanimentName", score.Accompaniment), Term("AccompanimentNameShort", score.Accompaniment),
-			Term("MusicStyle", score.Style), Term("DifficultyLevel", "Beginner"), Term("DifficultyLevelShort", "Beg"), Term("Credits", ""),
-			new XElement("IsProductDownloaded", "true"), new XElement("IsDownloadingNow", "false"), new XElement("DownloadDate", DateTime.Now.ToString(SETTINGS.DATE_FORMAT, CultureInfo.InvariantCulture)),
-			Term("Instrument", score.InstrumentId == 43 ? "Violin" : "Piano"), new XElement("IsTrial", "false"), new XElement("Partnership", "0"),
-			new XElement("BySubscription", "false"), new XElement("IsPrintingBlocked", "false"), new XElement("ProtectionState", 0),
-			new XElement("Folders", new XElement("FolderName", ""), new XElement("PositionInFolder", 0))));
-		cabinetData.Save(cabinet);
-	}
-
-	private static void StoreFiles(MelvotraRun run, Score score, string folder, int levels)
-	{
-		int songId = score.Id;
-		Directory.CreateDirectory(folder);
-		foreach (string file in Directory.GetFiles(Path.GetDirectoryName(Path.Combine(run.ServerData, score.DataFile))))
-			File.Copy(file, Path.Combine(folder, Path.GetFileName(file)), true);
-		XElement data = XElement.Load(Path.Combine(folder, "StudioData.xml")), catalogued = data.Element("Scores");
-		catalogued.Remove();
-		for (int level = 0; level < levels; level++)
-		{
-			XElement scoreOfLevel = new XElement(catalogued);
-			scoreOfLevel.Element("ScoreId").Value = (songId * 10 + level).ToString(CultureInfo.InvariantCulture);
-			scoreOfLevel.Element("Name").ReplaceWith(Term("Name", "Level " + (level + 1)));
-			data.Element("PitchScore").AddBeforeSelf(scoreOfLevel);
-		}
-		data.Save(Path.Combine(folder, "StudioData.xml"));
-	}
-
-	private static XElement Term(string name, string english) => new XElement(name, new XElement("English", english));
 }

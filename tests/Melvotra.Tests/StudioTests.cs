@@ -404,8 +404,7 @@ public class StudioTests
 	private static void RateSong()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		SignIn(run, Rita());
-		StoreScore(run, 76489, levels: 1);
+		RitaOwns(run, 76489);
 		PlayFiveSessions(run, 76489);
 		OpenInStudio(run, 76489, started: true);
 		Assert.True(run.RunUntil(() => run.Requests.Contains("POST ws.sheetmusic.example/desktop/index.php iCheckSongRating -> 200")));
@@ -474,9 +473,8 @@ public class StudioTests
 	private static void AlreadyRated()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		SignIn(run, Rita());
+		RitaOwns(run, 76489);
 		run.Store.Update(s => s.Ratings.Add(new Rating { Email = "rita@example.com", SongId = 76489, Value = 4, Date = Store.Now }));
-		StoreScore(run, 76489, levels: 1);
 		PlayFiveSessions(run, 76489);
 		OpenInStudio(run, 76489, started: true);
 		Assert.True(run.RunUntil(() => PlayerPrefs.GetInt("RatedSongWithId76489") == 1));
@@ -603,7 +601,7 @@ public class StudioTests
 	private static void RitaOwns(MelvotraRun run, int songId) => SignIn(run, Rita(), s => OwnScore(s, RitaEmail, songId));
 
 	/// <summary>
-	/// Starts the app (unless started) and downloads the score imported into My Scores (one StoreScore stored is playable at once), then opens it as its play button
+	/// Starts the app (unless started) and downloads the score imported into My Scores , then opens it as its play button
 	/// does, and runs the app until the studio is up.
 	/// </summary>
 	private static StudioPlayerBehaviour OpenInStudio(MelvotraRun run, int songId, bool started = false)
@@ -611,7 +609,7 @@ public class StudioTests
 		if (!started)
 		{
 			StartInShop(run);
-			if (!PersistentSingletonPrefab<ProductDownloaderBehaviour>.Instance.CanPlaySong(songId)) DownloadScore(run, songId);
+			DownloadScore(run, songId);
 		}
 		int studios = run.Log.Count(l => l.StartsWith("Scene loaded: Studio"));
 		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(songId);
@@ -628,6 +626,7 @@ public class StudioTests
 	private static void PlayFiveSessions(MelvotraRun run, int songId)
 	{
 		StartInShop(run);
+		DownloadScore(run, songId);
 		for (int session = 1; session <= 5; session++)
 		{
 			StudioPlayerBehaviour player = OpenInStudio(run, songId, started: true);
