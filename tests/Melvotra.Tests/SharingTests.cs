@@ -216,8 +216,8 @@ public class SharingTests
 		run.RunFor(1);
 		Assert.DoesNotContain(run.Requests, r => r.Contains("iSendFriendRequest"));
 
-		// The server refuses a request whose token is not the sender's.
-		PlayerPrefs.SetString(PlayerPrefsKeys.AuthToken, "expired");
+		// The server refuses a request whose token it no longer holds (signed out everywhere).
+		run.Store.Update(s => s.Tokens.Clear());
 		invite.NameIF.Input.text = "Dan";
 		invite.EmailIF.Input.text = "dan@example.com";
 		invite.OnSendInvitationButtonClick();
