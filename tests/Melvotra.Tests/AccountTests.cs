@@ -16,7 +16,12 @@ public class AccountTests
 	public void RegisteringWithEmailCreatesTheAccountSignsInAndOpensOnboarding() => FreshApp.Run(GetType(), nameof(RegisterWithEmail), NewRoot(), false);
 
 	[Fact]
-	public void SigningInWithEmailTakesTheServerTokenAndTheAccountsInstrumentAndLevel() => FreshApp.Run(GetType(), nameof(SignInWithEmail));
+	public void SigningInWithEmailTakesTheServerTokenAndTheAccountsInstrumentAndLevel()
+	{
+		string root = NewRoot();
+		FreshApp.Run(GetType(), nameof(LogOut), root, true);
+		FreshApp.Run(GetType(), nameof(SignInWithEmail), root);
+	}
 
 	[Fact]
 	public void SocialSignInOnDesktopSendsEachPlatformToTheWebSignInPage() => FreshApp.Run(GetType(), nameof(SocialSignInOnDesktop));
@@ -88,7 +93,7 @@ public class AccountTests
 	public void APaidSubscriberCannotDeleteTheAccount() => FreshApp.Run(GetType(), nameof(SubscriberDelete));
 
 	[Fact]
-	public void LoggingOutAsksFirstThenOpensTheSignInPanel() => FreshApp.Run(GetType(), nameof(LogOut));
+	public void LoggingOutAsksFirstThenOpensTheSignInPanel() => FreshApp.Run(GetType(), nameof(LogOut), NewRoot(), false);
 
 	[Fact]
 	public void AVerificationRequestFromANonTeacherChangesNothing() => FreshApp.Run(GetType(), nameof(NonTeacherVerification));
@@ -117,11 +122,11 @@ public class AccountTests
 		NoExceptions(run);
 	}
 
-	private static void SignInWithEmail()
+	// After an earlier start that logged out; since then the account's instrument and level were changed on another device.
+	private static void SignInWithEmail(string root)
 	{
-		using MelvotraRun run = new MelvotraRun();
-		AddAccount(run, a => { a.InstrumentId = 43; a.LevelId = 2; });
-		LoggedOutBefore();
+		using MelvotraRun run = new MelvotraRun(root);
+		run.Store.Update(s => (s.Accounts.Single().InstrumentId, s.Accounts.Single().LevelId) = (43, 2));
 		StartShop(run);
 		AuthenticationPanelBehaviour auth = Auth();
 		Assert.True(auth.IsOpened); // a known user who signed out meets the sign-in panel
@@ -143,9 +148,8 @@ public class AccountTests
 	private static void SocialSignInOnDesktop()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		LoggedOutBefore();
 		StartShop(run);
-		AuthenticationPanelBehaviour auth = Auth();
+		AuthenticationPanelBehaviour auth = AuthFromWelcome(signIn: true);
 		foreach ((string platform, RectTransform button) in new[] { ("google", auth.googleButton), ("facebook", auth.facebookButton), ("apple", auth.appleButton) })
 		{
 			Click(button);
@@ -166,9 +170,8 @@ public class AccountTests
 	{
 		using MelvotraRun run = new MelvotraRun();
 		AddAccount(run, a => { a.InstrumentId = 43; a.LevelId = 0; });
-		LoggedOutBefore();
 		StartShop(run);
-		AuthenticationPanelBehaviour auth = Auth();
+		AuthenticationPanelBehaviour auth = AuthFromWelcome(signIn: true);
 		Click(auth.googleButton);
 		string guid = PlayerPrefs.GetString("WebLoginGuid");
 		run.Store.Update(s => s.WebLogins[guid] = Email); // the user signed in on the web page
@@ -400,9 +403,8 @@ public class AccountTests
 	{
 		using MelvotraRun run = new MelvotraRun();
 		AddAccount(run);
-		LoggedOutBefore();
 		StartShop(run);
-		AuthenticationPanelBehaviour auth = Auth();
+		AuthenticationPanelBehaviour auth = AuthFromWelcome(signIn: true);
 		auth.LoginEmail.text = Email;
 		auth.LoginPassword.text = "forte piano";
 		auth.OnLoginButtonClick();
@@ -483,9 +485,8 @@ public class AccountTests
 	{
 		using MelvotraRun run = new MelvotraRun();
 		AddAccount(run, a => a.Devices.AddRange(Enumerable.Range(1, 3).Select(i => new Device { Id = i, Name = "Tablet " + i, UniqueId = "tablet-" + i })));
-		LoggedOutBefore();
 		StartShop(run);
-		AuthenticationPanelBehaviour auth = Auth();
+		AuthenticationPanelBehaviour auth = AuthFromWelcome(signIn: true);
 		auth.LoginEmail.text = Email;
 		auth.LoginPassword.text = Password;
 		auth.OnLoginButtonClick();
@@ -595,9 +596,9 @@ public class AccountTests
 		NoExceptions(run);
 	}
 
-	private static void LogOut()
+	private static void LogOut(string root, bool nextStart)
 	{
-		using MelvotraRun run = new MelvotraRun();
+		using MelvotraRun run = new MelvotraRun(root) { NextStart = nextStart };
 		AddAccount(run, a => a.Subscription = MonthlySubscription());
 		SignedInBefore(run);
 		StartShop(run);
@@ -646,11 +647,13 @@ public class AccountTests
 	private static void StartShop(MelvotraRun run) => StartInShop(run, () => run.ShopIsUp && run.Requests.Any(r => r.Contains(" iGetAppSettings ")));
 
 	/// <summary>A new user's welcome panel is open: Register opens the sign-in and registration panel.</summary>
-	private static AuthenticationPanelBehaviour AuthFromWelcome()
+	/// <summary>A new user's welcome: its register button, or its sign-in button, opens the sign-in and registration panel.</summary>
+	private static AuthenticationPanelBehaviour AuthFromWelcome(bool signIn = false)
 	{
 		PanelBase welcome = BasicObjects.Instance.Shop.WelcomeRegisterPanel;
 		Assert.True(welcome.IsOpened);
-		welcome.GetComponent<RegistrationInfoBehaviour>().RegisterClickHandler();
+		if (signIn) welcome.GetComponent<RegistrationInfoBehaviour>().LoginClickHandler();
+		else welcome.GetComponent<RegistrationInfoBehaviour>().RegisterClickHandler();
 		Assert.True(Auth().IsOpened);
 		return Auth();
 	}
@@ -706,15 +709,6 @@ public class AccountTests
 	}
 
 	private static Subscription MonthlySubscription() => new Subscription { Expires = DateTime.UtcNow.AddDays(20).ToString(Store.DateFormat), Platform = "web", Period = "monthly", BeenSubscribed = true };
-
-	/// <summary>PlayerPrefs of an app that went through the welcome and was signed out.</summary>
-	private static void LoggedOutBefore()
-	{
-		PlayerPrefs.SetInt(PlayerPrefsKeys.AppOpenedFirstTime, 1);
-		PlayerPrefs.SetInt(PlayerPrefsKeys.ForceRegisterPopupPassed, 1);
-		PlayerPrefs.SetString(PlayerPrefsKeys.UserEmail, Email);
-		PlayerPrefs.Save();
-	}
 
 	/// <summary>PlayerPrefs and server token of an app signed in to the account.</summary>
 	private static void SignedInBefore(MelvotraRun run) => SignIn(run, run.Store.Read(s => s.Accounts.Single(a => a.Email == Email)), withProfile: true);
