@@ -604,10 +604,7 @@ public static class MelvotraScenes
 		s.ChooseAnnotationsScrollView = sheets.GetComponent<RectTransform>();
 		s.ChooseAnnotationsContainer = sheets.content = Shown<RectTransform>(sheets.viewport = Shown<RectTransform>(sheets.transform));
 		// The delete confirmation: its button deletes the sheet and closes it (by its background).
-		s.DeleteAnnotationSheetPopUpCanvas = Popup<Canvas>(canvas);
-		Button confirm = Shown<Button>(s.DeleteAnnotationSheetPopUpCanvas.transform);
-		confirm.onClick.AddListener(s.OnDeleteAnnotationSheetButtonClick);
-		confirm.onClick.AddListener(Shown<PopUpCanvasBackgroundButton>(s.DeleteAnnotationSheetPopUpCanvas.transform).OnClick);
+		ClosingButton(s.DeleteAnnotationSheetPopUpCanvas = Popup<Canvas>(canvas), s.OnDeleteAnnotationSheetButtonClick);
 		// The new sheet's popup: its name field, its background (which closes it) and its save button.
 		m.CreateAnnotationPopUpCanvas = Popup<Canvas>(canvas);
 		GameObject background = Shown<PopUpCanvasBackgroundButton>(m.CreateAnnotationPopUpCanvas.transform).gameObject;
@@ -753,11 +750,8 @@ public static class MelvotraScenes
 		p.MetronomeToggle = Toggle(canvas, p.OnMetronomeToggleClick);
 		p.LoopToggle = Toggle(canvas, p.OnLoopToggleClick);
 		// The loop's instructions popup: its "don't show again" toggle, and its close button, which keeps that choice and closes it.
-		Transform loopInstructions = (p.LoopInstructionsPopUp = Popup<Canvas>(canvas)).transform;
-		p.LoopDoNotShowToggle = Shown<Toggle>(loopInstructions);
-		Button closeLoopInstructions = Shown<Button>(loopInstructions);
-		closeLoopInstructions.onClick.AddListener(p.OnLoopPopUpClosed);
-		closeLoopInstructions.onClick.AddListener(Shown<PopUpCanvasBackgroundButton>(loopInstructions).OnClick);
+		p.LoopDoNotShowToggle = Shown<Toggle>((p.LoopInstructionsPopUp = Popup<Canvas>(canvas)).transform);
+		ClosingButton(p.LoopInstructionsPopUp, p.OnLoopPopUpClosed);
 		foreach (RectTransform bracket in new[] { p.LoopBracketOpen, p.LoopBracketClose })
 		{
 			bracket.gameObject.AddComponent<Canvas>();
@@ -939,6 +933,14 @@ public static class MelvotraScenes
 		RectTransform content = scroll.content = Shown<RectTransform>(scroll.viewport = Stretched(Shown<RectTransform>(scroll.transform), Vector2.zero));
 		(content.anchorMin, content.anchorMax, content.pivot, content.sizeDelta) = (Vector2.up, Vector2.one, new Vector2(0.5f, 1), Vector2.zero);
 		return scroll;
+	}
+
+	/// <summary>A button of the popup that does its action, then closes the popup (by its background).</summary>
+	private static void ClosingButton(Canvas popup, UnityAction onClick)
+	{
+		Button button = Shown<Button>(popup.transform);
+		button.onClick.AddListener(onClick);
+		button.onClick.AddListener(Shown<PopUpCanvasBackgroundButton>(popup.transform).OnClick);
 	}
 
 	/// <summary>A list's row: across its content's top, as wide as it, its pivot at its top (the code places it by its offset from the top).</summary>

@@ -8,6 +8,7 @@ using UnityEngine.SceneManagement;
 using WebService;
 using Xunit;
 using static MelvotraRun;
+using static StoredScores;
 
 // Account and onboarding (jobs B1-B11): sign-up, sign-in, profile, devices, log-out and deletion.
 public class AccountTests
@@ -16,12 +17,7 @@ public class AccountTests
 	public void RegisteringWithEmailCreatesTheAccountSignsInAndOpensOnboarding() => FreshApp.Run(GetType(), nameof(RegisterWithEmail), NewRoot(), false);
 
 	[Fact]
-	public void SigningInWithEmailTakesTheServerTokenAndTheAccountsInstrumentAndLevel()
-	{
-		string root = NewRoot();
-		FreshApp.Run(GetType(), nameof(LogOut), root, true);
-		FreshApp.Run(GetType(), nameof(SignInWithEmail), root);
-	}
+	public void SigningInWithEmailTakesTheServerTokenAndTheAccountsInstrumentAndLevel() => FreshApp.RunAfter(GetType(), nameof(LogOut), nameof(SignInWithEmail), true);
 
 	[Fact]
 	public void SocialSignInOnDesktopSendsEachPlatformToTheWebSignInPage() => FreshApp.Run(GetType(), nameof(SocialSignInOnDesktop));
@@ -33,12 +29,7 @@ public class AccountTests
 	public void PullingTheProfileAppliesTheServersInstrumentLevelAndTeacherStatus() => FreshApp.Run(GetType(), nameof(PullProfile));
 
 	[Fact]
-	public void OnboardingStoresInstrumentLevelAndStylesAndOpensDiscover()
-	{
-		string root = NewRoot();
-		FreshApp.Run(GetType(), nameof(RegisterWithEmail), root, true); // quit while the onboarding is open
-		FreshApp.Run(GetType(), nameof(Onboarding), root);
-	}
+	public void OnboardingStoresInstrumentLevelAndStylesAndOpensDiscover() => FreshApp.RunAfter(GetType(), nameof(RegisterWithEmail), nameof(Onboarding), true); // quit while the onboarding is open
 
 	[Fact]
 	public void ChangingInstrumentAndLevelFromTheProfileUpdatesTheAccount() => FreshApp.Run(GetType(), nameof(ChangeInstrumentAndLevel));
@@ -67,12 +58,7 @@ public class AccountTests
 	public void RegisteringATakenEmailIsRefusedWithTheServersMessage() => FreshApp.Run(GetType(), nameof(TakenEmail));
 
 	[Fact]
-	public void SigningInToAnotherAccountClearsThePreviousUsersSettings()
-	{
-		string root = NewRoot();
-		FreshApp.Run(GetType(), nameof(BobLoopsAndLogsOut), root);
-		FreshApp.Run(GetType(), nameof(AnotherAccount), root);
-	}
+	public void SigningInToAnotherAccountClearsThePreviousUsersSettings() => FreshApp.RunAfter(GetType(), nameof(BobLoopsAndLogsOut), nameof(AnotherAccount));
 
 	[Fact]
 	public void SigningInOnOneDeviceTooManyListsTheDevicesAndRemovingOneSignsIn() => FreshApp.Run(GetType(), nameof(DeviceLimitAtSignIn));
@@ -438,14 +424,10 @@ public class AccountTests
 	{
 		using MelvotraRun run = new MelvotraRun(root) { NextStart = true };
 		Account bob = new Account { Id = 78, Email = "bob@example.com", Name = "Bob", InstrumentId = 42, LevelId = 1, Created = Store.Now };
-		bob.Purchases.Add(new Purchase { SongId = 80101, Date = DateTime.UtcNow.AddHours(-1).ToString(Store.DateFormat), Price = "499", Currency = "USD", Store = "web" });
-		SignIn(run, bob, withProfile: true);
+		SignIn(run, bob, s => OwnScore(s, bob.Email, 80101), withProfile: true);
 		StartShop(run);
-		// The start's sync brought his purchase into My Scores; its play button downloads its files, then opens it.
-		ProductDownloaderBehaviour downloader = PersistentSingletonPrefab<ProductDownloaderBehaviour>.Instance;
-		Until(run, () => downloader.CheckIfThisItemIsStored(80101));
-		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(80101);
-		Until(run, () => downloader.GetShoppingItem(80101).IsProductDownloaded);
+		// The start's sync brought his purchase into My Scores; a click downloads its files, its play button then opens it.
+		DownloadScore(run, 80101);
 		BasicObjects.Instance.ScreenManager.Scores.ClickPlayButtonOnCabinetItem(80101);
 		Until(run, () => StudioPlayerBehaviour.Instance != null && run.Log.Any(l => l.StartsWith("Scene loaded: Studio")));
 		run.RunFor(2);

@@ -504,8 +504,7 @@ public class AnnotationsTests
 		int song = subscribed ? Minuet : SongId;
 		Account ann = new Account { Id = 77, Email = Email, Name = "Ann", InstrumentId = 42, LevelId = 2, Created = Store.Now };
 		if (subscribed) ann.Subscription = new Subscription { Expires = DateTime.UtcNow.AddDays(20).ToString(Store.DateFormat), Platform = "stripe", BeenSubscribed = true };
-		ann.Purchases.Add(new Purchase { SongId = song, Date = Store.Now, BySubscription = subscribed });
-		SignIn(run, ann, s => s.AnnotationSheets.AddRange(sheets));
+		SignIn(run, ann, s => { OwnScore(s, Email, song, subscribed); s.AnnotationSheets.AddRange(sheets); });
 		StartInShop(run, () => run.Requests.Contains("POST ws.sheetmusic.example/desktop/index.php iGetFullSubscriptionStatus -> 200") && NetworkManagerBehaviour.Instance.IsInternetAvailable);
 		DownloadScore(run, song);
 		return OpenScore(run, song);

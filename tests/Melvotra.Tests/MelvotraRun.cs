@@ -153,6 +153,14 @@ public static class FreshApp
 		}
 	}
 
+	/// <summary>An earlier start's body (given new folders and the arguments), then the next start's body on the folders it left (given them).</summary>
+	public static void RunAfter(Type type, string earlier, string next, params object[] earlierArgs)
+	{
+		string root = MelvotraRun.NewRoot();
+		Run(type, earlier, earlierArgs.Prepend(root).ToArray());
+		Run(type, next, root);
+	}
+
 	private sealed class Context : AssemblyLoadContext
 	{
 		protected override Assembly Load(AssemblyName name)

@@ -40,7 +40,7 @@ public class MyScoresTests
 
 	// Rules the jobs rest on.
 	[Fact]
-	public void WithAutoSyncSwitchedOffInTheSettingsAStartImportsNothing() => AfterAnEarlierStart(nameof(AutoSyncOff), true);
+	public void WithAutoSyncSwitchedOffInTheSettingsAStartImportsNothing() => FreshApp.RunAfter(GetType(), nameof(EarlierStart), nameof(AutoSyncOff), true);
 
 	[Fact]
 	public void AFolderMadeOfflineIsQueuedAndReachesTheServerWithItsScoresWhenAFolderIsOpenedOnline() => FreshApp.Run(GetType(), nameof(OfflineFolder));
@@ -52,16 +52,9 @@ public class MyScoresTests
 	public void AnActiveSubscriptionDownloadsAScoreNotBoughtAndMarksItBySubscription() => FreshApp.Run(GetType(), nameof(SubscriptionDownload));
 
 	[Fact]
-	public void AutoSyncLeavesOutPurchasesFromBeforeTheLastCheckAndHiddenOnes() => AfterAnEarlierStart(nameof(SyncSinceLastCheck), false);
+	public void AutoSyncLeavesOutPurchasesFromBeforeTheLastCheckAndHiddenOnes() => FreshApp.RunAfter(GetType(), nameof(EarlierStart), nameof(SyncSinceLastCheck), false);
 
-	/// <summary>A signed-in start with nothing bought yet (its sync is the last check), auto-sync switched off in its settings or not, then the next start on its folders.</summary>
-	private void AfterAnEarlierStart(string nextStart, bool autoSyncOff)
-	{
-		string root = NewRoot();
-		FreshApp.Run(GetType(), nameof(EarlierStart), root, autoSyncOff);
-		FreshApp.Run(GetType(), nextStart, root);
-	}
-
+	/// <summary>A signed-in start with nothing bought yet (its sync is the last check), auto-sync switched off in its settings or not; the next start runs on its folders.</summary>
 	private static void EarlierStart(string root, bool autoSyncOff)
 	{
 		using MelvotraRun run = new MelvotraRun(root) { NextStart = true };

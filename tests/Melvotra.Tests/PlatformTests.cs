@@ -29,30 +29,15 @@ public class PlatformTests
 
 	// A4: a profile change made offline is pushed at the next start to the mail list and to the analytics profile.
 	[Fact]
-	public void PendingOfflineProfileChangeReachesTheMailListAndTheAnalyticsProfileAtStart()
-	{
-		string root = NewRoot();
-		FreshApp.Run(GetType(), nameof(OfflineProfileChange), root);
-		FreshApp.Run(GetType(), nameof(PendingProfileChange), root);
-	}
+	public void PendingOfflineProfileChangeReachesTheMailListAndTheAnalyticsProfileAtStart() => FreshApp.RunAfter(GetType(), nameof(OfflineProfileChange), nameof(PendingProfileChange));
 
 	// A5: opening a score from My Scores logs the open; the session a previous run backed up is reported to its open.
 	[Fact]
-	public void OpeningAScoreLogsTheOpenAndReportsThePreviousRunsBackedUpSession()
-	{
-		string root = NewRoot();
-		FreshApp.Run(GetType(), nameof(EarlierSession), root, false);
-		FreshApp.Run(GetType(), nameof(ScoreOpenLog), root);
-	}
+	public void OpeningAScoreLogsTheOpenAndReportsThePreviousRunsBackedUpSession() => FreshApp.RunAfter(GetType(), nameof(EarlierSession), nameof(ScoreOpenLog), false);
 
 	// A5 rule: the backup a previous run resends is older than the report that ended its session: it does not shorten the stored figures.
 	[Fact]
-	public void AResentSessionReportDoesNotShortenTheStoredSession()
-	{
-		string root = NewRoot();
-		FreshApp.Run(GetType(), nameof(EarlierSession), root, true);
-		FreshApp.Run(GetType(), nameof(ResentSessionReport), root);
-	}
+	public void AResentSessionReportDoesNotShortenTheStoredSession() => FreshApp.RunAfter(GetType(), nameof(EarlierSession), nameof(ResentSessionReport), true);
 
 	// A2 error path: a token the server refuses logs the user out.
 	[Fact]

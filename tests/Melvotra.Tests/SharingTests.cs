@@ -18,12 +18,7 @@ public class SharingTests
 	public void TeacherInvitesAStudentWhoThenAppearsInTheList() => FreshApp.Run(GetType(), nameof(InviteStudent));
 
 	[Fact]
-	public void ATeacherIsToldOfNewContentAtStartAndManagesTheStudentsFromThere()
-	{
-		string root = NewRoot();
-		FreshApp.Run(GetType(), nameof(LeaveMyScoresOpen), root);
-		FreshApp.Run(GetType(), nameof(NewSharedContent), root);
-	}
+	public void ATeacherIsToldOfNewContentAtStartAndManagesTheStudentsFromThere() => FreshApp.RunAfter(GetType(), nameof(LeaveMyScoresOpen), nameof(NewSharedContent));
 
 	[Fact]
 	public void StudentSeesWhatTheTeacherSharedAndWithdrawsARecording() => FreshApp.Run(GetType(), nameof(SharedWithMe));

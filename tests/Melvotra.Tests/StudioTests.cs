@@ -65,12 +65,7 @@ public class StudioTests
 
 	// Rules the jobs rest on.
 	[Fact]
-	public void ASubscriptionScoreWithoutAnActiveSubscriptionIsNotOpenedAsTheNextInAFolder()
-	{
-		string root = NewRoot();
-		FreshApp.Run(GetType(), nameof(SubscribedStart), root);
-		FreshApp.Run(GetType(), nameof(NextInFolderNeedsSubscription), root);
-	}
+	public void ASubscriptionScoreWithoutAnActiveSubscriptionIsNotOpenedAsTheNextInAFolder() => FreshApp.RunAfter(GetType(), nameof(SubscribedStart), nameof(NextInFolderNeedsSubscription));
 
 
 
