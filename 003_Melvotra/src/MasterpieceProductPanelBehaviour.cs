@@ -165,11 +165,12 @@ public class MasterpieceProductPanelBehaviour : PanelBase {
 			}
 
 			if (shoppingItem.SongId > 0) {
-				//Masterpiece with predefined scores selected
+				//Masterpiece with predefined scores selected; its masterpiece part, loaded by that score, plays the preview
 				isSoloMasterpiece = true;
 				ProductPagePanel.SetShoppingItem(shoppingItem, false);
 				MasterpiecePanel.Clear();
 				UpdateLeftScrollSize();
+				SetDataByScoreId(shoppingItem.SongId, -1);
 			} else {
 				//Item came from cart; masterpiece modal
 				isSoloMasterpiece = false;

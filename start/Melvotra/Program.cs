@@ -421,12 +421,13 @@ public static class MelvotraScenes
 			master.BundleNameText = product.CombinedName;
 			master.Image = product.SongImage;
 			master.onSelectedShoppingItemChanged.AddListener(page.OnMasterpieceSelectorsChanged);
-			// The piece's selectors (sub-instrument, arrangement, level): each lays out copies of its selector prefab, a label with a toggle.
+			// The piece's selectors (sub-instrument, arrangement, level): each lays out copies of its selector prefab, a label with a toggle, in its toggle group (one choice).
 			Parts(master, nameof(master.SelectorsLayout), nameof(master.SubInstrumentSelectorGroup), nameof(master.ArrangementSelectorGroup), nameof(master.LevelSelectorGroup),
 				nameof(master.FreeScoreMarker), nameof(master.ViewDetailsButton), nameof(master.BottomPanelFitter));
 			foreach (MasterpieceSelectorGroupBehaviour group in new[] { master.SubInstrumentSelectorGroup, master.ArrangementSelectorGroup, master.LevelSelectorGroup })
 			{
 				Parts(group, nameof(group.Layout));
+				group.SelectorToggleGroup = Shown<ToggleGroup>(group.transform);
 				group.onSelectionChanged.AddListener(_ => master.UpdateSelectedSong());
 				group.SelectorPrefab.AdvancedToggle = Shown<GameObjectToggleBehaviour>(group.SelectorPrefab.transform);
 			}

@@ -164,15 +164,15 @@ namespace WebService
 			"arrangements", A(x.Accompaniment), "features", new JsonArray(), "arrangementCount", 1, "song_id", Str(x.Id), "is_bundle", x.BundleIds.Count > 0, "selected_score", Str(x.Id),
 			"free", x.Free, "publishers", new JsonArray(), "instruments", O(Str(x.InstrumentId), x.SubInstrumentId > 0 ? A(x.SubInstrumentId) : new JsonArray()));
 
-		// {status, items: [masterpiece]}: the catalogue's visible scores (not bundles: a masterpiece is one piece) for the instrument (all instruments
-		// when none is sent) that match the filters, one page.
+		// {status, items: [masterpiece]}: the catalogue's visible scores (not bundles: a masterpiece is one piece), or its collections (bundles) when
+		// those are asked for, for the instrument (all instruments when none is sent) that match the filters, one page.
 		JsonNode Search(State s, Req r, bool collectionsOnly)
 		{
 			int instrument = r.Int("instrument"), take = r.Int("take", 20), page = Math.Max(1, r.Int("page", 1));
 			string[] Keys(string field) => r[field].Split(new[] { '|', ',' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 			bool Any(string field, string value) => Keys(field).Length == 0 || Keys(field).Any(k => k.Equals(value, StringComparison.OrdinalIgnoreCase));
 			string keywords = r["keywords"].Trim();
-			var scores = s.Scores.Where(x => (!x.Hidden || r.Bool("includeHidden")) && !collectionsOnly && x.BundleIds.Count == 0 && ForInstrument(x.InstrumentId, instrument)
+			var scores = s.Scores.Where(x => (!x.Hidden || r.Bool("includeHidden")) && collectionsOnly == (x.BundleIds.Count > 0) && ForInstrument(x.InstrumentId, instrument)
 				&& (r.Int("postId") <= 0 || x.PostId == r.Int("postId"))
 				&& (keywords == "" || (x.Title + " " + x.Composer).Contains(keywords, StringComparison.OrdinalIgnoreCase))
 				&& Any("composer", x.Composer) && Any("style", x.Style) && Any("level", Str(x.LevelId)) && Any("type", x.Accompaniment)

@@ -110,8 +110,9 @@ public class ShopTests
 
 	static void MasterpiecePage()
 	{
-		using MelvotraRun run = SignedIn(state: s => s.Scores.Add(new Score { Id = 80200, PostId = 80200, Title = "Ode to Joy", Composer = "Ludwig van Beethoven", InstrumentId = 42, LevelId = 2,
-			Accompaniment = "Piano and orchestra", Style = "Classical", PriceCode = "5", Price = "499", Date = "2024-05-01 09:00:00" }));
+		using MelvotraRun run = SignedIn(state: s => s.Scores.AddRange(new[] { new Score { Id = 80200, PostId = 80200, Title = "Ode to Joy", Composer = "Ludwig van Beethoven", InstrumentId = 42,
+			LevelId = 2, Accompaniment = "Piano and orchestra", Style = "Classical", PriceCode = "5", Price = "499", Date = "2024-05-01 09:00:00" }, new Score { Id = 80201, PostId = 80201,
+			Title = "Ode to Joy", Composer = "Ludwig van Beethoven", InstrumentId = 43, LevelId = 1, Accompaniment = "Violin and piano", Style = "Classical", Date = "2024-05-02 09:00:00" } }));
 		ProductPagePanelBehaviour page = OpenScore(run, Free);
 		MasterpieceSelectorGroupBehaviour arrangements = Screens.ScoreMasterpieceProductPage.MasterpiecePanel.ArrangementSelectorGroup;
 		var selectors = arrangements.Layout.GetComponentsInChildren<MasterSelectorBehaviour>().ToDictionary(x => x.Text);
@@ -119,6 +120,16 @@ public class ShopTests
 		selectors["Piano and orchestra"].AdvancedToggle.NativeToggle.isOn = true;
 		Until(run, () => page.CurrentShoppingItem.SongId == 80200 && page.HasDetails);
 		Assert.Equal("Ode to Joy", page.SongName.text);
+		// The instrument selectors are one choice: Violin alone is picked, a second click keeps it, one click on Piano picks Piano again.
+		var instruments = Screens.ScoreMasterpieceProductPage.MasterpiecePanel.SubInstrumentSelectorGroup.Layout.GetComponentsInChildren<MasterSelectorBehaviour>()
+			.ToDictionary(x => x.Text, x => x.AdvancedToggle.NativeToggle);
+		instruments["Violin"].OnPointerClick(null);
+		Until(run, () => page.CurrentShoppingItem.SongId == 80201 && page.HasDetails);
+		instruments["Violin"].OnPointerClick(null);
+		Assert.Equal((false, true), (instruments["Piano"].isOn, instruments["Violin"].isOn));
+		instruments["Piano"].OnPointerClick(null);
+		Until(run, () => page.CurrentShoppingItem.SongId == Free && page.HasDetails);
+		Assert.Equal((true, false), (instruments["Piano"].isOn, instruments["Violin"].isOn));
 		NoExceptions(run);
 	}
 
@@ -134,7 +145,18 @@ public class ShopTests
 		page.WishlistToggle.NativeToggle.isOn = false;
 		Until(run, () => Ann(run).Wishlist.Count == 0 && Sent(run, "iRemoveFromWishlist"));
 		OpenScore(run, Free);
-		Until(run, () => run.Requests.Any(r => r.EndsWith("/files/scores/76489/764890.wav -> 200")));
+		int Heard() => run.Requests.Count(r => r.EndsWith("/files/scores/76489/764890.wav -> 200"));
+		Until(run, () => Heard() == 1);
+		// Opened from search results, a page plays its own score's preview; one without a preview plays nothing of the page before it.
+		Search(run, "Ode to").CustomGrid.GetComponentInChildren<ShoppingItemBehaviour>().OnImageClick();
+		Until(run, () => Heard() == 2 && page.AudioStreamButton.MyState == AudioButtonState.Play);
+		Search(run, "Minuet").CustomGrid.GetComponentInChildren<ShoppingItemBehaviour>().OnImageClick();
+		PageOf(run, Minuet);
+		run.RunFor(2);
+		Click(page.AudioStreamButton.gameObject);
+		Click(page.AudioStreamButton.gameObject);
+		run.RunFor(2);
+		Assert.Equal(2, Heard());
 		NoExceptions(run);
 	}
 
@@ -380,9 +402,15 @@ public class ShopTests
 		collections.OnClick();
 		Until(run, () => Count(run, "iGetQuickCollections") == 1 && Screens.Search.NoResultsFoundTxt.activeInHierarchy);
 		Assert.Empty(Results);
+		// A collection that holds the keyword comes back as a row.
+		Screens.Search.SearchInput.Input.text = "favourites";
+		Until(run, () => Results.Length == 1);
+		Assert.Equal((90001, true), (Results[0].Item.SongId, Results[0].Item.IsBundle));
+		Screens.Search.SearchInput.Input.text = "Ode to";
+		Until(run, () => Count(run, "iGetQuickCollections") == 3 && Screens.Search.NoResultsFoundTxt.activeInHierarchy);
 		collections.OnClick();
 		Until(run, () => Count(run, "iGetQuickMasters") == masters + 1 && Results.Length == 1);
-		Assert.Equal(1, Count(run, "iGetQuickCollections"));
+		Assert.Equal(3, Count(run, "iGetQuickCollections"));
 		Results[0].OnImageClick();
 		Assert.Equal("Ode to Joy", PageOf(run, Free).SongName.text);
 		NoExceptions(run);
