@@ -514,6 +514,8 @@ public static class MelvotraScenes
 			lines.MeasureButtonPrefab = Prefab<Button>(typeof(MeasureButtonBehaviour), typeof(CanvasGroup));
 		}
 		PScrollerBehaviour pages = PageView(view, cursor, loopOpen, loopClose);
+		// The popup manager starts before the initializer, which opens a first visit's guide once the popups are closed.
+		Root<PopupInitializerBehaviour>().DefaultStudioPopup = Popup<Canvas>(SceneCanvas(), typeof(DefaultStudioPopupBehaviour));
 		With(Root<StudioInitializerBehaviour>(), s =>
 		{
 			s.AnnotationManager = Root<AnnotationsManagerBehaviour>();
@@ -562,7 +564,6 @@ public static class MelvotraScenes
 			piano.BlackKeyPrefab = Prefab<VisualPianoKeyBehaviour>().GetComponent<RectTransform>();
 		});
 		Root<StudioMenuBehaviour>();
-		Root<PopupInitializerBehaviour>().DefaultStudioPopup = Popup<Canvas>(SceneCanvas(), typeof(DefaultStudioPopupBehaviour));
 		PlayerControls(UnityEngine.Object.FindObjectOfType<StudioPlayerBehaviour>(true), view);
 		VisualInstruments(UnityEngine.Object.FindObjectOfType<VisualInstrumentsManagerBehaviour>(true), view);
 		Root<PrintingManagerBehaviour>();

@@ -379,13 +379,7 @@ public class AnnotationsTests
 			run.RunFor(0.05f);
 			return new PointerEventData(EventSystem.current) { position = position };
 		}
-		Part<Toggle>("_editModeToggle").isOn = true;
-		run.RunFor(1);
-
-		// Two marker strokes across the score's first line (the screen's top 300 pixels): press, drag right, release.
-		Part<Toggle>("_markerToggle").isOn = true;
-		run.RunFor(0.1f);
-		foreach (float top in new[] { 1000f, 900f })
+		void Stroke(float top)
 		{
 			Input.PressMouseButton(0);
 			editor.OnPointerDown(At(new Vector2(300, top)));
@@ -394,6 +388,14 @@ public class AnnotationsTests
 			Input.ReleaseMouseButton(0);
 			editor.OnPointerUp(At(new Vector2(500, top)));
 		}
+		Part<Toggle>("_editModeToggle").isOn = true;
+		run.RunFor(1);
+
+		// Two marker strokes across the score's first line (the screen's top 300 pixels): press, drag right, release.
+		Part<Toggle>("_markerToggle").isOn = true;
+		run.RunFor(0.1f);
+		Stroke(1000);
+		Stroke(900);
 		Assert.Equal((2, 4), (player.CurrentAnnotationSheet.Lines.Count, Undos())); // each stroke: its creation and its points
 		Part<Toggle>("_markerToggle").isOn = false;
 		run.RunFor(0.1f);
@@ -441,6 +443,19 @@ public class AnnotationsTests
 		sheets.value = 1;
 		Until(run, () => player.ScoreRenderer.AnnotationIndex == 1);
 		Assert.Equal(901, player.CurrentAnnotationSheet.ServerId);
+
+		// In edit mode a stroke on it, the first sheet picked again and a stroke on that: leaving edit mode, each sheet has its own strokes, stored and sent.
+		Part<Toggle>("_editModeToggle").isOn = true;
+		Part<Toggle>("_markerToggle").isOn = true;
+		run.RunFor(1);
+		Stroke(1000);
+		sheets.value = 0;
+		Until(run, () => player.ScoreRenderer.AnnotationIndex == 0);
+		Stroke(1000);
+		Part<Toggle>("_editModeToggle").isOn = false;
+		Until(run, () => run.Requests.Count(r => r.Contains("iSetAnnotationSheet -> 200")) == 3);
+		int SentLines(int id) => Newtonsoft.Json.Linq.JObject.Parse(run.Store.Read(s => s.AnnotationSheets.Single(a => a.Id == id)).Data)["lines"].Count();
+		Assert.Equal(new[] { (900, 3, 3), (901, 1, 1) }, ProductDownloaderBehaviour.LoadLocalStudioDataById(SongId).Scores[0].AnnotationSheets.Select(l => (l.ServerId, l.Lines.Count, SentLines(l.ServerId))));
 		NoExceptions(run);
 	}
 

@@ -333,13 +333,19 @@ public class StudioTests
 		RitaOwns(run, 76494);
 		StudioPlayerBehaviour player = OpenInStudio(run, 76494);
 
+		// Its first visit opens the music-theory guide, which stays until it is left past its last page for the play guide.
+		var guide = player.MTGuidePopUp.GetComponent<Melvotra.Studio.StudioPanels.MusicTheory.MTStudioGuideBehaviour>();
+		run.RunFor(1);
+		Assert.True(player.MTGuidePopUp.gameObject.activeSelf);
+		guide.NavigateToPage(guide.Pins.Count(p => p.gameObject.activeSelf));
+		Assert.Equal((false, true), (player.MTGuidePopUp.gameObject.activeSelf, player.GuidePopUp.gameObject.activeSelf));
+
 		// A music-theory rhythm exercise: the guide button opens the intermediate guide, whose button opens the music-theory guide on its first page.
 		player.OnGuideButtonClick();
 		Assert.True(player.IntermediateMTGuidePopUp.gameObject.activeSelf);
 		player.IntermediateMTGuidePopUp.GetComponent<IntermediateGuideBehaviour>().OnOpenExtraGuideClick();
 		Assert.True(player.MTGuidePopUp.gameObject.activeSelf);
 		Assert.False(player.IntermediateMTGuidePopUp.gameObject.activeSelf);
-		var guide = player.MTGuidePopUp.GetComponent<Melvotra.Studio.StudioPanels.MusicTheory.MTStudioGuideBehaviour>();
 		Assert.Same(guide.ActivePin, guide.Pins[0].sprite);
 
 		// Its second pin slides to the second page.

@@ -102,13 +102,24 @@ namespace Melvotra.ScorePlayer
 
         public void ChangeAnnotationSheet(int annotationIndex)
         {
-            // The undo history belongs to one sheet, so it is cleared before switching to another.
-            if (IsInEditMode)
+            // The undo history belongs to one sheet: its edits are stored and sent, as leaving edit mode does, and the
+            // history is cleared before switching to another, whose edits are then rebuilt from its own backup.
+            var isEditing = IsInEditMode;
+            if (isEditing)
             {
+                SingletonMonoBehavior<ScoreAnnotationsEditor>.Instance.UpdateCurrentAnnotationSheet();
+                if (AnnotationUndoManager.Instance.AmountOfUndoDiffs > 0)
+                {
+                    SaveAndUploadCurrentSheet();
+                }
                 AnnotationUndoManager.Instance.ResetHistory();
             }
 
             CurrentPlayScoreData.AnnotationIndex = annotationIndex;
+            if (isEditing)
+            {
+                SingletonMonoBehavior<ScoreAnnotationsEditor>.Instance.BackupCurrentAnnotationSheet();
+            }
             RenderScore(CurrentPlayScoreData, CreateNewRenderingCancellationToken()).Forget();
         }
 
@@ -158,18 +169,23 @@ namespace Melvotra.ScorePlayer
             // the result.
             if (sheetChanged && !enable)
             {
-                PersistentSingletonPrefab<ProductDownloaderBehaviour>.Instance.SaveAnnotationsSheetsToLocalStorage(
-                    CurrentPlayScoreData.Score.ScoreId);
-                PersistentSingletonPrefab<CloudManager>.Instance.AnnotationService
-                    .UploadAndSaveSheetChangesAsync(CurrentPlayScoreData.Score.ScoreId,
-                        CurrentPlayScoreData.Score.GetAnnotationSheet(CurrentPlayScoreData
-                            .AnnotationIndex))
-                    .Forget();
+                SaveAndUploadCurrentSheet();
             }
 
             // Re-rendered because edit mode changes which annotations are drawn and the display
             // mode.
             RenderScore(CurrentPlayScoreData, CreateNewRenderingCancellationToken()).Forget();
+        }
+
+        private void SaveAndUploadCurrentSheet()
+        {
+            PersistentSingletonPrefab<ProductDownloaderBehaviour>.Instance.SaveAnnotationsSheetsToLocalStorage(
+                CurrentPlayScoreData.Score.ScoreId);
+            PersistentSingletonPrefab<CloudManager>.Instance.AnnotationService
+                .UploadAndSaveSheetChangesAsync(CurrentPlayScoreData.Score.ScoreId,
+                    CurrentPlayScoreData.Score.GetAnnotationSheet(CurrentPlayScoreData
+                        .AnnotationIndex))
+                .Forget();
         }
     }
 }
