@@ -99,7 +99,7 @@ public class FiltersManagerBehaviour : MonoBehaviour
     }
 
     /// <summary>
-    /// Clears every selection, the tag and the keyword, without searching.
+    /// Clears every selection, the tag, the keyword and the keys waiting for the choices, without searching.
     /// </summary>
     public void ResetAllFilters()
     {
@@ -110,6 +110,7 @@ public class FiltersManagerBehaviour : MonoBehaviour
         }
         Data.ClearTagFilters();
         Data.KeywordFilter = "";
+        pendingFilters = null;
         ShowSelection();
     }
 
@@ -135,13 +136,14 @@ public class FiltersManagerBehaviour : MonoBehaviour
     /// <summary>
     /// Selects choices by key, as saved filter states and deep links give them; a value may hold
     /// several keys separated by commas. A tag key with no known name keeps the key as its name.
-    /// Searches once at the end. While the shop instrument's choices are still loading, the keys
-    /// wait for them.
+    /// Searches once at the end. While the shop instrument's choices are still loading, the keyword
+    /// is kept at once and the keys wait for them.
     /// </summary>
     public void SetFiltersByIds(List<KeyValuePair<FilterType, string>> filters, string keyword)
     {
         if (!FiltersLoaded)
         {
+            Data.KeywordFilter = keyword ?? "";
             pendingFilters = () => SetFiltersByIds(filters, keyword);
             return;
         }
@@ -219,7 +221,7 @@ public class FiltersManagerBehaviour : MonoBehaviour
     /// <summary>
     /// The reply is cached in the shop state, which is cleared when the shop instrument changes,
     /// so a cached reply always belongs to the current instrument. Selections whose keys still
-    /// exist survive a reload; keys given while it loaded are selected then.
+    /// exist survive a reload; keys given while it loaded are selected then (a failed load drops them).
     /// </summary>
     private IEnumerator FetchFiltersCoroutine(bool forceUpdate)
     {
@@ -247,6 +249,7 @@ public class FiltersManagerBehaviour : MonoBehaviour
             {
                 Debug.LogError(ImsRequest.iGetFilters + ":\n" + message);
                 fetchCoroutine = null;
+                pendingFilters = null;
                 yield break;
             }
 

@@ -265,10 +265,14 @@ public static class MelvotraScenes
 		connections.ConnectionDetailsPanel = Blank<ConnectionDetailsPanelBehaviour>();
 		MyCabinetMenuBehaviour cabinet = UnityEngine.Object.FindObjectOfType<MyCabinetMenuBehaviour>();
 		cabinet.ManageSharedContentPopUP = Blank<Animator>(typeof(ManageSharedContentPanelBehaviour));
-		ManagedUserLineBehaviour line = cabinet.ManageSharedContentPopUP.GetComponent<ManageSharedContentPanelBehaviour>().ManagedUserLinePrefab = Prefab<ManagedUserLineBehaviour>();
+		ManageSharedContentPanelBehaviour managed = cabinet.ManageSharedContentPopUP.GetComponent<ManageSharedContentPanelBehaviour>();
+		ManagedUserLineBehaviour line = managed.ManagedUserLinePrefab = Prefab<ManagedUserLineBehaviour>();
 		line.MyRect = line.GetComponent<RectTransform>(); // a line is placed by its own rect
+		// Edit mode's top text and the invitation's placeholders: labels translated in students mode, set in colleagues mode.
+		managed.EditModeTopBlockerStudentText = Label((managed.EditModeTopBlocker = Shown<RectTransform>(managed.transform).gameObject).transform, "Rename or remove your students").gameObject;
 		cabinet.SendStudentInvitationsPopUP = Blank<Animator>(typeof(SendInvitationPanelBehaviour));
-		cabinet.ManageSharedContentPopUP.GetComponent<ManageSharedContentPanelBehaviour>().SendInvitationsPanel = cabinet.SendStudentInvitationsPopUP.GetComponent<SendInvitationPanelBehaviour>();
+		SendInvitationPanelBehaviour invitation = managed.SendInvitationsPanel = cabinet.SendStudentInvitationsPopUP.GetComponent<SendInvitationPanelBehaviour>();
+		(invitation.NamePlaceholder, invitation.EmailPlaceholder) = (Label(invitation.transform, "Student's name"), Label(invitation.transform, "Student's email"));
 		cabinet.NewSharedContentPopUp = Blank<Animator>(typeof(NewSharedConentPopUpBehaviour));
 		OnLoaded(ConnectionLists);
 	}

@@ -119,11 +119,31 @@ public class SharingTests
 		Until(run, () => Lines().Length == 2);
 		Assert.Equal(new[] { "Ann", "Bob" }, Lines().Select(l => l.NameText.text));
 		ManagedUserLineBehaviour ann = Lines()[0], bob = Lines()[1];
+		// Edit mode shows each line's rename field and delete button.
+		managed.OnOpenEditModeClick();
+		Assert.True(ann.EditNameGO.activeSelf && bob.DeleteButtonGO.activeSelf);
 		ann.EditNameIF.text = "Annie";
 		ann.OnRenameIFEndEdit();
 		bob.OnDeleteClick();
 		Until(run, () => ann.NameText.text == "Annie" && Lines().Length == 1);
 		Assert.Equal(new[] { (StudentEmail, "Annie") }, run.Store.Read(s => s.Accounts.Single(a => a.Email == TeacherEmail).Connections.Where(c => c.Kind == "student").Select(c => (c.Email, c.Name)).ToArray()));
+
+		// The popup's invitation popup invites a student.
+		managed.OnSendStudentInvitationsClick();
+		SendInvitationPanelBehaviour invite = managed.SendInvitationsPanel;
+		(invite.StudentNameIF.text, invite.EmailIF.text) = ("Dan", "dan@example.com");
+		invite.OnSendInvitationButtonClick();
+		Until(run, () => run.Store.Read(s => s.Accounts.Single(a => a.Email == TeacherEmail).Connections.Any(c => (c.Email, c.Name, c.Kind) == ("dan@example.com", "Dan", "student"))));
+
+		// The colleagues, in edit mode: Cara is removed.
+		invite.CloseMyself();
+		cabinet.ManageSharedContent(true);
+		Until(run, () => Lines().Length == 1);
+		managed.OnOpenEditModeClick();
+		Assert.True(Lines()[0].DeleteButtonGO.activeSelf);
+		Lines()[0].OnDeleteClick();
+		Until(run, () => Lines().Length == 0);
+		Assert.DoesNotContain(run.Store.Read(s => s.Accounts.Single(a => a.Email == TeacherEmail).Connections), c => c.Kind == "friend");
 		NoExceptions(run);
 	}
 

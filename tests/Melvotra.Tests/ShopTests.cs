@@ -584,6 +584,24 @@ public class ShopTests
 		Screens.Search.OpenFiltersClickHandler();
 		run.RunFor(1);
 		Assert.True(Row("Aksel Vinter").CheckImage.activeSelf);
+		// A link whose style waits for the violin's filters, then a newer link with a keyword alone: the newer one is searched.
+		BasicObjects.Instance.Shop.HandleDeepLinkString("instrumentId>43|search-string>Lantern|style>Folk");
+		BasicObjects.Instance.Shop.HandleDeepLinkString("instrumentId>43|search-string>90211");
+		Until(run, () => Count(run, "iGetFilters") >= 4 && Screens.Search.FiltersManager.FiltersLoaded);
+		run.RunFor(3);
+		Assert.Equal(new[] { 90211 }, Results.Select(i => i.Item.SongId));
+		// That link again while nothing answers: its filters fail to load, its keyword is searched once the server is back, its style is dropped.
+		string server = Environment.GetEnvironmentVariable("MELVOTRA_SERVER");
+		Program.UseServer("http://127.0.0.1:9");
+		BasicObjects.Instance.Shop.HandleDeepLinkString("instrumentId>43|search-string>Lantern|style>Folk");
+		Until(run, () => run.Log.Any(l => l.StartsWith("iGetFilters:")), 300);
+		Program.UseServer(server);
+		Until(run, () => Screens.Search.FiltersManager.FiltersLoaded, 60);
+		run.RunFor(3);
+		Assert.Equal(new[] { 90211, 90212 }, Results.Select(i => i.Item.SongId).OrderBy(i => i));
+		Screens.Search.OpenFiltersClickHandler();
+		run.RunFor(1);
+		Assert.False(Row("Folk").CheckImage.activeSelf);
 		NoExceptions(run);
 	}
 
