@@ -76,14 +76,14 @@ public static class MelvotraScenes
 		With(Root<DiscoverPanelBehaviour>(), d => { d.CategorySectionPrefab = Prefab<CategorySectionBehaviour>(); d.ScrollManager = Blank<DisablingScrollBehaviour>(); });
 		Root<NavigationBarBehaviour>();
 		AccountPanels();
-		MyScoresPanels();
+		MyScoresPanels(canvas);
 		Connections();
 		ProductPages();
 		ShopParts(canvas);
 	}
 
 	/// <summary>My Scores' header (sort and view), folder panels (create, rename, copy or move, add scores), settings and all-purchases list.</summary>
-	private static void MyScoresPanels()
+	private static void MyScoresPanels(RectTransform canvas)
 	{
 		MyCabinetMenuBehaviour cabinet = UnityEngine.Object.FindObjectOfType<MyCabinetMenuBehaviour>(true);
 		ScoresHeaderBehaviour header = cabinet.Header = Shown<ScoresHeaderBehaviour>(cabinet.transform);
@@ -93,9 +93,9 @@ public static class MelvotraScenes
 		// Its cells (a prefab each for scores and folders) are laid out in its own scroll.
 		ScrollRect cells = ScrollOver(cabinet);
 		(cabinet.ScrollManager = cells.gameObject.AddComponent<CabinetScrollManagerBehaviour>()).Scroll = cells;
-		// The folder view has its own header; its rows are dragged by themselves.
+		// The folder view has its own header; its rows are dragged by themselves (the pointer's move turned into the units of the shop canvas's scaler).
 		ViewFolderPanelBehaviour folder = UnityEngine.Object.FindObjectOfType<ViewFolderPanelBehaviour>(true);
-		folder.Header = Shown<ScoresHeaderBehaviour>(folder.transform);
+		(folder.Header, folder.MainCanvasScaler) = (Shown<ScoresHeaderBehaviour>(folder.transform), Scaler(canvas));
 		With(folder.CabinetItemInFolderPrefab.GetComponent<DraggableItemBehaviour>(), d => (d.MyRect, d.MyCabinetItem) = (d.GetComponent<RectTransform>(), d.GetComponent<CabinetItemBehaviour>()));
 		// It is a screen in size with its scroll view over it (the code puts the scroll's top under the header); the viewport's pivot is at its top, so that
 		// the content's y is 0 at the top (a drag's auto-scroll keeps it from 0 up); the rows, placed by their offsets from the content's top, span its width.
@@ -586,6 +586,9 @@ public static class MelvotraScenes
 		AnnotationsManagerBehaviour m = s.AnnotationManager;
 		StudioMenuBehaviour menu = m.StudioMenu = UnityEngine.Object.FindObjectOfType<StudioMenuBehaviour>();
 		menu.CurrentState = STUDIO_MENUS.Main; // the studio opens in its main menu
+		// The menu lies at the screen's top: its tools' panels show a panel high under the top, centred over the score (a stamp is dragged down from there onto it).
+		menu.GetComponent<RectTransform>().anchoredPosition = new Vector2(960, 1080 - menu.PanelHeight);
+		m.MainCanvas = s.MainCanvasScaler.GetComponent<Canvas>(); // the studio's canvas, whose scaler the placed stamps and comment boxes read
 		(m.ScoresContainer, m.ScoresScroller, menu.ScoresScroller, m.PScroller) = (scroller.content, scroller.GetComponent<RectTransform>(), scroller, s.PScroller);
 		// The score view fills the screen's canvas (unless it is in one already): what lies in view gets its objects.
 		if (m.ScoresScroller.parent == null)
@@ -643,7 +646,7 @@ public static class MelvotraScenes
 		(m.ScoresCamera, Camera menuCamera) = (Shown<Camera>(null), Shown<Camera>(null));
 		foreach (AnnotationCreationBehaviour stamp in m.AnnotationCreationsOnPanel)
 		{
-			(stamp.MenuCamera, stamp.ScoresCamera, stamp.ScoresContainer, stamp.AnnotationPanelRectTransform) = (menuCamera.transform, m.ScoresCamera.transform, scroller.content, menu.AnnotatePanel);
+			(stamp.MenuCamera, stamp.ScoresCamera, stamp.ScoresContainer, stamp.AnnotationPanelRectTransform, stamp.MainCanvasScaler) = (menuCamera.transform, m.ScoresCamera.transform, scroller.content, menu.AnnotatePanel, s.MainCanvasScaler);
 		}
 		(menu.DrawToggleGroup, menu.DrawWidthSlider) = (Colours(menu.transform), Sized(menu.transform, 2, 20, 6));
 		(menu.HighlightToggleGroup, menu.HighlighterWidthSlider) = (Colours(menu.transform), Sized(menu.transform, 10, 40, 20));
@@ -709,6 +712,8 @@ public static class MelvotraScenes
 		mark.SetPixels32(Enumerable.Repeat(new Color32(20, 20, 20, 255), 40 * 60).ToArray());
 		mark.Apply();
 		AnnotationCreationBehaviour stamp = Shown<AnnotationCreationBehaviour>(panel);
+		RectTransform rect = stamp.GetComponent<RectTransform>();
+		rect.anchorMin = rect.anchorMax = Vector2.up; // placed from its container's top left corner, as a page places the stamps it shows
 		stamp.GetComponent<Image>().sprite = Sprite.Create(mark, new Rect(0, 0, 40, 60), new Vector2(0.5f, 0.5f));
 		stamp.ImageId = id;
 		return stamp;
@@ -794,7 +799,7 @@ public static class MelvotraScenes
 		PopupInitializerBehaviour popups = UnityEngine.Object.FindObjectOfType<PopupInitializerBehaviour>(true);
 		popups.Canvases = Enumerable.Range(0, canvas.childCount).Select(i => canvas.GetChild(i).GetComponent<Canvas>()).Where(c => c != null).ToArray();
 		popups.SettingsStudioPopup = p.SettingsPopUp;
-		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>(true).MainCanvasScaler = canvas.gameObject.AddComponent<CanvasScaler>();
+		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>(true).MainCanvasScaler = Scaler(canvas);
 	}
 
 	/// <summary>A shown toggle (with its icon) whose changes reach the handler, as a click does.</summary>
@@ -1169,6 +1174,9 @@ public static class MelvotraScenes
 		prefab.transform.SetParent(prefabs.transform, false);
 		return prefab.GetComponent<T>();
 	}
+
+	/// <summary>The canvas's scaler: its reference resolution is the screen's size, which the scene is laid out at.</summary>
+	private static CanvasScaler Scaler(Component canvas) => With(canvas.gameObject.AddComponent<CanvasScaler>(), c => c.referenceResolution = new Vector2(1920, 1080));
 
 	/// <summary>The scene's canvas, a screen in size, that its popups sit under.</summary>
 	private static RectTransform SceneCanvas()

@@ -226,17 +226,29 @@ public class AnnotationsTests
 		manager.StudioInitializer.DeleteAnnotationSheetPopUpCanvas.GetComponentInChildren<Button>(true).onClick.Invoke();
 		run.RunFor(0.1f);
 
-		// Offline, a stamp of the annotate panel is dragged onto the other sheet's score and the edit is done.
+		// A stamp of the annotate panel, pressed where it stands and dragged onto the score, is stored and shown where it is let go (drawn its touch offset above the pointer).
+		void Drop(Vector3 at)
+		{
+			manager.EditAnnotationSheetButton.onClick.Invoke();
+			manager.StudioMenu.OnSelectMenu((int)STUDIO_MENUS.Annotate);
+			run.RunFor(0.5f);
+			AnnotationCreationBehaviour stamp = manager.AnnotationCreationsOnPanel[2];
+			Vector3 from = Input.mousePosition = stamp.transform.position;
+			stamp.OnPointerDown();
+			for (int i = 1; i <= 10; i++)
+			{
+				Input.mousePosition = Vector3.Lerp(from, at, i / 10f);
+				stamp.OnObjectDrag();
+				run.RunFor(0.05f);
+			}
+			stamp.OnPointerUp();
+			Until(run, () => manager.currentAnnotationBehaviours.LastOrDefault() != null);
+			Assert.Equal(at + (Vector3)SETTINGS.ANNOTATION_DRAG_OFFSET, manager.currentAnnotationBehaviours.Last().transform.position);
+		}
+
+		// Offline, a stamp is dropped on the other sheet's page and the edit is done.
 		Row(manager, "Kept").GetComponent<Button>().onClick.Invoke();
-		manager.EditAnnotationSheetButton.onClick.Invoke();
-		manager.StudioMenu.OnSelectMenu((int)STUDIO_MENUS.Annotate);
-		AnnotationCreationBehaviour stamp = manager.AnnotationCreationsOnPanel[2];
-		Input.mousePosition = new Vector3(300, 900);
-		stamp.OnPointerDown();
-		Input.mousePosition = new Vector3(300, 400);
-		stamp.OnObjectDrag();
-		stamp.OnPointerUp();
-		run.RunFor(0.5f);
+		Drop(new Vector3(300, 400));
 		Click(manager.StudioMenu, "Done");
 		Assert.Equal(("900|", "901|"), (PlayerPrefs.GetString("OfflineModifiedScoreIds"), PlayerPrefs.GetString("OfflineDeletedScoreIds")));
 		Assert.DoesNotContain(run.Requests, r => r.Contains("iSetAnnotationSheet") || r.Contains("iDeleteAnnotationSheet"));
@@ -245,10 +257,19 @@ public class AnnotationsTests
 		NetworkManagerBehaviour.Instance.IsInternetAvailable = true;
 		manager.StudioInitializer.OnReturnToShopButtonClick();
 		Until(run, () => run.ShopIsUp && run.Log.Count(l => l == "Scene loaded: ShopRedesign") == 2);
-		OpenScore(run);
+		manager = OpenScore(run);
 		Assert.True(run.Store.Read(s => s.AnnotationSheets.Single(x => x.Id == 901).Deleted));
 		Assert.Contains("\"i\":\"3\"", run.Store.Read(s => s.AnnotationSheets.Single(x => x.Id == 900).Data));
 		Assert.Equal(("", ""), (PlayerPrefs.GetString("OfflineModifiedScoreIds"), PlayerPrefs.GetString("OfflineDeletedScoreIds")));
+		Until(run, () => manager.currentAnnotationBehaviours.SingleOrDefault() != null);
+		Assert.Equal(new Vector3(300, 440), manager.currentAnnotationBehaviours.Single().transform.position);
+
+		// In scroll mode (switched to in the studio) a stamp lands where it is let go on the score too.
+		manager.StudioInitializer.OnSwitchToPageMode();
+		Until(run, () => run.Log.Contains("Scene loaded: Studio") && !StudioInitializerBehaviour.PPagingOn && AnnotationsManagerBehaviour.Instance != null);
+		run.RunFor(1);
+		manager = AnnotationsManagerBehaviour.Instance;
+		Drop(new Vector3(1200, 600));
 		NoExceptions(run);
 	}
 

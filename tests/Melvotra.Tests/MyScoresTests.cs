@@ -177,7 +177,7 @@ public class MyScoresTests
 		Assert.Equal("Spring", Stored().Name);
 		Assert.True(Downloader.GetShoppingItem(80101).CheckIfInFolder("Spring"));
 
-		// The open folder shows its scores in its view. Reorder: a row is pressed where it stands and dragged a little over a row up or down, one place;
+		// The open folder shows its scores in its view. Reorder: a row is pressed where it stands on screen and the pointer moved a little over a row's height up or down, one place;
 		// the folder shows and sends the new order. Then the selected score is removed from the folder.
 		ViewFolderPanelBehaviour view = folders.ViewFolderMenu;
 		int[] Shown() => view.DraggableItems.OrderByDescending(d => d.MyRect.position.y).Select(d => d.MyCabinetItem.Item.SongId).ToArray();
@@ -191,7 +191,7 @@ public class MyScoresTests
 			dragged.OnPointerDown();
 			for (int i = 1; i <= 10; i++)
 			{
-				Input.mousePosition = at + new Vector3(0, i * rows / 10 * dragged.MyRect.sizeDelta.y * Screen.width / view.MainCanvasScaler.referenceResolution.x, 0);
+				Input.mousePosition = at + new Vector3(0, i * rows / 10 * dragged.MyRect.sizeDelta.y, 0);
 				run.RunFor(0.05f);
 			}
 			Input.ReleaseMouseButton(0);
