@@ -378,13 +378,14 @@ public class AnnotationsTests
 		NoExceptions(run);
 	}
 
-	// G6: the studio's overlay back to the new player on Ode to Joy with the first of Ann's two sheets (its list holds both); in edit mode two marker strokes, two text fields dragged onto
-	// the score and typed, and two comment boxes; an undo and a redo; leaving edit mode stores the sheet, sends it to the server and bakes its line; the list's second sheet is then shown.
+	// G6: the studio's overlay back to the new player on Ode to Joy with the first of Ann's two sheets (its list holds both); in edit mode its stamp shows where the studio and the baked
+	// image put it, two marker strokes, two text fields dragged onto the score and typed, and two comment boxes; an undo and a redo; leaving edit mode stores the sheet, sends it to the
+	// server and bakes its line with the strokes where they were drawn; the list's second sheet is then shown.
 	private static void EditInNewPlayer()
 	{
 		using MelvotraRun run = new MelvotraRun();
 		// The studio's list chooses the first of the score's two sheets.
-		Row(InStudio(run, false, ServerSheet(900, Email, "Edits", "[]"), ServerSheet(901, Email, "Second", "[]")), "Edits").GetComponent<Button>().onClick.Invoke();
+		Row(InStudio(run, false, ServerSheet(900, Email, "Edits", "[{\"i\":\"3\",\"x\":\"450\",\"y\":\"25\"}]"), ServerSheet(901, Email, "Second", "[]")), "Edits").GetComponent<Button>().onClick.Invoke();
 		ScorePlayerManager player = GoBackToNewPlayer(run);
 		Until(run, () => player.Score != null);
 		AnnotationEditingUiManager ui = AnnotationEditingUiManager.Instance;
@@ -403,14 +404,25 @@ public class AnnotationsTests
 		void Stroke(float top)
 		{
 			Input.PressMouseButton(0);
-			editor.OnPointerDown(At(new Vector2(300, top)));
-			editor.OnDrag(At(new Vector2(400, top)));
-			editor.OnDrag(At(new Vector2(500, top)));
+			editor.OnPointerDown(At(new Vector2(600, top)));
+			editor.OnDrag(At(new Vector2(700, top)));
+			editor.OnDrag(At(new Vector2(800, top)));
 			Input.ReleaseMouseButton(0);
-			editor.OnPointerUp(At(new Vector2(500, top)));
+			editor.OnPointerUp(At(new Vector2(800, top)));
+		}
+		// A screen point over the shown line, in score units from the line's left and bottom (the score's only line).
+		Vector2 OnLine(Vector3 point)
+		{
+			var image = UnityEngine.Object.FindObjectOfType<Melvotra.ScorePlayer.Drawing.ScoreLineImageRenderingBehaviour>();
+			Vector3[] corners = new Vector3[4];
+			((RectTransform)image.transform).GetWorldCorners(corners);
+			return (Vector2)(point - corners[0]) / (Vector2)(corners[2] - corners[0]) * new Vector2(player.Score.ScoreOnScreenWidth, player.Score.ScoreOnScreenHeight[0]);
 		}
 		Part<Toggle>("_editModeToggle").isOn = true;
 		run.RunFor(1);
+
+		// The stamp, stored at (900, 50) (from the score's left, up from its bottom; the server's (450, 25) in web units), shows there on the line, as the studio and the baked image put it.
+		Assert.Equal(new Vector2Int(900, 50), Vector2Int.RoundToInt(OnLine(UnityEngine.Object.FindObjectOfType<BasicAnnotationBehaviour>().transform.position)));
 
 		// Two marker strokes across the score's first line (the screen's top 300 pixels): press, drag right, release.
 		Part<Toggle>("_markerToggle").isOn = true;
@@ -455,10 +467,10 @@ public class AnnotationsTests
 		Assert.True(sent.Contains("\"lines\":[{") && sent.Contains("dolce") && sent.Contains("forte") && sent.Contains("\"commentBoxes\":[{"), sent);
 		Assert.Equal(player.CurrentAnnotationSheet.GetAnnotationsHash(AnnotationTypeFlags.Bakeable),
 			FileUtils.LoadXmlFile<Melvotra.ScorePlayer.Storage.BakedAnnotationsMetadata>(metadata).AnnotationsHash);
-		// The baked line has the first stroke where the plain one has none: 80 screen pixels below the line's top, at x 400.
+		// The baked line has the first stroke where it was drawn over the line and the plain one has none.
 		(Texture2D line, Texture2D baked) = PlainAndBakedLine(Path.Combine(Path.GetDirectoryName(metadata), ScoreId + "_0.png"));
-		float pixels = (float)line.width / player.Score.ScoreOnScreenWidth / player.ScoreRenderer.Scale; // image pixels per screen pixel
-		Assert.NotEqual(line.GetPixel((int)(400 * pixels), line.height - (int)(80 * pixels)), baked.GetPixel((int)(400 * pixels), line.height - (int)(80 * pixels)));
+		Vector2Int drawn = Vector2Int.RoundToInt(OnLine(new Vector2(700, 1000)) * line.width / player.Score.ScoreOnScreenWidth);
+		Assert.NotEqual(line.GetPixel(drawn.x, drawn.y), baked.GetPixel(drawn.x, drawn.y));
 
 		// Picking the second sheet in the list shows that sheet.
 		sheets.value = 1;
