@@ -31,6 +31,7 @@ public class PPageBehaviour : MonoBehaviour
     public List<LineBehaviour> AnnotationLinesInside = new List<LineBehaviour>();
     public List<TextAnnotationBehaviour> TextAnnotationsInside = new List<TextAnnotationBehaviour>();
     public List<CommentBoxBehaviour> CommentBoxesInside = new List<CommentBoxBehaviour>();
+    public List<NoteNameBehaviour> NoteNamesInside = new List<NoteNameBehaviour>();
 
     public float ContainerScale => ScalableContainer.localScale.x;
 
@@ -214,7 +215,31 @@ public class PPageBehaviour : MonoBehaviour
             }
         }
 
+        // Note names (while shown) sit on their notes: the measure's y is made page-local, as a line's own names are placed on it.
+        for (int i = 0; i < manager.currentNoteNames.Count; i++)
+        {
+            var noteName = manager.currentNoteNames[i];
+            if (AnnotationsManagerBehaviour.NoteNamesOn && manager.currentNoteNameBehaviours[i] == null && IsOnPage(noteName.Position.y))
+            {
+                var behaviour = manager.CreateNoteNameGameObject(noteName);
+                AddToPage(behaviour.MyRect, noteName.Position);
+                behaviour.SetData(noteName.KeyCode, noteName.Alter, noteName.PosX, noteName.MeasurePosY - PageTopY, noteName.MeasureHeight, noteName.InstrumentId);
+                behaviour.SetMinNeighbourDistance(noteName.MinNeighbourDistance);
+                manager.currentNoteNameBehaviours[i] = behaviour;
+                NoteNamesInside.Add(behaviour);
+            }
+        }
+        if (!AnnotationsManagerBehaviour.NoteNamesOn)
+            ReleaseNoteNames();
+
         BasicObjects.Instance.FrameRateManager.RequestRender(0.55f);
+    }
+
+    private void ReleaseNoteNames()
+    {
+        foreach (var behaviour in NoteNamesInside)
+            Release(PScroller.AnnotationManager.currentNoteNameBehaviours, behaviour);
+        NoteNamesInside.Clear();
     }
 
     /// <summary>
@@ -242,6 +267,7 @@ public class PPageBehaviour : MonoBehaviour
         AnnotationLinesInside.Clear();
         TextAnnotationsInside.Clear();
         CommentBoxesInside.Clear();
+        ReleaseNoteNames();
     }
 
     private static void Release<T>(List<T> managerList, T behaviour) where T : MonoBehaviour

@@ -875,6 +875,9 @@ public static class MelvotraScenes
 			names.NoteNamesBGs.Add(background);
 			names.NoteNamesTexts.Add(Shown<TMPro.TextMeshProUGUI>(background.transform));
 		}
+		// A note name (a prefab) is placed by its own rect.
+		NoteNameBehaviour name = UnityEngine.Object.FindObjectOfType<AnnotationsManagerBehaviour>(true).NoteNamePrefab = Prefab<NoteNameBehaviour>();
+		name.MyRect = name.GetComponent<RectTransform>();
 		NoteNamesEditPanelBehaviour edit = Shown<NoteNamesEditPanelBehaviour>(settings.transform);
 		edit.VerticalPosSlider = Slider(edit.transform, edit.OnVerticalPosValueChanged, null, edit.OnVerticalPosEndSlide);
 		edit.FontSlider = Slider(edit.transform, edit.OnFontSliderValueChanged, null, edit.OnFontEndSlide);
@@ -883,7 +886,7 @@ public static class MelvotraScenes
 		edit.MaxScaleSlider = Slider(edit.transform, edit.OnMaxScaleSliderValueChanged, null, edit.OnMaxScaleEndSlide);
 	}
 
-	/// <summary>The visual instrument shows on the studio's canvas, scaled as the canvas is; the violin's prefab (the piano's is built with the manager).</summary>
+	/// <summary>The visual instrument shows on the studio's canvas, scaled as the canvas is; the other instruments' prefabs (the piano's is built with the manager).</summary>
 	private static void VisualInstruments(VisualInstrumentsManagerBehaviour v, RectTransform canvas)
 	{
 		(v.MenuCanvas, v.PScroller) = (canvas, UnityEngine.Object.FindObjectOfType<PScrollerBehaviour>(true));
@@ -893,6 +896,37 @@ public static class MelvotraScenes
 		violin.MyRect = violin.GetComponent<RectTransform>();
 		violin.GStrings = Enumerable.Range(0, 4).Select(i => Shown<VisualGuitarStringBehaviour>(violin.transform)).ToList();
 		violin.GStrings.ForEach(s => s.MyRect = s.GetComponent<RectTransform>());
+		// The guitar's, the bass's and the ukulele's (prefabs): a background per number of frets shown, a key picture per note name, their strings,
+		// a number per fret and the fret dots.
+		VisualGuitarBehaviour Guitar(GUITAR_TYPE type, int strings, int frets, int dots)
+		{
+			VisualGuitarBehaviour guitar = Prefab<VisualGuitarBehaviour>();
+			(guitar.GuitarType, guitar.MyRect, guitar.MyBackground) = (type, guitar.GetComponent<RectTransform>(), Shown<RawImage>(guitar.transform));
+			guitar.GuitarBackgrounds = Enumerable.Range(0, frets + 1).Select(i => new Texture2D(8, 8)).ToList();
+			guitar.AllKeySprites = Enumerable.Range(0, 18).Select(i => Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero)).ToList();
+			guitar.GStrings = Enumerable.Range(0, strings).Select(i => Shown<VisualGuitarStringBehaviour>(guitar.transform)).ToList();
+			guitar.GStrings.ForEach(s => s.MyRect = s.GetComponent<RectTransform>());
+			guitar.FretNumberTexts = Enumerable.Range(0, frets + 1).Select(i => Shown<Text>(guitar.transform)).ToList();
+			guitar.FretNumberIndicators = Enumerable.Range(0, dots).Select(i => Shown<RectTransform>(guitar.transform)).ToList();
+			return guitar;
+		}
+		(v.VisualGuitarPrefab, v.VisualBassPrefab, v.VisualUkulelePrefab) = (Guitar(GUITAR_TYPE.Classic, 6, 18, 12), Guitar(GUITAR_TYPE.Bass, 4, 24, 9), Guitar(GUITAR_TYPE.Ukulele, 4, 18, 7));
+		// The drums' and the wind instruments' (prefabs): their picture with a key (pad, valve or hole) per place the instrument lights, and the
+		// wind instruments' note name in its box.
+		System.Collections.Generic.List<DefaultVisualInstrumentKeyBehaviour> Keys(Transform background, int count) =>
+			Enumerable.Range(0, count).Select(i => Shown<DefaultVisualInstrumentKeyBehaviour>(background)).ToList();
+		VisualDrumsBehaviour drums = v.VisualDrumsPrefab = Prefab<VisualDrumsBehaviour>();
+		(drums.MyRect, drums.MyBackground) = (drums.GetComponent<RectTransform>(), Shown<RectTransform>(drums.transform));
+		drums.Keys = Keys(drums.MyBackground, 12);
+		WindVisualInstrumentBehaviour Wind(DefaultInstrumentNames name, int keys)
+		{
+			WindVisualInstrumentBehaviour wind = Prefab<WindVisualInstrumentBehaviour>();
+			(wind.SelectedInstrument, wind.MyRect, wind.MyBackground) = (name, wind.GetComponent<RectTransform>(), Shown<RectTransform>(wind.transform));
+			(wind.Keys, wind.NoteDisplayText) = (Keys(wind.MyBackground, keys), Shown<Text>(Shown<RectTransform>(wind.transform)));
+			return wind;
+		}
+		(v.VisualTrumpetPrefab, v.VisualFlutePrefab, v.VisualSaxophonePrefab) = (Wind(DefaultInstrumentNames.Trumpet, 5), Wind(DefaultInstrumentNames.Flute, 14), Wind(DefaultInstrumentNames.Saxophone, 27));
+		(v.VisualClarinetPrefab, v.VisualRecorderPrefab, v.VisualOboePrefab) = (Wind(DefaultInstrumentNames.Clarinet, 48), Wind(DefaultInstrumentNames.Recorder, 12), Wind(DefaultInstrumentNames.Oboe, 17));
 	}
 
 	/// <summary>

@@ -287,7 +287,7 @@ public class StudioTests
 	private static void VisualPiano()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		RitaOwns(run, 76489);
+		SignIn(run, Rita(), s => Array.ForEach(new[] { 76489, 80103, 80104 }, id => OwnScore(s, RitaEmail, id)));
 		StudioPlayerBehaviour player = OpenInStudio(run, 76489);
 
 		// A piano score with its part on the visual piano: the piano is set up on the studio's canvas; its button shows it, and the choice is kept.
@@ -301,6 +301,22 @@ public class StudioTests
 		// While the score plays, the piano lights the keys of the notes played.
 		player.PlayToggle.isOn = true;
 		Until(run, () => instruments.VisualPiano.NoteStates.Any(n => n > 0), 20);
+
+		// A drums score (its first visit's guide left open) and a flute score open with their visual instrument shown, the choice kept; it
+		// lights the pads or keys of the notes played.
+		foreach ((int song, int id) in new[] { (80103, 287), (80104, 44) })
+		{
+			int shops = run.Log.Count(l => l == "Scene loaded: ShopRedesign");
+			UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().OnReturnToShopButtonClick();
+			Until(run, () => run.ShopIsUp && run.Log.Count(l => l == "Scene loaded: ShopRedesign") > shops);
+			DownloadScore(run, song);
+			player = OpenInStudio(run, song, started: true);
+			instruments = player.VisualInstrumentsManager;
+			MonoBehaviour shown = id == 287 ? instruments.VisualDrums : instruments.VisualFlute;
+			Assert.Equal((id, true), (instruments.CurrentVisualInstrumentId, shown.gameObject.activeInHierarchy));
+			player.PlayToggle.isOn = true;
+			Until(run, () => shown.GetComponentsInChildren<DefaultVisualInstrumentKeyBehaviour>().Any(k => k.Highlight.gameObject.activeInHierarchy), 20);
+		}
 		NoExceptions(run);
 	}
 
@@ -318,12 +334,26 @@ public class StudioTests
 		settings.NoteNamesSettingGroup.NoteNamesBGs[(int)Melvotra.NoteNameUtils.NotationTypes.German].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 		Assert.Equal((1, 1), (PlayerPrefs.GetInt("ShowNoteNames"), PlayerPrefs.GetInt("MelvotraNotationType")));
 
+		// In page mode (a new user's) the page shows them, each centred on its note's highlight, in its measure.
+		PPageBehaviour page = player.PScroller.CurPage;
+		NoteNameBehaviour[] Names() => page.ScalableContainer.GetComponentsInChildren<NoteNameBehaviour>();
+		bool OnTheirNotes() => Names().Length == 16 && Names().Zip(player.CurrentPartitionData.Measures.SelectMany((m, i) => m.VisualNotes.Select(n => (n.PosX, measure: (RectTransform)page.MeasuresInside[i].transform))),
+			(name, note) => (name: (RectTransform)name.transform, note)).All(x => x.name.anchoredPosition.x == x.note.PosX + 9.5f
+			&& x.name.anchoredPosition.y > x.note.measure.anchoredPosition.y && x.name.anchoredPosition.y < x.note.measure.anchoredPosition.y + x.note.measure.sizeDelta.y);
+		Until(run, OnTheirNotes);
+		Assert.Equal("E", Names()[0].MyText.text);
+
 		// The names placed lower in their measures, kept when the slider is let go.
 		UnityEngine.UI.Slider position = settings.GetComponentInChildren<NoteNamesEditPanelBehaviour>().VerticalPosSlider;
 		position.maxValue = 100;
 		position.value = 40;
 		position.GetComponent<UnityEngine.EventSystems.EventTrigger>().OnPointerUp(null);
 		Assert.Equal(40, PlayerPrefs.GetInt("NoteNameVerticalPos"));
+		Assert.True(OnTheirNotes());
+
+		// Names off: the page drops them.
+		settings.NoteNamesSettingGroup.ShowNoteNames.isOn = false;
+		Until(run, () => Names().Length == 0);
 		NoExceptions(run);
 	}
 
