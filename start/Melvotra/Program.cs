@@ -548,8 +548,10 @@ public static class MelvotraScenes
 			p.PScroller = pages;
 			// The accompaniment button shows the chosen accompaniment's name on its label.
 			Shown<Text>((p.ChooseAccompanimentButton = Shown<Button>(null)).transform);
-			// The play guide: a page per pin, slid sideways in its slider (a page wide).
-			GuidePlayPhoneBehaviour guide = (p.GuidePopUp = Blank<Canvas>(typeof(GuidePlayPhoneBehaviour))).GetComponent<GuidePlayPhoneBehaviour>();
+			// The play guide, a popup of the studio's canvas: a page per pin, slid sideways in its slider (a page wide); its exit button closes it.
+			GuidePlayPhoneBehaviour guide = (p.GuidePopUp = Popup<Canvas>(view, typeof(GuidePlayPhoneBehaviour))).GetComponent<GuidePlayPhoneBehaviour>();
+			guide.ExitButton = Shown<PopUpCanvasBackgroundButton>(guide.transform);
+			Clicks(guide.ExitButton.gameObject, guide.ExitButton.OnClick);
 			guide.Pins = Enumerable.Range(0, 3).Select(i => Shown<Image>(guide.transform)).ToArray();
 			guide.ActivePin = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero);
 			guide.InactivePin = Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero);
@@ -833,13 +835,17 @@ public static class MelvotraScenes
 	}
 
 	/// <summary>
-	/// The music-theory guides: the intermediate guide that leads to the music-theory guide, whose slides (an image frame, texts and recap
-	/// buttons each) slide a page wide in its slider, with a pin per page; its data holds a picture per exercise type.
+	/// The music-theory guides: the intermediate guide that leads to the music-theory guide or to the drums guide (whose button finishes it);
+	/// the music-theory guide's slides (an image frame, texts and recap buttons each) slide a page wide in its slider, with a pin per page;
+	/// its data holds a picture per exercise type; its exit button closes it.
 	/// </summary>
 	private static void MusicTheoryGuides(StudioPlayerBehaviour p, RectTransform canvas)
 	{
 		p.IntermediateMTGuidePopUp = Popup<Canvas>(canvas, typeof(IntermediateGuideBehaviour));
+		Clicks(Shown<Button>((p.DrumsGuidePopUp = Popup<Canvas>(canvas)).transform).gameObject, p.OnDrumsGuideFinished);
 		MTStudioGuideBehaviour guide = (p.MTGuidePopUp = Popup<Canvas>(canvas, typeof(MTStudioGuideBehaviour))).GetComponent<MTStudioGuideBehaviour>();
+		guide.ExitButton = Shown<PopUpCanvasBackgroundButton>(guide.transform);
+		Clicks(guide.ExitButton.gameObject, guide.ExitButton.OnClick);
 		guide.MTDataHolder = Shown<MTStudioGuideDataBehaviour>(guide.transform);
 		foreach (FieldInfo picture in typeof(MTStudioGuideDataBehaviour).GetFields().Where(f => f.FieldType == typeof(Texture2D)))
 		{

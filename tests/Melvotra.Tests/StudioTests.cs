@@ -40,7 +40,7 @@ public class StudioTests
 	public void NoteNamesAreShownInTheChosenNotationAndPlacedFromTheSettings() => FreshApp.Run(GetType(), nameof(NoteNames));
 
 	[Fact]
-	public void AMusicTheoryScoresGuideLeadsToTheMusicTheoryGuideWhosePinsTurnItsPages() => FreshApp.Run(GetType(), nameof(MusicTheoryGuide));
+	public void AMusicTheoryScoresGuideLeadsToTheMusicTheoryGuideWhosePinsTurnItsPagesAndFirstVisitsGuidesAreClosedByTheirButtons() => FreshApp.Run(GetType(), nameof(MusicTheoryGuide));
 
 	[Fact]
 	public void TheTuningForkPlaysTheNotePressed() => FreshApp.Run(GetType(), nameof(TuningFork));
@@ -330,15 +330,18 @@ public class StudioTests
 	private static void MusicTheoryGuide()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		RitaOwns(run, 76494);
-		StudioPlayerBehaviour player = OpenInStudio(run, 76494);
+		SignIn(run, Rita(), s => { OwnScore(s, RitaEmail, 76494); OwnScore(s, RitaEmail, 76499); });
+		StartInShop(run);
+		DownloadScore(run, 76499);
+		DownloadScore(run, 76494);
+		StudioPlayerBehaviour player = OpenInStudio(run, 76494, started: true);
 
-		// Its first visit opens the music-theory guide, which stays until it is left past its last page for the play guide.
+		// Its first visit opens the music-theory guide, which its exit button closes.
 		var guide = player.MTGuidePopUp.GetComponent<Melvotra.Studio.StudioPanels.MusicTheory.MTStudioGuideBehaviour>();
 		run.RunFor(1);
 		Assert.True(player.MTGuidePopUp.gameObject.activeSelf);
-		guide.NavigateToPage(guide.Pins.Count(p => p.gameObject.activeSelf));
-		Assert.Equal((false, true), (player.MTGuidePopUp.gameObject.activeSelf, player.GuidePopUp.gameObject.activeSelf));
+		guide.ExitButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Assert.False(player.MTGuidePopUp.gameObject.activeSelf);
 
 		// A music-theory rhythm exercise: the guide button opens the intermediate guide, whose button opens the music-theory guide on its first page.
 		player.OnGuideButtonClick();
@@ -354,6 +357,34 @@ public class StudioTests
 		run.RunFor(1);
 		Assert.Same(guide.ActivePin, guide.Pins[1].sprite);
 		Assert.Equal(-1024, guide.Slider.anchoredPosition.x, 1);
+
+		// A drums score's first visit: the intermediate guide leads to the drums guide, whose button finishes it for the play guide (one static
+		// page on the desktop), which its exit button closes.
+		StudioPlayerBehaviour Reopen(int song)
+		{
+			int shops = run.Log.Count(l => l == "Scene loaded: ShopRedesign");
+			UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().OnReturnToShopButtonClick();
+			Until(run, () => run.ShopIsUp && run.Log.Count(l => l == "Scene loaded: ShopRedesign") > shops);
+			return OpenInStudio(run, song, started: true);
+		}
+		player = Reopen(76499);
+		Assert.True(player.IntermediateMTGuidePopUp.gameObject.activeSelf);
+		player.IntermediateMTGuidePopUp.GetComponent<IntermediateGuideBehaviour>().OnOpenExtraGuideClick();
+		Assert.Equal((false, true), (player.IntermediateMTGuidePopUp.gameObject.activeSelf, player.DrumsGuidePopUp.gameObject.activeSelf));
+		player.DrumsGuidePopUp.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+		Assert.Equal((false, true), (player.DrumsGuidePopUp.gameObject.activeSelf, player.GuidePopUp.gameObject.activeSelf));
+		Input.ReleaseKey(KeyCode.Space); // a popup of the studio's: it holds the keys back
+		run.RunFor(0.5f);
+		Assert.False(player.IsPlaying);
+		player.GuidePopUp.GetComponent<GuidePlayPhoneBehaviour>().ExitButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Assert.False(player.GuidePopUp.gameObject.activeSelf);
+
+		// Second visits open no guide.
+		foreach (int song in new[] { 76494, 76499 })
+		{
+			player = Reopen(song);
+			Assert.DoesNotContain(new[] { player.IntermediateMTGuidePopUp, player.DrumsGuidePopUp, player.GuidePopUp, player.MTGuidePopUp }, g => g.gameObject.activeSelf);
+		}
 		NoExceptions(run);
 	}
 
@@ -603,7 +634,7 @@ public class StudioTests
 
 	/// <summary>
 	/// Starts the app (unless started) and downloads the score imported into My Scores , then opens it as its play button
-	/// does, and runs the app until the studio is up.
+	/// does, and runs the app until the studio is up; a first visit's play guide (which holds the keys back) is left by its exit button.
 	/// </summary>
 	private static StudioPlayerBehaviour OpenInStudio(MelvotraRun run, int songId, bool started = false)
 	{
@@ -617,6 +648,8 @@ public class StudioTests
 		Assert.True(run.RunUntil(() => StudioPlayerBehaviour.Instance != null && run.Log.Count(l => l.StartsWith("Scene loaded: Studio")) > studios, 40), string.Join("\n", run.Exceptions));
 		run.RunFor(2);
 		NoExceptions(run);
+		if (StudioPlayerBehaviour.Instance.GuidePopUp.gameObject.activeSelf)
+			StudioPlayerBehaviour.Instance.GuidePopUp.GetComponent<GuidePlayPhoneBehaviour>().ExitButton.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 		return StudioPlayerBehaviour.Instance;
 	}
 
