@@ -77,8 +77,9 @@ namespace WebService
 		JsonNode CheckSocialLogin(State s, Req r)
 		{
 			if (!s.WebLogins.TryGetValue(r["data"], out var email) || Find(s, email) is not Account a) return Error("Sign-in not completed");
-			s.WebLogins.Remove(r["data"]);
-			return LoginReply(s, r, a, false);
+			var reply = LoginReply(s, r, a, false);
+			if (reply["token"] != null) s.WebLogins.Remove(r["data"]); // used up only by a login that goes through
+			return reply;
 		}
 
 		// Read by index: [0] status, [1] instrument, [2] level, [4] device allowed, [7] token (or the email when refused), [8] account configured (or the devices), [9] email, [10] new account.

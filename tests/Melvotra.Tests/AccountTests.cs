@@ -155,13 +155,15 @@ public class AccountTests
 	private static void WebSignIn()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		AddAccount(run, a => { a.InstrumentId = 43; a.LevelId = 0; });
+		AddAccount(run, a => { a.InstrumentId = 43; a.LevelId = 0; a.Devices.AddRange(Enumerable.Range(1, 3).Select(i => new Device { Id = i, Name = "Tablet " + i, UniqueId = "tablet-" + i })); });
 		StartShop(run);
 		AuthenticationPanelBehaviour auth = AuthFromWelcome(signIn: true);
 		Click(auth.googleButton);
 		string guid = PlayerPrefs.GetString("WebLoginGuid");
 		run.Store.Update(s => s.WebLogins[guid] = Email); // the user signed in on the web page
 		EngineLoop.SendApplicationFocus(true);
+		Assert.True(run.RunUntil(() => auth.ActiveDevicesPanel.IsOpened)); // at the device limit: the same sign-in is sent again once a device is removed
+		auth.ActiveDevicesPanel.OnRemoveDeviceClick(new UserActiveDeviceData("Tablet 2", "2", "tablet-2"));
 		Assert.True(run.RunUntil(() => PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn) == 1 && !auth.IsOpened && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened));
 
 		Assert.Contains(run.Requests, r => r.Contains(" iCheckSocialLogin -> 200"));
