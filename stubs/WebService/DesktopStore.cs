@@ -137,14 +137,17 @@ namespace WebService
 			return (true, usedBy != "");
 		}
 
-		// A free score is taken at price 0; a paid one (a bundle with its scores) needs a paid receipt. Replied as IAPManager reads it: the date of the
-		// purchase (the app's next check for new purchases starts there), or false when refused.
+		// A free score is taken at price 0; a paid one (a bundle with its scores) needs a paid receipt, which counts for the score or bundle it paid
+		// for: sent again, it is taken only for that one. Replied as IAPManager reads it: the date of the purchase (the app's next check for new
+		// purchases starts there), or false when refused.
 		JsonNode StoreSetPurchase(State s, Req r)
 		{
 			var a = User(s, r);
 			var x = s.Scores.FirstOrDefault(v => v.Id == r.Int("songId"));
 			bool free = x != null && IsFreeScore(x) && r["price"] == "0";
-			if (a == null || x == null || !free && !Receipt(s, a, r).paid) return JsonValue.Create(false);
+			if (a == null || x == null) return JsonValue.Create(false);
+			var (paid, again) = free ? (true, false) : Receipt(s, a, r);
+			if (!paid || again && !a.Purchases.Any(p => p.SongId == x.Id && p.TransactionId == r["transactionID"])) return JsonValue.Create(false);
 			Purchase first = null;
 			foreach (int id in x.BundleIds.Prepend(x.Id))
 			{
