@@ -306,6 +306,10 @@ public class ShoppingItemBehaviour : MonoBehaviour, IView<ShoppingItem>
                 foreach (var bundleItem in Item.BundleItemsData)
                     songIds.Add(bundleItem.SongId);
                 downloader.SaveListOfSongsInFolderAndImport(songIds, Item.SongName.Get(), OnShoppingItemAddedToCabinet);
+                if (AccessManager.Instance.Subscription.IsSubscriptionActive)
+                    downloader.LogSubscriptionDownload(Item.SongId);
+                else if (!IAPManager.IsPurchased(Item.SongId))
+                    ProductPagePanelBehaviour.RecordFreeTake(this, Item.SongId);
             }
             else
             {

@@ -26,7 +26,7 @@ public class ShopTests
 	[Fact] public void SearchListsTheMatchingScoresOrCollectionsInItsGridAndAResultOpensItsPage() => FreshApp.Run(GetType(), nameof(SearchKeywords));
 	[Fact] public void AFiltersPanelRowSearchesByItsChoiceAndATagSearchesByTheTag() => FreshApp.Run(GetType(), nameof(SearchFilters));
 	[Fact] public void AOneLetterKeywordSearchesNothingAndNoResultsAreSaid() => FreshApp.Run(GetType(), nameof(SearchRules));
-	[Fact] public void AFreeScoreTakenFromASearchResultIsRecordedAsAFreeTake() => FreshApp.Run(GetType(), nameof(FreeTakeFromSearch));
+	[Fact] public void AFreeScoreTakenFromASearchResultIsRecordedAsAFreeTakeAndABundleFromDiscoverAsASubscriptionDownload() => FreshApp.Run(GetType(), nameof(FreeTakeFromSearch));
 	[Fact] public void APromoCodeFromTheProfileGivesPremiumDays() => FreshApp.Run(GetType(), nameof(RedeemPromo));
 	[Fact] public void PromoCodesAreRefusedWhenUnknownOrUsedAgainOrSwitchedOff() => FreshApp.Run(GetType(), nameof(PromoRules));
 	[Fact] public void BannersPosterAndBottomBannerFollowTheServerAndTheSubscription() => FreshApp.Run(GetType(), nameof(BannersAndPosters));
@@ -458,10 +458,17 @@ public class ShopTests
 
 	static void FreeTakeFromSearch()
 	{
-		using MelvotraRun run = SignedIn();
+		using MelvotraRun run = SignedIn(a => a.Subscription = new Subscription { Expires = Future(30), Platform = "web", BeenSubscribed = true },
+			s => s.Sections.Single(x => x.Id == 2).ScoreIds.Add(90001));
 		Search(run, "Ode to");
 		Results.Single().OnBuyButtonClick(false);
 		Until(run, () => Ann(run).Purchases.Any(p => p.SongId == Free && p.Price == "0") && CabinetXml.Contains("76489"));
+		// A subscriber's bundle taken from its Discover cell is recorded as a subscription download.
+		UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>().OnDiscoverClick();
+		Until(run, () => Count(run, "iGetSection") >= 5);
+		run.RunFor(2);
+		Screens.Discover.GetComponentsInChildren<ShoppingItemBehaviour>().Single(i => i.Item.SongId == 90001).OnBuyButtonClick(false);
+		Until(run, () => CabinetXml.Contains("80101") && Ann(run).Purchases.Any(p => p.SongId == 90001 && p.BySubscription));
 		NoExceptions(run);
 	}
 
