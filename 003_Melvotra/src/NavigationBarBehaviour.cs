@@ -75,7 +75,7 @@ public class NavigationBarBehaviour : MonoBehaviour
             return;
         }
 
-        BasicObjects.Instance.ScreenManager.OpenPanel(panel);
+        BasicObjects.Instance.ScreenManager.OpenPanel(panel, true);
     }
 
     public enum NavigationTab

@@ -287,6 +287,13 @@ public class AccountTests
 
 		Assert.Equal(new[] { SystemInfo.deviceUniqueIdentifier }, run.Store.Read(s => s.Accounts.Single().Devices.Select(d => d.UniqueId).ToArray()));
 		Assert.True(profile.ActiveDevicesPanel.IsOpened);
+		// The subscription ends on the server: the Profile tab, opened again after My Scores, shows the profile reloaded.
+		run.Store.Update(s => s.Accounts.Single().Subscription.Expires = DateTime.UtcNow.AddDays(-1).ToString(Store.DateFormat));
+		NavigationBarBehaviour bar = UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>();
+		bar.OnScoresClick();
+		bar.OnProfileClick();
+		Assert.True(run.RunUntil(() => !profile.SubscriptionContainer.activeSelf && !profile.GettingDataInProgress));
+		Assert.False(BasicObjects.Instance.ScreenManager.Scores.IsOpened);
 		NoExceptions(run);
 	}
 
