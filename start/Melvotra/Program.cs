@@ -96,10 +96,19 @@ public static class MelvotraScenes
 		// The folder view has its own header; its rows are dragged by themselves (the pointer's move turned into the units of the shop canvas's scaler).
 		ViewFolderPanelBehaviour folder = UnityEngine.Object.FindObjectOfType<ViewFolderPanelBehaviour>(true);
 		(folder.Header, folder.MainCanvasScaler) = (Shown<ScoresHeaderBehaviour>(folder.transform), Scaler(canvas));
+		// Its header lies across its top, above the rows, as tall as its main part (the code sizes it by that part); the search field (its placeholder text
+		// in it) and the folder's name are among the header's controls, so none of them lies over the rows.
+		folder.Header.MainPart = AcrossTop(Shown<RectTransform>(AcrossTop(folder.Header).transform));
+		folder.SearchText = Shown<InputField>(folder.Header.transform);
+		folder.SearchText.placeholder = folder.IFPlaceholder = Shown<Text>(folder.SearchText.transform);
+		folder.FolderName = Shown<TMPro.TextMeshProUGUI>(folder.Header.transform);
 		With(folder.CabinetItemInFolderPrefab.GetComponent<DraggableItemBehaviour>(), d => (d.MyRect, d.MyCabinetItem) = (d.GetComponent<RectTransform>(), d.GetComponent<CabinetItemBehaviour>()));
 		// It is a screen in size with its scroll view over it (the code puts the scroll's top under the header); the viewport's pivot is at its top, so that
 		// the content's y is 0 at the top (a drag's auto-scroll keeps it from 0 up); the rows, placed by their offsets from the content's top, span its width.
 		(folder.Scroll = ScrollOver(folder)).viewport.pivot = Vector2.up;
+		// Its scrollbar lies along the scroll's right edge.
+		RectTransform scrollbar = (folder.Scroll.verticalScrollbar = Shown<Scrollbar>(folder.Scroll.transform)).GetComponent<RectTransform>();
+		(scrollbar.anchorMin, scrollbar.anchorMax, scrollbar.pivot, scrollbar.sizeDelta) = (Vector2.right, Vector2.one, new Vector2(1, 0.5f), new Vector2(20, 0));
 		AcrossTop(folder.CabinetItemInFolderPrefab);
 		OnLoaded(() => AcrossTop(folder.CabinetFolderInFolderPrefab));
 		FoldersManagerBehaviour folders = UnityEngine.Object.FindObjectOfType<FoldersManagerBehaviour>(true);

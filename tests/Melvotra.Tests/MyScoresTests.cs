@@ -7,6 +7,7 @@ using System.Xml.Linq;
 using Melvotra.Framework;
 using Melvotra.Utils;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using WebService;
 using Xunit;
@@ -140,13 +141,13 @@ public class MyScoresTests
 	private static void Folders()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		SignedIn(run, a => { Buy(a, 80101); Buy(a, 80102); Buy(a, 91011); });
+		SignedIn(run, a => { Buy(a, 80101); Buy(a, 80102); Buy(a, 91011); Buy(a, 91012); Buy(a, 76489); });
 		StartInShop(run);
-		Sync(run, 80101, 80102, 91011);
+		Sync(run, 80101, 80102, 91011, 91012, 76489);
 		FoldersManagerBehaviour folders = BasicObjects.Instance.FoldersManager;
 		Folder Stored() => run.Store.Read(s => s.Folders.Single(f => f.Owner == Email && !f.Deleted));
 
-		// Settings, New folder: its panel takes the name, then the new folder's list adds the three scores.
+		// Settings, New folder: its panel takes the name, then the new folder's list adds the five scores.
 		OpenSettings(run).OnCreateFolderClick();
 		var create = (CreateFolderPanelBehaviour)folders.CreateFolderPanel;
 		Assert.True(create.IsOpened);
@@ -154,15 +155,16 @@ public class MyScoresTests
 		create.OnConfirmedHandler();
 		Until(run, () => folders.AddToFolderPanel.IsOpened);
 		Toggle[] lines = folders.AddToFolderPanel.Content.GetComponentsInChildren<Toggle>();
-		Assert.Equal(new[] { "Christian Petzold - Minuet in G", "Traditional - Greensleeves", "Melvotra - Steady beats" }, lines.Select(t => t.GetComponentInChildren<Text>().text));
+		Assert.Equal(new[] { "Christian Petzold - Minuet in G", "Traditional - Greensleeves", "Melvotra - Steady beats", "Melvotra - First notes to read", "Ludwig van Beethoven - Ode to Joy" },
+			lines.Select(t => t.GetComponentInChildren<Text>().text));
 		foreach (Toggle line in lines)
 		{
 			line.isOn = true;
 		}
 		folders.AddToFolderPanel.OnAddClick();
-		Until(run, () => run.Store.Read(s => s.Folders.Any(f => f.Owner == Email && f.ScoreIds.Count == 3)));
+		Until(run, () => run.Store.Read(s => s.Folders.Any(f => f.Owner == Email && f.ScoreIds.Count == 5)));
 		Assert.Equal("Recital", Stored().Name);
-		Assert.Equal(new[] { 80101, 80102, 91011 }, Stored().ScoreIds);
+		Assert.Equal(new[] { 80101, 80102, 91011, 91012, 76489 }, Stored().ScoreIds);
 		Assert.Equal("Recital", PlayerPrefs.GetString("FoldersName"));
 		Assert.Equal(Stored().Id.ToString(CultureInfo.InvariantCulture), PlayerPrefs.GetString("FoldersId"));
 		Assert.Equal("Recital", folders.ViewFolderMenu.CurrentFolderName);
@@ -177,15 +179,17 @@ public class MyScoresTests
 		Assert.Equal("Spring", Stored().Name);
 		Assert.True(Downloader.GetShoppingItem(80101).CheckIfInFolder("Spring"));
 
-		// The open folder shows its scores in its view. Reorder: a row is pressed where it stands on screen and the pointer moved a little over a row's height up or down, one place;
-		// the folder shows and sends the new order. Then the selected score is removed from the folder.
+		// The open folder shows its scores in its view. Reorder: the row under a point of the screen (where a row stands, or the screen's middle) is pressed there and the pointer
+		// moved a little over a row's height up or down, one place; the folder shows and sends the new order. Then the selected score is removed from the folder.
 		ViewFolderPanelBehaviour view = folders.ViewFolderMenu;
 		int[] Shown() => view.DraggableItems.OrderByDescending(d => d.MyRect.position.y).Select(d => d.MyCabinetItem.Item.SongId).ToArray();
-		void Drag(int row, float rows, params int[] order)
+		Vector3 Center(RectTransform rect) => RectTransformUtility.WorldToScreenPoint(view.MyCabinetCamera, rect.TransformPoint(rect.rect.center));
+		void Drag(Vector3 at, float rows, params int[] order)
 		{
-			DraggableItemBehaviour dragged = view.DraggableItems.Single(d => d.MyCabinetItem.IndexInFolder == row);
-			Assert.True(Inside(dragged.MyRect, view.Scroll.viewport));
-			Vector3 at = RectTransformUtility.WorldToScreenPoint(view.MyCabinetCamera, dragged.MyRect.TransformPoint(dragged.MyRect.rect.center));
+			var hits = new List<RaycastResult>();
+			EventSystem.current.RaycastAll(new PointerEventData(EventSystem.current) { position = at }, hits);
+			DraggableItemBehaviour dragged = hits.First(h => h.gameObject.transform.IsChildOf(view.transform)).gameObject.GetComponentInParent<DraggableItemBehaviour>(); // the view's topmost graphic
+			Assert.True(dragged != null && Inside(dragged.MyRect, view.Scroll.viewport));
 			Input.mousePosition = at;
 			Input.PressMouseButton(0);
 			dragged.OnPointerDown();
@@ -198,13 +202,15 @@ public class MyScoresTests
 			dragged.OnPointerUp();
 			Until(run, () => Stored().ScoreIds.SequenceEqual(order) && Shown().SequenceEqual(order));
 		}
-		Assert.Equal(new[] { 80101, 80102, 91011 }, Shown());
-		Drag(1, 1.2f, 80102, 80101, 91011);
-		Drag(0, -1.2f, 80101, 80102, 91011);
+		Assert.Equal(new[] { 80101, 80102, 91011, 91012, 76489 }, Shown());
+		DraggableItemBehaviour Row(int index) => view.DraggableItems.Single(d => d.MyCabinetItem.IndexInFolder == index);
+		Drag(Center(Row(1).MyRect), 1.2f, 80102, 80101, 91011, 91012, 76489);
+		Drag(Center(Row(0).MyRect), -1.2f, 80101, 80102, 91011, 91012, 76489);
+		Drag(Center(view.GetComponent<RectTransform>()), 1.2f, 80101, 80102, 91011, 76489, 91012);
 		folders.SelectCabinetSongsButton.OnClick();
 		SelectCabinetSongsButtonBehaviour.ChangeSelectionForItem(80101, false);
 		folders.OnDeleteBottomPanelClick();
-		Until(run, () => Stored().ScoreIds.SequenceEqual(new[] { 80102, 91011 }));
+		Until(run, () => Stored().ScoreIds.SequenceEqual(new[] { 80102, 91011, 76489, 91012 }));
 		Assert.False(Downloader.GetShoppingItem(80101).CheckIfInFolder("Spring"));
 		Assert.True(Downloader.CheckIfThisItemIsStored(80101));
 		Assert.Empty(run.Exceptions);
