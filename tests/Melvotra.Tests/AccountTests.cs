@@ -155,13 +155,15 @@ public class AccountTests
 	private static void WebSignIn()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		AddAccount(run, a => { a.InstrumentId = 43; a.LevelId = 0; });
+		AddAccount(run, a => { a.InstrumentId = 43; a.LevelId = 0; a.Devices.AddRange(Enumerable.Range(1, 3).Select(i => new Device { Id = i, Name = "Tablet " + i, UniqueId = "tablet-" + i })); });
 		StartShop(run);
 		AuthenticationPanelBehaviour auth = AuthFromWelcome(signIn: true);
 		Click(auth.googleButton);
 		string guid = PlayerPrefs.GetString("WebLoginGuid");
 		run.Store.Update(s => s.WebLogins[guid] = Email); // the user signed in on the web page
 		EngineLoop.SendApplicationFocus(true);
+		Assert.True(run.RunUntil(() => auth.ActiveDevicesPanel.IsOpened)); // at the device limit: the same sign-in is sent again once a device is removed
+		auth.ActiveDevicesPanel.OnRemoveDeviceClick(new UserActiveDeviceData("Tablet 2", "2", "tablet-2"));
 		Assert.True(run.RunUntil(() => PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn) == 1 && !auth.IsOpened && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened));
 
 		Assert.Contains(run.Requests, r => r.Contains(" iCheckSocialLogin -> 200"));
@@ -285,6 +287,13 @@ public class AccountTests
 
 		Assert.Equal(new[] { SystemInfo.deviceUniqueIdentifier }, run.Store.Read(s => s.Accounts.Single().Devices.Select(d => d.UniqueId).ToArray()));
 		Assert.True(profile.ActiveDevicesPanel.IsOpened);
+		// The subscription ends on the server: the Profile tab, opened again after My Scores, shows the profile reloaded.
+		run.Store.Update(s => s.Accounts.Single().Subscription.Expires = DateTime.UtcNow.AddDays(-1).ToString(Store.DateFormat));
+		NavigationBarBehaviour bar = UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>();
+		bar.OnScoresClick();
+		bar.OnProfileClick();
+		Assert.True(run.RunUntil(() => !profile.SubscriptionContainer.activeSelf && !profile.GettingDataInProgress));
+		Assert.False(BasicObjects.Instance.ScreenManager.Scores.IsOpened);
 		NoExceptions(run);
 	}
 
