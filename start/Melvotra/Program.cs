@@ -503,9 +503,11 @@ public static class MelvotraScenes
 	{
 		Root<BasicObjects>();
 		// The score view: a scroller across the studio's canvas (less the menu at its top), whose content holds the score lines, with the cursor and the loop brackets drawn over them.
+		// The score is measured from its bottom left: the content's y from the bottom of the scroller (its own viewport), a line's, a measure's and an annotation's from the content's bottom left.
 		RectTransform view = SceneCanvas();
 		ScrollRect scroller = Stretched(Shown<ScrollRect>(view), new Vector2(0, -200));
-		RectTransform scores = scroller.content = Shown<RectTransform>(scroller.transform);
+		RectTransform scores = scroller.content = Shown<RectTransform>(scroller.viewport = scroller.GetComponent<RectTransform>());
+		(scroller.viewport.pivot, scores.anchorMin, scores.anchorMax, scores.pivot) = (Vector2.zero, Vector2.zero, Vector2.zero, Vector2.zero);
 		RectTransform cursor = Shown<Image>(scores).rectTransform;
 		LoopBracketBehaviour loopOpen = Shown<LoopBracketBehaviour>(scores), loopClose = Shown<LoopBracketBehaviour>(scores);
 		// In scroll mode (the Studio scene) the score lines are loaded as they scroll into view.
@@ -517,8 +519,10 @@ public static class MelvotraScenes
 			lines.ScoresContainerTransform = scores;
 			lines.ScoreLineImagePrefab = Prefab<RawImage>().rectTransform;
 			lines.MeasureButtonPrefab = Prefab<Button>(typeof(MeasureButtonBehaviour), typeof(CanvasGroup));
+			lines.ScoreLineImagePrefab.pivot = lines.MeasureButtonPrefab.GetComponent<RectTransform>().pivot = Vector2.zero;
 		}
-		PScrollerBehaviour pages = PageView(view, cursor, loopOpen, loopClose);
+		// The page view is the page mode's alone: in scroll mode the studio shows the scroll view.
+		PScrollerBehaviour pages = StudioInitializerBehaviour.PPagingOn ? PageView(view, cursor, loopOpen, loopClose) : null;
 		// The popup manager starts before the initializer, which opens a first visit's guide once the popups are closed.
 		Root<PopupInitializerBehaviour>().DefaultStudioPopup = Popup<Canvas>(SceneCanvas(), typeof(DefaultStudioPopupBehaviour));
 		With(Root<StudioInitializerBehaviour>(), s =>
@@ -595,7 +599,7 @@ public static class MelvotraScenes
 		// The menu lies at the screen's top: its tools' panels show a panel high under the top, centred over the score (a stamp is dragged down from there onto it).
 		menu.GetComponent<RectTransform>().anchoredPosition = new Vector2(960, 1080 - menu.PanelHeight);
 		m.MainCanvas = s.MainCanvasScaler.GetComponent<Canvas>(); // the studio's canvas, whose scaler the placed stamps and comment boxes read
-		(m.ScoresContainer, m.ScoresScroller, menu.ScoresScroller, m.PScroller) = (scroller.content, scroller.GetComponent<RectTransform>(), scroller, s.PScroller);
+		(m.ScoresContainer, m.ScoresScroller, menu.ScoresScroller, m.PScroller, m.PagingImageLoader) = (scroller.content, scroller.GetComponent<RectTransform>(), scroller, s.PScroller, s.PagingImageLoader);
 		// The score view fills the screen's canvas (unless it is in one already): what lies in view gets its objects.
 		if (m.ScoresScroller.parent == null)
 		{
@@ -643,6 +647,9 @@ public static class MelvotraScenes
 		m.LinePrefab = drawer.LinePrefab = Prefab<LineBehaviour>(typeof(LineRenderer), typeof(RawImage));
 		m.TextAnnotationPrefab = Prefab<TextAnnotationBehaviour>();
 		m.CommentBoxPrefab = creator.CommentBoxPrefab = Prefab<CommentBoxBehaviour>(typeof(RawImage));
+		// A text and a comment box are placed from the score's bottom left corner (a page places them from its top left).
+		m.TextAnnotationPrefab.GetComponent<RectTransform>().anchorMin = m.TextAnnotationPrefab.GetComponent<RectTransform>().anchorMax = Vector2.zero;
+		m.CommentBoxPrefab.GetComponent<RectTransform>().anchorMin = m.CommentBoxPrefab.GetComponent<RectTransform>().anchorMax = Vector2.zero;
 		creator.TextAnnotationCreationPrefab = Prefab<TextAnnotationCreationBehaviour>();
 		creator.TextAnnotationCreationPrefab.GetComponent<RectTransform>().anchorMin = creator.TextAnnotationCreationPrefab.GetComponent<RectTransform>().anchorMax = Vector2.zero; // placed from the surface's corner
 		// The tools: stamps on the annotate panel, colours and sizes of the pen, the highlighter and the text.
@@ -768,8 +775,11 @@ public static class MelvotraScenes
 			bracket.gameObject.AddComponent<Canvas>();
 			bracket.gameObject.AddComponent<CanvasGroup>();
 		}
-		p.PCursor = p.PScroller.PCursor.GetComponent<PCursorBehaviour>();
-		p.PCursor.gameObject.AddComponent<Image>();
+		if (p.PScroller != null)
+		{
+			p.PCursor = p.PScroller.PCursor.GetComponent<PCursorBehaviour>();
+			p.PCursor.gameObject.AddComponent<Image>();
+		}
 		SettingsPopupBehaviour settings = (p.SettingsPopUp = Popup<Canvas>(canvas, typeof(SettingsPopupBehaviour))).GetComponent<SettingsPopupBehaviour>();
 		(p.SettingsCursorToggle = Toggle(settings.transform, p.OnCursorToggleClick)).SetIsOnWithoutNotify(true); // the cursor shows
 		settings.AutoHidePanelToggle = Toggle(settings.transform, _ => settings.OnAutoHideToggleClick());
@@ -785,7 +795,8 @@ public static class MelvotraScenes
 		MusicTheoryGuides(p, canvas);
 		LayoutPanelBehaviour layout = (p.LayoutPopUp = Popup<Canvas>(canvas, typeof(LayoutPanelBehaviour), typeof(CanvasGroup))).GetComponent<LayoutPanelBehaviour>();
 		layout.PScroller = p.PScroller;
-		p.PScroller.ZoomSlider = layout.ZoomSlider = Slider(layout.transform, layout.OnZoomSliderValueChanged, layout.OnZoomSliderPointerDown, layout.OnZoomSliderPointerUp);
+		layout.ZoomSlider = Slider(layout.transform, layout.OnZoomSliderValueChanged, layout.OnZoomSliderPointerDown, layout.OnZoomSliderPointerUp);
+		if (p.PScroller != null) p.PScroller.ZoomSlider = layout.ZoomSlider;
 		TableOfContentsBehaviour contents = (p.TableOfContentsPopUp = Popup<Canvas>(canvas, typeof(TableOfContentsBehaviour))).GetComponent<TableOfContentsBehaviour>();
 		contents.ContentLinePrefab = Prefab<TableOfContentsLineBehaviour>().GetComponent<RectTransform>();
 		TuningForBehaviour fork = (p.TuningForkPopUp = Popup<Canvas>(canvas, typeof(TuningForBehaviour))).GetComponent<TuningForBehaviour>();
@@ -896,7 +907,7 @@ public static class MelvotraScenes
 	}
 
 	/// <summary>
-	/// The page mode's view (scroll mode holds it too: the player starts it when there is one): a scroller across the canvas whose content holds
+	/// The page mode's view (built when the studio opens in page mode): a scroller across the canvas whose content holds
 	/// the three pages it fills in turn (each with its line and measure button prefabs), its pins, its cursor over the score's and its line mask.
 	/// </summary>
 	private static PScrollerBehaviour PageView(RectTransform view, RectTransform cursor, LoopBracketBehaviour loopOpen, LoopBracketBehaviour loopClose)
@@ -998,13 +1009,23 @@ public static class MelvotraScenes
 	}
 
 	/// <summary>
-	/// What the studio leaves empty and the placeholders fill: the hub's screen manager (the studio has none, its alerts go to the studio popup)
-	/// and the shared recording row's date (the studio's row shows the sharer instead).
+	/// What the studio leaves empty and the placeholders fill: the hub's screen manager (the studio has none, its alerts go to the studio popup),
+	/// the shared recording row's date (the studio's row shows the sharer instead) and, in scroll mode, the page view that the player, the
+	/// initializer, the pedals and the loop brackets look for.
 	/// </summary>
 	private static void StudioEmpties()
 	{
 		BasicObjects.Instance.ScreenManager = null;
 		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().SharedRecPrefab.DateText = null;
+		if (!StudioInitializerBehaviour.PPagingOn)
+		{
+			UnityEngine.Object.FindObjectOfType<StudioPlayerBehaviour>().PScroller = UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().PScroller = null;
+			UnityEngine.Object.FindObjectOfType<ExternalPedalControllerBehaviour>().PScroller = null;
+			foreach (LoopBracketBehaviour bracket in UnityEngine.Object.FindObjectsOfType<LoopBracketBehaviour>(true))
+			{
+				bracket.PScroller = null;
+			}
+		}
 	}
 
 	public static void Empty()

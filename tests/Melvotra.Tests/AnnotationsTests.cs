@@ -246,10 +246,42 @@ public class AnnotationsTests
 			Assert.Equal(at + (Vector3)SETTINGS.ANNOTATION_DRAG_OFFSET, manager.currentAnnotationBehaviours.Last().transform.position);
 		}
 
-		// Offline, a stamp is dropped on the other sheet's page and the edit is done.
+		// Then a text typed where the score is clicked beside it and a comment box added by its panel (titled), and the edit is done.
+		void Place(Vector3 at)
+		{
+			Drop(at);
+			manager.StudioMenu.OnSelectMenu((int)STUDIO_MENUS.Text);
+			run.RunFor(0.2f);
+			TextAnnotationCreatorBehaviour creator = manager.StudioMenu.TextAnnotationCreator;
+			Input.mousePosition = at + new Vector3(200, 150);
+			creator.OnPointerDown();
+			creator.OnPointerUp();
+			TextAnnotationCreationBehaviour field = creator.GetComponentInChildren<TextAnnotationCreationBehaviour>(true);
+			field.MyInputField.text = "dolce";
+			field.OnInputFieldValueChanged();
+			field.OnSaveButtonClick();
+			manager.StudioMenu.OnSelectMenu((int)STUDIO_MENUS.CommentBox);
+			manager.StudioMenu.CommentBoxPanel.GetComponent<CommentBoxPanelBehaviour>().OnAddNoteButtonClick();
+			run.RunFor(0.5f);
+			manager.currentCommentBoxBehaviours.Last().Title.text = "Forte";
+			manager.currentCommentBoxBehaviours.Last().OnTitleIFChanged();
+			Click(manager.StudioMenu, "Done");
+		}
+
+		// Where the sheet's stamps, texts and comment boxes show on the score: their offsets from the bottom left corner of the first measure's button (the one button of the score shown),
+		// in its page's or scroll content's units.
+		Vector2[] OnScore()
+		{
+			Until(run, () => manager.currentCommentBoxBehaviours.Concat<Component>(manager.currentTextAnnotationBehaviours).Concat(manager.currentAnnotationBehaviours).All(c => c != null));
+			RectTransform first = UnityEngine.Object.FindObjectsOfType<MeasureButtonBehaviour>().Single(b => b.CorrespondingMeasureId == 0).GetComponent<RectTransform>();
+			return manager.currentAnnotationBehaviours.Concat<Component>(manager.currentTextAnnotationBehaviours).Concat(manager.currentCommentBoxBehaviours)
+				.Select(c => first.parent.InverseTransformPoint(c.transform.position) - first.localPosition - (Vector3)first.rect.min).Select(v => new Vector2(Mathf.Round(v.x), Mathf.Round(v.y))).ToArray();
+		}
+
+		// Offline, a stamp, a text and a comment box are placed on the other sheet's page.
 		Row(manager, "Kept").GetComponent<Button>().onClick.Invoke();
-		Drop(new Vector3(300, 400));
-		Click(manager.StudioMenu, "Done");
+		Place(new Vector3(300, 400));
+		Vector2[] placed = OnScore();
 		Assert.Equal(("900|", "901|"), (PlayerPrefs.GetString("OfflineModifiedScoreIds"), PlayerPrefs.GetString("OfflineDeletedScoreIds")));
 		Assert.DoesNotContain(run.Requests, r => r.Contains("iSetAnnotationSheet") || r.Contains("iDeleteAnnotationSheet"));
 
@@ -264,12 +296,21 @@ public class AnnotationsTests
 		Until(run, () => manager.currentAnnotationBehaviours.SingleOrDefault() != null);
 		Assert.Equal(new Vector3(300, 440), manager.currentAnnotationBehaviours.Single().transform.position);
 
-		// In scroll mode (switched to in the studio) a stamp lands where it is let go on the score too.
+		// In scroll mode (switched to in the studio) they show on their notes, and a stamp lands where it is let go on the score too.
 		manager.StudioInitializer.OnSwitchToPageMode();
 		Until(run, () => run.Log.Contains("Scene loaded: Studio") && !StudioInitializerBehaviour.PPagingOn && AnnotationsManagerBehaviour.Instance != null);
 		run.RunFor(1);
 		manager = AnnotationsManagerBehaviour.Instance;
-		Drop(new Vector3(1200, 600));
+		Assert.Equal(placed, OnScore());
+		Place(new Vector3(1200, 600));
+		placed = OnScore();
+
+		// Back in page mode, those placed in scroll mode show on their notes too.
+		manager.StudioInitializer.OnSwitchToPageMode();
+		Until(run, () => run.Log.Count(l => l == "Scene loaded: StudioPage") == 3 && AnnotationsManagerBehaviour.Instance != null);
+		run.RunFor(1);
+		manager = AnnotationsManagerBehaviour.Instance;
+		Assert.Equal(placed, OnScore());
 		NoExceptions(run);
 	}
 
