@@ -855,13 +855,14 @@ public static class MelvotraScenes
 	}
 
 	/// <summary>
-	/// The music-theory guides: the intermediate guide that leads to the music-theory guide or to the drums guide (whose button finishes it);
+	/// The music-theory guides: the intermediate guide whose button leads to the music-theory guide or to the drums guide (whose button finishes it);
 	/// the music-theory guide's slides (an image frame, texts and recap buttons each) slide a page wide in its slider, with a pin per page;
 	/// its data holds a picture per exercise type; its exit button closes it.
 	/// </summary>
 	private static void MusicTheoryGuides(StudioPlayerBehaviour p, RectTransform canvas)
 	{
-		p.IntermediateMTGuidePopUp = Popup<Canvas>(canvas, typeof(IntermediateGuideBehaviour));
+		IntermediateGuideBehaviour intermediate = (p.IntermediateMTGuidePopUp = Popup<Canvas>(canvas, typeof(IntermediateGuideBehaviour))).GetComponent<IntermediateGuideBehaviour>();
+		Clicks(Shown<Button>(intermediate.transform).gameObject, intermediate.OnOpenExtraGuideClick);
 		Clicks(Shown<Button>((p.DrumsGuidePopUp = Popup<Canvas>(canvas)).transform).gameObject, p.OnDrumsGuideFinished);
 		MTStudioGuideBehaviour guide = (p.MTGuidePopUp = Popup<Canvas>(canvas, typeof(MTStudioGuideBehaviour))).GetComponent<MTStudioGuideBehaviour>();
 		guide.ExitButton = Shown<PopUpCanvasBackgroundButton>(guide.transform);

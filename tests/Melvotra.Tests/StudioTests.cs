@@ -376,7 +376,7 @@ public class StudioTests
 		// A music-theory rhythm exercise: the guide button opens the intermediate guide, whose button opens the music-theory guide on its first page.
 		player.OnGuideButtonClick();
 		Assert.True(player.IntermediateMTGuidePopUp.gameObject.activeSelf);
-		player.IntermediateMTGuidePopUp.GetComponent<IntermediateGuideBehaviour>().OnOpenExtraGuideClick();
+		player.IntermediateMTGuidePopUp.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
 		Assert.True(player.MTGuidePopUp.gameObject.activeSelf);
 		Assert.False(player.IntermediateMTGuidePopUp.gameObject.activeSelf);
 		Assert.Same(guide.ActivePin, guide.Pins[0].sprite);
@@ -399,7 +399,7 @@ public class StudioTests
 		}
 		player = Reopen(80103);
 		Assert.True(player.IntermediateMTGuidePopUp.gameObject.activeSelf);
-		player.IntermediateMTGuidePopUp.GetComponent<IntermediateGuideBehaviour>().OnOpenExtraGuideClick();
+		player.IntermediateMTGuidePopUp.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
 		Assert.Equal((false, true), (player.IntermediateMTGuidePopUp.gameObject.activeSelf, player.DrumsGuidePopUp.gameObject.activeSelf));
 		player.DrumsGuidePopUp.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
 		Assert.Equal((false, true), (player.DrumsGuidePopUp.gameObject.activeSelf, player.GuidePopUp.gameObject.activeSelf));
