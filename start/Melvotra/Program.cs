@@ -582,6 +582,7 @@ public static class MelvotraScenes
 			piano.VisualKeyboardFull = new Texture2D(1496, 200);
 			piano.KeyPrefab = Prefab<VisualPianoKeyBehaviour>().GetComponent<RectTransform>();
 			piano.BlackKeyPrefab = Prefab<VisualPianoKeyBehaviour>().GetComponent<RectTransform>();
+			VisualSettings(v, view);
 		});
 		Root<StudioMenuBehaviour>();
 		PlayerControls(UnityEngine.Object.FindObjectOfType<StudioPlayerBehaviour>(true), view);
@@ -954,6 +955,35 @@ public static class MelvotraScenes
 		}
 		(v.VisualTrumpetPrefab, v.VisualFlutePrefab, v.VisualSaxophonePrefab) = (Wind(DefaultInstrumentNames.Trumpet, 5), Wind(DefaultInstrumentNames.Flute, 14), Wind(DefaultInstrumentNames.Saxophone, 27));
 		(v.VisualClarinetPrefab, v.VisualRecorderPrefab, v.VisualOboePrefab) = (Wind(DefaultInstrumentNames.Clarinet, 48), Wind(DefaultInstrumentNames.Recorder, 12), Wind(DefaultInstrumentNames.Oboe, 17));
+	}
+
+	/// <summary>
+	/// The visual instruments' settings popups on the studio's canvas (built before the popup manager takes that canvas's popups): a choice (a
+	/// button with its checked or unchecked image) per caption or hand mode and a close button; the piano's: a button (with its label) per
+	/// names mode, the hide-names toggle, a caption per note and a background per black note, and its background closes it.
+	/// </summary>
+	private static void VisualSettings(VisualInstrumentsManagerBehaviour v, RectTransform canvas)
+	{
+		(Texture2D on, Texture2D off) = (new Texture2D(8, 8), new Texture2D(8, 8));
+		T Settings<T>(Func<T, UnityAction> close) where T : Component => With(Popup<Canvas>(canvas, typeof(T)).GetComponent<T>(), t => Clicks(Shown<Button>(t.transform).gameObject, close(t)));
+		System.Collections.Generic.List<RawImage> Choices(Component popup, int count, UnityAction<int> onClick) =>
+			Enumerable.Range(0, count).Select(i => With(Shown<RawImage>(popup.transform), image => Clicks(image.gameObject, () => onClick(i)))).ToList();
+		Canvas Guitar(GUITAR_TYPE type) => With(Settings<GuitarSettingsBehaviour>(g => g.ClosePopUp), g =>
+			(g.GuitarType, g.CheckedTexture, g.UncheckedTexture, g.CaptionToggleImages, g.HandToggleImages) = (type, on, off, Choices(g, 4, g.OnSetCaptionClick), Choices(g, 2, g.OnSetHandClick))).GetComponent<Canvas>();
+		(v.VisualGuitarSettingsCanvas, v.VisualBassSettingsCanvas, v.VisualUkuleleSettingsCanvas) = (Guitar(GUITAR_TYPE.Classic), Guitar(GUITAR_TYPE.Bass), Guitar(GUITAR_TYPE.Ukulele));
+		v.VisualViolinSettingsCanvas = With(Settings<ViolinSettingsBehaviour>(s => s.ClosePopUp), s =>
+			(s.CheckedTexture, s.UncheckedTexture, s.CaptionToggleImages) = (on, off, Choices(s, 4, s.OnSetCaptionClick))).GetComponent<Canvas>();
+		v.VisualDrumsSettingsCanvas = With(Settings<VisualDrumsSettingsBehaviour>(s => s.ClosePopUp), s =>
+			(s.CheckedTexture, s.UncheckedTexture, s.HandToggleImages) = (on, off, Choices(s, 2, s.OnSetHandClick))).GetComponent<Canvas>();
+		v.VisualWindInstrumentSettingsCanvas = With(Settings<VisualWindInstrumentSettingsBehaviour>(s => s.ClosePopUp), s =>
+			(s.CheckedTexture, s.UncheckedTexture, s.CaptionToggleImages) = (on, off, Choices(s, 4, s.OnSetCaptionClick))).GetComponent<Canvas>();
+		PianoSettingsBehaviour piano = Settings<PianoSettingsBehaviour>(s => Shown<PopUpCanvasBackgroundButton>(s.transform).OnClick);
+		v.VisualPianoSettingsCanvas = piano.GetComponent<Canvas>();
+		piano.HideCaptions = Toggle(piano.transform, _ => piano.OnHideCaptionsToggleClick());
+		piano.NamesModeBGs = Enumerable.Range(0, 3).Select(i => With(Shown<Image>(piano.transform), bg => Clicks(bg.gameObject, () => piano.OnCaptionNamesModeSelected(i)))).ToArray();
+		piano.NamesModeTexts = piano.NamesModeBGs.Select(bg => Shown<Text>(bg.transform)).ToArray();
+		piano.PianoVisualCaptions = Enumerable.Range(0, 12).Select(i => Shown<Text>(piano.transform)).ToArray();
+		piano.BlackNoteCaptionBackgrounds = Enumerable.Range(0, 5).Select(i => Shown<RectTransform>(piano.transform).gameObject).ToArray();
 	}
 
 	/// <summary>

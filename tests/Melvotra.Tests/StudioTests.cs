@@ -297,6 +297,13 @@ public class StudioTests
 		instruments.ShowHideVisualInstrument();
 		Assert.Equal(1, PlayerPrefs.GetInt("DisplayVisualInstrument"));
 		Until(run, () => instruments.VisualPiano.gameObject.activeInHierarchy);
+		// Its settings button opens its settings, where the German names are chosen and kept; a button closes them.
+		instruments.VisualPiano.OpenSettings();
+		PianoSettingsBehaviour settings = instruments.VisualPianoSettingsCanvas.GetComponent<PianoSettingsBehaviour>();
+		settings.NamesModeBGs[1].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Assert.Equal((true, 1, "H"), (settings.gameObject.activeSelf, PlayerPrefs.GetInt("VisualPianoCaptionsMode"), settings.PianoVisualCaptions[11].text));
+		settings.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+		Assert.False(settings.gameObject.activeSelf);
 
 		// While the score plays, the piano lights the keys of the notes played.
 		player.PlayToggle.isOn = true;
@@ -314,8 +321,19 @@ public class StudioTests
 			instruments = player.VisualInstrumentsManager;
 			MonoBehaviour shown = id == 287 ? instruments.VisualDrums : instruments.VisualFlute;
 			Assert.Equal((id, true), (instruments.CurrentVisualInstrumentId, shown.gameObject.activeInHierarchy));
+			if (shown is WindVisualInstrumentBehaviour flute)
+			{
+				// The flute's settings button opens its settings, where its note name is hidden (kept), and a button closes them.
+				flute.OpenSettings();
+				VisualWindInstrumentSettingsBehaviour wind = instruments.VisualWindInstrumentSettingsCanvas.GetComponent<VisualWindInstrumentSettingsBehaviour>();
+				wind.CaptionToggleImages[0].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+				Assert.Equal((true, wind.CheckedTexture), (wind.gameObject.activeSelf, wind.CaptionToggleImages[0].texture));
+				wind.GetComponentInChildren<UnityEngine.UI.Button>().onClick.Invoke();
+				Assert.Equal((0, false), (PlayerPrefs.GetInt("VisualFluteCaptionMode"), wind.gameObject.activeSelf));
+			}
 			player.PlayToggle.isOn = true;
 			Until(run, () => shown.GetComponentsInChildren<DefaultVisualInstrumentKeyBehaviour>().Any(k => k.Highlight.gameObject.activeInHierarchy), 20);
+			Assert.False(shown is WindVisualInstrumentBehaviour playing && playing.NoteDisplayText.transform.parent.gameObject.activeSelf);
 		}
 		NoExceptions(run);
 	}
