@@ -313,9 +313,7 @@ public class StudioTests
 		// lights the pads or keys of the notes played.
 		foreach ((int song, int id) in new[] { (80103, 287), (80104, 44) })
 		{
-			int shops = run.Log.Count(l => l == "Scene loaded: ShopRedesign");
-			UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().OnReturnToShopButtonClick();
-			Until(run, () => run.ShopIsUp && run.Log.Count(l => l == "Scene loaded: ShopRedesign") > shops);
+			BackToShop(run);
 			DownloadScore(run, song);
 			player = OpenInStudio(run, song, started: true);
 			instruments = player.VisualInstrumentsManager;
@@ -410,9 +408,7 @@ public class StudioTests
 		// page on the desktop), which its exit button closes.
 		StudioPlayerBehaviour Reopen(int song)
 		{
-			int shops = run.Log.Count(l => l == "Scene loaded: ShopRedesign");
-			UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().OnReturnToShopButtonClick();
-			Until(run, () => run.ShopIsUp && run.Log.Count(l => l == "Scene loaded: ShopRedesign") > shops);
+			BackToShop(run);
 			return OpenInStudio(run, song, started: true);
 		}
 		player = Reopen(80103);
@@ -701,6 +697,14 @@ public class StudioTests
 		return StudioPlayerBehaviour.Instance;
 	}
 
+	/// <summary>Goes back to the shop by the studio's button and runs the app until the shop is up again.</summary>
+	private static void BackToShop(MelvotraRun run)
+	{
+		int shops = run.Log.Count(l => l == "Scene loaded: ShopRedesign");
+		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().OnReturnToShopButtonClick();
+		Until(run, () => run.ShopIsUp && run.Log.Count(l => l == "Scene loaded: ShopRedesign") > shops);
+	}
+
 	/// <summary>
 	/// Starts the app and, in five studio sessions, opens the stored song, plays it with space past the play time that counts a session for its review
 	/// (the score's end time, shorter than three minutes), pauses and goes back to the shop: the song's next opening is its rating check's.
@@ -718,9 +722,7 @@ public class StudioTests
 			Input.ReleaseKey(KeyCode.Space);
 			Until(run, () => !player.IsPlaying);
 			Assert.Equal(session, PlayerPrefs.GetInt("NumberOfOpeningsForSongWithId" + songId));
-			int shops = run.Log.Count(l => l == "Scene loaded: ShopRedesign");
-			UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().OnReturnToShopButtonClick();
-			Until(run, () => run.ShopIsUp && run.Log.Count(l => l == "Scene loaded: ShopRedesign") > shops);
+			BackToShop(run);
 		}
 	}
 }
