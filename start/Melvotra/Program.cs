@@ -1203,8 +1203,8 @@ public static class MelvotraScenes
 
 	/// <summary>
 	/// The new player's screen, a canvas that the renderer's camera renders: the score's lines stacked from its top, centred, as wide as the scores are
-	/// on screen (their ScoreOnScreenWidth, 1024: the renderer scales the annotations by the container's width over it, while the lines keep their
-	/// on-screen heights), the editor
+	/// on screen (SETTINGS.SCORE_IMAGE_WIDTH, the studio's score width and the scores' ScoreOnScreenWidth: the renderer scales the annotations by the
+	/// container's width over it, while the lines keep their on-screen heights), the editor
 	/// over it (its blocker the screen, its accepted area the score), and the toolbar with its colours and its palette of a text field and a comment
 	/// box at the screen's left; the line prefab (its image, annotations and ray target over the line), the marker prefab's line and the text prefab's
 	/// input field with its caret.
@@ -1214,7 +1214,7 @@ public static class MelvotraScenes
 		RectTransform canvas = SceneCanvas();
 		canvas.GetComponent<Canvas>().worldCamera = renderer.ScoreRenderingCamera;
 		RectTransform scores = Shown<RectTransform>(canvas);
-		(scores.anchorMin, scores.anchorMax, scores.pivot, scores.sizeDelta) = (new Vector2(0.5f, 1), new Vector2(0.5f, 1), new Vector2(0.5f, 1), new Vector2(1024, 0));
+		(scores.anchorMin, scores.anchorMax, scores.pivot, scores.sizeDelta) = (new Vector2(0.5f, 1), new Vector2(0.5f, 1), new Vector2(0.5f, 1), new Vector2(SETTINGS.SCORE_IMAGE_WIDTH, 0));
 		Wire(renderer, "_scoresContainer", scores);
 		editor.transform.SetParent(canvas, false);
 		Wire(editor, "_bgBlocker", Stretched(Shown<Image>(Stretched(editor, Vector2.zero).transform), Vector2.zero));

@@ -419,14 +419,17 @@ public class AnnotationsTests
 		NoExceptions(run);
 	}
 
-	// G6: the studio's overlay back to the new player on Ode to Joy with the first of Ann's two sheets (its list holds both); in edit mode its stamp shows where the studio and the baked
-	// image put it, two marker strokes, two text fields dragged onto the score and typed, and two comment boxes; an undo and a redo; leaving edit mode stores the sheet, sends it to the
-	// server and bakes its line with the strokes where they were drawn; the list's second sheet is then shown.
+	// G6: the studio's overlay back to the new player on Ode to Joy with the first of Ann's two sheets (its list holds both); in edit mode its stamp shows where the studio shows it,
+	// two marker strokes (stored where drawn), two text fields dragged onto the score and typed, and two comment boxes; an undo and a redo; leaving edit mode stores the sheet, sends
+	// it to the server and bakes its line with the strokes where they were drawn; the list's second sheet is then shown.
 	private static void EditInNewPlayer()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		// The studio's list chooses the first of the score's two sheets.
-		Row(InStudio(run, false, ServerSheet(900, Email, "Edits", "[{\"i\":\"3\",\"x\":\"450\",\"y\":\"25\"}]"), ServerSheet(901, Email, "Second", "[]")), "Edits").GetComponent<Button>().onClick.Invoke();
+		// The studio's list chooses the first of the score's two sheets, whose stamp shows on the page.
+		AnnotationsManagerBehaviour manager = InStudio(run, false, ServerSheet(900, Email, "Edits", "[{\"i\":\"3\",\"x\":\"450\",\"y\":\"25\"}]"), ServerSheet(901, Email, "Second", "[]"));
+		Row(manager, "Edits").GetComponent<Button>().onClick.Invoke();
+		Until(run, () => manager.currentAnnotationBehaviours.SingleOrDefault() != null);
+		var inStudio = Shown(manager.PScroller.CurPage.ScalableContainer, manager.PScroller.CurPage.ScoreLinesInside[0], manager.currentAnnotationBehaviours.Single().transform.position);
 		ScorePlayerManager player = GoBackToNewPlayer(run);
 		Until(run, () => player.Score != null);
 		AnnotationEditingUiManager ui = AnnotationEditingUiManager.Instance;
@@ -451,19 +454,15 @@ public class AnnotationsTests
 			Input.ReleaseMouseButton(0);
 			editor.OnPointerUp(At(new Vector2(800, top)));
 		}
-		// A screen point over the shown line, in score units from the line's left and bottom (the score's only line).
-		Vector2 OnLine(Vector3 point)
-		{
-			var image = UnityEngine.Object.FindObjectOfType<Melvotra.ScorePlayer.Drawing.ScoreLineImageRenderingBehaviour>();
-			Vector3[] corners = new Vector3[4];
-			((RectTransform)image.transform).GetWorldCorners(corners);
-			return (Vector2)(point - corners[0]) / (Vector2)(corners[2] - corners[0]) * new Vector2(player.Score.ScoreOnScreenWidth, player.Score.ScoreOnScreenHeight[0]);
-		}
+		// Where a screen point shows on the new player's score and its line (the score's only line).
+		(Vector2Int score, Vector2Int line) InPlayer(Vector3 point) => Shown(player.ScoreRenderer.ContainerRectTransform,
+			(RectTransform)UnityEngine.Object.FindObjectOfType<Melvotra.ScorePlayer.Drawing.ScoreLineImageRenderingBehaviour>().transform, point);
 		Part<Toggle>("_editModeToggle").isOn = true;
 		run.RunFor(1);
 
-		// The stamp, stored at (900, 50) (from the score's left, up from its bottom; the server's (450, 25) in web units), shows there on the line, as the studio and the baked image put it.
-		Assert.Equal(new Vector2Int(900, 50), Vector2Int.RoundToInt(OnLine(UnityEngine.Object.FindObjectOfType<BasicAnnotationBehaviour>().transform.position)));
+		// The stamp, stored at (900, 50) (from the score's left, up from its bottom; the server's (450, 25) in web units), shows where the studio shows it, on the score and on its line.
+		Assert.Equal((new Vector2Int(900, 50), new Vector2Int(900, 50)), inStudio);
+		Assert.Equal(inStudio, InPlayer(UnityEngine.Object.FindObjectOfType<BasicAnnotationBehaviour>().transform.position));
 
 		// Two marker strokes across the score's first line (the screen's top 300 pixels): press, drag right, release.
 		Part<Toggle>("_markerToggle").isOn = true;
@@ -471,6 +470,7 @@ public class AnnotationsTests
 		Stroke(1000);
 		Stroke(900);
 		Assert.Equal((2, 4), (player.CurrentAnnotationSheet.Lines.Count, Undos())); // each stroke: its creation and its points
+		Assert.Equal(InPlayer(new Vector2(600, 1000)).line, Vector2Int.RoundToInt(player.CurrentAnnotationSheet.Lines[0].Position)); // stored where it was drawn
 		Part<Toggle>("_markerToggle").isOn = false;
 		run.RunFor(0.1f);
 
@@ -510,7 +510,7 @@ public class AnnotationsTests
 			FileUtils.LoadXmlFile<Melvotra.ScorePlayer.Storage.BakedAnnotationsMetadata>(metadata).AnnotationsHash);
 		// The baked line has the first stroke where it was drawn over the line and the plain one has none.
 		(Texture2D line, Texture2D baked) = PlainAndBakedLine(Path.Combine(Path.GetDirectoryName(metadata), ScoreId + "_0.png"));
-		Vector2Int drawn = Vector2Int.RoundToInt(OnLine(new Vector2(700, 1000)) * line.width / player.Score.ScoreOnScreenWidth);
+		Vector2Int drawn = Vector2Int.RoundToInt((Vector2)InPlayer(new Vector2(700, 1000)).line * line.width / player.Score.ScoreOnScreenWidth);
 		Assert.NotEqual(line.GetPixel(drawn.x, drawn.y), baked.GetPixel(drawn.x, drawn.y));
 
 		// Picking the second sheet in the list shows that sheet.
@@ -560,6 +560,21 @@ public class AnnotationsTests
 	}
 
 	// ----- helpers -----
+
+	/// <summary>
+	/// Where a point shows on a shown score: its offset from the bottom left of its line as shown, in the score's units across the score's shown width (the studio's score is
+	/// SETTINGS.SCORE_IMAGE_WIDTH wide) and across the line's shown size (its ScoreOnScreenWidth by its height).
+	/// </summary>
+	private static (Vector2Int score, Vector2Int line) Shown(RectTransform score, RectTransform line, Vector3 point)
+	{
+		Vector3[] s = new Vector3[4], l = new Vector3[4];
+		score.GetWorldCorners(s);
+		line.GetWorldCorners(l);
+		Vector2 offset = point - l[0];
+		Melvotra.Model.Studio.Score shown = StudioDataHolderBehaviour.Instance.CurrentScore;
+		return (Vector2Int.RoundToInt(offset / (s[2].x - s[0].x) * SETTINGS.SCORE_IMAGE_WIDTH),
+			Vector2Int.RoundToInt(offset / (Vector2)(l[2] - l[0]) * new Vector2(shown.ScoreOnScreenWidth, shown.ScoreOnScreenHeight[0])));
+	}
 
 	/// <summary>The score's first line image as stored, and its baked copy (the file given).</summary>
 	private static (Texture2D line, Texture2D baked) PlainAndBakedLine(string bakedFile)
