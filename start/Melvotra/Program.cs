@@ -1205,9 +1205,9 @@ public static class MelvotraScenes
 	/// The new player's screen, a canvas that the renderer's camera renders: the score's lines stacked from its top, centred, as wide as the scores are
 	/// on screen (SETTINGS.SCORE_IMAGE_WIDTH, the studio's score width and the scores' ScoreOnScreenWidth: the renderer scales the annotations by the
 	/// container's width over it, while the lines keep their on-screen heights), the editor
-	/// over it (its blocker the screen, its accepted area the score), and the toolbar with its colours and its palette of a text field and a comment
-	/// box at the screen's left; the line prefab (its image, annotations and ray target over the line), the marker prefab's line and the text prefab's
-	/// input field with its caret.
+	/// over it (its blocker the screen, its accepted area the score), and the toolbar with its colours and its palette of a text field, a comment
+	/// box and the studio's annotate panel's six stamps at the screen's left; the line prefab (its image, annotations and ray target over the line), the
+	/// marker prefab's line and the text prefab's input field with its caret.
 	/// </summary>
 	private static void NewPlayerScreen(Melvotra.ScorePlayer.Rendering.ScoreRenderer renderer, ScoreAnnotationsEditor editor, AnnotationEditingUiManager ui, StudioPoolingManager pools)
 	{
@@ -1239,11 +1239,12 @@ public static class MelvotraScenes
 		Wire(colours, "_colorTogglePrefab", Prefab<Toggle>());
 		Wire(ui, "_colorChoiceProvider", colours);
 		RectTransform palette = Shown<RectTransform>(ui.transform);
-		(palette.anchorMin, palette.anchorMax, palette.pivot, palette.sizeDelta) = (new Vector2(0, 0.5f), new Vector2(0, 0.5f), new Vector2(0, 0.5f), new Vector2(100, 200));
-		foreach (DraggableAnnotationBase item in new DraggableAnnotationBase[] { Shown<TextFieldDraggableAnnotation>(palette), Shown<CommentDraggableAnnotation>(palette) })
+		(palette.anchorMin, palette.anchorMax, palette.pivot, palette.sizeDelta) = (new Vector2(0, 0.5f), new Vector2(0, 0.5f), new Vector2(0, 0.5f), new Vector2(100, 800));
+		foreach (DraggableAnnotationBase item in new DraggableAnnotationBase[] { Shown<TextFieldDraggableAnnotation>(palette), Shown<CommentDraggableAnnotation>(palette) }
+			.Concat(Enumerable.Range(1, 6).Select(id => With(Shown<BasicDraggableAnnotation>(palette), stamp => Wire(stamp, "_imageId", id)))))
 		{
 			Shown<Image>(item.transform);
-			((RectTransform)item.transform).anchoredPosition = new Vector2(0, 50 - 100 * item.transform.GetSiblingIndex());
+			((RectTransform)item.transform).anchoredPosition = new Vector2(0, 350 - 100 * item.transform.GetSiblingIndex());
 		}
 		Wire(ui, "_draggableAnnotationHolder", palette);
 	}

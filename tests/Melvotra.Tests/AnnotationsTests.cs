@@ -52,7 +52,7 @@ public class AnnotationsTests
 	public void GoingBackToTheNewPlayerBakesTheSheetsStampIntoItsScoreLine() => FreshApp.Run(GetType(), nameof(BakeInNewPlayer));
 
 	[Fact]
-	public void TheNewPlayerEditsTheStudiosSheetWithMarkersTextsAndCommentsUndoRedoAndStoresAndSendsIt() => FreshApp.Run(GetType(), nameof(EditInNewPlayer));
+	public void TheNewPlayerEditsTheStudiosSheetWithMarkersTextsAndCommentsUndoRedoAndStoresAndSendsIt() => FreshApp.RunAfter(GetType(), nameof(EditInNewPlayer), nameof(StampInStudio));
 
 	// Rules the jobs rest on.
 	[Fact]
@@ -420,16 +420,17 @@ public class AnnotationsTests
 	}
 
 	// G6: the studio's overlay back to the new player on Ode to Joy with the first of Ann's two sheets (its list holds both); in edit mode its stamp shows where the studio shows it,
-	// two marker strokes (stored where drawn), two text fields dragged onto the score and typed, and two comment boxes; an undo and a redo; leaving edit mode stores the sheet, sends
-	// it to the server and bakes its line with the strokes where they were drawn; the list's second sheet is then shown.
-	private static void EditInNewPlayer()
+	// two marker strokes (stored where drawn), two text fields dragged onto the score and typed, and two comment boxes; an undo and a redo; a stamp of the palette dropped on the line;
+	// leaving edit mode stores the sheet, sends it to the server and bakes its line with the strokes where they were drawn; the list's second sheet is then shown.
+	private static void EditInNewPlayer(string root)
 	{
-		using MelvotraRun run = new MelvotraRun();
+		using MelvotraRun run = new MelvotraRun(root) { NextStart = true };
 		// The studio's list chooses the first of the score's two sheets, whose stamp shows on the page.
 		AnnotationsManagerBehaviour manager = InStudio(run, false, ServerSheet(900, Email, "Edits", "[{\"i\":\"3\",\"x\":\"450\",\"y\":\"25\"}]"), ServerSheet(901, Email, "Second", "[]"));
 		Row(manager, "Edits").GetComponent<Button>().onClick.Invoke();
 		Until(run, () => manager.currentAnnotationBehaviours.SingleOrDefault() != null);
 		var inStudio = Shown(manager.PScroller.CurPage.ScalableContainer, manager.PScroller.CurPage.ScoreLinesInside[0], manager.currentAnnotationBehaviours.Single().transform.position);
+		int[] studioStamps = manager.AnnotationCreationsOnPanel.Select(s => s.ImageId).ToArray();
 		ScorePlayerManager player = GoBackToNewPlayer(run);
 		Until(run, () => player.Score != null);
 		AnnotationEditingUiManager ui = AnnotationEditingUiManager.Instance;
@@ -475,12 +476,14 @@ public class AnnotationsTests
 		run.RunFor(0.1f);
 
 		// Two text fields and two comment boxes dragged from the palette onto the score; each text field clicked, typed and left.
-		foreach ((DraggableAnnotationBase item, float left) in ui.GetComponentsInChildren<DraggableAnnotationBase>().SelectMany(i => new[] { (i, 700f), (i, 1100f) }))
+		void Drop(DraggableAnnotationBase item, Vector2 at)
 		{
 			item.OnBeginDrag(At(item.RectTransform.position));
-			item.OnDrag(At(new Vector2(left, 950)));
-			item.OnEndDrag(At(new Vector2(left, 950)));
+			item.OnDrag(At(at));
+			item.OnEndDrag(At(at));
 		}
+		foreach ((DraggableAnnotationBase item, float left) in ui.GetComponentsInChildren<DraggableAnnotationBase>().Where(i => i is not BasicDraggableAnnotation).SelectMany(i => new[] { (i, 700f), (i, 1100f) }))
+			Drop(item, new Vector2(left, 950));
 		Assert.Equal((2, 2, 8), (player.CurrentAnnotationSheet.TextAnnotations.Count, player.CurrentAnnotationSheet.CommentBoxes.Count, Undos()));
 		TMPro.TMP_InputField[] fields = UnityEngine.Object.FindObjectsOfType<TextFieldAnnotationBehaviour>().Select(t => t.GetComponentInChildren<TMPro.TMP_InputField>()).ToArray();
 		foreach ((TMPro.TMP_InputField field, string typed) in fields.Zip(new[] { "dolce", "forte" }))
@@ -496,6 +499,13 @@ public class AnnotationsTests
 		Assert.Equal((9, 1, ""), (Undos(), AnnotationUndoManager.Instance.AmountOfRedoDiffs, fields[1].text));
 		Part<Button>("_redoButton").onClick.Invoke();
 		Assert.Equal((10, 0, "forte"), (Undos(), AnnotationUndoManager.Instance.AmountOfRedoDiffs, fields[1].text));
+
+		// The palette holds the studio's stamps; the last, dragged onto the line, is stored where it is dropped: (900, 150) on the line.
+		BasicDraggableAnnotation[] stamps = ui.GetComponentsInChildren<BasicDraggableAnnotation>();
+		Assert.Equal(studioStamps, stamps.Select(s => s.ImageId));
+		Drop(stamps.Last(), new Vector2(1092, 930));
+		var dropped = player.CurrentAnnotationSheet.Annotations.Last();
+		Assert.Equal((stamps.Last().ImageId, new Vector2Int(900, 150), new Vector2Int(900, 150)), (dropped.ImageId, Vector2Int.RoundToInt(dropped.Position), InPlayer(new Vector2(1092, 930)).line));
 
 		// Leaving edit mode stores the sheet, sends it to the server and bakes the score's line with its new annotations.
 		Part<Toggle>("_editModeToggle").isOn = false;
@@ -530,6 +540,19 @@ public class AnnotationsTests
 		Until(run, () => run.Requests.Count(r => r.Contains("iSetAnnotationSheet -> 200")) == 3);
 		int SentLines(int id) => Newtonsoft.Json.Linq.JObject.Parse(run.Store.Read(s => s.AnnotationSheets.Single(a => a.Id == id)).Data)["lines"].Count();
 		Assert.Equal(new[] { (900, 3, 3), (901, 1, 1) }, ProductDownloaderBehaviour.LoadLocalStudioDataById(SongId).Scores[0].AnnotationSheets.Select(l => (l.ServerId, l.Lines.Count, SentLines(l.ServerId))));
+		NoExceptions(run);
+	}
+
+	// The next start: in the studio, the sheet's stamp dropped in the new player shows where it was dropped, on the score and on its line.
+	private static void StampInStudio(string root)
+	{
+		using MelvotraRun run = new MelvotraRun(root);
+		StartInShop(run);
+		AnnotationsManagerBehaviour manager = OpenScore(run);
+		Row(manager, "Edits").GetComponent<Button>().onClick.Invoke();
+		Until(run, () => manager.currentAnnotationBehaviours.Count == 2 && manager.currentAnnotationBehaviours.All(a => a != null));
+		Assert.Equal((new Vector2Int(900, 150), new Vector2Int(900, 150)), Shown(manager.PScroller.CurPage.ScalableContainer, manager.PScroller.CurPage.ScoreLinesInside[0],
+			manager.currentAnnotationBehaviours[manager.currentAnnotations.FindIndex(a => a.ImageId == 6)].transform.position));
 		NoExceptions(run);
 	}
 
