@@ -656,10 +656,12 @@ public static class MelvotraScenes
 		// The prefabs: a stamp (its image and touch zone), a stroke (its line and hit area), a text, a comment box, the text being typed.
 		m.AnnotationPrefab = Prefab<AnnotationBehaviour>(typeof(Image), typeof(CanvasGroup));
 		Shown<RectTransform>(m.AnnotationPrefab.transform);
-		m.LinePrefab = drawer.LinePrefab = Prefab<LineBehaviour>(typeof(LineRenderer), typeof(RawImage));
+		m.LinePrefab = drawer.LinePrefab = Prefab<LineBehaviour>(typeof(LineRenderer));
+		Shown<RawImage>(m.LinePrefab.transform).rectTransform.pivot = Vector2.zero; // the hit area, placed from its corner about the stroke's points
 		m.TextAnnotationPrefab = Prefab<TextAnnotationBehaviour>();
 		m.CommentBoxPrefab = creator.CommentBoxPrefab = Prefab<CommentBoxBehaviour>(typeof(RawImage));
-		// A text and a comment box are placed from the score's bottom left corner (a page places them from its top left).
+		// A stroke, a text and a comment box are placed from the score's bottom left corner (a page places them from its top left).
+		m.LinePrefab.GetComponent<RectTransform>().anchorMin = m.LinePrefab.GetComponent<RectTransform>().anchorMax = Vector2.zero;
 		m.TextAnnotationPrefab.GetComponent<RectTransform>().anchorMin = m.TextAnnotationPrefab.GetComponent<RectTransform>().anchorMax = Vector2.zero;
 		m.CommentBoxPrefab.GetComponent<RectTransform>().anchorMin = m.CommentBoxPrefab.GetComponent<RectTransform>().anchorMax = Vector2.zero;
 		creator.TextAnnotationCreationPrefab = Prefab<TextAnnotationCreationBehaviour>();
@@ -903,9 +905,9 @@ public static class MelvotraScenes
 			names.NoteNamesBGs.Add(background);
 			names.NoteNamesTexts.Add(Shown<TMPro.TextMeshProUGUI>(background.transform));
 		}
-		// A note name (a prefab) is placed by its own rect.
+		// A note name (a prefab) is placed by its own rect, from the score's bottom left corner (a page places it from its top left).
 		NoteNameBehaviour name = UnityEngine.Object.FindObjectOfType<AnnotationsManagerBehaviour>(true).NoteNamePrefab = Prefab<NoteNameBehaviour>();
-		name.MyRect = name.GetComponent<RectTransform>();
+		(name.MyRect = name.GetComponent<RectTransform>()).anchorMin = name.MyRect.anchorMax = Vector2.zero;
 		NoteNamesEditPanelBehaviour edit = Shown<NoteNamesEditPanelBehaviour>(settings.transform);
 		edit.VerticalPosSlider = Slider(edit.transform, edit.OnVerticalPosValueChanged, null, edit.OnVerticalPosEndSlide);
 		edit.FontSlider = Slider(edit.transform, edit.OnFontSliderValueChanged, null, edit.OnFontEndSlide);

@@ -246,10 +246,22 @@ public class AnnotationsTests
 			Assert.Equal(at + (Vector3)SETTINGS.ANNOTATION_DRAG_OFFSET, manager.currentAnnotationBehaviours.Last().transform.position);
 		}
 
-		// Then a text typed where the score is clicked beside it and a comment box added by its panel (titled), and the edit is done.
+		// Then a stroke drawn beside it (down past the score, then sharply right: a line of its own from there; a page ends the stroke at its edge, the scroll view keeps both
+		// lines, whichever of them the pointer puts on the score), a text typed where the score is clicked beside it
+		// and a comment box added by its panel (titled), and the edit is done.
 		void Place(Vector3 at)
 		{
 			Drop(at);
+			manager.StudioMenu.OnSelectMenu((int)STUDIO_MENUS.Draw);
+			run.RunFor(0.2f);
+			Input.mousePosition = at + new Vector3(40, 100);
+			manager.VectorDrawer.OnPointerDown();
+			foreach (Vector3 to in new[] { new Vector3(40, -400), new Vector3(100, -400) })
+			{
+				Input.mousePosition = at + to;
+				manager.VectorDrawer.OnDrad();
+			}
+			manager.VectorDrawer.OnPointerUp();
 			manager.StudioMenu.OnSelectMenu((int)STUDIO_MENUS.Text);
 			run.RunFor(0.2f);
 			TextAnnotationCreatorBehaviour creator = manager.StudioMenu.TextAnnotationCreator;
@@ -268,13 +280,15 @@ public class AnnotationsTests
 			Click(manager.StudioMenu, "Done");
 		}
 
-		// Where the sheet's stamps, texts and comment boxes show on the score: their offsets from the bottom left corner of the first measure's button (the one button of the score shown),
-		// in its page's or scroll content's units.
+		// Where the sheet's stamps, strokes, texts and comment boxes show on the score: their offsets from the bottom left corner of the first measure's button (the one button of the score shown),
+		// in its page's or scroll content's units (the strokes on the score: the scroll view shows those off it too).
 		Vector2[] OnScore()
 		{
-			Until(run, () => manager.currentCommentBoxBehaviours.Concat<Component>(manager.currentTextAnnotationBehaviours).Concat(manager.currentAnnotationBehaviours).All(c => c != null));
+			Component[] Shown() => manager.currentAnnotationBehaviours.Concat<Component>(manager.currentLineBehaviours.Where(l => l != null && (StudioInitializerBehaviour.PPagingOn
+				|| manager.ScoresContainer.rect.Contains(manager.ScoresContainer.InverseTransformPoint(l.transform.position))))).Concat(manager.currentTextAnnotationBehaviours).Concat(manager.currentCommentBoxBehaviours).ToArray();
+			Until(run, () => Shown().All(c => c != null));
 			RectTransform first = UnityEngine.Object.FindObjectsOfType<MeasureButtonBehaviour>().Single(b => b.CorrespondingMeasureId == 0).GetComponent<RectTransform>();
-			return manager.currentAnnotationBehaviours.Concat<Component>(manager.currentTextAnnotationBehaviours).Concat(manager.currentCommentBoxBehaviours)
+			return Shown()
 				.Select(c => first.parent.InverseTransformPoint(c.transform.position) - first.localPosition - (Vector3)first.rect.min).Select(v => new Vector2(Mathf.Round(v.x), Mathf.Round(v.y))).ToArray();
 		}
 
@@ -311,6 +325,7 @@ public class AnnotationsTests
 		run.RunFor(1);
 		manager = AnnotationsManagerBehaviour.Instance;
 		Assert.Equal(placed, OnScore());
+		Assert.Equal(2, manager.currentLineBehaviours.Count(l => l != null)); // a stroke of each mode
 		NoExceptions(run);
 	}
 

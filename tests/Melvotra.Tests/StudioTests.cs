@@ -350,12 +350,12 @@ public class StudioTests
 		settings.NoteNamesSettingGroup.NoteNamesBGs[(int)Melvotra.NoteNameUtils.NotationTypes.German].GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
 		Assert.Equal((1, 1), (PlayerPrefs.GetInt("ShowNoteNames"), PlayerPrefs.GetInt("MelvotraNotationType")));
 
-		// In page mode (a new user's) the page shows them, each centred on its note's highlight, in its measure.
-		PPageBehaviour page = player.PScroller.CurPage;
-		NoteNameBehaviour[] Names() => page.ScalableContainer.GetComponentsInChildren<NoteNameBehaviour>();
-		bool OnTheirNotes() => Names().Length == 16 && Names().Zip(player.CurrentPartitionData.Measures.SelectMany((m, i) => m.VisualNotes.Select(n => (n.PosX, measure: (RectTransform)page.MeasuresInside[i].transform))),
-			(name, note) => (name: (RectTransform)name.transform, note)).All(x => x.name.anchoredPosition.x == x.note.PosX + 9.5f
-			&& x.name.anchoredPosition.y > x.note.measure.anchoredPosition.y && x.name.anchoredPosition.y < x.note.measure.anchoredPosition.y + x.note.measure.sizeDelta.y);
+		// In page mode (a new user's) the page shows them, each centred on its note's highlight, in its measure (its button's place and size: both placed in the page or the scroll view).
+		Transform shown = player.PScroller.CurPage.ScalableContainer;
+		NoteNameBehaviour[] Names() => shown.GetComponentsInChildren<NoteNameBehaviour>();
+		RectTransform Measure(int id) => (RectTransform)shown.GetComponentsInChildren<MeasureButtonBehaviour>().Single(b => b.CorrespondingMeasureId == id).transform;
+		bool OnTheirNotes() => Names().Length == 16 && Names().Zip(player.CurrentPartitionData.Measures.SelectMany((m, i) => m.VisualNotes.Select(n => (x: n.PosX - m.PosStartX, measure: Measure(i)))),
+			(name, note) => (at: name.transform.localPosition - note.measure.localPosition, note)).All(x => Mathf.Abs(x.at.x - x.note.x - 9.5f) < 0.01f && x.at.y > 0 && x.at.y < x.note.measure.sizeDelta.y);
 		Until(run, OnTheirNotes);
 		Assert.Equal("E", Names()[0].MyText.text);
 
@@ -370,6 +370,16 @@ public class StudioTests
 		// Names off: the page drops them.
 		settings.NoteNamesSettingGroup.ShowNoteNames.isOn = false;
 		Until(run, () => Names().Length == 0);
+
+		// In scroll mode (switched to in the studio), names on again: the scroll view shows them on their notes too.
+		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().OnSwitchToPageMode();
+		Until(run, () => run.Log.Contains("Scene loaded: Studio") && StudioPlayerBehaviour.Instance != null);
+		(player = StudioPlayerBehaviour.Instance).OnSettingsButtonClick();
+		settings = player.SettingsPopUp.GetComponent<SettingsPopupBehaviour>();
+		Until(run, () => settings.NoteNamesSettingGroup.gameObject.activeInHierarchy);
+		settings.NoteNamesSettingGroup.ShowNoteNames.isOn = true;
+		shown = player.ScoresContainer;
+		Until(run, OnTheirNotes);
 		NoExceptions(run);
 	}
 
