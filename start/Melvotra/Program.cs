@@ -584,7 +584,7 @@ public static class MelvotraScenes
 			piano.BlackKeyPrefab = Prefab<VisualPianoKeyBehaviour>().GetComponent<RectTransform>();
 			VisualSettings(v, view);
 		});
-		Root<StudioMenuBehaviour>();
+		Root<StudioMenuBehaviour>(typeof(Canvas));
 		PlayerControls(UnityEngine.Object.FindObjectOfType<StudioPlayerBehaviour>(true), view);
 		VisualInstruments(UnityEngine.Object.FindObjectOfType<VisualInstrumentsManagerBehaviour>(true), view);
 		Root<PrintingManagerBehaviour>();
@@ -608,8 +608,8 @@ public static class MelvotraScenes
 		AnnotationsManagerBehaviour m = s.AnnotationManager;
 		StudioMenuBehaviour menu = m.StudioMenu = UnityEngine.Object.FindObjectOfType<StudioMenuBehaviour>();
 		menu.CurrentState = STUDIO_MENUS.Main; // the studio opens in its main menu
-		// The menu lies at the screen's top: its tools' panels show a panel high under the top, centred over the score (a stamp is dragged down from there onto it).
-		menu.GetComponent<RectTransform>().anchoredPosition = new Vector2(960, 1080 - menu.PanelHeight);
+		// The menu is a canvas of its own (the menu camera's) as many units across as the score view: its tools' panels show hanging from its top, over the score (a stamp is dragged down from there onto it).
+		Scaler(menu, SETTINGS.CAMERA_SCREEN_WIDTH);
 		m.MainCanvas = s.MainCanvasScaler.GetComponent<Canvas>(); // the studio's canvas, whose scaler the placed stamps and comment boxes read
 		(m.ScoresContainer, m.ScoresScroller, menu.ScoresScroller, m.PScroller, m.PagingImageLoader) = (scroller.content, scroller.GetComponent<RectTransform>(), scroller, s.PScroller, s.PagingImageLoader);
 		// The score view fills the screen's canvas (unless it is in one already): what lies in view gets its objects.
@@ -645,9 +645,9 @@ public static class MelvotraScenes
 		{
 			close.onClick.AddListener(() => menu.OnSelectMenu(0));
 		}
-		// The drawing and text surfaces stretched over the score view.
-		VectorDrawerBehaviour drawer = m.VectorDrawer = menu.VectorDrawer = Shown<VectorDrawerBehaviour>(scroller.transform);
-		TextAnnotationCreatorBehaviour creator = menu.TextAnnotationCreator = s.TACreator = Shown<TextAnnotationCreatorBehaviour>(scroller.transform);
+		// The drawing and text surfaces stretched over the screen (the studio's canvas), which they measure the pointer from.
+		VectorDrawerBehaviour drawer = m.VectorDrawer = menu.VectorDrawer = Shown<VectorDrawerBehaviour>(scroller.transform.parent);
+		TextAnnotationCreatorBehaviour creator = menu.TextAnnotationCreator = s.TACreator = Shown<TextAnnotationCreatorBehaviour>(scroller.transform.parent);
 		foreach (RectTransform surface in new[] { drawer.GetComponent<RectTransform>(), creator.GetComponent<RectTransform>() })
 		{
 			Stretched(surface, Vector2.zero).gameObject.AddComponent<RawImage>();
@@ -656,7 +656,8 @@ public static class MelvotraScenes
 		// The prefabs: a stamp (its image and touch zone), a stroke (its line and hit area), a text, a comment box, the text being typed.
 		m.AnnotationPrefab = Prefab<AnnotationBehaviour>(typeof(Image), typeof(CanvasGroup));
 		Shown<RectTransform>(m.AnnotationPrefab.transform);
-		m.LinePrefab = drawer.LinePrefab = Prefab<LineBehaviour>(typeof(LineRenderer), typeof(RawImage));
+		m.LinePrefab = drawer.LinePrefab = Prefab<LineBehaviour>(typeof(LineRenderer));
+		Shown<RawImage>(m.LinePrefab.transform).rectTransform.pivot = Vector2.zero; // the hit area, set from the stroke's bottom left point
 		m.TextAnnotationPrefab = Prefab<TextAnnotationBehaviour>();
 		m.CommentBoxPrefab = creator.CommentBoxPrefab = Prefab<CommentBoxBehaviour>(typeof(RawImage));
 		// A text and a comment box are placed from the score's bottom left corner (a page places them from its top left).
@@ -665,7 +666,9 @@ public static class MelvotraScenes
 		creator.TextAnnotationCreationPrefab = Prefab<TextAnnotationCreationBehaviour>();
 		creator.TextAnnotationCreationPrefab.GetComponent<RectTransform>().anchorMin = creator.TextAnnotationCreationPrefab.GetComponent<RectTransform>().anchorMax = Vector2.zero; // placed from the surface's corner
 		// The tools: stamps on the annotate panel, colours and sizes of the pen, the highlighter and the text.
+		// The annotate panel hangs from the menu's top, its centre 110 left of the score's: dragging a stamp keeps it within the score's width measured from there.
 		menu.AnnotatePanel = Shown<RectTransform>(menu.transform);
+		(menu.AnnotatePanel.anchorMin, menu.AnnotatePanel.anchorMax, menu.AnnotatePanel.pivot, menu.AnnotatePanel.anchoredPosition) = (new Vector2(0.5f, 1), new Vector2(0.5f, 1), new Vector2(0.5f, 1), new Vector2(-110, 0));
 		m.AnnotationCreationsOnPanel = Enumerable.Range(1, 6).Select(id => Stamp(menu.AnnotatePanel, id)).ToArray();
 		// The menu's and the score's cameras, which a stamp dropped on the score is rendered between.
 		(m.ScoresCamera, Camera menuCamera) = (Shown<Camera>(null), Shown<Camera>(null));
@@ -828,7 +831,7 @@ public static class MelvotraScenes
 		PopupInitializerBehaviour popups = UnityEngine.Object.FindObjectOfType<PopupInitializerBehaviour>(true);
 		popups.Canvases = Enumerable.Range(0, canvas.childCount).Select(i => canvas.GetChild(i).GetComponent<Canvas>()).Where(c => c != null).ToArray();
 		popups.SettingsStudioPopup = p.SettingsPopUp;
-		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>(true).MainCanvasScaler = Scaler(canvas);
+		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>(true).MainCanvasScaler = Scaler(canvas, SETTINGS.CAMERA_SCREEN_WIDTH); // the studio measures its score view in these units
 	}
 
 	/// <summary>A shown toggle (with its icon) whose changes reach the handler, as a click does.</summary>
@@ -1284,8 +1287,9 @@ public static class MelvotraScenes
 		return prefab.GetComponent<T>();
 	}
 
-	/// <summary>The canvas's scaler: its reference resolution is the screen's size, which the scene is laid out at.</summary>
-	private static CanvasScaler Scaler(Component canvas) => With(canvas.gameObject.AddComponent<CanvasScaler>(), c => c.referenceResolution = new Vector2(1920, 1080));
+	/// <summary>The canvas's scaler: it scales the canvas to the screen's width to be so many units across (1920, the screen's, unless given) with the screen's aspect; its reference resolution is that size, which the scene is laid out at.</summary>
+	private static CanvasScaler Scaler(Component canvas, float width = 1920) => With(canvas.gameObject.AddComponent<CanvasScaler>(), c =>
+		(c.uiScaleMode, c.referenceResolution) = (CanvasScaler.ScaleMode.ScaleWithScreenSize, new Vector2(width, width * Screen.height / Screen.width)));
 
 	/// <summary>The scene's canvas, a screen in size, that its popups sit under.</summary>
 	private static RectTransform SceneCanvas()

@@ -226,7 +226,8 @@ public class AnnotationsTests
 		manager.StudioInitializer.DeleteAnnotationSheetPopUpCanvas.GetComponentInChildren<Button>(true).onClick.Invoke();
 		run.RunFor(0.1f);
 
-		// A stamp of the annotate panel, pressed where it stands and dragged onto the score, is stored and shown where it is let go (drawn its touch offset above the pointer).
+		// A stamp of the annotate panel, pressed where it stands and dragged onto the score, is stored and shown where it is let go (drawn its touch offset, in the panel's units, above the pointer).
+		Vector3 dropped = default;
 		void Drop(Vector3 at)
 		{
 			manager.EditAnnotationSheetButton.onClick.Invoke();
@@ -243,23 +244,49 @@ public class AnnotationsTests
 			}
 			stamp.OnPointerUp();
 			Until(run, () => manager.currentAnnotationBehaviours.LastOrDefault() != null);
-			Assert.Equal(at + (Vector3)SETTINGS.ANNOTATION_DRAG_OFFSET, manager.currentAnnotationBehaviours.Last().transform.position);
+			Assert.Equal(Vector2Int.RoundToInt(dropped = at + manager.StudioMenu.AnnotatePanel.TransformVector(SETTINGS.ANNOTATION_DRAG_OFFSET)), Vector2Int.RoundToInt(manager.currentAnnotationBehaviours.Last().transform.position));
 		}
 
-		// Then a text typed where the score is clicked beside it and a comment box added by its panel (titled), and the edit is done.
-		void Place(Vector3 at)
+		// A point on a measure of the shown score: its button's bottom left corner and the parts of its width and height given, in whole pixels.
+		Vector3 On(int measure, float x, float y)
 		{
-			Drop(at);
+			Vector3[] corners = new Vector3[4];
+			UnityEngine.Object.FindObjectsOfType<MeasureButtonBehaviour>().Single(b => b.CorrespondingMeasureId == measure).GetComponent<RectTransform>().GetWorldCorners(corners);
+			return (Vector3)(Vector2)Vector2Int.RoundToInt(corners[0] + Vector3.Scale(corners[2] - corners[0], new Vector3(x, y)));
+		}
+
+		// Then (on the next measure) a text typed where the score is clicked, shown there, and a stroke drawn across it, shown where the pointer went; a comment box added by its panel (titled), and the edit is done.
+		void Place(int measure)
+		{
+			Drop(On(measure, 0.2f, 0.3f));
 			manager.StudioMenu.OnSelectMenu((int)STUDIO_MENUS.Text);
 			run.RunFor(0.2f);
 			TextAnnotationCreatorBehaviour creator = manager.StudioMenu.TextAnnotationCreator;
-			Input.mousePosition = at + new Vector3(200, 150);
+			Input.mousePosition = On(measure + 1, 0.5f, 0.5f);
 			creator.OnPointerDown();
 			creator.OnPointerUp();
 			TextAnnotationCreationBehaviour field = creator.GetComponentInChildren<TextAnnotationCreationBehaviour>(true);
 			field.MyInputField.text = "dolce";
 			field.OnInputFieldValueChanged();
 			field.OnSaveButtonClick();
+			Until(run, () => manager.currentTextAnnotationBehaviours.LastOrDefault() != null);
+			Assert.Equal(Vector2Int.RoundToInt(Input.mousePosition), Vector2Int.RoundToInt(manager.currentTextAnnotationBehaviours.Last().transform.position));
+			manager.StudioMenu.OnSelectMenu((int)STUDIO_MENUS.Draw);
+			run.RunFor(0.2f);
+			Vector3[] drawn = new[] { 0.2f, 0.5f, 0.8f }.Select(x => On(measure + 1, x, 0.3f)).ToArray();
+			Input.mousePosition = drawn[0];
+			Input.PressMouseButton(0);
+			manager.StudioMenu.VectorDrawer.OnPointerDown();
+			foreach (Vector3 point in drawn.Skip(1))
+			{
+				Input.mousePosition = point;
+				manager.StudioMenu.VectorDrawer.OnDrad();
+			}
+			Input.ReleaseMouseButton(0);
+			manager.StudioMenu.VectorDrawer.OnPointerUp();
+			Until(run, () => manager.currentLineBehaviours.LastOrDefault() != null);
+			LineBehaviour stroke = manager.currentLineBehaviours.Last();
+			Assert.Equal(drawn.Select(p => Vector2Int.RoundToInt(p)), Enumerable.Range(0, stroke.MyLineRenderer.positionCount).Select(i => Vector2Int.RoundToInt(stroke.transform.TransformPoint(stroke.MyLineRenderer.GetPosition(i)))).Distinct());
 			manager.StudioMenu.OnSelectMenu((int)STUDIO_MENUS.CommentBox);
 			manager.StudioMenu.CommentBoxPanel.GetComponent<CommentBoxPanelBehaviour>().OnAddNoteButtonClick();
 			run.RunFor(0.5f);
@@ -278,9 +305,9 @@ public class AnnotationsTests
 				.Select(c => first.parent.InverseTransformPoint(c.transform.position) - first.localPosition - (Vector3)first.rect.min).Select(v => new Vector2(Mathf.Round(v.x), Mathf.Round(v.y))).ToArray();
 		}
 
-		// Offline, a stamp, a text and a comment box are placed on the other sheet's page.
+		// Offline, a stamp, a text, a stroke and a comment box are placed on the other sheet's page.
 		Row(manager, "Kept").GetComponent<Button>().onClick.Invoke();
-		Place(new Vector3(300, 400));
+		Place(1);
 		Vector2[] placed = OnScore();
 		Assert.Equal(("900|", "901|"), (PlayerPrefs.GetString("OfflineModifiedScoreIds"), PlayerPrefs.GetString("OfflineDeletedScoreIds")));
 		Assert.DoesNotContain(run.Requests, r => r.Contains("iSetAnnotationSheet") || r.Contains("iDeleteAnnotationSheet"));
@@ -294,15 +321,15 @@ public class AnnotationsTests
 		Assert.Contains("\"i\":\"3\"", run.Store.Read(s => s.AnnotationSheets.Single(x => x.Id == 900).Data));
 		Assert.Equal(("", ""), (PlayerPrefs.GetString("OfflineModifiedScoreIds"), PlayerPrefs.GetString("OfflineDeletedScoreIds")));
 		Until(run, () => manager.currentAnnotationBehaviours.SingleOrDefault() != null);
-		Assert.Equal(new Vector3(300, 440), manager.currentAnnotationBehaviours.Single().transform.position);
+		Assert.Equal(Vector2Int.RoundToInt(dropped), Vector2Int.RoundToInt(manager.currentAnnotationBehaviours.Single().transform.position));
 
-		// In scroll mode (switched to in the studio) they show on their notes, and a stamp lands where it is let go on the score too.
+		// In scroll mode (switched to in the studio) they show on their notes, and a stamp, a text and a stroke land where the pointer puts them on the score too.
 		manager.StudioInitializer.OnSwitchToPageMode();
 		Until(run, () => run.Log.Contains("Scene loaded: Studio") && !StudioInitializerBehaviour.PPagingOn && AnnotationsManagerBehaviour.Instance != null);
 		run.RunFor(1);
 		manager = AnnotationsManagerBehaviour.Instance;
 		Assert.Equal(placed, OnScore());
-		Place(new Vector3(1200, 600));
+		Place(0);
 		placed = OnScore();
 
 		// Back in page mode, those placed in scroll mode show on their notes too.

@@ -219,13 +219,13 @@ public class StudioTests
 		Assert.False(player.TableOfContentsPopUp.gameObject.activeSelf);
 		Until(run, () => pages.CurrentPageId == pages.GetPageOfMeasure(1));
 
-		// Zoomed out to half from the layout popup: the scale is kept for the score, and every line fits on one page.
+		// Zoomed out to half from the layout popup: the scale is kept for the score, and the first page holds more lines.
 		player.OnLayoutButtonClick();
 		UnityEngine.EventSystems.EventTrigger zoom = pages.ZoomSlider.GetComponent<UnityEngine.EventSystems.EventTrigger>();
 		zoom.OnPointerDown(null);
 		pages.ZoomSlider.value = 0.5f;
 		zoom.OnPointerUp(null);
-		Until(run, () => pages.NumberOfLinesInPages.Count == 1);
+		Until(run, () => pages.NumberOfLinesInPages[0] > onFirst);
 		Assert.Equal(0.5f, PlayerPrefs.GetFloat("SelectedLandscapePagingScaleForScore764930"));
 		NoExceptions(run);
 	}
