@@ -355,9 +355,10 @@ public static class MelvotraScenes
 			MyCabinetMenuBehaviour scores = UnityEngine.Object.FindObjectOfType<MyCabinetMenuBehaviour>(true);
 			banners.CountdownBanners = new[] { discover.CountdownBanner, scores.CountdownBanner };
 			(discover.CountdownBanner.Location, scores.CountdownBanner.Location) = (UILocation.Discover, UILocation.MyScores);
-			// A new shop instrument (music theory or another) switches the navigation's tabs, and discover asks for its sections.
+			// A new shop instrument (music theory or another) switches the navigation's tabs, discover asks for its sections, and the search reloads (at its next opening when hidden).
 			UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>(true).onShopInstrumentChanged.AddListener(UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>(true).OnShopInstrumentChanged);
 			UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>(true).onShopInstrumentChanged.AddListener(discover.Refresh);
+			UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>(true).onShopInstrumentChanged.AddListener(() => search.ReloadShop(true));
 		});
 	}
 

@@ -576,17 +576,27 @@ public class ShopTests
 	static void DiscoverInstrument()
 	{
 		using MelvotraRun run = SignedIn();
-		UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>().OnDiscoverClick();
+		NavigationBarBehaviour tabs = UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>();
+		tabs.OnSearchClick();
+		Until(run, () => Results.Length > 1);
+		tabs.OnDiscoverClick();
 		run.RunFor(1);
 		int sent = Count(run, "iGetQuickSections");
 		Screens.Discover.OnInstrumentClick();
 		run.RunFor(0.5f);
 		SelectInstrumentPanelBehaviour pick = Screens.Discover.SelectInstrumentPanel;
-		pick.Controller.OnButtonSelected(InstrumentDataConverter.BandID);
+		pick.Controller.OnButtonSelected(InstrumentDataConverter.ViolinID);
 		pick.OnNextClicked();
 		Until(run, () => Count(run, "iGetQuickSections") > sent);
-		Assert.Equal(InstrumentDataConverter.GetInstrumentData(InstrumentDataConverter.BandID).Name.Get(), Screens.Discover.instrumentButton.ButtonText.text);
+		Assert.Equal(InstrumentDataConverter.GetInstrumentData(InstrumentDataConverter.ViolinID).Name.Get(), Screens.Discover.instrumentButton.ButtonText.text);
 		Assert.True(Screens.Discover.IsOpened);
+		// The Search tab follows: the violin's scores and filter choices, not the piano's.
+		tabs.OnSearchClick();
+		Until(run, () => Results.Select(i => i.Item.SongId).SequenceEqual(new[] { Greensleeves }) && Screens.Search.FiltersManager.FiltersLoaded);
+		Screens.Search.OpenFiltersClickHandler();
+		run.RunFor(1);
+		Assert.NotNull(Row("Folk"));
+		Assert.DoesNotContain(Screens.Search.FiltersPanel.GetComponentsInChildren<FilterLineBehaviour>(), r => r.MyText.text == "Baroque");
 		NoExceptions(run);
 	}
 
@@ -605,7 +615,7 @@ public class ShopTests
 		// A subscriber's link to the violin's search with a keyword, a style and a level: the piano's rows give way to the violin's (fewer rows),
 		// whose style and level are selected once they are in, and searched.
 		BasicObjects.Instance.Shop.HandleDeepLinkString("instrumentId>43|search-string>Lantern|style>Folk|difficulty-level>2");
-		Until(run, () => Count(run, "iGetFilters") == 2 && Screens.Search.FiltersManager.FiltersLoaded);
+		Until(run, () => Count(run, "iGetFilters") == 3 && Screens.Search.FiltersManager.FiltersLoaded);
 		Until(run, () => Results.Select(i => i.Item.SongId).SequenceEqual(new[] { 90212 }));
 		Screens.Search.OpenFiltersClickHandler();
 		run.RunFor(1);
@@ -614,7 +624,7 @@ public class ShopTests
 		Assert.DoesNotContain(Screens.Search.FiltersPanel.GetComponentsInChildren<FilterLineBehaviour>(), r => r.MyText.text == "Baroque");
 		// Back to the piano's search by a composer.
 		BasicObjects.Instance.Shop.HandleDeepLinkString("instrumentId>42|search_all>1|composer>Aksel Vinter");
-		Until(run, () => Count(run, "iGetFilters") == 3 && Screens.Search.FiltersManager.FiltersLoaded);
+		Until(run, () => Count(run, "iGetFilters") == 5 && Screens.Search.FiltersManager.FiltersLoaded);
 		Until(run, () => Results.Select(i => i.Item.SongId).SequenceEqual(new[] { 90213 }));
 		Screens.Search.OpenFiltersClickHandler();
 		run.RunFor(1);
@@ -622,7 +632,7 @@ public class ShopTests
 		// A link whose style waits for the violin's filters, then a newer link with a keyword alone: the newer one is searched.
 		BasicObjects.Instance.Shop.HandleDeepLinkString("instrumentId>43|search-string>Lantern|style>Folk");
 		BasicObjects.Instance.Shop.HandleDeepLinkString("instrumentId>43|search-string>90211");
-		Until(run, () => Count(run, "iGetFilters") >= 4 && Screens.Search.FiltersManager.FiltersLoaded);
+		Until(run, () => Count(run, "iGetFilters") >= 7 && Screens.Search.FiltersManager.FiltersLoaded);
 		run.RunFor(3);
 		Assert.Equal(new[] { 90211 }, Results.Select(i => i.Item.SongId));
 		// That link again while nothing answers: its filters fail to load, its keyword is searched once the server is back, its style is dropped.
