@@ -47,7 +47,7 @@ public class FiltersManagerBehaviour : MonoBehaviour
 
     private static SearchPanelBehaviour Search => BasicObjects.Instance.ScreenManager.Search;
 
-    public bool FiltersLoaded { get; private set; }
+    public bool FiltersLoaded { get; set; }
 
     public List<FilterLineData> SelectedFilters => GetSelectedFilters();
 
@@ -137,14 +137,14 @@ public class FiltersManagerBehaviour : MonoBehaviour
     /// Selects choices by key, as saved filter states and deep links give them; a value may hold
     /// several keys separated by commas. A tag key with no known name keeps the key as its name.
     /// Searches once at the end. While the shop instrument's choices are still loading, the keyword
-    /// is kept at once and the keys wait for them.
+    /// is kept at once (a word typed meanwhile replaces it) and the keys wait for them.
     /// </summary>
     public void SetFiltersByIds(List<KeyValuePair<FilterType, string>> filters, string keyword)
     {
         if (!FiltersLoaded)
         {
             Data.KeywordFilter = keyword ?? "";
-            pendingFilters = () => SetFiltersByIds(filters, keyword);
+            pendingFilters = () => SetFiltersByIds(filters, Data.KeywordFilter);
             return;
         }
         if (filters != null)

@@ -246,10 +246,13 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 		ClearContent();
 
 		// When the panel is inactive or offline, the state is reset to Empty so the next OnOpened
-		// performs the reload.
+		// performs the reload; a hard reload's filters count as not loaded until they are fetched
+		// again (at that opening or once online), so keys given meanwhile wait for them.
 		if (!gameObject.activeInHierarchy || !PersistentSingletonPrefab<NetworkManagerBehaviour>.Instance.IsInternetAvailable)
 		{
 			state = SearchState.Empty;
+			if (isHardRelaod)
+				FiltersManager.FiltersLoaded = false;
 			return;
 		}
 

@@ -606,7 +606,7 @@ public class ShopTests
 	static void DeepLinkToAnotherInstrument()
 	{
 		using MelvotraRun run = SignedIn(a => a.Subscription = new Subscription { Expires = Future(30), Platform = "web", BeenSubscribed = true },
-			s => s.Scores.AddRange(new[] { Lantern(90211, 43, "Traditional", "Romantic", 1), Lantern(90212, 43, "Traditional", "Folk", 2), Lantern(90213, 42, "Aksel Vinter", "Classical", 1) }));
+			s => s.Scores.AddRange(new[] { Lantern(90211, 43, "Traditional", "Romantic", 1), Lantern(90212, 43, "Traditional", "Folk", 2), Lantern(90213, 42, "Aksel Vinter", "Classical", 1), Lantern(90214, 42, "Traditional", "Celtic", 2) }));
 		UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>().OnSearchClick();
 		Until(run, () => Screens.Search.FiltersManager.FiltersLoaded);
 		Screens.Search.OpenFiltersClickHandler();
@@ -647,6 +647,19 @@ public class ShopTests
 		Screens.Search.OpenFiltersClickHandler();
 		run.RunFor(1);
 		Assert.False(Row("Folk").CheckImage.activeSelf);
+		// Offline, a link to the piano's search and a word typed after it: once the network is back, the link's keys wait for the piano's choices
+		// and are searched with the typed word.
+		Program.UseServer("http://127.0.0.1:9");
+		Until(run, () => Screens.NoInternetBlocker.IsOpened, 120);
+		BasicObjects.Instance.Shop.HandleDeepLinkString("instrumentId>42|search-string>Ode|style>Celtic|difficulty-level>2");
+		run.RunFor(1);
+		Screens.Search.SearchInput.Input.text = "90214";
+		Until(run, () => Screens.Search.FiltersManager.GetKeywordFilter() == "90214");
+		Program.UseServer(server);
+		Until(run, () => Results.Select(i => i.Item.SongId).SequenceEqual(new[] { 90214 }), 120);
+		Screens.Search.OpenFiltersClickHandler();
+		run.RunFor(1);
+		Assert.True(Row("Celtic").CheckImage.activeSelf && Row("Advanced").CheckImage.activeSelf);
 		NoExceptions(run);
 	}
 
