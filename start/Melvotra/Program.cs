@@ -356,9 +356,10 @@ public static class MelvotraScenes
 			banners.CountdownBanners = new[] { discover.CountdownBanner, scores.CountdownBanner };
 			(discover.CountdownBanner.Location, scores.CountdownBanner.Location) = (UILocation.Discover, UILocation.MyScores);
 			// A new shop instrument (music theory or another) switches the navigation's tabs, discover asks for its sections, and the search reloads (at its next opening when hidden).
-			UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>(true).onShopInstrumentChanged.AddListener(UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>(true).OnShopInstrumentChanged);
-			UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>(true).onShopInstrumentChanged.AddListener(discover.Refresh);
-			UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>(true).onShopInstrumentChanged.AddListener(() => search.ReloadShop(true));
+			UnityEvent instrumentChanged = UnityEngine.Object.FindObjectOfType<SettingsManagerBehaviour>(true).onShopInstrumentChanged;
+			instrumentChanged.AddListener(UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>(true).OnShopInstrumentChanged);
+			instrumentChanged.AddListener(discover.Refresh);
+			instrumentChanged.AddListener(() => search.ReloadShop(true));
 		});
 	}
 
