@@ -1640,7 +1640,7 @@ public class AuthenticationPanelBehaviour : PanelBase
                 return true;
         }
 
-        if (email.IndexOf('@') == -1 || email.IndexOf('@') != email.LastIndexOf('@') || email.IndexOf('@') == email.Length - 1 || email.IndexOf('@') == 0 || email.LastIndexOf('.') < email.IndexOf('@') || email.IndexOf('.') == email.Length - 1)
+        if (email.IndexOf('@') == -1 || email.IndexOf('@') != email.LastIndexOf('@') || email.IndexOf('@') == email.Length - 1 || email.IndexOf('@') == 0 || email.LastIndexOf('.') < email.IndexOf('@') || email.LastIndexOf('.') == email.Length - 1)
             return false;
         else
             return true;

@@ -317,15 +317,16 @@ public static class MelvotraScenes
 		UnityEngine.Object.FindObjectOfType<ShopBehaviour>(true).NotificationManager = Root<NotificationManagerBehaviour>();
 		DiscoverPanelBehaviour discover = UnityEngine.Object.FindObjectOfType<DiscoverPanelBehaviour>(true);
 		RedeemCodePanelBehaviour redeem = Popup<RedeemCodePanelBehaviour>(canvas);
-		// Discover's own instrument picker (the profile has another): its choice sets the shop instrument.
+		// Discover's and the music-theory tab's instrument picker (the profile has another): its choice sets the shop instrument.
 		SelectInstrumentPanelBehaviour pick = discover.SelectInstrumentPanel = Blank<SelectInstrumentPanelBehaviour>();
 		pick.Controller = Shown<SelectInstrumentControllerBehaviour>(pick.transform);
 		pick.Controller.InstrumentType = SelectInstrumentControllerBehaviour.InstrumentSelectType.Search;
 		(pick.Controller.onSelectedEvent = new SelectInstrumentControllerBehaviour.UnitySelectEvent()).AddListener(pick.UpdateSubInstrument);
 		OnLoaded(() =>
 		{
-			// The profile's redeem button opens the promo code popup.
+			// The profile's redeem button opens the promo code popup; the music-theory tab's instrument button, the shop's picker.
 			UnityEngine.Object.FindObjectOfType<ScreenManager>(true).Profile.RedeemCodePanel = redeem;
+			UnityEngine.Object.FindObjectOfType<ScreenManager>(true).MusicTheory.SelectInstrumentPanel = pick;
 			Parts(discover, "layout");
 			Parts(discover.CategorySectionPrefab, "Layout");
 			Parts(discover.SectionPanel, nameof(discover.SectionPanel.grid));

@@ -386,6 +386,8 @@ public class AccountTests
 		Assert.Equal(Term("WrongEmailFormat"), auth.WarningText.text);
 		Create(auth, "nina@example.com", "");
 		Assert.Equal(Term("PasswordEmpty"), auth.WarningText.text);
+		Create(auth, "leilani.kahale@example.us.", "s3cret pass");
+		Assert.Equal(Term("WrongEmailFormat"), auth.WarningText.text);
 		run.RunFor(1);
 
 		Assert.True(auth.WarningStripe.activeSelf && auth.IsOpened);

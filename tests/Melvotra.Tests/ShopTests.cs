@@ -570,6 +570,15 @@ public class ShopTests
 		// The tabs switch: discover gives way to the music-theory panel, which asks for the music-theory bundles.
 		Until(run, () => ScreenManager.IsOpened(Screens.MusicTheory) && Sent(run, "iGetQuickSongs"));
 		Assert.Equal(291, BasicObjects.Instance.SettingsManager.GetShopInstrumentId());
+		// Its own button's picker lists the instruments; the violin takes the tabs back to discover, with the violin's rows.
+		Screens.MusicTheory.OnSelectInstrumentClick();
+		run.RunFor(0.5f);
+		pick = Screens.MusicTheory.SelectInstrumentPanel;
+		Assert.NotEmpty(pick.GetComponentsInChildren<InstrumentOptionBehaviour>());
+		pick.Controller.OnButtonSelected(InstrumentDataConverter.ViolinID);
+		pick.OnNextClicked();
+		Until(run, () => ScreenManager.IsOpened(Screens.Discover) && Screens.Discover.GetComponentsInChildren<Melvotra.Discover.ShoppingItemSectionBehaviour>()
+			.Any(r => r.Id == "2" && r.GetComponentsInChildren<ShoppingItemBehaviour>().Select(i => i.Item.SongId).SequenceEqual(new[] { Greensleeves })));
 		NoExceptions(run);
 	}
 
