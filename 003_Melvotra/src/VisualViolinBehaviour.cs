@@ -38,8 +38,8 @@ public class VisualViolinBehaviour : MonoBehaviour
     const float PhoneScale = 0.75f;
 
     /// <summary>
-    /// Open strings from lowest to highest, as key codes: violin G3 D4 A4 E5, viola C3 G3 D4 A4,
-    /// cello C2 G2 D3 A3.
+    /// Open strings from lowest to highest, as MIDI numbers (a key code + 21): violin G3 D4 A4 E5,
+    /// viola C3 G3 D4 A4, cello C2 G2 D3 A3.
     /// </summary>
     static readonly Dictionary<ViolinType, int[]> OpenStrings = new Dictionary<ViolinType, int[]>
     {
@@ -68,11 +68,12 @@ public class VisualViolinBehaviour : MonoBehaviour
 
     /// <summary>
     /// The highest string whose open note is not above the key, in the lowest position, e.g. A4
-    /// (69) on a violin gives string 2, position 0 and B4 (71) string 2, position 2. Notes below the
-    /// lowest string give (-1, -1).
+    /// (key code 48) on a violin gives string 2, position 0 and B4 (50) string 2, position 2. Notes
+    /// below the lowest string give (-1, -1).
     /// </summary>
     public static Vector2 GetStringFretByKeyCode(int keyCode, ViolinType violinType)
     {
+        keyCode += 21;
         int[] openStrings = OpenStrings[violinType];
         for (int stringId = openStrings.Length - 1; stringId >= 0; stringId--)
         {

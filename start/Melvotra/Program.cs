@@ -925,9 +925,10 @@ public static class MelvotraScenes
 	{
 		(v.MenuCanvas, v.PScroller) = (canvas, UnityEngine.Object.FindObjectOfType<PScrollerBehaviour>(true));
 		v.MenuCanvasScaler = canvas.GetComponent<CanvasScaler>();
-		// The visual violin (a prefab, also the viola's and the cello's): its four strings.
+		// The visual violin (a prefab, also the viola's and the cello's): a key picture per note name and its four strings.
 		VisualViolinBehaviour violin = v.VisualViolinPrefab = Prefab<VisualViolinBehaviour>();
 		violin.MyRect = violin.GetComponent<RectTransform>();
+		violin.AllKeySprites = Enumerable.Range(0, 18).Select(i => Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero)).ToList();
 		violin.GStrings = Enumerable.Range(0, 4).Select(i => Shown<VisualGuitarStringBehaviour>(violin.transform)).ToList();
 		violin.GStrings.ForEach(s => s.MyRect = s.GetComponent<RectTransform>());
 		// The guitar's, the bass's and the ukulele's (prefabs): a background per number of frets shown, a key picture per note name, their strings,
