@@ -1003,7 +1003,8 @@ public static class MelvotraScenes
 		pages.gameObject.AddComponent<Image>();
 		pages.gameObject.AddComponent<ImageBlinkerBehaviour>();
 		ScrollRect scroll = pages.Scroll = Stretched(Shown<ScrollRect>(pages.transform), Vector2.zero);
-		RectTransform container = scroll.content = pages.PagesContainerTransform = Shown<RectTransform>(scroll.transform);
+		// Its viewport is one page (SETTINGS.SCORE_IMAGE_WIDTH, the studio canvas's width) across, which the pages scroll by.
+		RectTransform container = scroll.content = pages.PagesContainerTransform = Shown<RectTransform>(scroll.viewport = Stretched(Shown<RectTransform>(scroll.transform), Vector2.zero));
 		container.anchorMin = Vector2.zero;
 		container.anchorMax = container.pivot = Vector2.up;
 		container.sizeDelta = Vector2.zero;
@@ -1012,7 +1013,8 @@ public static class MelvotraScenes
 		PPageBehaviour Page()
 		{
 			PPageBehaviour page = Shown<PPageBehaviour>(container);
-			page.Me = page.GetComponent<RectTransform>();
+			// FillPage places page n at n page widths from the content's left, centred in its height (the cursor is measured from that middle).
+			(page.Me = page.GetComponent<RectTransform>()).anchorMin = page.Me.anchorMax = page.Me.pivot = new Vector2(0, 0.5f);
 			page.ScalableContainer = Shown<RectTransform>(page.transform);
 			page.ScoreLineImagePrefab = line;
 			page.MeasureButtonPrefab = measure;
@@ -1024,6 +1026,8 @@ public static class MelvotraScenes
 		PCursorBehaviour pageCursor = Shown<PCursorBehaviour>(container);
 		pageCursor.Scroller = loopOpen.PScroller = loopClose.PScroller = pages;
 		(pageCursor.Me, pageCursor.OldCursor) = (pages.PCursor = pageCursor.GetComponent<RectTransform>(), cursor);
+		// PCursorBehaviour places the cursor as the pages lie, by its bottom left corner (at its note, on its measure's bottom).
+		(pageCursor.Me.anchorMin, pageCursor.Me.anchorMax, pageCursor.Me.pivot) = (new Vector2(0, 0.5f), new Vector2(0, 0.5f), Vector2.zero);
 		(pages.LoopBracketOpen, pages.LoopBracketClose) = (loopOpen, loopClose);
 		(loopOpen.AnotherBracket, loopClose.AnotherBracket, loopClose.IsOpenBracket) = (loopClose.GetComponent<RectTransform>(), loopOpen.GetComponent<RectTransform>(), false);
 		(pages.PPageMask = Shown<PPageMaskBehaviour>(pages.transform)).PScroller = pages;

@@ -205,10 +205,26 @@ public class StudioTests
 		int onFirst = pages.NumberOfLinesInPages[0];
 		Until(run, () => pages.CurPage.ScoreLinesInside.Count == onFirst && pages.NextPage.ScoreLinesInside.Count == pages.NumberOfLinesInPages[1]);
 		Assert.Equal(Enumerable.Range(0, onFirst), pages.CurPage.MeasuresInside.Select(m => m.CorrespondingMeasureId));
+		// The shown page lies on the screen, its measures in view.
+		void InView()
+		{
+			Until(run, () => pages.CurPage.PageId == pages.CurrentPageId && pages.CurPage.MeasuresInside.Count > 0 && pages.AutoMovement == 0);
+			Vector3[] c = new Vector3[4];
+			foreach (RectTransform r in pages.CurPage.MeasuresInside.Select(m => m.transform).Append(pages.CurPage.Me))
+			{
+				r.GetWorldCorners(c);
+				Assert.True(new Rect(-1, -1, Screen.width + 2, Screen.height + 2) is Rect s && s.Contains(c[0]) && s.Contains(c[2]), r.name + c[0] + c[2]);
+			}
+		}
+		InView();
 
-		// The right pedal (Page Down let go) turns to the second page.
-		Input.ReleaseKey(KeyCode.PageDown);
-		Until(run, () => pages.CurrentPageId == 1 && pages.CurPage.PageId == 1);
+		// The right pedal (Page Down let go) turns to the second page, the left one back and on again.
+		foreach (KeyCode key in new[] { KeyCode.PageDown, KeyCode.PageUp, KeyCode.PageDown })
+		{
+			Input.ReleaseKey(key);
+			Until(run, () => pages.CurrentPageId == (key == KeyCode.PageUp ? 0 : 1));
+			InView();
+		}
 
 		// The table of contents lists the lines after the first; its first entry jumps to measure 1 on its page.
 		player.OnTableOfContentsClick();
@@ -218,6 +234,7 @@ public class StudioTests
 		Assert.Equal(1, player.CurrentMeasureId);
 		Assert.False(player.TableOfContentsPopUp.gameObject.activeSelf);
 		Until(run, () => pages.CurrentPageId == pages.GetPageOfMeasure(1));
+		InView();
 
 		// Zoomed out to half from the layout popup: the scale is kept for the score, and the first page holds more lines.
 		player.OnLayoutButtonClick();
@@ -227,6 +244,13 @@ public class StudioTests
 		zoom.OnPointerUp(null);
 		Until(run, () => pages.NumberOfLinesInPages[0] > onFirst);
 		Assert.Equal(0.5f, PlayerPrefs.GetFloat("SelectedLandscapePagingScaleForScore764930"));
+		InView();
+		// Then (the layout popup closed by the contents' opening) the contents' last entry jumps to the last page.
+		player.OnTableOfContentsClick();
+		run.RunFor(0.5f);
+		contents.CreatedContentLines[2].GetComponent<TableOfContentsLineBehaviour>().OnClick();
+		Until(run, () => pages.CurrentPageId == pages.GetPageOfMeasure(3) && pages.CurrentPageId > 0);
+		InView();
 		NoExceptions(run);
 	}
 
@@ -236,9 +260,16 @@ public class StudioTests
 		RitaOwns(run, 76493);
 		StudioPlayerBehaviour player = OpenInStudio(run, 76493);
 
-		// Space (let go) plays the score in the page mode the studio opens in.
+		// Space (let go) plays the score in the page mode the studio opens in: the page's cursor goes over its measure (from its bottom).
 		Input.ReleaseKey(KeyCode.Space);
-		Until(run, () => player.IsPlaying && player.CurrentMeasureId == 1, 20);
+		Vector3[] m = new Vector3[4], c = new Vector3[4];
+		bool Over()
+		{
+			player.PScroller.CurPage.MeasuresInside.Single(b => b.CorrespondingMeasureId == 1).GetComponent<RectTransform>().GetWorldCorners(m);
+			player.PScroller.PCursor.GetWorldCorners(c);
+			return c[0].x >= m[0].x && c[0].x < m[2].x && Mathf.Abs(c[0].y - m[0].y) < 1 && Mathf.Abs(c[1].y - m[1].y) < 1;
+		}
+		Until(run, () => player.IsPlaying && player.CurrentMeasureId == 1 && Over(), 20);
 
 		// Leaving during playback: back in the shop, the session with its play time reaches the server, and nothing fails on the way out.
 		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().OnReturnToShopButtonClick();
