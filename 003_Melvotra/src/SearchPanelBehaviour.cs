@@ -211,6 +211,10 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 		if (searchCoroutine != null)
 			StopCoroutine(searchCoroutine);
 
+		// The closing stops a search on its way too: the next opening makes it again.
+		if (state == SearchState.GettingRequest)
+			state = SearchState.Empty;
+
 		var showEvent = PersistentSingletonPrefab<MixPanelManagerBehaviour>.Instance;
 		// Session length in seconds, formatted with the invariant culture so the decimal separator
 		// is always a dot, e.g. "12.5".
@@ -1247,6 +1251,7 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 		// Remembers the keyword actually searched, so OnShopSearchValueChanged can skip unchanged
 		// text.
 		LastSolrFetch = keyword;
+		SearchInput.SetTextWithoutNotify(keyword);
 
 		StartCoroutineIfInternetAvailable(GetItems, false);
 		string currentInstrumentName = "";

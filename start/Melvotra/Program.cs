@@ -75,6 +75,9 @@ public static class MelvotraScenes
 		Root<FiltersManagerBehaviour>();
 		With(Root<DiscoverPanelBehaviour>(), d => { d.CategorySectionPrefab = Prefab<CategorySectionBehaviour>(); d.ScrollManager = Blank<DisablingScrollBehaviour>(); });
 		Root<NavigationBarBehaviour>();
+		// The tabs' panels that the start leaves closed: the screen manager closes them as it wakes (My Scores stays active), the start opens the first.
+		UnityEngine.Object.FindObjectOfType<ScreenManager>(true).AllBasePanels = new PanelBase[] { UnityEngine.Object.FindObjectOfType<DiscoverPanelBehaviour>(true),
+			UnityEngine.Object.FindObjectOfType<SearchPanelBehaviour>(true), UnityEngine.Object.FindObjectOfType<MyCabinetMenuBehaviour>(true) };
 		AccountPanels();
 		MyScoresPanels(canvas);
 		Connections();

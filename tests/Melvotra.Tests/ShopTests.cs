@@ -577,19 +577,19 @@ public class ShopTests
 	{
 		using MelvotraRun run = SignedIn();
 		NavigationBarBehaviour tabs = UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>();
-		tabs.OnSearchClick();
-		Until(run, () => Results.Length > 1);
-		tabs.OnDiscoverClick();
-		run.RunFor(1);
+		void Pick(int id)
+		{
+			Screens.Discover.OnInstrumentClick();
+			run.RunFor(0.5f);
+			Screens.Discover.SelectInstrumentPanel.Controller.OnButtonSelected(id);
+			Screens.Discover.SelectInstrumentPanel.OnNextClicked();
+		}
+		// Picked before the Search tab was ever opened: Discover alone is open.
 		int sent = Count(run, "iGetQuickSections");
-		Screens.Discover.OnInstrumentClick();
-		run.RunFor(0.5f);
-		SelectInstrumentPanelBehaviour pick = Screens.Discover.SelectInstrumentPanel;
-		pick.Controller.OnButtonSelected(InstrumentDataConverter.ViolinID);
-		pick.OnNextClicked();
+		Pick(InstrumentDataConverter.ViolinID);
 		Until(run, () => Count(run, "iGetQuickSections") > sent);
 		Assert.Equal(InstrumentDataConverter.GetInstrumentData(InstrumentDataConverter.ViolinID).Name.Get(), Screens.Discover.instrumentButton.ButtonText.text);
-		Assert.True(Screens.Discover.IsOpened);
+		Assert.True(Screens.Discover.IsOpened && !Screens.Search.IsOpened);
 		// The Search tab follows: the violin's scores and filter choices, not the piano's.
 		tabs.OnSearchClick();
 		Until(run, () => Results.Select(i => i.Item.SongId).SequenceEqual(new[] { Greensleeves }) && Screens.Search.FiltersManager.FiltersLoaded);
@@ -597,6 +597,15 @@ public class ShopTests
 		run.RunFor(1);
 		Assert.NotNull(Row("Folk"));
 		Assert.DoesNotContain(Screens.Search.FiltersPanel.GetComponentsInChildren<FilterLineBehaviour>(), r => r.MyText.text == "Baroque");
+		// A word searched, then the piano picked in Discover: the Search tab lists the piano's scores, with no word in its field.
+		Screens.Search.SearchInput.Input.text = "Greensleeves";
+		Until(run, () => Screens.Search.FiltersManager.GetKeywordFilter() == "Greensleeves");
+		tabs.OnDiscoverClick();
+		Pick(42);
+		Assert.True(Screens.Discover.IsOpened && !Screens.Search.IsOpened);
+		tabs.OnSearchClick();
+		Until(run, () => Results.Length > 1);
+		Assert.Equal("", Screens.Search.SearchInput.Input.text);
 		NoExceptions(run);
 	}
 
@@ -615,8 +624,9 @@ public class ShopTests
 		// A subscriber's link to the violin's search with a keyword, a style and a level: the piano's rows give way to the violin's (fewer rows),
 		// whose style and level are selected once they are in, and searched.
 		BasicObjects.Instance.Shop.HandleDeepLinkString("instrumentId>43|search-string>Lantern|style>Folk|difficulty-level>2");
-		Until(run, () => Count(run, "iGetFilters") == 3 && Screens.Search.FiltersManager.FiltersLoaded);
+		Until(run, () => Count(run, "iGetFilters") == 5 && Screens.Search.FiltersManager.FiltersLoaded);
 		Until(run, () => Results.Select(i => i.Item.SongId).SequenceEqual(new[] { 90212 }));
+		Assert.Equal("Lantern", Screens.Search.SearchInput.Input.text);
 		Screens.Search.OpenFiltersClickHandler();
 		run.RunFor(1);
 		Assert.Equal(43, BasicObjects.Instance.SettingsManager.GetShopInstrumentId());
@@ -624,7 +634,7 @@ public class ShopTests
 		Assert.DoesNotContain(Screens.Search.FiltersPanel.GetComponentsInChildren<FilterLineBehaviour>(), r => r.MyText.text == "Baroque");
 		// Back to the piano's search by a composer.
 		BasicObjects.Instance.Shop.HandleDeepLinkString("instrumentId>42|search_all>1|composer>Aksel Vinter");
-		Until(run, () => Count(run, "iGetFilters") == 5 && Screens.Search.FiltersManager.FiltersLoaded);
+		Until(run, () => Count(run, "iGetFilters") == 8 && Screens.Search.FiltersManager.FiltersLoaded);
 		Until(run, () => Results.Select(i => i.Item.SongId).SequenceEqual(new[] { 90213 }));
 		Screens.Search.OpenFiltersClickHandler();
 		run.RunFor(1);
@@ -632,7 +642,7 @@ public class ShopTests
 		// A link whose style waits for the violin's filters, then a newer link with a keyword alone: the newer one is searched.
 		BasicObjects.Instance.Shop.HandleDeepLinkString("instrumentId>43|search-string>Lantern|style>Folk");
 		BasicObjects.Instance.Shop.HandleDeepLinkString("instrumentId>43|search-string>90211");
-		Until(run, () => Count(run, "iGetFilters") >= 7 && Screens.Search.FiltersManager.FiltersLoaded);
+		Until(run, () => Count(run, "iGetFilters") >= 13 && Screens.Search.FiltersManager.FiltersLoaded);
 		run.RunFor(3);
 		Assert.Equal(new[] { 90211 }, Results.Select(i => i.Item.SongId));
 		// That link again while nothing answers: its filters fail to load, its keyword is searched once the server is back, its style is dropped.
@@ -653,6 +663,7 @@ public class ShopTests
 		Until(run, () => Screens.NoInternetBlocker.IsOpened, 120);
 		BasicObjects.Instance.Shop.HandleDeepLinkString("instrumentId>42|search-string>Ode|style>Celtic|difficulty-level>2");
 		run.RunFor(1);
+		Assert.Equal("Ode", Screens.Search.SearchInput.Input.text);
 		Screens.Search.SearchInput.Input.text = "90214";
 		Until(run, () => Screens.Search.FiltersManager.GetKeywordFilter() == "90214");
 		Program.UseServer(server);
@@ -660,6 +671,12 @@ public class ShopTests
 		Screens.Search.OpenFiltersClickHandler();
 		run.RunFor(1);
 		Assert.True(Row("Celtic").CheckImage.activeSelf && Row("Advanced").CheckImage.activeSelf);
+		// With the Search tab open, a link to the violin's Discover: Discover alone shows; the Search tab then lists the violin's scores.
+		BasicObjects.Instance.Shop.HandleDeepLinkString("instrumentId>43");
+		run.RunFor(1);
+		Assert.True(Screens.Discover.IsOpened && !Screens.Search.IsOpened);
+		UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>().OnSearchClick();
+		Until(run, () => Results.Length == 3);
 		NoExceptions(run);
 	}
 
