@@ -328,8 +328,8 @@ public static class MelvotraScenes
 		OnLoaded(() =>
 		{
 			// The profile's redeem button opens the promo code popup; the music-theory tab's instrument button, the shop's picker.
-			UnityEngine.Object.FindObjectOfType<ScreenManager>(true).Profile.RedeemCodePanel = redeem;
-			UnityEngine.Object.FindObjectOfType<ScreenManager>(true).MusicTheory.SelectInstrumentPanel = pick;
+			ScreenManager screens = UnityEngine.Object.FindObjectOfType<ScreenManager>(true);
+			(screens.Profile.RedeemCodePanel, screens.MusicTheory.SelectInstrumentPanel) = (redeem, pick);
 			Parts(discover, "layout");
 			Parts(discover.CategorySectionPrefab, "Layout");
 			Parts(discover.SectionPanel, nameof(discover.SectionPanel.grid));
@@ -932,7 +932,7 @@ public static class MelvotraScenes
 		// The visual violin (a prefab, also the viola's and the cello's): a key picture per note name and its four strings.
 		VisualViolinBehaviour violin = v.VisualViolinPrefab = Prefab<VisualViolinBehaviour>();
 		violin.MyRect = violin.GetComponent<RectTransform>();
-		violin.AllKeySprites = Enumerable.Range(0, 18).Select(i => Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero)).ToList();
+		System.Collections.Generic.List<Sprite> keys = violin.AllKeySprites = Enumerable.Range(0, 18).Select(i => Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero)).ToList();
 		violin.GStrings = Enumerable.Range(0, 4).Select(i => Shown<VisualGuitarStringBehaviour>(violin.transform)).ToList();
 		violin.GStrings.ForEach(s => s.MyRect = s.GetComponent<RectTransform>());
 		// The guitar's, the bass's and the ukulele's (prefabs): a background per number of frets shown, a key picture per note name, their strings,
@@ -942,7 +942,7 @@ public static class MelvotraScenes
 			VisualGuitarBehaviour guitar = Prefab<VisualGuitarBehaviour>();
 			(guitar.GuitarType, guitar.MyRect, guitar.MyBackground) = (type, guitar.GetComponent<RectTransform>(), Shown<RawImage>(guitar.transform));
 			guitar.GuitarBackgrounds = Enumerable.Range(0, frets + 1).Select(i => new Texture2D(8, 8)).ToList();
-			guitar.AllKeySprites = Enumerable.Range(0, 18).Select(i => Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero)).ToList();
+			guitar.AllKeySprites = keys;
 			guitar.GStrings = Enumerable.Range(0, strings).Select(i => Shown<VisualGuitarStringBehaviour>(guitar.transform)).ToList();
 			guitar.GStrings.ForEach(s => s.MyRect = s.GetComponent<RectTransform>());
 			guitar.FretNumberTexts = Enumerable.Range(0, frets + 1).Select(i => Shown<Text>(guitar.transform)).ToList();
