@@ -174,12 +174,13 @@ public class DiscoverPanelBehaviour : PanelBase, IGoToTop, IInternetSensible
 	{
 		ClearContent();
 
-		// Refresh is deferred while the panel is inactive, the user is not logged in, or
-		// configuration is running. It only sets isDirty, and OnOpened calls Refresh again when
-		// that flag is set. ClearContent has already run, so the list stays empty until then.
+		// isDirty stays set until a load completes, so OnOpened calls Refresh again after a load
+		// that closing the panel stopped. Refresh is deferred while the panel is inactive, the user
+		// is not logged in, or configuration is running. ClearContent has already run, so the list
+		// stays empty until then.
+		isDirty = true;
 		if(!gameObject.activeInHierarchy || PlayerPrefs.GetInt("UserLoggedIn") != 1 || PlayerPrefs.GetInt("IsConfigurationInProcess") == 1)
 		{
-			isDirty = true;
 			return;
 		}
 		

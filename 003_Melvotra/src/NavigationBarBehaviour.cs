@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -65,11 +66,13 @@ public class NavigationBarBehaviour : MonoBehaviour
     }
 
     /// <summary>
-    /// When the panel is already open, a tap scrolls it to the top instead of opening it again.
+    /// When the panel is already shown (open, with no other tab's panel open), a tap scrolls it to
+    /// the top instead of opening it again.
     /// </summary>
     private void OpenOrGoToTop<T>(T panel) where T : PanelBase, IGoToTop
     {
-        if (ScreenManager.IsOpened(panel))
+        ScreenManager screens = BasicObjects.Instance.ScreenManager;
+        if (ScreenManager.IsOpened(panel) && new PanelBase[] { screens.Discover, screens.Search, screens.Scores, screens.Profile, screens.MusicTheory }.Count(ScreenManager.IsOpened) == 1)
         {
             panel.GoToTop();
             return;

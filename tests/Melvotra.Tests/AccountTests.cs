@@ -172,6 +172,17 @@ public class AccountTests
 		Assert.False(PlayerPrefs.HasKey("WebLoginGuid"));
 		Assert.Equal("43", PlayerPrefs.GetString(PlayerPrefsKeys.UserInstrumentId));
 		Assert.Equal(AuthenticationPanelBehaviour.SocialPlatform.Google, AuthenticationPanelBehaviour.CurrentSocialPlatform);
+		// Each tab shows its own panel, and only it.
+		NavigationBarBehaviour tabs = UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>();
+		ScreenManager screens = BasicObjects.Instance.ScreenManager;
+		PanelBase[] panels = { screens.Discover, screens.Search, screens.Scores, screens.Profile };
+		Action[] clicks = { tabs.OnDiscoverClick, tabs.OnSearchClick, tabs.OnScoresClick, tabs.OnProfileClick };
+		for (int i = 0; i < panels.Length; i++)
+		{
+			clicks[i]();
+			run.RunFor(1);
+			Assert.Equal(new[] { panels[i] }, panels.Where(p => p.IsOpened));
+		}
 		NoExceptions(run);
 	}
 

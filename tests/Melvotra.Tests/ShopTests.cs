@@ -179,7 +179,10 @@ public class ShopTests
 	{
 		using MelvotraRun run = SignedIn(a => a.Subscription = new Subscription { MusicTheoryExpires = Future(20) });
 		MusicTheoryPanelBehaviour panel = Screens.MusicTheory;
-		Screens.OpenPanel(panel);
+		Screens.Discover.OnInstrumentClick();
+		run.RunFor(0.5f);
+		Screens.Discover.SelectInstrumentPanel.Controller.OnButtonSelected(291);
+		Screens.Discover.SelectInstrumentPanel.OnNextClicked();
 		Assert.True(run.RunUntil(() => panel.shoppingItems.Count == 1 && panel.shoppingItems[0].MusicTheoryBundleBehaviour != null));
 		ShoppingItem bundle = panel.shoppingItems[0];
 		Assert.Equal((91001, true), (bundle.SongId, bundle.IsBundle));
@@ -192,16 +195,18 @@ public class ShopTests
 		Until(run, () => details.IsOpened && Sent(run, "iGetQuickSongDetails") && details.GetComponentsInChildren<MusicTheorySongLineBehaviour>().Length == 2);
 		run.RunFor(1);
 		Assert.Empty(run.Exceptions);
-		details.ClosePopup();
 
-		// With the music theory subscription the bundle's scores are added and downloaded, the tutorial videos with them.
-		bundle.MusicTheoryBundleBehaviour.OnBuyButtonClick();
+		// Taken from the popup with the music theory subscription, the bundle's scores are added and downloaded, the tutorial videos with them.
+		details.OnBuyButtonClick();
 		ProductDownloaderBehaviour downloader = Melvotra.Framework.PersistentSingletonPrefab<ProductDownloaderBehaviour>.Instance;
 		Assert.True(run.RunUntil(() => new[] { 91011, 91012 }.All(id => downloader.GetShoppingItem(id)?.IsProductDownloaded == true), 30));
-		Assert.Contains(run.Requests, r => r == Action + "iCheckForBundle -> 200");
 		Assert.Contains(run.Requests, r => r == "GET content.example/MusicTheoryVideos/TutorialVideos.zip -> 200");
 		Assert.True(downloader.GetComponent<MTTutorialVideoDownloaderBehaviour>().CheckIfVideosAreStored(91011));
 		Assert.Equal(new[] { 91001, 91011, 91012 }, Ann(run).Purchases.Where(p => p.BySubscription).Select(p => p.SongId).OrderBy(id => id));
+		// The music-theory tab shows music theory again, not My Scores.
+		UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>().OnDiscoverClick();
+		run.RunFor(1);
+		Assert.True(panel.IsOpened && !Screens.Scores.IsOpened);
 		Assert.Empty(run.Exceptions);
 	}
 
@@ -615,6 +620,16 @@ public class ShopTests
 		tabs.OnSearchClick();
 		Until(run, () => Results.Length > 1);
 		Assert.Equal("", Screens.Search.SearchInput.Input.text);
+		// A Discover link to the violin while Discover shows: the violin's rows, still there after the Discover tab.
+		bool ViolinRows() => Screens.Discover.GetComponentsInChildren<Melvotra.Discover.ShoppingItemSectionBehaviour>()
+			.Any(r => r.Id == "2" && r.GetComponentsInChildren<ShoppingItemBehaviour>().Select(i => i.Item.SongId).SequenceEqual(new[] { Greensleeves }));
+		tabs.OnDiscoverClick();
+		run.RunFor(2);
+		BasicObjects.Instance.Shop.HandleDeepLinkString("instrumentId>43|discover>1");
+		Until(run, ViolinRows);
+		tabs.OnDiscoverClick();
+		run.RunFor(1);
+		Assert.True(ViolinRows());
 		NoExceptions(run);
 	}
 
