@@ -196,7 +196,7 @@ public class StudioTests
 	private static void NavigatePages()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		RitaOwns(run, 76493);
+		SignIn(run, Rita(), s => { OwnScore(s, RitaEmail, 76493); OwnScore(s, RitaEmail, 76489); });
 		StudioPlayerBehaviour player = OpenInStudio(run, 76493);
 		PScrollerBehaviour pages = player.PScroller;
 
@@ -251,6 +251,21 @@ public class StudioTests
 		contents.CreatedContentLines[2].GetComponent<TableOfContentsLineBehaviour>().OnClick();
 		Until(run, () => pages.CurrentPageId == pages.GetPageOfMeasure(3) && pages.CurrentPageId > 0);
 		InView();
+
+		// The one-line Ode is one page: zoomed out to half and back in, its page and its measures lie on the screen.
+		BackToShop(run);
+		DownloadScore(run, 76489);
+		pages = (player = OpenInStudio(run, 76489, started: true)).PScroller;
+		player.OnLayoutButtonClick();
+		zoom = pages.ZoomSlider.GetComponent<UnityEngine.EventSystems.EventTrigger>();
+		foreach (float scale in new[] { 0.5f, 1f })
+		{
+			zoom.OnPointerDown(null);
+			pages.ZoomSlider.value = scale;
+			zoom.OnPointerUp(null);
+			Assert.Equal(new[] { 1 }, pages.NumberOfLinesInPages);
+			InView();
+		}
 		NoExceptions(run);
 	}
 

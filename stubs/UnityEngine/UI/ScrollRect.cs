@@ -84,7 +84,7 @@ namespace UnityEngine.UI
             if (m_Content == null) return false;
             Bounds(axis, out float cMin, out float cSize, out float vMin, out float vSize);
             float offset = vMin - value * (cSize - vSize) - cMin;
-            if (Mathf.Abs(offset) <= 0.01f) return false;
+            if (!(Mathf.Abs(offset) > 0.01f)) return false; // as uGUI: moves only when the difference is more than 0.01, which NaN never is
             var p = m_Content.anchoredPosition;
             p[axis] += offset;
             m_Content.anchoredPosition = p;
