@@ -1157,9 +1157,19 @@ public static class MelvotraScenes
 		});
 	}
 
+	/// <summary>
+	/// Wait mode's tuner: with no screen manager it is the studio's tuner, a popup on the scene's canvas (it closes itself through the popup
+	/// manager), that the popup manager opens once the scene has loaded.
+	/// </summary>
 	public static void Tuner()
 	{
-		Gauge(Root<TunerControllerBehaviour>());
+		Root<BasicObjects>();
+		Canvas tuner = Gauge(Popup<TunerControllerBehaviour>(SceneCanvas(), typeof(Canvas))).GetComponent<Canvas>();
+		OnLoaded(() =>
+		{
+			BasicObjects.Instance.ScreenManager = null;
+			BasicObjects.Instance.PopupInitializer.OpenPopup(tuner);
+		});
 	}
 
 	/// <summary>The tuner panel's gauge: its centre line and 50 lines a side, with a caption for the centre and each tenth line.</summary>

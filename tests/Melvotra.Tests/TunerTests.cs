@@ -104,6 +104,17 @@ public class TunerTests
 			run.RunFor(1);
 			Assert.Equal(3, At());
 
+			// The second's tuner button: the Tuner scene's tuner listens and shows the note played (C5) with its cents (in tune: green, no line lit).
+			if (song == 80101)
+			{
+				wait.OnTunerClick();
+				TunerControllerBehaviour tuner = null;
+				Until(run, () => (tuner = UnityEngine.Object.FindObjectOfType<TunerControllerBehaviour>()) != null && tuner.ShouldProcessAnalysis, 10);
+				Until(run, () => tuner.Tuner.NearestNote.text == $"C<size={tuner.Tuner.OctaveFontSize}><size={tuner.Tuner.SpaceFontSize}> </size>5</size>"
+					&& tuner.Tuner.NearestNote.color == SETTINGS.RedesignGreen && tuner.Tuner.ScaleLines.Skip(1).All(l => l.color == SETTINGS.RedesignBlack), 15);
+				break;
+			}
+
 			// Back: the studio, and from it the shop.
 			wait.OnBackClick();
 			InStudio(run);
