@@ -1861,7 +1861,7 @@ public class StudioPlayerBehaviour : SingletonMonoBehavior<StudioPlayerBehaviour
                     currentTimeOffset = NativeWrapper.NativeAudioSyncTime(currentMeasureAudioStartTime);
                 }
                 // The native sync time is in milliseconds and is negated into seconds. If the
-                // audio is 40 ms ahead, the offset is -0.04. FillCursorSequence then appends a
+                // audio is 40 ms behind, the offset is -0.04. FillCursorSequence then appends a
                 // 0.04 s interval before the first tween. A positive offset is instead absorbed
                 // from the first tweens.
                 syncOffset = -currentTimeOffset / 1000f;

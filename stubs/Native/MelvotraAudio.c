@@ -391,18 +391,18 @@ void NativeAudioPause(void) {
     LEAVE;
 }
 
-// Milliseconds the playing audio is ahead of the given audio time (seconds); a count-in still running counts as lead.
+// Milliseconds the given audio time (seconds) is ahead of the playing audio (the cursor's lead); a count-in still running adds to it.
 float NativeAudioSyncTime(float time) {
     ENTER;
     double pos = P.pos - (P.state == PS_COUNTIN ? (P.ciLength - P.ciElapsed) * (P.rate > 0 ? P.rate : 1) : 0);
-    float r = (float)((pos - time) * 1000.0);
+    float r = (float)((time - pos) * 1000.0);
     LEAVE; return r;
 }
 float NativeAudioMetronomeSyncTime(float time) {
     ENTER;
     double period = P.mMeasures * P.mBeatsPerMeasure * P.mBeatDur;
     double t = P.mStartPos + (period > 0 ? fmod(P.mElapsed, period) : P.mElapsed);
-    float r = (float)((t - time) * 1000.0);
+    float r = (float)((time - t) * 1000.0);
     LEAVE; return r;
 }
 

@@ -72,27 +72,37 @@ public class StudioTests
 	private static void OpenAndPlay()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		RitaOwns(run, 76489);
-		StudioPlayerBehaviour player = OpenInStudio(run, 76489);
+		RitaOwns(run, 76495);
+		StudioPlayerBehaviour player = OpenInStudio(run, 76495);
 
 		// The one level opened at once: the studio shows the score of the stored files.
-		Assert.Equal(764890, StudioDataHolderBehaviour.Instance.CurrentScore.ScoreId);
-		Assert.Equal("Ludwig van Beethoven - Ode to Joy", UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().SongNameText.text);
-		Assert.Equal(4, player.CurrentPartitionData.Measures.Count);
+		Assert.Equal(764950, StudioDataHolderBehaviour.Instance.CurrentScore.ScoreId);
+		Assert.Equal("Ludwig van Beethoven - Ode to Joy in twelve measures", UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().SongNameText.text);
+		Assert.Equal(12, player.CurrentPartitionData.Measures.Count);
 		Assert.Contains(run.Requests, r => r.Contains("iLogScoreOpen -> 200"));
-		Assert.Equal(1, run.Store.Read(s => s.ScoreOpens.Count(o => o.SongId == 76489)));
+		Assert.Equal(1, run.Store.Read(s => s.ScoreOpens.Count(o => o.SongId == 76495)));
 
-		// Play: the native player runs the accompaniment past its count-in and the cursor goes through the measures.
+		// Play: the native player runs the accompaniment past its count-in and the cursor goes through the measures, each on the measure
+		// that the audio plays (within 0.25 s of its bounds), also when every tenth frame comes 0.15 s late; at the score's end the toggle goes off by itself.
 		player.PlayToggle.isOn = true;
 		Assert.True(player.IsPlaying);
-		Until(run, () => NativeWrapper.NativeAudioSyncTime(0) > 100 && player.CurrentMeasureId == 2, 20);
+		int frames = 0, measures = 0;
+		Until(run, () =>
+		{
+			if (++frames % 10 == 0) System.Threading.Thread.Sleep(150);
+			// The audio's position: the time (s) whose sync time is 0 (the sync time is a linear function of the time).
+			float at0 = NativeWrapper.NativeAudioSyncTime(0), audio = at0 / (at0 - NativeWrapper.NativeAudioSyncTime(1));
+			Measure m = player.CurrentPartitionData.Measures[player.CurrentMeasureId];
+			measures = Math.Max(measures, player.CurrentMeasureId);
+			Assert.True(!player.PlayToggle.isOn || audio < m.TimeEnd + 0.25f && (audio < 0 || audio > m.TimeStart - 0.25f), $"measure {m.Id} at {audio} s");
+			return !player.PlayToggle.isOn;
+		}, 40);
+		Assert.Equal(11, measures);
 
-		// At the score's end the toggle goes off by itself: the player stops at the first measure, and the played time counts as a session of the song.
-
-		Until(run, () => !player.PlayToggle.isOn, 20);
+		// The player stops at the first measure, and the played time counts as a session of the song.
 		Assert.False(player.IsPlaying);
 		Assert.Equal(0, player.CurrentMeasureId);
-		Assert.Equal(1, PlayerPrefs.GetInt("NumberOfOpeningsForSongWithId76489"));
+		Assert.Equal(1, PlayerPrefs.GetInt("NumberOfOpeningsForSongWithId76495"));
 		float position = NativeWrapper.NativeAudioSyncTime(0);
 		run.RunFor(1);
 		Assert.Equal(position, NativeWrapper.NativeAudioSyncTime(0));
@@ -117,7 +127,7 @@ public class StudioTests
 		Assert.Equal(801010, player.CurrentScore.ScoreId);
 		Assert.Equal(4, player.CurrentPartitionData.Measures.Count);
 		player.PlayToggle.isOn = true;
-		Assert.True(run.RunUntil(() => NativeWrapper.NativeAudioSyncTime(0) > 100, 20));
+		Assert.True(run.RunUntil(() => NativeWrapper.NativeAudioSyncTime(0) < -100, 20));
 		NoExceptions(run);
 	}
 
@@ -521,7 +531,7 @@ public class StudioTests
 
 		// The scroll view plays the score too.
 		player.PlayToggle.isOn = true;
-		Assert.True(run.RunUntil(() => NativeWrapper.NativeAudioSyncTime(0) > 500, 20));
+		Assert.True(run.RunUntil(() => NativeWrapper.NativeAudioSyncTime(0) < -500, 20));
 		NoExceptions(run);
 	}
 
