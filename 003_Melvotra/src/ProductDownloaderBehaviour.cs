@@ -1192,7 +1192,7 @@ public class ProductDownloaderBehaviour : PersistentSingletonPrefab<ProductDownl
             holder.MusicTheoryRythmsType = scoreIndex < xmlStudioData.MusicTheoryRythmsNumber ? MT_SONG_TYPE.Rythm : MT_SONG_TYPE.Sing;
 
         // The parts marked for the visual piano drive the visual instrument of the user's
-        // instrument: guitars get their highest fret, the piano its full keyboard (2).
+        // instrument: guitars and the violin family get their highest fret (place), the piano its full keyboard (2).
         holder.SupportsVisualNotes = parts.Any(p => p.ShowVisualPiano == 1);
         holder.VisualInstrumentStates = XMLParser.GetVisualInstrumentStates(timingXml, instrumentId);
         holder.VisualGuitarCapoFret = XMLParser.GetCapoFret(timingXml);
@@ -1202,9 +1202,9 @@ public class ProductDownloaderBehaviour : PersistentSingletonPrefab<ProductDownl
         holder.VisualGuitarSupported = Supported(185, highestFret);
         holder.VisualUkuleleSupported = Supported(300, highestFret);
         holder.VisualBassSupported = Supported(297, highestFret);
-        holder.VisualViolinSupported = Supported(43, 1);
-        holder.VisualViolaSupported = Supported(233, 1);
-        holder.VisualCelloSupported = Supported(100, 1);
+        holder.VisualViolinSupported = Supported(43, highestFret);
+        holder.VisualViolaSupported = Supported(233, highestFret);
+        holder.VisualCelloSupported = Supported(100, highestFret);
         holder.VisualDrumsSupported = Supported(287, 1);
         holder.VisualTrumpetSupported = Supported(198, 1);
         holder.VisualFluteSupported = Supported(44, 1);

@@ -184,11 +184,8 @@ namespace WebService
 		// A score's tags {id: name}: its style and its composer; a tag's id names its kind and value, so that a search by tag ids finds them.
 		static JsonObject Tags(Score x) => O("style:" + x.Style, x.Style, "composer:" + x.Composer, x.Composer);
 
-		// The instruments' English names as the app knows them (InstrumentDataConverter matches an instrument by its name).
-		static readonly Dictionary<int, string> InstrumentNames = new Dictionary<int, string> { { 42, "Piano" }, { 43, "Violin" }, { 44, "Flute" }, { 46, "Clarinet" }, { 97, "Saxophone" },
-			{ 185, "Guitar" }, { 287, "Drums" }, { 291, "MusicTheory" } };
-
-		static string InstrumentName(int id) => InstrumentNames.TryGetValue(id, out var n) ? n : "";
+		// The instruments' English names from the app's own list (InstrumentDataConverter matches an instrument by its name).
+		static string InstrumentName(int id) => InstrumentDataConverter.InstrumentNames.TryGetValue(id, out var n) ? n.English : "";
 
 		// [status, {composer, style, level, type, instruments: [[key, label(, parent)]]}]: the values the visible catalogue scores of the instrument
 		// have (as the search finds them: without bundles).

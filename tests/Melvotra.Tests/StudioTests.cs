@@ -318,7 +318,7 @@ public class StudioTests
 	private static void VisualPiano()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		SignIn(run, Rita(), s => Array.ForEach(new[] { 76489, 80103, 80104, 80102 }, id => OwnScore(s, RitaEmail, id)));
+		SignIn(run, Rita(), s => Array.ForEach(new[] { 76489, 80103, 80104, 80102, 80105, 80106 }, id => OwnScore(s, RitaEmail, id)));
 		StudioPlayerBehaviour player = OpenInStudio(run, 76489);
 
 		// A piano score with its part on the visual piano: the piano is set up on the studio's canvas; its button shows it, and the choice is kept.
@@ -340,15 +340,15 @@ public class StudioTests
 		player.PlayToggle.isOn = true;
 		Until(run, () => instruments.VisualPiano.NoteStates.Any(n => n > 0), 20);
 
-		// A drums score (its first visit's guide left open), a flute score and a violin score open with their visual instrument shown, the choice
-		// kept; it lights the pads or keys of the notes played.
-		foreach ((int song, int id) in new[] { (80103, 287), (80104, 44), (80102, 43) })
+		// A drums score (its first visit's guide left open), a flute score, a violin score, a cello score and a viola score open with their visual
+		// instrument shown, the choice kept; it lights the pads or keys of the notes played.
+		foreach ((int song, int id) in new[] { (80103, 287), (80104, 44), (80102, 43), (80105, 100), (80106, 233) })
 		{
 			BackToShop(run);
 			DownloadScore(run, song);
 			player = OpenInStudio(run, song, started: true);
 			instruments = player.VisualInstrumentsManager;
-			MonoBehaviour shown = id == 287 ? instruments.VisualDrums : id == 44 ? instruments.VisualFlute : instruments.VisualViolin;
+			MonoBehaviour shown = id == 287 ? instruments.VisualDrums : id == 44 ? instruments.VisualFlute : id == 100 ? instruments.VisualCello : id == 233 ? instruments.VisualViola : instruments.VisualViolin;
 			Assert.Equal((id, true), (instruments.CurrentVisualInstrumentId, shown.gameObject.activeInHierarchy));
 			if (shown is WindVisualInstrumentBehaviour flute)
 			{
@@ -361,12 +361,14 @@ public class StudioTests
 				Assert.Equal((0, false), (PlayerPrefs.GetInt("VisualFluteCaptionMode"), wind.gameObject.activeSelf));
 			}
 			player.PlayToggle.isOn = true;
-			// The violin lights each note's string at its place, named: on each string its open note and a stopped one (marked ').
+			// The violin lights each note's string at its place, named: on each string its open note and a stopped one (marked '), up to D6 (3D');
+			// the cello and the viola their open strings.
 			if (shown is VisualViolinBehaviour violin)
 			{
+				string[] expected = (id == 43 ? "0G 0A' 1D 1E' 1F' 1G' 2A 2B' 3E 3F' 3D'" : "0C 1G 2D 3A").Split();
 				System.Collections.Generic.HashSet<string> lit = new();
-				Until(run, () => { lit.UnionWith(violin.GStrings.Where(s => s.gameObject.activeSelf).Select(s => s.StringId + s.MyText.text + (s.MyRect.anchoredPosition.x > 0 ? "'" : ""))); return lit.Count > 9; }, 20);
-				Assert.True(lit.SetEquals("0G 0A' 1D 1E' 1F' 1G' 2A 2B' 3E 3F'".Split()), string.Join(" ", lit));
+				Until(run, () => { lit.UnionWith(violin.GStrings.Where(s => s.gameObject.activeSelf).Select(s => s.StringId + s.MyText.text + (s.MyRect.anchoredPosition.x > 0 ? "'" : ""))); return lit.Count >= expected.Length; }, 20);
+				Assert.True(lit.SetEquals(expected), string.Join(" ", lit));
 			}
 			else Until(run, () => shown.GetComponentsInChildren<DefaultVisualInstrumentKeyBehaviour>().Any(k => k.Highlight.gameObject.activeInHierarchy), 20);
 			Assert.False(shown is WindVisualInstrumentBehaviour playing && playing.NoteDisplayText.transform.parent.gameObject.activeSelf);
