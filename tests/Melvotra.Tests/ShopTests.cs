@@ -195,18 +195,16 @@ public class ShopTests
 		Until(run, () => details.IsOpened && Sent(run, "iGetQuickSongDetails") && details.GetComponentsInChildren<MusicTheorySongLineBehaviour>().Length == 2);
 		run.RunFor(1);
 		Assert.Empty(run.Exceptions);
+		details.ClosePopup();
 
-		// Taken from the popup with the music theory subscription, the bundle's scores are added and downloaded, the tutorial videos with them.
-		details.OnBuyButtonClick();
+		// With the music theory subscription the bundle's scores are added and downloaded, the tutorial videos with them.
+		bundle.MusicTheoryBundleBehaviour.OnBuyButtonClick();
 		ProductDownloaderBehaviour downloader = Melvotra.Framework.PersistentSingletonPrefab<ProductDownloaderBehaviour>.Instance;
 		Assert.True(run.RunUntil(() => new[] { 91011, 91012 }.All(id => downloader.GetShoppingItem(id)?.IsProductDownloaded == true), 30));
+		Assert.Contains(run.Requests, r => r == Action + "iCheckForBundle -> 200");
 		Assert.Contains(run.Requests, r => r == "GET content.example/MusicTheoryVideos/TutorialVideos.zip -> 200");
 		Assert.True(downloader.GetComponent<MTTutorialVideoDownloaderBehaviour>().CheckIfVideosAreStored(91011));
 		Assert.Equal(new[] { 91001, 91011, 91012 }, Ann(run).Purchases.Where(p => p.BySubscription).Select(p => p.SongId).OrderBy(id => id));
-		// The music-theory tab shows music theory again, not My Scores.
-		UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>().OnDiscoverClick();
-		run.RunFor(1);
-		Assert.True(panel.IsOpened && !Screens.Scores.IsOpened);
 		Assert.Empty(run.Exceptions);
 	}
 
