@@ -624,14 +624,13 @@ public class PScrollerBehaviour : MonoBehaviour
 
     private void SetScrollToPage(int pageId)
     {
-        // With one page the content is no wider than the viewport (a width of 0 to scroll), and the page is at 0.
-        float norPedPos = (pageId) * (SETTINGS.SCORE_IMAGE_WIDTH) / Mathf.Max(1f, PagesContainerTransform.rect.width - SETTINGS.SCORE_IMAGE_WIDTH);
+        float norPedPos = (pageId) * (SETTINGS.SCORE_IMAGE_WIDTH) / (PagesContainerTransform.rect.width - SETTINGS.SCORE_IMAGE_WIDTH);
         Scroll.horizontalNormalizedPosition = norPedPos;
     }
 
     private IEnumerator ScrollToPageCoroutine(int pageId, float animationTime)
     {
-        var to = (float)(pageId) * (float)(SETTINGS.SCORE_IMAGE_WIDTH) / Mathf.Max(1f, PagesContainerTransform.rect.width - SETTINGS.SCORE_IMAGE_WIDTH);
+        var to = (float)(pageId) * (float)(SETTINGS.SCORE_IMAGE_WIDTH) / (PagesContainerTransform.rect.width - SETTINGS.SCORE_IMAGE_WIDTH);
         // Below one 60 fps frame the position is set at once instead of animated.
         if (animationTime < 1f / 60f)
             Scroll.horizontalNormalizedPosition = to;
