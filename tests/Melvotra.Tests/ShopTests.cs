@@ -179,10 +179,7 @@ public class ShopTests
 	{
 		using MelvotraRun run = SignedIn(a => a.Subscription = new Subscription { MusicTheoryExpires = Future(20) });
 		MusicTheoryPanelBehaviour panel = Screens.MusicTheory;
-		Screens.Discover.OnInstrumentClick();
-		run.RunFor(0.5f);
-		Screens.Discover.SelectInstrumentPanel.Controller.OnButtonSelected(291);
-		Screens.Discover.SelectInstrumentPanel.OnNextClicked();
+		PickInDiscover(run, 291);
 		Assert.True(run.RunUntil(() => panel.shoppingItems.Count == 1 && panel.shoppingItems[0].MusicTheoryBundleBehaviour != null));
 		ShoppingItem bundle = panel.shoppingItems[0];
 		Assert.Equal((91001, true), (bundle.SongId, bundle.IsBundle));
@@ -565,40 +562,41 @@ public class ShopTests
 		using MelvotraRun run = SignedIn();
 		UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>().OnDiscoverClick();
 		run.RunFor(1);
-		Screens.Discover.OnInstrumentClick();
-		run.RunFor(0.5f);
-		SelectInstrumentPanelBehaviour pick = Screens.Discover.SelectInstrumentPanel;
-		pick.Controller.OnButtonSelected(291);
-		pick.OnNextClicked();
+		PickInDiscover(run, 291);
 		// The tabs switch: discover gives way to the music-theory panel, which asks for the music-theory bundles.
 		Until(run, () => ScreenManager.IsOpened(Screens.MusicTheory) && Sent(run, "iGetQuickSongs"));
 		Assert.Equal(291, BasicObjects.Instance.SettingsManager.GetShopInstrumentId());
 		// Its own button's picker lists the instruments; the violin takes the tabs back to discover, with the violin's rows.
 		Screens.MusicTheory.OnSelectInstrumentClick();
 		run.RunFor(0.5f);
-		pick = Screens.MusicTheory.SelectInstrumentPanel;
+		SelectInstrumentPanelBehaviour pick = Screens.MusicTheory.SelectInstrumentPanel;
 		Assert.NotEmpty(pick.GetComponentsInChildren<InstrumentOptionBehaviour>());
 		pick.Controller.OnButtonSelected(InstrumentDataConverter.ViolinID);
 		pick.OnNextClicked();
-		Until(run, () => ScreenManager.IsOpened(Screens.Discover) && Screens.Discover.GetComponentsInChildren<Melvotra.Discover.ShoppingItemSectionBehaviour>()
-			.Any(r => r.Id == "2" && r.GetComponentsInChildren<ShoppingItemBehaviour>().Select(i => i.Item.SongId).SequenceEqual(new[] { Greensleeves })));
+		Until(run, () => ScreenManager.IsOpened(Screens.Discover) && ViolinRows());
 		NoExceptions(run);
 	}
+
+	// Discover's instrument button, then the instrument picked and confirmed.
+	static void PickInDiscover(MelvotraRun run, int id)
+	{
+		Screens.Discover.OnInstrumentClick();
+		run.RunFor(0.5f);
+		Screens.Discover.SelectInstrumentPanel.Controller.OnButtonSelected(id);
+		Screens.Discover.SelectInstrumentPanel.OnNextClicked();
+	}
+
+	// Discover lists the violin's rows: its row "2" holds only Greensleeves.
+	static bool ViolinRows() => Screens.Discover.GetComponentsInChildren<Melvotra.Discover.ShoppingItemSectionBehaviour>()
+		.Any(r => r.Id == "2" && r.GetComponentsInChildren<ShoppingItemBehaviour>().Select(i => i.Item.SongId).SequenceEqual(new[] { Greensleeves }));
 
 	static void DiscoverInstrument()
 	{
 		using MelvotraRun run = SignedIn();
 		NavigationBarBehaviour tabs = UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>();
-		void Pick(int id)
-		{
-			Screens.Discover.OnInstrumentClick();
-			run.RunFor(0.5f);
-			Screens.Discover.SelectInstrumentPanel.Controller.OnButtonSelected(id);
-			Screens.Discover.SelectInstrumentPanel.OnNextClicked();
-		}
 		// Picked before the Search tab was ever opened: Discover alone is open.
 		int sent = Count(run, "iGetQuickSections");
-		Pick(InstrumentDataConverter.ViolinID);
+		PickInDiscover(run, InstrumentDataConverter.ViolinID);
 		Until(run, () => Count(run, "iGetQuickSections") > sent);
 		Assert.Equal(InstrumentDataConverter.GetInstrumentData(InstrumentDataConverter.ViolinID).Name.Get(), Screens.Discover.instrumentButton.ButtonText.text);
 		Assert.True(Screens.Discover.IsOpened && !Screens.Search.IsOpened);
@@ -613,14 +611,12 @@ public class ShopTests
 		Screens.Search.SearchInput.Input.text = "Greensleeves";
 		Until(run, () => Screens.Search.FiltersManager.GetKeywordFilter() == "Greensleeves");
 		tabs.OnDiscoverClick();
-		Pick(42);
+		PickInDiscover(run, 42);
 		Assert.True(Screens.Discover.IsOpened && !Screens.Search.IsOpened);
 		tabs.OnSearchClick();
 		Until(run, () => Results.Length > 1);
 		Assert.Equal("", Screens.Search.SearchInput.Input.text);
 		// A Discover link to the violin while Discover shows: the violin's rows, still there after the Discover tab.
-		bool ViolinRows() => Screens.Discover.GetComponentsInChildren<Melvotra.Discover.ShoppingItemSectionBehaviour>()
-			.Any(r => r.Id == "2" && r.GetComponentsInChildren<ShoppingItemBehaviour>().Select(i => i.Item.SongId).SequenceEqual(new[] { Greensleeves }));
 		tabs.OnDiscoverClick();
 		run.RunFor(2);
 		BasicObjects.Instance.Shop.HandleDeepLinkString("instrumentId>43|discover>1");
