@@ -18,13 +18,13 @@ public class PPageMaskBehaviour : MonoBehaviour
     }
 
     /// <summary>
-    /// The cursor reached the last line of pageId. A page with a single line never had a
-    /// second-to-last line to arm the mask, so it is armed here.
+    /// The cursor left the last line of pageId: the next page is turned to at once, and the mask,
+    /// whose line now stands on that page in its place, is hidden.
     /// </summary>
     public void OnPageEnd(int pageId)
     {
-        if (LineMask.State == 0 && pageId + 1 < PScroller.NumberOfLinesInPages.Count)
-            OnSwitchToLastLine();
+        PScroller.InstantSetToNextPage();
+        HideMask();
     }
 
     public void HideMask()
