@@ -82,22 +82,43 @@ public class StudioTests
 		Assert.Contains(run.Requests, r => r.Contains("iLogScoreOpen -> 200"));
 		Assert.Equal(1, run.Store.Read(s => s.ScoreOpens.Count(o => o.SongId == 76495)));
 
+		// Page mode: its six lines lie on three pages of two lines, measures 1-4, 5-8 and 9-12.
+		PScrollerBehaviour pages = player.PScroller;
+		Assert.Equal(new[] { 2, 2, 2 }, pages.NumberOfLinesInPages);
+		Assert.Equal((0, 1, 2), (pages.GetPageOfMeasure(3), pages.GetPageOfMeasure(4), pages.GetPageOfMeasure(8)));
+
 		// Play: the native player runs the accompaniment past its count-in and the cursor goes through the measures, each on the measure
 		// that the audio plays (within 0.25 s of its bounds), also when every tenth frame comes 0.15 s late; at the score's end the toggle goes off by itself.
+		// As the cursor enters a page's first measure, the view has turned to that page (scrolled to it), the cursor lies on the screen and the mask is hidden.
 		player.PlayToggle.isOn = true;
 		Assert.True(player.IsPlaying);
-		int frames = 0, measures = 0;
+		int frames = 0, measures = 0, turns = 0;
+		Vector3[] c = new Vector3[4];
 		Until(run, () =>
 		{
 			if (++frames % 10 == 0) System.Threading.Thread.Sleep(150);
 			// The audio's position: the time (s) whose sync time is 0 (the sync time is a linear function of the time).
 			float at0 = NativeWrapper.NativeAudioSyncTime(0), audio = at0 / (at0 - NativeWrapper.NativeAudioSyncTime(1));
 			Measure m = player.CurrentPartitionData.Measures[player.CurrentMeasureId];
+			int page = player.CurrentMeasureId / 4;
+			if (player.PlayToggle.isOn && player.CurrentMeasureId > measures && player.CurrentMeasureId % 4 == 0)
+			{
+				Assert.Equal((page, page), (pages.CurrentPageId, pages.CurPage.PageId));
+				Assert.Equal(page / 2f, pages.Scroll.horizontalNormalizedPosition, 3);
+				Rect screen = new Rect(-1, -1, Screen.width + 2, Screen.height + 2);
+				foreach (RectTransform r in new[] { pages.CurPage.Me, pages.PCursor })
+				{
+					r.GetWorldCorners(c);
+					Assert.True(screen.Contains(c[0]) && screen.Contains(c[2]), $"{r.name} at {c[0]}{c[2]} in measure {player.CurrentMeasureId}");
+				}
+				Assert.Equal(0, pages.PPageMask.LineMask.State);
+				turns++;
+			}
 			measures = Math.Max(measures, player.CurrentMeasureId);
 			Assert.True(!player.PlayToggle.isOn || audio < m.TimeEnd + 0.25f && (audio < 0 || audio > m.TimeStart - 0.25f), $"measure {m.Id} at {audio} s");
 			return !player.PlayToggle.isOn;
 		}, 40);
-		Assert.Equal(11, measures);
+		Assert.Equal((11, 2), (measures, turns));
 
 		// The player stops at the first measure, and the played time counts as a session of the song.
 		Assert.False(player.IsPlaying);
