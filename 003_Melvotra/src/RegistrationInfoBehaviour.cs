@@ -14,11 +14,11 @@ public class RegistrationInfoBehaviour : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// The current popup is closed before the next one opens, because only one popup is tracked at
-	/// a time.
+	/// The welcome panel that holds these buttons (opened as a panel) is closed before the sign-in
+	/// panel opens.
 	/// </summary>
 	private void NavigateNextPage(bool isRegistration) {
-		BasicObjects.Instance.ScreenManager.CloseCurrentPopup();
+		BasicObjects.Instance.ScreenManager.ClosePanel(GetComponentInParent<PanelBase>());
 		BasicObjects.Instance.ScreenManager.OpenPopup(isRegistration ? this.RegistrationPanel : this.LoginPanel);
 	}
 

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using Melvotra.Framework;
@@ -14,7 +15,7 @@ using static StoredScores;
 public class AccountTests
 {
 	[Fact]
-	public void RegisteringWithEmailCreatesTheAccountSignsInAndOpensOnboarding() => FreshApp.Run(GetType(), nameof(RegisterWithEmail), NewRoot(), false);
+	public void RegisteringWithEmailCreatesTheAccountSignsInAndItsOnboardingEndsOnDiscoverWithTheWelcomeClosed() => FreshApp.Run(GetType(), nameof(RegisterWithEmail), NewRoot(), false);
 
 	[Fact]
 	public void SigningInWithEmailTakesTheServerTokenAndTheAccountsInstrumentAndLevel() => FreshApp.RunAfter(GetType(), nameof(LogOut), nameof(SignInWithEmail), true);
@@ -52,7 +53,7 @@ public class AccountTests
 	public void AnInvalidEmailOrAnEmptyPasswordIsRefusedBeforeAnythingIsSent() => FreshApp.Run(GetType(), nameof(InvalidEmailOrEmptyPassword));
 
 	[Fact]
-	public void AWrongPasswordIsRefusedWithTheServersMessage() => FreshApp.Run(GetType(), nameof(WrongPassword));
+	public void AWrongPasswordIsRefusedWithTheServersMessageAndTheRightOneSignsInWithTheWelcomeClosed() => FreshApp.Run(GetType(), nameof(WrongPassword));
 
 	[Fact]
 	public void RegisteringATakenEmailIsRefusedWithTheServersMessage() => FreshApp.Run(GetType(), nameof(TakenEmail));
@@ -88,7 +89,8 @@ public class AccountTests
 
 	// ---------- jobs ----------
 
-	/// <summary>A new user registers: the onboarding opens (nextStart: the app is quit there, its folders kept for the next start).</summary>
+	/// <summary>A new user registers from the welcome: the onboarding opens (nextStart: the app is quit there, its folders kept for the next start;
+	/// else it is gone through, and at its end Discover is the only open tab panel, the welcome closed).</summary>
 	private static void RegisterWithEmail(string root, bool nextStart)
 	{
 		using MelvotraRun run = new MelvotraRun(root) { NextStart = nextStart };
@@ -105,6 +107,12 @@ public class AccountTests
 		Assert.Equal(1, PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn));
 		Assert.Equal(1, PlayerPrefs.GetInt(PlayerPrefsKeys.IsConfigurationInProcess));
 		Assert.False(auth.IsOpened);
+		if (!nextStart)
+		{
+			Onboard(run);
+			AssertWelcomeClosed();
+			Assert.Equal(new[] { BasicObjects.Instance.ScreenManager.Discover }, TabPanels.Where(p => p.IsOpened));
+		}
 		NoExceptions(run);
 	}
 
@@ -211,7 +219,21 @@ public class AccountTests
 	{
 		using MelvotraRun run = new MelvotraRun(root);
 		StartShop(run);
-		// The onboarding goes on at the start: the instrument first.
+		Onboard(run);
+
+		Account account = run.Store.Read(s => s.Accounts.Single(a => a.Email == "nina@example.com"));
+		Assert.Equal((43, 2), (account.InstrumentId, account.LevelId));
+		Assert.Equal(new[] { "Folk" }, account.Styles);
+		Assert.Equal("43", PlayerPrefs.GetString(PlayerPrefsKeys.UserInstrumentId));
+		Assert.Equal("2", PlayerPrefs.GetString(PlayerPrefsKeys.UserLevelId));
+		Assert.Equal(1, PlayerPrefs.GetInt(PlayerPrefsKeys.ForceRegisterPopupPassed));
+		NoExceptions(run);
+	}
+
+	/// <summary>Goes through the onboarding (violin, Advanced, Folk) until it ends on Discover.</summary>
+	private static void Onboard(MelvotraRun run)
+	{
+		// The onboarding goes on at the start, or after the registration: the instrument first.
 		var instrumentPanel = (SelectInstrumentOnBoardingPanelBehaviour)Auth().RegistrationInstrumentPanel;
 		Assert.Same(instrumentPanel, BasicObjects.Instance.Shop.ContinueRegistrationPanel);
 		Assert.True(instrumentPanel.IsOpened);
@@ -230,14 +252,6 @@ public class AccountTests
 		stylesPanel.OnDoneClick();
 		Assert.True(run.RunUntil(() => PlayerPrefs.GetInt(PlayerPrefsKeys.IsConfigurationInProcess) == 0 && BasicObjects.Instance.ScreenManager.Discover.IsOpened
 			&& !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened));
-
-		Account account = run.Store.Read(s => s.Accounts.Single(a => a.Email == "nina@example.com"));
-		Assert.Equal((43, 2), (account.InstrumentId, account.LevelId));
-		Assert.Equal(new[] { "Folk" }, account.Styles);
-		Assert.Equal("43", PlayerPrefs.GetString(PlayerPrefsKeys.UserInstrumentId));
-		Assert.Equal("2", PlayerPrefs.GetString(PlayerPrefsKeys.UserLevelId));
-		Assert.Equal(1, PlayerPrefs.GetInt(PlayerPrefsKeys.ForceRegisterPopupPassed));
-		NoExceptions(run);
 	}
 
 	private static void ChangeInstrumentAndLevel()
@@ -423,6 +437,12 @@ public class AccountTests
 		Assert.Equal(0, PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn));
 		Assert.False(PlayerPrefs.HasKey(PlayerPrefsKeys.AuthToken));
 		Assert.Empty(run.Store.Read(s => s.Tokens));
+		// The right one signs in: My Scores shows, and the welcome that the sign-in started from is closed.
+		auth.LoginPassword.text = Password;
+		auth.OnLoginButtonClick();
+		Assert.True(run.RunUntil(() => PlayerPrefs.GetInt(PlayerPrefsKeys.UserLoggedIn) == 1 && !auth.IsOpened && !BasicObjects.Instance.ScreenManager.MainPreloader.IsOpened));
+		Assert.True(BasicObjects.Instance.ScreenManager.Scores.IsOpened);
+		AssertWelcomeClosed();
 		NoExceptions(run);
 	}
 
@@ -661,6 +681,18 @@ public class AccountTests
 		Assert.True(Auth().IsOpened);
 		return Auth();
 	}
+
+	/// <summary>The welcome is closed: not open, inactive, and off the screen manager's stack of open panels.</summary>
+	private static void AssertWelcomeClosed()
+	{
+		PanelBase welcome = BasicObjects.Instance.Shop.WelcomeRegisterPanel;
+		Assert.False(welcome.IsOpened || welcome.gameObject.activeSelf);
+		var stack = (System.Collections.IEnumerable)typeof(ScreenManager).GetField("openedPanelsStack", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(BasicObjects.Instance.ScreenManager);
+		Assert.DoesNotContain(welcome, stack.Cast<object>().Select(e => e.GetType().GetField("panel").GetValue(e)));
+	}
+
+	/// <summary>The tab bar's panels: Discover, Search, My Scores, Profile.</summary>
+	private static PanelBase[] TabPanels => new PanelBase[] { BasicObjects.Instance.ScreenManager.Discover, BasicObjects.Instance.ScreenManager.Search, BasicObjects.Instance.ScreenManager.Scores, BasicObjects.Instance.ScreenManager.Profile };
 
 	/// <summary>Fills the registration fields and clicks Create.</summary>
 	private static void Create(AuthenticationPanelBehaviour auth, string email, string password)
