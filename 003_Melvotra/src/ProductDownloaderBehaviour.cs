@@ -417,7 +417,8 @@ public class ProductDownloaderBehaviour : PersistentSingletonPrefab<ProductDownl
     }
 
     /// <summary>
-    /// A bundle counts as stored when all of its scores are.
+    /// A bundle counts as stored when all of its scores are; one whose scores are not known (a
+    /// shop cell's in the masterpiece form) when the folder named after it is in the cabinet.
     /// </summary>
     public bool CheckIfItemStored(ShoppingItem item)
     {
@@ -426,7 +427,9 @@ public class ProductDownloaderBehaviour : PersistentSingletonPrefab<ProductDownl
 
     public bool CheckIfBundleStored(ShoppingItem bundle)
     {
-        return bundle.BundleItemsData != null && bundle.BundleItemsData.Count > 0 && bundle.BundleItemsData.All(b => CheckIfThisItemIsStored(b.SongId));
+        if (bundle.BundleItemsData == null || bundle.BundleItemsData.Count == 0)
+            return BasicObjects.Instance.FoldersManager.CheckIfThisFolderIsInCabinet(bundle.SongName.Get());
+        return bundle.BundleItemsData.All(b => CheckIfThisItemIsStored(b.SongId));
     }
 
     /// <summary>

@@ -316,7 +316,7 @@ public class ShoppingItemBehaviour : MonoBehaviour, IView<ShoppingItem>
                 // Only a download that neither a purchase nor a free score explains is logged as a
                 // subscription download.
                 bool bySubscription = !isFree && !IAPManager.IsPurchased(Item.SongId);
-                downloader.SaveSongToCabinet(Item.SongId, bySubscription, OnShoppingItemAddedToCabinet, Item.IsBundle);
+                downloader.SaveSongToCabinet(Item.SongId, bySubscription, OnShoppingItemAddedToCabinet, Item.IsBundle, Item.IsBundle ? Item.SongName.Get() : "");
                 if (bySubscription)
                     downloader.LogSubscriptionDownload(Item.SongId);
                 else if (!IAPManager.IsPurchased(Item.SongId))
