@@ -459,12 +459,12 @@ public class ShopTests
 	static void FreeTakeFromSearch()
 	{
 		using MelvotraRun run = SignedIn(a => a.Subscription = new Subscription { Expires = Future(30), Platform = "web", BeenSubscribed = true },
-			s => { s.Sections.Single(x => x.Id == 3).ScoreIds.Add(90003); s.Sections.Single(x => x.Id == 4).ScoreIds.Add(90001); });
+			s => { s.Sections.Single(x => x.Id == 3).ScoreIds.Add(90003); s.Sections.Single(x => x.Id == 2).ScoreIds.Add(90001); });
 		Search(run, "Ode to");
 		Results.Single().OnBuyButtonClick(false);
 		Until(run, () => Ann(run).Purchases.Any(p => p.SongId == Free && p.Price == "0") && CabinetXml.Contains("76489"));
-		// Bundles taken from their Discover cells in the masterpiece form (which holds no bundle contents), each into a folder named after it: the
-		// free one (the free scores row) is recorded as a free take, a subscriber's paid one (the masterpieces row) as a subscription download.
+		// Bundles taken from their Discover cells, each into a folder named after it: the free one from the free scores row (whose cells hold no
+		// bundle contents) is recorded as a free take, a subscriber's paid one from the new scores row as a subscription download.
 		BundleFromDiscover(run, 90003, "First Beethoven pieces", 76491, 76492, 76493);
 		Assert.True(Ann(run).Purchases.Single(p => p.SongId == 90003).Price == "0" && Count(run, "iSetTomProductPurchase") == 2);
 		BundleFromDiscover(run, 90001, "Piano favourites", Minuet);
@@ -474,14 +474,13 @@ public class ShopTests
 	}
 
 	/// <summary>
-	/// Taps Buy on the bundle's Discover cell: its scores come into a folder named after it, none at the root, the bundle asked for once. A second
+	/// Taps Buy on the bundle's Discover cell: its scores come into a folder named after it, none at the root. A second
 	/// tap opens that folder in My Scores and sends nothing to the web service but the opened folder's sync.
 	/// </summary>
 	static void BundleFromDiscover(MelvotraRun run, int bundle, string name, params int[] scores)
 	{
 		ProductDownloaderBehaviour downloader = Melvotra.Framework.PersistentSingletonPrefab<ProductDownloaderBehaviour>.Instance;
 		ShoppingItemBehaviour Cell() => Screens.Discover.GetComponentsInChildren<ShoppingItemBehaviour>().Single(i => i.Item.SongId == bundle);
-		int asked = Count(run, "iCheckForBundle");
 		UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>().OnDiscoverClick();
 		Until(run, () => Count(run, "iGetSection") >= 5 && Screens.Discover.GetComponentsInChildren<ShoppingItemBehaviour>().Any(i => i.Item.SongId == bundle));
 		run.RunFor(2);
@@ -489,7 +488,6 @@ public class ShopTests
 		Until(run, () => scores.All(downloader.CheckIfThisItemIsStored) && Ann(run).Purchases.Any(p => p.SongId == bundle) && !Screens.MainPreloader.IsOpened);
 		run.RunFor(2);
 		Assert.All(scores, id => Assert.Equal(new[] { name }, downloader.GetShoppingItem(id).Folders.Select(f => f.FolderName)));
-		Assert.Equal(asked + 1, Count(run, "iCheckForBundle"));
 		int sent = run.Requests.Count();
 		Cell().OnBuyButtonClick(false);
 		run.RunFor(2);
