@@ -413,7 +413,8 @@ public class StudioTests
 			{
 				string[] expected = (id == 43 ? "0G 0A' 1D 1E' 1F' 1G' 2A 2B' 3E 3F' 3D'" : "0C 1G 2D 3A").Split();
 				System.Collections.Generic.HashSet<string> lit = new();
-				Until(run, () => { lit.UnionWith(violin.GStrings.Where(s => s.gameObject.activeSelf).Select(s => s.StringId + s.MyText.text + (s.MyRect.anchoredPosition.x > 0 ? "'" : ""))); return lit.Count >= expected.Length; }, 20);
+				// A slow frame can show two notes of one string at once: the score plays again until every place was seen.
+				Until(run, () => { player.PlayToggle.isOn = true; lit.UnionWith(violin.GStrings.Where(s => s.gameObject.activeSelf).Select(s => s.StringId + s.MyText.text + (s.MyRect.anchoredPosition.x > 0 ? "'" : ""))); return lit.Count >= expected.Length; }, 20);
 				Assert.True(lit.SetEquals(expected), string.Join(" ", lit));
 			}
 			else Until(run, () => shown.GetComponentsInChildren<DefaultVisualInstrumentKeyBehaviour>().Any(k => k.Highlight.gameObject.activeInHierarchy), 20);
