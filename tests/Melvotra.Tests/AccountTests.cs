@@ -182,8 +182,7 @@ public class AccountTests
 		Assert.Equal(AuthenticationPanelBehaviour.SocialPlatform.Google, AuthenticationPanelBehaviour.CurrentSocialPlatform);
 		// Each tab shows its own panel, and only it.
 		NavigationBarBehaviour tabs = UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>();
-		ScreenManager screens = BasicObjects.Instance.ScreenManager;
-		PanelBase[] panels = { screens.Discover, screens.Search, screens.Scores, screens.Profile };
+		PanelBase[] panels = TabPanels;
 		Action[] clicks = { tabs.OnDiscoverClick, tabs.OnSearchClick, tabs.OnScoresClick, tabs.OnProfileClick };
 		for (int i = 0; i < panels.Length; i++)
 		{
