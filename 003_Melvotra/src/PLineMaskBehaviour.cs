@@ -19,6 +19,8 @@ public class PLineMaskBehaviour : MonoBehaviour
 	{
 		EdgeTexture.GetComponent<RawImage>().enabled = false;
 		LineInside.texture = null;
+		// An opening still under way is ended first, so that it no longer widens the hidden mask.
+		Me.DOComplete();
 		Me.sizeDelta = new Vector2(0, 0);
 		State = 0;
 	}

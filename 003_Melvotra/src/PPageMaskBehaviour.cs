@@ -18,12 +18,16 @@ public class PPageMaskBehaviour : MonoBehaviour
     }
 
     /// <summary>
-    /// The cursor left the last line of pageId: the next page is turned to at once, and the mask,
-    /// whose line now stands on that page in its place, is hidden.
+    /// The cursor left the last line of pageId: the page after it is turned to at once (from
+    /// whichever page is shown, as a pin may have turned the view), and the mask, whose line now
+    /// stands on that page in its place, is hidden. After the last page nothing turns.
     /// </summary>
     public void OnPageEnd(int pageId)
     {
-        PScroller.InstantSetToNextPage();
+        if (pageId == PScroller.CurrentPageId)
+            PScroller.InstantSetToNextPage();
+        else if (pageId + 1 < PScroller.NumberOfLinesInPages.Count)
+            PScroller.SetPage(pageId + 1, 0f);
         HideMask();
     }
 

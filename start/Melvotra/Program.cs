@@ -1039,6 +1039,7 @@ public static class MelvotraScenes
 		pages.PPageMask.LineMask = Shown<PLineMaskBehaviour>(pages.PPageMask.transform);
 		pages.PPageMask.LineMask.Me = pages.PPageMask.LineMask.GetComponent<RectTransform>();
 		pages.PPageMask.LineMask.EdgeTexture = Shown<RawImage>(pages.PPageMask.LineMask.transform).rectTransform;
+		(pages.PPageMask.LineMask.PCursor, pages.PPageMask.LineMask.LineInside) = (pages.PCursor, Shown<RawImage>(pages.PPageMask.LineMask.transform));
 		return pages;
 	}
 

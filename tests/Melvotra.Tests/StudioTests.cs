@@ -90,9 +90,11 @@ public class StudioTests
 		// Play: the native player runs the accompaniment past its count-in and the cursor goes through the measures, each on the measure
 		// that the audio plays (within 0.25 s of its bounds), also when every tenth frame comes 0.15 s late; at the score's end the toggle goes off by itself.
 		// As the cursor enters a page's first measure, the view has turned to that page (scrolled to it), the cursor lies on the screen and the mask is hidden.
+		// On the last line of pages 1 and 2 the line mask opens once the cursor is past 0.675 of the line, holding the next page's first line.
 		player.PlayToggle.isOn = true;
 		Assert.True(player.IsPlaying);
-		int frames = 0, measures = 0, turns = 0;
+		PLineMaskBehaviour mask = pages.PPageMask.LineMask;
+		int frames = 0, measures = 0, turns = 0, opened = 0;
 		Vector3[] c = new Vector3[4];
 		Until(run, () =>
 		{
@@ -101,6 +103,12 @@ public class StudioTests
 			float at0 = NativeWrapper.NativeAudioSyncTime(0), audio = at0 / (at0 - NativeWrapper.NativeAudioSyncTime(1));
 			Measure m = player.CurrentPartitionData.Measures[player.CurrentMeasureId];
 			int page = player.CurrentMeasureId / 4;
+			if (mask.State == 2 && opened == page)
+			{
+				Assert.True(player.CurrentMeasureId % 4 > 1 && pages.PCursor.anchoredPosition.x - page * SETTINGS.SCORE_IMAGE_WIDTH > 0.675f * SETTINGS.SCORE_IMAGE_WIDTH, $"opened at {pages.PCursor.anchoredPosition.x} in measure {player.CurrentMeasureId}");
+				Assert.True(mask.LineInside.texture != null && mask.LineInside.texture == pages.NextPage.ScoreLinesInside[0].GetComponent<UnityEngine.UI.RawImage>().texture);
+				opened++;
+			}
 			if (player.PlayToggle.isOn && player.CurrentMeasureId > measures && player.CurrentMeasureId % 4 == 0)
 			{
 				Assert.Equal((page, page), (pages.CurrentPageId, pages.CurPage.PageId));
@@ -111,14 +119,14 @@ public class StudioTests
 					r.GetWorldCorners(c);
 					Assert.True(screen.Contains(c[0]) && screen.Contains(c[2]), $"{r.name} at {c[0]}{c[2]} in measure {player.CurrentMeasureId}");
 				}
-				Assert.Equal(0, pages.PPageMask.LineMask.State);
+				Assert.True(mask.State == 0 && mask.LineInside.texture == null && mask.Me.sizeDelta.x == 0);
 				turns++;
 			}
 			measures = Math.Max(measures, player.CurrentMeasureId);
 			Assert.True(!player.PlayToggle.isOn || audio < m.TimeEnd + 0.25f && (audio < 0 || audio > m.TimeStart - 0.25f), $"measure {m.Id} at {audio} s");
 			return !player.PlayToggle.isOn;
 		}, 40);
-		Assert.Equal((11, 2), (measures, turns));
+		Assert.Equal((11, 2, 2), (measures, turns, opened));
 
 		// The player stops at the first measure, and the played time counts as a session of the song.
 		Assert.False(player.IsPlaying);
@@ -127,6 +135,16 @@ public class StudioTests
 		float position = NativeWrapper.NativeAudioSyncTime(0);
 		run.RunFor(1);
 		Assert.Equal(position, NativeWrapper.NativeAudioSyncTime(0));
+
+		// Played again from page 1, page 3's pin pressed while playing shows page 3; as the cursor leaves page 1's last line, the view turns to page 2, the cursor on the screen.
+		player.PlayToggle.isOn = true;
+		Until(run, () => player.CurrentMeasureId == 1);
+		pages.PPins.Container.GetChild(2).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+		Until(run, () => pages.CurrentPageId == 2 && pages.PPins.CanSwitchPages);
+		Until(run, () => player.CurrentMeasureId == 4 && pages.AutoMovement == 0);
+		Assert.Equal((1, 1, 0.5f), (pages.CurrentPageId, pages.CurPage.PageId, pages.Scroll.horizontalNormalizedPosition));
+		pages.PCursor.GetWorldCorners(c);
+		Assert.True(new Rect(-1, -1, Screen.width + 2, Screen.height + 2) is Rect screen && screen.Contains(c[0]) && screen.Contains(c[2]), $"cursor at {c[0]}{c[2]}");
 		NoExceptions(run);
 	}
 
