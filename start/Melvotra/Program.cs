@@ -1036,10 +1036,11 @@ public static class MelvotraScenes
 		(pages.LoopBracketOpen, pages.LoopBracketClose) = (loopOpen, loopClose);
 		(loopOpen.AnotherBracket, loopClose.AnotherBracket, loopClose.IsOpenBracket) = (loopClose.GetComponent<RectTransform>(), loopOpen.GetComponent<RectTransform>(), false);
 		(pages.PPageMask = Shown<PPageMaskBehaviour>(pages.transform)).PScroller = pages;
-		pages.PPageMask.LineMask = Shown<PLineMaskBehaviour>(pages.PPageMask.transform);
-		pages.PPageMask.LineMask.Me = pages.PPageMask.LineMask.GetComponent<RectTransform>();
-		pages.PPageMask.LineMask.EdgeTexture = Shown<RawImage>(pages.PPageMask.LineMask.transform).rectTransform;
-		(pages.PPageMask.LineMask.PCursor, pages.PPageMask.LineMask.LineInside) = (pages.PCursor, Shown<RawImage>(pages.PPageMask.LineMask.transform));
+		// The line mask and its edge lie among the pages, placed (by PLineMaskBehaviour) from a page's top left corner; the next line's picture is inside the mask from its top left.
+		PLineMaskBehaviour lineMask = pages.PPageMask.LineMask = Shown<PLineMaskBehaviour>(container);
+		(lineMask.Me, lineMask.EdgeTexture, lineMask.PCursor, lineMask.LineInside) = (lineMask.GetComponent<RectTransform>(), Shown<RawImage>(container).rectTransform, pages.PCursor, Shown<RawImage>(lineMask.transform));
+		foreach (RectTransform r in new[] { lineMask.Me, lineMask.EdgeTexture, lineMask.LineInside.rectTransform })
+			(r.anchorMin, r.anchorMax, r.pivot) = r == lineMask.LineInside.rectTransform ? (Vector2.up, Vector2.up, Vector2.up) : (new Vector2(0, 0.5f), new Vector2(0, 0.5f), Vector2.up);
 		return pages;
 	}
 

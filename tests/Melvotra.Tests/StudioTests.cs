@@ -90,7 +90,7 @@ public class StudioTests
 		// Play: the native player runs the accompaniment past its count-in and the cursor goes through the measures, each on the measure
 		// that the audio plays (within 0.25 s of its bounds), also when every tenth frame comes 0.15 s late; at the score's end the toggle goes off by itself.
 		// As the cursor enters a page's first measure, the view has turned to that page (scrolled to it), the cursor lies on the screen and the mask is hidden.
-		// On the last line of pages 1 and 2 the line mask opens once the cursor is past 0.675 of the line, holding the next page's first line.
+		// On the last line of pages 1 and 2 the line mask opens over the page once the cursor is past 0.675 of the line, holding the next page's first line.
 		player.PlayToggle.isOn = true;
 		Assert.True(player.IsPlaying);
 		PLineMaskBehaviour mask = pages.PPageMask.LineMask;
@@ -107,6 +107,11 @@ public class StudioTests
 			{
 				Assert.True(player.CurrentMeasureId % 4 > 1 && pages.PCursor.anchoredPosition.x - page * SETTINGS.SCORE_IMAGE_WIDTH > 0.675f * SETTINGS.SCORE_IMAGE_WIDTH, $"opened at {pages.PCursor.anchoredPosition.x} in measure {player.CurrentMeasureId}");
 				Assert.True(mask.LineInside.texture != null && mask.LineInside.texture == pages.NextPage.ScoreLinesInside[0].GetComponent<UnityEngine.UI.RawImage>().texture);
+				// It lies over the shown page, from its top left corner.
+				Vector3[] shown = new Vector3[4];
+				pages.CurPage.Me.GetWorldCorners(shown);
+				mask.Me.GetWorldCorners(c);
+				Assert.True(Vector3.Distance(shown[1], c[1]) < 1, $"mask at {c[1]}, page at {shown[1]}");
 				opened++;
 			}
 			if (player.PlayToggle.isOn && player.CurrentMeasureId > measures && player.CurrentMeasureId % 4 == 0)
