@@ -1599,7 +1599,7 @@ public class FoldersManagerBehaviour : MonoBehaviour
     /// Any queued change sets OfflineChangesPending, so the next Start or explicit sync sends it.
     /// Names are appended without checking for duplicates.
     /// </summary>
-    private void AddFolderToOfflineCreated(string folderName)
+    public void AddFolderToOfflineCreated(string folderName)
     {
         OfflineChangesPending = true;
         var offlineCreatedFolders = PlayerPrefs.GetString("OfflineCreatedFolders", "");

@@ -751,9 +751,10 @@ public class ProductDownloaderBehaviour : PersistentSingletonPrefab<ProductDownl
     }
 
     /// <summary>
-    /// Adds the scores to the cabinet and to the folder (created locally when missing; its server
-    /// id is bound by the folders manager), then downloads the ones not downloaded yet. The
-    /// callback reports a bundle.
+    /// Adds the scores to the cabinet and to the folder (created locally when missing and on the
+    /// server through the folders manager's queue of offline-created folders), sends the folder's
+    /// scores to the server, then downloads the ones not downloaded yet. The callback reports a
+    /// bundle.
     /// </summary>
     public void SaveListOfSongsInFolderAndImport(List<int> songIds, string folderName, ItemAddedToCabinetCallback callback)
     {
@@ -772,6 +773,8 @@ public class ProductDownloaderBehaviour : PersistentSingletonPrefab<ProductDownl
         if (useFolder && !foldersManager.CheckIfThisFolderIsInCabinet(folderName))
         {
             foldersManager.AddFolderToLocalStorage(folderName, 0);
+            foldersManager.AddFolderToOfflineCreated(folderName);
+            yield return foldersManager.SynchOfflineChangesCoroutine();
         }
 
         List<int> newIds = songIds.Where(id => !CheckIfThisItemIsStored(id)).ToList();
@@ -803,6 +806,8 @@ public class ProductDownloaderBehaviour : PersistentSingletonPrefab<ProductDownl
             }
         }
         UpdateXMLWithCurrentXMLShoppingItems();
+        if (useFolder)
+            yield return foldersManager.SendFolderUpdateRequest(folderName);
         callback?.Invoke(success, true, songIds.Count > 0 ? songIds[0] : 0);
     }
 

@@ -313,9 +313,9 @@ public class ShoppingItemBehaviour : MonoBehaviour, IView<ShoppingItem>
             }
             else
             {
-                // Only a download that neither a purchase nor a free score explains is logged as a
-                // subscription download.
-                bool bySubscription = !isFree && !IAPManager.IsPurchased(Item.SongId);
+                // As on the product page: while a subscription is active the download is logged as a
+                // subscription download, else a score not bought is recorded as a free take.
+                bool bySubscription = AccessManager.Instance.Subscription.IsSubscriptionActive;
                 downloader.SaveSongToCabinet(Item.SongId, bySubscription, OnShoppingItemAddedToCabinet, Item.IsBundle, Item.IsBundle ? Item.SongName.Get() : "");
                 if (bySubscription)
                     downloader.LogSubscriptionDownload(Item.SongId);

@@ -26,7 +26,7 @@ public class ShopTests
 	[Fact] public void SearchListsTheMatchingScoresOrCollectionsInItsGridAndAResultOpensItsPage() => FreshApp.Run(GetType(), nameof(SearchKeywords));
 	[Fact] public void AFiltersPanelRowSearchesByItsChoiceAndATagSearchesByTheTag() => FreshApp.Run(GetType(), nameof(SearchFilters));
 	[Fact] public void AOneLetterKeywordSearchesNothingAndNoResultsAreSaid() => FreshApp.Run(GetType(), nameof(SearchRules));
-	[Fact] public void AFreeScoreTakenFromASearchResultIsRecordedAsAFreeTakeAndBundlesFromDiscoverGoIntoTheirOwnFolders() => FreshApp.Run(GetType(), nameof(FreeTakeFromSearch));
+	[Fact] public void AFreeScoreTakenFromASearchResultIsRecordedAsAFreeTakeAndBundlesFromDiscoverGoIntoTheirOwnFolders() => FreshApp.RunAfter(GetType(), nameof(FreeTakeFromSearch), nameof(SubscribersTakesFromDiscover));
 	[Fact] public void APromoCodeFromTheProfileGivesPremiumDays() => FreshApp.Run(GetType(), nameof(RedeemPromo));
 	[Fact] public void PromoCodesAreRefusedWhenUnknownOrUsedAgainOrSwitchedOff() => FreshApp.Run(GetType(), nameof(PromoRules));
 	[Fact] public void BannersPosterAndBottomBannerFollowTheServerAndTheSubscription() => FreshApp.Run(GetType(), nameof(BannersAndPosters));
@@ -43,9 +43,9 @@ public class ShopTests
 	const int Free = 76489, Minuet = 80101, Greensleeves = 80102;
 
 	/// <summary>Starts the app with a signed-in account and runs until the shop has settled.</summary>
-	static MelvotraRun SignedIn(Action<Account> account = null, Action<State> state = null)
+	static MelvotraRun SignedIn(Action<Account> account = null, Action<State> state = null, string root = null)
 	{
-		MelvotraRun run = new MelvotraRun();
+		MelvotraRun run = new MelvotraRun(root);
 		var a = new Account { Id = 77, Email = Email, Name = "Ann", InstrumentId = 42, LevelId = 1, Created = Store.Now };
 		account?.Invoke(a);
 		try
@@ -456,20 +456,51 @@ public class ShopTests
 		NoExceptions(run);
 	}
 
-	static void FreeTakeFromSearch()
+	static void FreeTakeFromSearch(string root)
 	{
-		using MelvotraRun run = SignedIn(a => a.Subscription = new Subscription { Expires = Future(30), Platform = "web", BeenSubscribed = true },
-			s => { s.Sections.Single(x => x.Id == 3).ScoreIds.Add(90003); s.Sections.Single(x => x.Id == 2).ScoreIds.Add(90001); });
+		using MelvotraRun run = SignedIn(state: s => s.Sections.Single(x => x.Id == 3).ScoreIds.Add(90003), root: root);
+		run.NextStart = true;
 		Search(run, "Ode to");
 		Results.Single().OnBuyButtonClick(false);
 		Until(run, () => Ann(run).Purchases.Any(p => p.SongId == Free && p.Price == "0") && CabinetXml.Contains("76489"));
 		// Bundles taken from their Discover cells, each into a folder named after it: the free one from the free scores row (whose cells hold no
-		// bundle contents) is recorded as a free take, a subscriber's paid one from the new scores row as a subscription download.
+		// bundle contents) is recorded as a free take; a subscriber's paid one from the new scores row as a subscription download (next start).
 		BundleFromDiscover(run, 90003, "First Beethoven pieces", 76491, 76492, 76493);
 		Assert.True(Ann(run).Purchases.Single(p => p.SongId == 90003).Price == "0" && Count(run, "iSetTomProductPurchase") == 2);
+		// Its folder is on the server with its scores, under the id it holds here; renamed at once in its panel, it keeps them, also when opened.
+		FoldersManagerBehaviour folders = BasicObjects.Instance.FoldersManager;
+		Folder Held() => run.Store.Read(s => s.Folders.Single(f => f.Owner == Email && !f.Deleted));
+		Assert.Equal((PlayerPrefs.GetString("FoldersId"), "76491|76492|76493"), (Held().Id.ToString(System.Globalization.CultureInfo.InvariantCulture), string.Join("|", Held().ScoreIds)));
+		folders.OnOpenRenameFolderClick();
+		((RenameFolderPanelBehaviour)folders.RenameFolderPanel).FolderNameIF.text = "Beethoven";
+		((RenameFolderPanelBehaviour)folders.RenameFolderPanel).OnConfirmedHandler();
+		Until(run, () => Sent(run, "iRenameFolder") && !Screens.MainPreloader.IsOpened);
+		Assert.Equal(("Beethoven", "Beethoven", "Beethoven"), (PlayerPrefs.GetString("FoldersName"), folders.ViewFolderMenu.FolderName.text, Held().Name));
+		folders.OpenFolder("Beethoven");
+		Until(run, () => Count(run, "iGetUpdatedFolder") == 2 && !Screens.MainPreloader.IsOpened);
+		run.RunFor(2);
+		Assert.All(new[] { 76491, 76492, 76493 }, id => Assert.Equal(new[] { "Beethoven" }, Melvotra.Framework.PersistentSingletonPrefab<ProductDownloaderBehaviour>.Instance.GetShoppingItem(id).Folders.Select(f => f.FolderName)));
+		NoExceptions(run);
+	}
+
+	/// <summary>The next start, with a subscription: the renamed bundle folder shows once, under its new name; the subscriber's takes from Discover cells.</summary>
+	static void SubscribersTakesFromDiscover(string root)
+	{
+		using MelvotraRun run = new MelvotraRun(root);
+		run.Store.Update(s => { s.Accounts.Single(a => a.Email == Email).Subscription = new Subscription { Expires = Future(30), Platform = "web", BeenSubscribed = true };
+			s.Sections.Single(x => x.Id == 2).ScoreIds.Add(90001); });
+		StartInShop(run);
+		Until(run, () => AccessManager.Instance.Subscription.IsSubscriptionActive && !Screens.Scores.CreatingCabinetItems);
+		Assert.Equal(new[] { "Beethoven" }, Screens.Scores.ScrollManager.FoldersCells.Select(c => c.FolderName));
 		BundleFromDiscover(run, 90001, "Piano favourites", Minuet);
 		Assert.True(Ann(run).Purchases.Single(p => p.SongId == 90001).BySubscription && Count(run, "iLogSubscriptionScoreDownload") == 1);
-		Assert.Equal(2, Count(run, "iSetTomProductPurchase"));
+		// A paid score from its cell (the violin's new scores row) is a subscription download too, not a free take.
+		UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>().OnDiscoverClick();
+		PickInDiscover(run, InstrumentDataConverter.ViolinID);
+		Until(run, ViolinRows);
+		Screens.Discover.GetComponentsInChildren<ShoppingItemBehaviour>().Single(i => i.Item.SongId == Greensleeves).OnBuyButtonClick(false);
+		Until(run, () => Count(run, "iLogSubscriptionScoreDownload") == 2 && Ann(run).Purchases.Single(p => p.SongId == Greensleeves).BySubscription);
+		Assert.Equal(0, Count(run, "iSetTomProductPurchase"));
 		NoExceptions(run);
 	}
 
