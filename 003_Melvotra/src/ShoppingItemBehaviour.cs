@@ -306,22 +306,15 @@ public class ShoppingItemBehaviour : MonoBehaviour, IView<ShoppingItem>
                 foreach (var bundleItem in Item.BundleItemsData)
                     songIds.Add(bundleItem.SongId);
                 downloader.SaveListOfSongsInFolderAndImport(songIds, Item.SongName.Get(), OnShoppingItemAddedToCabinet);
-                if (AccessManager.Instance.Subscription.IsSubscriptionActive)
-                    downloader.LogSubscriptionDownload(Item.SongId);
-                else if (!IAPManager.IsPurchased(Item.SongId))
-                    ProductPagePanelBehaviour.RecordFreeTake(this, Item.SongId);
             }
             else
-            {
-                // As on the product page: while a subscription is active the download is logged as a
-                // subscription download, else a score not bought is recorded as a free take.
-                bool bySubscription = AccessManager.Instance.Subscription.IsSubscriptionActive;
-                downloader.SaveSongToCabinet(Item.SongId, bySubscription, OnShoppingItemAddedToCabinet, Item.IsBundle, Item.IsBundle ? Item.SongName.Get() : "");
-                if (bySubscription)
-                    downloader.LogSubscriptionDownload(Item.SongId);
-                else if (!IAPManager.IsPurchased(Item.SongId))
-                    ProductPagePanelBehaviour.RecordFreeTake(this, Item.SongId);
-            }
+                downloader.SaveSongToCabinet(Item.SongId, AccessManager.Instance.Subscription.IsSubscriptionActive, OnShoppingItemAddedToCabinet, Item.IsBundle, Item.IsBundle ? Item.SongName.Get() : "");
+            // As on the product page: while a subscription is active the download is logged as a
+            // subscription download, else a score not bought is recorded as a free take.
+            if (AccessManager.Instance.Subscription.IsSubscriptionActive)
+                downloader.LogSubscriptionDownload(Item.SongId);
+            else if (!IAPManager.IsPurchased(Item.SongId))
+                ProductPagePanelBehaviour.RecordFreeTake(this, Item.SongId);
         }
         else if (MyPlatform.PC || MyPlatform.MAC || MyPlatform.EDITOR)
         {

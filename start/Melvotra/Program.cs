@@ -1039,8 +1039,10 @@ public static class MelvotraScenes
 		// The line mask and its edge lie among the pages, placed (by PLineMaskBehaviour) from a page's top left corner; the next line's picture is inside the mask from its top left.
 		PLineMaskBehaviour lineMask = pages.PPageMask.LineMask = Shown<PLineMaskBehaviour>(container);
 		(lineMask.Me, lineMask.EdgeTexture, lineMask.PCursor, lineMask.LineInside) = (lineMask.GetComponent<RectTransform>(), Shown<RawImage>(container).rectTransform, pages.PCursor, Shown<RawImage>(lineMask.transform));
-		foreach (RectTransform r in new[] { lineMask.Me, lineMask.EdgeTexture, lineMask.LineInside.rectTransform })
-			(r.anchorMin, r.anchorMax, r.pivot) = r == lineMask.LineInside.rectTransform ? (Vector2.up, Vector2.up, Vector2.up) : (new Vector2(0, 0.5f), new Vector2(0, 0.5f), Vector2.up);
+		foreach (RectTransform r in new[] { lineMask.Me, lineMask.EdgeTexture })
+			(r.anchorMin, r.anchorMax, r.pivot) = (new Vector2(0, 0.5f), new Vector2(0, 0.5f), Vector2.up);
+		RectTransform inside = lineMask.LineInside.rectTransform;
+		(inside.anchorMin, inside.anchorMax, inside.pivot) = (Vector2.up, Vector2.up, Vector2.up);
 		return pages;
 	}
 

@@ -96,6 +96,7 @@ public class StudioTests
 		PLineMaskBehaviour mask = pages.PPageMask.LineMask;
 		int frames = 0, measures = 0, turns = 0, opened = 0;
 		Vector3[] c = new Vector3[4];
+		Rect screen = new Rect(-1, -1, Screen.width + 2, Screen.height + 2);
 		Until(run, () =>
 		{
 			if (++frames % 10 == 0) System.Threading.Thread.Sleep(150);
@@ -118,7 +119,6 @@ public class StudioTests
 			{
 				Assert.Equal((page, page), (pages.CurrentPageId, pages.CurPage.PageId));
 				Assert.Equal(page / 2f, pages.Scroll.horizontalNormalizedPosition, 3);
-				Rect screen = new Rect(-1, -1, Screen.width + 2, Screen.height + 2);
 				foreach (RectTransform r in new[] { pages.CurPage.Me, pages.PCursor })
 				{
 					r.GetWorldCorners(c);
@@ -149,7 +149,7 @@ public class StudioTests
 		Until(run, () => player.CurrentMeasureId == 4 && pages.AutoMovement == 0);
 		Assert.Equal((1, 1, 0.5f), (pages.CurrentPageId, pages.CurPage.PageId, pages.Scroll.horizontalNormalizedPosition));
 		pages.PCursor.GetWorldCorners(c);
-		Assert.True(new Rect(-1, -1, Screen.width + 2, Screen.height + 2) is Rect screen && screen.Contains(c[0]) && screen.Contains(c[2]), $"cursor at {c[0]}{c[2]}");
+		Assert.True(screen.Contains(c[0]) && screen.Contains(c[2]), $"cursor at {c[0]}{c[2]}");
 		NoExceptions(run);
 	}
 
