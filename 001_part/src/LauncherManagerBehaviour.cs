@@ -294,6 +294,12 @@ public class LauncherManagerBehaviour : MonoBehaviour
 		}
 		yield return null;
 		yield return null;
+		if (!string.IsNullOrEmpty(www.error) || www.bytes == null || www.bytes.Length == 0)
+		{
+			Debug.Log("DownloadPCInstalerCoroutine error: " + www.error);
+			CheckForUpdates();
+			yield break;
+		}
 		string temporaryCachePath = System.IO.Path.GetTempPath();
 		string installerAddressAndName = System.IO.Path.Combine(temporaryCachePath, PCInstallerName);
 		Debug.Log("Trying to extract and run from " + installerAddressAndName);
