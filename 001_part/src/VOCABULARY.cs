@@ -12,9 +12,9 @@ public static class VOCABULARY
 
 
 	/// <summary>
-	/// Only GetDefaultData sets this flag, and it never goes back to false. Neither SetLanguageCode
-	/// overload sets it, so a language set before the first GetCurrentLangCode or
-	/// GetCurrentWebLangCode call is replaced by the system language on that call.
+	/// GetDefaultData and both SetLanguageCode overloads set this flag, and it never goes back to
+	/// false. A language set before the first GetCurrentLangCode or GetCurrentWebLangCode call is
+	/// kept on that call.
 	/// </summary>
 	private static bool Initialized = false;
 
@@ -1067,7 +1067,8 @@ public static class VOCABULARY
 	}
 
 	/// <summary>
-	/// The first call picks the language from the device. Later calls return whatever was set last.
+	/// The first call picks the language from the device if none has been set. Later calls return
+	/// whatever was set last.
 	/// </summary>
 	public static LANGUAGE_CODE GetCurrentLangCode()
 	{
@@ -1139,8 +1140,9 @@ public static class VOCABULARY
 				break;
 		}
 
-		// This does not set Initialized, so the choice can still be replaced by the system
-		// language on the next getter call if no getter has run yet.
+		// This sets Initialized, so the choice is not replaced by the system language on the next
+		// getter call.
+		Initialized = true;
 		CurrentLanguage = newLang;
 	}
 
@@ -1150,6 +1152,7 @@ public static class VOCABULARY
 	/// </summary>
 	public static void SetLanguageCode(LANGUAGE_CODE lang)
 	{
+		Initialized = true;
 		CurrentLanguage = lang;
 	}
 }

@@ -185,6 +185,7 @@ public static partial class VOCABULARY {
 	}
 
 	public static void SetLanguageCode(LANGUAGE_CODE lang) {
+		Initialized = true;
 		CurrentLanguage = lang;
 		// Saves and flushes at once, so every call writes to PlayerPrefs.
 		PlayerPrefs.SetString("Lang", GetCurrentWebLangCode());
