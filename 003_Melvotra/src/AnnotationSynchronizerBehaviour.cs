@@ -99,6 +99,7 @@ public class AnnotationSynchronizerBehaviour : PersistentSingletonPrefab<Annotat
             // drops partway, the method returns before this line and every id is replayed on the
             // next open.
             PlayerPrefs.SetString("OfflineDeletedScoreIds", "");
+            PlayerPrefs.SetString("OfflineDeletedScoreIsShared", "");
             PlayerPrefs.Save();
         }
 
@@ -290,8 +291,8 @@ public class AnnotationSynchronizerBehaviour : PersistentSingletonPrefab<Annotat
                     {
                         foundLocalMatch = true;
                         // A sheet is fetched again whenever the dates differ as strings, in either
-                        // direction.
-                        if (annotationSheet.LastEditDate != lastSynchDate)
+                        // direction, unless it still waits in the offline upload queue.
+                        if (annotationSheet.LastEditDate != lastSynchDate && !PlayerPrefs.GetString("OfflineModifiedScoreIds", "").Split(SETTINGS.Separator, StringSplitOptions.RemoveEmptyEntries).Contains(sheetToUpload.ToString(CultureInfo.InvariantCulture)))
                         {
                             Debug.Log("AnnotationSynchronizerBehaviour: Updating sheet " + sheetToUpload);
                             thereAreChanges = true;
@@ -573,9 +574,10 @@ public class AnnotationSynchronizerBehaviour : PersistentSingletonPrefab<Annotat
         }
         else
         {
-            // Only the id is queued offline. On replay, ids with no entry in
+            // The id and its shared flag are queued offline. On replay, ids with no entry in
             // OfflineDeletedScoreIsShared are deleted as personal sheets.
             PlayerPrefs.SetString("OfflineDeletedScoreIds", PlayerPrefs.GetString("OfflineDeletedScoreIds", "") + (sheetServerId).ToString(CultureInfo.InvariantCulture) + "|");
+            PlayerPrefs.SetString("OfflineDeletedScoreIsShared", PlayerPrefs.GetString("OfflineDeletedScoreIsShared", "") + (isShared ? "1" : "0") + "|");
             PlayerPrefs.Save();
         }
     }
@@ -709,7 +711,7 @@ public class AnnotationSynchronizerBehaviour : PersistentSingletonPrefab<Annotat
         // can be large.
         MelvotraRequest tr = new MelvotraRequest(this, form, "", 45, "iSetAnnotationSheet");
         yield return tr.coroutine;
-        if (tr.Result == UnityWebRequest.Result.Success)
+        if (!ProductDownloaderBehaviour.WWWRHasError(tr) && new JSONObject(tr.Response).IsArray)
         {
             string scoreType = "Personal";
             if (annotationSheetToSynch.SharingStatus == 1)

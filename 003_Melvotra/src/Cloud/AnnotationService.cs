@@ -38,7 +38,7 @@ namespace Cloud
             await annotationUploadRequest.coroutine.ToUniTask(_cloudManager);
 
             // On failure the sheet keeps its old ServerId and no analytics are sent.
-            if (annotationUploadRequest.Result != UnityWebRequest.Result.Success)
+            if (annotationUploadRequest.Result != UnityWebRequest.Result.Success || !new JSONObject(annotationUploadRequest.Response).IsArray)
             {
                 Debug.Log("ERROR !!!");
                 Debug.Log("AnnotationSynchronizerBehaviour: iSetAnnotationSheet error: " + annotationUploadRequest.Error);
