@@ -1124,7 +1124,7 @@ public class AuthenticationPanelBehaviour : PanelBase
                 {
                     Debug.Log($"iPlatformRegister:\n" + errorMessage);
                 }
-                if (json.IsObject && json.list.Count > 1)
+                if (json != null && json.IsObject && json.list.Count > 1)
                 {
                     message = json.list[1].str;
                 }
@@ -1306,7 +1306,7 @@ public class AuthenticationPanelBehaviour : PanelBase
                 message = tr.Error;
                 Debug.LogException(new Exception("iLoginType error: " + message));
             }
-            else if (json.IsObject && json.list.Count > 1)
+            else if (json != null && json.IsObject && json.list.Count > 1)
             {
                 message = json.list[1].str;
             }
