@@ -72,6 +72,7 @@ public class BottomPanelBehaviour : MonoBehaviour
                 PhoneSafeAreaToggle0.sizeDelta = new Vector2(parentWidth / 4, PhoneSafeAreaToggle0.sizeDelta.y);
                 PhoneSafeAreaToggle1.sizeDelta = new Vector2(parentWidth / 4, PhoneSafeAreaToggle0.sizeDelta.y);
                 PhoneSafeAreaToggle2.sizeDelta = new Vector2(parentWidth / 4, PhoneSafeAreaToggle0.sizeDelta.y);
+                PhoneSafeAreaToggle3.sizeDelta = new Vector2(parentWidth / 4, PhoneSafeAreaToggle0.sizeDelta.y);
 
                 PhoneSafeAreaToggle1.anchoredPosition = new Vector2(parentWidth / 4, 0);
                 PhoneSafeAreaToggle2.anchoredPosition = new Vector2(parentWidth * 2 / 4, 0);
