@@ -2,6 +2,7 @@ using Newtonsoft.Json;
 using UnityEngine;
 using System;
 using System.Reflection;
+using System.Globalization;
 
 namespace Cloud.Models
 {
@@ -33,9 +34,9 @@ namespace Cloud.Models
                         // names of the same model.
                         var jsonPropertyName = property.GetCustomAttribute<JsonPropertyAttribute>()?.PropertyName;
                         var fieldName = jsonPropertyName ?? property.Name;
-                        // ToString uses the current culture, so numbers and dates are formatted
-                        // per the device locale.
-                        form.AddField(fieldName, value.ToString());
+                        // Values are formatted with the invariant culture, so numbers and dates
+                        // do not depend on the device locale.
+                        form.AddField(fieldName, Convert.ToString(value, CultureInfo.InvariantCulture));
                     }
                 }
             }
