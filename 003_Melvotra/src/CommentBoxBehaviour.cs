@@ -511,7 +511,7 @@ public class CommentBoxBehaviour : MonoBehaviour
 
     /// <summary>
     /// Reopening rebuilds the panel's interactivity for the new mode. An open note that is empty is
-    /// deleted by CloseDetails and then reopened by OpenDetails.
+    /// deleted by CloseDetails and is not reopened.
     /// </summary>
     public void SetEditable(bool isEditable)
     {
@@ -519,8 +519,8 @@ public class CommentBoxBehaviour : MonoBehaviour
 
         if (IsOpen)
         {
-            CloseDetails();
-            OpenDetails();
+            if (CloseDetails())
+                OpenDetails();
         }
     }
 
