@@ -550,10 +550,6 @@ public class ConnectionDetailsPanelBehaviour : PanelBase
             BasicObjects.Instance.ScreenManager.Scores.Reload();
         }
 
-        yield return StartCoroutine(BasicObjects.Instance.FoldersManager.DeleteFolderCoroutine(
-            folderName
-            ));
-
         int removedFolderIndex = 0;
         for (int i = 0; i < SharedFolders.Count; i++)
             if (SharedFolders[i].FolderId == folderId)

@@ -621,8 +621,6 @@ public class ManagedUserLineBehaviour : MonoBehaviour
             ManageSharedContentPanel.MyCabinetMenu.Reload();
         }
 
-        yield return StartCoroutine(ManageSharedContentPanel.FoldersManager.DeleteFolderCoroutine(folderName));
-
         // remove from list
         int removeIndex = 0;
 	    for (int i = 0; i < SharedFolders.Count; i++)
