@@ -114,7 +114,7 @@ public class CoverImageLoaderBehaviour : MonoBehaviour
     }
     public void UnloadTextures()
     {
-        // Stops the loader coroutine too, so later requests are queued but never served.
+        // Stops the loader coroutine too; it is started again once the cache is cleared.
         StopAllCoroutines();
 
         for (int l = 0; l < CacheVal.Count; l++)
@@ -126,5 +126,7 @@ public class CoverImageLoaderBehaviour : MonoBehaviour
         CacheKey = new List<string>();
         CacheVal = new List<Texture2D>();
         CacheSafeDelete = new List<bool>();
+
+        StartCoroutine(ImageLoaderCorouitine());
     }
 }
