@@ -24,6 +24,7 @@ public class DefaultStudioPopupBehaviour : MonoBehaviour {
         this.MainText.text = message;
         SetButton(false);
         RedirectionUrl = "";
+        callback = null;
     }
 
     public void FillDataWithUrl(string title, string message, string buttonCaption, string url, bool isPinkButton = false) {
@@ -31,6 +32,7 @@ public class DefaultStudioPopupBehaviour : MonoBehaviour {
         this.MainText.text = message;
         SetButton(isPinkButton, buttonCaption);
         RedirectionUrl = url;
+        callback = null;
     }
 
     public void FillDataWithCallback(string title, string message, string buttonCaption, System.Action callback, bool isPinkButton = false) {
