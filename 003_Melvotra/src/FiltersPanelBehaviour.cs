@@ -317,9 +317,12 @@ public class FiltersPanelBehaviour : MonoBehaviour
 
     public void UpdatePhoneFilterButtons()
     {
-        // If no composer is selected, every marker and Clear All button is hidden, whatever the
-        // other filters hold.
-        if (!BasicObjects.Instance.ScreenManager.Search.FiltersManager.HasSelectedItems(FilterType.Composers))
+        // If no filter has a selection, every marker and Clear All button is hidden.
+        var filtersManager = BasicObjects.Instance.ScreenManager.Search.FiltersManager;
+        if (!filtersManager.HasSelectedItems(FilterType.Composers) && !filtersManager.HasSelectedItems(FilterType.MusicStyles) &&
+            !filtersManager.HasSelectedItems(FilterType.Difficulty) && !filtersManager.HasSelectedItems(FilterType.Accompaniments) &&
+            !filtersManager.HasSelectedItems(FilterType.TomFilters) && !filtersManager.HasSelectedItems(FilterType.Duration) &&
+            !filtersManager.HasSelectedItems(FilterType.Tempo) && !filtersManager.HasSelectedItems(FilterType.Key))
         {
             ComposerPhoneButtonMarker.SetActive(false);
             MusicStylePhoneButtonMarker.SetActive(false);
