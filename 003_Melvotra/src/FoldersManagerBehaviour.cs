@@ -1462,7 +1462,7 @@ public class FoldersManagerBehaviour : MonoBehaviour
 
         if (!string.IsNullOrEmpty(PlayerPrefs.GetString("OfflineCreatedFolders", "")))
         {
-            var foldersToCreate = PlayerPrefs.GetString("OfflineCreatedFolders", "").Split(SETTINGS.Separator, StringSplitOptions.RemoveEmptyEntries);
+            var foldersToCreate = PlayerPrefs.GetString("OfflineCreatedFolders", "").Split(SETTINGS.Separator, StringSplitOptions.RemoveEmptyEntries).Distinct().ToArray();
             for (int i = 0; i < foldersToCreate.Length; i++)
             {
                 // Entries for folders that were renamed or deleted locally since being queued are
@@ -1643,7 +1643,8 @@ public class FoldersManagerBehaviour : MonoBehaviour
             var folders = "";
             for (int i = 0; i < newFolders.Count - 1; i++)
                 folders += newFolders[i] + "|";
-            folders += newFolders[newFolders.Count - 1];
+            if (newFolders.Count > 0)
+                folders += newFolders[newFolders.Count - 1];
 
             PlayerPrefs.SetString("OfflineCreatedFolders", folders);
             PlayerPrefs.Save();
@@ -1707,7 +1708,8 @@ public class FoldersManagerBehaviour : MonoBehaviour
             var folders = "";
             for (int i = 0; i < newFolders.Count - 1; i++)
                 folders += newFolders[i] + "|";
-            folders += newFolders[newFolders.Count - 1];
+            if (newFolders.Count > 0)
+                folders += newFolders[newFolders.Count - 1];
 
             PlayerPrefs.SetString("OfflineDeletedFolderIds", folders);
             PlayerPrefs.Save();
