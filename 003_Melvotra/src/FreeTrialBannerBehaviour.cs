@@ -82,7 +82,7 @@ public class FreeTrialBannerBehaviour : MonoBehaviour
 		else
 		{
 			// With no button, the right inset mirrors the left inset, keeping the text centred.
-			rightOffsetMin = -MainText.rectTransform.offsetMin.x;
+			rightOffsetMin = MainText.rectTransform.offsetMin.x;
 		}
 
 		MainText.rectTransform.offsetMax = new Vector2(-rightOffsetMin, MainText.rectTransform.offsetMax.y);
@@ -118,6 +118,7 @@ public class FreeTrialBannerBehaviour : MonoBehaviour
 
 		gameObject.SetActive(true);
 		SetText(data.Message, data.ButtonText);
+		SetColorMode(data.IsPink);
 		if (CloseButton != null)
 		{
 			CloseButton.SetActive(data.CanClose);
