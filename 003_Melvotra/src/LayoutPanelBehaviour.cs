@@ -143,6 +143,12 @@ public class LayoutPanelBehaviour : MonoBehaviour {
             PScroller.OnResize(true);
             ZoomSliderFinalUpdate = false;
         }
+        else {
+            ZoomValueText.text = Mathf.RoundToInt(ZoomSlider.value * 100f).ToString(CultureInfo.InvariantCulture) + "%";
+            if (ZoomSlider.value != StudioInitializer.GetCurrentZoomValue()) {
+                StudioInitializer.ScaleTo(ZoomSlider.value);
+            }
+        }
     }
 
     IEnumerator UpdateSliderInAFrameCoroutine() {
