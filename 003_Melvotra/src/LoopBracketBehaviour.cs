@@ -497,8 +497,9 @@ public class LoopBracketBehaviour : MonoBehaviour {
 
     public void AddToPage(PPageBehaviour page) {
         if(PositionNotSetAfterReset) {
-            SetBorderToMeasure(MyMeasureId, -2);
             PositionNotSetAfterReset = false;
+            IsInsidePage = null;
+            SetBorderToMeasure(MyMeasureId, -2);
         }
         Me.SetParent(page.ScalableContainer);
         IsInsidePage = page;
