@@ -168,10 +168,10 @@ public class MailChimpManagerBehaviour : MonoBehaviour {
         json += json2;
 
         string url = "https://us10.api.mailchimp.com/3.0/lists/7beb58ac62/members/";
-        // The member id in the URL is the MD5 of the e-mail as given; it is not lowercased here,
-        // so the hash follows the stored casing.
+        // The member id in the URL is the MD5 of the lowercased e-mail, so the hash does not
+        // depend on the stored casing.
         using (MD5 md5Hash = MD5.Create()) {
-            string hash = GetMd5Hash(md5Hash, email);
+            string hash = GetMd5Hash(md5Hash, email.ToLowerInvariant());
 
             url += hash;
         }
