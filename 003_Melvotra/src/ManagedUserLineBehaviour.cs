@@ -432,12 +432,24 @@ public class ManagedUserLineBehaviour : MonoBehaviour
 		for (int i = 0; i < SharedAnnotationSheets.Count; i++)
 		{
 			SharedAnnotationSheetLineBehaviour androidAnnotationLine = Instantiate<SharedAnnotationSheetLineBehaviour>(SharedAnnotationSheetLinePrefab);
+			RectTransform sheetRect = androidAnnotationLine.GetComponent<RectTransform>();
+			sheetRect.SetParent(SharedDataContainer);
+			sheetRect.localScale = Vector3.one;
+			sheetRect.localPosition = Vector3.zero;
+			sheetRect.anchoredPosition = new Vector2(0, -position);
+			position = position + sheetRect.sizeDelta.y;
 			SharedAnnotationSheetLines.Add(androidAnnotationLine);
 		}
 
         for (int i = 0; i < SharedFolders.Count; i++)
         {
             SharedFolderLineBehaviour androidSharedFolderLine = Instantiate<SharedFolderLineBehaviour>(SharedFolderLinePrefab);
+            RectTransform folderRect = androidSharedFolderLine.GetComponent<RectTransform>();
+            folderRect.SetParent(SharedDataContainer);
+            folderRect.localScale = Vector3.one;
+            folderRect.localPosition = Vector3.zero;
+            folderRect.anchoredPosition = new Vector2(0, -position);
+            position = position + folderRect.sizeDelta.y;
             SharedFolderLines.Add(androidSharedFolderLine);
         }
 
