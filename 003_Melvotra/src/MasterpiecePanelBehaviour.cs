@@ -79,9 +79,11 @@ public class MasterpiecePanelBehaviour : PanelBase
     /// </summary>
     private int downloadId = -1;
 
+    private bool isClearingFromSetData;
+
     /// <summary>
-    /// Resets the panel to an empty state. It also stops every coroutine on this behaviour, so
-    /// calling it from inside SetDataCoroutine must happen before any new request is started.
+    /// Resets the panel to an empty state. It also stops every coroutine on this behaviour, except
+    /// when called from inside SetDataCoroutine, which must keep running.
     /// </summary>
     public void Clear()
     {
@@ -125,7 +127,10 @@ public class MasterpiecePanelBehaviour : PanelBase
         }
         // Cancels any pending request coroutines, so their results cannot fill the panel after it
         // was cleared or closed.
-        this.StopAllCoroutines();
+        if (!this.isClearingFromSetData)
+        {
+            this.StopAllCoroutines();
+        }
         // -1 means no score is preselected; ParseData only takes the server's preselection while
         // this is negative.
         this.PreselectedScoreId = -1;
@@ -197,6 +202,7 @@ public class MasterpiecePanelBehaviour : PanelBase
     {
         SelectorsLayout.gameObject.SetActive(false);
         ClearUnsetInfo();
+        StopAllCoroutines();
         StartCoroutine(GetMasterpieceByScoreId(scoreId, instrumentId));
     }
 
@@ -247,6 +253,7 @@ public class MasterpiecePanelBehaviour : PanelBase
 
     public Coroutine SetData(ShoppingItem shoppingItem, int preselectedScoreId = -1, int instrumentId = -1)
     {
+        this.StopAllCoroutines();
         return this.StartCoroutine(this.SetDataCoroutine(shoppingItem, preselectedScoreId, instrumentId));
     }
     
@@ -256,7 +263,9 @@ public class MasterpiecePanelBehaviour : PanelBase
     /// </summary>
     private IEnumerator SetDataCoroutine(ShoppingItem shoppingItem, int preselectedScoreId = -1, int instrumentId = -1)
     {
+        this.isClearingFromSetData = true;
         this.Clear();
+        this.isClearingFromSetData = false;
 
         // A plain bundle has no single composer or title of its own, so its top part is filled per
         // selected score in SetSong. A band is treated like a song here.
@@ -349,8 +358,8 @@ public class MasterpiecePanelBehaviour : PanelBase
         // visible, because IsBundle stays true for it.
         bool isSong = !shoppingItem.IsBundle || shoppingItem.IsBand;
         this.BundleNameText.gameObject.SetActive(shoppingItem.IsBundle);
-        this.ComposerNameText.gameObject.SetActive(!shoppingItem.IsBundle);
-        this.SongNameText.gameObject.SetActive(!shoppingItem.IsBundle);
+        this.ComposerNameText.gameObject.SetActive(isSong);
+        this.SongNameText.gameObject.SetActive(isSong);
 
         if (isSong)
         {
