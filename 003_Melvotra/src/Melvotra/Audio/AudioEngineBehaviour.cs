@@ -194,6 +194,12 @@ namespace Melvotra.Audio
 				yield return null;
 			}
 
+			if (cancelToken.IsCancellationRequested)
+			{
+				UnityEngine.Debug.Log("[info] AudioEngineBehaviour.RequestMicrophoneCapture | Cancelled");
+				yield break;
+			}
+
 			// Set before asking, so later requests wait in the loop above.
 			RequestingMicrophoneCapture = true;
 			MelvotraAudio.DevicePermissions.RequestMicrophoneCapture();
