@@ -161,8 +161,8 @@ namespace Melvotra.Audio
                     maxFreq = preset.FundamentalFreqRange.Maximum;
                     break;
                 case InstrumentInfo.InstrumentID.SaxophoneSoprano:
-                    // Uses index 0, the same preset as the baritone saxophone.
-                    preset = TunerPresets.GetSaxophonePresets()[0];
+                    // The saxophone presets are ordered baritone, tenor, alto, soprano.
+                    preset = TunerPresets.GetSaxophonePresets()[3];
                     minFreq = preset.FundamentalFreqRange.Minimum;
                     maxFreq = preset.FundamentalFreqRange.Maximum;
                     break;
