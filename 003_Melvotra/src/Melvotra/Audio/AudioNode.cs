@@ -16,7 +16,7 @@ namespace Melvotra.Audio
 			Handle = handle;
 		}
 
-		public void Dispose()
+		public virtual void Dispose()
 		{
 			Handle.Dispose();
 		}

@@ -160,7 +160,7 @@ namespace Melvotra.Audio
         /// <summary>
         /// Cancels a pending input request so its callback cannot fire on a disposed node.
         /// </summary>
-        public void Dispose()
+        public override void Dispose()
         {
             CancelEnableInput();
             base.Dispose();
