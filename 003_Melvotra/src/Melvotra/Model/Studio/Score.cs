@@ -74,7 +74,7 @@ namespace Melvotra.Model.Studio {
         }
 
         /// <summary>
-        /// ScoreLines, Accompaniments and AnnotationSheets get new lists. ScoreParts,
+        /// Measures, ScoreLines, Accompaniments and AnnotationSheets get new lists. ScoreParts,
         /// TableOfContents, TempoDirectives and ScoreOnScreenHeight remain shared with the source.
         /// </summary>
         public Score(Score score) {
@@ -86,9 +86,15 @@ namespace Melvotra.Model.Studio {
             NumberOfMeasuresBeforeStartNormal = score.NumberOfMeasuresBeforeStartNormal;
             NumberOfMeasuresBeforeStartFast = score.NumberOfMeasuresBeforeStartFast;
             TimingXML = score.TimingXML;
+            NumberOfCreditLines = score.NumberOfCreditLines;
             ScoreOnScreenWidth = score.ScoreOnScreenWidth;
             ScoreOnScreenHeight = score.ScoreOnScreenHeight;
             MultiTrack = score.MultiTrack;
+
+            Measures = new List<Measure>();
+            foreach (var measure in score.Measures) {
+                Measures.Add(measure);
+            }
 
             ScoreLines = new List<string>();
             foreach (var scoreLine in score.ScoreLines) {
