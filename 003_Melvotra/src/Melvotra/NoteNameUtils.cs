@@ -122,6 +122,8 @@ namespace Melvotra
 				int alteredNoteNameIdx = noteNameIdx - alter;
 				if (alteredNoteNameIdx >= SpanishNoteNames.Count)
 					alteredNoteNameIdx = 0; // repair for BUG-3919
+				if (alteredNoteNameIdx < 0)
+					alteredNoteNameIdx += SpanishNoteNames.Count;
 
 				string sharpIcon = useBold ? "<sprite name=SharpPinkBold>" : "<sprite name=SharpPink>";
 				string flatIcon = useBold ? "<sprite name=FlatPinkBold>" : "<sprite name=FlatPink>";
