@@ -182,7 +182,7 @@ namespace Melvotra.ScorePlayer.Drawing
             textFieldInstance.UpdatePositionAndScale();
             textFieldInstance.SetLabel(index);
             // Check visibility on view with computed height
-            var textHeight = textFieldInstance.RectTransform.rect.y;
+            var textHeight = textFieldInstance.RectTransform.rect.height;
             var annotationScaledY = (lineData.WholeSheetHeight - textFieldData.Position.y) * lineData.ScaleProvider.Scale;
             // The text box extends upward from its anchor, so its bottom edge is the anchor
             // itself.
