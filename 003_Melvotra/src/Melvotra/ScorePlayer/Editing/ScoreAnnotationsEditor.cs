@@ -95,8 +95,10 @@ namespace Melvotra.ScorePlayer.Editing
                 return;
             }
 
-            // With no recorded diffs the current sheet is left untouched.
-            if (LazySingleton<AnnotationUndoManager>.Instance.AmountOfUndoDiffs <= 0)
+            // With no recorded diffs, and none undone, the current sheet is left untouched. When
+            // every edit was undone, the rebuild below restores the pre-edit backup.
+            if (LazySingleton<AnnotationUndoManager>.Instance.AmountOfUndoDiffs <= 0 &&
+                LazySingleton<AnnotationUndoManager>.Instance.AmountOfRedoDiffs <= 0)
             {
                 return;
             }
@@ -127,7 +129,7 @@ namespace Melvotra.ScorePlayer.Editing
             ResetAnnotationEditingMode();
 
             CreatePaintingArea();
-            EditingMode = EditingMode.ReadyToPaint;
+            SetEditingMode(EditingMode.ReadyToPaint);
         }
 
         public void EndPaintingMode()
