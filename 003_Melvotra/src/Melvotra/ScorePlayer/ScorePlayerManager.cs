@@ -148,9 +148,8 @@ namespace Melvotra.ScorePlayer
 
         public void SetPageNumber(int newPage)
         {
-            // The upper bound is ScoreLines.Count, one more than the last index, and it is 0 when
-            // no score is loaded.
-            CurrentPage = Mathf.Clamp(newPage, 0, MaxPage);
+            // The upper bound is the last index of ScoreLines, and it is 0 when no score is loaded.
+            CurrentPage = Mathf.Clamp(newPage, 0, Mathf.Max(0, MaxPage - 1));
             ScoreRenderer.SetPageNumber(CurrentPage, CreateNewRenderingCancellationToken()).Forget();
         }
 
