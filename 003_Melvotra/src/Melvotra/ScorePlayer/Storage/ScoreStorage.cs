@@ -180,12 +180,11 @@ namespace Melvotra.ScorePlayer.Storage
             //check annotation metadata exists, validity will be checked inside the baking system later after current download phase succeeds.
             bool baked = false;
             var bakedAnnotationsMetadata = await LoadBakedAnnotationsMetadata(scoreLineData.Score, annotationIndex, cancellationToken);
-            // When no metadata exists, the original is loaded; in baked mode this reads the
-            // annotation folder with the original file name.
+            // When no metadata exists, the original is loaded from the original line folder.
             if (bakedAnnotationsMetadata == null)
             {
                 // we will load the original
-                string folderPath = GetScoreLineAnnotationsFolderPath(scoreLineData.Score, annotationIndex, scoreLineData.LineNumber);
+                string folderPath = GetScoreLineAnnotationsFolderPath(scoreLineData.Score, -1, scoreLineData.LineNumber);
                 lineFullPath = System.IO.Path.Combine(folderPath, lineFileName);
                 baked = false;
             }
