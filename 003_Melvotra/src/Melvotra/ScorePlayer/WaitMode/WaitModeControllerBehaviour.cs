@@ -284,7 +284,7 @@ namespace Melvotra.ScorePlayer.WaitMode
         // Markers for notes already passed are hidden; the current and later ones stay visible.
         if (i >= index) {
           VisualNoteInticators[i].gameObject.SetActive(true);
-          if (i == index & isCorrect)
+          if (i == index)
           {
             VisualNoteInticators[i].GetComponent<RawImage>().color = isCorrect ? SETTINGS.MelvotraPhoneGreen : SETTINGS.RedesignMelvotraPink;
           }
