@@ -343,7 +343,7 @@ namespace Melvotra.Studio.StudioPanels.MusicTheory
 
         private void HandeDeviceOrientation()
         {
-            if (SETTINGS.PhoneMode)
+            if (SETTINGS.PhoneMode || !_guideIsSetUp)
             {
                 return;
             }
