@@ -226,6 +226,7 @@ namespace Melvotra.UI.Components
             DisableAudioTrackAfterFinishingPlaying();
 
             _playing = false;
+            VideoEnded.Invoke();
         }
 
         private void DisableAudioTrackAfterFinishingPlaying()
