@@ -19,9 +19,8 @@ namespace Melvotra.Utils
         /// </summary>
         public static string GetEncodedAnnotationSheetData(this AnnotationSheet ans)
         {
-            // The sheet name is inserted without escaping, so a quote or backslash in it ends up
-            // in the JSON unchanged.
-            var result = "{\"name\":\"" + ans.Name.Get() + "\",\"annotations\":[";
+            // The sheet name has its quotes and backslashes escaped before it goes into the JSON.
+            var result = "{\"name\":\"" + EscapeJsonString(ans.Name.Get()) + "\",\"annotations\":[";
             for (int i = 0; i < ans.Annotations.Count; i++)
             {
                 // Positions are divided by SETTINGS.WEB_TO_IPAD_SCALE_KOEF to turn device
@@ -72,7 +71,7 @@ namespace Melvotra.Utils
                 // the JSON string. CRLF is replaced before lone CR and LF, so it becomes a single
                 // marker rather than two. The "\r?\n" call matches only that literal text, because
                 // string.Replace does not take patterns.
-                var t = ans.TextAnnotations[i].Text.Replace(Environment.NewLine, "|||").Replace("\n\r", "|||").Replace("\n", "|||").Replace("\r", "|||").Replace("\r?\n", "|||").Replace("\n", "|||");
+                var t = EscapeJsonString(ans.TextAnnotations[i].Text.Replace(Environment.NewLine, "|||").Replace("\n\r", "|||").Replace("\n", "|||").Replace("\r", "|||").Replace("\r?\n", "|||").Replace("\n", "|||"));
                 var x = ans.TextAnnotations[i].Position.x / SETTINGS.WEB_TO_IPAD_SCALE_KOEF;
                 var y = ans.TextAnnotations[i].Position.y / SETTINGS.WEB_TO_IPAD_SCALE_KOEF;
                 // Font size is rounded to a whole number after scaling; with a factor of 2, size
@@ -124,6 +123,15 @@ namespace Melvotra.Utils
             // The whole payload is Base64 of the UTF-8 bytes, so non-ASCII text survives transport
             // as plain ASCII.
             return Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(result));
+        }
+
+        private static string EscapeJsonString(string value)
+        {
+            if (value == null)
+            {
+                return value;
+            }
+            return value.Replace("\\", "\\\\").Replace("\"", "\\\"");
         }
     }
 }
