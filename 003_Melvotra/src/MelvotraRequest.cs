@@ -282,6 +282,10 @@ public class MelvotraRequest
 			wwwr.result == UnityWebRequest.Result.ProtocolError)
 		{
 			Debug.Log("Initial Refresh error: " + wwwr.error);
+			if (wwwr.result != UnityWebRequest.Result.ConnectionError)
+			{
+				TokenUpdateState = 1;
+			}
 		}
 		else
 		{
