@@ -55,7 +55,7 @@ public class MelvotraWWWForm
 	public void AddField(string fieldName, string value)
 	{
 		//Serialization
-		parameters.Add(fieldName, value);
+		parameters[fieldName] = value;
 
 		Form.AddField(fieldName, value);
 		// Adding an action field later also updates ActionName.
