@@ -323,14 +323,20 @@ public class MusicTheoryBundleBehaviour : MonoBehaviour
 
 			BasicObjects.Instance.FrameRateManager.RequestRender();
 
-			JSONObject result = new JSONObject(DownloadManager.FixCharacterEncoding(SongDetailsRequest.Response));
-			List<BundleItemData> bundleItems = new List<BundleItemData>();
-			foreach (JSONObject item in result.list[3].list)
+			try
 			{
-				bundleItems.Add(new BundleItemData(int.Parse(item.list[0].str), item.list[1].str, item.list[2].str, item.list[3].str, item.list[4].str, ""));
+				JSONObject result = new JSONObject(DownloadManager.FixCharacterEncoding(SongDetailsRequest.Response));
+				List<BundleItemData> bundleItems = new List<BundleItemData>();
+				foreach (JSONObject item in result.list[3].list)
+				{
+					bundleItems.Add(new BundleItemData(int.Parse(item.list[0].str), item.list[1].str, item.list[2].str, item.list[3].str, item.list[4].str, ""));
+				}
+				Item.BundleItemsData = bundleItems;
 			}
-			Item.BundleItemsData = bundleItems;
-			LoadingDetailsNow = false;
+			finally
+			{
+				LoadingDetailsNow = false;
+			}
 		}
 
 		private void Update()
