@@ -181,8 +181,8 @@ public class MusicTheoryPanelBehaviour : PanelBase, IGoToTop, IInternetSensible
                 OnInternetAvailable(); // force reload in case of server troubles
             yield break;
         }
-        // A response that fails parsing leaves the state at 0, so no further load starts until
-        // ForcedUpdateInfo or OnInternetNotAvailable resets it.
+        // A response with an unexpected shape or status resets the state to -1, so the next open
+        // or reconnect starts a new load.
         ExtractMusicTheoryBundles(DownloadManager.FixCharacterEncoding(tr.Response));
         yield break;
     }
@@ -200,12 +200,16 @@ public class MusicTheoryPanelBehaviour : PanelBase, IGoToTop, IInternetSensible
         if (response.type != JSONObject.Type.OBJECT)
         {
             Debug.Log("ExtractMusicTheoryBundles wrong type: " + json);
+            MusicTheoryLoadingState = -1;
+            MainPreloader.FadeOutAndDisable();
             return;
         }
         float status = response.list[0].n;
         if (status != 1f)
         {
             Debug.Log("ExtractMusicTheoryBundles Wrong status");
+            MusicTheoryLoadingState = -1;
+            MainPreloader.FadeOutAndDisable();
             return;
         }
 
@@ -213,6 +217,8 @@ public class MusicTheoryPanelBehaviour : PanelBase, IGoToTop, IInternetSensible
         if (ResultsList.type != JSONObject.Type.ARRAY)
         {
             Debug.Log("wrong type 8");
+            MusicTheoryLoadingState = -1;
+            MainPreloader.FadeOutAndDisable();
             return;
         }
 
