@@ -1265,9 +1265,10 @@ public class MyCabinetMenuBehaviour : PanelBase, IGoToTop
     public void FocusCabinetOnItem(int songId){
         BasicObjects.Instance.ScreenManager.OpenPanel(BasicObjects.Instance.ScreenManager.Scores, true, false);
 
-        // This assumes the item exists and has at least one folder entry. An empty folder name
-        // means the item sits at the root, so the code scrolls to it instead of opening a folder.
-        string folderName = Melvotra.Framework.PersistentSingletonPrefab<ProductDownloaderBehaviour>.Instance.GetShoppingItem(songId).Folders[0].FolderName;
+        // This assumes the item exists. No folder entries or an empty folder name means the
+        // item sits at the root, so the code scrolls to it instead of opening a folder.
+        var folders = Melvotra.Framework.PersistentSingletonPrefab<ProductDownloaderBehaviour>.Instance.GetShoppingItem(songId).Folders;
+        string folderName = folders.Count > 0 ? folders[0].FolderName : "";
 
         // check if the score has a folder. if it doesn't, just focus and if it has, open the folder
         if(folderName == ""){
