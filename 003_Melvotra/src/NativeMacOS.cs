@@ -23,6 +23,7 @@ public class NativeMacOS
 
     // Instance of the created delegate. Must be static, otherwise will fail on IOS (IL2CPP)
     static IntPtr log_delegate_ptr;
+    static MyDelegate log_delegate;
 
 
     // Native audio
@@ -206,6 +207,9 @@ public class NativeMacOS
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     public delegate void NativeAudioRecordingCallbackDelegate(int status, string data);
 
+    static AudioStreamCallbackDelegate audio_stream_delegate;
+    static NativeAudioRecordingCallbackDelegate native_audio_recording_delegate;
+
 
 #if UNITY_IPHONE
     // Importing native library function SetMixpanelCallbackFunction
@@ -220,9 +224,11 @@ public class NativeMacOS
 
     // Callback delegate which will be called during the execution of MelvotraLib
     public delegate void MixpanelCallbackDelegate(int eventType, string eventData);
+    static MixpanelCallbackDelegate mixpanel_delegate;
 
 
 
+    [MonoPInvokeCallback(typeof(MyDelegate))]
     private static void CallBackFunction(string str)
     {
         UnityEngine.Debug.Log("MelvotraAudio: " + str);
@@ -236,7 +242,8 @@ public class NativeMacOS
     public static void InitializePluginDebugLogCallback()
     {
         UnityEngine.Application.SetStackTraceLogType(LogType.Log, StackTraceLogType.None);
-        log_delegate_ptr = Marshal.GetFunctionPointerForDelegate(new MyDelegate(CallBackFunction));
+        log_delegate = new MyDelegate(CallBackFunction);
+        log_delegate_ptr = Marshal.GetFunctionPointerForDelegate(log_delegate);
         SetDebugFunction(log_delegate_ptr);
     }
 
@@ -244,6 +251,7 @@ public class NativeMacOS
     // Native audio
 
 
+    [MonoPInvokeCallback(typeof(AudioStreamCallbackDelegate))]
     private static void AudioStreamCallback(int status, string data)
     {
         UnityEngine.Debug.Log("AudioStreamCallback: status=" + status + ", data=" + data);
@@ -255,11 +263,13 @@ public class NativeMacOS
     {
         UnityEngine.Debug.Log("Initializing audio stream callback.");
 
-        IntPtr callbackPtr = Marshal.GetFunctionPointerForDelegate(new AudioStreamCallbackDelegate(AudioStreamCallback));
+        audio_stream_delegate = new AudioStreamCallbackDelegate(AudioStreamCallback);
+        IntPtr callbackPtr = Marshal.GetFunctionPointerForDelegate(audio_stream_delegate);
         NativeAudioStreamSetCallbackFunction(callbackPtr);
     }
 
 
+    [MonoPInvokeCallback(typeof(NativeAudioRecordingCallbackDelegate))]
     private static void NativeAudioRecordingCallback(int status, string data)
     {
         NativeWrapper.NativeAudioRecordingCallback(status, data);
@@ -269,7 +279,8 @@ public class NativeMacOS
     {
         UnityEngine.Debug.Log("Initializing audio recording callback.");
 
-        IntPtr callbackPtr = Marshal.GetFunctionPointerForDelegate(new NativeAudioRecordingCallbackDelegate(NativeAudioRecordingCallback));
+        native_audio_recording_delegate = new NativeAudioRecordingCallbackDelegate(NativeAudioRecordingCallback);
+        IntPtr callbackPtr = Marshal.GetFunctionPointerForDelegate(native_audio_recording_delegate);
         NativeAudioRecordingSetCallbackFunction(callbackPtr);
     }
 
@@ -304,6 +315,7 @@ public class NativeMacOS
     public static void InitializePluginMixpanelCallback()
     {
         UnityEngine.Application.SetStackTraceLogType(LogType.Log, StackTraceLogType.None);
-        SetMixpanelCallbackFunction(Marshal.GetFunctionPointerForDelegate(new MixpanelCallbackDelegate(MixpanelCallbackFunction)));
+        mixpanel_delegate = new MixpanelCallbackDelegate(MixpanelCallbackFunction);
+        SetMixpanelCallbackFunction(Marshal.GetFunctionPointerForDelegate(mixpanel_delegate));
     }
 }

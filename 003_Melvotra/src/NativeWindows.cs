@@ -212,6 +212,7 @@ public class NativeWindows
     static AudioStreamCallbackDelegate audio_stream_delegate;
     static NativeAudioRecordingCallbackDelegate audio_recording_delegate;
 
+    [AOT.MonoPInvokeCallback(typeof(MyDelegate))]
     private static void CallBackFunction(string str)
     {
         Debug.Log("MelvotraAudio: " + str);
@@ -274,6 +275,7 @@ public class NativeWindows
             clientRect.Left + ", " + clientRect.Right + ", " + clientRect.Top + ", " + clientRect.Bottom);
     }
 
+    [AOT.MonoPInvokeCallback(typeof(AudioStreamCallbackDelegate))]
     private static void AudioStreamCallback(int status, string data)
     {
         Debug.Log("AudioStreamCallback: status=" + status + ", data=" + data);
@@ -289,6 +291,7 @@ public class NativeWindows
         NativeAudioStreamSetCallbackFunction(Marshal.GetFunctionPointerForDelegate(audio_stream_delegate));
     }
 
+    [AOT.MonoPInvokeCallback(typeof(NativeAudioRecordingCallbackDelegate))]
     private static void NativeAudioRecordingCallback(int status, string data)
     {
         NativeWrapper.NativeAudioRecordingCallback(status, data);
