@@ -147,7 +147,7 @@ public class NetworkManagerBehaviour : PersistentSingletonPrefab<NetworkManagerB
 
 			if(PersistentSingletonPrefab<NetworkManagerBehaviour>.Instance!=null) PersistentSingletonPrefab<NetworkManagerBehaviour>.Instance.SendMessage("OnInternetAvailable", SendMessageOptions.DontRequireReceiver);
 
-            if (PersistentSingletonPrefab<DownloadManager>.Instance != null) PersistentSingletonPrefab<IAPManager>.Instance.SendMessage("OnInternetAvailable", SendMessageOptions.DontRequireReceiver);
+            if (PersistentSingletonPrefab<IAPManager>.Instance != null) PersistentSingletonPrefab<IAPManager>.Instance.SendMessage("OnInternetAvailable", SendMessageOptions.DontRequireReceiver);
 
             if (PersistentSingletonPrefab<PreviewPlayerBehaviour>.Instance != null) PersistentSingletonPrefab<PreviewPlayerBehaviour>.Instance.SendMessage("OnInternetAvailable", SendMessageOptions.DontRequireReceiver);
 
@@ -177,7 +177,7 @@ public class NetworkManagerBehaviour : PersistentSingletonPrefab<NetworkManagerB
 
             if (PersistentSingletonPrefab<NetworkManagerBehaviour>.Instance != null) PersistentSingletonPrefab<NetworkManagerBehaviour>.Instance.SendMessage("OnInternetNotAvailable", SendMessageOptions.DontRequireReceiver);
 
-            if (PersistentSingletonPrefab<DownloadManager>.Instance != null) PersistentSingletonPrefab<IAPManager>.Instance.SendMessage("OnInternetNotAvailable", SendMessageOptions.DontRequireReceiver);
+            if (PersistentSingletonPrefab<IAPManager>.Instance != null) PersistentSingletonPrefab<IAPManager>.Instance.SendMessage("OnInternetNotAvailable", SendMessageOptions.DontRequireReceiver);
 
             if (PersistentSingletonPrefab<PreviewPlayerBehaviour>.Instance != null) PersistentSingletonPrefab<PreviewPlayerBehaviour>.Instance.SendMessage("OnInternetNotAvailable", SendMessageOptions.DontRequireReceiver);
 
