@@ -74,8 +74,8 @@ public class NoteNamesEditPanelBehaviour : MonoBehaviour
 		if (noteNames.Count < 1) return;
 
 
-		// Starts at index 1, so the first note name is neither updated here nor rescaled below.
-		for (int i = 1; i < noteNames.Count; ++i)
+		// Starts at index 0, so every note name is updated here and rescaled below.
+		for (int i = 0; i < noteNames.Count; ++i)
 		{
 			noteNames[i].UpdateMyself();
 		}
@@ -100,7 +100,7 @@ public class NoteNamesEditPanelBehaviour : MonoBehaviour
 			float newScale = Mathf.Min(MaxScale, minScale * multiplier);
 
 			// If the new max scale is less than or equal to one of the scales of the note names, then shrink it.
-			for (int i = 1; i < noteNames.Count; ++i)
+			for (int i = 0; i < noteNames.Count; ++i)
 			{
 				// Names already below the cap drop to the page minimum; the rest are set to the
 				// cap.
