@@ -29,12 +29,14 @@ public class NotificationManagerBehaviour : MonoBehaviour
 
     public void RequestPermissionOrOpenSettings(Action callback)
     {
-        // Only the editor completes here. On other platforms the callback is never invoked.
+        // The editor completes here. Other platforms complete through the request coroutine.
         if (MyPlatform.EDITOR)
         {
             OnComplete(callback);
             return;
         }
+
+        StartCoroutine(RequestPermissionCoroutine(callback));
     }
 
     private IEnumerator RequestPermissionCoroutine(Action callback)
