@@ -130,6 +130,14 @@ public class OpenedBundlePopupBehaviour : MonoBehaviour
         // Stops the details poll and the layout coroutines so they cannot touch destroyed lines
         // after closing.
         StopAllCoroutines();
+
+        // A wishlist request cut off by closing is treated as failed, and its optimistic flag is
+        // restored.
+        if (isChangingWishlistRequest)
+        {
+            currentShoppingItem.Item.IsInWishlist = !currentShoppingItem.Item.IsInWishlist;
+            isChangingWishlistRequest = false;
+        }
     }
 
     private void ClearBundleSongsScrollView()
@@ -214,10 +222,10 @@ public class OpenedBundlePopupBehaviour : MonoBehaviour
             success = false;
         }
 
-        JSONObject JSON = new JSONObject(DownloadManager.FixCharacterEncoding(tr.Response));
-        // The server reports success as a first JSON value of 1. A transport failure is still
-        // parsed here, so the response must be readable even when the request failed.
-        if (JSON.list[0].n != 1)
+        JSONObject JSON = success ? new JSONObject(DownloadManager.FixCharacterEncoding(tr.Response)) : null;
+        // The server reports success as a first JSON value of 1. A transport failure is not
+        // parsed, and a response with no values counts as a failure.
+        if (JSON == null || JSON.list == null || JSON.list.Count == 0 || JSON.list[0].n != 1)
         {
             success = false;
         }
