@@ -44,6 +44,8 @@ public class RawImageFadeInBehaviour : MonoBehaviour
     public void SetTextureWithFadeIn(Texture2D t)
     {
 		MyRawImage.texture = t;
+		if (MyCoroutine != null)
+			StopCoroutine(MyCoroutine);
 		MyCoroutine = StartCoroutine(FadeInCoroutine());
 	}
 
