@@ -74,6 +74,7 @@ public class RecordFinishPopupBehaviour : MonoBehaviour
         PlayButtonImage.color = new Color(1, 1, 1, 1);
 
         CloseConfirmation.SetActive(false);
+        willSaveOnClose = false;
         Name.text = "";
         if(MyPlatform.PC||MyPlatform.MAC||MyPlatform.EDITOR)
             Name.caretWidth = 4;
