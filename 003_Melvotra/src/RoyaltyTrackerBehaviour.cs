@@ -102,6 +102,8 @@ public class RoyaltyTrackerBehaviour : PersistentSingletonPrefab<RoyaltyTrackerB
     {
       RoyaltyTrackSessionData royaltyTrackSessionData = new RoyaltyTrackSessionData(dataString);
       SubmitSession(royaltyTrackSessionData, 3);
+      PlayerPrefs.DeleteKey("RoyaltyTrackerData");
+      PlayerPrefs.Save();
     }
   }
 
