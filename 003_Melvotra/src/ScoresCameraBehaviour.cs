@@ -11,6 +11,7 @@ public class ScoresCameraBehaviour : MonoBehaviour
 
 	Vector2 adjustedScreenSize;
 	ScreenOrientation adjustedOrientation;
+	RenderTexture createdTexture;
 
 	void Start()
 	{
@@ -23,10 +24,16 @@ public class ScoresCameraBehaviour : MonoBehaviour
 		adjustedScreenSize = new Vector2(Screen.width, Screen.height);
 		adjustedOrientation = Screen.orientation;
 		// A new texture is made whenever the screen size or orientation changes. The previous one
-		// is not released here.
+		// made here is destroyed once replaced.
+		RenderTexture previousTexture = createdTexture;
 		MyRenderTexture = new RenderTexture(Screen.width, Screen.height, 0);
+		createdTexture = MyRenderTexture;
 		GetComponent<Camera>().targetTexture = MyRenderTexture;
 		ScoresDisplay.texture = MyRenderTexture;
+		if (previousTexture != null)
+		{
+			Destroy(previousTexture);
+		}
 	}
 
 	void Update()

@@ -101,6 +101,8 @@ public class WebCameraManagerBehaviour : MonoBehaviour
         adjustedScreenSize = new Vector2(Screen.width, Screen.height);
         adjustedOrientation = Screen.orientation;
         UpdateWebCamScreenScale();
+        // The texture made before is released once replaced (destroyed at the end of the frame).
+        Destroy(SceneScoresRenderTexture);
         SceneScoresRenderTexture = new RenderTexture(Screen.width, Screen.height, 0);
         ScoresCamera.targetTexture = SceneScoresRenderTexture;
         SceneScoresDisplay.texture = SceneScoresRenderTexture;
