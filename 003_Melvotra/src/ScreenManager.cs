@@ -571,9 +571,9 @@ public class ScreenManager : MonoBehaviour {
 					// The fixed-width scaler's reference width switches between the portrait and
 					// landscape tablet widths.
 					this.FixedWidthCanvasScaler.referenceResolution = this.FixedWidthCanvasScaler.referenceResolution.GetChanged(x: this.GetTabletWidth());
-					// On the first fullscreen frame after a flip, the previous size is stored as
-					// the windowed size.
-					if(Screen.fullScreen && !this.isPrevFrameFullScreen)
+					// On the first fullscreen frame after a flip, the previous size, once known,
+					// is stored as the windowed size.
+					if(Screen.fullScreen && !this.isPrevFrameFullScreen && this.LastResolution.width > 0 && this.LastResolution.height > 0)
 						SavedWindowResolution = this.LastResolution;
 				}
 
