@@ -246,6 +246,10 @@ public class SectionPanelBehaviour : PanelBase
         {
             Debug.LogError(action + ":\n" + error + "\nError = " + tr.Error);
             tr.Dispose();
+
+            // The failed page is asked for again on the next scroll.
+            if (page > 1 && page == currentPage)
+                currentPage--;
         }
         else
         {
