@@ -107,6 +107,7 @@ public class SelectInstrumentControllerBehaviour : MonoBehaviour, ISelectButtonC
 			Grid.Add(TransformUtils.GetRectTransform(button));
 		}
 		Grid.UpdateContainerSize();
+		isInited = true;
 	}
 
 	[ContextMenu("UpdateLayout")]
