@@ -571,6 +571,7 @@ public class ShareInStudioPanelBehaviour : MonoBehaviour
                 }
             }
             else
+            if (StudentsRoleTile != null)
             {
                 StudentsRoleTile.gameObject.SetActive(false);
             }
@@ -817,6 +818,17 @@ public class ShareInStudioPanelBehaviour : MonoBehaviour
                         {"File Path ", recordingLocalPath},
                         {"Scene", "Studio"}
                     });
+
+            if (awsS3Manager == null)
+            {
+                UploadingNow = false;
+                Uploader.SetActive(false);
+
+                NativeWrapper.ShowAlert(VOCABULARY.NetworkError.Get(), VOCABULARY.NoInternetConnection.Get());
+                CloseMyself();
+
+                yield break;
+            }
 
             StartCoroutine(awsS3Manager.UploadObjectCoroutine(recordingLocalPath, pathInS3));
 
