@@ -72,9 +72,10 @@ public class SongDetailsDownloaderBehaviour: MonoBehaviour
       }
       else
       {
-        // On an empty result the callback is never invoked, so callers must not wait on it
+        // On an empty result the callback receives null, so callers do not wait on it
         // forever.
         Debug.LogError($"Empty result: {action} with post id:\n{resultsJsonString}");
+        callback?.Invoke(null);
       }
     }
     // -----------------------------------------------------------------------------------------------------------------
