@@ -2604,7 +2604,7 @@ public class StudioPlayerBehaviour : SingletonMonoBehavior<StudioPlayerBehaviour
                     // does not trigger for it.
                     if (i == startingMeasureId  && customLoopStart && !cutoutNoteAtLoopStartAlreadyAdded)
                     {
-                        if ((hasVisualNotes ? cutoutVisualNoteAtLoopStart.PosX : cutoutNoteAtLoopStart.PosX) < currentNote.PosX) //User has chosen a note beyond the current note
+                        if ((hasVisualNotes ? cutoutVisualNoteAtLoopStart.PosX : cutoutNoteAtLoopStart.PosX) > currentNote.PosX) //User has chosen a note beyond the current note
                         {
                             continue;
                         }
