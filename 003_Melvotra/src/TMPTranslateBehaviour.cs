@@ -71,6 +71,9 @@ public class TMPTranslateBehaviour : MonoBehaviour
             case LANGUAGE_CODE.It:
                 current = It;
                 break;
+            case LANGUAGE_CODE.Ko:
+                current = Ko;
+                break;
             default:
                 current = Eng;
                 break;

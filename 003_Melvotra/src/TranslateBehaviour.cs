@@ -99,8 +99,9 @@ public class TranslateBehaviour : MonoBehaviour
             case LANGUAGE_CODE.It:
                 current = It;
                 break;
-            // LANGUAGE_CODE values without a case here, such as Korean, show English; Ko is never
-            // read.
+            case LANGUAGE_CODE.Ko:
+                current = Ko;
+                break;
             default:
                 current = Eng;
                 break;
