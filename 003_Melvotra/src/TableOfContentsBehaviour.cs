@@ -61,8 +61,8 @@ public class TableOfContentsBehaviour : MonoBehaviour {
 				break;
             }
         }
-		// This indexes the last entry, so an empty table of contents throws here.
-		if (!found && CurrentContents[CurrentContents.Count-1].MeasureId <= StudioPlayer.CurrentMeasureId)
+		// This indexes the last entry, so it is only checked when the table of contents has entries.
+		if (!found && CurrentContents.Count > 0 && CurrentContents[CurrentContents.Count-1].MeasureId <= StudioPlayer.CurrentMeasureId)
         {
 			CreatedContentLines[CurrentContents.Count - 1].GetComponent<TableOfContentsLineBehaviour>().SetSelected(true);
 		}
