@@ -115,6 +115,7 @@ public class TeacherVerificatorBehaviour : PanelBase
         if (tr.Result != UnityEngine.Networking.UnityWebRequest.Result.Success)
         {
             NativeWrapper.ShowAlert(VOCABULARY.NoInternetConnection.Get(), VOCABULARY.CannotPerformAction.Get());
+            BasicObjects.Instance.ScreenManager.ClosePanel(BasicObjects.Instance.ScreenManager.MainPreloader);
             BasicObjects.Instance.ScreenManager.ClosePanel(this);
             yield break;
         }
