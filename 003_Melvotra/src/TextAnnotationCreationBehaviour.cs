@@ -80,7 +80,7 @@ public class TextAnnotationCreationBehaviour : MonoBehaviour
             // The box's corner in page space is the pointer's page position less its offset within
             // the box.
             float xMin = localMousePos.x - crossMousePos.x;
-            float xMax = xMin + MyRectTransform.sizeDelta.x / 2f;
+            float xMax = xMin + MyRectTransform.sizeDelta.x;
             float yMin = localMousePos.y - crossMousePos.y;
             float yMax = yMin + MyRectTransform.sizeDelta.y;
 
