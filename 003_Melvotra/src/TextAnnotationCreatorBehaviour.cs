@@ -152,8 +152,8 @@ public class TextAnnotationCreatorBehaviour : MonoBehaviour
                         // first one, reusing the first box's local space. This assumes all boxes
                         // share one parent and scale.
                         Vector2 otherCBBLocalTouchpadPosition = localTouchpadPosition - (cbbsAtThisTouch[i].GetComponent<RectTransform>().anchoredPosition - cbbRectTransform.anchoredPosition);
-                        if (otherCBBLocalTouchpadPosition.x > -10 && otherCBBLocalTouchpadPosition.x < cbbRectTransform.sizeDelta.x + 10
-                            && otherCBBLocalTouchpadPosition.y > -10 && otherCBBLocalTouchpadPosition.y < cbbRectTransform.sizeDelta.y + 10)
+                        if (otherCBBLocalTouchpadPosition.x > -10 && otherCBBLocalTouchpadPosition.x < cbbsAtThisTouch[i].GetComponent<RectTransform>().sizeDelta.x + 10
+                            && otherCBBLocalTouchpadPosition.y > -10 && otherCBBLocalTouchpadPosition.y < cbbsAtThisTouch[i].GetComponent<RectTransform>().sizeDelta.y + 10)
                         {
                             CommentBoxForEvents = cbbsAtThisTouch[i];
                             CommentBoxForEvents.OnPointerDown();
