@@ -51,9 +51,9 @@ public class TopMiddleLayoutBehaviour : MonoBehaviour
                 Vector2 cellOffset = new Vector2((cellSize.x + Spacings.x) * (float)column, (0f - (cellSize.y + Spacings.y)) * (float)row);
                 cell.anchorMin = new Vector2(0f, 1f);
                 cell.anchorMax = cell.anchorMin;
-                // The left edge uses Paddings.right; the row offset already centres within the
+                // The left edge uses Paddings.left; the row offset already centres within the
                 // width that excludes both paddings.
-                Vector3 position = new Vector2(Paddings.right, -Paddings.top) + new Vector2(isLastLine ? lastLineOffset : fullLineOffset, 0f) + new Vector2(cellSize.x * cell.pivot.x, cellSize.y * (cell.pivot.y - 1f)) + cellOffset;
+                Vector3 position = new Vector2(Paddings.left, -Paddings.top) + new Vector2(isLastLine ? lastLineOffset : fullLineOffset, 0f) + new Vector2(cellSize.x * cell.pivot.x, cellSize.y * (cell.pivot.y - 1f)) + cellOffset;
                 cell.anchoredPosition = position;
                 addedCells.Add(cell);
                 index++;
