@@ -145,7 +145,7 @@ public class UniversalPopupBehaviour: PanelBase
     // y accumulates the top offset of each element from the container's top edge, in layout order.
     float y = ContentPaddings.top;
 
-    if (Illustration.gameObject.activeSelf)
+    if (Illustration != null && Illustration.gameObject.activeSelf)
     {
       Illustration.rectTransform().anchoredPosition =
         Illustration.rectTransform().anchoredPosition.GetChanged(y: -y);
