@@ -128,13 +128,14 @@ public class UserToShareLineBehaviour : MonoBehaviour
 
         if( UserType == ManagedUserType.Teacher )
         {
-            // The indicator is only hidden here; for other types the sprite is set but the object
-            // is not reactivated, so a reused row hidden before stays hidden.
+            // The indicator is hidden here; for other types the sprite is set and the object
+            // is reactivated, so a reused row hidden before shows it again.
             StudentColleagueIndicator.gameObject.SetActive(false);
         }
         else
         {
             StudentColleagueIndicator.sprite = (UserType == ManagedUserType.Student) ? StudentIcon : ColleagueIcon;
+            StudentColleagueIndicator.gameObject.SetActive(true);
         }
         UpdateSelection();
     }
