@@ -301,14 +301,17 @@ public class WishlistMenuBehaviour : MonoBehaviour
             success = false;
         }
 
-        string response = tr.Response;
-
-        // This parse also runs after a failed request, on whatever response text is present.
-        JSONObject json = new JSONObject(DownloadManager.FixCharacterEncoding(response), -2, false, false);
-
-        if (json.list[0].n != 1)
+        if (success)
         {
-            success = false;
+            string response = tr.Response;
+
+            // The response is parsed only after a successful request.
+            JSONObject json = new JSONObject(DownloadManager.FixCharacterEncoding(response), -2, false, false);
+
+            if (json.list[0].n != 1)
+            {
+                success = false;
+            }
         }
 
         if (!success)
