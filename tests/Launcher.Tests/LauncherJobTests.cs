@@ -35,6 +35,21 @@ public class LauncherJobTests
 	}
 
 	[Fact]
+	public void AnInstallerWhoseDownloadFailsIsNeitherWrittenNorRunAndTheCheckStartsAgain()
+	{
+		using LauncherRun run = new LauncherRun();
+		string pulled = Path.Combine(run.ServerData, "desktop", "MelvotraInstall-5.1.14.0.exe");
+		run.AddInstaller("5.1.14.0", "installer 5.1.14.0");
+		run.Start();
+		// The newer version is withdrawn from the server as its download starts: the download fails (404).
+		Assert.True(run.RunUntil(() => run.Log.Any(line => line.StartsWith("DownloadPCInstalerCoroutine: "))));
+		File.Delete(pulled);
+		Assert.True(run.RunUntil(() => EngineLoop.QuitRequested));
+		Assert.Equal(2, run.Log.Count(line => line == "CheckForUpdatesCoroutine"));
+		Assert.Equal(File.ReadAllText(Path.Combine(run.ServerData, "desktop", "MelvotraInstall-5.1.13.1.exe")), File.ReadAllText(Path.Combine(run.Root, "tmp", "MelvotraInstall.exe")));
+	}
+
+	[Fact]
 	public void WithNoNewerVersionTheInstalledAppIsStarted()
 	{
 		using LauncherRun run = new LauncherRun();
