@@ -208,6 +208,8 @@ public class PlatformTests
 		Assert.True(backup[2] > 0);
 		Assert.Equal((backup[1], backup[2]), run.Store.Read(s => (s.ScoreOpens[0].Duration, s.ScoreOpens[0].PlayTime)));
 		Assert.Equal(1, run.Requests.Count(r => r == Ws + "iLogOpenSession -> 200"));
+		// Once resent, the backup is gone: later starts do not send it again.
+		Assert.Equal("", PlayerPrefs.GetString("RoyaltyTrackerData"));
 		Assert.True(run.Exceptions.Count == 0, string.Join("\n", run.Exceptions));
 	}
 
