@@ -219,7 +219,8 @@ public class AnnotationsTests
 	private static void OfflineEditsReplayed()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		AnnotationsManagerBehaviour manager = InStudio(run, false, ServerSheet(900, Email, "Kept", "[]"), ServerSheet(901, Email, "Dropped", "[]"));
+		run.Store.Update(s => s.Shares.Add(new Share { Id = 903, Kind = "annotation", From = "bob@example.com", To = Email, Sender = "friend", ItemId = 902, Name = "Bob's", Date = Store.Now, SongId = SongId, ScoreId = ScoreId }));
+		AnnotationsManagerBehaviour manager = InStudio(run, false, ServerSheet(900, Email, "Kept", "[]"), ServerSheet(901, Email, "Dropped", "[]"), ServerSheet(902, "bob@example.com", "Bob's", "[]"));
 		// The connection drops while the deletion of one sheet waits for confirmation.
 		Row(manager, "Dropped").DeleteButton.GetComponent<Button>().onClick.Invoke();
 		NetworkManagerBehaviour.Instance.IsInternetAvailable = false;
@@ -313,12 +314,21 @@ public class AnnotationsTests
 		Assert.Equal(("900|", "901|"), (PlayerPrefs.GetString("OfflineModifiedScoreIds"), PlayerPrefs.GetString("OfflineDeletedScoreIds")));
 		Assert.DoesNotContain(run.Requests, r => r.Contains("iSetAnnotationSheet") || r.Contains("iDeleteAnnotationSheet"));
 
+		// The sheet Bob shared with her is deleted offline too (its delete button is clicked while the connection is there).
+		NetworkManagerBehaviour.Instance.IsInternetAvailable = true;
+		Row(manager, "Bob's").DeleteButton.GetComponent<Button>().onClick.Invoke();
+		NetworkManagerBehaviour.Instance.IsInternetAvailable = false;
+		manager.StudioInitializer.DeleteAnnotationSheetPopUpCanvas.GetComponentInChildren<Button>(true).onClick.Invoke();
+		run.RunFor(0.1f);
+
 		// Back online, the next open of the score sends both.
 		NetworkManagerBehaviour.Instance.IsInternetAvailable = true;
 		manager.StudioInitializer.OnReturnToShopButtonClick();
 		Until(run, () => run.ShopIsUp && run.Log.Count(l => l == "Scene loaded: ShopRedesign") == 2);
 		manager = OpenScore(run);
 		Assert.True(run.Store.Read(s => s.AnnotationSheets.Single(x => x.Id == 901).Deleted));
+		Assert.True(run.Store.Read(s => s.Shares.Single(x => x.Id == 903).Deleted)); // withdrawn as a shared sheet
+		Assert.DoesNotContain(manager.CurrentScore.AnnotationSheets, x => x.ServerId == 902);
 		Assert.Contains("\"i\":\"3\"", run.Store.Read(s => s.AnnotationSheets.Single(x => x.Id == 900).Data));
 		Assert.Equal(("", ""), (PlayerPrefs.GetString("OfflineModifiedScoreIds"), PlayerPrefs.GetString("OfflineDeletedScoreIds")));
 		Until(run, () => manager.currentAnnotationBehaviours.SingleOrDefault() != null);
