@@ -615,8 +615,26 @@ public class AnnotationsTests
 		run.RunFor(0.2f);
 		Assert.Equal((0, 0), (player.CurrentAnnotationSheet.Lines.Count, AnnotationUndoManager.Instance.AmountOfUndoDiffs));
 
+		// A stroke across the score's line, every step of it undone: leaving edit mode, the sheet is as it was.
+		PointerEventData At(float x)
+		{
+			Input.mousePosition = new Vector3(x, 1000);
+			run.RunFor(0.05f);
+			return new PointerEventData(EventSystem.current) { position = Input.mousePosition };
+		}
+		Input.PressMouseButton(0);
+		ScoreAnnotationsEditor.Instance.OnPointerDown(At(600));
+		ScoreAnnotationsEditor.Instance.OnDrag(At(700));
+		ScoreAnnotationsEditor.Instance.OnDrag(At(800));
+		Input.ReleaseMouseButton(0);
+		ScoreAnnotationsEditor.Instance.OnPointerUp(At(800));
+		Assert.Equal(1, player.CurrentAnnotationSheet.Lines.Count);
+		while (AnnotationUndoManager.Instance.AmountOfUndoDiffs > 0)
+			ui.Find("_undoButton").GetComponent<Button>().onClick.Invoke();
+
 		ui.Find("_editModeToggle").GetComponent<Toggle>().isOn = false;
 		run.RunFor(2);
+		Assert.Empty(player.CurrentAnnotationSheet.Lines);
 		Assert.DoesNotContain(run.Requests, r => r.Contains("iSetAnnotationSheet"));
 		NoExceptions(run);
 	}
