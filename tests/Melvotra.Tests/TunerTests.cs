@@ -99,10 +99,11 @@ public class TunerTests
 			Assert.Equal(new[] { 0, 1, 2, 3 }, seen);
 			Assert.Equal(("G", "4"), (wait.ExpectedNote.text, wait.ExpectedOctave.text));
 
-			// The wrong note (C5) is heard, shown on the tuner's gauge, and the cursor stays on G4.
+			// The wrong note (C5) is heard, shown on the tuner's gauge, the cursor stays on G4 and its marker turns pink.
 			Until(run, () => wait.Tuner.NearestNote.text == $"C<size={wait.Tuner.OctaveFontSize}><size={wait.Tuner.SpaceFontSize}> </size>5</size>", 15);
 			run.RunFor(1);
 			Assert.Equal(3, At());
+			Assert.Equal(SETTINGS.RedesignMelvotraPink, wait.VisualNoteInticators[3].GetComponent<RawImage>().color);
 
 			// The second's tuner button: the Tuner scene's tuner listens and shows the note played (C5) with its cents (in tune: green, no line lit).
 			if (song == 80101)
