@@ -321,6 +321,20 @@ public class SharingTests
 		Assert.False(File.Exists(wav));
 		Assert.Empty(studio.LocalRecordings);
 		Assert.DoesNotContain("First_take", File.ReadAllText(Path.Combine(Melvotra.Utils.FileUtils.GetRootAddress(), "Cabinet.xml")));
+
+		// A second take, its review popup closed without saving: the recording is unloaded.
+		RecordingManagerBehaviour recorder = player.RecordingManager;
+		player.OnRecordButtonClick();
+		Until(run, () => recorder.RecordingSettings.AudioIsInitialized == 1);
+		recorder.RecordingSettings.OnStartRecordingClick();
+		Until(run, () => recorder.IsRecording);
+		run.RunFor(3);
+		player.OnRecordButtonClick();
+		Until(run, () => recorder.RecordFinishPopup.gameObject.activeSelf);
+		recorder.RecordFinishPopup.OnCrossClick();
+		recorder.RecordFinishPopup.OnCloseConfirmationClose();
+		Assert.Equal(0f, NativeWrapper.NativeAudioRecordingGetRecordingDurationMs());
+		Assert.Empty(studio.LocalRecordings);
 		NoExceptions(run);
 	}
 
