@@ -243,6 +243,33 @@ public class MyScoresTests
 		Until(run, () => PlayerPrefs.GetString("OfflineCreatedFolders") == "" && PlayerPrefs.GetString("OfflineModifiedFolders") == "");
 		Assert.False(folders.OfflineChangesPending);
 		Assert.Empty(run.Exceptions);
+
+		// Offline, a folder made, deleted and made again under the same name is queued twice; the sync creates it once.
+		NetworkManagerBehaviour.Instance.IsInternetAvailable = false;
+		folders.ViewFolderMenu.OnCloseClick();
+		for (int i = 0; i < 2; i++)
+		{
+			OpenSettings(run).OnCreateFolderClick();
+			create.FolderNameIF.text = "Trip";
+			create.OnConfirmedHandler();
+			Until(run, () => folders.AddToFolderPanel.IsOpened);
+			folders.AddToFolderPanel.OnCloseClick();
+			run.RunFor(1);
+			if (i == 0)
+			{
+				folders.ViewFolderMenu.OnCloseClick();
+				OpenSettings(run).OnEditScoresClick();
+				SelectCabinetSongsButtonBehaviour.ChangeSelectionForFolder("Trip");
+				folders.OnDeleteBottomPanelClick();
+				Until(run, () => !PlayerPrefs.GetString("FoldersName").Contains("Trip"));
+			}
+		}
+		Assert.Equal("Trip|Trip", PlayerPrefs.GetString("OfflineCreatedFolders"));
+		NetworkManagerBehaviour.Instance.IsInternetAvailable = true;
+		folders.OpenFolder("Trip");
+		Until(run, () => PlayerPrefs.GetString("OfflineCreatedFolders") == "" && !folders.OfflineSynchInProgress);
+		Assert.Equal(new[] { "Trip", "Travel" }, run.Store.Read(s => s.Folders.Where(f => f.Owner == Email && !f.Deleted).Select(f => f.Name).OrderByDescending(n => n).ToArray()));
+		Assert.Empty(run.Exceptions);
 	}
 
 	private static void OpenFolder()
