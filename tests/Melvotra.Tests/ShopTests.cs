@@ -276,6 +276,16 @@ public class ShopTests
 		bundle.OpenedSongPopUp.OnBundleLineClick(favourites);
 		run.RunFor(1);
 		Assert.True(bundle.gameObject.activeInHierarchy);
+		// Its wishlist heart, clicked with the popup closed before the answer, adds the bundle when clicked again in the reopened popup.
+		Assert.True(bundle.WishlistToggle.gameObject.activeSelf);
+		bundle.OnWishlistClick();
+		bundle.ClosePopup();
+		run.RunFor(1);
+		int sent = Count(run, "iAddToWishlist");
+		bundle.OpenedSongPopUp.OnBundleLineClick(favourites);
+		run.RunFor(1);
+		bundle.OnWishlistClick();
+		Until(run, () => Count(run, "iAddToWishlist") == sent + 1 && Ann(run).Wishlist.Contains(90001));
 		Click(bundle.GoPremiumText.transform.parent.gameObject);
 		PanelBase trial = Screens.Search.FreeTrialPopup;
 		Assert.True(trial.IsOpened && trial.gameObject.activeInHierarchy);
