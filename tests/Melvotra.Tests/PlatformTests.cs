@@ -51,8 +51,38 @@ public class PlatformTests
 	[Fact]
 	public void WithoutInternetTheShopOpensTheNoInternetBlocker() => FreshApp.Run(GetType(), nameof(NoInternet));
 
+	// Desktop window: the windowed size the user left, kept when going fullscreen, is the window's size again at the next start.
+	[Fact]
+	public void TheWindowedSizeIsKeptForTheNextStart() => FreshApp.RunAfter(GetType(), nameof(ResizeWindow), nameof(WindowAgain));
+
 	private const string Email = "ann@example.com";
 	private const string Ws = "POST ws.sheetmusic.example/desktop/index.php ";
+
+	// The earlier start: the user leaves fullscreen, drags the window to 1280x800 and goes fullscreen again.
+	private static void ResizeWindow(string root)
+	{
+		using MelvotraRun run = new MelvotraRun(root) { NextStart = true };
+		SignedIn(run, subscribed: false);
+		StartInShop(run);
+		ControlButtonsBehaviour buttons = UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>().ControlButtons;
+		buttons.OnFullScreenToggled();
+		run.RunFor(0.5f);
+		Screen.SetResolution(1280, 800, FullScreenMode.Windowed);
+		run.RunFor(0.5f);
+		buttons.OnFullScreenToggled();
+		run.RunFor(0.5f);
+		Assert.True(Screen.fullScreen);
+	}
+
+	private static void WindowAgain(string root)
+	{
+		using MelvotraRun run = new MelvotraRun(root);
+		StartInShop(run);
+		UnityEngine.Object.FindObjectOfType<NavigationBarBehaviour>().ControlButtons.OnFullScreenToggled();
+		run.RunFor(0.5f);
+		Assert.Equal((1280, 800, false), (Screen.width, Screen.height, Screen.fullScreen));
+		NoExceptions(run);
+	}
 
 	private static void DeepLinkToWebShop()
 	{
