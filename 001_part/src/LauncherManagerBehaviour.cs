@@ -61,8 +61,8 @@ public class LauncherManagerBehaviour : MonoBehaviour
 		MainCanvas.enabled = false;
 		FullScreenLauncherBlocker.SetActive(false);
 		Resolution currentResolution = Screen.currentResolution;
-		int num = Mathf.RoundToInt((float)Mathf.Min(currentResolution.width, currentResolution.height) / 2f);
-		Screen.SetResolution(num, num, fullscreen: false);
+		int windowSize = Mathf.RoundToInt(Mathf.Min(currentResolution.width, currentResolution.height) / 2f);
+		Screen.SetResolution(windowSize, windowSize, fullscreen: false);
 		MyCoroutine = StartCoroutine(CheckForUpdatesCoroutine());
 		StartCoroutine(HideVideoCoroutine());
 	}
@@ -108,26 +108,26 @@ public class LauncherManagerBehaviour : MonoBehaviour
 		Debug.Log("CheckForUpdatesCoroutine");
 		Preloader.SetProgress(0.02f);
 		yield return Resources.UnloadUnusedAssets();
-		WWWForm wWWForm = new WWWForm();
-		wWWForm.AddField("action", "GetLatestDesktopVersion");
-		wWWForm.AddField("testFlight", TestVersion ? 1 : 0);
-		wWWForm.AddField("launcherVersion", LauncherVersion);
-		wWWForm.AddField("langCode", VOCABULARY.GetCurrentWebLangCode());
+		WWWForm form = new WWWForm();
+		form.AddField("action", "GetLatestDesktopVersion");
+		form.AddField("testFlight", TestVersion ? 1 : 0);
+		form.AddField("launcherVersion", LauncherVersion);
+		form.AddField("langCode", VOCABULARY.GetCurrentWebLangCode());
 		if (Mac)
 		{
-			wWWForm.AddField("platform", "mac");
+			form.AddField("platform", "mac");
 		}
 		else
 		{
-			wWWForm.AddField("platform", "pc");
-			wWWForm.AddField("downloadInstaller", 1);
-			wWWForm.AddField("currentDesktopVersion", MelvotraPCVersion);
+			form.AddField("platform", "pc");
+			form.AddField("downloadInstaller", 1);
+			form.AddField("currentDesktopVersion", MelvotraPCVersion);
 		}
-		www = new WWW(DesktopWebServiceUrl, wWWForm);
+		www = new WWW(DesktopWebServiceUrl, form);
 		yield return www;
 		Preloader.SetProgress(0.05f);
-		string text = ((!Mac) ? Path.Combine(Directory.GetParent(UnityEngine.Application.dataPath).ToString(), PCRelativeExeAddressAndName) : PlayerPrefs.GetString(AppAddressPP, ""));
-		string text2 = (Mac ? PlayerPrefs.GetString(AppNamePP, "") : MelvotraPCVersion);
+		string appAddress = ((!Mac) ? Path.Combine(Directory.GetParent(UnityEngine.Application.dataPath).ToString(), PCRelativeExeAddressAndName) : PlayerPrefs.GetString(AppAddressPP, ""));
+		string appName = (Mac ? PlayerPrefs.GetString(AppNamePP, "") : MelvotraPCVersion);
 		if (!string.IsNullOrEmpty(www.error))
 		{
 			Debug.Log("GetLatestDesktopVersion error: " + www.error);
@@ -140,14 +140,14 @@ public class LauncherManagerBehaviour : MonoBehaviour
 			{
 				Preloader.SetExtraText(VOCABULARY.NoInternetTitle.Get() + ": " + www.error.ToString() + ". " + VOCABULARY.ContactMelvotra.Get());
 			}
-			if (text == "" || text2 == "")
+			if (appAddress == "" || appName == "")
 			{
 				Debug.Log("No old address saved");
 				CheckForUpdates();
 			}
-			else if (CheckExecutablePresence(text))
+			else if (CheckExecutablePresence(appAddress))
 			{
-				StartCoroutine(StartMelvotra(text, text2));
+				StartCoroutine(StartMelvotra(appAddress, appName));
 			}
 			else
 			{
@@ -157,29 +157,29 @@ public class LauncherManagerBehaviour : MonoBehaviour
 		else
 		{
 			Debug.Log("GetLatestDesktopVersion: " + www.text);
-			JSONObject jSONObject = new JSONObject(FixCharacterEncoding(www.text));
-			if (jSONObject.list[2].str != "")
+			JSONObject json = new JSONObject(FixCharacterEncoding(www.text));
+			if (json.list[2].str != "")
 			{
 				FullScreenLauncherBlocker.SetActive(true);
-				launcherUpdateURL = jSONObject.list[2].str;
+				launcherUpdateURL = json.list[2].str;
 				Preloader.ProgressText.enabled = false;
 				Preloader.Cursor.gameObject.SetActive(false);
 			}
 			else
 			{
-				if (!NewVersionAvailable(jSONObject.list[0].str))
+				if (!NewVersionAvailable(json.list[0].str))
 				{
 					Debug.Log("!NewVersionAvailable");
-					if (File.Exists(text) || Directory.Exists(text))
+					if (File.Exists(appAddress) || Directory.Exists(appAddress))
 					{
-						StartCoroutine(StartMelvotra(text, text2));
+						StartCoroutine(StartMelvotra(appAddress, appName));
 						yield break;
 					}
-					Debug.Log("Cannot find local file to start at " + text);
+					Debug.Log("Cannot find local file to start at " + appAddress);
 				}
-				string uRL = jSONObject.list[1].str;
-				Preloader.SetExtraText("This might take a few minutes. Version: " + jSONObject.list[0].str);
-				DownloadNewVersion(uRL, jSONObject.list[0].str);
+				string url = json.list[1].str;
+				Preloader.SetExtraText("This might take a few minutes. Version: " + json.list[0].str);
+				DownloadNewVersion(url, json.list[0].str);
 			}
 		}
 	}
@@ -246,16 +246,16 @@ public class LauncherManagerBehaviour : MonoBehaviour
 		yield return null;
 		executableName = MacExeName;
 		executableAddressAndName = Path.Combine(melvotraDownloadFolder, executableName);
-		System.Collections.Generic.List<int> list = new System.Collections.Generic.List<int>();
-		list.Add(lzip.setFilePermissions(executableAddressAndName, "rwx", "rwx", "rwx"));
+		System.Collections.Generic.List<int> permissionResults = new System.Collections.Generic.List<int>();
+		permissionResults.Add(lzip.setFilePermissions(executableAddressAndName, "rwx", "rwx", "rwx"));
 		string[] files = Directory.GetFiles(Path.Combine(Path.Combine(executableAddressAndName, "Contents"), "MacOS"));
 		for (int i = 0; i < files.Length; i++)
 		{
-			list.Add(lzip.setFilePermissions(files[i], "rwx", "rwx", "rwx"));
+			permissionResults.Add(lzip.setFilePermissions(files[i], "rwx", "rwx", "rwx"));
 		}
-		foreach (int item in list)
+		foreach (int result in permissionResults)
 		{
-			if (item != 0)
+			if (result != 0)
 			{
 				CheckForUpdates();
 				yield break;
@@ -400,22 +400,22 @@ public class LauncherManagerBehaviour : MonoBehaviour
 
 	private bool NewVersionAvailable(string versionCode)
 	{
-		string text = ((!Mac) ? MelvotraPCVersion : PlayerPrefs.GetString(CurrentVersionPP, ""));
-		if (text == "")
+		string localVersion = ((!Mac) ? MelvotraPCVersion : PlayerPrefs.GetString(CurrentVersionPP, ""));
+		if (localVersion == "")
 		{
 			return true;
 		}
-		string[] array = versionCode.Split('.');
-		if (array.Length == 4)
+		string[] serverVersionParts = versionCode.Split('.');
+		if (serverVersionParts.Length == 4)
 		{
-			int num = 0;
-			if (text.Split('.').Length == 4)
+			int localVersionInt = 0;
+			if (localVersion.Split('.').Length == 4)
 			{
-				num = int.Parse(text.Split('.')[0]) * 100 * 100 * 100 + int.Parse(text.Split('.')[1]) * 100 * 100 + int.Parse(text.Split('.')[2]) * 100 + int.Parse(text.Split('.')[3]);
+				localVersionInt = int.Parse(localVersion.Split('.')[0]) * 100 * 100 * 100 + int.Parse(localVersion.Split('.')[1]) * 100 * 100 + int.Parse(localVersion.Split('.')[2]) * 100 + int.Parse(localVersion.Split('.')[3]);
 			}
-			int num2 = int.Parse(array[0]) * 100 * 100 * 100 + int.Parse(array[1]) * 100 * 100 + int.Parse(array[2]) * 100 + int.Parse(array[3]);
-			Debug.Log("localVersionInt = " + num.ToString() + ", serverVersionInt = " + num2.ToString());
-			if (num2 > num)
+			int serverVersionInt = int.Parse(serverVersionParts[0]) * 100 * 100 * 100 + int.Parse(serverVersionParts[1]) * 100 * 100 + int.Parse(serverVersionParts[2]) * 100 + int.Parse(serverVersionParts[3]);
+			Debug.Log("localVersionInt = " + localVersionInt.ToString() + ", serverVersionInt = " + serverVersionInt.ToString());
+			if (serverVersionInt > localVersionInt)
 			{
 				return true;
 			}
