@@ -85,7 +85,7 @@ public class ChooseLevelControllerBehaviour : MonoBehaviour
         if (ProductDownloader == null)
         {
             // Start the scene from this state
-            SceneManager.LoadScene(((SCENE_NAMES)(SETTINGS.PhoneMode ? SCENE_NAMES.ShopPhone : SCENE_NAMES.ShopRedesign)).ToString());
+            SceneManager.LoadScene((SETTINGS.PhoneMode ? SCENE_NAMES.ShopPhone : SCENE_NAMES.ShopRedesign).ToString());
             return;
         }
 
@@ -278,7 +278,7 @@ public class ChooseLevelControllerBehaviour : MonoBehaviour
 
 
                 // Create the choose level object
-                var chooseLevelButtonBehaviour = (Instantiate(ScoreButtonPrefab) as ChooseLevelButtonBehaviour);
+                var chooseLevelButtonBehaviour = Instantiate(ScoreButtonPrefab);
                 chooseLevelButtonBehaviour.transform.SetParent(ScrollViewContent);
                 chooseLevelButtonBehaviour.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
 
@@ -354,7 +354,7 @@ public class ChooseLevelControllerBehaviour : MonoBehaviour
                 for (int i = 0; i < numberOfScores; i++) {
 
                     // Create the choose level object
-                    var chooseLevelButtonBehaviour = (Instantiate(ScoreButtonPrefab) as ChooseLevelButtonBehaviour);
+                    var chooseLevelButtonBehaviour = Instantiate(ScoreButtonPrefab);
                     chooseLevelButtonBehaviour.transform.SetParent(ScrollViewContent);
                     chooseLevelButtonBehaviour.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
 
@@ -457,7 +457,7 @@ public class ChooseLevelControllerBehaviour : MonoBehaviour
                 for (int i = 0; i < numberOfScores; i++) {
 
                     // Create the choose level object
-                    var chooseLevelButtonBehaviour = (Instantiate(MTScoreButtonPrefab) as ChooseLevelButtonBehaviour);
+                    var chooseLevelButtonBehaviour = Instantiate(MTScoreButtonPrefab);
                     chooseLevelButtonBehaviour.transform.SetParent(i < xmlStudioData.MusicTheoryRythmsNumber ? ScoreContainer1 : ScoreContainer2);
                     chooseLevelButtonBehaviour.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
 

@@ -127,7 +127,7 @@ public class DataSavingTest : MonoBehaviour
     // The public methods that I use for testing instead of a slider for now:
     public void OnReturnHomeClick()
     {
-        SceneManager.LoadScene(((SCENE_NAMES)(SETTINGS.PhoneMode ? SCENE_NAMES.ShopPhone : SCENE_NAMES.ShopRedesign)).ToString());
+        SceneManager.LoadScene((SETTINGS.PhoneMode ? SCENE_NAMES.ShopPhone : SCENE_NAMES.ShopRedesign).ToString());
 
     }
 

@@ -1010,7 +1010,7 @@ public class FoldersManagerBehaviour : MonoBehaviour
     {
         // Maps each direct subfolder key to that subfolder's own scores. Deeper levels are not
         // included.
-        return GetFolderNode(fullFolderName, rootFolderNode).Nodes.ToDictionary(e => e.Key, e => (List<ShoppingItem>)e.Value.Values);
+        return GetFolderNode(fullFolderName, rootFolderNode).Nodes.ToDictionary(e => e.Key, e => e.Value.Values);
     }
 
     public static FolderNode GetFolderNode(string fullFolderName = "", FolderNode rootFolderNode = null)

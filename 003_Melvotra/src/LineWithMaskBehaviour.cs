@@ -315,7 +315,7 @@ public class LineWithMaskBehaviour : MonoBehaviour
                 var maxY = currentAnnotations[j].Position.y + imageHeight / 2;
                 if (minY < lineEnd && maxY >= lineStart)
                 {
-                    RectTransform newAnnotation = (RectTransform)Instantiate(ImagePrefab);
+                    RectTransform newAnnotation = Instantiate(ImagePrefab);
                     newAnnotation.SetParent(ScoreImageRect);
                     newAnnotation.localScale = Vector3.one;
                     newAnnotation.GetComponent<RawImage>().texture = AnnotationsManager.GetSpriteForAnnotation(currentAnnotations[j].ImageId).texture;
@@ -341,7 +341,7 @@ public class LineWithMaskBehaviour : MonoBehaviour
                 var maxY = minY + SETTINGS.SCORE_IMAGE_HEIGHTS[lineId];
                 if (minY < lineEnd && maxY >= lineStart)
                 {
-                    RectTransform newTextAnnotation = (RectTransform)Instantiate(TextAnnotationPrefab);
+                    RectTransform newTextAnnotation = Instantiate(TextAnnotationPrefab);
                     newTextAnnotation.SetParent(ScoreImageRect);
                     newTextAnnotation.localScale = Vector3.one;
                     newTextAnnotation.GetComponent<TextAnnotationBehaviour>().SetData(currentTextAnnotations[j].Text, Mathf.RoundToInt((float)currentTextAnnotations[j].FontSize), currentTextAnnotations[j].TextColor);
@@ -359,7 +359,7 @@ public class LineWithMaskBehaviour : MonoBehaviour
                 var maxY = minY + SETTINGS.SCORE_IMAGE_HEIGHTS[lineId];
                 if (minY < lineEnd && maxY >= lineStart)
                 {
-                    RectTransform newCommentBox = (RectTransform)Instantiate(CommentBoxPrefab);
+                    RectTransform newCommentBox = Instantiate(CommentBoxPrefab);
                     newCommentBox.SetParent(ScoreImageRect);
                     newCommentBox.localScale = Vector3.one;
                     newCommentBox.GetComponent<CommentBoxBehaviour>().SetData(currentCommentBoxes[j].NumericTitle, currentCommentBoxes[j].Title, currentCommentBoxes[j].Description,
@@ -410,7 +410,7 @@ public class LineWithMaskBehaviour : MonoBehaviour
                 {
                     if (MaskedLineAnnotations[j] == null)
                     {
-                        RectTransform newLine = (RectTransform)Instantiate(LinePrefab);
+                        RectTransform newLine = Instantiate(LinePrefab);
                         newLine.SetParent(ScoreImageRect);
                         newLine.localScale = Vector3.one;
                         var newPoints = new List<Vector2>();
@@ -447,7 +447,7 @@ public class LineWithMaskBehaviour : MonoBehaviour
                 {
                     if (MaskedLineAnnotations[j] == null)
                     {
-                        RectTransform newLine = (RectTransform)Instantiate(LinePrefab);
+                        RectTransform newLine = Instantiate(LinePrefab);
                         newLine.SetParent(ScoreImageRect);
                         newLine.localScale = Vector3.one;
                         var newPoints = new List<Vector2>();

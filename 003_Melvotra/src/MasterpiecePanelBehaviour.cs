@@ -627,7 +627,7 @@ public class MasterpiecePanelBehaviour : PanelBase
             }
             else if (arrangementJ.isContainer)
             {
-                arr = (arrangementJ.list[1] as JSONObject).str;
+                arr = arrangementJ.list[1].str;
             }
 
             // Set when the single "all" selector is used; it then stands in for the arrangement as

@@ -33,7 +33,7 @@ public class MixPanelManagerBehaviour : PersistentSingletonPrefab<MixPanelManage
 			Debug.Log("ApplicationVersion = " + ApplicationVersion);
 		// Halts play in the editor whenever a non-PC token type is selected, so editor sessions
 		// report only to the PC project.
-		if((int)MixpanelTokenType != (int)MIXPANEL_TOKEN.PC && MyPlatform.EDITOR)
+		if(MixpanelTokenType != MIXPANEL_TOKEN.PC && MyPlatform.EDITOR)
 		{
 			Debug.LogError("YOU ARE USING LIVE TOKEN IN EDITOR !!!");
 			Debug.LogError("DO NOT MESS UP THE DATA !!!");
@@ -606,7 +606,7 @@ public class MixPanelManagerBehaviour : PersistentSingletonPrefab<MixPanelManage
 		if(purchaseSource == null)
 			purchaseSource = new PurchaseSource();
 
-		float price = (float)(decimal)IAPManager.Instance.GetLocalisedPriceDecimal(productId);
+		float price = (float)IAPManager.Instance.GetLocalisedPriceDecimal(productId);
 		string currency = IAPManager.Instance.GetCurrency(productId);
 
 		// An empty result skips the revenue and lifetime-value updates, but the bundle check and

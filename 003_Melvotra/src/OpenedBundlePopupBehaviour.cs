@@ -368,7 +368,7 @@ public class OpenedBundlePopupBehaviour : MonoBehaviour
         {
             for (int i = 0; i < currentShoppingItem.Item.BundleItemsData.Count; i++)
             {
-                BundleItemLineBehaviour bundleItemLine = Instantiate(BundleItemLinePrefab) as BundleItemLineBehaviour;
+                BundleItemLineBehaviour bundleItemLine = Instantiate(BundleItemLinePrefab);
                 RectTransform rt = bundleItemLine.GetComponent<RectTransform>();
 
                 rt.SetParent(BundleItemsContent);

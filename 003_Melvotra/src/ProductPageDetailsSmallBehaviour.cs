@@ -57,7 +57,7 @@ public class ProductPageDetailsSmallBehaviour : MonoBehaviour {
 			LevelText.text = VOCABULARY.AllLevelsSelector.Get(); //Songs without levels are considered to be "advanced". We should display all levels selector in this case
 		} else {
 			LevelIcon.gameObject.SetActive(true);
-			LevelIcon.texture = (Texture)BasicObjects.Instance.IconsManager.GetSongLevelIcon(levelId);
+			LevelIcon.texture = BasicObjects.Instance.IconsManager.GetSongLevelIcon(levelId);
 			// With an icon, the text starts at the shared icon padding used by the big details
 			// panel so both panels line up.
 			TransformUtils.GetRectTransform(LevelText).offsetMin = new Vector2(ProductPageDetailsBigBehaviour.LevelIconPadding, TransformUtils.GetRectTransform(LevelText).offsetMin.y);

@@ -154,9 +154,9 @@ public class SettingsManagerBehaviour : MonoBehaviour
             foreach (var key in devices.keys)
             {
                 Devices.Add(new UserActiveDeviceData(
-                    (string) devices[key].list[1].str,
+                    devices[key].list[1].str,
                     key,
-                    (string) devices[key].list[0].str));
+                    devices[key].list[0].str));
             }
         }
 

@@ -75,7 +75,7 @@ public class VisualInstrumentsManagerBehaviour : MonoBehaviour {
         // or tablet one depending on PhoneMode, and nothing else in Awake runs.
         if (PersistentSingletonPrefab<StudioDataHolderBehaviour>.Instance.CurrentScore == null) {
             Debug.Log("StudioPlayerBehaviour: No CurrentScore selected");
-            SceneManager.LoadScene(((SCENE_NAMES)(SETTINGS.PhoneMode ? SCENE_NAMES.ShopPhone : SCENE_NAMES.ShopRedesign)).ToString(CultureInfo.InvariantCulture));
+            SceneManager.LoadScene((SETTINGS.PhoneMode ? SCENE_NAMES.ShopPhone : SCENE_NAMES.ShopRedesign).ToString(CultureInfo.InvariantCulture));
         } else {
             // The coroutine is started before the early return below, so the prefab references are
             // dropped even when no instrument is supported.

@@ -23,7 +23,7 @@ namespace Melvotra.Audio
         {
             _videoPlayer = videoPlayer;
             AudioTrack = audioTrack;
-            _audioSampleProvider = _videoPlayer.GetAudioSampleProvider((ushort)AudioTrack);
+            _audioSampleProvider = _videoPlayer.GetAudioSampleProvider(AudioTrack);
             _audioSampleProvider.enableSampleFramesAvailableEvents = true;
             _audioSampleProvider.sampleFramesAvailable += SampleFramesAvailable;
             _audioPlayer = new SampleProviderPlayer(_audioSampleProvider, _videoPlayer.length);
