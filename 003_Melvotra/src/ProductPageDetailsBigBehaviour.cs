@@ -295,7 +295,7 @@ public class ProductPageDetailsBigBehaviour : MonoBehaviour
             if (durationExist)
             {
                 // Duration in seconds as m:ss, e.g. 125.4 gives 2:05.
-                int time = Mathf.FloorToInt((float)(shoppingItem.Duration / 60));
+                int time = Mathf.FloorToInt(shoppingItem.Duration / 60);
                 int tmp = Mathf.RoundToInt((float)(((int)shoppingItem.Duration) % 60));
                 string timeString = (time).ToString() + ":" + (tmp > 9 ? tmp.ToString() : ("0" + tmp.ToString()));
                 DurationText.text = timeString;
