@@ -355,8 +355,7 @@ public class PScrollerBehaviour : MonoBehaviour
     public int GetPageOfMeasure(int measureId)
     {
         var lineId = CurrentScore.Measures[measureId].LineId;
-        var pageId = GetPageOfLine(lineId);
-        return pageId;
+        return GetPageOfLine(lineId);
     }
 
     public UnityEngine.UI.Button GetFirstMeasureButtonOnCurPage()

@@ -55,8 +55,7 @@ public class RecordingData
     /// </summary>
     public RecordingData Clone()
     {
-        RecordingData rec = new RecordingData(this.Id, this.Name, this.Address, this.ScoreId, this.ServerURL);
-        return rec;
+        return new RecordingData(this.Id, this.Name, this.Address, this.ScoreId, this.ServerURL);
     }
 
 }

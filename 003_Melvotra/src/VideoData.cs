@@ -56,8 +56,7 @@ public class VideoData
     /// </summary>
     public VideoData Clone()
     {
-        VideoData video = new VideoData(this.Id, this.Name, this.Address, this.ScoreId, this.Resolution, this.ServerURL);
-        return video;
+        return new VideoData(this.Id, this.Name, this.Address, this.ScoreId, this.Resolution, this.ServerURL);
     }
 
 }
