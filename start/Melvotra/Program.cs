@@ -267,7 +267,7 @@ public static class MelvotraScenes
 	}
 
 	/// <summary>
-	/// The profile's connections (I1, I2, I5): the list (its line prefab a button with its name), the invitation panel with its name and email fields,
+	/// The profile's connections: the list (its line prefab a button with its name), the invitation panel with its name and email fields,
 	/// the connection's details (its rename field); the cabinet's popups of shared content (the managed list, its invitation popup, the new-content notice).
 	/// </summary>
 	private static void Connections()
@@ -378,7 +378,7 @@ public static class MelvotraScenes
 	}
 
 	/// <summary>
-	/// The search panel's free-trial popup (D4; its own animator, its buttons take the trial or close it) and the bundle popup that opens it:
+	/// The search panel's free-trial popup (its own animator, its buttons take the trial or close it) and the bundle popup that opens it:
 	/// its buttons go premium, buy, share, wishlist or close; the band popup over which it opens is its opener.
 	/// </summary>
 	private static void FreeTrialPopup(Transform canvas)
@@ -407,7 +407,7 @@ public static class MelvotraScenes
 	}
 
 	/// <summary>
-	/// The music-theory panel's bundle cells are laid out in its grid, which holds them (D8); the bundle's details popup lays out its own parts,
+	/// The music-theory panel's bundle cells are laid out in its grid, which holds them; the bundle's details popup lays out its own parts,
 	/// its composer picture and its score lines' covers fade in on their own images.
 	/// </summary>
 	private static void MusicTheoryBundles(ScreenManager screens)
@@ -1083,7 +1083,7 @@ public static class MelvotraScenes
 	}
 
 	/// <summary>
-	/// The studio's recorder (H1-H3) with its settings and review popups on the studio popups' canvas, and the share popup (I3, I4):
+	/// The studio's recorder with its settings and review popups on the studio popups' canvas, and the share popup:
 	/// its user line and role title prefabs, its list in a scroll view, its upload circle in the uploader.
 	/// </summary>
 	private static void Recording(StudioPlayerBehaviour player)

@@ -11,7 +11,7 @@ using Xunit;
 using static MelvotraRun;
 using static StoredScores;
 
-// Account and onboarding (jobs B1-B11): sign-up, sign-in, profile, devices, log-out and deletion.
+// Account and onboarding: sign-up, sign-in, profile, devices, log-out and deletion.
 public class AccountTests
 {
 	[Fact]

@@ -458,7 +458,7 @@ public class AnnotationsTests
 		NoExceptions(run);
 	}
 
-	// G6: the studio's overlay back to the new player on Ode to Joy with the first of Ann's two sheets (its list holds both); in edit mode its stamp shows where the studio shows it,
+	// The studio's overlay back to the new player on Ode to Joy with the first of Ann's two sheets (its list holds both); in edit mode its stamp shows where the studio shows it,
 	// two marker strokes (stored where drawn), two text fields dragged onto the score and typed, and two comment boxes; an undo and a redo; a stamp of the palette dropped on the line;
 	// leaving edit mode stores the sheet, sends it to the server and bakes its line with the strokes where they were drawn; the list's second sheet is then shown.
 	private static void EditInNewPlayer(string root)

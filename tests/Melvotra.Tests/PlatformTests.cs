@@ -15,39 +15,39 @@ using static StoredScores;
 
 public class PlatformTests
 {
-	// A3: a deep link from a desktop user without a subscription goes to the web shop, signed in with the user's token.
+	// A deep link from a desktop user without a subscription goes to the web shop, signed in with the user's token.
 	[Fact]
 	public void DeepLinkOfANonSubscriberOnDesktopOpensTheWebShopForItsInstrument() => FreshApp.Run(GetType(), nameof(DeepLinkToWebShop));
 
-	// A3: with an active subscription the same kind of link stays in the app: search with its text, and a post id opens its score page.
+	// With an active subscription the same kind of link stays in the app: search with its text, and a post id opens its score page.
 	[Fact]
 	public void DeepLinksOfASubscriberOpenTheInAppSearchAndTheScorePage() => FreshApp.Run(GetType(), nameof(DeepLinksOfASubscriber));
 
-	// A3 rule: a link that arrived before the shop existed (parked by the link callback) is handled once when the shop starts.
+	// Rule: a link that arrived before the shop existed (parked by the link callback) is handled once when the shop starts.
 	[Fact]
 	public void ADeepLinkParkedBeforeTheShopIsHandledOnceWhenTheShopStarts() => FreshApp.Run(GetType(), nameof(ParkedDeepLink));
 
-	// A4: a profile change made offline is pushed at the next start to the mail list and to the analytics profile.
+	// A profile change made offline is pushed at the next start to the mail list and to the analytics profile.
 	[Fact]
 	public void PendingOfflineProfileChangeReachesTheMailListAndTheAnalyticsProfileAtStart() => FreshApp.RunAfter(GetType(), nameof(OfflineProfileChange), nameof(PendingProfileChange));
 
-	// A5: opening a score from My Scores logs the open; the session a previous run backed up is reported to its open.
+	// Opening a score from My Scores logs the open; the session a previous run backed up is reported to its open.
 	[Fact]
 	public void OpeningAScoreLogsTheOpenAndReportsThePreviousRunsBackedUpSession() => FreshApp.RunAfter(GetType(), nameof(EarlierSession), nameof(ScoreOpenLog), false);
 
-	// A5 rule: the backup a previous run resends is older than the report that ended its session: it does not shorten the stored figures.
+	// Rule: the backup a previous run resends is older than the report that ended its session: it does not shorten the stored figures.
 	[Fact]
 	public void AResentSessionReportDoesNotShortenTheStoredSession() => FreshApp.RunAfter(GetType(), nameof(EarlierSession), nameof(ResentSessionReport), true);
 
-	// A2 error path: a token the server refuses logs the user out.
+	// Error path: a token the server refuses logs the user out.
 	[Fact]
 	public void ATokenTheServerRefusesLogsTheUserOutAtStart() => FreshApp.Run(GetType(), nameof(RefusedToken));
 
-	// A2 error path: signed out by a refused token, a return from the web imports nothing and the app goes on.
+	// Error path: signed out by a refused token, a return from the web imports nothing and the app goes on.
 	[Fact]
 	public void AReturnFromTheWebWhileSignedOutImportsNothing() => FreshApp.Run(GetType(), nameof(ReturnFromWebSignedOut));
 
-	// A2 error path: without internet (the connectivity check fails twice) the app tells its panels and opens the no-internet blocker.
+	// Error path: without internet (the connectivity check fails twice) the app tells its panels and opens the no-internet blocker.
 	[Fact]
 	public void WithoutInternetTheShopOpensTheNoInternetBlocker() => FreshApp.Run(GetType(), nameof(NoInternet));
 
@@ -124,7 +124,7 @@ public class PlatformTests
 		run.RunFor(1);
 		Assert.Equal(UILocation.DeepLink, screens.ScoreMasterpieceProductPage.Source.Location);
 		Assert.Empty(Application.OpenedURLs);
-		// The search panel's wishlist check (job C6) reads iGetWishlist, which the web service stand-in does not answer yet.
+		// The search panel's wishlist check reads iGetWishlist, which the web service stand-in does not answer yet.
 		Assert.True(run.Exceptions.All(e => e.Contains("SearchPanelBehaviour.UpdateWishlistVisibility")), string.Join("\n", run.Exceptions));
 	}
 

@@ -46,7 +46,7 @@ public class SharingTests
 
 	private const string TeacherEmail = "tom@example.com", StudentEmail = "ann@example.com";
 
-	// I1: My Students lists the teacher's students by name; a student opens with what was shared, and renaming it is stored.
+	// My Students lists the teacher's students by name; a student opens with what was shared, and renaming it is stored.
 	private static void ManageConnections()
 	{
 		using MelvotraRun run = new MelvotraRun();
@@ -81,7 +81,7 @@ public class SharingTests
 		NoExceptions(run);
 	}
 
-	// I5, I1: at a signed-in start the teacher is told of what a student shared (once: the date is kept); the notice opens the managed students,
+	// At a signed-in start the teacher is told of what a student shared (once: the date is kept); the notice opens the managed students,
 	// where one is renamed and another removed.
 	// The teacher's earlier start, left on My Scores, where the next start's check runs.
 	private static void LeaveMyScoresOpen(string root)
@@ -147,7 +147,7 @@ public class SharingTests
 		NoExceptions(run);
 	}
 
-	// I2: the invite panel sends the invitation, the server keeps it, the automation hook hears of it and the list shows the new student.
+	// The invite panel sends the invitation, the server keeps it, the automation hook hears of it and the list shows the new student.
 	private static void InviteStudent()
 	{
 		using MelvotraRun run = new MelvotraRun();
@@ -172,7 +172,7 @@ public class SharingTests
 		NoExceptions(run);
 	}
 
-	// I5: a student's teacher list opens the teacher with the recording and sheet shared; withdrawing the recording is stored.
+	// A student's teacher list opens the teacher with the recording and sheet shared; withdrawing the recording is stored.
 	private static void SharedWithMe()
 	{
 		using MelvotraRun run = new MelvotraRun();
@@ -206,7 +206,7 @@ public class SharingTests
 		NoExceptions(run);
 	}
 
-	// I2 rules: a malformed email or one's own is refused before any request; a colleague request the server refuses ends in the failure alert.
+	// Rules: a malformed email or one's own is refused before any request; a colleague request the server refuses ends in the failure alert.
 	private static void RefusedInvitations()
 	{
 		using MelvotraRun run = new MelvotraRun();
@@ -243,7 +243,7 @@ public class SharingTests
 		NoExceptions(run);
 	}
 
-	// I3, H3: a take kept only on this device is shared from its line: uploaded to the recordings bucket, then shared with a student and a colleague.
+	// A take kept only on this device is shared from its line: uploaded to the recordings bucket, then shared with a student and a colleague.
 	private static void ShareRecording()
 	{
 		using MelvotraRun run = new MelvotraRun();
@@ -272,7 +272,7 @@ public class SharingTests
 		NoExceptions(run);
 	}
 
-	// I3 error path: when the bucket cannot be reached the take is not shared, and the user is told.
+	// Error path: when the bucket cannot be reached the take is not shared, and the user is told.
 	private static void FailedUpload()
 	{
 		using MelvotraRun run = new MelvotraRun();
@@ -297,7 +297,7 @@ public class SharingTests
 	private static ShareInStudioPanelBehaviour SharePanel() =>
 		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().ShareInStudioPopUpCanvas.GetComponent<ShareInStudioPanelBehaviour>();
 
-	// H1, H2, H3: in the studio the record button records a take after the count-in; the review popup saves it as a WAV with the score,
+	// In the studio the record button records a take after the count-in; the review popup saves it as a WAV with the score,
 	// the take is listed, and deleting it removes the file.
 	private static void RecordAndSave()
 	{
@@ -339,7 +339,7 @@ public class SharingTests
 	}
 
 	/// <summary>
-	/// H1, H2: the record button opens the recording settings, which ask for the microphone; after the count-in a take of a few seconds is recorded,
+	/// The record button opens the recording settings, which ask for the microphone; after the count-in a take of a few seconds is recorded,
 	/// the record button stops it and the review popup saves it under the given name. Returns the take's line in the studio and its file.
 	/// </summary>
 	private static RecordingBehaviour RecordTake(MelvotraRun run, StudioPlayerBehaviour player, string name, out string wav)
@@ -361,11 +361,11 @@ public class SharingTests
 		return studio.LocalRecBehaviours[0];
 	}
 
-	// I4: the teacher shares a sheet of the open score with a student; the server keeps the share and the studio lists the sheet as shared.
+	// The teacher shares a sheet of the open score with a student; the server keeps the share and the studio lists the sheet as shared.
 	private static void ShareSheet()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		// The sheet made on this score and kept on the server (G1, G5), which the studio syncs.
+		// The sheet made on this score and kept on the server, which the studio syncs.
 		InStudio(run, s =>
 		{
 			ConnectedTeacher(s);
@@ -393,7 +393,7 @@ public class SharingTests
 		NoExceptions(run);
 	}
 
-	// I5 in the studio: the score opens with the recording the teacher shared for it, marked as fetched; one for another score is not listed.
+	// In the studio: the score opens with the recording the teacher shared for it, marked as fetched; one for another score is not listed.
 	private static void SharedInStudio()
 	{
 		using MelvotraRun run = new MelvotraRun();
@@ -416,7 +416,7 @@ public class SharingTests
 		NoExceptions(run);
 	}
 
-	// H1 rule: with the microphone refused, the record button leads to the permission popup and records nothing.
+	// Rule: with the microphone refused, the record button leads to the permission popup and records nothing.
 	private static void MicrophoneDenied()
 	{
 		using MelvotraRun run = new MelvotraRun();

@@ -7,7 +7,7 @@ using WebService;
 using Xunit;
 using static MelvotraRun;
 
-// The shop (jobs C1-C7), purchases (D1-D8) and deep links (A3) on the desktop build, from the start, through what the shop scene holds.
+// The shop, purchases and deep links on the desktop build, from the start, through what the shop scene holds.
 public class ShopTests
 {
 	[Fact] public void ProductPageOfAScoreShowsItsDetails() => FreshApp.Run(GetType(), nameof(ProductPage));

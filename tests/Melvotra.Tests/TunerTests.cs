@@ -12,7 +12,7 @@ using Xunit;
 using static MelvotraRun;
 using static StoredScores;
 
-// The tuner (K1) and wait mode (K2) hearing the microphone: a WAV file made here, named by MELVOTRA_MICROPHONE.
+// The tuner and wait mode hearing the microphone: a WAV file made here, named by MELVOTRA_MICROPHONE.
 public class TunerTests
 {
 	[Fact]
@@ -24,7 +24,7 @@ public class TunerTests
 	[Fact]
 	public void WaitModeFollowsTheScoreAsItsNotesArePlayedAndWaitsOnAWrongNote() => FreshApp.Run(GetType(), nameof(WaitMode));
 
-	// K1: My Scores' tuner button; the microphone plays A4 in tune, then 47.5 cents sharp (nearly a quarter-tone), looping.
+	// My Scores' tuner button; the microphone plays A4 in tune, then 47.5 cents sharp (nearly a quarter-tone), looping.
 	private static void Tuner()
 	{
 		using MelvotraRun run = new MelvotraRun();
@@ -53,7 +53,7 @@ public class TunerTests
 		NoExceptions(run);
 	}
 
-	// K1 rule: with the microphone refused, the tuner closes and the permission popup asks for it.
+	// Rule: with the microphone refused, the tuner closes and the permission popup asks for it.
 	private static void TunerDenied()
 	{
 		using MelvotraRun run = new MelvotraRun();
@@ -68,7 +68,7 @@ public class TunerTests
 		NoExceptions(run);
 	}
 
-	// K2: the studio's wait mode button on Ode to Joy, then (back in the studio, from it to the shop) on Minuet in G, both owned by Ann and downloaded from My Scores,
+	// The studio's wait mode button on Ode to Joy, then (back in the studio, from it to the shop) on Minuet in G, both owned by Ann and downloaded from My Scores,
 	// both starting E4 E4 F4 G4, their parts as the catalogue marks them; the microphone plays E4, E4, F4 with short rests, then a wrong C5, looping.
 	private static void WaitMode()
 	{
