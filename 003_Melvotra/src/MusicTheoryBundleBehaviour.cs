@@ -280,7 +280,7 @@ public class MusicTheoryBundleBehaviour : MonoBehaviour
 		{
 			foreach (BundleItemData item in Item.BundleItemsData)
 			{
-				if (item.SongId == 76491)
+				if (item.SongId == FreeScoresManager.FreeMusicTheorySongId)
 				{
 					return true;
 				}

@@ -43,12 +43,12 @@ public class MusicTheoryDetailsPopupBehaviour : PanelBase
         string free = "";
         foreach (BundleItemData bundleItemData in shoppingItem.BundleItemsData)
         {
-            if (bundleItemData.SongId == 76491)
+            if (bundleItemData.SongId == FreeScoresManager.FreeMusicTheorySongId)
             {
                 free = bundleItemData.Title;
             }
         }
-        // The trial button shows only when the bundle contains song 76491. The title is collected
+        // The trial button shows only when the bundle contains song FreeMusicTheorySongId. The title is collected
         // only to test for its presence.
         if (free != "")
             TryFreeButton.SetActive(true);
@@ -89,7 +89,7 @@ public class MusicTheoryDetailsPopupBehaviour : PanelBase
             Debug.LogError("ERROR: cannot download free Music Theory : null");
             return;
         }
-        int songId = 76491;
+        int songId = FreeScoresManager.FreeMusicTheorySongId;
 
         // A stored item is downloaded in full when progress is -1. It shows an alert while
         // progress is below 100, and plays when progress reaches 100. An item that is not stored

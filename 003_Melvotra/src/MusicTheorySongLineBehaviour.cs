@@ -29,7 +29,7 @@ public class MusicTheorySongLineBehaviour : MonoBehaviour {
         Title.text = bid.Title.Replace(shortSongName + " : ", "");
         SongId = bid.SongId;
         Purchased = purchased;
-        FreeIndicator.SetActive(bid.SongId == 76491);
+        FreeIndicator.SetActive(bid.SongId == FreeScoresManager.FreeMusicTheorySongId);
 
         CoverURL = bid.CoverImageURL;
         if (!string.IsNullOrEmpty(CoverURL))

@@ -90,7 +90,7 @@ public class StudioMenuBehaviour : MonoBehaviour {
     /// Text cancels any text annotation in progress before the new mode starts.
     /// </summary>
     public void OnSelectMenu(int menu) {
-        if ((int)CurrentState == 0 && menu != 0) {
+        if (CurrentState == STUDIO_MENUS.None && menu != (int)STUDIO_MENUS.None) {
             GetComponent<RectTransform>().DOAnchorPos(new Vector2(GetComponent<RectTransform>().anchoredPosition.x, -PanelHeight), PanelAnimationTime);
 
             StudioPlayerBehaviour spb = FindObjectOfType<StudioPlayerBehaviour>();
