@@ -46,7 +46,7 @@ public class AllFiltersData
     {
         if (type == FilterType.Key)
         {
-            if (instrumentId == 287.ToString(CultureInfo.InvariantCulture) || instrumentId == 298.ToString(CultureInfo.InvariantCulture))
+            if (instrumentId == InstrumentDataConverter.DrumsID.ToString(CultureInfo.InvariantCulture) || instrumentId == InstrumentDataConverter.BandID.ToString(CultureInfo.InvariantCulture))
             {
                 return false;
             }

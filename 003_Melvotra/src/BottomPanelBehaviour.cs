@@ -95,7 +95,7 @@ public class BottomPanelBehaviour : MonoBehaviour
             return;
         }
         PortraitMode = portrait;
-        var isBand = BasicObjects.Instance.SettingsManager.GetShopInstrumentId() == 298; // Band
+        var isBand = BasicObjects.Instance.SettingsManager.GetShopInstrumentId() == InstrumentDataConverter.BandID; // Band
         SetZones(isBand);
     }
 

@@ -167,7 +167,7 @@ public class CompleteRegistrationBehaviour : MonoBehaviour
 
             // Users whose shop instrument id is 291 land on Music Theory; all others land on
             // Discover.
-            if (BasicObjects.Instance.SettingsManager.GetShopInstrumentId() == 291)
+            if (BasicObjects.Instance.SettingsManager.GetShopInstrumentId() == InstrumentDataConverter.MusicTheoryID)
             {
                 BasicObjects.Instance.ScreenManager.ReOpenPanel(BasicObjects.Instance.ScreenManager.MusicTheory, animate: true, add: false);
             }

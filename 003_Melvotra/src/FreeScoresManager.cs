@@ -16,13 +16,13 @@ public static partial class FreeScoresManager
 	/// </summary>
 	public static readonly HashSet<int> AllFreeIds = new HashSet<int> { 76489, 76492 };
 	/// <summary>
-	/// Maps instrument id to the ordered list of score ids to offer. Key 42 also serves as the
+	/// Maps instrument id to the ordered list of score ids to offer. Key PianoID also serves as the
 	/// fallback for unknown instruments.
 	/// </summary>
 	private static readonly Dictionary<int, List<int>> FreeScoresDict = new Dictionary<int, List<int>>
 	{
-		{ 42, new List<int> { 76489, 76490 } },
-		{ 43, new List<int> { 76489, 76490 } }
+		{ InstrumentDataConverter.PianoID, new List<int> { 76489, 76490 } },
+		{ InstrumentDataConverter.ViolinID, new List<int> { 76489, 76490 } }
 	};
 
 	/// <summary>
@@ -308,12 +308,12 @@ public static partial class FreeScoresManager
 			excludedIds = new HashSet<int>(IdsToExclude);
 		XMLCabinetData result = new XMLCabinetData();
 		List<int> freeScoresIds;
-		// Unknown instruments fall back to the list for instrument 42, so this never throws as
-		// long as key 42 stays in FreeScoresDict.
+		// Unknown instruments fall back to the list for PianoID, so this never throws as
+		// long as key PianoID stays in FreeScoresDict.
 		if (FreeScoresDict.ContainsKey(instrumentId))
 			freeScoresIds = FreeScoresDict[instrumentId];
 		else
-			freeScoresIds = FreeScoresDict[42];
+			freeScoresIds = FreeScoresDict[InstrumentDataConverter.PianoID];
 		// A sub-instrument with a whitelist keeps only the listed ids, so for sub-instruments 68
 		// to 72 the list 76489, 76490 shrinks to 76490. The default subInstrumentId of 0 has no
 		// entry and leaves the list unfiltered.

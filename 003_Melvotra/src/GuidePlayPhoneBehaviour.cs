@@ -49,7 +49,7 @@ public class GuidePlayPhoneBehaviour : MonoBehaviour {
 
     void Start() {
         //1. MT stuff
-        if (StudioDataHolderBehaviour.Instance.MusicTheoryRythmsType == MT_SONG_TYPE.None && StudioDataHolderBehaviour.Instance.InstrumentId != 287) {
+        if (StudioDataHolderBehaviour.Instance.MusicTheoryRythmsType == MT_SONG_TYPE.None && StudioDataHolderBehaviour.Instance.InstrumentId != InstrumentDataConverter.DrumsID) {
             if (MTBackButton != null)
                 Destroy(MTBackButton);
         }

@@ -651,7 +651,7 @@ public class MasterpiecePanelBehaviour : PanelBase
                 Texture2D icon = instrumentData.Texture;
 
                 // 298 is the band instrument; its parts carry their own icons.
-                if (songInstrumentId == 298) // Band
+                if (songInstrumentId == InstrumentDataConverter.BandID) // Band
                 {
                     icon = InstrumentDataConverter.GetBandSubInstrumentTexture(subInstrumentId);
                 }
@@ -677,7 +677,7 @@ public class MasterpiecePanelBehaviour : PanelBase
                     instSelectorIndex = GetInstrumentSelectorIndex(songInstrumentId);
                 }
 
-                if ((instrumentId == 298) && (subInstrumentId == 14)) // Band_AnimeJPop
+                if ((instrumentId == InstrumentDataConverter.BandID) && (subInstrumentId == 14)) // Band_AnimeJPop
                 {
                     isBigSelector = true;
                     // A big selector replaces the instrument, arrangement and level choices with

@@ -440,7 +440,7 @@ public class MyCabinetMenuBehaviour : PanelBase, IGoToTop
 
         // Shop instrument 291 opens the MusicTheory panel instead of Search, and the push prompt
         // uses the matching popup variant for it.
-        if (BasicObjects.Instance.SettingsManager.GetShopInstrumentId() == 291)
+        if (BasicObjects.Instance.SettingsManager.GetShopInstrumentId() == InstrumentDataConverter.MusicTheoryID)
         {
             BasicObjects.Instance.ScreenManager.OpenPanel(BasicObjects.Instance.ScreenManager.MusicTheory);
             Melvotra.Framework.PersistentSingletonPrefab<MixPanelManagerBehaviour>.Instance.TrackEvent(MixPanelEvents.MusicTheoryOpened, null);
@@ -475,7 +475,7 @@ public class MyCabinetMenuBehaviour : PanelBase, IGoToTop
                 }
 
                 BasicObjects.Instance.ScreenManager.OpenPopup(
-                    BasicObjects.Instance.SettingsManager.GetShopInstrumentId() == 291
+                    BasicObjects.Instance.SettingsManager.GetShopInstrumentId() == InstrumentDataConverter.MusicTheoryID
                         ? RegisterPushNotificationsMTPopUp
                         : RegisterPushNotificationsShopPopUp);
             }

@@ -92,7 +92,7 @@ public class NavigationBarBehaviour : MonoBehaviour
     public void UpdateMusicTheoryMode()
     {
         // Music-theory mode is on only when the shop instrument id equals 291.
-        bool newMusicTheoryMode = BasicObjects.Instance.SettingsManager.GetShopInstrumentId() == 291;
+        bool newMusicTheoryMode = BasicObjects.Instance.SettingsManager.GetShopInstrumentId() == InstrumentDataConverter.MusicTheoryID;
 
         if (isMusicTheoryMode != newMusicTheoryMode)
         {

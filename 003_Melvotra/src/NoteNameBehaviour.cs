@@ -57,15 +57,15 @@ public class NoteNameBehaviour : MonoBehaviour
         
         // Instruments 46, 100 and 198 place the label at their own fraction of the measure height;
         // any other id keeps the default of 0.17.
-        if (instrumentId == 46)
+        if (instrumentId == InstrumentDataConverter.ClarinetID)
         {
             MyVerticalPosInMeasure = VerticalPosInMeasureClarinet;
         }
-        else if (instrumentId == 100)
+        else if (instrumentId == InstrumentDataConverter.CelloID)
         {
             MyVerticalPosInMeasure = VerticalPosInMeasureCello;
         }
-        else if (instrumentId == 198)
+        else if (instrumentId == InstrumentDataConverter.TrumpetID)
         {
             MyVerticalPosInMeasure = VerticalPosInMeasureTrumpet;
         }

@@ -383,7 +383,7 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 
 		// The collections toggle is hidden for shop instrument ids 298 and 0; id 0 is the
 		// cross-instrument search.
-		CollectionsOnlyToggle.gameObject.SetActive(BasicObjects.Instance.SettingsManager.GetShopInstrumentId() != 298 && BasicObjects.Instance.SettingsManager.GetShopInstrumentId() != 0);
+		CollectionsOnlyToggle.gameObject.SetActive(BasicObjects.Instance.SettingsManager.GetShopInstrumentId() != InstrumentDataConverter.BandID && BasicObjects.Instance.SettingsManager.GetShopInstrumentId() != 0);
 		Header.UpdateLayout();
 		SearchInput.SetTextWithoutNotify(FiltersManager.GetKeywordFilter());
 
@@ -1414,7 +1414,7 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 		}
 
 		int instrumentId = BasicObjects.Instance.SettingsManager.GetShopInstrumentId();
-		if (instrumentId == 291)
+		if (instrumentId == InstrumentDataConverter.MusicTheoryID)
 		{
 			gettingBanners = false;
 			bannersReady = true;

@@ -74,7 +74,7 @@ public class SelectInstrumentControllerBehaviour : MonoBehaviour, ISelectButtonC
 		foreach (int instrumentId in allInstrumentIds)
 		{
 			// Profile mode drops ids 0 and 298; Search mode keeps every instrument.
-			if (InstrumentType == InstrumentSelectType.Search || (instrumentId != 298 && instrumentId != 0))
+			if (InstrumentType == InstrumentSelectType.Search || (instrumentId != InstrumentDataConverter.BandID && instrumentId != 0))
 			{
 				InstrumentData instrumentData = InstrumentDataConverter.GetInstrumentData(instrumentId);
 				InstrumentOptionBehaviour instrumentOptionBehaviour = UnityEngine.Object.Instantiate(InstrumentPrefab, Grid.transform);

@@ -223,7 +223,7 @@ public class SelectInstrumentsMenuBehaviour : MonoBehaviour
         // untouched.
         SetInstrument(instrument.Id, true, false, true);
         // Id 291 opens the music theory panel instead of the shop.
-        if (instrument.Id == 291)
+        if (instrument.Id == InstrumentDataConverter.MusicTheoryID)
         {
             BasicObjects.Instance.ScreenManager.OpenPanel(BasicObjects.Instance.ScreenManager.MusicTheory, false);
             Melvotra.Framework.PersistentSingletonPrefab<MixPanelManagerBehaviour>.Instance.TrackEvent(MixPanelEvents.MusicTheoryOpened);
@@ -272,7 +272,7 @@ public class SelectInstrumentsMenuBehaviour : MonoBehaviour
             BasicObjects.Instance.ScreenManager.Search.ReloadShop(true);
             // Music theory only refreshes after a shop reload, and only if its panel exists in the
             // scene.
-            if (newInstrumentId == 291) { var musicTheory = FindObjectOfType<MusicTheoryPanelBehaviour>(); if (musicTheory != null) { musicTheory.ForcedUpdateInfo(); } }
+            if (newInstrumentId == InstrumentDataConverter.MusicTheoryID) { var musicTheory = FindObjectOfType<MusicTheoryPanelBehaviour>(); if (musicTheory != null) { musicTheory.ForcedUpdateInfo(); } }
         }
 
         MixPanelManagerBehaviour.Instance.TrackEvent(
@@ -396,7 +396,7 @@ public class SelectInstrumentsMenuBehaviour : MonoBehaviour
         {
             BasicObjects.Instance.ScreenManager.OpenPanel(BasicObjects.Instance.ScreenManager.Scores, true);
         }
-        else if (PlayerPrefs.GetString("InstrumentId") == 291.ToString(CultureInfo.InvariantCulture))
+        else if (PlayerPrefs.GetString("InstrumentId") == InstrumentDataConverter.MusicTheoryID.ToString(CultureInfo.InvariantCulture))
         {
             BasicObjects.Instance.ScreenManager.OpenPanel(BasicObjects.Instance.ScreenManager.MusicTheory, false);
             Melvotra.Framework.PersistentSingletonPrefab<MixPanelManagerBehaviour>.Instance.TrackEvent(MixPanelEvents.MusicTheoryOpened);

@@ -116,7 +116,7 @@ public class ShopStateBehaviour : PersistentSingletonPrefab<ShopStateBehaviour>
         var currentLevel = PlayerPrefs.GetInt("UserLevelId", -2);
         if (language != currentLanguage
             || instrumentId != currentInstrument
-            || currentInstrument == 291.ToString(CultureInfo.InvariantCulture)
+            || currentInstrument == InstrumentDataConverter.MusicTheoryID.ToString(CultureInfo.InvariantCulture)
             || userLevel != currentLevel)
         {
             Clear();
@@ -196,7 +196,7 @@ public class ShopStateBehaviour : PersistentSingletonPrefab<ShopStateBehaviour>
         // Validate first, so a stale language, instrument or level is wiped before the page is
         // stored.
         CheckIfCacheIsValid();
-        if (instrumentId != 291.ToString(CultureInfo.InvariantCulture))
+        if (instrumentId != InstrumentDataConverter.MusicTheoryID.ToString(CultureInfo.InvariantCulture))
         {
             // Switching tabs discards the previous tab's pages and filters.
             if (CachedTabCollectionsOnly != tab)
@@ -229,7 +229,7 @@ public class ShopStateBehaviour : PersistentSingletonPrefab<ShopStateBehaviour>
     public void SetSearchHash(SearchTab tab, ShopSearchHash? hash)
     {
         CheckIfCacheIsValid();
-        if (instrumentId != 291.ToString(CultureInfo.InvariantCulture))
+        if (instrumentId != InstrumentDataConverter.MusicTheoryID.ToString(CultureInfo.InvariantCulture))
         {
             if (CachedTabCollectionsOnly != tab)
             {

@@ -171,7 +171,7 @@ public class ShoppingItem : IComparable<ShoppingItem>, IData {
     /// 298 is the instrument id this file treats as band throughout. It gets different detail
     /// layouts and never gets details from the quick-song list.
     /// </summary>
-    public bool IsBand => InstrumentDataConverter.GetInstrumentId(this.Instrument.English) == 298;
+    public bool IsBand => InstrumentDataConverter.GetInstrumentId(this.Instrument.English) == InstrumentDataConverter.BandID;
 
     public int InstrumentId {
         get {
@@ -682,7 +682,7 @@ public class ShoppingItem : IComparable<ShoppingItem>, IData {
         // retrieve bundle flag from list
         bool isBundle = song.list[8].b;
         bool isBand = false;
-        if (instrumentId == 298)
+        if (instrumentId == InstrumentDataConverter.BandID)
         {
             isBand = true;
         }
@@ -1036,7 +1036,7 @@ public class ShoppingItem : IComparable<ShoppingItem>, IData {
 		var instrumentIdCurrentInstrument = instrumentIdStr;
 		var masterpieceInstrumentName =
 			InstrumentDataConverter.GetInstrumentName(instrumentIdCurrentInstrument, VOCABULARY.GetCurrentLangCode());
-		var isBand = instrumentIdCurrentInstrument == 298;
+		var isBand = instrumentIdCurrentInstrument == InstrumentDataConverter.BandID;
 
 		// An active subscription zeroes the price, as in FromIGetQuickSongs. A blank or "-1"
 		// duration becomes "45".
@@ -1102,7 +1102,7 @@ public class ShoppingItem : IComparable<ShoppingItem>, IData {
 	/// positions, e.g. information is at column 3 for band and 4 otherwise.
 	/// </summary>
 	public void ParseDetails(JSONObject jo) {
-	    bool isBand = InstrumentDataConverter.GetInstrumentId(this.Instrument.Get()) == 298;
+	    bool isBand = InstrumentDataConverter.GetInstrumentId(this.Instrument.Get()) == InstrumentDataConverter.BandID;
 		AudioPreviewUrl = jo.list[0].str;
 		ScoreImageUrl = jo.list[1].str;
 		string tempCredits = jo.list[2].type == JSONObject.Type.STRING ? jo.list[2].str : "";

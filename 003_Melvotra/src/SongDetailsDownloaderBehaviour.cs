@@ -88,7 +88,7 @@ public class SongDetailsDownloaderBehaviour: MonoBehaviour
       currentlyLoadingIds.Add(shoppingItem.SongId);
 
       // Instrument ID 298 selects the band details action instead of the song details action.
-      bool   isBand = InstrumentDataConverter.GetInstrumentId(shoppingItem.Instrument.Get()) == 298;
+      bool   isBand = InstrumentDataConverter.GetInstrumentId(shoppingItem.Instrument.Get()) == InstrumentDataConverter.BandID;
 
       string action = isBand ? "iGetQuickBandDetails" : "iGetQuickSongDetails";
 

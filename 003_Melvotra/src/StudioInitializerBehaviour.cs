@@ -1110,7 +1110,7 @@ public class StudioInitializerBehaviour : MonoBehaviour
             {
                 // Instrument id 287 gets the drums guide path. It is skipped when the song ended
                 // with auto-play at the end.
-                if (StudioDataHolderBehaviour.Instance.InstrumentId == 287 && StudioDataHolderBehaviour.Instance.FinishedWithAutoPlayAtTheEnd == false)
+                if (StudioDataHolderBehaviour.Instance.InstrumentId == InstrumentDataConverter.DrumsID && StudioDataHolderBehaviour.Instance.FinishedWithAutoPlayAtTheEnd == false)
                 {
                     if (PlayerPrefs.GetInt("StudioDrumsOpenedFirstTime") != 1)
                     {

@@ -1526,7 +1526,7 @@ public class StudioPlayerBehaviour : SingletonMonoBehavior<StudioPlayerBehaviour
         }
         public void OnGuideButtonClick()
         {
-            if (StudioDataHolder.MusicTheoryRythmsType != MT_SONG_TYPE.None || StudioDataHolderBehaviour.Instance.InstrumentId == 287) //progressive touch doesn't inherit the guide anymore
+            if (StudioDataHolder.MusicTheoryRythmsType != MT_SONG_TYPE.None || StudioDataHolderBehaviour.Instance.InstrumentId == InstrumentDataConverter.DrumsID) //progressive touch doesn't inherit the guide anymore
             {
                 BasicObjects.Instance.PopupInitializer.OpenPopup(IntermediateMTGuidePopUp);
             }
@@ -1642,16 +1642,16 @@ public class StudioPlayerBehaviour : SingletonMonoBehavior<StudioPlayerBehaviour
                             // StopVisualInstruments.
                             float useDuration = float.MaxValue;
 
-                            if (StudioDataHolder.InstrumentId == 46)
+                            if (StudioDataHolder.InstrumentId == InstrumentDataConverter.ClarinetID)
                             {
                                 VisualInstrumentsManager.DisplayNote(0, vn.KeyCode, useDuration, false, vn.Part, vn.Staff, vn.GFret, vn.GString, vn.NoteHead, vn.Alter, true, vn.PosX, CurrentPartitionData.Measures[MeasureToShowVisualNoteId].PosY, CurrentPartitionData.Measures[MeasureToShowVisualNoteId].Height, vn.Timing, GetPrevKeyCode(CurrentPartitionData.Measures[MeasureToShowVisualNoteId], i), GetNextKeyCode(CurrentPartitionData.Measures[MeasureToShowVisualNoteId], i),GetNextNextKeyCode(CurrentPartitionData.Measures[MeasureToShowVisualNoteId], i));
 
                             }
-                            else if (StudioDataHolder.InstrumentId == 43)
+                            else if (StudioDataHolder.InstrumentId == InstrumentDataConverter.ViolinID)
                             {               
                                 VisualInstrumentsManager.DisplayNote(0, vn.KeyCode, useDuration, false, vn.Part, vn.Staff, vn.GFret, vn.GString, vn.NoteHead, vn.Alter, true, vn.PosX, CurrentPartitionData.Measures[MeasureToShowVisualNoteId].PosY, CurrentPartitionData.Measures[MeasureToShowVisualNoteId].Height, vn.Timing, -1, GetNextKeyCode(CurrentPartitionData.Measures[MeasureToShowVisualNoteId], i),-1);   
                             }
-                            else if (StudioDataHolder.InstrumentId == 45)
+                            else if (StudioDataHolder.InstrumentId == InstrumentDataConverter.OboeID)
                             {
                                 VisualInstrumentsManager.DisplayNote(0, vn.KeyCode, useDuration, false, vn.Part, vn.Staff, vn.GFret, vn.GString, vn.NoteHead, vn.Alter, true, vn.PosX, CurrentPartitionData.Measures[MeasureToShowVisualNoteId].PosY, CurrentPartitionData.Measures[MeasureToShowVisualNoteId].Height, vn.Timing, GetPrevKeyCode(CurrentPartitionData.Measures[MeasureToShowVisualNoteId], i), -1,-1);
                             }
@@ -1959,14 +1959,14 @@ public class StudioPlayerBehaviour : SingletonMonoBehavior<StudioPlayerBehaviour
                 }
 
                 //CHOOSE the TRIGGER METHOD - AS IT IS INSTRUMENT DEPENDANT
-                if (StudioDataHolder.InstrumentId == 46)
+                if (StudioDataHolder.InstrumentId == InstrumentDataConverter.ClarinetID)
                 {
                     VisualInstrumentsManager.DisplayNote(useDelay, key, duration, tied, part, staff, gfret, gstring, notehead, alter, false, 0, 0, 0, visNote.Timing, GetPrevKeyCode(currentMeasure, k), GetNextKeyCode(currentMeasure, k),-1);
-                } else if (StudioDataHolder.InstrumentId == 43)
+                } else if (StudioDataHolder.InstrumentId == InstrumentDataConverter.ViolinID)
                 { 
                     VisualInstrumentsManager.DisplayNote(useDelay, key, duration, tied, part, staff, gfret, gstring, notehead, alter, false, 0, 0, 0, visNote.Timing, -1, GetNextKeyCode(currentMeasure, k), -1);
                 }
-                else if (StudioDataHolder.InstrumentId == 45)
+                else if (StudioDataHolder.InstrumentId == InstrumentDataConverter.OboeID)
                 {
                     VisualInstrumentsManager.DisplayNote(useDelay, key, duration, tied, part, staff, gfret, gstring, notehead, alter, false, 0, 0, 0, visNote.Timing, GetPrevKeyCode(currentMeasure, k), -1, -1);
                 }

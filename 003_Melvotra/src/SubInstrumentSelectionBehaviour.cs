@@ -300,27 +300,27 @@ public class SubInstrumentSelectionBehaviour : MonoBehaviour
 
     localId--;
 
-    if (instrumentId == 97)
+    if (instrumentId == InstrumentDataConverter.SaxophoneID)
     {
       return SaxNames[localId].English;
     }
 
-    if (instrumentId == 295)
+    if (instrumentId == InstrumentDataConverter.RecorderID)
     {
       return RecorderNames[localId].English;
     }
 
-    if (instrumentId == 46)
+    if (instrumentId == InstrumentDataConverter.ClarinetID)
     {
       return ClarinetNames[localId].English;
     }
 
-    if (instrumentId == 198)
+    if (instrumentId == InstrumentDataConverter.TrumpetID)
     {
       return TrumpetNames[localId].English;
     }
 
-    if (instrumentId == 220)
+    if (instrumentId == InstrumentDataConverter.TromboneID)
     {
       return TromboneNames[localId].English;
     }
@@ -333,7 +333,7 @@ public class SubInstrumentSelectionBehaviour : MonoBehaviour
   /// </summary>
   public int GetRealSubInstrumentId(int instrumentId, int localId)
   {
-    if (instrumentId == 97)
+    if (instrumentId == InstrumentDataConverter.SaxophoneID)
     {
       switch (localId)
       {
@@ -350,7 +350,7 @@ public class SubInstrumentSelectionBehaviour : MonoBehaviour
       return 0;
     } 
 
-    if (instrumentId == 295)
+    if (instrumentId == InstrumentDataConverter.RecorderID)
     {
       switch (localId)
       {
@@ -364,7 +364,7 @@ public class SubInstrumentSelectionBehaviour : MonoBehaviour
       return 0;
     } 
 
-    if (instrumentId == 46)
+    if (instrumentId == InstrumentDataConverter.ClarinetID)
     {
       switch (localId)
       {
@@ -378,7 +378,7 @@ public class SubInstrumentSelectionBehaviour : MonoBehaviour
       return 0;
     }
 
-    if (instrumentId == 198)
+    if (instrumentId == InstrumentDataConverter.TrumpetID)
     {
       switch (localId)
       {
@@ -390,7 +390,7 @@ public class SubInstrumentSelectionBehaviour : MonoBehaviour
       return 0;
     }
 
-    if (instrumentId == 220)
+    if (instrumentId == InstrumentDataConverter.TromboneID)
     {
       switch (localId)
       {

@@ -510,7 +510,7 @@ public class TempoMap
 
 
         // --- Make tempo constant for beginner modus ---
-        if (instrumentId == 291) {
+        if (instrumentId == InstrumentDataConverter.MusicTheoryID) {
             for (int i = 0; i < measures.Count; i++) {
                 DisplayTempos[i] = Mathf.RoundToInt(this.TimingFileTempo);
                 CountInTempos[i] = this.TimingFileTempo;

@@ -632,12 +632,12 @@ public class VisualInstrumentsManagerBehaviour : MonoBehaviour {
     /// These ids match the wind instrument ids given to CurrentVisualInstrumentId in Awake.
     /// </summary>
     public static bool IsWindInstrument(int instrumentId) {
-        return instrumentId == 44 // flute
-            || instrumentId == 97 // Saxophone
-            || instrumentId == 198 // Trumpet
-            || instrumentId == 46 // Clarinet
-            || instrumentId == 295 // Recorder
-            || instrumentId == 45; // Oboe
+        return instrumentId == InstrumentDataConverter.FluteID // flute
+            || instrumentId == InstrumentDataConverter.SaxophoneID // Saxophone
+            || instrumentId == InstrumentDataConverter.TrumpetID // Trumpet
+            || instrumentId == InstrumentDataConverter.ClarinetID // Clarinet
+            || instrumentId == InstrumentDataConverter.RecorderID // Recorder
+            || instrumentId == InstrumentDataConverter.OboeID; // Oboe
     }
     #region Toggles
     /// <summary>

@@ -107,7 +107,7 @@ public static class XMLParser
         int instrumentId
     )
     {
-        if (instrumentId != 287 && instrumentId != 185 && instrumentId != 44 && instrumentId != 300)
+        if (instrumentId != InstrumentDataConverter.DrumsID && instrumentId != InstrumentDataConverter.GuitarID && instrumentId != InstrumentDataConverter.FluteID && instrumentId != InstrumentDataConverter.UkuleleID)
         {
             // Logic is not implemented for other instrument types at the moment
             return null;
@@ -121,7 +121,7 @@ public static class XMLParser
 
         // Hi-hat: an "open-string" technical mark opens an interval and the next "stopped" mark
         // closes it.
-        if (instrumentId == 287)
+        if (instrumentId == InstrumentDataConverter.DrumsID)
         {
             float startTime = -1;
             for (int i = 0; i < measures.Count; i++)
@@ -175,7 +175,7 @@ public static class XMLParser
                 }
             }
         }
-        else if (instrumentId == 185 || instrumentId == 300)
+        else if (instrumentId == InstrumentDataConverter.GuitarID || instrumentId == InstrumentDataConverter.UkuleleID)
         {
             // Barre: a words direction with both a fret and a height opens an interval, and a
             // later words direction containing "¬" closes it.
@@ -240,7 +240,7 @@ public static class XMLParser
                 }
             }
         }
-        else if (instrumentId == 44)
+        else if (instrumentId == InstrumentDataConverter.FluteID)
         {
             // Key signature: an interval runs from the start of a measure whose fifths value is a
             // non-zero count of sharps or flats to the start of the next measure with fifths 0 or
@@ -670,9 +670,9 @@ public static class XMLParser
 
                 switch (instrumentId)
                 {
-                    case 185:
-                    case 297:
-                    case 300:
+                    case InstrumentDataConverter.GuitarID:
+                    case InstrumentDataConverter.BassID:
+                    case InstrumentDataConverter.UkuleleID:
                     {
                         if (notations != null)
                         {
@@ -693,9 +693,9 @@ public static class XMLParser
                         }
                         break;
                     }
-                    case 43:
-                    case 100:
-                    case 233:
+                    case InstrumentDataConverter.ViolinID:
+                    case InstrumentDataConverter.CelloID:
+                    case InstrumentDataConverter.ViolaID:
                     {
                         XmlNodeList directions = visualNoteNode.SelectNodes("direction");
                         for (int k = 0; k < directions.Count; k++)
@@ -742,7 +742,7 @@ public static class XMLParser
 
                 // For these ids, a visual note with no parsed string and fret is skipped entirely
                 // rather than added with -1 values.
-                if ((instrumentId == 185 || instrumentId == 297 || instrumentId == 300) && stringId == -1)
+                if ((instrumentId == InstrumentDataConverter.GuitarID || instrumentId == InstrumentDataConverter.BassID || instrumentId == InstrumentDataConverter.UkuleleID) && stringId == -1)
                 {
                     // For some reason Special Demo sometimes has extra notes in XML for these instruments
                     continue;

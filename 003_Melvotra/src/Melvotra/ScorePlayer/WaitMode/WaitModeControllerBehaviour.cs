@@ -137,7 +137,7 @@ namespace Melvotra.ScorePlayer.WaitMode
         {
           var visualNote = partition.Measures[measureIndex].SelectedVisualNotes[noteIndex];
           // For instrument 42 only notes on the first staff are followed.
-          if (StudioDataHolder.InstrumentId == 42 && partition.Measures[measureIndex].SelectedVisualNotes[noteIndex].Staff > 1) continue;
+          if (StudioDataHolder.InstrumentId == InstrumentDataConverter.PianoID && partition.Measures[measureIndex].SelectedVisualNotes[noteIndex].Staff > 1) continue;
 
           var tied = visualNote.Tied;
           // A note with the same key code as a pending tie merges into the previous event, keeping
