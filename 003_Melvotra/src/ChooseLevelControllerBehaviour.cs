@@ -296,8 +296,8 @@ public class ChooseLevelControllerBehaviour : MonoBehaviour
             }
 
 
-            float bikh = ScrollViewContent.GetComponent<GridLayoutGroup>().cellSize.y;
-            float newSize = numberOfScores % 2 == 0 ? bikh * numberOfScores / 2 : bikh * (numberOfScores + 1) / 2;
+            float cellHeight = ScrollViewContent.GetComponent<GridLayoutGroup>().cellSize.y;
+            float newSize = numberOfScores % 2 == 0 ? cellHeight * numberOfScores / 2 : cellHeight * (numberOfScores + 1) / 2;
             ScrollViewContent.sizeDelta = new Vector2(ScrollViewContent.sizeDelta.x, newSize);
 
 

@@ -163,13 +163,13 @@ public class ConnectionDetailsPanelBehaviour : PanelBase
         {
             // A recording is kept only when all four id fields parse as ints. Rows with a bad id
             // are dropped without any message.
-            if (int.TryParse(item.list[0].str, out int tmpInt)
+            if (int.TryParse(item.list[0].str, out int recordingId)
                 && int.TryParse(item.list[6].str, out int serverId)
                 && int.TryParse(item.list[7].str, out int songId)
                 && int.TryParse(item.list[8].str, out int sheetId))
             {
                 SharedRecordings.Add(new SharedRecordingData(
-                    tmpInt, item.list[1].str, //  Id, Name
+                    recordingId, item.list[1].str, //  Id, Name
                     item.list[2].str, item.list[3].str, //  Note, Date
                     item.list[4].str, item.list[5].str, //  State, Link
                     Email, serverId, songId, sheetId)); //  Sender, ServerId, SongId, SheetId
@@ -196,7 +196,7 @@ public class ConnectionDetailsPanelBehaviour : PanelBase
 
         foreach (JSONObject item in resultJson.list[3].list)
         {
-            int    tmpInt = 0;
+            int    folderId = 0;
             string name   = item.list[1].str;
             string note   = item.list[2].str;
             // We can't determine the separate parts/instruments in the structure required for this, so we leave it blank.
@@ -208,10 +208,10 @@ public class ConnectionDetailsPanelBehaviour : PanelBase
             string serialisedSheetIds = item.list[3].str;
 
             // A folder whose id does not parse is skipped.
-            if(int.TryParse(item.list[0].str, out tmpInt))
+            if(int.TryParse(item.list[0].str, out folderId))
             {
                 SharedFolders.Add(new SharedFolderData(
-                    tmpInt,
+                    folderId,
                     name,
                     note,
                     parts,

@@ -18,37 +18,37 @@ public static partial class FreeScoresManager
         // left at the end is redundant.
         var allFreeIdsSet = new HashSet<int>(AllFreeIds);
         foreach (var panel in FreeScoresDict.Values)
-            foreach (var ind in panel)
+            foreach (var id in panel)
             {
-                if (AllFreeIds.Contains(ind))
+                if (AllFreeIds.Contains(id))
                 {
-                    allFreeIdsSet.Remove(ind);
+                    allFreeIdsSet.Remove(id);
                     // The greedy capture assumes the ImageAddress tag appears once on a single
                     // line of the score XML.
-                    var imgTag = Regex.Match(xmlScores[ind], @"<ImageAddress>(.*)<\/ImageAddress>");
+                    var imgTag = Regex.Match(xmlScores[id], @"<ImageAddress>(.*)<\/ImageAddress>");
                     if (imgTag.Success)
                     {
                         var coverImg = PersistentSingletonPrefab<ProductDownloaderBehaviour>.Instance.GetFreeScoreCover(imgTag.Groups[1].Value);
                         // A cover that resolves to the ComposerUnknown placeholder counts as
                         // missing, the same as null.
                         if (coverImg == null || coverImg == PersistentSingletonPrefab<ProductDownloaderBehaviour>.Instance.ComposerUnknown)
-                            Debug.LogError($"Free Score {ind} Image Cover preview is missing");
+                            Debug.LogError($"Free Score {id} Image Cover preview is missing");
                     }
                     else
                     {
-                        Debug.LogError($"Free Score {ind} Image Tag is missing in the hardcoded XML");
+                        Debug.LogError($"Free Score {id} Image Tag is missing in the hardcoded XML");
                     }
                 }
                 else
                 {
                     checksOut = false;
-                    Debug.LogError($"Free Score {ind} hardcoded XML is missing");
+                    Debug.LogError($"Free Score {id} hardcoded XML is missing");
                 }
             }
         // Ids no panel references are left over from the set above.
-        foreach (var ind in allFreeIdsSet)
+        foreach (var id in allFreeIdsSet)
         {
-            Debug.LogError($"Free Score {ind} hardcoded XML is redundant");
+            Debug.LogError($"Free Score {id} hardcoded XML is redundant");
             checksOut = false;
         }
         if(checksOut)
@@ -61,13 +61,13 @@ public static partial class FreeScoresManager
     /// </summary>
     public static int[] GetMissingScoreIds()
     {
-        var lst = new List<int>();
+        var missingIds = new List<int>();
         foreach (var panel in FreeScoresDict.Values)
-            foreach (var ind in panel)
+            foreach (var id in panel)
             {
-                if (!AllFreeIds.Contains(ind))
-                    lst.Add(ind);
+                if (!AllFreeIds.Contains(id))
+                    missingIds.Add(id);
             }
-        return lst.ToArray();
+        return missingIds.ToArray();
     }
 }

@@ -295,9 +295,9 @@ public class ProductPageDetailsBigBehaviour : MonoBehaviour
             if (durationExist)
             {
                 // Duration in seconds as m:ss, e.g. 125.4 gives 2:05.
-                int time = Mathf.FloorToInt(shoppingItem.Duration / 60);
-                int tmp = Mathf.RoundToInt((float)(((int)shoppingItem.Duration) % 60));
-                string timeString = (time).ToString() + ":" + (tmp > 9 ? tmp.ToString() : ("0" + tmp.ToString()));
+                int minutes = Mathf.FloorToInt(shoppingItem.Duration / 60);
+                int seconds = Mathf.RoundToInt((float)(((int)shoppingItem.Duration) % 60));
+                string timeString = (minutes).ToString() + ":" + (seconds > 9 ? seconds.ToString() : ("0" + seconds.ToString()));
                 DurationText.text = timeString;
                 DurationText.rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, DurationText.preferredHeight);
             }

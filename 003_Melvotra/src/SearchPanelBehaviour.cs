@@ -1554,7 +1554,7 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 
 		CollectionsOnlyToggle.IsOn = section == SHOP_SECTION.Collections;
 
-		bool temp = IsAutoSearching;
+		bool wasAutoSearching = IsAutoSearching;
 		// Auto-search is off while filters are set one by one, so each change does not start its
 		// own request; a single search runs at the end.
 		IsAutoSearching = false;
@@ -1599,7 +1599,7 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 		OnSearchClick();
 
 		// Restores the caller's auto-search setting after the single search.
-		IsAutoSearching = temp;
+		IsAutoSearching = wasAutoSearching;
 	}
 
 	#endregion

@@ -23,8 +23,8 @@ public static partial class VOCABULARY {
 
 	/// <summary>A page of the product's site in each language: its address holds the language's web code, as the web sign-in's does.</summary>
 	private static VocabularyTerm WebPage(string page) {
-		string[] a = Array.ConvertAll(new[] { "en", "fr", "de", "ja", "zh", "es", "pt", "it", "ko" }, code => "https://musicapp.example/" + code + "/" + page);
-		return new VocabularyTerm(a[0], a[1], a[2], a[3], a[4], a[5], a[6], a[7], a[8]);
+		string[] urls = Array.ConvertAll(new[] { "en", "fr", "de", "ja", "zh", "es", "pt", "it", "ko" }, code => "https://musicapp.example/" + code + "/" + page);
+		return new VocabularyTerm(urls[0], urls[1], urls[2], urls[3], urls[4], urls[5], urls[6], urls[7], urls[8]);
 	}
 
 	/// <summary>

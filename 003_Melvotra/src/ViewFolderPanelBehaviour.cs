@@ -996,10 +996,10 @@ public class
         LocalPositionOnStart = selected.MyRect.localPosition;
         for (var i = 0; i < DraggableItems.Count; i++)
         {
-            var tmp = DraggableItems[i] == Selected
+            var state = DraggableItems[i] == Selected
                 ? DraggableItemBehaviour.DragState.Dragging
                 : DraggableItemBehaviour.DragState.Under;
-            DraggableItems[i].SetState(tmp, BorderIncrease, ItemUpscale);
+            DraggableItems[i].SetState(state, BorderIncrease, ItemUpscale);
         }
 
         // The dragged item is kept inside the content, BorderIncrease * 2 away from the top and
