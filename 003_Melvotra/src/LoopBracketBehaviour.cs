@@ -257,8 +257,8 @@ public class LoopBracketBehaviour : MonoBehaviour {
         }
 
         float mousePosX = StudioInitializerBehaviour.PPagingOn ? mousePosInPage.x + targetPage.ScalableContainer.sizeDelta.x/2 : Me.localPosition.x + LoopPosToMouseStartOffset.x;
-        int maust = -1;
-        int vistId = -1;
+        int closestMeasureId = -1;
+        int closestVisualNoteId = -1;
         // The starting minimum is one screen width, so a candidate farther away than that is never
         // chosen.
         float minMeasureDiff = SETTINGS.CAMERA_SCREEN_WIDTH;
@@ -271,8 +271,8 @@ public class LoopBracketBehaviour : MonoBehaviour {
                 // closest of all candidates wins; picking a measure edge resets the note index to
                 // -1.
                 if(Mathf.Abs(posRef-mousePosX) < minMeasureDiff) {
-                    maust = i;
-                    vistId = -1;
+                    closestMeasureId = i;
+                    closestVisualNoteId = -1;
                     minMeasureDiff = Mathf.Abs(posRef - mousePosX);
                 }
 
@@ -282,19 +282,19 @@ public class LoopBracketBehaviour : MonoBehaviour {
                     {
                         // With visual notes, a note whose scaled timing sits 0.1 after the measure
                         // start (within 0.02) is skipped as a snap target.
-                        bool isCountIn = true;
+                        bool isSnapTarget = true;
                         if(supportsVisualNotes) {
                             float vnTime = StudioPlayer.CurrentPartitionData.Measures[i].SelectedVisualNotes[j].Timing * StudioPlayerBehaviour.Instance.CurrentTempoInPercent;
                             float msTime = StudioPlayer.CurrentPartitionData.Measures[i].TimeStart * StudioPlayerBehaviour.Instance.CurrentTempoInPercent;
                             float diff = (vnTime - 0.1f);
                             if(Mathf.Abs(msTime - diff) < 0.02f) {
-                                isCountIn = false;
+                                isSnapTarget = false;
                             }
                         }
 
-                        if(isCountIn) {
-                            maust = i;
-                            vistId = j;
+                        if(isSnapTarget) {
+                            closestMeasureId = i;
+                            closestVisualNoteId = j;
                             minMeasureDiff = Mathf.Abs((supportsVisualNotes ? StudioPlayer.CurrentPartitionData.Measures[i].SelectedVisualNotes[j].PosX : StudioPlayer.CurrentPartitionData.Measures[i].Notes[j].PosX) - mousePosX);
                         }
                     } 
@@ -304,8 +304,8 @@ public class LoopBracketBehaviour : MonoBehaviour {
             }
         }
 
-        destinationMeasureId = maust;
-        destinationVisualNoteId = vistId;
+        destinationMeasureId = closestMeasureId;
+        destinationVisualNoteId = closestVisualNoteId;
         return new Vector3(destinationLineId, destinationMeasureId, destinationVisualNoteId);
     }
 
