@@ -60,10 +60,10 @@ public class AnnotationSynchronizerBehaviour : PersistentSingletonPrefab<Annotat
         JSONObject quickSheets;
 
         float requestStartTime = Time.time;
-        float odst = 0;
-        float ocst = 0;
-        float omst = 0;
-        float gct = 0;
+        float offlineDeletedTime = 0;
+        float offlineCreatedTime = 0;
+        float offlineModifiedTime = 0;
+        float gettingChangesTime = 0;
         float d = 0;
 
         if (PlayerPrefs.GetString("OfflineDeletedScoreIds", "") != "")
@@ -105,7 +105,7 @@ public class AnnotationSynchronizerBehaviour : PersistentSingletonPrefab<Annotat
 
         // Each phase's duration is measured as the difference from the previous mark, using frame
         // time (Time.time). These values go into the timing event.
-        odst = Time.time - requestStartTime; requestStartTime = Time.time;
+        offlineDeletedTime = Time.time - requestStartTime; requestStartTime = Time.time;
 
         if (!PersistentSingletonPrefab<NetworkManagerBehaviour>.Instance.IsInternetAvailable)
         {
@@ -170,7 +170,7 @@ public class AnnotationSynchronizerBehaviour : PersistentSingletonPrefab<Annotat
             }
         }
 
-        ocst = Time.time - requestStartTime; requestStartTime = Time.time;
+        offlineCreatedTime = Time.time - requestStartTime; requestStartTime = Time.time;
 
         if (!PersistentSingletonPrefab<NetworkManagerBehaviour>.Instance.IsInternetAvailable)
         {
@@ -222,7 +222,7 @@ public class AnnotationSynchronizerBehaviour : PersistentSingletonPrefab<Annotat
             }
         }
 
-        omst = Time.time - requestStartTime; requestStartTime = Time.time;
+        offlineModifiedTime = Time.time - requestStartTime; requestStartTime = Time.time;
 
         if (!PersistentSingletonPrefab<NetworkManagerBehaviour>.Instance.IsInternetAvailable)
         {
@@ -265,7 +265,7 @@ public class AnnotationSynchronizerBehaviour : PersistentSingletonPrefab<Annotat
         }
         else
         {
-            gct = Time.time - requestStartTime; requestStartTime = Time.time;
+            gettingChangesTime = Time.time - requestStartTime; requestStartTime = Time.time;
 
             JSONObject json = new JSONObject(DownloadManager.FixCharacterEncoding(tr.Response));
             // Element 1 of the response is the list of [serverId, lastEditDate] pairs this user
@@ -473,10 +473,10 @@ public class AnnotationSynchronizerBehaviour : PersistentSingletonPrefab<Annotat
             //MIXPANEL
             PersistentSingletonPrefab<MixPanelManagerBehaviour>.Instance.TrackEvent(MixPanelEvents.AnnotationSynchronizationTiming, new Dictionary<string, string>()
             {
-               { "Offline deleted scores", odst.ToString(CultureInfo.InvariantCulture) },
-               { "Offline created scores", ocst.ToString(CultureInfo.InvariantCulture) },
-               { "Offline modified scores", omst.ToString(CultureInfo.InvariantCulture) },
-               { "Getting changes", gct.ToString(CultureInfo.InvariantCulture) },
+               { "Offline deleted scores", offlineDeletedTime.ToString(CultureInfo.InvariantCulture) },
+               { "Offline created scores", offlineCreatedTime.ToString(CultureInfo.InvariantCulture) },
+               { "Offline modified scores", offlineModifiedTime.ToString(CultureInfo.InvariantCulture) },
+               { "Getting changes", gettingChangesTime.ToString(CultureInfo.InvariantCulture) },
                { "Downloading changes", d.ToString(CultureInfo.InvariantCulture) }
             });
 

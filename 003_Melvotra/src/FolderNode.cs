@@ -68,12 +68,12 @@ public class FolderNode : DictNode<string, ShoppingItem, FolderNode>, ICloneable
         if (chain == null || chain.Length == 0) { return this; }
 
 
-        var ogniwo = chain[0];
-        if (!Nodes.ContainsKey(ogniwo) & isCreatingNodes) { AddNode(ogniwo); }
+        var firstLink = chain[0];
+        if (!Nodes.ContainsKey(firstLink) & isCreatingNodes) { AddNode(firstLink); }
 
-        if (Nodes.ContainsKey(ogniwo))
+        if (Nodes.ContainsKey(firstLink))
         {
-            return (Nodes[ogniwo]).GetFolderNode(fullFolderName, isCreatingNodes);
+            return (Nodes[firstLink]).GetFolderNode(fullFolderName, isCreatingNodes);
         }
         else { return null; }
     }

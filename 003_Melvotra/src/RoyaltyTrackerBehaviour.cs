@@ -174,12 +174,12 @@ public class RoyaltyTrackerBehaviour : PersistentSingletonPrefab<RoyaltyTrackerB
     LastBackUpTime = Time.time;
   }
 
-  private void SubmitSession(RoyaltyTrackSessionData rtsd, float submissionDelay = 0f)
+  private void SubmitSession(RoyaltyTrackSessionData session, float submissionDelay = 0f)
   {
-    StartCoroutine(SubmitSessionCoroutine(rtsd, submissionDelay));
+    StartCoroutine(SubmitSessionCoroutine(session, submissionDelay));
   }
 
-  private IEnumerator SubmitSessionCoroutine(RoyaltyTrackSessionData rtsd, float submissionDelay = 0f)
+  private IEnumerator SubmitSessionCoroutine(RoyaltyTrackSessionData session, float submissionDelay = 0f)
   {
 
     // Waits one frame first so a call from Awake does not send before startup finishes.
@@ -189,9 +189,9 @@ public class RoyaltyTrackerBehaviour : PersistentSingletonPrefab<RoyaltyTrackerB
 
     var form = new MelvotraWWWForm("iLogOpenSession");
 
-    form.AddField("openId", rtsd.SessionId);
-    form.AddField("sessionDuration", Mathf.CeilToInt(rtsd.SessionDuration));
-    form.AddField("sessionPlayTime", Mathf.CeilToInt(rtsd.SessionPlayTime));
+    form.AddField("openId", session.SessionId);
+    form.AddField("sessionDuration", Mathf.CeilToInt(session.SessionDuration));
+    form.AddField("sessionPlayTime", Mathf.CeilToInt(session.SessionPlayTime));
 
     MelvotraRequest tr; 
     tr = new MelvotraRequest(this, form.Form, "", 15f, "iLogOpenSession");

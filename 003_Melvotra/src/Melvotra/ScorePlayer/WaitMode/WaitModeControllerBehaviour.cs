@@ -296,10 +296,10 @@ namespace Melvotra.ScorePlayer.WaitMode
       }
     }
 
-    public void SetExpectecdNote(WaitModeNoteData wmnd)
+    public void SetExpectecdNote(WaitModeNoteData note)
     {
-      ExpectedNote.text = TunerBehaviour.GetDebugNoteName(wmnd.KeyCode, 1);
-      ExpectedOctave.text = TunerBehaviour.GetDebugNoteOctave(wmnd.KeyCode).ToString();
+      ExpectedNote.text = TunerBehaviour.GetDebugNoteName(note.KeyCode, 1);
+      ExpectedOctave.text = TunerBehaviour.GetDebugNoteOctave(note.KeyCode).ToString();
     }
 
     public void OnTunerClick()
