@@ -176,21 +176,21 @@ public class ConnectionDetailsPanelBehaviour : PanelBase
             }
         }
 
-        // Each sheet row is positional: 0 id, 1 name, 2 note, 3 part id, 4 state, 5 link, 6 song
-        // id, 7 instrument id, 8 price. Price is numeric and rounded; the other fields are
-        // strings.
+        // Each sheet row is positional: 0 id, 1 name, 2 date, 3 song id, 4 composer, 5 song name,
+        // 6 instrument id, 7 score id, 8 sharing status. The status is numeric and rounded; the
+        // other fields are strings.
         foreach (JSONObject item in animationSheetJson.list)
         {
             if (int.TryParse(item.list[0].str, out int id) &&
-                int.TryParse(item.list[3].str, out int partId) &&
-                int.TryParse(item.list[6].str, out int songId) &&
-                int.TryParse(item.list[7].str, out int instrumentId) &&
-                InstrumentDataConverter.IsValidInstrumentId(songId))
+                int.TryParse(item.list[3].str, out int songId) &&
+                int.TryParse(item.list[6].str, out int instrumentId) &&
+                int.TryParse(item.list[7].str, out int scoreId) &&
+                InstrumentDataConverter.IsValidInstrumentId(instrumentId))
             {
                 SharedAnnotationSheets.Add(new SharedAnnotationSheetData(
-                    id, item.list[1].str, item.list[2].str, //  Id, Name, Note
-                    partId, instrumentId, item.list[4].str, item.list[5].str,   //  PartId, InstrumentId, State, Link
-                    songId, Mathf.RoundToInt(item.list[8].n)));  //  SongId, Price
+                    id, item.list[1].str, item.list[2].str, //  Id, Name, Date
+                    songId, scoreId, item.list[4].str, item.list[5].str,   //  SongId, ScoreId, ComposerName, SongName
+                    instrumentId, Mathf.RoundToInt(item.list[8].n)));  //  InstrumentId, SharingStatus
             }
         }
 
