@@ -85,7 +85,7 @@ public class ChooseLevelControllerBehaviour : MonoBehaviour
         if (ProductDownloader == null)
         {
             // Start the scene from this state
-            SceneManager.LoadScene(((SCENE_NAMES)(SETTINGS.PhoneMode ? SCENE_NAMES.ShopPhone : SCENE_NAMES.ShopRedesign)).ToString());
+            SceneManager.LoadScene((SETTINGS.PhoneMode ? SCENE_NAMES.ShopPhone : SCENE_NAMES.ShopRedesign).ToString());
             return;
         }
 
@@ -278,7 +278,7 @@ public class ChooseLevelControllerBehaviour : MonoBehaviour
 
 
                 // Create the choose level object
-                var chooseLevelButtonBehaviour = (Instantiate(ScoreButtonPrefab) as ChooseLevelButtonBehaviour);
+                var chooseLevelButtonBehaviour = Instantiate(ScoreButtonPrefab);
                 chooseLevelButtonBehaviour.transform.SetParent(ScrollViewContent);
                 chooseLevelButtonBehaviour.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
 
@@ -296,8 +296,8 @@ public class ChooseLevelControllerBehaviour : MonoBehaviour
             }
 
 
-            float bikh = ScrollViewContent.GetComponent<GridLayoutGroup>().cellSize.y;
-            float newSize = numberOfScores % 2 == 0 ? bikh * numberOfScores / 2 : bikh * (numberOfScores + 1) / 2;
+            float cellHeight = ScrollViewContent.GetComponent<GridLayoutGroup>().cellSize.y;
+            float newSize = numberOfScores % 2 == 0 ? cellHeight * numberOfScores / 2 : cellHeight * (numberOfScores + 1) / 2;
             ScrollViewContent.sizeDelta = new Vector2(ScrollViewContent.sizeDelta.x, newSize);
 
 
@@ -354,7 +354,7 @@ public class ChooseLevelControllerBehaviour : MonoBehaviour
                 for (int i = 0; i < numberOfScores; i++) {
 
                     // Create the choose level object
-                    var chooseLevelButtonBehaviour = (Instantiate(ScoreButtonPrefab) as ChooseLevelButtonBehaviour);
+                    var chooseLevelButtonBehaviour = Instantiate(ScoreButtonPrefab);
                     chooseLevelButtonBehaviour.transform.SetParent(ScrollViewContent);
                     chooseLevelButtonBehaviour.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
 
@@ -457,7 +457,7 @@ public class ChooseLevelControllerBehaviour : MonoBehaviour
                 for (int i = 0; i < numberOfScores; i++) {
 
                     // Create the choose level object
-                    var chooseLevelButtonBehaviour = (Instantiate(MTScoreButtonPrefab) as ChooseLevelButtonBehaviour);
+                    var chooseLevelButtonBehaviour = Instantiate(MTScoreButtonPrefab);
                     chooseLevelButtonBehaviour.transform.SetParent(i < xmlStudioData.MusicTheoryRythmsNumber ? ScoreContainer1 : ScoreContainer2);
                     chooseLevelButtonBehaviour.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
 

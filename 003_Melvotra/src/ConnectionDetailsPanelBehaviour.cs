@@ -163,40 +163,40 @@ public class ConnectionDetailsPanelBehaviour : PanelBase
         {
             // A recording is kept only when all four id fields parse as ints. Rows with a bad id
             // are dropped without any message.
-            if (int.TryParse(item.list[0].str, out int tmpInt)
+            if (int.TryParse(item.list[0].str, out int recordingId)
                 && int.TryParse(item.list[6].str, out int serverId)
                 && int.TryParse(item.list[7].str, out int songId)
                 && int.TryParse(item.list[8].str, out int sheetId))
             {
                 SharedRecordings.Add(new SharedRecordingData(
-                    tmpInt, item.list[1].str, //  Id, Name
+                    recordingId, item.list[1].str, //  Id, Name
                     item.list[2].str, item.list[3].str, //  Note, Date
                     item.list[4].str, item.list[5].str, //  State, Link
                     Email, serverId, songId, sheetId)); //  Sender, ServerId, SongId, SheetId
             }
         }
 
-        // Each sheet row is positional: 0 id, 1 name, 2 note, 3 part id, 4 state, 5 link, 6 song
-        // id, 7 instrument id, 8 price. Price is numeric and rounded; the other fields are
-        // strings.
+        // Each sheet row is positional: 0 id, 1 name, 2 date, 3 song id, 4 composer, 5 song name,
+        // 6 instrument id, 7 score id, 8 sharing status. The status is numeric and rounded; the
+        // other fields are strings.
         foreach (JSONObject item in animationSheetJson.list)
         {
             if (int.TryParse(item.list[0].str, out int id) &&
-                int.TryParse(item.list[3].str, out int partId) &&
-                int.TryParse(item.list[6].str, out int songId) &&
-                int.TryParse(item.list[7].str, out int instrumentId) &&
-                InstrumentDataConverter.IsValidInstrumentId(songId))
+                int.TryParse(item.list[3].str, out int songId) &&
+                int.TryParse(item.list[6].str, out int instrumentId) &&
+                int.TryParse(item.list[7].str, out int scoreId) &&
+                InstrumentDataConverter.IsValidInstrumentId(instrumentId))
             {
                 SharedAnnotationSheets.Add(new SharedAnnotationSheetData(
-                    id, item.list[1].str, item.list[2].str, //  Id, Name, Note
-                    partId, instrumentId, item.list[4].str, item.list[5].str,   //  PartId, InstrumentId, State, Link
-                    songId, Mathf.RoundToInt(item.list[8].n)));  //  SongId, Price
+                    id, item.list[1].str, item.list[2].str, //  Id, Name, Date
+                    songId, scoreId, item.list[4].str, item.list[5].str,   //  SongId, ScoreId, ComposerName, SongName
+                    instrumentId, Mathf.RoundToInt(item.list[8].n)));  //  InstrumentId, SharingStatus
             }
         }
 
         foreach (JSONObject item in resultJson.list[3].list)
         {
-            int    tmpInt = 0;
+            int    folderId = 0;
             string name   = item.list[1].str;
             string note   = item.list[2].str;
             // We can't determine the separate parts/instruments in the structure required for this, so we leave it blank.
@@ -208,10 +208,10 @@ public class ConnectionDetailsPanelBehaviour : PanelBase
             string serialisedSheetIds = item.list[3].str;
 
             // A folder whose id does not parse is skipped.
-            if(int.TryParse(item.list[0].str, out tmpInt))
+            if(int.TryParse(item.list[0].str, out folderId))
             {
                 SharedFolders.Add(new SharedFolderData(
-                    tmpInt,
+                    folderId,
                     name,
                     note,
                     parts,

@@ -383,7 +383,7 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 
 		// The collections toggle is hidden for shop instrument ids 298 and 0; id 0 is the
 		// cross-instrument search.
-		CollectionsOnlyToggle.gameObject.SetActive(BasicObjects.Instance.SettingsManager.GetShopInstrumentId() != 298 && BasicObjects.Instance.SettingsManager.GetShopInstrumentId() != 0);
+		CollectionsOnlyToggle.gameObject.SetActive(BasicObjects.Instance.SettingsManager.GetShopInstrumentId() != InstrumentDataConverter.BandID && BasicObjects.Instance.SettingsManager.GetShopInstrumentId() != 0);
 		Header.UpdateLayout();
 		SearchInput.SetTextWithoutNotify(FiltersManager.GetKeywordFilter());
 
@@ -1414,7 +1414,7 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 		}
 
 		int instrumentId = BasicObjects.Instance.SettingsManager.GetShopInstrumentId();
-		if (instrumentId == 291)
+		if (instrumentId == InstrumentDataConverter.MusicTheoryID)
 		{
 			gettingBanners = false;
 			bannersReady = true;
@@ -1554,7 +1554,7 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 
 		CollectionsOnlyToggle.IsOn = section == SHOP_SECTION.Collections;
 
-		bool temp = IsAutoSearching;
+		bool wasAutoSearching = IsAutoSearching;
 		// Auto-search is off while filters are set one by one, so each change does not start its
 		// own request; a single search runs at the end.
 		IsAutoSearching = false;
@@ -1599,7 +1599,7 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 		OnSearchClick();
 
 		// Restores the caller's auto-search setting after the single search.
-		IsAutoSearching = temp;
+		IsAutoSearching = wasAutoSearching;
 	}
 
 	#endregion

@@ -137,7 +137,7 @@ namespace Melvotra.ScorePlayer.WaitMode
         {
           var visualNote = partition.Measures[measureIndex].SelectedVisualNotes[noteIndex];
           // For instrument 42 only notes on the first staff are followed.
-          if (StudioDataHolder.InstrumentId == 42 && partition.Measures[measureIndex].SelectedVisualNotes[noteIndex].Staff > 1) continue;
+          if (StudioDataHolder.InstrumentId == InstrumentDataConverter.PianoID && partition.Measures[measureIndex].SelectedVisualNotes[noteIndex].Staff > 1) continue;
 
           var tied = visualNote.Tied;
           // A note with the same key code as a pending tie merges into the previous event, keeping
@@ -296,10 +296,10 @@ namespace Melvotra.ScorePlayer.WaitMode
       }
     }
 
-    public void SetExpectecdNote(WaitModeNoteData wmnd)
+    public void SetExpectecdNote(WaitModeNoteData note)
     {
-      ExpectedNote.text = TunerBehaviour.GetDebugNoteName(wmnd.KeyCode, 1);
-      ExpectedOctave.text = TunerBehaviour.GetDebugNoteOctave(wmnd.KeyCode).ToString();
+      ExpectedNote.text = TunerBehaviour.GetDebugNoteName(note.KeyCode, 1);
+      ExpectedOctave.text = TunerBehaviour.GetDebugNoteOctave(note.KeyCode).ToString();
     }
 
     public void OnTunerClick()
