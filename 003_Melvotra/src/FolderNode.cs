@@ -140,9 +140,9 @@ public class FolderNode : DictNode<string, ShoppingItem, FolderNode>, ICloneable
 
         for (int i = 0; i < toChain.Length; i++)
         {
-            var ogniwo = toChain[i];
+            var link = toChain[i];
             if (nodeName != "") { nodeName += FOLDER_SEPARATOR; }
-            nodeName += ogniwo;
+            nodeName += link;
 
             if (i >= fromChain.Length) { existing = false; }
             if (!existing || fromChain[i] != toChain[i])
