@@ -317,27 +317,6 @@ public class FiltersPanelBehaviour : MonoBehaviour
 
     public void UpdatePhoneFilterButtons()
     {
-        // If no filter has a selection, every marker and Clear All button is hidden.
-        var filtersManager = BasicObjects.Instance.ScreenManager.Search.FiltersManager;
-        if (!filtersManager.HasSelectedItems(FilterType.Composers) && !filtersManager.HasSelectedItems(FilterType.MusicStyles) &&
-            !filtersManager.HasSelectedItems(FilterType.Difficulty) && !filtersManager.HasSelectedItems(FilterType.Accompaniments) &&
-            !filtersManager.HasSelectedItems(FilterType.TomFilters) && !filtersManager.HasSelectedItems(FilterType.Duration) &&
-            !filtersManager.HasSelectedItems(FilterType.Tempo) && !filtersManager.HasSelectedItems(FilterType.Key))
-        {
-            ComposerPhoneButtonMarker.SetActive(false);
-            MusicStylePhoneButtonMarker.SetActive(false);
-            LevelPhoneButtonMarker.SetActive(false);
-            AccompanimentPhoneButtonMarker.SetActive(false);
-            TomFilterPhoneButtonMarker.SetActive(false);
-            DurationPhoneButtonMarker.SetActive(false);
-            TempoPhoneButtonMarker.SetActive(false);
-            KeyPhoneButtonMarker.SetActive(false);
-            foreach (GameObject b in ClearAllButtons)
-                b.SetActive(false);
-            UpdateExpandButton();
-            return;
-        }
-
         ComposerPhoneButtonMarker.SetActive(BasicObjects.Instance.ScreenManager.Search.FiltersManager.HasSelectedItems(FilterType.Composers));
         MusicStylePhoneButtonMarker.SetActive(BasicObjects.Instance.ScreenManager.Search.FiltersManager.HasSelectedItems(FilterType.MusicStyles));
         LevelPhoneButtonMarker.SetActive(BasicObjects.Instance.ScreenManager.Search.FiltersManager.HasSelectedItems(FilterType.Difficulty));
