@@ -473,7 +473,6 @@ public class AnnotationsTests
 		ScorePlayerManager player = GoBackToNewPlayer(run);
 		Until(run, () => player.Score != null);
 		AnnotationEditingUiManager ui = AnnotationEditingUiManager.Instance;
-		ScoreAnnotationsEditor editor = ScoreAnnotationsEditor.Instance;
 		T Part<T>(string name) => ui.transform.Find(name).GetComponent<T>();
 		// The new player's sheet list holds both, the studio's chosen.
 		TMPro.TMP_Dropdown sheets = Part<TMPro.TMP_Dropdown>("_annotationsSheetsDropdown");
@@ -484,15 +483,6 @@ public class AnnotationsTests
 			Input.mousePosition = position;
 			run.RunFor(0.05f);
 			return new PointerEventData(EventSystem.current) { position = position };
-		}
-		void Stroke(float top)
-		{
-			Input.PressMouseButton(0);
-			editor.OnPointerDown(At(new Vector2(600, top)));
-			editor.OnDrag(At(new Vector2(700, top)));
-			editor.OnDrag(At(new Vector2(800, top)));
-			Input.ReleaseMouseButton(0);
-			editor.OnPointerUp(At(new Vector2(800, top)));
 		}
 		// Where a screen point shows on the new player's score and its line (the score's only line).
 		(Vector2Int score, Vector2Int line) InPlayer(Vector3 point) => Shown(player.ScoreRenderer.ContainerRectTransform,
@@ -507,8 +497,8 @@ public class AnnotationsTests
 		// Two marker strokes across the score's first line (the screen's top 300 pixels): press, drag right, release.
 		Part<Toggle>("_markerToggle").isOn = true;
 		run.RunFor(0.1f);
-		Stroke(1000);
-		Stroke(900);
+		Stroke(run, 1000);
+		Stroke(run, 900);
 		Assert.Equal((2, 4), (player.CurrentAnnotationSheet.Lines.Count, Undos())); // each stroke: its creation and its points
 		Assert.Equal(InPlayer(new Vector2(600, 1000)).line, Vector2Int.RoundToInt(player.CurrentAnnotationSheet.Lines[0].Position)); // stored where it was drawn
 		Part<Toggle>("_markerToggle").isOn = false;
@@ -571,10 +561,10 @@ public class AnnotationsTests
 		Part<Toggle>("_editModeToggle").isOn = true;
 		Part<Toggle>("_markerToggle").isOn = true;
 		run.RunFor(1);
-		Stroke(1000);
+		Stroke(run, 1000);
 		sheets.value = 0;
 		Until(run, () => player.ScoreRenderer.AnnotationIndex == 0);
-		Stroke(1000);
+		Stroke(run, 1000);
 		Part<Toggle>("_editModeToggle").isOn = false;
 		Until(run, () => run.Requests.Count(r => r.Contains("iSetAnnotationSheet -> 200")) == 3);
 		int SentLines(int id) => Newtonsoft.Json.Linq.JObject.Parse(run.Store.Read(s => s.AnnotationSheets.Single(a => a.Id == id)).Data)["lines"].Count();
@@ -593,6 +583,23 @@ public class AnnotationsTests
 		Assert.Equal((new Vector2Int(900, 150), new Vector2Int(900, 150)), Shown(manager.PScroller.CurPage.ScalableContainer, manager.PScroller.CurPage.ScoreLinesInside[0],
 			manager.currentAnnotationBehaviours[manager.currentAnnotations.FindIndex(a => a.ImageId == 6)].transform.position));
 		NoExceptions(run);
+	}
+
+	// A marker stroke from x 600 to 800 at the height given, as the mouse draws it on the new player.
+	private static void Stroke(MelvotraRun run, float top)
+	{
+		PointerEventData At(float x)
+		{
+			Input.mousePosition = new Vector3(x, top);
+			run.RunFor(0.05f);
+			return new PointerEventData(EventSystem.current) { position = Input.mousePosition };
+		}
+		Input.PressMouseButton(0);
+		ScoreAnnotationsEditor.Instance.OnPointerDown(At(600));
+		ScoreAnnotationsEditor.Instance.OnDrag(At(700));
+		ScoreAnnotationsEditor.Instance.OnDrag(At(800));
+		Input.ReleaseMouseButton(0);
+		ScoreAnnotationsEditor.Instance.OnPointerUp(At(800));
 	}
 
 	private static void StrokeOffTheScore()
@@ -616,18 +623,7 @@ public class AnnotationsTests
 		Assert.Equal((0, 0), (player.CurrentAnnotationSheet.Lines.Count, AnnotationUndoManager.Instance.AmountOfUndoDiffs));
 
 		// A stroke across the score's line, every step of it undone: leaving edit mode, the sheet is as it was.
-		PointerEventData At(float x)
-		{
-			Input.mousePosition = new Vector3(x, 1000);
-			run.RunFor(0.05f);
-			return new PointerEventData(EventSystem.current) { position = Input.mousePosition };
-		}
-		Input.PressMouseButton(0);
-		ScoreAnnotationsEditor.Instance.OnPointerDown(At(600));
-		ScoreAnnotationsEditor.Instance.OnDrag(At(700));
-		ScoreAnnotationsEditor.Instance.OnDrag(At(800));
-		Input.ReleaseMouseButton(0);
-		ScoreAnnotationsEditor.Instance.OnPointerUp(At(800));
+		Stroke(run, 1000);
 		Assert.Equal(1, player.CurrentAnnotationSheet.Lines.Count);
 		while (AnnotationUndoManager.Instance.AmountOfUndoDiffs > 0)
 			ui.Find("_undoButton").GetComponent<Button>().onClick.Invoke();
