@@ -138,7 +138,7 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 
 	public string GetSearchTabId()
 	{
-		if (!CollectionsOnlyToggle)
+		if (!CollectionsOnlyToggle.IsOn)
 			return "All";
 
 		return "Collections";
@@ -532,7 +532,8 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 				{
 					Debug.LogError("GetTabItemsCoroutine tr.www.error = " + tr.Error);
 					// A failed request ends the coroutine before ExtractShoppingItems runs, so no
-					// items are rebuilt and state stays GettingRequest.
+					// items are rebuilt; the state goes back to Empty, so the next opening searches again.
+					state = SearchState.Empty;
 					yield break;
 				}
 
@@ -1326,7 +1327,7 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 	}
 
 	/// <summary>
-	/// Loads pages one after another, each waiting until its cells are built. From the second page
+	/// Loads pages one after another, each waiting until its cells are built or its request fails. From the second page
 	/// on, results are appended because IsDownloadingExtra is set after each page.
 	/// </summary>
 	IEnumerator DownloadPages(int pagesNumber)
@@ -1343,7 +1344,7 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 			yield return new WaitForEndOfFrame();
 			yield return new WaitForEndOfFrame();
 
-			while (state != SearchState.CreationComplete)
+			while (state != SearchState.CreationComplete && state != SearchState.Empty)
 				yield return null;
 
 			IsDownloadingExtra = true;
@@ -1352,7 +1353,7 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 
 	/// <summary>
 	/// Fetches all pages in one request loop and builds them in one pass, then waits until creation
-	/// completes.
+	/// completes or a request fails.
 	/// </summary>
 	IEnumerator DownloadPagesAtOnce(int pagesNumber)
 	{
@@ -1366,7 +1367,7 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 		yield return new WaitForEndOfFrame();
 		yield return new WaitForEndOfFrame();
 
-		while (state != SearchState.CreationComplete)
+		while (state != SearchState.CreationComplete && state != SearchState.Empty)
 			yield return null;
 	}
 
@@ -1516,7 +1517,7 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 					int duration = int.Parse(cj[5].str);
 					string posterUrl = cj[6].str;
 					// Poster scale defaults to 1.05 when the poster array has only 7 entries.
-					float posterScale = cj.list.Count > 7 ? float.Parse(cj[7].str) : 1.05f;
+					float posterScale = cj.list.Count > 7 ? float.Parse(cj[7].str, CultureInfo.InvariantCulture) : 1.05f;
 
 					posterData = new PosterData(id, mediaType, POSTER_LOCATION.Shop, layout, text, theme, duration, posterUrl, "", posterScale);
 				}

@@ -182,7 +182,7 @@ public class ShopBehaviour : MonoBehaviour {
 
     /// <summary>
     /// Restores the shop page chosen before leaving the screen, then resets RedirectPage to None. A
-    /// Url redirect opens the web page and leaves RedirectPage as it was.
+    /// Url redirect opens the web page, and clearing RedirectUrl resets RedirectPage.
     /// </summary>
     public void HandleShopRedirect()
     {

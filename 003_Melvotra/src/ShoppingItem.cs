@@ -1055,9 +1055,9 @@ public class ShoppingItem : IComparable<ShoppingItem>, IData {
 			Features = new List<int>(),
 			Tags = tags
 		};
-		if (instrument.Length > 0 && instrument[0] >= 0)
+		if (subInstrumentsId.Count > 0 && subInstrumentsId[0] >= 0)
 		{
-			shoppingItem.DifficultyLevelId = instrument[0];
+			shoppingItem.DifficultyLevelId = subInstrumentsId[0];
 		}
 		// Features arrive as ids joined by '|', e.g. "3|7" gives [3, 7]. Any non-integer part
 		// throws.

@@ -268,7 +268,7 @@ public class SongImporterBehaviour : PersistentSingletonPrefab<SongImporterBehav
                     if (debug.IsVerbose)
                         Debug.Log(tForm.ActionName + ":\n" + responseMessage);
 
-                    // Each song entry is read by fixed position: [1] title, [2]-[6] vocabulary
+                    // Each song entry is read by fixed position: [1] cover URL, [2]-[6] vocabulary
                     // terms, [10]-[11] singer and duet, [12] tracks, [13] states.
                     for (int i = 0; i < json.list[1].list.Count; i++) {
                         JSONObject sJson = json.list[1].list[i];
@@ -281,7 +281,7 @@ public class SongImporterBehaviour : PersistentSingletonPrefab<SongImporterBehav
                                 {
 
                                     // 0. songId
-                                    string title = sJson.list[1].str;
+                                    string coverUrl = sJson.list[1].str;
                                     VocabularyTerm composer = new VocabularyTerm(sJson.list[2].list);
                                     VocabularyTerm arranger = new VocabularyTerm(sJson.list[3].list);
                                     VocabularyTerm lyricist = new VocabularyTerm(sJson.list[4].list);
@@ -318,7 +318,7 @@ public class SongImporterBehaviour : PersistentSingletonPrefab<SongImporterBehav
                                     string cacheId = id + ".png";
                                     // Every newly created score is queued for a cover download,
                                     // even if an image is already cached.
-                                    MissingCovers.Add(new KeyValuePair<int, string>(id, title));
+                                    MissingCovers.Add(new KeyValuePair<int, string>(id, coverUrl));
 
                                     bool freeScore = FreeScoresManager.CheckIfScoreIsFree(id);
 

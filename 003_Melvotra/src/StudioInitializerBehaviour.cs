@@ -94,12 +94,13 @@ public class StudioInitializerBehaviour : MonoBehaviour
 
     private void Awake()
     {
-        // Without a selected score this reloads the studio scene and returns, leaving the rest of
-        // Awake unrun; every later step assumes CurrentScore is set.
+        // Without a selected score this goes back to the dashboard and returns, leaving the rest of
+        // Awake and Start unrun; every later step assumes CurrentScore is set.
         if (StudioDataHolderBehaviour.Instance.CurrentScore == null)
         {
             Debug.Log("StudioInitializerBehaviour: No CurrentScore selected");
-            SceneManager.LoadScene(SETTINGS.PhoneMode ? SCENE_NAMES.StudioPhoneNew.ToString(CultureInfo.InvariantCulture) : SCENE_NAMES.Studio.ToString(CultureInfo.InvariantCulture));
+            SceneManager.LoadScene(SETTINGS.PhoneMode ? SCENE_NAMES.ShopPhone.ToString(CultureInfo.InvariantCulture) : SCENE_NAMES.ShopRedesign.ToString(CultureInfo.InvariantCulture));
+            enabled = false;
             return;
         }
 

@@ -235,11 +235,11 @@ public class StudioPlayerBehaviour : SingletonMonoBehavior<StudioPlayerBehaviour
         protected override void CustomAwake() {
             base.CustomAwake();
 
-            // With no score selected, the studio scene is reloaded and the rest of setup is
+            // With no score selected, the player goes back to the dashboard and the rest of setup is
             // skipped.
             if (PersistentSingletonPrefab<StudioDataHolderBehaviour>.Instance.CurrentScore == null) {
                 Debug.Log("StudioPlayerBehaviour: No CurrentScore selected");
-                SceneManager.LoadScene((SETTINGS.PhoneMode ? SCENE_NAMES.StudioPhoneNew : SCENE_NAMES.Studio).ToString(CultureInfo.InvariantCulture));
+                SceneManager.LoadScene((SETTINGS.PhoneMode ? SCENE_NAMES.ShopPhone : SCENE_NAMES.ShopRedesign).ToString(CultureInfo.InvariantCulture));
                 return;
             }
 

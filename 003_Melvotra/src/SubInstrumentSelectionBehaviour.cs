@@ -282,9 +282,8 @@ public class SubInstrumentSelectionBehaviour : MonoBehaviour
     }
 
     PlayerPrefs.SetString(instrumentKeyName, subInstrumentId.ToString());
-    // The "Name" key gets the numeric id too, not an English name, so
-    // GetSelectedSubInstrumentEnglishName returns that number for entries saved here.
-    PlayerPrefs.SetString(instrumentNameKeyName, subInstrumentId.ToString());
+    // The "Name" key gets the English short name that GetSelectedSubInstrumentEnglishName returns.
+    PlayerPrefs.SetString(instrumentNameKeyName, InstrumentDataConverter.GetSubInstrumentData(instrumentId, subInstrumentId).ShortName.English);
     // Save flushes to disk now rather than waiting for the application to quit.
     PlayerPrefs.Save();
   }

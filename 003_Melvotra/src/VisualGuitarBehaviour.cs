@@ -606,6 +606,7 @@ public class VisualGuitarBehaviour : MonoBehaviour
             case 51:
             case 67:
             case 82:
+            case 92:
             case 108:
             case 113:
             case 123:
@@ -621,7 +622,6 @@ public class VisualGuitarBehaviour : MonoBehaviour
             case 57:
             case 73:
             case 88:
-            case 92:
             case 98:
             case 114:
             case 119:

@@ -23,9 +23,6 @@ namespace Melvotra.ScorePlayer.Editing
 
         public AnnotationEditDiff StartAnnotationEdit(AnnotationBaseBehaviour annotationBehaviour = null)
         {
-            // Starting a new edit invalidates the redo history, as in a usual linear undo model.
-            _annotationRedoDiffs.Clear();
-
             // Temporary annotations have no before state, so editing one is recorded like a
             // creation.
             if (annotationBehaviour != null && annotationBehaviour.IsTemporary) annotationBehaviour = null;
@@ -58,6 +55,8 @@ namespace Melvotra.ScorePlayer.Editing
             // A null annotation leaves the after state null, which records a deletion.
             partialDiff.AnnotationDataAfter = annotationBehaviour?.AnnotationData?.GetCopy();
             partialDiff.ScoreLineDataAfter = annotationBehaviour?.ScoreLineData?.GetCopy();
+            // A recorded edit invalidates the redo history, as in a usual linear undo model.
+            _annotationRedoDiffs.Clear();
             _annotationUndoDiffs.Add(partialDiff);
         }
 
@@ -76,7 +75,7 @@ namespace Melvotra.ScorePlayer.Editing
             }
 
             // Diff has null before data; finalizing with the annotation records it as a creation.
-            // The diff returned by StartAnnotationEdit is used only to clear the redo stack.
+            // The diff returned by StartAnnotationEdit is not used.
             AnnotationEditDiff diff = new AnnotationEditDiff();
 
             StartAnnotationEdit();

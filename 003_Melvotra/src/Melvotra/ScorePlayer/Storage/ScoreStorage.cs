@@ -180,8 +180,9 @@ namespace Melvotra.ScorePlayer.Storage
             //check annotation metadata exists, validity will be checked inside the baking system later after current download phase succeeds.
             bool baked = false;
             var bakedAnnotationsMetadata = await LoadBakedAnnotationsMetadata(scoreLineData.Score, annotationIndex, cancellationToken);
-            // When no metadata exists, the original is loaded from the original line folder.
-            if (bakedAnnotationsMetadata == null)
+            // When no metadata exists, or it does not list this line, the original is loaded from the
+            // original line folder.
+            if (bakedAnnotationsMetadata == null || !bakedAnnotationsMetadata.ContainedAnnotations.Contains(lineFileName))
             {
                 // we will load the original
                 string folderPath = GetScoreLineAnnotationsFolderPath(scoreLineData.Score, -1, scoreLineData.LineNumber);
@@ -190,8 +191,6 @@ namespace Melvotra.ScorePlayer.Storage
             }
             else
             {
-                // A line missing from existing metadata leaves the path empty, and the exception
-                // below is thrown.
                 if (bakedAnnotationsMetadata.ContainedAnnotations.Contains(lineFileName))
                 {
                     // we will load the baked
