@@ -523,9 +523,12 @@ public class AnnotationsTests
 		}
 		Assert.Equal(10, Undos());
 
-		// Undo takes the last typing back, redo brings it again.
+		// Undo takes the last typing back; a click on the other text field that types nothing keeps it to redo; redo brings it again.
 		Part<Button>("_undoButton").onClick.Invoke();
 		Assert.Equal((9, 1, ""), (Undos(), AnnotationUndoManager.Instance.AmountOfRedoDiffs, fields[1].text));
+		fields[0].GetComponentInParent<TextFieldAnnotationBehaviour>().OnPointerClick(At(fields[0].transform.position));
+		EventSystem.current.SetSelectedGameObject(null);
+		Assert.Equal((9, 1), (Undos(), AnnotationUndoManager.Instance.AmountOfRedoDiffs));
 		Part<Button>("_redoButton").onClick.Invoke();
 		Assert.Equal((10, 0, "forte"), (Undos(), AnnotationUndoManager.Instance.AmountOfRedoDiffs, fields[1].text));
 
