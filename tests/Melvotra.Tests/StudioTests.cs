@@ -387,7 +387,11 @@ public class StudioTests
 	private static void VisualPiano()
 	{
 		using MelvotraRun run = new MelvotraRun();
-		SignIn(run, Rita(), s => Array.ForEach(new[] { 76489, 80103, 80104, 80102, 80105, 80106 }, id => OwnScore(s, RitaEmail, id)));
+		SignIn(run, Rita(), s =>
+		{
+			s.Scores.Add(new Score { Id = 80107, PostId = 80107, Title = "Greensleeves", Composer = "Traditional", InstrumentId = 185, Price = "499", DataFile = "scores/80102/StudioData.xml", Cover = "covers/80102.png" });
+			Array.ForEach(new[] { 76489, 80103, 80104, 80102, 80105, 80106, 80107 }, id => OwnScore(s, RitaEmail, id));
+		});
 		StudioPlayerBehaviour player = OpenInStudio(run, 76489);
 
 		// A piano score with its part on the visual piano: the piano is set up on the studio's canvas; its button shows it, and the choice is kept.
@@ -443,6 +447,13 @@ public class StudioTests
 			else Until(run, () => shown.GetComponentsInChildren<DefaultVisualInstrumentKeyBehaviour>().Any(k => k.Highlight.gameObject.activeInHierarchy), 20);
 			Assert.False(shown is WindVisualInstrumentBehaviour playing && playing.NoteDisplayText.transform.parent.gameObject.activeSelf);
 		}
+
+		// A guitar score (Greensleeves' files, its notes without frets) opens with the visual guitar shown; it names string 3 at fret 15 (G + 15) A#, as at fret 3, not B.
+		BackToShop(run);
+		DownloadScore(run, 80107);
+		player = OpenInStudio(run, 80107, started: true);
+		VisualGuitarBehaviour guitar = player.VisualInstrumentsManager.VisualGuitar;
+		Assert.Equal((185, true, "A#", "A#", "B"), (player.VisualInstrumentsManager.CurrentVisualInstrumentId, guitar.gameObject.activeInHierarchy, guitar.GetKeyText(3, 15, 1, true), guitar.GetKeyText(3, 3, 1, true), guitar.GetKeyText(3, 4, 0, true)));
 		NoExceptions(run);
 	}
 
