@@ -235,11 +235,12 @@ public class StudioPlayerBehaviour : SingletonMonoBehavior<StudioPlayerBehaviour
         protected override void CustomAwake() {
             base.CustomAwake();
 
-            // With no score selected, the player goes back to the dashboard and the rest of setup is
-            // skipped.
+            // With no score selected, the player goes back to the dashboard and the rest of setup,
+            // Start included, is skipped.
             if (PersistentSingletonPrefab<StudioDataHolderBehaviour>.Instance.CurrentScore == null) {
                 Debug.Log("StudioPlayerBehaviour: No CurrentScore selected");
                 SceneManager.LoadScene((SETTINGS.PhoneMode ? SCENE_NAMES.ShopPhone : SCENE_NAMES.ShopRedesign).ToString(CultureInfo.InvariantCulture));
+                enabled = false;
                 return;
             }
 
