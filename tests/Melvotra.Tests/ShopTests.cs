@@ -120,6 +120,7 @@ public class ShopTests
 		selectors["Piano and orchestra"].AdvancedToggle.NativeToggle.isOn = true;
 		Until(run, () => page.CurrentShoppingItem.SongId == 80200 && page.HasDetails);
 		Assert.Equal("Ode to Joy", page.SongName.text);
+		Assert.Equal(2, page.CurrentShoppingItem.DifficultyLevelId); // the arrangement's level, shown as its level icon
 		// The instrument selectors are one choice: Violin alone is picked, a second click keeps it, one click on Piano picks Piano again.
 		var instruments = Screens.ScoreMasterpieceProductPage.MasterpiecePanel.SubInstrumentSelectorGroup.Layout.GetComponentsInChildren<MasterSelectorBehaviour>()
 			.ToDictionary(x => x.Text, x => x.AdvancedToggle.NativeToggle);
