@@ -45,6 +45,7 @@ namespace WebService
 			var req = new Req(form, c.Scheme + "://" + c.Host);
 			string action = req["action"];
 			c.HttpContext.Items["action"] = action;
+			if (store.Read(s => s.FailingActions.Contains(action))) return Results.StatusCode(500);
 			JsonNode reply;
 			if (!actions.TryGetValue(action, out var a))
 			{

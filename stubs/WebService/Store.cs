@@ -31,6 +31,8 @@ namespace WebService
 		// Store transactions that a test's own call has marked paid (there is no store to ask here): transaction id -> the email of the account
 		// whose receipt has used it, "" while unused. A receipt whose transaction is not here is refused.
 		public Dictionary<string, string> PaidTransactions { get; set; } = new Dictionary<string, string>();
+		// Actions that a test's own call makes fail: they are answered with HTTP 500, as by a server in trouble.
+		public List<string> FailingActions { get; set; } = new List<string>();
 		public int MonthlyPrintings { get; set; } = 4;
 		public string ExtraPrintingsPrice { get; set; } = "4.99";
 	}

@@ -26,6 +26,7 @@ public class ShopTests
 	[Fact] public void SearchListsTheMatchingScoresOrCollectionsInItsGridAndAResultOpensItsPage() => FreshApp.Run(GetType(), nameof(SearchKeywords));
 	[Fact] public void AFiltersPanelRowSearchesByItsChoiceAndATagSearchesByTheTag() => FreshApp.Run(GetType(), nameof(SearchFilters));
 	[Fact] public void AOneLetterKeywordSearchesNothingAndNoResultsAreSaid() => FreshApp.Run(GetType(), nameof(SearchRules));
+	[Fact] public void BackFromTheStudioTheSavedSearchIsRestoredAndAPageThatFailsEndsItsWait() => FreshApp.Run(GetType(), nameof(RestoreWithAFailingPage));
 	[Fact] public void AFreeScoreTakenFromASearchResultIsRecordedAsAFreeTakeAndBundlesFromDiscoverGoIntoTheirOwnFolders() => FreshApp.RunAfter(GetType(), nameof(FreeTakeFromSearch), nameof(SubscribersTakesFromDiscover));
 	[Fact] public void APromoCodeFromTheProfileGivesPremiumDays() => FreshApp.Run(GetType(), nameof(RedeemPromo));
 	[Fact] public void PromoCodesAreRefusedWhenUnknownOrUsedAgainOrSwitchedOff() => FreshApp.Run(GetType(), nameof(PromoRules));
@@ -464,6 +465,28 @@ public class ShopTests
 		Search(run, "Nocturne");
 		Assert.Empty(Results);
 		Assert.True(Screens.Search.NoResultsFoundTxt.activeInHierarchy);
+		NoExceptions(run);
+	}
+
+	static void RestoreWithAFailingPage()
+	{
+		using MelvotraRun run = SignedIn();
+		// A longer keyword with no match keeps the shorter one's results (a derivative cache), which a restore asks for again.
+		Search(run, "Ode to");
+		Search(run, "Ode to Jazz");
+		Results.Single().OnImageClick();
+		PageOf(run, Free);
+		Click(Bottom.DownloadButton);
+		Until(run, () => Melvotra.Framework.PersistentSingletonPrefab<ProductDownloaderBehaviour>.Instance.CheckIfThisItemIsInCabinetAndGetDownloadProgress(Free) == 100, 60);
+		// Opened from its page, the score plays in the studio (the search is saved); back in the shop, the server fails the search's pages.
+		Click(Bottom.DownloadButton);
+		Until(run, () => run.Log.Any(l => l.StartsWith("Scene loaded: Studio")), 40);
+		run.RunFor(3);
+		run.Store.Update(s => s.FailingActions.Add("iGetQuickMasters"));
+		UnityEngine.Object.FindObjectOfType<StudioInitializerBehaviour>().OnReturnToShopButtonClick();
+		Until(run, () => run.Requests.Contains(Action + "iGetQuickMasters -> 500"), 60);
+		// Its retries given up (about two minutes), the restore ends and the preloader closes.
+		Until(run, () => !Screens.MainPreloader.IsOpened && Melvotra.Framework.PersistentSingletonPrefab<ShopStateBehaviour>.Instance.RedirectShopTab == SearchTab.None, 200);
 		NoExceptions(run);
 	}
 
