@@ -1327,8 +1327,9 @@ public partial class SearchPanelBehaviour : PanelBase, IGoToTop, IInternetSensib
 	}
 
 	/// <summary>
-	/// Loads pages one after another, each waiting until its cells are built or its request fails. From the second page
-	/// on, results are appended because IsDownloadingExtra is set after each page.
+	/// Loads pages one after another, each waiting until its cells are built or its request fails.
+	/// From the second page on, results are appended because IsDownloadingExtra is set after each
+	/// page.
 	/// </summary>
 	IEnumerator DownloadPages(int pagesNumber)
 	{

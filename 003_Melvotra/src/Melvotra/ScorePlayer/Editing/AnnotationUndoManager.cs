@@ -75,10 +75,8 @@ namespace Melvotra.ScorePlayer.Editing
             }
 
             // Diff has null before data; finalizing with the annotation records it as a creation.
-            // The diff returned by StartAnnotationEdit is not used.
             AnnotationEditDiff diff = new AnnotationEditDiff();
 
-            StartAnnotationEdit();
             FinalizeAnnotationEdit(diff, annotationBehaviour);
         }
 

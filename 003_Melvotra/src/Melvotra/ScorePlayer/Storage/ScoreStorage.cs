@@ -191,13 +191,10 @@ namespace Melvotra.ScorePlayer.Storage
             }
             else
             {
-                if (bakedAnnotationsMetadata.ContainedAnnotations.Contains(lineFileName))
-                {
-                    // we will load the baked
-                    string folderPath = GetScoreLineAnnotationsFolderPath(scoreLineData.Score, annotationIndex, scoreLineData.LineNumber);
-                    lineFullPath = System.IO.Path.Combine(folderPath, lineFileName);
-                    baked = true;
-                }
+                // we will load the baked
+                string folderPath = GetScoreLineAnnotationsFolderPath(scoreLineData.Score, annotationIndex, scoreLineData.LineNumber);
+                lineFullPath = System.IO.Path.Combine(folderPath, lineFileName);
+                baked = true;
             }
             
             if (string.IsNullOrWhiteSpace(lineFullPath))
